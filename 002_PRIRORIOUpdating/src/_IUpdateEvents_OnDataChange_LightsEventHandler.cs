@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace PRIRORIO.Updating
+{
+    /// <summary>
+    /// Hidden from COM; signature must match OnDataChange_Lights with no arguments.
+    /// </summary>
+    [ComVisible(false)]
+    public delegate void _IUpdateEvents_OnDataChange_LightsEventHandler();
+}

@@ -1,0 +1,144 @@
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+
+
+namespace Routing
+{
+	/// <summary>
+	/// Holds one downloaded file's path and the root it came from, and classifies the file by its
+	/// name.
+	/// </summary>
+	[ComVisible(false)]
+	internal class CachedFile
+	{
+		public CachedFile()
+		{
+		}
+
+		public string FilePath
+		{
+			get
+			{
+				return this.filePath;
+			}
+			set
+			{
+				this.filePath = value;
+			}
+		}
+
+		public string OriginalRoot
+		{
+			get
+			{
+				return this.originalRoot;
+			}
+			set
+			{
+				this.originalRoot = value;
+			}
+		}
+
+		public string FileName
+		{
+			get
+			{
+				return Path.GetFileName(this.FilePath);
+			}
+		}
+
+		public bool IsTextFile
+		{
+			get
+			{
+				// The comparison is literal, so the asterisk is not a wildcard and only a file
+				// named exactly "v*.txt" is excluded.
+				if (string.Compare(Path.GetFileName(this.FilePath), "v*.txt", true, CultureInfo.InvariantCulture) == 0)
+				{
+					return false;
+				}
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetExtension(this.FilePath), ".txt");
+			}
+		}
+
+		public bool IsVersionFile
+		{
+			get
+			{
+				// Literal match against "v*.000.txt"; the asterisk does not match other names.
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetFileName(this.FilePath), "v*.000.txt");
+			}
+		}
+
+		public bool IsDeleteFile
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetFileName(this.FilePath), "vdelete.000.txt");
+			}
+		}
+
+		public bool IsNewChartFile
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetFileName(this.FilePath), "vnewchart.000.txt");
+			}
+		}
+
+		public bool IsUpdateFile
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetFileName(this.FilePath), "vupdate.000.txt");
+			}
+		}
+
+		public bool HasPackageId
+		{
+			get
+			{
+				return PackageReader.GetIdFromFileName(this.FilePath) != null;
+			}
+		}
+
+		public bool IsCellFile
+		{
+			get
+			{
+				// A cell file has an eight-character base name and a three-digit numeric
+				// extension, for example "ABCDEFGH.001".
+				if (Path.GetFileNameWithoutExtension(this.FilePath).Length != 8)
+				{
+					return false;
+				}
+				string extension = Path.GetExtension(this.FilePath);
+				if (extension.Length == 4)
+				{
+					int number;
+					// TryParse also accepts a sign or spaces, so "+12" counts as numeric here.
+					return int.TryParse(extension.Substring(1, 3), out number);
+				}
+				return false;
+			}
+		}
+
+		public bool IsInRoot(string root)
+		{
+			string directoryName = Path.GetDirectoryName(this.FilePath);
+			// A root longer than the directory cannot be its prefix, and this check keeps
+			// Substring from throwing.
+			if (root.Length > directoryName.Length)
+			{
+				return false;
+			}
+			// This is a plain prefix test, so a root of "C:\a" also matches a directory "C:\ab".
+			return GeneralExtensions.EqualsIgnoreCase(directoryName.Substring(0, root.Length), root);
+		}
+
+		private string filePath;
+
+		private string originalRoot;
+	}
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Windows.Controls;
+
+using OBBEBEX.Charts;
+
+namespace Routing
+{
+	internal class CatalogueReconciliationViewModel
+		: NotifyPropertyChangedBase
+	{
+		private readonly LicenseManager m_globals;
+		private readonly WindowMessenger m_settings;
+		private ObservableCollection<EncCatalogueEntryVM> m_list = new ObservableCollection<EncCatalogueEntryVM>();
+		private bool m_workingHard = false;
+		private bool m_noCatalogue = false;
+
+		public CatalogueReconciliationViewModel()
+		{
+		}
+
+		public CatalogueReconciliationViewModel(LicenseManager g, WindowMessenger s)
+		{
+			m_globals = g;
+			m_settings = s;
+			UpdateChecker.ContainerReconciliationChanged += ContainerChanged;
+		}
+
+		/// <summary>
+		/// Reloads only for chart sync items from this one provider; other senders are ignored.
+		/// </summary>
+		private void ContainerChanged(IAsyncItem s, UpdateChecker.UpdateEventKind i)
+		{
+			if (!(s is ChartSyncItem c))
+				return;
+
+			if (c.Provider == ProductGuids.ThirdTypeId)
+				LoadCatalogue();
+		}
+
+		public ObservableCollection<EncCatalogueEntryVM> List
+		{
+			get { return m_list; }
+			set { SetProperty(ref m_list, value, nameof(List)); }
+		}
+
+		public bool WorkingHard
+		{
+			get => m_workingHard;
+			set => SetProperty(ref m_workingHard, value, nameof(WorkingHard));
+		}
+		public bool NoCatalogue { get => m_noCatalogue; set => SetProperty(ref m_noCatalogue, value, nameof(NoCatalogue)); }
+
+		/// <summary>
+		/// Runs on whatever thread raised the call; WorkingHard is cleared in the finally block
+		/// even when there is no catalogue or a call throws.
+		/// </summary>
+		internal void LoadCatalogue()
+		{
+			try
+			{
+				WorkingHard = true;
+				var p = m_globals.ChartReconciliation;
+
+				var productionASet = p.ActionsSet;
+				var catalogue = p.GetPrimaryPublication();
+				var now = DateTimeOffset.UtcNow;
+				// Entries whose permits expire before one month from now, in UTC, are marked
+				// actionable.
+				var lookahead = now.AddMonths(1);
+
+				// Only the names are kept, as a lookup, so each entry is checked with Contains;
+				// duplicate names are harmless.
+				ILookup<string, string> actions = productionASet.PermitsExpiredBefore(lookahead)
+					.Select(r => r.Key)
+					.ToLookup(n => n);
+
+				// With no catalogue the current List is left as it was and only NoCatalogue is
+				// raised.
+				if (catalogue == null)
+				{
+					NoCatalogue = true;
+					return;
+				}
+
+				// A new collection is built and swapped in whole, so bindings see one List change
+				// rather than one per added entry.
+				var newList = new ObservableCollection<EncCatalogueEntryVM>();
+
+				foreach (var r in catalogue.Entries)
+				{
+					if (r.Suppressed)
+						continue;
+
+					// Entries on a decommissioned unit are skipped like suppressed ones.
+					if (catalogue.Pricing.IsAnyUnitDecommissioned(r.Unit))
+						continue;
+
+					var actionable = actions.Contains(r.Name);
+					var entry = productionASet.GetExpiryDate(r);
+					newList.Add(new EncCatalogueEntryVM(r, entry, actionable));
+				}
+
+				List = newList;
+				NoCatalogue = false;
+			}
+			finally
+			{
+				WorkingHard = false;
+			}
+		}
+
+		/// <summary>
+		/// Each arg is a page name; names that are not found are skipped. Any exception is only
+		/// written to the crash log.
+		/// </summary>
+		internal void PublishExtentReport(string[] args)
+		{
+			try
+			{
+				var catalogue = m_globals.ChartReconciliation.GetPrimaryPublication();
+
+				if (catalogue == null)
+					return;
+
+				// Starts from an invalid box so the first Join takes the page bounds; if nothing
+				// joins, the empty check below sends no message.
+				GeoBox x = GeoBox.Invalid();
+
+				foreach (var i in args)
+				{
+					var p = catalogue.FindPage(i);
+
+					if(p != null)
+						x = x.Join(p.Extent.Bounds);
+
+				}
+
+				if (x.IsEmpty)
+					return;
+
+				const string CheckExtents = nameof(CheckExtents);
+				var c = new XmlMessage(CheckExtents);
+				c.AddField(nameof(GeoBox.SouthWest), x.SouthWest);
+				c.AddField(nameof(GeoBox.SouthEast), x.SouthEast);
+				c.AddField(nameof(GeoBox.NorthEast), x.NorthEast);
+				c.AddField(nameof(GeoBox.NorthWest), x.NorthWest);
+
+				m_settings.QueueAndNotify(c);
+			}
+			catch(Exception e)
+			{
+				CrashLogger.WriteToFile(nameof(PublishExtentReport), e);
+			}
+		}
+	}
+}

@@ -1,0 +1,91 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Routing
+{
+    /// <summary>
+    /// Keeps the cells in their original order for enumeration and also puts them in a tile index
+    /// covering the whole globe, for area queries.
+    /// </summary>
+    public class CellCollection : IEnumerable<IDataSeries>
+    {
+        private readonly List<IDataSeries> cells;
+        private readonly TileIndex<CellHandle> index = new TileIndex<CellHandle>(GeoBox.Full());
+
+        internal CellCollection(IEnumerable<IDataSeries> a)
+        {
+            cells = new List<IDataSeries>(a);
+            foreach (CellHandle c in cells.Select(cell => new CellHandle(cell)))
+            {
+                index.Insert(c);
+            }
+        }
+
+        public IEnumerator<IDataSeries> GetEnumerator()
+        {
+            return cells.GetEnumerator();
+        }
+
+        /// <summary>
+        /// The index returns candidate cells; the Pages check on each candidate then removes those
+        /// that do not actually overlap the area.
+        /// </summary>
+        public IEnumerable<IDataSeries> CellsIntersecting(GeoBox a)
+        {
+            return index.Query(a).Where(handle => handle.Pages.cba4653ff8eba73822481e348c8eecf94(a))
+               .Select(handle => handle.Cell);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        internal class CellHandle : IPageSource, System.IEquatable<CellHandle>
+        {
+            private IDataSeries cell;
+
+            public CellHandle(IDataSeries a)
+            {
+                Cell = a;
+            }
+
+            public IDataSeries Cell
+            {
+                get
+                {
+                    return cell;
+                }
+
+                private set
+                {
+                    cell = value;
+                }
+            }
+
+            /// <summary>
+            /// This is the box under which the tile index stores the cell and the box it tests
+            /// against the query area.
+            /// </summary>
+            public GeoBox Pages
+            {
+                get
+                {
+                    return Cell.Extent.c17c5aa93daf0b891031f857bea656b4a;
+                }
+            }
+
+            public bool Equals(CellHandle other)
+            {
+                if (other != null)
+                {
+                    return Cell.Equals(other.Cell);
+                }
+
+                return false;
+            }
+        }
+    }
+
+}

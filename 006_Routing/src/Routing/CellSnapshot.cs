@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Routing
+{
+	/// <summary>
+	/// One chart cell's update record, resolved against a catalog when it is built.
+	/// </summary>
+	internal class CellSnapshot : IRateRecord
+	{
+		public CellSnapshot(Catalog a, CellInfo b)
+		{
+			cellInfo = b;
+			// The page is looked up once here, so later catalog changes are not reflected in Cell.
+			cell = a.FindPage(b.CellName);
+		}
+
+		public IDataSeries Cell
+		{
+			get
+			{
+				return cell;
+			}
+		}
+
+		public MajorMinorVersion VersionNumber
+		{
+			get
+			{
+				return cellInfo.get_c297b84303efd4bff13809824cbb06de6();
+			}
+		}
+
+		public bool IsBase
+		{
+			get
+			{
+				return cellInfo.get_c8b71096f1f87eaa0d10f4ac2451024c1();
+			}
+		}
+
+		public bool IsWithdrawal
+		{
+			get
+			{
+				// A missing withdrawal flag counts as not a withdrawal.
+				return cellInfo.IsWithdrawal.GetValueOrDefault(false);
+			}
+		}
+
+		/// <summary>
+		/// Always a single entry whose size is the sum of every referenced file's length in bytes,
+		/// e.g. files of 1200 and 800 bytes give 2000; with no files the sum is 0.
+		/// </summary>
+		public IReadOnlyList<NamedSize> Entries
+		{
+			get
+			{
+				NamedSize[] array = new NamedSize[1];
+				NamedSize[] array2 = array;
+				int num = 0;
+
+				string att = ResourceStrings.GetString(373752);
+				IEnumerable<string> b1 = cellInfo.get_cfb4fa287764d9968016a2b44b5cef2fb();
+				// The delegates are cached in static fields on first use; FileInfo.Length throws
+				// FileNotFoundException if a listed file no longer exists.
+				Func<string, FileInfo> ho1 = Callbacks.FileInfoFactory ?? (Callbacks.FileInfoFactory = new Func<string, FileInfo>(Callbacks.Instance.CreateFileInfo));
+				IEnumerable<FileInfo> e1 = Enumerable.Select(b1, ho1);
+				Func<FileInfo, long> obj2 = Callbacks.FileLengthSelector ?? (Callbacks.FileLengthSelector = new Func<FileInfo, long>(Callbacks.Instance.GetLength));
+				long e2 = Enumerable.Sum<FileInfo>(e1, obj2);
+				NamedSize namedSize = new NamedSize(att, e2);
+				array2[num] = namedSize;
+				return new List<NamedSize>(array).AsReadOnly();
+			}
+		}
+
+		public DateTime? IssueDate
+		{
+			get
+			{
+				// Always has a value, unlike ApplicationDate, which passes a missing UADT through
+				// as null.
+				return new DateTime?(cellInfo.IssueDate);
+			}
+		}
+
+		public DateTime? ApplicationDate
+		{
+			get
+			{
+				return cellInfo.UADT;
+			}
+		}
+
+		private CellInfo cellInfo;
+
+		private IDataSeries cell;
+
+		[Serializable]
+		private sealed class Callbacks
+		{
+			public Callbacks()
+			{
+			}
+
+			internal FileInfo CreateFileInfo(string a)
+			{
+				return new FileInfo(a);
+			}
+
+			internal long GetLength(FileInfo a)
+			{
+				return a.Length;
+			}
+
+			public static readonly Callbacks Instance = new Callbacks();
+
+			public static Func<string, FileInfo> FileInfoFactory;
+
+			public static Func<FileInfo, long> FileLengthSelector;
+		}
+	}
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace Routing {
+    internal static class CodeValidator2 {
+        private static readonly Regex codePattern = new Regex(ResourceStrings.GetString(147606), RegexOptions.IgnoreCase);
+        private static readonly Regex secondaryCodePattern = new Regex(ResourceStrings.GetString(147738), RegexOptions.IgnoreCase);
+
+        public static bool IsCode(String a) {
+            return a != null && codePattern.IsMatch(a);
+        }
+
+        public static TimeSlot GetCategory(String a) {
+            // Null input or text not matching the pattern yields Slot0 instead of throwing.
+            if (a == null)
+                return TimeSlot.Slot0;
+
+            Match b = codePattern.Match(a);
+            if (!b.Success)
+                return TimeSlot.Slot0;
+
+            // Only the first character of the named group decides the category, upper-cased so
+            // lower-case matches map the same way.
+            char c = b.Groups[ResourceStrings.GetString(36225)].Value.ToUpperInvariant()[0];
+            switch (c) {
+                case 'C': return TimeSlot.Slot1;
+                case 'E': return TimeSlot.Slot2;
+                case 'L': return TimeSlot.Slot3;
+                case 'M': return TimeSlot.Slot4;
+                case 'R': return TimeSlot.Slot5;
+                case 'S': return TimeSlot.Slot6;
+                // A match whose first group character is outside C, E, L, M, R, S throws rather
+                // than falling back to Slot0.
+                default: throw new Exception(String.Format(ResourceStrings.GetString(147427), c));
+            }
+        }
+
+        public static bool MatchesCode(String a) {
+            return a != null && codePattern.IsMatch(a);
+        }
+
+        /// <summary>
+        /// Versions 1 to 3 are accepted; any other version throws ArgumentException.
+        /// </summary>
+        public static bool IsValidForVersion(int a, String b) {
+            switch (a) {
+                case 1:
+                case 2:
+                    return IsCode(b);
+                case 3:
+                    return MatchesCode(b);
+                default:
+                    throw new ArgumentException(String.Format(ResourceStrings.GetString(147536), a), ResourceStrings.GetString(147585));
+            }
+        }
+
+        /// <summary>
+        /// Both checks use the same pattern, so this returns the same result as IsCode.
+        /// </summary>
+        public static bool IsAnyCode(String a) {
+            return IsCode(a) || MatchesCode(a);
+        }
+    }
+}

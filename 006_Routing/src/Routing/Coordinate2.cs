@@ -1,0 +1,341 @@
+using System;
+using System.Globalization;
+
+namespace Routing
+{
+    [ByRefInput]
+    internal partial struct Coordinate2 : IInterval<double>, IValueSet<double>, IFormattable, IEquatable<Coordinate2>
+    {
+        private readonly Vector3D2 vector;
+
+        private Coordinate2(double a, double b, double c)
+        {
+            double num = GeoCoordinate.SemiMajorAxis;
+            double num2 = GeoCoordinate.SemiMinorAxis;
+            double num3 = GeoCoordinate.AxisRatio;
+            // Ellipsoid quadratic form: 1 means the point lies on the surface, below 1 inside,
+            // above 1 outside.
+            double num4 = ((a * a) + (b * b)) / (num * num) + (c * c) / (num2 * num2);
+            // Points too close to the centre have no usable direction, so they collapse to the
+            // zero vector instead of being scaled.
+            if (num4 < Numbers.GetDouble(0x30d))
+            {
+                this.vector = Vector3D2.Zero;
+            }
+            else if (Math.Abs(num4 - Numbers.GetDouble(0x315)) < Numbers.GetDouble(0x31d))
+            {
+                this.vector = new Vector3D2(a, b, c);
+            }
+            else
+            {
+                // One common factor scales all three axes, so direction from the centre is kept
+                // and only the distance changes.
+                double num5 = num2 / Math.Sqrt((MathExtensions.Square(a * num3) + MathExtensions.Square(b * num3)) + MathExtensions.Square(c));
+                this.vector = new Vector3D2(a * num5, b * num5, c * num5);
+            }
+        }
+
+        /// <summary>
+        /// Input is taken as Cartesian and projected onto the ellipsoid along the ray from the
+        /// centre.
+        /// </summary>
+        public static Coordinate2 FromCartesian(double a, double b, double c)
+        {
+            return new Coordinate2(a, b, c);
+        }
+
+        public static Coordinate2 FromGeodetic(double a, double b, double c)
+        {
+            return CreateFromGeodetic(a, b, c);
+        }
+
+        public static Coordinate2 FromGeocentric(double a, double b, double c)
+        {
+            return CreateFromGeocentric(a, b, c);
+        }
+
+        /// <summary>
+        /// Each length is converted to meters, so callers may mix length units.
+        /// </summary>
+        public static Coordinate2 FromTolerances(Length3 a, Length3 b, Length3 c)
+        {
+            return new Coordinate2(a.GetMeters(), b.GetMeters(), c.GetMeters());
+        }
+
+        public Vector3D2 Convert(Phase a, ConversionMode b)
+        {
+            double num;
+            double num2;
+            double num3;
+            this.Convert(out num, out num2, out num3, a, b);
+            return new Vector3D2(num, num2, num3);
+        }
+
+        /// <summary>
+        /// Any phase outside the three handled cases reaches the throw below.
+        /// </summary>
+        public void Convert(out double a, out double b, out double c, Phase d, ConversionMode e)
+        {
+            Vector3D2 cf = this.vector;
+            switch (d)
+            {
+                case Phase.Final:
+                    // Direct returns the stored vector normalized to unit length; any other mode
+                    // returns it unscaled.
+                    if (e != ConversionMode.Direct)
+                    {
+                        a = cf.X;
+                        b = cf.Y;
+                        c = cf.Z;
+                        return;
+                    }
+                    Vector3D2 normal = cf.Normalize();
+                    a = normal.X;
+                    b = normal.Y;
+                    c = normal.Z;
+                    return;
+
+                case Phase.Middle:
+                    ConvertMiddle(this, out a, out b, out c, e);
+                    return;
+
+                case Phase.Initial:
+                    ConvertInitial(this, out a, out b, out c, e);
+                    return;
+            }
+            throw new InvalidOperationException(StringHeap.ReadString(0xfa));
+        }
+
+        public override bool Equals(object other)
+        {
+            if (other is Coordinate2)
+            {
+                return this.Equals((Coordinate2) other);
+            }
+            return (Numbers.GetInt32(0x295) != 0);
+        }
+
+        public static bool operator ==(Coordinate2 a, Coordinate2 b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Coordinate2 a, Coordinate2 b)
+        {
+            return (a.Equals(b) == (Numbers.GetInt32(0x299) != 0));
+        }
+
+        public bool Equals2(Coordinate2 a)
+        {
+            return this.Equals(a);
+        }
+
+        /// <summary>
+        /// The separation is compared in meters against the tolerance.
+        /// </summary>
+        public bool NearlyEquals(Coordinate2 a, Length3 b)
+        {
+            // An invalid tolerance falls back to exact equality rather than a distance test.
+            if (!b.IsValid)
+            {
+                return (this.Equals(a) == (Numbers.GetInt32(0x29d) != 0));
+            }
+            // Both-invalid and one-invalid pairs are settled here, before the distance test, since
+            // invalid points have no meaningful position.
+            if (!this.IsValid && !a.IsValid)
+            {
+                return (Numbers.GetInt32(0x2a1) != 0);
+            }
+            if (!this.IsValid || !a.IsValid)
+            {
+                return (Numbers.GetInt32(0x2a5) != 0);
+            }
+            Vector3D2 cf = this.vector;
+            Vector3D2 cf2 = a.vector;
+            double num = cf.X - cf2.X;
+            double num2 = cf.Y - cf2.Y;
+            double num3 = cf.Z - cf2.Z;
+            // Straight-line Euclidean distance through the ellipsoid, not the surface distance; a
+            // distance exactly equal to the tolerance falls on the same side as larger distances.
+            return ((!(Math.Sqrt((MathExtensions.Square(num) + MathExtensions.Square(num2)) + MathExtensions.Square(num3)) >= b.GetMeters()) ? 1 : 0) == Numbers.GetInt32(0x2a9));
+        }
+
+        private static Coordinate2 CreateFromGeodetic(double a, double b, double c)
+        {
+            // Distance from the polar axis; near zero the longitude is undefined.
+            double num = Math.Sqrt(a * a + b * b);
+            if (num < Numbers.GetDouble(0x2ad))
+            {
+                // On or near the axis the values go straight to the constructor, which projects
+                // them onto the surface.
+                return new Coordinate2(a, b, c);
+            }
+            // The axis ratio applies to the height term here; CreateFromGeocentric applies it to
+            // the equatorial term, so each reverses the other's angle mapping.
+            double phi = Math.Atan2(c * GeoCoordinate.AxisRatio, num);
+            // Dividing by the axis distance turns a and b into cosine and sine of longitude, so
+            // the result is a direction the constructor scales onto the ellipsoid.
+            double num4 = Math.Cos(phi) / num;
+            double num5 = num4 * a;
+            double num6 = num4 * b;
+            double num7 = Math.Sin(phi);
+            return new Coordinate2(num5, num6, num7);
+        }
+
+        private static Coordinate2 CreateFromGeocentric(double a, double b, double c)
+        {
+            double d = Math.Sqrt(a * a + b * b);
+            if (d < Numbers.GetDouble(0x2b5))
+            {
+                return new Coordinate2(a, b, c);
+            }
+            double theta = Math.Atan2(c, d * GeoCoordinate.AxisRatio);
+            double num5 = Math.Cos(theta) / d;
+            double num6 = num5 * a;
+            double num7 = num5 * b;
+            double num8 = Math.Sin(theta);
+            return new Coordinate2(num6, num7, num8);
+        }
+
+        /// <summary>
+        /// Mirrors ConvertInitial except where the axis ratio is applied in the angle step.
+        /// </summary>
+        private static void ConvertMiddle(Coordinate2 a, out double b, out double c, out double d, ConversionMode e)
+        {
+            if (!a.IsValid)
+            {
+                b = Numbers.GetDouble(0x2bd);
+                c = Numbers.GetDouble(0x2c5);
+                d = Numbers.GetDouble(0x2cd);
+            }
+            else
+            {
+                Vector3D2 a2 = a.Normalize();
+                double num = a2.X;
+                double num2 = a2.Y;
+                double num3 = a2.Z;
+                // Normalizing first keeps this axis distance in the range 0 to 1.
+                double num4 = Math.Sqrt(MathExtensions.Square(num) + MathExtensions.Square(num2));
+                // Near a pole the longitude is undefined, so the Direct mode returns the unit
+                // vector and the checked mode the raw stored vector.
+                if (num4 < Numbers.GetDouble(0x2d5))
+                {
+                    if (e == ConversionMode.Direct)
+                    {
+                        b = a2.X;
+                        c = a2.Y;
+                        d = a2.Z;
+                        return;
+                    }
+                    if ((int)e == Numbers.GetInt32(0x2dd))
+                    {
+                        b = a.X;
+                        c = a.Y;
+                        d = a.Z;
+                        return;
+                    }
+                }
+                double theta = Math.Atan2(num3 * GeoCoordinate.AxisRatio, num4);
+                double num7 = Math.Cos(theta) / num4;
+                b = num7 * num;
+                c = num7 * num2;
+                // At this point the result is a unit-length direction; only the checked mode
+                // rescales it onto the ellipsoid.
+                d = Math.Sin(theta);
+                if (e != ConversionMode.Direct)
+                {
+                    if ((int)e == Numbers.GetInt32(0x2e1))
+                    {
+                        double num8 = ((MathExtensions.Square(b * GeoCoordinate.AxisRatio) + MathExtensions.Square(c * GeoCoordinate.AxisRatio)) + MathExtensions.Square(d));
+                        double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
+                        b *= num9;
+                        c *= num9;
+                        d *= num9;
+                        return;
+                    }
+                    // A mode other than Direct that fails the check above ends here.
+                    throw new InvalidOperationException(StringHeap.ReadString(0x139));
+                }
+            }
+        }
+
+        private static void ConvertInitial(Coordinate2 a, out double b, out double c, out double d, ConversionMode e)
+        {
+            if (!a.IsValid)
+            {
+                b = Numbers.GetDouble(0x2e5);
+                c = Numbers.GetDouble(0x2ed);
+                d = Numbers.GetDouble(0x2f5);
+            }
+            else
+            {
+                Vector3D2 a2 = a.Normalize();
+                double num = a2.X;
+                double num2 = a2.Y;
+                double num3 = a2.Z;
+                double num4 = Math.Sqrt(MathExtensions.Square(num) + MathExtensions.Square(num2));
+                if (num4 < Numbers.GetDouble(0x2fd))
+                {
+                    if (e == ConversionMode.Direct)
+                    {
+                        b = a2.X;
+                        c = a2.Y;
+                        d = a2.Z;
+                        return;
+                    }
+                    if ((int)e == Numbers.GetInt32(0x305))
+                    {
+                        b = a.X;
+                        c = a.Y;
+                        d = a.Z;
+                        return;
+                    }
+                }
+                // Reversed use of the axis ratio compared with ConvertMiddle.
+                double theta = Math.Atan2(num3, num4 * GeoCoordinate.AxisRatio);
+                double num7 = Math.Cos(theta) / num4;
+                b = num7 * num;
+                c = num7 * num2;
+                d = Math.Sin(theta);
+                if (e != ConversionMode.Direct)
+                {
+                    if ((int)e == Numbers.GetInt32(0x309))
+                    {
+                        double num8 = ((MathExtensions.Square(b * GeoCoordinate.AxisRatio) + MathExtensions.Square(c * GeoCoordinate.AxisRatio)) + MathExtensions.Square(d));
+                        double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
+                        b *= num9;
+                        c *= num9;
+                        d *= num9;
+                        return;
+                    }
+                    throw new InvalidOperationException(StringHeap.ReadString(0x139));
+                }
+            }
+        }
+
+        public string ToString2(string a)
+        {
+            return this.ToString(a, CultureInfo.CurrentCulture);
+        }
+
+        public string ToString(string format, IFormatProvider provider)
+        {
+            // Trimming and upper-casing let the format name match regardless of spacing and letter
+            // case.
+            format = format?.Trim().ToUpper();
+            if ((format != null) && (format == StringHeap.ReadString(0x17c)))
+            {
+                return string.Format(provider, StringHeap.ReadString(0x18d), new object[] { this.X, this.Y, this.Z });
+            }
+            // A null or unrecognised format falls back to the default text form instead of
+            // failing.
+            return this.ToString();
+        }
+
+        public enum ConversionMode
+        {
+            Direct,
+            Inverse
+        }
+    }
+}

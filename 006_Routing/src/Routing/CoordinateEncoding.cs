@@ -1,0 +1,82 @@
+namespace Routing
+{
+    using System;
+
+    internal static class CoordinateEncoding
+    {
+        private const int UnitsPerDegreeValue = 10000000;
+        private const int MaxLongitudeUnitsValue = 1800000000;
+        private const int MaxLatitudeUnitsValue = 900000000;
+        private const int MaxRawUnitsValue = 2147000000;
+
+        public static int UnitsPerDegree
+        {
+            get { return UnitsPerDegreeValue; }
+        }
+
+        public static long MaxLongitudeUnitsLong
+        {
+            get { return 1800000000L; }
+        }
+
+        public static long MaxLatitudeUnitsLong
+        {
+            get { return 900000000L; }
+        }
+
+        public static int MaxLongitudeUnits
+        {
+            get { return MaxLongitudeUnitsValue; }
+        }
+
+        public static int MaxLatitudeUnits
+        {
+            get { return MaxLatitudeUnitsValue; }
+        }
+
+        public static int MaxRawUnits
+        {
+            get { return MaxRawUnitsValue; }
+        }
+
+        /// <summary>
+        /// 360° times 10000000 exceeds int range, so this value is a long.
+        /// </summary>
+        public static long FullCircleUnits
+        {
+            get { return 3600000000L; }
+        }
+
+        internal static int EncodeLongitude(double a, Severity2 b)
+        {
+            a = Angle4.UnitToDegrees(b, a);
+            if (a < -180.0)
+            {
+                a += 360.0;
+            }
+            else if (a > 180.0)
+            {
+                a -= 360.0;
+            }
+            // Wrapping is a single step, so an input outside ±540° stays beyond ±180° here.
+            // Convert.ToInt32 rounds half to even and throws OverflowException past int range.
+            return Convert.ToInt32(a * UnitsPerDegree);
+        }
+
+        internal static int EncodeLatitude(double a, Severity2 b)
+        {
+            a = Angle4.UnitToDegrees(b, a);
+            // Clamping to ±90° first keeps the result within ±900000000, so the conversion cannot
+            // overflow.
+            return Convert.ToInt32(MercatorGeometry.Clamp<double>(a, -90.0, 90.0) * UnitsPerDegree);
+        }
+
+        internal static int EncodeRawDegrees(double a, Severity2 b)
+        {
+            a = Angle4.UnitToDegrees(b, a);
+            // 214.7° times 10000000 is 2147000000, just under int.MaxValue (2147483647), so the
+            // clamp keeps the conversion in range.
+            return Convert.ToInt32(MercatorGeometry.Clamp<double>(a, -214.7, 214.7) * UnitsPerDegree);
+        }
+    }
+}

@@ -1,0 +1,499 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Routing {
+    /// <summary>
+    /// Read-only facade over a ChainAnalyzer. Nothing is cached: every property re-reads the
+    /// analyzer or its description records on each access, so values follow any change in the
+    /// underlying data.
+    /// </summary>
+    internal class DelegatingView {
+        protected internal readonly ChainAnalyzer inner;
+
+        public DelegatingView(ChainAnalyzer a) {
+            inner = a;
+        }
+
+        public uint Number {
+            get { return inner.Number; }
+        }
+
+        public uint Edition {
+            get { return inner.Metadata.Edition; }
+        }
+
+        public DescriptiveRecord Description {
+            get { return inner.Description; }
+        }
+
+        public string Name {
+            get { return inner.Name; }
+        }
+
+        public uint IdentifierValue {
+            // Most identification properties read named fields from the same identification
+            // record, looked up fresh on each access. CategoryCode and SubCategoryCode are the
+            // exceptions and read fields by position (10 and 11).
+            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150065)).AsUInt(); }
+        }
+
+        public uint CategoryCode {
+            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(10).AsUInt(); }
+        }
+
+        public BinaryState State {
+            get { return new BinaryState(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150074)).AsUInt()); }
+        }
+
+        public ColumnKey FirstKey {
+            get { return inner.FirstKey; }
+        }
+
+        public ColumnKey LastKey {
+            get { return inner.LastKey; }
+        }
+
+        public string Title {
+            get { return inner.Title; }
+        }
+
+        public CheckStatus PrimaryCheck {
+            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150083)).AsUInt()); }
+        }
+
+        public int Count {
+            get { return inner.Count; }
+        }
+
+        public Orientation Orientation {
+            get { return inner.Orientation; }
+        }
+
+        public CheckStatus SecondaryCheck {
+            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150092)).AsUInt()); }
+        }
+
+        public uint UpdateCode {
+            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150101)).AsUInt(); }
+        }
+
+        public RenderOptions RenderOptions {
+            get { return inner.RenderOptions; }
+        }
+
+        public bool IsCancelled {
+            get { return inner.IsCancelled; }
+        }
+
+        public System.Nullable<DateTime> IssueDate {
+            get { return inner.IssueDate; }
+        }
+
+        public string SourceText {
+            get { return inner.Metadata.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150110)).AsString(); }
+        }
+
+        /// <summary>
+        /// Null when the analyzer has no readers.
+        /// </summary>
+        public RecordFieldReader LastReader {
+            get { return inner.Readers.LastOrDefault(); }
+        }
+
+        public uint Revision {
+            get { return inner.Metadata.Revision; }
+        }
+
+        public CheckStatus TertiaryCheck {
+            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150119)).AsUInt()); }
+        }
+
+        public Agency Agency {
+            get { return inner.Agency; }
+        }
+
+        public string Comment {
+            get { return inner.Comment; }
+        }
+        
+        public int Extent1 {
+            get { return inner.Extent1; }
+        }
+
+        public int Extent2 {
+            get { return inner.Extent2; }
+        }
+
+        public int Extent3 {
+            get { return inner.Extent3; }
+        }
+
+        public int Extent4 {
+            get { return inner.Extent4; }
+        }
+
+        public int Extent5 {
+            get { return inner.Extent5; }
+        }
+
+        public int Extent6 {
+            get { return inner.Extent6; }
+        }
+
+        public int Extent7 {
+            get { return inner.Extent7; }
+        }
+
+        public int Extent8 {
+            get { return inner.Extent8; }
+        }
+
+        public SlotInfo PrimarySlot
+        {
+            get { return new SlotInfo(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150128)).AsUInt()); }
+        }
+
+        public uint SubCategoryCode {
+            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(11).AsUInt(); }
+        }
+
+        public System.Nullable<DateTime> UpdateDate
+        {
+            get { return inner.UpdateDate; }
+        }
+
+        public string Label {
+            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150137)).AsString(); }
+        }
+        
+        public int Scale {
+            get { return inner.Scale; }
+        }
+
+        public IList<ValidationFinding> Findings
+        {
+            get { return inner.Findings; }
+        }
+
+        public IReadOnlyList<PointRoute> CoverageAreas
+        {
+            // Exposes only one specific coverage list from the analyzer. CoverageAreasByLevel
+            // below gives the lists grouped by level.
+            get { return inner.Base_M_COVRCATCOV1_Areas; }
+        }
+
+        public IReadOnlyDictionary<int, IReadOnlyList<PointRoute>> CoverageAreasByLevel
+        {
+            get { return inner.CoverageAreasByLevel; }
+        }
+
+        public SlotInfo SecondarySlot {
+            get { return new SlotInfo(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150146)).AsUInt()); }
+        }
+
+        public double ScaleFactor {
+            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150155)).AsDouble(); }
+        }
+
+        public uint KindCode {
+            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150164)).AsUInt(); }
+        }
+
+        public string KindName {
+            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150173)).AsString(); }
+        }
+
+        public string KindVariant {
+            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150182)).AsString(); }
+        }
+
+        public ChannelKind ChannelKind {
+            // The raw unsigned field is cast through int into the enum. A value with no matching
+            // member still produces an enum value and is not rejected.
+            get { return (ChannelKind)(int)inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(150191)).GetField(ResourceStrings.GetString(150200)).AsUInt(); }
+        }
+
+        public string Identifier {
+            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150011)).AsString(); }
+        }
+
+        public GradeLevel GradeLevel
+        {
+            get { return ComputeGradeLevel(); }
+        }
+
+        public TimeSlot TimeSlot
+        {
+            get { return ComputeTimeSlot(); }
+        }
+
+        public System.Nullable<int> Tier {
+            get { return ComputeTier(); }
+        }
+
+        public ChainAnalyzer Analyzer {
+            get { return inner; }
+        }
+        
+        public void Dispatch(GeometryFactory a) {
+            // Hands the factory on to the analyzer, so it affects every view sharing that
+            // analyzer, not just this one.
+            inner.SetPointFactory(a);
+        }
+
+        public IEnumerable<Feature> GetEntries()
+        {
+            return GetEntries(inner.GetLinkedNodes());
+        }
+
+        public IEnumerable<Feature> GetEntries(uint a) {
+            return GetEntries(inner.GetNodesByCode(a));
+        }
+
+        public IEnumerable<Feature> GetEntries(IEnumerable<uint> a) {
+            return GetEntries(inner.GetNodesByCodes(a));
+        }
+        
+        public IEnumerable<Feature> GetEntries(uint a, uint b, string c) {
+            // Keeps a feature when any of its entries matches both code b and value c exactly. The
+            // string comparison is ordinal and case-sensitive. The result is lazy and re-evaluated
+            // on every enumeration.
+            return GetEntries(a).Where(a0 => a0.GetEntries().FirstOrDefault(code => (code.Code == b) && (code.Value == c)) != null);
+        }
+
+        public IEnumerable<Feature> GetEntries(uint a, SampleStatus b) {
+            return GetEntries(a).Where(a0 => (a0.Role == b));
+        }
+        
+        public IEnumerable<Feature> GetEntries(uint a, string b) {
+            // Same test as the overload above, but it scans all linked features instead of only
+            // those with node code a. Here a is the entry code, not a node code.
+            return GetEntries().Where(a0 => a0.GetEntries().FirstOrDefault(code => (code.Code == a) && (code.Value == b)) != null);
+        }
+
+        public IEnumerable<Feature> GetEntries(SortOrder3 a) {
+            return GetEntries(inner.GetFilteredNodes(a));
+        }
+        
+        public IEnumerable<Feature> GetEntries(SampleStatus a) {
+            return GetEntries(inner.GetNodesByRole(a));
+        }
+
+        public IEnumerable<Feature> GetEntries(Category2 a)
+        {
+            return GetEntries(inner.GetNodesByCategory(a));
+        }
+
+        public IEnumerable<Feature> GetPrefixedEntries() {
+            // This is materialised with ToArray, unlike the other overloads, so the result is a
+            // snapshot taken at call time. Features with any role other than these three are
+            // dropped.
+            return GetEntries().Where(a => a.Role == SampleStatus.High || a.Role == SampleStatus.Medium || a.Role == SampleStatus.Low).ToArray();
+        }
+
+        public IEnumerable<Feature> GetAllEntries() {
+            // Nodes are gathered per reserved code in the order of ReservedCodes. A node returned
+            // under more than one code appears once per code.
+            return GetEntries(DiagnosticCode.ReservedCodes.SelectMany(a => GetCodeNodes(a)));
+        }
+
+        public ShapeRecord CreateRecord(ColumnKey a)
+        {
+            return new ShapeRecord(inner, a);
+        }
+
+        public Feature CreateEntry(ColumnKey a)
+        {
+            return new Feature(inner, a);
+        }
+
+        /// <summary>
+        /// The section decides the wrapper type. A header field gives a Feature, and it is checked
+        /// first, so a section with both fields yields a Feature. A footer field gives a
+        /// ShapeRecord. A section with neither throws.
+        /// </summary>
+        public EntryProviderBase CreateEntryFor(ColumnKey a) {
+            var b = inner.GetSection(a);
+            if (inner.HasHeaderField(b)) {
+                return CreateEntry(a);
+            }
+            if (inner.HasFooterField(b)) {
+                return CreateRecord(a);
+            }
+
+            throw new Exception(ResourceStrings.GetString(150209));
+        }
+
+        public IEnumerable<ShapeRecord> GetRecords(uint a) {
+            return GetRecords(inner.GetNodesForPhase(a));
+        }
+
+        public IEnumerable<ShapeRecord> GetRecords() {
+            return GetRecords(inner.GetAllNodes());
+        }
+
+        /// <summary>
+        /// Returns null when the category is absent, rather than throwing as the dictionary indexer
+        /// would.
+        /// </summary>
+        public System.Tuple<ColumnKey, DiagnosticCode, int> LookupTuple(Category2 a) {
+            Dictionary<Category2, System.Tuple<ColumnKey, DiagnosticCode, int>> b = inner.CategoryLookup;
+            if (b.ContainsKey(a)) {
+                return b[a];
+            }
+
+            return null;
+        }
+
+        private IEnumerable<Feature> GetEntries(IEnumerable<ColumnKey> a)
+        {
+            // Each key yields a new Feature wrapper on every enumeration, so two enumerations give
+            // distinct instances for the same key.
+            return a.Select(CreateEntry);
+        }
+
+        private IEnumerable<ShapeRecord> GetRecords(IEnumerable<ColumnKey> a) {
+            return a.Select(CreateRecord);
+        }
+
+        /// <summary>
+        /// Grade depends only on KindCode: 1 gives Option0, 80 gives Option1, 51 through 57
+        /// inclusive give Option2. Any other code throws, so reading GradeLevel is only valid for
+        /// these kinds.
+        /// </summary>
+        private GradeLevel ComputeGradeLevel() {
+            if (KindCode == 1) {
+                return GradeLevel.Option0;
+            }
+            
+            if (KindCode == 80) {
+                return GradeLevel.Option1;
+            }
+
+            if ((KindCode >= 51) && (KindCode <= 57)) {
+                return GradeLevel.Option2;
+            }
+
+            throw new Exception(ResourceStrings.GetString(150254));
+        }
+
+        private TimeSlot ComputeTimeSlot() {
+            // Codes 51 to 56 map straight to a slot, and the order is not numeric: 53 gives Slot3
+            // while 54 gives Slot1. Code 57 is resolved from KindVariant. Every other code falls
+            // through to Slot0 rather than throwing, unlike ComputeGradeLevel.
+            switch(KindCode) {
+                case 51:
+                    return TimeSlot.Slot4;
+
+                case 52:
+                    return TimeSlot.Slot5;
+
+                case 53:
+                    return TimeSlot.Slot3;
+
+                case 54:
+                    return TimeSlot.Slot1;
+
+                case 55:
+                    return TimeSlot.Slot2;
+
+                case 56:
+                    return TimeSlot.Slot6;
+
+                case 57: {
+                    // The comparison is made on the upper-invariant form, so the resource strings
+                    // compared against must be stored in upper case or they will never match.
+                    // KindVariant must not be null here, or ToUpperInvariant throws.
+                    var a = KindVariant.ToUpperInvariant();
+                    if (a == ResourceStrings.GetString(150345)) {
+                        return TimeSlot.Slot7;
+                    }
+                    if (a == ResourceStrings.GetString(150352)) {
+                        return TimeSlot.Slot8;
+                    }
+                    if (a == ResourceStrings.GetString(150359)) {
+                        return TimeSlot.Slot9;
+                    }
+                    if (a == ResourceStrings.GetString(150366)) {
+                        return TimeSlot.Slot1;
+                    }
+                    if (a == ResourceStrings.GetString(150373)) {
+                        return TimeSlot.Slot10;
+                    }
+                    if (a == ResourceStrings.GetString(150380)) {
+                        return TimeSlot.Slot11;
+                    }
+                    if (a == ResourceStrings.GetString(150387)) {
+                        return TimeSlot.Slot3;
+                    }
+                    if (a == ResourceStrings.GetString(150394)) {
+                        return TimeSlot.Slot12;
+                    }
+                    if (a == ResourceStrings.GetString(150401)) {
+                        return TimeSlot.Slot13;
+                    }
+                    if (a == ResourceStrings.GetString(150408)) {
+                        return TimeSlot.Slot14;
+                    }
+                    if (a == ResourceStrings.GetString(150415)) {
+                        return TimeSlot.Slot15;
+                    }
+                    if (a == ResourceStrings.GetString(150422)) {
+                        return TimeSlot.Slot16;
+                    }
+                    if (a == ResourceStrings.GetString(150429)) {
+                        return TimeSlot.Slot17;
+                    }
+                    if (a == ResourceStrings.GetString(150436)) {
+                        return TimeSlot.Slot18;
+                    }
+                    if (a == ResourceStrings.GetString(150443)) {
+                        return TimeSlot.Slot19;
+                    }
+                    if (a == ResourceStrings.GetString(150450)) {
+                        return TimeSlot.Slot6;
+                    }
+                    if (a == ResourceStrings.GetString(150457)) {
+                        return TimeSlot.Slot20;
+                    }
+                    if (a == ResourceStrings.GetString(150464)) {
+                        return TimeSlot.Slot21;
+                    }
+                    // A code-57 set whose variant matches none of the listed strings is an error,
+                    // not Slot0.
+                    throw new Exception(ResourceStrings.GetString(150471));
+                }
+                
+                default:
+                    return TimeSlot.Slot0;
+            }
+        }
+        
+        /// <summary>
+        /// Tier follows the same code ranges as grade: 51 to 56 give 2 and 57 gives 3. Other codes
+        /// return null instead of throwing, so callers must handle a missing tier.
+        /// </summary>
+        private System.Nullable<int> ComputeTier() {
+            switch(KindCode) {
+                case 51:
+                case 52:
+                case 53:
+                case 54:
+                case 55:
+                case 56:
+                    return 2;
+
+                case 57:
+                    return 3;
+
+                default:
+                    return null;
+            }
+        }
+
+        private IEnumerable<ColumnKey> GetCodeNodes(uint a) {
+            return inner.GetNodesByCode(a);
+        }
+    }
+}

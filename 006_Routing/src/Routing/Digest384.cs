@@ -1,0 +1,15 @@
+namespace Routing
+{
+	/// <summary>
+	/// Six 64-bit words make 384 bits.
+	/// </summary>
+	internal struct Digest384
+	{
+		public ulong Word0;
+		public ulong Word1;
+		public ulong Word2;
+		public ulong Word3;
+		public ulong Word4;
+		public ulong Word5;
+	}
+}

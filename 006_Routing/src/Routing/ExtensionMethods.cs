@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+
+namespace Routing
+{
+    internal static class RouteXmlWriter2
+    {
+        public static XElement ToXml(Route5 a)
+        {
+            // Builds the route document; all element and attribute names come from
+            // ResourceStrings, so reading code must use the same lookups.
+            return new
+                XElement(
+                    ResourceStrings.GetString(69976),
+                    new XAttribute(ResourceStrings.GetString(69983), 1),
+                    new XElement(
+                        ResourceStrings.GetString(69896),
+                        new XAttribute(ResourceStrings.GetString(164), a.Name),
+                        new XAttribute(ResourceStrings.GetString(29653), a.Comment),
+                        new XAttribute(ResourceStrings.GetString(28343), Convert.ToInt32(a.AutoRoute)),
+                        PropertiesToXml(a.Properties),
+                        a.Waypoints.Select(
+                            w =>
+                            new XElement(
+                                ResourceStrings.GetString(70007),
+                                new XAttribute(ResourceStrings.GetString(150), w.Lat),
+                                new XAttribute(ResourceStrings.GetString(157), w.Lon),
+                                new XAttribute(ResourceStrings.GetString(164), w.Name ?? string.Empty),
+                                new XAttribute(ResourceStrings.GetString(464480), w.Leg?.GreatCircle ?? false),
+                                new XAttribute(ResourceStrings.GetString(29653), w.Comment),
+                                PropertiesToXml(w.Properties),
+                                w.Id > 0 ? new XAttribute(ResourceStrings.GetString(69907), w.Id) : null,
+                                w.InsertedByRouteOptimization
+                                    ? new XAttribute(ResourceStrings.GetString(70269), true)
+                                    : null,
+                                w.Eta.HasValue
+                                    ? new object[]
+                                        {
+                                            new XAttribute(
+                                                ResourceStrings.GetString(36341),
+                                                w.Eta.Value.ToUniversalTime().ToString(ResourceStrings.GetString(77429), System.Globalization.CultureInfo.InvariantCulture)),
+                                            new XAttribute(ResourceStrings.GetString(70062), Convert.ToInt32(w.EtaFixed)),
+                                            new XAttribute(ResourceStrings.GetString(70082), Convert.ToInt32(w.EtaErrored))
+                                        }
+                                    : null,
+                                w.Leg != null
+                                    ? new object[]
+                                        {
+                                            w.Leg.Speed.HasValue
+                                                ? new object[]
+                                                    {
+                                                        new XAttribute(ResourceStrings.GetString(70146), w.Leg.Speed.Value),
+                                                        new XAttribute(ResourceStrings.GetString(70202), Convert.ToInt32(w.Leg.SpeedFixed)),
+                                                        new XAttribute(ResourceStrings.GetString(70163), Convert.ToInt32(w.Leg.SpeedErrored))
+                                                    }
+                                                : null
+                                        }
+                                    : null)),
+                        a.Id > 0 ? new XAttribute(ResourceStrings.GetString(69907), a.Id) : null,
+                        (a.DistanceTablesDate.Year > 2010
+                             ? new[] { new XAttribute(ResourceStrings.GetString(69912), a.DistanceTablesDate.ToString(ResourceStrings.GetString(69955), System.Globalization.CultureInfo.InvariantCulture)) }
+                             : null)));
+        }
+
+        private static XElement PropertiesToXml(AttributeMap a)
+        {
+            // A missing map still yields an empty element, so the output always has a properties
+            // child.
+            if (a == null)
+            {
+                return new XElement(ResourceStrings.GetString(69996));
+            }
+
+            return new XElement(ResourceStrings.GetString(69996), a.attributes.Select(kvp => new XAttribute(kvp.Key, kvp.Value)));
+        }
+    }
+
+    internal static class RouteExtensions2
+    {
+        public static TimeSpan GetDuration(this Route5 a)
+        {
+            var totalDuration = TimeSpan.Zero;
+
+            if (a.Waypoints.Any())
+            {
+                // When both end waypoints have ETAs and neither is errored, the duration is simply
+                // last minus first.
+                var first = a.Waypoints.First().Eta;
+                var last = a.Waypoints.Last().Eta;
+                var fixedOrErrored = a.Waypoints.First().EtaErrored || a.Waypoints.Last().EtaErrored;
+
+                if (first.HasValue && last.HasValue && (fixedOrErrored == false))
+                {
+                    return last.Value - first.Value;
+                }
+
+                // Otherwise durations are summed leg by leg; any leg lacking a positive speed
+                // makes the whole result zero rather than a partial total.
+                foreach (var waypoint in a.Waypoints.Where(w => w.Leg != null))
+                {
+                    if (waypoint.Leg.Speed.HasValue && (waypoint.Leg.Speed.Value > 0))
+                    {
+                        // Distance divided by speed is taken as seconds, e.g. 12 and 6 give 2
+                        // seconds.
+                        totalDuration += TimeSpan.FromSeconds(waypoint.Leg.Distance.NauticalMiles / waypoint.Leg.Speed.Value);
+                    }
+                    else
+                    {
+                        return TimeSpan.Zero;
+                    }
+                }
+            }
+
+            return totalDuration;
+        }
+
+        public static Length2 GetTotalDistance(this Route5 a)
+        {
+            // The last waypoint's leg is excluded; every other waypoint must have a leg or this
+            // throws. An empty route gives Take(-1), which yields nothing.
+            var legs = a.Waypoints.Take(a.Waypoints.Count - 1).Select(w => w.Leg.Distance);
+            // Legs without a distance are skipped rather than making the total unknown.
+            return Length2.FromNullable(legs.Where(d => d.HasValue).Sum(d => d.NauticalMiles));
+        }
+
+        public static bool AllEtasValid(this Route5 a)
+        {
+            // True for an empty route; otherwise every waypoint needs an ETA that is not errored.
+            return a.Waypoints.Where(w => (w.Eta.HasValue == false) || w.EtaErrored).Any() == false;
+        }
+    }
+}

@@ -1,0 +1,303 @@
+using System.Collections.Generic;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using OBBEBEX.Charts;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+
+namespace Routing
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    internal class HoldingsViewModel : NotifyPropertyChangedBase, IChartInstallManager
+    {
+        readonly PublicationCatalog _catalog;
+        readonly PathResolver _jetcdPath;
+        readonly WindowMessenger _messenger;
+        readonly LicenseManager _obbebex;
+        bool _workingHard;
+        bool suppressAvcsHoldingManagement = false;
+        IEnumerable<InstalledChartEntry> _list = new List<InstalledChartEntry>();
+
+        public HoldingsViewModel(WindowMessenger m, LicenseManager s, PublicationCatalog c)
+        {
+            CreateHoldingReportCommand = new RelayCommand2(SaveHoldingReport, CanCreateHoldingReportCommand_DoWork);
+            _catalog = c;
+            _jetcdPath = new PathResolver(s.Senc);
+            _messenger = m;
+            _obbebex = s;
+            // Starting busy keeps the report command disabled until the first refresh completes.
+            WorkingHard = true;
+        }
+
+        public bool AllowDelete { get { return true; } }
+
+        /// <summary>
+        /// Loads permits and installed cells and publishes the merged list. Exceptions are logged,
+        /// not rethrown, so a failed refresh leaves the previous List and WorkingHard state in
+        /// place.
+        /// </summary>
+        internal async Task RefreshAsync()
+        {
+            try
+            {
+                InstalledChartEntry.RefreshExpiryThreshold();
+                var ss = _catalog.InstalledSchema;
+
+                if (System.IO.File.Exists(_jetcdPath.MscdPath))
+                {
+                    var fi = new System.IO.FileInfo(_jetcdPath.HoldingsPath);
+                    // A missing or zero-length holdings file is extracted again before parsing.
+                    // Otherwise ChartCatalog would read an empty file.
+                    if ((fi.Exists == false || (fi.Exists == true && fi.Length == 0)))
+                    {
+                        await ChartDownloadService.ExtractAsync(_jetcdPath.Root);
+                    }
+
+                    ChartCatalog mscd = new ChartCatalog(_jetcdPath.HoldingsPath);
+                    this.List = LoadInstalledCharts(ss, mscd);
+                    SetUpdateStatus();
+                    WorkingHard = false;
+                    // The handler is attached only on the first successful refresh with a
+                    // catalogue, so repeated refreshes do not stack duplicate subscriptions.
+                    if (suppressAvcsHoldingManagement == false)
+                    {
+                        UpdateChecker.StatusChanged += InstalledChanges;
+                        suppressAvcsHoldingManagement = true;
+                    }
+                }
+                else
+                {
+                    // Without the catalogue file, only permits can be listed, and no update status
+                    // is applied.
+                    WorkingHard = false;
+                    List = ss.Permits.Select(p => InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)).ToList();
+                }
+            }
+            catch (Exception ex)
+            {
+                CrashLogger.LogException(ResourceStrings.GetString(460094), ex);
+            }
+        }
+
+        void InstalledChanges(IAsyncItem a, UpdateChecker.UpdateEventKind b)
+        {
+            // Events that arrive during a load or a status pass are dropped. This includes the
+            // window before the first refresh, because the constructor starts with WorkingHard
+            // set.
+            if (WorkingHard) { return; }
+            if (a is ChartSyncItem)
+            {
+                using (new BusyCursor())
+                {
+                    WorkingHard = true;
+                    SetUpdateStatus();
+                    WorkingHard = false;
+                }
+            }
+        }
+
+        private static List<InstalledChartEntry> LoadInstalledCharts(PermitRegistry ss, ChartCatalog mscd)
+        {
+            var permits = new Dictionary<string, InstalledChartEntry>();
+            // Dictionary.Add throws on a repeated permit key. The exception reaches the catch in
+            // RefreshAsync.
+            ss.Permits.ForEach(p => permits.Add(p.Key, InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)));
+
+            var datalist = new List<InstalledChartEntry>();
+
+            foreach (var a in mscd.Charts)
+            {
+                var fdf = InstalledChartEntry.Installed(a);
+                if (permits.ContainsKey(a.CellName))
+                {
+                    var pe = permits[a.CellName];
+                    fdf.Expiry = pe.Expiry;
+                    permits.Remove(a.CellName);
+                }
+                datalist.Add(fdf);
+            }
+
+            // The permits left here have no installed cell, so they appear as permit-only entries.
+            foreach (var item in permits.Values)
+            {
+                datalist.Add(item);
+            }
+
+            // Installed and permit-only entries are interleaved by cell name.
+            var allcharts = datalist.OrderBy(f => f.CellName).ToList();
+            return allcharts;
+        }
+
+        
+        /// <summary>
+        /// Select is lazy, so this lookup runs again each time List is enumerated (the binding, the
+        /// report builder), not once here. Materialise it before changing anything that depends on
+        /// a fixed snapshot.
+        /// </summary>
+        void SetUpdateStatus()
+        {
+
+            var replacements = _catalog.GetPublications();
+            List = List.Select(f => {
+
+                // The first publication that contains the cell wins. Later publications are never
+                // consulted for that cell.
+                foreach(var n in replacements)
+                {
+                    var sm = n.FindPage(f.CellName);
+                    if(sm != null)
+                    {
+                        // f is the lambda's own parameter, so replacing it by ref only changes the
+                        // value that the projection returns.
+                        UpdateChartEntry(ref f, sm, n);
+                        break;
+                    }
+                }
+
+                return f;
+            });
+        }
+
+        private void UpdateChartEntry(ref InstalledChartEntry a, IDataSeries b, Catalog c)
+        {
+            if(b == null) { return; }
+            // A permit-only entry is rebuilt from the series data. The permit expiry is saved
+            // first and restored afterwards, because the new entry would not carry it.
+            if (a.NotHeld)
+            {
+                var ao = a.Expiry;
+                // The base issue date comes from the last base version. Last with a predicate
+                // throws if the series has none.
+                a = InstalledChartEntry.Available(new CellRecord()
+                {
+                    CellName = b.Name,
+                    Description = b.Title,
+                    Scale = (int)(b.Scale ?? 0),
+                    Edition = b.Versions.Last().VersionNumber.Major,
+                    Update = b.Versions.Last().VersionNumber.Minor,
+                    Issued = b.Versions.Last().IssueDate,
+                    BaseIssued = b.Versions.Last(p => p.IsBase).IssueDate,
+                    Withdrawn = SeriesExtensions.IsLatestWithdrawn(b),
+                }
+                );
+                a.Expiry = ao;
+            }
+            else
+            {
+                a.Description = b.Title;
+                a.IsUpdated = a.IsUpToDate(b.Versions.Last());
+                a.Latest = b.Versions.Last().VersionNumber.ToString();
+                // The week is shown only when the held version equals the latest one. Otherwise it
+                // is cleared, so a stale week is not left behind.
+                if (a.Held == a.Latest)
+                {
+                    a.UpdatedToWeek = c.WeekNumber.ToString();
+                }
+                else
+                {
+                    a.UpdatedToWeek = string.Empty;
+                }
+            }
+
+            a.Replacements = c.Replacements.Lookup(b.Name);
+        }
+
+        public void SaveHoldingReport()
+        {
+            try
+            {
+                var s = new SaveFileDialog()
+                {
+                    DefaultExt = ResourceStrings.GetString(27314),
+                    AddExtension = true,
+                    Filter = ResourceStrings.GetString(27321),
+                    FileName = ResourceStrings.GetString(53340),
+                };
+
+                // The dialog returns null or false when cancelled. Only true proceeds.
+                if (s.ShowDialog().Value)
+                {
+                    using (new BusyCursor())
+                    {
+                        var unlocked = new InstalledChartPdfBuilder(_catalog, List);
+                        unlocked.SaveToFile(s.FileName);
+                        var p = Process.Start(s.FileName);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(53363), ex));
+            }
+        }
+        private bool CanCreateHoldingReportCommand_DoWork() { return this.WorkingHard == false; }
+
+        public IEnumerable<InstalledChartEntry> List
+        {
+            get { return _list; }
+            set { this.SetProperty(ref _list, value, ResourceStrings.GetString(31174)); }
+        }
+
+        public bool WorkingHard
+        {
+            get { return _workingHard; }
+            set
+            {
+                if (this.SetProperty(ref _workingHard, value, ResourceStrings.GetString(31183)))
+                {
+                    // Raised only when the value actually changed, so that the report button
+                    // re-queries CanExecute.
+                    CreateHoldingReportCommand.RaiseCanExecuteChanged();
+                }
+            }
+        }
+
+        #region Interface
+
+        public void Refresh()
+        {
+            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31206)));
+        }
+
+        public void Reset()
+        {
+            _messenger.SendText(ResourceStrings.GetString(31245));
+        }
+
+        public void Install(string[] a)
+        {
+            string s = string.Join(ResourceStrings.GetString(2283), a);
+            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31286)).AddField(ResourceStrings.GetString(31335), s));
+        }
+
+        public void Uninstall(string[] a)
+        {
+            try
+            {
+                // An empty selection is a no-op. A null array throws and is logged by the catch.
+                if (!a.Any())
+                {
+                    return;
+                }
+                // WorkingHard stays true after the reset request. Nothing in this method clears
+                // it, and events are ignored meanwhile.
+                WorkingHard = true;
+                Reset();
+            }
+            catch (Exception ex)
+            {
+                CrashLogger.LogException(ResourceStrings.GetString(31354), ex);
+            }
+        }
+        #endregion Interface
+
+        #region ICommand
+
+        public RelayCommand2 CreateHoldingReportCommand { get; set; }
+
+        public bool SuppressAvcsHoldingManagement { get { return _obbebex.Settings.SuppressAvcsHoldings; } }
+        #endregion ICommand
+    }
+}

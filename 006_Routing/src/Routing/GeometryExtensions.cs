@@ -1,0 +1,25 @@
+namespace Routing {
+    internal static class GeometryExtensions {
+        /// <summary>
+        /// The success flag from the reader is discarded, so on failure the caller gets whatever
+        /// value the out parameter was left holding.
+        /// </summary>
+        public static FloatPoint TryFindPosition( this GeoCoordinate position, IVoyageLeg leg) {
+            FloatPoint result;
+            bool found = ((ILegacyReader)leg).TryRead( out result, ref position);
+            return result;
+        }
+
+        public static PolylineSet TryFindAngle( this Interval interval, IVoyageLeg leg) {
+            PolylineSet result;
+            bool found = ((ILegacyReader)leg).TryFind(out result, interval);
+            return result;
+        }
+
+        public static RingSet2 TryFindBounds(this Polygon2 polygon, IVoyageLeg leg) {
+            RingSet2 result;
+            bool found = leg.TrySelect(out result, polygon);
+            return result;
+        }
+    }
+}

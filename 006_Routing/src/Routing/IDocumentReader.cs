@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+
+namespace Routing
+{
+    internal interface IDocumentReader
+    {
+        /// <summary>
+        /// Exists lets a caller check a path before it opens a stream for ParseRecords.
+        /// </summary>
+        bool Exists(string path);
+        /// <summary>
+        /// Takes a stream that the caller has already opened and returns a new list of records.
+        /// </summary>
+        List<Route5> ParseRecords(Stream stream);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace Routing
+{
+	[ComVisible(false)]
+	internal interface IKeyedItem<TKey> : IHasEnvelope
+	{
+		TKey Key
+		{
+			get;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Routing
+{
+    /// <summary>
+    /// Takes three boxes and returns a paged sequence.
+    /// </summary>
+    interface IRouteFinder<T>
+    {
+        IPagedSequence<T> FindRoute(GeoBox first, GeoBox second, GeoBox third);
+    }
+}

@@ -1,0 +1,106 @@
+using System.Linq;
+using System.Collections.Generic;
+
+namespace Routing
+{
+    /// <summary>
+    /// Holds the chosen step for each node, keyed by ToNode.
+    /// </summary>
+    class EdgeIndex
+    {
+        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> NodeInfoHashCode = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
+
+        public EdgeIndex()
+        {
+        }
+
+        /// <summary>
+        /// ToDictionary throws on two steps with the same ToNode, whereas Add lets the later one
+        /// win.
+        /// </summary>
+        public EdgeIndex(IEnumerable<RouteEdge> tmp)
+        {
+            NodeInfoHashCode = tmp.ToDictionary(x => x.ToNode);
+        }
+
+        public int Count
+        {
+            get { return NodeInfoHashCode.Count; }
+        }
+
+        public void Add(RouteEdge newValue)
+        {
+            NodeInfoHashCode[newValue.ToNode] = newValue;
+        }
+
+        public RouteEdge Find(StationNode key)
+        {
+            // Returns null when the node has no entry.
+            RouteEdge value = null;
+            NodeInfoHashCode.TryGetValue(key, out value);
+            return value;
+        }
+    }
+
+    /// <summary>
+    /// Keeps at most one pending step per node, grouped by Distance in ascending order. Steps with
+    /// equal distance share one list.
+    /// </summary>
+    class SearchQueue
+    {
+        private readonly System.Collections.Generic.SortedDictionary<double, List<RouteEdge>> SortedNodeInfo = new System.Collections.Generic.SortedDictionary<double, List<RouteEdge>>();
+        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> tmp = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
+
+        public SearchQueue()
+        {
+        }
+
+        public void Add(RouteEdge node)
+        {
+            List<RouteEdge> nextLevel = null;
+            RouteEdge same = null;
+            // The older step for this node is unlinked first, even when the new one costs more. An
+            // emptied bucket is then dropped so First() never returns an empty list.
+            if (tmp.TryGetValue(node.ToNode, out same))
+            {
+                var d = GetKey(same);
+                SortedNodeInfo[d].Remove(same);
+                if (SortedNodeInfo[d].Count == 0)
+                    SortedNodeInfo.Remove(d);
+            }
+
+            double key = GetKey(node);
+            if (!SortedNodeInfo.TryGetValue(key, out nextLevel))
+            {
+                nextLevel = new List<RouteEdge>(EmbeddedData2.ReadInt32(2214));
+                SortedNodeInfo[key] = nextLevel;
+            }
+            nextLevel.Add(node);
+            tmp[node.ToNode] = node;
+        }
+
+        public RouteEdge Dequeue()
+        {
+            // First() throws on an empty queue, so callers must check beforehand.
+            var ni = SortedNodeInfo.First();
+            RouteEdge node = ni.Value[EmbeddedData2.ReadInt32(2218)];
+            ni.Value.RemoveAt(EmbeddedData2.ReadInt32(2222));
+            if (ni.Value.Count == 0)
+                SortedNodeInfo.Remove(ni.Key);
+            // Dropping the node from the lookup keeps Find and the buckets in step.
+            var removed = tmp.Remove(node.ToNode);
+            return node;
+        }
+
+        public RouteEdge Find(StationNode toNode)
+        {
+            RouteEdge node;
+            var got = tmp.TryGetValue(toNode, out node);
+            return node;
+        }
+        private double GetKey(RouteEdge info)
+        {
+            return info.Distance;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Routing
+{
+	[ComVisible(false)]
+	internal sealed class Point2DConverter : PlanarPointOps<Vector2D2> 
+	{		
+		// ReSharper disable once EmptyConstructor
+		public Point2DConverter()
+		{
+			/* Do Nothing */
+		}
+
+		public static readonly Point2DConverter
+			Instance = new Point2DConverter();
+		protected override Vector2D2 FromCoordinates
+			(Double a, Double b)
+		{
+			// Coordinates pass through unchanged, so a round trip gives back the same values.
+			return new Vector2D2(a, b);
+		}
+
+		protected override(Double X, Double Y) ToCoordinates
+			([In, Flag] ref Vector2D2 a)
+		{
+			return (a.X, a.Y);
+		}
+	}
+}

@@ -1,0 +1,66 @@
+namespace Routing
+{
+	/// <summary>
+	/// Holds exactly one form of port: a record, a name or code, or coordinates; the other two stay
+	/// null.
+	/// </summary>
+	internal class PortReference
+	{
+		public PortReference(RoutingPort a)
+		{
+			Port = a;
+		}
+
+		public PortReference(string a)
+		{
+			PortNameOrCode = a;
+		}
+
+		public PortReference(double a, double b)
+		{
+			LocationPoint = new GeoPosition(a, b);
+		}
+
+		public string PortNameOrCode
+		{
+			get
+			{
+				return portNameOrCode;
+			}
+			private set
+			{
+				portNameOrCode = value;
+			}
+		}
+
+		public RoutingPort Port
+		{
+			get
+			{
+				return port;
+			}
+			private set
+			{
+				port = value;
+			}
+		}
+
+		public GeoPosition LocationPoint
+		{
+			get
+			{
+				return locationPoint;
+			}
+			private set
+			{
+				locationPoint = value;
+			}
+		}
+
+		private string portNameOrCode;
+
+		private RoutingPort port;
+
+		private GeoPosition locationPoint;
+	}
+}

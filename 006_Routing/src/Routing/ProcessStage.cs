@@ -1,0 +1,13 @@
+namespace Routing
+{
+    /// <summary>
+    /// Pending is 0, so a new default value counts as not yet started.
+    /// </summary>
+    enum ProcessStage
+    {
+        Pending = 0,
+        Running = 1,
+        Completed = 2,
+        Failed = 3,
+    }
+}

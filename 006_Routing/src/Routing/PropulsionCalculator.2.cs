@@ -1,0 +1,458 @@
+namespace Routing {
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	internal partial class PropulsionCalculator : IVesselModel {
+		/// <summary>
+		/// Finds the lever that gives the target total thrust with the given inputs applied
+		/// temporarily. It then restores the saved state and works out power and engine load for
+		/// each train at that lever. The out rpm ends as the mean rpm over the trains.
+		/// </summary>
+		private void CalculatePropulsion(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double waterDensityFactor, double density, out double totalPower, double target, out double rpm, OperatingPointCollection operatingPoints) {
+			PropulsionCalculator.CalculationState savedState = this.SaveState();
+			this.ApplyState(forwardSpeed, breadth, draft, serviceSpeed, shaftPower, density, waterDensityFactor);
+			this.ForwardSpeed = forwardSpeed;
+			this.Breadth = breadth;
+			this.Draft = draft;
+			this.ServiceSpeed = serviceSpeed;
+			this.ShaftPower = shaftPower;
+			this.Density = density;
+			this.WaterDensityFactor = waterDensityFactor;
+			// The lever range comes from the first train's combinator curve only. Every train is
+			// assumed to share that lever scale.
+			double firstLever = this.PP.PropulsionTrains[0].CombinatorCurve.Entries[0].LeverControl;
+			double lastLever = this.PP.PropulsionTrains[0].CombinatorCurve.Entries.Last<PropulsionTable.Entry>().LeverControl;
+			double lever;
+			// If even the lowest lever meets the target, the solver is skipped.
+			if (this.ComputeTotalTorque(firstLever) >= target) {
+				lever = firstLever;
+			}
+			else {
+				SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeTotalTorque), 5000, lastLever * 0.0001);
+				try {
+					// The upper search bound is ten times the last lever, so the curve lookup must
+					// accept levers beyond the table.
+					lever = solver.SolveWithGuessForTarget((firstLever + lastLever) / 2.0, firstLever, lastLever * 10.0, target, true);
+				}
+				catch (LORVETRO.NorreDor.RootSolver.RootSolverException) {
+					throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(391819));
+				}
+			}
+			this.ApplyState(savedState);
+			totalPower = 0.0;
+			double rpmSum = 0.0;
+			double power = 0.0;
+			double previousRpm = double.NaN;
+			double previousPitch = double.NaN;
+			PropellerModel previousPropeller = null;
+			foreach (PropulsionTrain2 train in this.PP.PropulsionTrains) {
+				double pitch;
+				train.CombinatorCurve.GetByLever(lever, out rpm, out pitch);
+				double trainPower = 0.0;
+				foreach (PropellerModel propeller in train.Propeller) {
+					// Identical consecutive propellers at the same rpm and pitch reuse the
+					// previous power value instead of recomputing it.
+					if (propeller.CompareSettings(previousPropeller) != 0 || (Math.Abs(rpm - previousRpm) > double.Epsilon || Math.Abs(pitch - previousPitch) > double.Epsilon)) {
+						double wake = ComputeWakeFraction(forwardSpeed, breadth, serviceSpeed, shaftPower, propeller.Diameter, density, true, true, true);
+						double advanceRatio = serviceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double thrustCoefficient = propeller.GetThrustCoefficient(pitch, advanceRatio, waterDensityFactor);
+						double thrustDeduction = ApplyMarginCorrection(forwardSpeed, serviceSpeed, propeller.Diameter, true);
+						// rpm is per minute, so rpm squared / 3600 gives n squared in revolutions
+						// per second.
+						double thrust = thrustCoefficient * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0 * (1.0 - thrustDeduction);
+						double hullEfficiency = (1.0 - thrustDeduction) / (1.0 - wake);
+						double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, serviceSpeed, pitch, propeller.ExpandedBladeAreaRatio, true);
+						double openWaterEfficiency = propeller.GetOpenWaterEfficiency(pitch, advanceRatio, 0.0, thrustCoefficient, waterDensityFactor);
+						double propulsiveEfficiency = hullEfficiency * relativeEfficiency * openWaterEfficiency * this.ShaftingEfficiency;
+						power = thrust * serviceSpeed / propulsiveEfficiency;
+						// Negative power, which can happen with negative thrust at a high advance
+						// ratio, is clamped to zero.
+						if (power < 0.0) {
+							power = 0.0;
+						}
+					}
+					trainPower += power;
+					previousPropeller = propeller;
+				}
+				previousRpm = rpm;
+				previousPitch = pitch;
+				rpmSum += rpm;
+				totalPower += trainPower;
+				// Train power plus generator load is shared equally among the train's engines. A
+				// train with no engines would divide by zero.
+				double engineLoad = (trainPower + train.AverageGeneratorLoad) / (double)train.DieselEngine.Count;
+				foreach (EngineModel engine in train.DieselEngine) {
+					operatingPoints.Add(new OperatingPoint(engine, engineLoad, rpm));
+				}
+			}
+			rpm = rpmSum / (double)this.PP.PropulsionTrains.Count;
+		}
+
+		/// <summary>
+		/// One train is always Standard. Two trains use TrainsControlMechanism only when it is set
+		/// to a non-zero value and both trains have curves; mechanism 1 gives Alternative and 2
+		/// gives Extended. Any other count throws.
+		/// </summary>
+		private PropulsionCalculator.OperatingMode ResolveControlMode() {
+			if (this.PP.PropulsionTrains == null) {
+				throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392431));
+			}
+			switch (this.PP.PropulsionTrains.Count) {
+			case 1:
+				return PropulsionCalculator.OperatingMode.Standard;
+			case 2:
+				if (this.PP.TrainsControlMechanism != null && this.PP.TrainsControlMechanism != 0 && this.PP.PropulsionTrains[0].CombinatorCurve != null && this.PP.PropulsionTrains[1].CombinatorCurve != null) {
+					int? trainsControlMechanism = this.PP.TrainsControlMechanism;
+					if (trainsControlMechanism == 1) {
+						return PropulsionCalculator.OperatingMode.Alternative;
+					}
+					if (trainsControlMechanism == 2) {
+						return PropulsionCalculator.OperatingMode.Extended;
+					}
+					throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392101));
+				}
+				return PropulsionCalculator.OperatingMode.Standard;
+			}
+			throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392293));
+		}
+
+		/// <summary>
+		/// Every train is driven at the rpm of the first train's curve for this lever, and pitch is
+		/// looked up by rpm on each train. Unlike ComputeTotalTorque, the rpm of the first train is
+		/// used for every propeller.
+		/// </summary>
+		private double ComputeTotalThrust(double lever) {
+			double total = 0.0;
+			double thrust = 0.0;
+			double previousPitch = double.NaN;
+			PropellerModel previousPropeller = null;
+			double rpm;
+			double pitch;
+			this.PP.PropulsionTrains[0].CombinatorCurve.GetByLever(lever, out rpm, out pitch);
+			foreach (PropulsionTrain2 train in this.PP.PropulsionTrains) {
+				double trainRpm;
+				train.CombinatorCurve.GetByRpm(rpm, out trainRpm, out pitch);
+				foreach (PropellerModel propeller in train.Propeller) {
+					if (propeller.CompareSettings(previousPropeller) != 0 || Math.Abs(pitch - previousPitch) > double.Epsilon) {
+						double wake = ComputeWakeFraction(this.ForwardSpeed, this.Breadth, this.ServiceSpeed, this.ShaftPower, propeller.Diameter, this.Density, true, true, true);
+						double advanceRatio = this.ServiceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.WaterDensityFactor) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
+						double thrustDeduction = ApplyMarginCorrection(this.ForwardSpeed, this.ServiceSpeed, propeller.Diameter, true);
+						thrust = grossThrust * (1.0 - thrustDeduction);
+					}
+					total += thrust;
+					previousPropeller = propeller;
+				}
+				previousPitch = pitch;
+			}
+			return total;
+		}
+
+		/// <summary>
+		/// Total net thrust with each train at its own rpm and pitch for the lever. It reads its
+		/// inputs from the instance fields, so CalculatePropulsion applies them before solving.
+		/// </summary>
+		private double ComputeTotalTorque(double lever) {
+			double total = 0.0;
+			double thrust = 0.0;
+			double previousRpm = double.NaN;
+			double previousPitch = double.NaN;
+			PropellerModel previousPropeller = null;
+			foreach (PropulsionTrain2 train in this.PP.PropulsionTrains) {
+				double rpm;
+				double pitch;
+				train.CombinatorCurve.GetByLever(lever, out rpm, out pitch);
+				foreach (PropellerModel propeller in train.Propeller) {
+					if (propeller.CompareSettings(previousPropeller) != 0 || Math.Abs(rpm - previousRpm) > double.Epsilon || Math.Abs(pitch - previousPitch) > double.Epsilon) {
+						double wake = ComputeWakeFraction(this.ForwardSpeed, this.Breadth, this.ServiceSpeed, this.ShaftPower, propeller.Diameter, this.Density, true, true, true);
+						double advanceRatio = this.ServiceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.WaterDensityFactor) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
+						double thrustDeduction = ApplyMarginCorrection(this.ForwardSpeed, this.ServiceSpeed, propeller.Diameter, true);
+						thrust = grossThrust * (1.0 - thrustDeduction);
+					}
+					total += thrust;
+					previousPropeller = propeller;
+				}
+				previousRpm = rpm;
+				previousPitch = pitch;
+			}
+			return total;
+		}
+
+		public double CalculateSubsystemResult(double? forwardSpeed, double? breadth, double? draft, double? targetValue, double? alternativeTargetValue, double? shaftPower, double? referenceRpm, double? thrustDeduction, int? wakeFractionCode, int? bladeCount, double? loadFactor, double? loadFactorB, double? slipRatio, double? waterDensityFactor, double? density) {
+			ValidateInputs();
+			return this.SolveSpeedFromPower(RequireNonZero(forwardSpeed), ValueOrZero(breadth), ValueOrOne(draft), ResolveSpeed(targetValue, alternativeTargetValue, new double?(0.0), new double?(0.0)), default(double?), ValueOrFifteen(shaftPower), ValueOrFifteenFallback(referenceRpm), ValueOrOneIfZero(thrustDeduction), GetPowerFactor(IntValueOrZero(wakeFractionCode)), IntValueOrZeroAlt(bladeCount), default(double?), 0.0, 0, default(double?), ValueOrGivenFallback(loadFactor, 0.0), ValueOrZeroDouble(loadFactorB), default(double?), default(double?), ValueOrThousand(slipRatio), ValueOrZeroPlain(waterDensityFactor), ValueOrZeroSimple(density), default(double?));
+		}
+
+		/// <summary>
+		/// This is the solver's transform. It reads every input except speed from the instance
+		/// fields set by SolveSpeedFromPower. At speed 0 or below it returns 0 without evaluating
+		/// the operating point.
+		/// </summary>
+		private double ComputeThrustResidual(double speed) {
+			double result = 0.0;
+			// When both limits are set, the cached load factors are recomputed for this speed and
+			// written back to the fields.
+			if (this.OptionalThrustLimit.HasValue && this.OptionalTorqueLimit.HasValue) {
+				WindModel2.ComputeLoadFactors(speed, 0.0, this.OptionalThrustLimit.Value, this.OptionalTorqueLimit.Value, out this.CachedLoadFactor, out this.CachedLoadFactorB);
+			}
+			if (speed > 0.0) {
+				double secondaryResult;
+				CalculateOperatingPoint(this.ForwardSpeed, this.Breadth, this.Draft, speed, this.OptionalAdvanceLimit, this.ShaftPower, this.ReferenceRpm, this.ThrustDeduction, this.WakeFraction, (double)this.BladeCount, this.OptionalRpmLimit, this.PitchRatio, (double)this.ShaftCount, this.OptionalPitchLimit, this.CachedLoadFactor, this.CachedLoadFactorB, this.SlipRatio, this.WaterDensityFactor, this.Density, out result, out secondaryResult);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Fixed-point stepping on the thrust minus resistance balance. The step is balance *
+		/// stepFactor / mass, so a surplus of thrust raises the speed. The loop ends when the
+		/// balance is within 0.0001 of (|R| + |T|), or the step falls below 0.0001, or after 1000
+		/// iterations.
+		/// </summary>
+		public double SolveDesignSpeed(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed) {
+			double mass = this.Hull.GetDisplacementVolume(forwardSpeed) * SeawaterDensity;
+			double speed = initialSpeed ?? 1.0;
+			double currentLoadFactor = loadFactor;
+			double currentLoadFactorB = loadFactorB;
+			// A target power of zero or below gives zero speed without iterating.
+			if (targetPower <= 0.0) {
+				return 0.0;
+			}
+			double? previousBalance = default(double?);
+			double resistance = 0.0;
+			double thrust = 0.0;
+			int iterations = 0;
+			double stepFactor = 60.0;
+			double step = 0.0;
+			// The loop keeps going while resistance is negative, whatever the balance.
+			while ((!previousBalance.HasValue || resistance < 0.0 || (Math.Abs(previousBalance.Value) > 0.0001 * (Math.Abs(resistance) + Math.Abs(thrust)) && Math.Abs(step) > 0.0001)) && iterations < 1000) {
+				iterations++;
+				if (thrustLimit.HasValue && torqueLimit.HasValue) {
+					WindModel2.ComputeLoadFactors(speed, 0.0, thrustLimit.Value, torqueLimit.Value, out currentLoadFactor, out currentLoadFactorB);
+				}
+				resistance = CalculateTotalResistance(forwardSpeed, breadth, draft, speed, shaftPower, referenceRpm, thrustDeduction, wakeFraction, bladeCount, rpmLimit, pitchRatio, shaftCount, pitchLimit, currentLoadFactor, currentLoadFactorB, slipRatio, density);
+				double rpm;
+				this.CalculatePropellerOutput(forwardSpeed, breadth, draft, speed, targetPower, advanceLimit, shaftPower, waterDensityFactor, density, out thrust, out rpm);
+				double balance = thrust - resistance;
+				// A change of sign in the balance means the step overshot, so the gain is divided
+				// by 1.6 to damp oscillation.
+				if (previousBalance.HasValue && previousBalance.Value * balance < 0.0) {
+					stepFactor /= 1.6;
+				}
+				step = balance * stepFactor / mass;
+				speed += step;
+				previousBalance = new double?(balance);
+			}
+			return speed;
+		}
+
+		/// <summary>
+		/// Splits power equally over all propellers and adds up the thrust for each, using the rpm
+		/// of best combined open-water and relative efficiency. Only Standard mode is supported,
+		/// and speed must be non-zero because thrust is power * efficiency / speed.
+		/// </summary>
+		public void CalculatePropellerOutput(double forwardSpeed, double breadth, double draft, double speed, double power, double? pitchPercent, double shaftPower, double waterDensityFactor, double density, out double thrust, out double rpm) {
+			int propellerCount = this.CountPropellers();
+			// pitchPercent is a percentage, so 80 scales pitch by 0.8. A null value keeps the
+			// pitch unchanged.
+			double? pitchScale = pitchPercent / 100.0;
+			double pitchFactor = pitchScale.HasValue ? pitchScale.GetValueOrDefault() : 1.0;
+			PropulsionCalculator.OperatingMode mode = this.ResolveControlMode();
+			rpm = 0.0;
+			if (mode != PropulsionCalculator.OperatingMode.Standard) {
+				throw new NotSupportedException();
+			}
+			thrust = 0.0;
+			double powerPerPropeller = power / (double)propellerCount;
+			foreach (PropulsionTrain2 train in this.PP.PropulsionTrains) {
+				foreach (PropellerModel propeller in train.Propeller) {
+					double thrustDeduction = ApplyMarginCorrection(forwardSpeed, speed, propeller.Diameter, true);
+					double wake = ComputeWakeFraction(forwardSpeed, breadth, speed, shaftPower, propeller.Diameter, density, true, true, true);
+					double hullEfficiency = (1.0 - thrustDeduction) / (1.0 - wake);
+					double advanceSpeed = speed * (1.0 - wake);
+					double bestEfficiency = 0.0;
+					if (train.CombinatorCurve == null) {
+						// With no combinator curve, rpm is swept in steps of 1 from RpmSweepStart
+						// up to OptionalRpmCap.
+						double candidateRpm = RpmSweepStart;
+						while (candidateRpm <= this.OptionalRpmCap) {
+							double advanceRatio = advanceSpeed / (candidateRpm / 60.0 * propeller.Diameter);
+							double openWaterEfficiency = propeller.GetOpenWaterEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, waterDensityFactor);
+							double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, propeller.Pitch * pitchFactor / propeller.Diameter, propeller.ExpandedBladeAreaRatio, true);
+							if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
+								bestEfficiency = openWaterEfficiency * relativeEfficiency;
+								rpm = candidateRpm;
+							}
+							candidateRpm += 1.0;
+						}
+					}
+					else {
+						foreach (PropulsionTable.Entry entry in train.CombinatorCurve.Entries) {
+							double advanceRatio = advanceSpeed / (entry.RPM / 60.0 * propeller.Diameter);
+							// Combinator entries with an advance ratio above 1 are skipped.
+							if (!(advanceRatio > 1.0)) {
+								double openWaterEfficiency = propeller.GetOpenWaterEfficiency(entry.PDR * pitchFactor, advanceRatio, waterDensityFactor);
+								double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, entry.PDR * pitchFactor, propeller.ExpandedBladeAreaRatio, true);
+								if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
+									bestEfficiency = openWaterEfficiency * relativeEfficiency;
+									rpm = entry.RPM;
+								}
+							}
+						}
+					}
+					// The efficiency product is capped at 1.
+					if (bestEfficiency > 1.0) {
+						bestEfficiency = 1.0;
+					}
+					double propulsiveEfficiency = bestEfficiency * this.ShaftingEfficiency * hullEfficiency;
+					thrust += propulsiveEfficiency * powerPerPropeller / speed;
+				}
+			}
+		}
+
+		private int CountPropellers() {
+			List<PropulsionTrain2> propulsionTrains = this.PP.PropulsionTrains;
+			if (propulsionTrains == null) {
+				return 0;
+			}
+			// Total number of propellers across all trains, or 0 when there are no trains.
+			// CalculatePropellerOutput divides by this count.
+			return Enumerable.Count<PropellerModel>(Enumerable.SelectMany<PropulsionTrain2, PropellerModel>(propulsionTrains, PropulsionCalculator.DelegateCache.TorquePropellers ?? (PropulsionCalculator.DelegateCache.TorquePropellers = new Func<PropulsionTrain2, IEnumerable<PropellerModel>>(PropulsionCalculator.DelegateCache.Instance.SelectPropellersForWake))));
+		}
+
+		/// <summary>
+		/// Finds the speed at which ComputeThrustResidual reaches targetPower with a bracketing
+		/// root solver. If anything throws, including a failed solve, it falls back to the explicit
+		/// stepping in SolveDesignSpeed with the same arguments.
+		/// </summary>
+		public double SolveSpeedFromPower(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed) {
+			double result;
+			try {
+				double speed = 0.0;
+				if (Math.Abs(targetPower) < double.Epsilon) {
+					result = speed;
+				}
+				else {
+					double savedForwardSpeed = this.ForwardSpeed;
+					double savedBreadth = this.Breadth;
+					double savedDraft = this.Draft;
+					double? savedAdvanceLimit = this.OptionalAdvanceLimit;
+					double savedShaftPower = this.ShaftPower;
+					double savedReferenceRpm = this.ReferenceRpm;
+					double savedThrustDeduction = this.ThrustDeduction;
+					double savedWakeFraction = this.WakeFraction;
+					int savedBladeCount = this.BladeCount;
+					double? savedRpmLimit = this.OptionalRpmLimit;
+					double savedPitchRatio = this.PitchRatio;
+					int savedShaftCount = this.ShaftCount;
+					double? savedPitchLimit = this.OptionalPitchLimit;
+					double savedLoadFactor = this.CachedLoadFactor;
+					double savedLoadFactorB = this.CachedLoadFactorB;
+					double? savedThrustLimit = this.OptionalThrustLimit;
+					double? savedTorqueLimit = this.OptionalTorqueLimit;
+					double savedSlipRatio = this.SlipRatio;
+					double savedWaterDensityFactor = this.WaterDensityFactor;
+					double savedDensity = this.Density;
+					this.ForwardSpeed = forwardSpeed;
+					this.Breadth = breadth;
+					this.Draft = draft;
+					this.OptionalAdvanceLimit = advanceLimit;
+					this.ShaftPower = shaftPower;
+					this.ReferenceRpm = referenceRpm;
+					this.ThrustDeduction = thrustDeduction;
+					this.WakeFraction = wakeFraction;
+					this.BladeCount = bladeCount;
+					this.OptionalRpmLimit = rpmLimit;
+					this.PitchRatio = pitchRatio;
+					this.ShaftCount = shaftCount;
+					this.OptionalPitchLimit = pitchLimit;
+					this.CachedLoadFactor = loadFactor;
+					this.CachedLoadFactorB = loadFactorB;
+					this.OptionalThrustLimit = thrustLimit;
+					this.OptionalTorqueLimit = torqueLimit;
+					this.SlipRatio = slipRatio;
+					this.WaterDensityFactor = waterDensityFactor;
+					this.Density = density;
+					// LastRootResult and MinimumRootEstimate start as NaN and are seeded once from
+					// 0.05 * sqrt(g * waterline length). For a 100 m waterline that is about 0.05
+					// * sqrt(981), or roughly 1.57.
+					if (double.IsNaN(this.LastRootResult)) {
+						this.LastRootResult = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(forwardSpeed));
+					}
+					if (double.IsNaN(this.MinimumRootEstimate)) {
+						this.MinimumRootEstimate = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(forwardSpeed));
+					}
+					// A later call with no initial speed starts from the previous solution, but
+					// never below the minimum estimate.
+					if (!initialSpeed.HasValue) {
+						initialSpeed = new double?(this.LastRootResult);
+						if (initialSpeed.Value < this.MinimumRootEstimate) {
+							initialSpeed = new double?(this.MinimumRootEstimate);
+						}
+					}
+					// The bracket is narrow around the guess. The lower side shrinks to half the
+					// guess for small speeds, so it stays positive: a guess of 0.3 gives [0.15,
+					// 0.55].
+					double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
+					double upperBound = initialSpeed.Value + 0.25;
+					double tolerance = Tolerance * 0.001;
+					bool solved;
+					do {
+						solved = true;
+						SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeThrustResidual), 500, tolerance);
+						try {
+							speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetPower, true);
+						}
+						catch (LORVETRO.NorreDor.RootSolver.RootSolverException ex) {
+							// Only informational solver failures are retried, each time with
+							// double the tolerance, until it passes a quarter of Tolerance.
+							// Starting at Tolerance * 0.001, that allows eight retries before the
+							// error is raised.
+							if (ex.Type == LogLevel.Information && tolerance < 0.25 * Tolerance) {
+								tolerance *= 2.0;
+								solved = false;
+							}
+							else {
+								throw new LORVETRO.Propulsion.PropulsionModuleException(string.Concat(ResourceStrings.GetString(392567), ex.Message));
+							}
+						}
+					} while (!solved);
+					// The unclamped root is stored as the next starting guess, and only the
+					// returned value is clamped to zero.
+					this.LastRootResult = speed;
+					if (speed < 0.0) {
+						speed = 0.0;
+					}
+					// The instance fields are restored only on the success path. If the solver
+					// throws, they keep the values of this call when SolveDesignSpeed runs.
+					this.ForwardSpeed = savedForwardSpeed;
+					this.Breadth = savedBreadth;
+					this.Draft = savedDraft;
+					this.OptionalAdvanceLimit = savedAdvanceLimit;
+					this.ShaftPower = savedShaftPower;
+					this.ReferenceRpm = savedReferenceRpm;
+					this.ThrustDeduction = savedThrustDeduction;
+					this.WakeFraction = savedWakeFraction;
+					this.BladeCount = savedBladeCount;
+					this.OptionalRpmLimit = savedRpmLimit;
+					this.PitchRatio = savedPitchRatio;
+					this.ShaftCount = savedShaftCount;
+					this.OptionalPitchLimit = savedPitchLimit;
+					this.CachedLoadFactor = savedLoadFactor;
+					this.CachedLoadFactorB = savedLoadFactorB;
+					this.OptionalThrustLimit = savedThrustLimit;
+					this.OptionalTorqueLimit = savedTorqueLimit;
+					this.SlipRatio = savedSlipRatio;
+					this.WaterDensityFactor = savedWaterDensityFactor;
+					this.Density = savedDensity;
+					result = speed;
+				}
+			}
+			catch (Exception)
+			{
+				result = this.SolveDesignSpeed(forwardSpeed, breadth, draft, targetPower, advanceLimit, shaftPower, referenceRpm, thrustDeduction, wakeFraction, bladeCount, rpmLimit, pitchRatio, shaftCount, pitchLimit, loadFactor, loadFactorB, thrustLimit, torqueLimit, slipRatio, waterDensityFactor, density, initialSpeed);
+			}
+			return result;
+		}
+	}
+}

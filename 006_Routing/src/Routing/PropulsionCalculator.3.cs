@@ -1,0 +1,475 @@
+using System;
+using System.Linq;
+using LORVETRO.NorreDor.RootSolver;
+
+namespace Routing
+{
+    internal partial class PropulsionCalculator : IVesselModel
+    {
+        public double SolvePropulsionPower(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower,
+            double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio,
+            int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit,
+            double slipRatio, double waterDensityFactor, double density, double? initialSpeed)
+        {
+            // A zero draft returns 0 before any field is touched, so no state needs restoring on
+            // this path.
+            if (Math.Abs(draft) < double.Epsilon)
+                return 0d;
+
+            // EvaluateResidual receives only a speed from the solver and reads everything else
+            // from instance fields, so the caller's values are stashed here, swapped in, and
+            // written back after solving.
+            double savedForwardSpeed = ForwardSpeed;
+            double savedBreadth = Breadth;
+            double? savedAdvanceLimit = OptionalAdvanceLimit;
+            double savedShaftPower = ShaftPower;
+            double savedReferenceRpm = ReferenceRpm;
+            double savedThrustDeduction = ThrustDeduction;
+            double savedWakeFraction = WakeFraction;
+            int savedBladeCount = BladeCount;
+            double? savedRpmLimit = OptionalRpmLimit;
+            double savedLoadFactor = CachedLoadFactor;
+            double savedLoadFactorB = CachedLoadFactorB;
+            double? savedThrustLimit = OptionalThrustLimit;
+            double? savedTorqueLimit = OptionalTorqueLimit;
+            double savedSlipRatio = SlipRatio;
+            double savedWaterDensityFactor = WaterDensityFactor;
+            double savedDensity = Density;
+
+            ForwardSpeed = forwardSpeed;
+            Breadth = breadth;
+            OptionalAdvanceLimit = advanceLimit;
+            ShaftPower = shaftPower;
+            ReferenceRpm = referenceRpm;
+            ThrustDeduction = thrustDeduction;
+            WakeFraction = wakeFraction;
+            BladeCount = bladeCount;
+            OptionalRpmLimit = rpmLimit;
+            PitchRatio = pitchRatio;
+            ShaftCount = shaftCount;
+            OptionalPitchLimit = pitchLimit;
+            CachedLoadFactor = loadFactor;
+            CachedLoadFactorB = loadFactorB;
+            OptionalThrustLimit = thrustLimit;
+            OptionalTorqueLimit = torqueLimit;
+            SlipRatio = slipRatio;
+            WaterDensityFactor = waterDensityFactor;
+            Density = density;
+
+            if (!initialSpeed.HasValue)
+            {
+                // NaN in LastRootResult means no earlier root is known, so a first guess of
+                // 0.05·√(g·L) is used. For example, L = 100 and g = 9.81 give √981 ≈ 31.3, so the
+                // guess is about 1.57.
+                if (double.IsNaN(LastRootResult))
+                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(forwardSpeed));
+                initialSpeed = LastRootResult;
+            }
+
+            // Subtracting min(0.25, half the guess) keeps a positive guess's lower bound above
+            // zero. A guess of 0.3 gives the bracket 0.15–0.55, and a guess of 2 gives 1.75–2.25.
+            double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
+            double upperBound = initialSpeed.Value + 0.25;
+
+            // The tolerance scales with CombinatorLoad, so reading it here can run UpdateTotals
+            // first. A load of 8000 gives a tolerance of 8.
+            SolverBase solver = new BrentSolverWithValues(new Transform(EvaluateResidual), 500, CombinatorLoad * 0.001);
+
+            double speed;
+            try
+            {
+                // The solver seeks the speed at which EvaluateResidual equals the draft argument,
+                // searching outward from the guess inside the bracket below.
+                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, draft, true);
+            }
+            catch (RootSolverException ex)
+            {
+                throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392692) + ex.Message);
+            }
+            catch (Exception ex)
+            {
+                throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392832) + ex.Message);
+            }
+
+            // Negative roots are clamped, so the caller never receives a speed below zero.
+            if (speed < 0d)
+                speed = 0d;
+
+            ForwardSpeed = savedForwardSpeed;
+            Breadth = savedBreadth;
+            OptionalAdvanceLimit = savedAdvanceLimit;
+            ShaftPower = savedShaftPower;
+            ReferenceRpm = savedReferenceRpm;
+            ThrustDeduction = savedThrustDeduction;
+            WakeFraction = savedWakeFraction;
+            BladeCount = savedBladeCount;
+            OptionalRpmLimit = savedRpmLimit;
+            CachedLoadFactor = savedLoadFactor;
+            CachedLoadFactorB = savedLoadFactorB;
+            OptionalThrustLimit = savedThrustLimit;
+            OptionalTorqueLimit = savedTorqueLimit;
+            SlipRatio = savedSlipRatio;
+            WaterDensityFactor = savedWaterDensityFactor;
+            Density = savedDensity;
+
+            return speed;
+        }
+
+        private void RestoreState(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double density, double waterDensityFactor)
+        {
+            ForwardSpeed = forwardSpeed;
+            Breadth = breadth;
+            Draft = draft;
+            ServiceSpeed = serviceSpeed;
+            ShaftPower = shaftPower;
+            Density = density;
+            WaterDensityFactor = waterDensityFactor;
+        }
+
+        private void RestoreState(CalculationState state)
+        {
+            ForwardSpeed = state.Thrust;
+            Breadth = state.TRIM;
+            Draft = state.GM;
+            ServiceSpeed = state.Velocity;
+            ShaftPower = state.TEWA;
+            Density = state.CF_Fouling;
+            WaterDensityFactor = state.DKqFouling;
+        }
+
+        /// <summary>
+        /// SaveState and RestoreState map the same seven fields onto differently named
+        /// CalculationState members. Both must change together or a round trip will scramble the
+        /// values.
+        /// </summary>
+        private CalculationState SaveState()
+        {
+            return new CalculationState
+            {
+                Thrust = ForwardSpeed,
+                TRIM = Breadth,
+                GM = Draft,
+                Velocity = ServiceSpeed,
+                TEWA = ShaftPower,
+                CF_Fouling = Density,
+                DKqFouling = WaterDensityFactor
+            };
+        }
+
+        /// <summary>
+        /// Each total is computed lazily. A null cache triggers UpdateTotals, which fills every
+        /// cache at once, and NaN is returned if the value is still null afterwards.
+        /// </summary>
+        public double TotalMinContinuousRating
+        {
+            get
+            {
+                if (!minContinuousRatingSum.HasValue)
+                    UpdateTotals();
+                return minContinuousRatingSum ?? double.NaN;
+            }
+        }
+        public double TotalMcr
+        {
+            get
+            {
+                if (!mcrSum.HasValue)
+                    UpdateTotals();
+                return mcrSum ?? double.NaN;
+            }
+        }
+        public double ReferencePower
+        {
+            get
+            {
+                if (!ratedThrust.HasValue)
+                    UpdateTotals();
+                return ratedThrust ?? double.NaN;
+            }
+        }
+        public double TrainPower
+        {
+            get
+            {
+                if (!ratedRpm.HasValue)
+                    UpdateTotals();
+                return ratedRpm ?? double.NaN;
+            }
+        }
+        public double CombinatorThreshold
+        {
+            get
+            {
+                if (!combinatorThreshold.HasValue)
+                    UpdateTotals();
+                return combinatorThreshold ?? double.NaN;
+            }
+        }
+        public double CombinatorLoad
+        {
+            get
+            {
+                if (!OptionalRpmCap.HasValue)
+                    UpdateTotals();
+                return OptionalRpmCap ?? double.NaN;
+            }
+        }
+
+        public double TotalFuelRate
+        {
+            get
+            {
+                if (!fuelRateSum.HasValue)
+                    UpdateTotals();
+                return fuelRateSum ?? double.NaN;
+            }
+        }
+
+        /// <summary>
+        /// The steps run in order: engine sums, then revolutions at the summed rating, then either
+        /// the solved branch or the combinator branch. Each later step reads results the earlier
+        /// ones stored.
+        /// </summary>
+        private void UpdateTotals()
+        {
+            double minContinuousRating = 0d, mcr = 0d, fuelRate = 0d;
+
+            bool suspended = cachingSuspended;
+
+            try
+            {
+                try
+                {
+                    // Every engine adds its minimum continuous rating. Its power and fuel use come
+                    // from MCR if that is positive, otherwise from CSR, and an engine with neither
+                    // stops the whole calculation.
+                    foreach (EngineModel engine in PP.PropulsionTrains.SelectMany(train => train.Propulsors))
+                    {
+                        minContinuousRating += engine.DieselEngineMinContinousRating;
+                        if (engine.DieselEngineMCR > 0)
+                        {
+                            mcr += engine.DieselEngineMCR;
+                            // Fuel rate is SFOC × power / 3600. For example, an SFOC of 180 at
+                            // 10000 adds 500.
+                            fuelRate += (engine.InterpolateSfoc(engine.DieselEngineMCR) * engine.DieselEngineMCR) / 3600.0;
+                        }
+                        else if (engine.DieselEngineCSR > 0)
+                        {
+                            mcr += engine.DieselEngineCSR;
+                            fuelRate += (engine.InterpolateSfoc(engine.DieselEngineCSR) * engine.DieselEngineCSR) / 3600.0;
+                        }
+                        else
+                        {
+                            throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392949));
+                        }
+                    }
+
+                    // The sums are stored only after every engine has been read, so a failure
+                    // leaves these caches null.
+                    minContinuousRatingSum = minContinuousRating;
+                    mcrSum = mcr;
+                    fuelRateSum = fuelRate;
+                }
+                catch (LORVETRO.Propulsion.PropulsionModuleException)
+                {
+                    // Module exceptions pass through unchanged so their message is not wrapped a
+                    // second time.
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393163) + ex.Message);
+                }
+
+                var weather = new DesignWeather();
+
+                #region Get all values for propeller revolution
+
+                try
+                {
+                    // The revolutions are solved at the summed MCR under design weather, and every
+                    // later step depends on them.
+                    double revolutions = SolveSpeedFromPower(
+                        Hull.BulbDraft, 0.0, 1.0, mcrSum.Value, null,
+                        weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0,
+                        null, 0.0, 0.0, weather.VWABS, weather.BETWT, 9999.0, 0.0, 0.0, null);
+
+                    ratedRpm = revolutions;
+                }
+                catch (Exception ex)
+                {
+                    throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393301) + ex.Message);
+                }
+                #endregion
+
+                // Only the first train's combinator curve decides which branch runs for all
+                // trains.
+                if (PP.PropulsionTrains[0].CombinatorCurve == null)
+                {
+                    #region Get all values for propeller thrust reduction
+
+                    double firstResult, secondResult;
+                    try
+                    {
+                        CalculateOperatingPoint(
+                            Hull.BulbDraft, 0.0, 1.0, ratedRpm.Value, null,
+                            weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
+                            null, weather.VWABS - ratedRpm.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            out firstResult, out secondResult);
+
+                        OptionalRpmCap = secondResult;
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393374) + ex.Message);
+                    }
+
+                    // The threshold is 20% of the value just stored. For example, 8000 gives 1600.
+                    combinatorThreshold = OptionalRpmCap * 0.2;
+                    // The power at a near-zero speed must already lie below the threshold, or no
+                    // crossing exists in [0, ratedRpm] and the value falls back to 0.
+                    if (CalculateRequiredPower(0.001) < combinatorThreshold)
+                    {
+                        try
+                        {
+                            SolverBase solver =
+                                new BrentSolverWithValues(new Transform(CalculateRequiredPower),
+                                    5000, 0.001);
+
+                            ratedThrust = solver.SolveForTarget(
+                                0.0,
+                                ratedRpm.Value,
+                                combinatorThreshold.Value, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393491) + ex.Message);
+                        }
+                    }
+                    else
+                    {
+                        ratedThrust = 0.0d;
+                    }
+                    #endregion
+
+                    try
+                    {
+                        double reducedRating;
+                        CalculateOperatingPoint(
+                            Hull.BulbDraft, 0.0, 1.0, ratedThrust.Value, null,
+                            weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
+                            null, weather.VWABS - ratedThrust.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            out reducedRating, out firstResult);
+                        // This step can only raise minContinuousRatingSum, never lower it.
+                        if (reducedRating > minContinuousRatingSum)
+                            minContinuousRatingSum = reducedRating;
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393612) + ex.Message);
+                    }
+                }
+                else
+                {
+                    try
+                    {
+                        double setting = 0;
+                        double thresholdSum = 0;
+                        double loadSum = 0;
+                        double count = 0;
+                        foreach (PropulsionTrain2 train in PP.PropulsionTrains)
+                        {
+                            double load;
+                            // Because setting is passed by ref, each train's call starts from the
+                            // value the previous train left.
+                            train.CombinatorCurve.GetSetting(ref setting, out load);
+                            thresholdSum += setting;
+                            loadSum += load;
+                            count++;
+                        }
+                        // The per-train settings and loads are averaged. With no trains, count is
+                        // 0 and both averages become NaN.
+                        combinatorThreshold = thresholdSum / count;
+                        OptionalRpmCap = loadSum / count;
+                        ratedThrust = 0.0d;
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393735) + ex.Message);
+                    }
+                }
+            }
+            finally
+            {
+                // The suspension flag is put back even when a step throws.
+                cachingSuspended = suspended;
+            }
+        }
+
+        /// <summary>
+        /// Returns the power at the given speed under service weather, with no wind.
+        /// </summary>
+        internal double CalculateRequiredPower(double speed)
+        {
+            double power = 0d, windSpeed = 0, windAngle = 0;
+            var weather = new ServiceWeather();
+
+            // Speeds of zero or below return zero power without calling the propeller model.
+            if (speed > 0d)
+            {
+                double thrust;
+                CalculateOperatingPoint(Hull.BulbDraft, 0.0, 1.0, speed, null,
+                    weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
+                    null, windSpeed, windAngle, 9999.0, 0.0, 0.0,
+                    out thrust, out power);
+            }
+
+            return power;
+        }
+
+        private double EvaluateResidual(double speed)
+        {
+            double result = 0.0;
+
+            // The two load factors are recomputed from the speed only when both limits are set.
+            // Otherwise the values the caller stored are used as they are.
+            if (OptionalThrustLimit.HasValue)
+            {
+                if (OptionalTorqueLimit.HasValue)
+                {
+                    WindModel2.ComputeComponents(speed, 0d,
+                        OptionalThrustLimit.Value, OptionalTorqueLimit.Value,
+                        out CachedLoadFactor, out CachedLoadFactorB);
+                }
+            }
+
+            // At zero or negative speed the residual is 0.
+            if (speed > 0.0)
+            {
+                double thrust;
+                CalculateOperatingPoint(ForwardSpeed, Breadth, Draft, speed, OptionalAdvanceLimit,
+                    ShaftPower, ReferenceRpm, ThrustDeduction, WakeFraction, BladeCount,
+                    OptionalRpmLimit, PitchRatio, ShaftCount, OptionalPitchLimit,
+                    CachedLoadFactor, CachedLoadFactorB, SlipRatio,
+                    WaterDensityFactor, Density,
+                    out thrust, out result);
+            }
+
+            return result;
+        }
+
+        public void Evaluate(double? draught, double? trim, double? scale, double? speed, double? windSpeed, double? windDirection, double? power, double? fouling,
+            double? seaTemperature, double? airTemperature, double? factor, int? powerLevel, int? mode, double? offset, double? margin, double? depth, out double primaryResult, out double secondaryResult)
+        {
+            // Inputs are validated before any argument is converted or defaulted.
+            ValidateInputs();
+
+            SolvePropulsion(RequireNonZero(draught), ValueOrZero(trim),
+                ValueOrOne(scale), RequireFiniteNonZero(speed), ResolveSpeed(windSpeed, windDirection, 0d, 0d), RequireNonZeroChecked(power),
+                fouling, ValueOrFifteen(seaTemperature), ValueOrFifteenFallback(airTemperature),
+                ValueOrOneIfZero(factor), GetPowerFactor(IntValueOrZero(powerLevel)), IntValueOrZeroAlt(mode),
+                ValueOrGivenFallback(offset, 0d), ValueOrZeroDouble(margin), ValueOrThousand(depth),
+                out primaryResult, out secondaryResult);
+        }
+    }
+}

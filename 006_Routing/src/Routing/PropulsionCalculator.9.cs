@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Routing
+{
+    partial class PropulsionCalculator : IVesselModel
+    {
+        #region "311": "Calculate Speed/Power curve for propulsion trains"
+
+        private sealed partial class PowerCurveContext
+        {
+            /// <summary>
+            /// Pairs each entry with the thrust coefficient from its propeller, taking Second as
+            /// the first argument, the inner Second as the second and Revolutions as the third.
+            /// </summary>
+            internal TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> BuildPropellerCurve(TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> a)
+            { return new TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>(a, a.GetFirst().GetFirst().propeller.GetThrustCoefficient(a.Second, a.GetFirst().Second, Revolutions)); }
+
+            /// <summary>
+            /// Appends the margin correction for the LowerLimit..UpperLimit band, scaled by the
+            /// propeller diameter; the input tuple is carried forward unchanged.
+            /// </summary>
+            internal TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> BuildThrustCurve(TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> a)
+            { return new TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>(a, Owner.ApplyMarginCorrection(LowerLimit, UpperLimit, a.GetFirst().GetFirst().GetFirst().propeller.Diameter, true)); }
+
+            /// <summary>
+            /// Power term is coefficient × density × n² × D⁴, with ShipSpeed divided by 60 as a
+            /// per-minute to per-second conversion. For example, 120 gives n = 2, so n² = 4, and a
+            /// 5 m diameter gives D⁴ = 625.
+            /// </summary>
+            internal Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double> BuildPowerCurve(TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> a)
+            { return new Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double>(a, a.GetFirst().Second * SeawaterDensity * PowerFunctions.Square(ShipSpeed / 60d) * PowerFunctions.Fourth(a.GetFirst().GetFirst().GetFirst().GetFirst().propeller.Diameter)); }
+        }
+
+        private sealed class ResistanceContext
+        {
+            public double                                                Speed;
+            public Func<PropellerPair<PropellerModel, double>, double>   ThrustFunction;
+
+            /// <summary>
+            /// Reads the torque coefficient even though the method is named for thrust; the third
+            /// argument is fixed at zero.
+            /// </summary>
+            internal double ComputeThrust(PropellerPair<PropellerModel, double> a)
+            { return a.propeller.GetTorqueCoefficient(a.Pdr, Speed, 0d); }
+        }
+
+        private sealed class EfficiencyContext
+        {
+            public double                                                Speed;
+            public Func<PropellerPair<PropellerModel, double>, double>   TorqueFunction;
+
+            /// <summary>
+            /// Reads the thrust coefficient even though the method is named for torque; the third
+            /// argument is fixed at zero.
+            /// </summary>
+            internal double ComputeTorque(PropellerPair<PropellerModel, double> a)
+            { return a.propeller.GetThrustCoefficient(a.Pdr, Speed, 0d); }
+        }
+
+        private sealed class EtarOrDefault
+        {
+            public double                                EtarDefault;
+
+            /// <summary>
+            /// A null ETAR falls back to EtarDefault, so a real 0 stays 0 and only a missing value
+            /// takes the default.
+            /// </summary>
+            internal double GetEtar(PropulsionCoefficients a)
+            { double? b = a.ETAR; return !b.HasValue ? EtarDefault : b.GetValueOrDefault(); }
+        }
+
+        private sealed class EfficiencyBuilder
+        {
+            public List <double>   ExcludedValues;
+            public Func<double, bool> ExclusionPredicate;
+
+            /// <summary>
+            /// Uses exact double equality through List.Contains, so a value that differs only by
+            /// rounding is not excluded; a null list throws.
+            /// </summary>
+            internal bool IsNotExcluded(double a)
+            { return !ExcludedValues.Contains(a); }
+        }
+
+        private sealed class WakeClosure
+        {
+            public double WftDefault;
+
+            /// <summary>
+            /// A null WFT takes WftDefault and an explicit value is kept as is.
+            /// </summary>
+            internal double GetWft(PropulsionCoefficients a)
+            { double? b = a.WFT; return !b.HasValue ? WftDefault : b.GetValueOrDefault(); }
+        }
+
+        private sealed class ReferenceCorrection
+        {
+            public double ThdfDefault;
+
+            /// <summary>
+            /// A null THDF takes ThdfDefault and an explicit value is kept as is.
+            /// </summary>
+            internal double GetThdf(PropulsionCoefficients a)
+            { double? b = a.THDF; return !b.HasValue ? ThdfDefault : b.GetValueOrDefault(); }
+        }
+
+        private sealed class SquaredSpeedCalculation
+        {
+            public double Speed;
+
+            /// <summary>
+            /// Returns SFOC at Speed multiplied once more by Speed.
+            /// </summary>
+            internal double ComputeSpeedSquaredTerm(EngineModel a)
+            { return a.InterpolateSfoc(Speed) * Speed; }
+        }
+
+        private sealed class FuelBucket
+        {
+            public double Speed;
+
+            internal double ComputeSpeedFunction(EngineModel a)
+            { return a.InterpolateSfoc(Speed); }
+        }
+
+        private sealed class HourlyEnergyCalculation
+        {
+            public double Speed;
+
+            /// <summary>
+            /// Same product as the squared term, divided by 3600 as a per-hour to per-second
+            /// conversion; for example, 200 at a speed of 36 gives 2.
+            /// </summary>
+            internal double ComputeHourlyEnergy(EngineModel a)
+            { return a.InterpolateSfoc(Speed) * Speed / 3600d; }
+        }
+
+        private sealed class PowerBucket
+        {
+            public double Input;
+
+            internal double ComputeScaledValue   (EngineModel a)
+            { return a.GetPowerByRpm(Input); }
+        }
+
+        private sealed class ProfileBucket
+        {
+            public double Input;
+
+            internal double ComputeEvaluatedValue(EngineModel a)
+            { return a.GetPowerByIndex(Input); }
+        }
+        #endregion
+
+        private enum OperatingMode
+        {
+            Standard,
+            Alternative,
+            Extended,
+        }
+    }
+}

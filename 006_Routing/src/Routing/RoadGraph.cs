@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Routing
+{
+
+    /// <summary>
+    /// Road graph of station nodes with routing and nearest-node lookups.
+    /// </summary>
+    class RoadGraph
+    {
+
+        private readonly List<StationNode> nodes;
+
+        private ItemCache<NodeEntry> spatialIndex;
+
+        private readonly Dictionary<int, StationNode> nodesById = new Dictionary<int, StationNode>();
+
+        /// <summary>
+        /// Node ids must be unique; a repeated id makes Dictionary.Add throw, so the graph cannot
+        /// be built.
+        /// </summary>
+        internal RoadGraph(List<StationNode> nodes)
+        {
+            this.nodes = nodes;
+            foreach (StationNode current in this.nodes)
+            {
+                this.nodesById.Add(current.Id, current);
+            }
+        }
+
+        public List<StationNode> Nodes
+        {
+            get
+            {
+                return this.nodes;
+            }
+        }
+
+        /// <summary>
+        /// Retrieves a node with all its information.
+        /// </summary>
+        internal StationNode GetWaypoint(int id)
+        {
+            // Throws KeyNotFoundException for an id that is not in the graph rather than returning
+            // null.
+            return this.nodesById[id];
+        }
+
+        /// <summary>
+        /// A-star routing with configuration.
+        /// </summary>
+        /// <param name="start">Start node</param>
+        /// <param name="destination">Destination node</param>
+        /// <param name="useDistanceCoefficient">If true, the road's distance coefficient influences the travel cost</param>
+        /// <param name="avoidNodes">Avoid passing through these nodes</param>
+        /// <param name="avoidTags">Avoid traveling over roads containing these keywords</param>
+        /// <param name="ignoreAvoidNodes">If true, the nodes to avoid are not taken into account</param>
+        /// <returns>If no route is found, returns null.</returns>
+        internal RouteReport2 FindRoute(StationNode start, StationNode destination, bool useDistanceCoefficient, List<StationNode> avoidNodes, List<string> avoidTags, bool ignoreAvoidNodes)
+        {
+            // The tag filter and its delegate are built once per search, so the same predicate
+            // serves every edge examined.
+            TagFilter filter = new TagFilter();
+            filter.excludedTags = avoidTags;
+            SearchQueue queue = new SearchQueue();
+            EdgeIndex visited = new EdgeIndex();
+            // The start entry has no previous node and zero cost, which is how BuildReport knows
+            // where the path ends.
+            queue.Add(new RouteEdge(start, null, 0.0, 0.0, 0.0, false));
+            while (true)
+            {
+                RouteEdge tentativeRoute;
+                try
+                {
+                    // The loop ends only when Dequeue throws on an empty queue, meaning every
+                    // reachable node was tried and null is returned.
+                    tentativeRoute = queue.Dequeue();
+                }
+                catch (InvalidOperationException)
+                {
+                    break;
+                }
+                visited.Add(tentativeRoute);
+                if (tentativeRoute.Node == destination)
+                {
+                    // Reaching the destination on dequeue, not on enqueue, lets a cheaper entry
+                    // queued later still win.
+                    return this.BuildReport(tentativeRoute, visited);
+                }
+                foreach (Edge current in tentativeRoute.Node.Edges)
+                {
+                    // With no excluded tags the Any scan is skipped; otherwise the edge is dropped
+                    // if any one of its tags is excluded. avoidTags must not be null.
+                    if (filter.excludedTags.Count <= 0 || !current.Tags.Any(filter.filterDelegate ?? (filter.filterDelegate = new Func<string, bool>(filter.HasExcludedTag))))
+                    {
+                        StationNode to = current.To;
+                        // The destination is always allowed even if listed in avoidNodes, so
+                        // avoiding it cannot make a route impossible; avoidNodes must not be null
+                        // unless ignoreAvoidNodes is true.
+                        if (ignoreAvoidNodes || to == destination || !avoidNodes.Contains(to))
+                        {
+                            double num = current.Weight;
+                            if (useDistanceCoefficient)
+                            {
+                                // The coefficient scales only the search cost; the edge's raw
+                                // Weight is what gets stored for the report.
+                                num = current.Weight * current.DistanceCoefficient;
+                            }
+                            double num2 = tentativeRoute.Cost + num;
+                            // The remaining straight-line distance in meters is the heuristic, so
+                            // edge weights are assumed to be on a comparable scale.
+                            double num3 = this.SphericalDistance(to, destination);
+                            RouteEdge queued = queue.Find(to);
+                            // A new entry is queued only when no queued or visited entry for this
+                            // node is strictly cheaper; an equal cost still adds a duplicate.
+                            if (queued == null || !(queued.Cost < num2))
+                            {
+                                RouteEdge closed = visited.Find(to);
+                                if (closed == null || !(closed.Cost < num2))
+                                {
+                                    queue.Add(new RouteEdge(to, tentativeRoute.Node, num2, num3, current.Weight, current.IsOneWay));
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        internal List<StationNode> FindNearestWaypoints(GeoCoordinate position, int count)
+        {
+            List<Tuple<Length3, StationNode>> list = new List<Tuple<Length3, StationNode>>();
+            foreach (StationNode current in this.nodes)
+            {
+                GeodesicCurve curve = new GeodesicCurve(position, GeoCoordinate.Create2(current.LatGeodetic, current.Longitude, Phase2.Geodetic));
+                Length3 item = curve.Distance();
+                list.Add(new Tuple<Length3, StationNode>(item, current));
+            }
+            // Take returns fewer nodes than requested when the graph has fewer, and none for a
+            // count of zero or less.
+            return (from entry in list.OrderBy((Tuple<Length3, StationNode> t) => t.Item1).Take(count)
+                    select entry.Item2).ToList();
+        }
+
+        /// <summary>
+        /// Finds the nodes near the cursor through the spatial index, widening the search box until the quantity requirement is met.
+        /// </summary>
+        /// <param name="position">Cursor Geo-location</param>
+        /// <param name="count">Quantity requirement</param>
+        /// <returns>A list of nodes in ascending order of distance to the reference point</returns>
+        internal List<StationNode> FindNearestIndexed(GeoCoordinate position, int count)
+        {
+            // The box starts at 1 nautical mile and grows by 0.5 each pass; e.g. the third pass
+            // searches 2 nautical miles.
+            Length3 currentEpsilon = new Length3(1f, Length3.LengthUnit.NauticalMiles);
+            LatLngRect box;
+            IEnumerable<NodeEntry> ctv;
+            do
+            {
+                box = new LatLngRect(new HexCoordinate(position), currentEpsilon);
+                // BuildSpatialIndex must run first, since the index is null until then.
+                ctv = this.spatialIndex.Fetch(ref box).ToList<NodeEntry>();
+                currentEpsilon = currentEpsilon + new Length3(0.5f, Length3.LengthUnit.NauticalMiles);
+            } 
+            while (ctv.Count<NodeEntry>() < count);
+            List<Tuple<Length3, StationNode>> list = new List<Tuple<Length3, StationNode>>();
+            foreach (NodeEntry current in ctv)
+            {
+                NodeEntry node = current;
+                GeodesicCurve curve = new GeodesicCurve(position, GeoCoordinate.Create2(node.Node.LatGeodetic, node.Node.Longitude, Phase2.Geodetic));
+                Length3 item = curve.Distance();
+                list.Add(new Tuple<Length3, StationNode>(item, node.Node));
+            }
+            // The box only guarantees enough candidates, so they are reranked by true geodesic
+            // distance before taking count.
+            return (from entry in list.OrderBy((Tuple<Length3, StationNode> t) => t.Item1).Take(count)
+                    select entry.Item2).ToList();
+        }
+
+        internal void BuildSpatialIndex()
+        {
+            this.spatialIndex = new ItemCache<NodeEntry>(LatLngRect.World);
+            foreach (StationNode current in this.nodes)
+            {
+                this.spatialIndex.Insert(new NodeEntry(current));
+            }
+        }
+
+        private static double ToRadians(double degrees)
+        {
+            // This constant is pi divided by 180; e.g. 90 degrees gives about 1.5708 radians.
+            return degrees * 0.017453292519943295;
+        }
+
+        /// <summary>
+        /// Latitude and Longitude model distances, using spherical geometry, i.e. the spherical law of cosines.
+        /// </summary>
+        /// <param name="from">The first node</param>
+        /// <param name="to">The second node</param>
+        /// <returns>The distance in meters between the two points along the model of the earth, disregarding any obstacles etc.</returns>
+        private double SphericalDistance(StationNode from, StationNode to)
+        {
+            double x = RoadGraph.ToRadians(from.LatGeodetic);
+            double x2 = RoadGraph.ToRadians(to.LatGeodetic);
+            double x3 = RoadGraph.ToRadians(to.Longitude - from.Longitude);
+            double num = 6371000.0;
+            double num2 = Math.Sin(x) * Math.Sin(x2) + Math.Cos(x) * Math.Cos(x2) * Math.Cos(x3);
+            // Rounding can push the cosine a little past plus or minus 1, where Acos returns NaN;
+            // clamping keeps nearby points at 0.
+            num2 = Math.Max(-1.0, Math.Min(1.0, num2));
+            return num * Math.Acos(num2);
+        }
+
+        /// <summary>
+        /// Search tree path to costs and directions.
+        /// </summary>
+        private RouteReport2 BuildReport(RouteEdge last, EdgeIndex visited)
+        {
+            List<StationNode> list = new List<StationNode>();
+            List<double> list2 = new List<double>();
+            List<bool> list3 = new List<bool>();
+            RouteEdge step = last;
+            while (step != null)
+            {
+                list.Add(step.Node);
+                list2.Add(step.Weight);
+                list3.Add(step.IsOneWay);
+                if (step.Previous != null)
+                {
+                    // The path is followed back through the visited entries by each step's
+                    // previous node, so every predecessor must already be visited.
+                    step = visited.Find(step.Previous);
+                }
+                else
+                {
+                    step = null;
+                }
+            }
+            // Steps were collected destination first; all three lists are reversed together so
+            // their indexes stay aligned.
+            list.Reverse();
+            list2.Reverse();
+            list3.Reverse();
+            return new RouteReport2(list, list2, list3);
+        }
+
+        private sealed class TagFilter
+        {
+
+            public List<string> excludedTags;
+
+            public Func<string, bool> filterDelegate;
+
+            internal bool HasExcludedTag(string tag)
+            {
+                return this.excludedTags.Contains(tag);
+            }
+        }
+    }
+}

@@ -1,0 +1,1672 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Routing
+{
+  internal partial class RoutePlanner4 : IVoyageLeg, ILegacyReader, IRecordReader<HexCoordinate>
+  {
+    private readonly DisplayMode _displayMode;
+    private readonly Projection _projection;
+    private readonly LatLngRect _limits;
+
+    private SearchWindow _startWindow;
+    private SearchWindow _endWindow;
+    private SearchWindow _window;
+
+    private HexCoordinate _center;
+
+    private int _fixedOffset;
+    private int _fixedShift;
+    private int _fixedM00;
+    private int _fixedM01;
+    private int _fixedM10;
+    private int _fixedM11;
+
+    private Angle2 _rotation;
+    private Length3 _speed;
+    private bool _isValid;
+
+    private IntBounds _excludedArea;
+    private LatLngRect _visibleRect;
+
+    private double _m00;
+    private double _m01;
+    private double _m10;
+    private double _m11;
+
+    private int _index;
+
+    private double _inv00;
+    private double _inv01;
+    private double _inv10;
+    private double _inv11;
+    private double _centerY;
+    private double _scaleX;
+    private double _scaleY;
+    private int _legNumber;
+
+    private FloatVector _direction;
+
+    private IntVector _viewSize;
+
+    private IntBounds _viewBounds;
+
+    private GridPoint _origin;
+
+    internal RoutePlanner4(Projection a, LatLngRect b)
+    {
+      _projection = a;
+      _speed = Length3.FromMeters(Constants.GetDouble(9528));
+
+      _limits = !b.IsEmpty ? b : LatLngRect.CreateFull();
+      _displayMode = (DisplayMode)Constants.GetInt(9536);
+      _legNumber = Constants.GetInt(9540);
+      _center = new HexCoordinate(Constants.GetDouble(9544), Constants.GetDouble(9552), (Phase2)Constants.GetInt(9560));
+      _centerY = Constants.GetDouble(9564);
+      _scaleX = Constants.GetDouble(9572);
+      _scaleY = Constants.GetDouble(9580);
+      _origin = new GridPoint(Constants.GetInt(9588), Constants.GetInt(9592));
+      _viewSize = new IntVector(Constants.GetInt(9596), Constants.GetInt(9600));
+      _index = Constants.GetInt(9604);
+      _excludedArea = new IntBounds(Constants.GetInt(9608), Constants.GetInt(9612), Constants.GetInt(9616), Constants.GetInt(9620));
+      _rotation = Angle2.FromRadians(Constants.GetDouble(9624));
+      Recalculate();
+
+    }
+    public Length3 Speed
+    {
+      get
+      {
+        return _speed;
+      }
+      set
+      {
+        _speed = value;
+        Recalculate();
+      }
+    }
+    public int Index
+    {
+      get
+      {
+        return _index;
+      }
+      set
+      {
+        _index = value;
+        Recalculate();
+      }
+    }
+    public IntVector Wind
+    {
+      get
+      {
+        return _viewSize;
+      }
+      set
+      {
+        _viewSize = value;
+        _origin = new GridPoint((_viewSize.X + Constants.GetInt(7932)) / Constants.GetInt(7936), (_viewSize.Y + Constants.GetInt(7940)) / Constants.GetInt(7944));
+        Recalculate();
+      }
+    }
+
+
+    public void Append(LatLngRect a)
+    {
+      var latitudeSpan = Math.Abs(_projection.Forward(a.North) - _projection.Forward(a.South));
+      var centerY = (_projection.Forward(a.North) + _projection.Forward(a.South)) / Constants.GetDouble(7948);
+      var centerLatitude = _projection.Inverse(centerY);
+      var verticalExtent = latitudeSpan * Constants.GetDouble(7956) * Constants.GetDouble(7964);
+      var route = Route;
+      var height = route.Height;
+      var speed = Speed;
+      var verticalLevel = verticalExtent / (height * speed.GetMeters());
+
+      var longitudeSpan = a.LongitudeSpan;
+      var horizontalExtent = longitudeSpan.Degrees * Constants.GetDouble(7972) * Constants.GetDouble(7980);
+      route = Route;
+      var width = route.Width;
+      speed = Speed;
+      var horizontalLevel = horizontalExtent / (width * speed.GetMeters());
+
+      var level = (int)Math.Max(verticalLevel, horizontalLevel);
+      var legNumber = SearchTables.FindNearest(level, (SearchTables.Direction2)Constants.GetInt(7988));
+      if (legNumber < Constants.GetDouble(7992) * level)
+      {
+        legNumber = SearchTables.FindNearest(legNumber, (SearchTables.Direction2)Constants.GetInt(8000));
+      }
+
+      SetLegIndex(legNumber, GridPoint.Empty);
+
+      SetDistance(GeoCoordinate.Create2(centerLatitude, a.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Empty);
+
+      _visibleRect.Assign(ref a);
+    }
+
+    private void Transform(out FloatPoint a, in HexCoordinate b)
+    {
+      // Longitude is unwrapped against the centre first, so a point just across the date line
+      // lands beside the centre on screen instead of a full circle away.
+      double longitudeOffset = UnwrapLongitude(b.RawLongitude, _center.RawLongitude) - _center.RawLongitude;
+      // Latitude goes through the projection before the offset is taken, so vertical distance
+      // follows projected units and not raw degrees; _centerY must already hold Forward of the
+      // centre latitude.
+      double latitudeOffset = (Forward(b.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
+      // Forward transform: rotation and scale in _m00.._m11 applied to the offset, then shifted to
+      // _origin. Unproject undoes it with _inv00.._inv11, so both sets must be rebuilt together.
+      a.X = (float)(_m00 * longitudeOffset + _m01 * latitudeOffset + _origin.X);
+      a.Y = (float)(_m10 * longitudeOffset + _m11 * latitudeOffset + _origin.Y);
+    }
+
+    private FloatPoint Transform(in PathSample a)
+    {
+      // A PathSample already holds its longitude unwrapped against the centre, so no further
+      // unwrapping is done here.
+      double longitudeOffset = a.GetDistance() - _center.RawLongitude;
+
+      var point = a.GetPoint();
+      double latitudeOffset = (Forward(point.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
+      return new FloatPoint((float)(_m00 * longitudeOffset + _m01 * latitudeOffset + _origin.X), (float)(_m10 * longitudeOffset + _m11 * latitudeOffset + _origin.Y));
+    }
+
+    public bool TryProjectGeo(out FloatPoint a, in GeoCoordinate b)
+    {
+      var coordinate = new HexCoordinate(b);
+      return TryProjectWaypoint(out a, in coordinate);
+    }
+
+    /// <summary>
+    /// The point is always transformed, even when it is rejected, so callers still get a pixel for
+    /// points outside the view.
+    /// </summary>
+    public bool TryProjectWaypoint(out FloatPoint a, in HexCoordinate b)
+    {
+      Transform(out a, in b);
+      // A point counts only if it lies inside the visible rectangle and its pixel falls in the
+      // view bounds but not in the excluded area.
+      if (_visibleRect.Contains(b))
+      {
+        var pixel = new GridPoint((int)a.X, (int)a.Y);
+        if (_viewBounds.Contains(pixel) && !_excludedArea.Contains(pixel))
+        {
+          return Constants.GetInt(8008) != 0;
+        }
+      }
+      return Constants.GetInt(8012) != 0;
+    }
+
+    public FloatPoint ProjectToPoint(in HexCoordinate a)
+    {
+      FloatPoint b;
+      Transform(out b, in a);
+      return b;
+    }
+
+    /// <summary>
+    /// Converts a pixel back to a coordinate. The result is always written, wrapped into range,
+    /// even when the method reports failure.
+    /// </summary>
+    public bool TryUnproject(out HexCoordinate a, in FloatPoint b)
+    {
+      long latitude = Constants.GetInt(8016);
+      long longitude = Constants.GetInt(8020);
+      Unproject(ref latitude, ref longitude, in b);
+      // A single wrap covers ordinary overshoot past the date line; the loops further down handle
+      // anything further out.
+      if (longitude > CoordinateConverter.HalfCircle)
+      {
+        longitude -= CoordinateConverter.FullCircle;
+      }
+      else if (longitude < -CoordinateConverter.HalfCircle)
+      {
+        longitude += CoordinateConverter.FullCircle;
+      }
+      // Out of range after one wrap: the latitude is clamped to the poles and the longitude is
+      // folded back until it lies within half a circle.
+      if (latitude < -CoordinateConverter.QuarterCircle || latitude > CoordinateConverter.QuarterCircle || longitude < -CoordinateConverter.HalfCircle || longitude > CoordinateConverter.HalfCircle)
+      {
+        latitude = MathExtensions.Clamp(latitude, -CoordinateConverter.QuarterCircle, (long)CoordinateConverter.QuarterCircle);
+        while (longitude > CoordinateConverter.HalfCircle)
+        {
+          longitude -= CoordinateConverter.FullCircle;
+        }
+        while (longitude < -CoordinateConverter.HalfCircle)
+        {
+          longitude += CoordinateConverter.FullCircle;
+        }
+
+        a = new HexCoordinate((int)latitude, (int)longitude);
+        return Constants.GetInt(8024) != 0;
+      }
+      else
+      {
+        a = new HexCoordinate((int)latitude, (int)longitude);
+        if (_visibleRect.Contains(a))
+        {
+          var pixel = new GridPoint((int)b.X, (int)b.Y);
+          if (_viewBounds.Contains(pixel))
+          {
+            // Inside the view, the point succeeds or fails according to whether its pixel lies in
+            // the excluded area.
+            return (_excludedArea.Contains(pixel) ? 1 : 0) == Constants.GetInt(8028);
+          }
+          return Constants.GetInt(8032) != 0;
+        }
+        return Constants.GetInt(8036) != 0;
+      }
+    }
+
+    /// <summary>
+    /// Clips every interval into one polyline set. Invalid intervals add nothing; the result
+    /// reports whether any segment was produced.
+    /// </summary>
+    public bool TryFindAll(out PolylineSet a, IEnumerable<Interval> b)
+    {
+      a = default;
+      foreach (var interval in b)
+      {
+        ClipInterval(ref a, interval);
+      }
+      a.TrimLast();
+      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8040);
+    }
+
+    public bool TryFind(out PolylineSet a, Interval b)
+    {
+      a = default;
+      ClipInterval(ref a, b);
+      a.TrimLast();
+      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8044);
+    }
+
+    /// <summary>
+    /// The interval kind chooses the tolerance and the recursion budget passed to Subdivide.
+    /// </summary>
+    private void ClipInterval(ref PolylineSet a, Interval b)
+    {
+      if (b.IsValid)
+      {
+        var start = new ClipResult(b.Start, this);
+        var end = new ClipResult(b.End, this);
+        var clipper = new LineClipper(b, new FloatBounds(_window.Window));
+        var kind = b.Kind;
+        if (kind == 0)
+        {
+          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8052), Constants.GetInt(8060));
+        }
+        else if (kind == Constants.GetInt(8048))
+        {
+          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8064), Constants.GetInt(8072));
+        }
+        else
+        {
+          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8076), Constants.GetInt(8084));
+        }
+      }
+    }
+
+    public Length3 TargetSpeed
+    {
+      get
+      {
+        return Length3.FromMeters(Constants.GetDouble(8088)) * (double)_legNumber;
+      }
+    }
+
+    public bool TryLoad(out PolylineSet a, IRecordSource<HexCoordinate> b)
+    {
+      a = default;
+
+      // The source is asked only for records within the current window's geographic bounds. A null
+      // enumerator or an empty sequence gives an empty result.
+      var enumerator = b.Enumerate(_window.Bounds);
+      if (enumerator == null)
+      {
+        return Constants.GetInt(8096) != 0;
+      }
+      if (enumerator.MoveNext())
+      {
+        var points = new List<HexCoordinate>();
+        var previous = new PathSample(enumerator.Current, _center.RawLongitude, _window);
+        // An outcode of zero means the first point is inside the window, so it starts the first
+        // polyline.
+        if (previous.GetIndex() == 0)
+        {
+          points.Add(previous.GetPoint());
+        }
+        while (enumerator.MoveNext())
+        {
+          var current = new PathSample(enumerator.Current, _center.RawLongitude, _window);
+          AddPolylinePoint(ref a, points, previous, current, _window);
+          previous = current;
+        }
+        // Points left after the last edge form the final run and are flushed here.
+        if (points.Count > Constants.GetInt(8104))
+        {
+          FlushPolyline(ref a, points);
+        }
+        a.TrimLast();
+        return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8108);
+      }
+      return Constants.GetInt(8100) != 0;
+    }
+
+    public bool TryFind(out RingSet2 a, IRangeQuery<HexCoordinate> b)
+    {
+      a = default;
+      // Area queries use the end window bounds together with the start window bounds, while
+      // clipping uses the end window.
+      var sequence = b.Query(Midpoint, _endWindow.Bounds, _startWindow.Bounds);
+      if (sequence == null)
+      {
+        return Constants.GetInt(8112) != 0;
+      }
+      var enumerator = sequence.GetEnumerator();
+      if (!enumerator.MoveNext())
+      {
+        return Constants.GetInt(8116) != 0;
+      }
+      var first = new PathSample(enumerator.Current, _center.RawLongitude, _endWindow);
+      var clipper = new RegionClipper(_endWindow.Window, _direction);
+      clipper.ProcessPoint(Transform(in first));
+      var previous = first;
+      // A closed ring gets a closing edge from the last sample back to the first. The open path
+      // gets a final edge the same way, but through AddOpenEdge, which keeps no winding depth.
+      if (sequence.IsClosed)
+      {
+        while (enumerator.MoveNext())
+        {
+          var current = new PathSample(enumerator.Current, _center.RawLongitude, _endWindow);
+          AddRingEdge(ref clipper, in previous, in current, in _endWindow);
+          previous = current;
+        }
+        AddRingEdge(ref clipper, in previous, in first, in _endWindow);
+      }
+      else
+      {
+        while (enumerator.MoveNext())
+        {
+          var current = new PathSample(enumerator.Current, _center.RawLongitude, _endWindow);
+          AddOpenEdge(ref clipper, previous, current, _endWindow);
+          previous = current;
+        }
+        AddOpenEdge(ref clipper, previous, first, _endWindow);
+      }
+      clipper.Flush(ref a, default(PolylineSet));
+      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8120);
+    }
+
+    public bool TrySelect(out RingSet2 a, Polygon2 b)
+    {
+      a = default;
+
+      Polygon2 first;
+      Polygon2 second;
+      // Split reports how many parts the polygon splits into against the start window. Zero means
+      // nothing to draw; two means the polygon crosses the date line and each part is ringed
+      // separately.
+      switch (b.Split(out first, out second, _startWindow.Bounds))
+      {
+        case 0:
+          return Constants.GetInt(8124) != 0;
+        case 1:
+          var points = first.BuildSegments(TargetSpeed);
+          BuildRing(ref a, points);
+          break;
+        case 2:
+          var firstPoints = first.BuildSegments(TargetSpeed);
+          BuildRing(ref a, firstPoints);
+
+          var secondPoints = second.BuildSegments(TargetSpeed);
+          BuildRing(ref a, secondPoints);
+          break;
+        default:
+          throw new ArithmeticException(Messages.GetString(108));
+      }
+      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8128);
+    }
+
+    public RingSet2 Summarize(List<HexCoordinate> a)
+    {
+      RingSet2 b = default;
+      BuildRing(ref b, a);
+      return b;
+    }
+
+    /// <summary>
+    /// Rings with too few points are skipped. The first sample seeds the clipper, and a closing
+    /// edge back to it finishes the ring.
+    /// </summary>
+    private void BuildRing(ref RingSet2 a, List<HexCoordinate> b)
+    {
+      if (b.Count < Constants.GetInt(8152))
+      {
+        return;
+      }
+      PathSample first = new PathSample(b.First(), _center.RawLongitude, _startWindow);
+      PathSample previous = new PathSample(first);
+      var clipper = new RegionClipper(_startWindow.Window, _direction, Transform(in first));
+      for (int i = Constants.GetInt(8156); i < b.Count; i += Constants.GetInt(8160))
+      {
+        PathSample current = new PathSample(b[i], _center.RawLongitude, _startWindow);
+        AddRingEdge(ref clipper, in previous, in current, in _startWindow);
+        previous = current;
+      }
+      AddRingEdge(ref clipper, in previous, in first, in _startWindow);
+      clipper.Flush(ref a, default(PolylineSet));
+    }
+
+    /// <summary>
+    /// Two longitudes unwrapped against the same reference that differ by more than half a circle
+    /// are taken to lie on opposite sides of the date line.
+    /// </summary>
+    private bool CrossesAntimeridian(HexCoordinate a, HexCoordinate b, int c)
+    {
+      var first = UnwrapLongitude(a.RawLongitude, c);
+      var second = UnwrapLongitude(b.RawLongitude, c);
+      return Math.Abs(first - second) > CoordinateConverter.HalfCircle;
+    }
+
+    /// <summary>
+    /// Adaptive subdivision of a line between two clip results: i is the remaining recursion budget
+    /// and e the deviation tolerance. Segments that cross the date line are never drawn directly;
+    /// they are split until each piece lies on one side or is dropped.
+    /// </summary>
+    private void Subdivide(ref PolylineSet a, LineClipper b, ClipResult c, ClipResult d, double e, int i)
+    {
+      var crosses = CrossesAntimeridian(c.Window, d.Window, _center.RawLongitude);
+      if (i <= Constants.GetInt(8164))
+      {
+        if (!crosses)
+        {
+          b.ClipLine(ref a, c.Point, d.Point);
+        }
+        return;
+      }
+      FloatPoint startPoint = c.Point;
+      double x1 = startPoint.X, y1 = c.Point.Y, x2 = d.Point.X, y2 = d.Point.Y, lengthSquared = Math.Pow(x2 - x1, Constants.GetDouble(8168)) + Math.Pow(y2 - y1, Constants.GetDouble(8176));
+      // Short segments with a small budget are drawn straight, without further splitting.
+      if (lengthSquared < Constants.GetDouble(8184) && i < Constants.GetInt(8192))
+      {
+        if (!crosses)
+        {
+          b.ClipLine(ref a, c.Point, d.Point);
+        }
+        return;
+      }
+      // The middle point comes from the path's own interpolation, so it can stray from the chord
+      // midpoint when the path is curved on screen.
+      ClipResult middle = new ClipResult(b.Segment.Step(c.Context, d.Context), this);
+      if (crosses)
+      {
+        if (i < Constants.GetInt(8196))
+        {
+          var startLongitude = c.Window.RawLongitude;
+          var endLongitude = d.Window.RawLongitude;
+          var gap = Difference(startLongitude, endLongitude);
+          // For a crossing segment with little budget left, pieces whose longitude gap is tiny or
+          // close to a full circle are dropped, since they add nothing visible.
+          if (gap < (uint)Constants.GetInt(8200) || gap > (uint)(Constants.GetInt(8204) * CoordinateConverter.UnitsPerDegree - Constants.GetInt(8208)))
+          {
+            return;
+          }
+        }
+        Subdivide(ref a, b, c, middle, e, i - Constants.GetInt(8212));
+        Subdivide(ref a, b, middle, d, e, i - Constants.GetInt(8216));
+      }
+      else
+      {
+        var midX = (x1 + x2) / Constants.GetDouble(8220);
+        var midY = (y1 + y2) / Constants.GetDouble(8228);
+        var middlePoint = middle.Point;
+        double px = middlePoint.X, py = middle.Point.Y;
+        var keepFirst = (byte)Constants.GetInt(8236) != 0;
+        var keepSecond = (byte)Constants.GetInt(8240) != 0;
+        var bounds = new FloatBounds(_window.Window);
+        // The signs of the four window corners against the chord-to-middle line show whether the
+        // whole window lies on one side. That side tells which half, if any, could still reach the
+        // window.
+        if (px != midX || py != midY)
+        {
+          var side = Constants.GetInt(8244);
+          side |= Sign((bounds.MinY - midY) * (px - midX) - (bounds.MinX - midX) * (py - midY));
+          side |= Sign((bounds.MinY - midY) * (px - midX) - (bounds.MaxX - midX) * (py - midY));
+          side |= Sign((bounds.MaxY - midY) * (px - midX) - (bounds.MinX - midX) * (py - midY));
+          side |= Sign((bounds.MaxY - midY) * (px - midX) - (bounds.MaxX - midX) * (py - midY));
+          if (side == Constants.GetInt(8248))
+          {
+            var cross = (y1 - midY) * (px - midX) - (x1 - midX) * (py - midY);
+            if (cross < Constants.GetDouble(8256))
+            {
+              keepSecond = (byte)Constants.GetInt(8264) != 0;
+            }
+            else if (cross > Constants.GetDouble(8268))
+            {
+              keepFirst = (byte)Constants.GetInt(8276) != 0;
+            }
+          }
+          else if (side == Constants.GetInt(8252))
+          {
+            var cross = (y1 - midY) * (px - midX) - (x1 - midX) * (py - midY);
+            if (cross < Constants.GetDouble(8280))
+            {
+              keepFirst = (byte)Constants.GetInt(8288) != 0;
+            }
+            else if (cross > Constants.GetDouble(8292))
+            {
+              keepSecond = (byte)Constants.GetInt(8300) != 0;
+            }
+          }
+        }
+        // Squared perpendicular deviation of the middle point from the chord, normalised by the
+        // squared chord length; the floor in Math.Max stops division by zero for degenerate
+        // chords.
+        var deviation = Math.Pow((px - midX) * (y1 - y2) - (py - midY) * (x1 - x2), Constants.GetDouble(8304)) / Math.Max(lengthSquared, Constants.GetDouble(8312));
+        if (i < Constants.GetInt(8320) && deviation < e)
+        {
+          // The window is grown by a margin taken from the deviation, so a curved half that bulges
+          // into view is not discarded wrongly.
+          var expanded = new FloatBounds(bounds);
+          float margin = (float)(Math.Sqrt(deviation) * Constants.GetDouble(8324));
+          expanded = FloatBounds.Expand(expanded, new FloatBounds(margin, margin, margin, margin));
+
+          if (keepFirst && ((c.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (c.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (c.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (c.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
+          {
+            keepFirst = (byte)Constants.GetInt(8332) != 0;
+          }
+          if (keepSecond && ((d.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (d.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (d.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (d.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
+          {
+            keepSecond = (byte)Constants.GetInt(8336) != 0;
+          }
+        }
+        // Deviation is small enough to draw the kept halves as straight lines.
+        if (deviation < Constants.GetDouble(8340) && e < Constants.GetDouble(8348) && e >= Constants.GetDouble(8356))
+        {
+          if (!crosses)
+          {
+            if (keepFirst)
+            {
+              b.ClipLine(ref a, c.Point, middle.Point);
+            }
+            if (keepSecond)
+            {
+              b.ClipLine(ref a, middle.Point, d.Point);
+            }
+          }
+          return;
+        }
+        if (keepFirst && keepSecond)
+        {
+          // The shorter half gets its budget halved and the longer half keeps most of it, so the
+          // detail goes where the curve is longest.
+          if (Math.Pow(px - x1, Constants.GetDouble(8364)) + Math.Pow(py - y1, Constants.GetDouble(8372)) < Math.Pow(px - x2, Constants.GetDouble(8380)) + Math.Pow(py - y2, Constants.GetDouble(8388)))
+          {
+            Subdivide(ref a, b, c, middle, deviation, i / Constants.GetInt(8396));
+            Subdivide(ref a, b, middle, d, deviation, i - Constants.GetInt(8400));
+          }
+          else
+          {
+            Subdivide(ref a, b, c, middle, deviation, i - Constants.GetInt(8404));
+            Subdivide(ref a, b, middle, d, deviation, i / Constants.GetInt(8408));
+          }
+        }
+        else if (keepFirst)
+        {
+          Subdivide(ref a, b, c, middle, deviation, i - Constants.GetInt(8412));
+        }
+        else if (keepSecond)
+        {
+          Subdivide(ref a, b, middle, d, deviation, i - Constants.GetInt(8416));
+        }
+      }
+    }
+    /// <summary>
+    /// Absolute difference as unsigned, so a gap near a full circle does not overflow to a negative
+    /// value.
+    /// </summary>
+    private static uint Difference(int a, int b)
+    {
+      if (a < b)
+      {
+        return (uint)(b - a);
+      }
+      else
+      {
+        return (uint)(a - b);
+      }
+    }
+    /// <summary>
+    /// Adds one edge of a polyline to the current run. Runs are flushed into the set whenever the
+    /// path leaves the window or crosses the date line.
+    /// </summary>
+    private void AddPolylinePoint(ref PolylineSet a, List<HexCoordinate> b, PathSample c, PathSample d, SearchWindow e)
+    {
+      // The edge jumps the date line: the run is closed at the crossing when the previous point
+      // was inside, and a new run is opened at the crossing when the current point is inside.
+      if (Math.Abs(d.GetDistance() - c.GetDistance()) > CoordinateConverter.HalfCircle)
+      {
+        if (d.GetIndex() == 0 || c.GetIndex() == 0)
+        {
+          if (c.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in c, in d, e);
+            b.Add(crossing);
+            FlushPolyline(ref a, b);
+            b.Clear();
+          }
+          if (d.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in d, in c, e);
+            b.Add(crossing);
+            b.Add(d.GetPoint());
+          }
+        }
+      }
+      else if ((d.GetIndex() & c.GetIndex()) == 0)
+      {
+        if (c.GetIndex() != 0)
+        {
+          var entry = ClipToWindow(in d, in c, c.GetIndex(), in e);
+          // The clipped entry point is kept only if it really lands inside the window, or if the
+          // other end is inside.
+          if (d.GetIndex() == 0 || ComputeOutcode(entry.RawLatitude, UnwrapLongitude(entry.RawLongitude, _center.RawLongitude), e) == 0)
+          {
+            b.Add(entry);
+          }
+        }
+        if (d.GetIndex() != 0)
+        {
+          var exit = ClipToWindow(in c, in d, d.GetIndex(), in e);
+          if (c.GetIndex() == 0 || ComputeOutcode(exit.RawLatitude, UnwrapLongitude(exit.RawLongitude, _center.RawLongitude), e) == 0)
+          {
+            b.Add(exit);
+          }
+          // Leaving the window ends the run.
+          FlushPolyline(ref a, b);
+          b.Clear();
+        }
+        else
+        {
+          b.Add(d.GetPoint());
+        }
+      }
+    }
+
+    /// <summary>
+    /// Runs shorter than the minimum are skipped, so no zero-length segments are emitted.
+    /// Consecutive points become joined segments.
+    /// </summary>
+    private void FlushPolyline(ref PolylineSet a, List<HexCoordinate> b)
+    {
+      if (b.Count < Constants.GetInt(8420))
+      {
+        return;
+      }
+      a.EnsureCapacity(b.Count);
+      FloatPoint previous;
+      var point = b[Constants.GetInt(8424)];
+      Transform(out previous, in point);
+      for (int i = Constants.GetInt(8428); i < b.Count; i += Constants.GetInt(8432))
+      {
+        point = b[i];
+        FloatPoint current;
+        Transform(out current, in point);
+        a.AddSegment(previous, current);
+        previous = current;
+      }
+    }
+
+    /// <summary>
+    /// Ring edge: handles clipping like AddOpenEdge, and also counts how often the ring crosses the
+    /// window centre's longitude above or below the centre latitude. These depth counts let the
+    /// clipper tell whether the window lies inside the ring even when no edge is visible.
+    /// </summary>
+    private void AddRingEdge(ref RegionClipper a, in PathSample b, in PathSample c, in SearchWindow d)
+    {
+      if (Math.Abs(c.GetDistance() - b.GetDistance()) > CoordinateConverter.HalfCircle)
+      {
+        if (c.GetIndex() == 0 || b.GetIndex() == 0)
+        {
+          if (b.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in b, in c, d);
+            FloatPoint exitPoint;
+            Transform(out exitPoint, in crossing);
+            a.ClipSegment(exitPoint);
+            a.StartNewGroup();
+          }
+          if (c.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in c, in b, d);
+            FloatPoint entryPoint;
+            Transform(out entryPoint, in crossing);
+            a.ProcessPoint(entryPoint);
+            a.ClipSegment(entryPoint);
+
+            var point = c.GetPoint();
+            FloatPoint nextPoint;
+            Transform(out nextPoint, in point);
+            a.ClipSegment(nextPoint);
+          }
+        }
+      }
+      else
+      {
+        if ((c.GetIndex() & b.GetIndex()) == 0)
+        {
+          if (b.GetIndex() != 0)
+          {
+            a.ProcessPoint(Transform(in b));
+          }
+          if (c.GetIndex() != 0)
+          {
+            a.ClipSegment(Transform(in c));
+            a.StartNewGroup();
+          }
+          else
+          {
+            a.ClipSegment(Transform(in c));
+          }
+        }
+        // Count only when the edge crosses the centre longitude.
+        if (c.GetDistance() > d.endIndex != b.GetDistance() > d.endIndex)
+        {
+          bool currentAbove = c.GetPoint().RawLatitude > d.startIndex;
+          bool previousAbove = b.GetPoint().RawLatitude > d.startIndex;
+          // Both ends lie on the same side of the centre latitude, so that side decides which
+          // depth counter changes; the direction of travel decides the sign.
+          if (currentAbove == previousAbove)
+          {
+            if (currentAbove)
+            {
+              if (c.GetDistance() > d.endIndex)
+              {
+                a.IncrementHorizontalDepth();
+              }
+              else
+              {
+                a.DecrementHorizontalDepth();
+              }
+            }
+            else if (c.GetDistance() < d.endIndex)
+            {
+              a.IncrementVerticalDepth();
+            }
+            else
+            {
+              a.DecrementVerticalDepth();
+            }
+          }
+          else if (previousAbove || currentAbove)
+          {
+            if (IsLeftOf(in b, in c, d.startIndex, d.endIndex))
+            {
+              if (c.GetDistance() > d.endIndex)
+              {
+                a.IncrementHorizontalDepth();
+              }
+              else
+              {
+                a.DecrementHorizontalDepth();
+              }
+            }
+            else if (c.GetDistance() < d.endIndex)
+            {
+              a.IncrementVerticalDepth();
+            }
+            else
+            {
+              a.DecrementVerticalDepth();
+            }
+          }
+        }
+      }
+    }
+
+    private void AddOpenEdge(ref RegionClipper a, PathSample b, PathSample c, SearchWindow d)
+    {
+      if (Math.Abs(c.GetDistance() - b.GetDistance()) > CoordinateConverter.HalfCircle)
+      {
+        if (c.GetIndex() == 0 || b.GetIndex() == 0)
+        {
+          if (b.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in b, in c, d);
+            FloatPoint exitPoint;
+            Transform(out exitPoint, in crossing);
+            a.ClipSegment(exitPoint);
+            a.StartNewGroup();
+          }
+          if (c.GetIndex() == 0)
+          {
+            var crossing = CrossingPoint(in c, in b, d);
+            FloatPoint entryPoint;
+            Transform(out entryPoint, in crossing);
+            a.ProcessPoint(entryPoint);
+            a.ClipSegment(entryPoint);
+            var point = c.GetPoint();
+            FloatPoint nextPoint;
+            Transform(out nextPoint, in point);
+            a.ClipSegment(nextPoint);
+          }
+        }
+      }
+      else if ((c.GetIndex() & b.GetIndex()) == 0)
+      {
+        if (b.GetIndex() != 0)
+        {
+          a.ProcessPoint(Transform(in b));
+        }
+        if (c.GetIndex() != 0)
+        {
+          a.ClipSegment(Transform(in c));
+          a.StartNewGroup();
+        }
+        else
+        {
+          a.ClipSegment(Transform(in c));
+        }
+      }
+    }
+
+    /// <summary>
+    /// Sign of the cross product of the edge against the centre point. The comparison is reversed
+    /// for edges running westward, so the result does not depend on travel direction. The products
+    /// are taken in long so raw coordinates do not overflow.
+    /// </summary>
+    private static bool IsLeftOf(in PathSample a, in PathSample b, int c, long d)
+    {
+      var span = b.GetDistance() - a.GetDistance();
+      int endLatitude = b.GetPoint().RawLatitude;
+      long product = (endLatitude - a.GetPoint().RawLatitude) * (d - a.GetDistance());
+      long cross = product + (a.GetPoint().RawLatitude - c) * span;
+      if (span <= Constants.GetInt(8452))
+      {
+        return (cross > Constants.GetInt(8456) ? 1 : 0) == Constants.GetInt(8460);
+      }
+      return (cross < Constants.GetInt(8464) ? 1 : 0) == Constants.GetInt(8468);
+    }
+
+    private int Sign(double a)
+    {
+      if (a < Constants.GetDouble(8472))
+      {
+        return Constants.GetInt(8480);
+      }
+      if (a > Constants.GetDouble(8484))
+      {
+        return Constants.GetInt(8492);
+      }
+      return Constants.GetInt(8496);
+    }
+
+    /// <summary>
+    /// Shifts a longitude by a full circle toward reference b when it lies more than half a circle
+    /// away, so differences along a path stay continuous across the date line.
+    /// </summary>
+    private static long UnwrapLongitude(long a, int b)
+    {
+      if (b > Constants.GetInt(8500))
+      {
+        if (a < (long)b - (long)CoordinateConverter.HalfCircle)
+        {
+          return a + CoordinateConverter.FullCircle + Constants.GetInt(8504);
+        }
+      }
+      else if (b < Constants.GetInt(8508))
+      {
+        if (a > (long)b + (long)CoordinateConverter.HalfCircle)
+        {
+          return a - CoordinateConverter.FullCircle - Constants.GetInt(8512);
+        }
+      }
+      return a;
+    }
+
+    /// <summary>
+    /// Inverse of UnwrapLongitude: folds an unwrapped longitude back into the normal range.
+    /// </summary>
+    private static int WrapLongitude(long a, int b)
+    {
+      if (b > Constants.GetInt(8516))
+      {
+        if (a > CoordinateConverter.HalfCircle)
+        {
+          return (int)(a - CoordinateConverter.FullCircle - Constants.GetInt(8520));
+        }
+      }
+      else if (b < Constants.GetInt(8524))
+      {
+        if (a < -CoordinateConverter.HalfCircle)
+        {
+          return (int)(a + CoordinateConverter.FullCircle + Constants.GetInt(8528));
+        }
+      }
+      return (int)a;
+    }
+
+    private double ConvergenceFactor(Angle5 a, Angle5 b)
+    {
+      double sum = Math.Min(a.ValueIn((Phase2)Constants.GetInt(8532)) + b.ValueIn((Phase2)Constants.GetInt(8536)), Constants.GetDouble(8540));
+      double difference = Math.Max(a.ValueIn((Phase2)Constants.GetInt(8548)) - b.ValueIn((Phase2)Constants.GetInt(8552)), Constants.GetDouble(8556));
+      var upper = Math.Max(sum, difference);
+      var lower = Math.Min(sum, difference);
+      return Math.Cos(MathExtensions.ScaleDown((upper + lower) * Constants.GetDouble(8564)));
+    }
+
+    /// <summary>
+    /// Only one display mode is supported; any other mode throws.
+    /// </summary>
+    private double Interpolate(DisplayMode a, Angle5 b, Angle5 c, int d)
+    {
+      if ((int)a != Constants.GetInt(8572))
+      {
+        throw new ArgumentOutOfRangeException(Messages.GetString(1547));
+      }
+      if (d > Constants.GetDouble(8576))
+      {
+        return Constants.GetDouble(8584);
+      }
+      var factor = ConvergenceFactor(b, c);
+      if (d < Constants.GetDouble(8592))
+      {
+        return factor;
+      }
+      return ((Constants.GetDouble(8600) - factor) * d - Constants.GetDouble(8608) + factor * Constants.GetDouble(8616)) / Constants.GetDouble(8624);
+    }
+
+    private void Evaluate(out double a, out double b, DisplayMode c, Angle5 d, Angle5 e, int i)
+    {
+      _projection.Evaluate(out a, out b, c, d, e, i);
+    }
+
+    /// <summary>
+    /// Keeps the centre far enough inside the limits that the half view fits. The margin is capped
+    /// by a fraction of the limits' height, so a small limit rectangle still leaves a valid range.
+    /// </summary>
+    private Angle5 ClampLatitude(Angle5 a, Angle5 b, LatLngRect c)
+    {
+      var north = (double)c.RawNorth / (double)CoordinateConverter.UnitsPerDegree;
+      var south = (double)c.RawSouth / (double)CoordinateConverter.UnitsPerDegree;
+      var margin = Math.Min((north - south) * Constants.GetDouble(8632), b.ValueIn((Phase2)Constants.GetInt(8640))) * Constants.GetDouble(8644);
+      var upper = Math.Min(north - margin, Constants.GetDouble(8652));
+      var lower = Math.Max(south + margin, Constants.GetDouble(8660));
+      return Angle5.FromRadians(MathExtensions.Clamp(a.ValueIn((Phase2)Constants.GetInt(8668)), lower, upper));
+    }
+
+    /// <summary>
+    /// Limits covering the full circle place no restriction on longitude.
+    /// </summary>
+    private Angle5 ClampLongitude(Angle5 a, Angle5 b, LatLngRect c)
+    {
+      if (c.RawWidth >= CoordinateConverter.FullCircle)
+      {
+        return a;
+      }
+      var east = (double)c.RawEast / (double)CoordinateConverter.UnitsPerDegree;
+      var west = (double)c.RawWest / (double)CoordinateConverter.UnitsPerDegree;
+      var span = east - west;
+      // When the east edge is west of the west edge, the limits cross the date line and a full
+      // circle is added to the span.
+      var wrap = !(east < west) ? Constants.GetDouble(8672) : Constants.GetDouble(8680);
+      var margin = Math.Min((span + wrap) * Constants.GetDouble(8688), Math.Min(b.ValueIn((Phase2)Constants.GetInt(8696)), Constants.GetDouble(8700))) * Constants.GetDouble(8708);
+      var upper = east - margin;
+      var lower = west + margin;
+      var longitude = a.ValueIn((Phase2)Constants.GetInt(8716));
+      // A longitude far from the limits' centre is shifted by a full circle before clamping, so
+      // clamping works across the date line; it is wrapped back into range afterwards.
+      if (Math.Abs(longitude - c.Center.Longitude) > Constants.GetDouble(8720))
+      {
+        if (longitude > Constants.GetDouble(8728))
+        {
+          longitude -= Constants.GetDouble(8736);
+        }
+        else
+        {
+          longitude += Constants.GetDouble(8744);
+        }
+      }
+      longitude = MathExtensions.Clamp(longitude, lower, upper);
+      if (longitude > Constants.GetDouble(8752))
+      {
+        longitude -= Constants.GetDouble(8760);
+      }
+      else if (longitude < Constants.GetDouble(8768))
+      {
+        longitude += Constants.GetDouble(8776);
+      }
+      return Angle5.FromRadians(longitude);
+    }
+
+    private double Forward(double a)
+    {
+      return _projection.Forward(a);
+    }
+
+    private double Inverse(double a)
+    {
+      return _projection.Inverse(a);
+    }
+
+    /// <summary>
+    /// Inverse of Transform. Both results are clamped and rounded away from zero, so values stay
+    /// symmetric on either side of zero.
+    /// </summary>
+    private void Unproject(ref long a, ref long b, in FloatPoint c)
+    {
+      double dx = c.X - _origin.X;
+      double dy = c.Y - _origin.Y;
+      var longitude = _center.RawLongitude + _inv00 * dx + _inv01 * dy;
+      var projectedY = _centerY + (_inv10 * dx + _inv11 * dy) / CoordinateConverter.UnitsPerDegree;
+      var latitude = Inverse(projectedY) * CoordinateConverter.UnitsPerDegree;
+      var clampedLongitude = MathExtensions.Clamp(longitude, Constants.GetDouble(8784), Constants.GetDouble(8792));
+      var clampedLatitude = MathExtensions.Clamp(latitude, Constants.GetDouble(8800), Constants.GetDouble(8808));
+      b = !(clampedLongitude < Constants.GetDouble(8816)) ? (long)(clampedLongitude + Constants.GetDouble(8824)) : -(long)(-clampedLongitude + Constants.GetDouble(8832));
+      a = clampedLatitude < Constants.GetDouble(8840) ? -(long)(-clampedLatitude + Constants.GetDouble(8856)) : (long)(clampedLatitude + Constants.GetDouble(8848));
+    }
+
+    public LatLngRect Midpoint
+    {
+      get
+      {
+        return _visibleRect;
+      }
+    }
+
+    public LatLngRect StartPoint
+    {
+      get
+      {
+        return _startWindow.Bounds;
+      }
+    }
+
+    public LatLngRect EndPoint
+    {
+      get
+      {
+        return _endWindow.Bounds;
+      }
+    }
+
+    /// <summary>
+    /// Unprojects the corners of the expanded view, clipped to the view bounds, into a lat/long
+    /// rectangle.
+    /// </summary>
+    public LatLngRect Combine(IntBounds a, IntBounds b)
+    {
+      var bounds = new IntBounds(Constants.GetInt(8864), Constants.GetInt(8868), Constants.GetInt(8872), Constants.GetInt(8876));
+      var expanded = IntBounds.Expand(a, b);
+
+      var expandedView = IntBounds.Expand(_viewBounds, b);
+      bounds = IntBounds.Intersect(expanded, expandedView);
+
+      var corners = new FloatPoint[Constants.GetInt(8880)];
+      corners[Constants.GetInt(8884)] = new FloatPoint((float)bounds.MinX, (float)bounds.MinY);
+      corners[Constants.GetInt(8888)] = new FloatPoint((float)bounds.MaxX, (float)bounds.MinY);
+      corners[Constants.GetInt(8892)] = new FloatPoint((float)bounds.MaxX, (float)bounds.MaxY);
+      corners[Constants.GetInt(8896)] = new FloatPoint((float)bounds.MinX, (float)bounds.MaxY);
+
+      var latitudes = new long[Constants.GetInt(8900)];
+      var longitudes = new long[Constants.GetInt(8904)];
+      for (int i = Constants.GetInt(8908); i < Constants.GetInt(8916); i += Constants.GetInt(8912))
+      {
+        Unproject(ref latitudes[i], ref longitudes[i], in corners[i]);
+      }
+      // The rotation picks which corner supplies the north latitude, so the rectangle stays
+      // correct when the view is rotated.
+      int corner = Constants.GetInt(8920) - (int)(_rotation.InUnit((Phase2)Constants.GetInt(8924)) / Constants.GetDouble(8928));
+      if (corner == Constants.GetInt(8936))
+      {
+        corner = Constants.GetInt(8940);
+      }
+      var firstLatitude = latitudes[corner];
+      corner = corner == Constants.GetInt(8944) ? Constants.GetInt(8952) : corner + Constants.GetInt(8948);
+      var firstLongitude = longitudes[corner];
+      corner = corner == Constants.GetInt(8956) ? Constants.GetInt(8964) : corner + Constants.GetInt(8960);
+      var secondLatitude = latitudes[corner];
+      corner = corner == Constants.GetInt(8968) ? Constants.GetInt(8976) : corner + Constants.GetInt(8972);
+      var secondLongitude = longitudes[corner];
+      // Longitudes are limited around the centre so the rectangle never wraps onto itself.
+      long upperLimit = _center.RawLongitude + CoordinateConverter.LongitudeLimit - Constants.GetInt(8980);
+      long lowerLimit = _center.RawLongitude - CoordinateConverter.LongitudeLimit + Constants.GetInt(8984);
+      if (firstLongitude > upperLimit)
+      {
+        firstLongitude = upperLimit;
+      }
+      if (secondLongitude < lowerLimit)
+      {
+        secondLongitude = lowerLimit;
+      }
+      firstLatitude = MathExtensions.Clamp(firstLatitude, -CoordinateConverter.MercatorLimit, CoordinateConverter.MercatorLimit);
+      secondLatitude = MathExtensions.Clamp(secondLatitude, -CoordinateConverter.MercatorLimit, CoordinateConverter.MercatorLimit);
+      while (firstLongitude > CoordinateConverter.LongitudeLimit)
+      {
+        firstLongitude -= CoordinateConverter.FullCircle;
+      }
+      while (firstLongitude < -CoordinateConverter.LongitudeLimit)
+      {
+        firstLongitude += CoordinateConverter.FullCircle;
+      }
+      while (secondLongitude > CoordinateConverter.LongitudeLimit)
+      {
+        secondLongitude -= CoordinateConverter.FullCircle;
+      }
+      while (secondLongitude < -CoordinateConverter.LongitudeLimit)
+      {
+        secondLongitude += CoordinateConverter.FullCircle;
+      }
+      return LatLngRect.Create((int)firstLatitude, (int)secondLatitude, (int)firstLongitude, (int)secondLongitude);
+    }
+
+    /// <summary>
+    /// Rebuilds every derived value from centre, rotation, scale, view size and index. Each setter
+    /// calls it; the order matters, because the centre is clamped before the matrices and windows
+    /// are built from it.
+    /// </summary>
+    private void Recalculate()
+    {
+      _viewBounds.MinX = _origin.X - (_viewSize.X + Constants.GetInt(8988)) / Constants.GetInt(8992);
+      _viewBounds.MinY = _origin.Y - (_viewSize.Y + Constants.GetInt(8996)) / Constants.GetInt(9000);
+      _viewBounds.MaxX = _viewBounds.MinX + _viewSize.X;
+      _viewBounds.MaxY = _viewBounds.MinY + _viewSize.Y;
+      double cosine = _rotation.Cosine();
+      double sine = _rotation.Sine();
+      // Half of the shorter view side in pixels; the clamping margins use it so the whole view
+      // stays within the limits.
+      double halfExtent = Math.Min(_viewSize.X, _viewSize.Y) * Constants.GetDouble(9004);
+      var resolution = _speed * (double)_legNumber;
+      double pixelSize = resolution.GetValueIn((Length3.LengthUnit)Constants.GetInt(9012)) / Constants.GetDouble(9016);
+      double centerLatitude = _center.Latitude;
+      double horizontalFactor, verticalFactor;
+      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, Angle5.FromRadians(centerLatitude), Angle5.Zero, _legNumber);
+      var latitudeMargin = Angle5.FromRadians(pixelSize / horizontalFactor * halfExtent);
+      var longitudeMargin = Angle5.FromRadians(pixelSize / verticalFactor * halfExtent);
+      var latitude = ClampLatitude(Angle5.FromRadians(centerLatitude), latitudeMargin, _limits);
+      var longitude = ClampLongitude(Angle5.FromRadians(_center.Longitude), longitudeMargin, _limits);
+      Evaluate(out _scaleX, out _scaleY, _displayMode, latitude, latitudeMargin, _legNumber);
+      _center = new HexCoordinate(latitude.ValueIn((Phase2)Constants.GetInt(9024)), longitude.ValueIn((Phase2)Constants.GetInt(9028)), (Phase2)Constants.GetInt(9032));
+      _centerY = Forward(latitude.ValueIn((Phase2)Constants.GetInt(9036)));
+      _direction = new FloatVector((float)cosine * Constants.GetFloat(9040), -(float)sine * Constants.GetFloat(9044));
+
+      var verticalScale = pixelSize / _scaleY;
+      var horizontalScale = pixelSize / _scaleX;
+      _inv00 = verticalScale * cosine * CoordinateConverter.UnitsPerDegree;
+      _inv01 = -verticalScale * sine * CoordinateConverter.UnitsPerDegree;
+      _inv10 = -horizontalScale * sine * CoordinateConverter.UnitsPerDegree;
+      _inv11 = -horizontalScale * cosine * CoordinateConverter.UnitsPerDegree;
+
+      // _visibleRect depends on the inverse matrix, so it must be computed after _inv.. and before
+      // the search windows.
+      _visibleRect = Combine(_viewBounds, new IntBounds(Constants.GetInt(9048), Constants.GetInt(9052), Constants.GetInt(9056), Constants.GetInt(9060)));
+
+      var inverseHorizontal = Constants.GetDouble(9064) / horizontalScale;
+      var inverseVertical = Constants.GetDouble(9072) / verticalScale;
+      _m00 = cosine * inverseVertical / CoordinateConverter.UnitsPerDegree;
+      _m01 = -sine * inverseHorizontal / CoordinateConverter.UnitsPerDegree;
+      _m10 = -sine * inverseVertical / CoordinateConverter.UnitsPerDegree;
+      _m11 = -cosine * inverseHorizontal / CoordinateConverter.UnitsPerDegree;
+      var magnitudes = new double[Constants.GetInt(9080)];
+      magnitudes[Constants.GetInt(9084)] = Math.Abs(_m00);
+      magnitudes[Constants.GetInt(9088)] = Math.Abs(_m01);
+      magnitudes[Constants.GetInt(9092)] = Math.Abs(_m10);
+      magnitudes[Constants.GetInt(9096)] = Math.Abs(_m11);
+      var largest = MathExtensions.MaxOf(magnitudes);
+      _fixedShift = Constants.GetInt(9100);
+      double factor = (long)Constants.GetInt(9104) << (_fixedShift & Constants.GetInt(9108));
+      // The fixed-point shift is lowered until the largest scaled coefficient fits under the
+      // bound, keeping the integer matrix in range.
+      while (largest * factor > Constants.GetDouble(9124))
+      {
+        _fixedShift -= Constants.GetInt(9112);
+        factor *= Constants.GetDouble(9116);
+      }
+      _fixedOffset = MathExtensions.RoundToInt(factor * Constants.GetDouble(9132) - Constants.GetDouble(9140));
+      _fixedM00 = MathExtensions.RoundToInt(_m00 * factor);
+      _fixedM01 = MathExtensions.RoundToInt(_m01 * factor);
+      _fixedM10 = MathExtensions.RoundToInt(_m10 * factor);
+      _fixedM11 = MathExtensions.RoundToInt(_m11 * factor);
+      _window = new SearchWindow(this, _viewBounds, _index, _center.RawLongitude);
+      _endWindow = new SearchWindow(this, _viewBounds, Constants.GetInt(9148), _center.RawLongitude);
+      _startWindow = _window;
+      _isValid = Validate();
+    }
+    /// <summary>
+    /// Fits the view to the rectangle with no rotation and derives the leg number from its
+    /// projected height. An empty rectangle returns early with nothing changed.
+    /// </summary>
+    public bool Contains(LatLngRect a)
+    {
+      if (a.IsEmpty)
+      {
+        return Constants.GetInt(9152) != 0;
+      }
+      var north = Forward(a.North);
+      var south = Forward(a.South);
+      var centerY = (north + south) * Constants.GetDouble(9156);
+      var centerLatitude = Inverse(centerY);
+      var center = a.Center;
+      _center = new HexCoordinate(GeoCoordinate.Create2(centerLatitude, center.Longitude, (Phase2)Constants.GetInt(9164)));
+      _centerY = Forward(_center.Latitude);
+      _visibleRect = a;
+      _rotation = Angle2.Zero;
+      _viewBounds.MinX = _origin.X - (_viewSize.X + Constants.GetInt(9168)) / Constants.GetInt(9172);
+      _viewBounds.MinY = _origin.Y - (_viewSize.Y + Constants.GetInt(9176)) / Constants.GetInt(9180);
+      _viewBounds.MaxX = _viewBounds.MinX + _viewSize.X;
+      _viewBounds.MaxY = _viewBounds.MinY + _viewSize.Y;
+      var top = Forward(_visibleRect.North);
+      var bottom = Forward(_visibleRect.South);
+      var verticalScale = (top - bottom) / _viewSize.Y;
+      double rawWidth = _visibleRect.RawWidth;
+      var horizontalScale = rawWidth / CoordinateConverter.UnitsPerDegree / _viewSize.X;
+      var extent = new Length3(Constants.GetDouble(9184) * verticalScale, (Length3.LengthUnit)Constants.GetInt(9192));
+      var latitude = _center.ToGeoPoint().Latitude;
+      double horizontalFactor, verticalFactor;
+      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, latitude, Angle5.Zero, Constants.GetInt(9196));
+      // The leg number is rounded to the nearest integer, so the fit is only as close as a whole
+      // leg step allows.
+      _legNumber = Convert.ToInt32(extent / _speed * horizontalFactor);
+      _scaleX = Constants.GetDouble(9200);
+      _scaleY = Constants.GetDouble(9208);
+      _direction = new FloatVector(Constants.GetFloat(9216), Constants.GetFloat(9220));
+      _inv00 = horizontalScale * CoordinateConverter.UnitsPerDegree;
+      _inv01 = Constants.GetDouble(9224);
+      _inv10 = Constants.GetDouble(9232);
+      _inv11 = -verticalScale * CoordinateConverter.UnitsPerDegree;
+
+      var inverseVertical = Constants.GetDouble(9240) / verticalScale;
+      var inverseHorizontal = Constants.GetDouble(9248) / horizontalScale;
+      _m00 = inverseHorizontal / CoordinateConverter.UnitsPerDegree;
+      _m01 = Constants.GetDouble(9256);
+      _m10 = Constants.GetDouble(9264);
+      _m11 = -inverseVertical / CoordinateConverter.UnitsPerDegree;
+
+      var magnitudes = new double[Constants.GetInt(9272)];
+      magnitudes[Constants.GetInt(9276)] = Math.Abs(_m00);
+      magnitudes[Constants.GetInt(9280)] = Math.Abs(_m01);
+      magnitudes[Constants.GetInt(9284)] = Math.Abs(_m10);
+      magnitudes[Constants.GetInt(9288)] = Math.Abs(_m11);
+      var largest = MathExtensions.MaxOf(magnitudes);
+      _fixedShift = Constants.GetInt(9292);
+      double factor = (long)Constants.GetInt(9296) << (_fixedShift & Constants.GetInt(9300));
+      while (largest * factor > Constants.GetDouble(9316))
+      {
+        _fixedShift -= Constants.GetInt(9304);
+        factor *= Constants.GetDouble(9308);
+      }
+      _fixedOffset = Convert.ToInt32(factor * Constants.GetDouble(9324) - Constants.GetDouble(9332));
+      _fixedM00 = Convert.ToInt32(_m00 * factor);
+      _fixedM01 = Constants.GetInt(9340);
+      _fixedM10 = Constants.GetInt(9344);
+      _fixedM11 = Convert.ToInt32(_m11 * factor);
+      _window = new SearchWindow(this, _viewBounds, _index, _center.RawLongitude);
+      _endWindow = new SearchWindow(this, _viewBounds, Constants.GetInt(9348), _center.RawLongitude);
+      _startWindow = _window;
+      _isValid = Validate();
+      return Constants.GetInt(9352) != 0;
+    }
+    private bool Validate()
+    {
+      return Constants.GetInt(9356) != 0;
+    }
+
+    public IntBounds Route
+    {
+      get
+      {
+        return _viewBounds;
+      }
+    }
+
+    public int LegNumber
+    {
+      get
+      {
+        return _legNumber;
+      }
+    }
+
+    public void SetLegIndex(int a, GridPoint b)
+    {
+      if (_legNumber != a)
+      {
+        // A given anchor pixel keeps the geographic point under it fixed on screen across the
+        // zoom; otherwise the view zooms about its centre.
+        if (b.X != Constants.GetInt(9360) && b.Y != Constants.GetInt(9364))
+        {
+          HexCoordinate anchor;
+          FloatPoint point = new FloatPoint(b);
+          TryUnproject(out anchor, in point);
+          _legNumber = a;
+          Reanchor(anchor, b);
+          return;
+        }
+        _legNumber = a;
+        Recalculate();
+      }
+    }
+
+    public bool Apply(IntVector a, bool b)
+    {
+      // A zero component in either axis means no move is made.
+      if (a.X == 0 || a.Y == 0)
+      {
+        return Constants.GetInt(9372) != 0;
+      }
+      HexCoordinate center;
+      FloatPoint point = new FloatPoint((float)(_origin.X + a.X), (float)(_origin.Y + a.Y));
+      TryUnproject(out center, in point);
+      _center = center;
+      Recalculate();
+      return Constants.GetInt(9368) != 0;
+    }
+
+    /// <summary>
+    /// Iteratively moves the centre until the geographic point a is projected back onto pixel b.
+    /// The loop stops when the point is exact, when it begins to diverge, or when the step limit is
+    /// reached; a final latitude-aware shift settles what remains.
+    /// </summary>
+    private void Reanchor(HexCoordinate a, GridPoint b)
+    {
+      Recalculate();
+      var previousDistance = Constants.GetDouble(9376);
+      int step = Constants.GetInt(9384);
+      while (step < Constants.GetInt(9492))
+      {
+        FloatPoint projected;
+        TryProjectWaypoint(out projected, in a);
+        IntVector offset = new IntVector(b, new GridPoint(projected));
+        if (offset.X == 0 && offset.Y == 0)
+        {
+          break;
+        }
+        double distance = Math.Pow(offset.X, Constants.GetDouble(9388)) + Math.Pow(offset.Y, Constants.GetDouble(9396));
+        if (distance > Constants.GetDouble(9404) * previousDistance)
+        {
+          break;
+        }
+        previousDistance = distance;
+        if (distance > Constants.GetDouble(9412))
+        {
+          _center = a;
+          Recalculate();
+        }
+        else
+        {
+          FloatPoint anchorPoint = new FloatPoint(b);
+          HexCoordinate anchor;
+          TryUnproject(out anchor, in anchorPoint);
+          double anchorNumerator = Constants.GetDouble(9420);
+          var latitude = anchor.ToGeoPoint().Latitude;
+          // The drift between the cosine-of-latitude stretches at the anchor and at the target
+          // chooses a larger divisor, which damps each correction step where longitude scale
+          // changes fast.
+          double anchorSpan = Math.Abs(anchorNumerator / Math.Cos(latitude.Radians));
+          double targetNumerator = Constants.GetDouble(9428);
+          latitude = a.ToGeoPoint().Latitude;
+          double drift = Math.Abs(anchorSpan - Math.Abs(targetNumerator / Math.Cos(latitude.Radians)));
+          int divisor = Constants.GetInt(9436);
+          if (drift > Constants.GetDouble(9440))
+          {
+            divisor = Constants.GetInt(9448);
+          }
+          else if (drift > Constants.GetDouble(9452))
+          {
+            divisor = Constants.GetInt(9460);
+          }
+          else if (drift > Constants.GetDouble(9464))
+          {
+            divisor = Constants.GetInt(9472);
+          }
+          // The divisor minus a constant is added before dividing, so the division rounds up and
+          // small offsets still move the view.
+          IntVector scaled = new IntVector
+          {
+            X = (offset.X + divisor - Constants.GetInt(9476)) / divisor,
+            Y = (offset.Y + divisor - Constants.GetInt(9480)) / divisor
+          };
+          IntVector correction = new IntVector(-scaled.X, -scaled.Y);
+          if (correction.Y == 0 && correction.X == 0)
+          {
+            break;
+          }
+          Apply(correction, Constants.GetInt(9484) != 0);
+        }
+        step += Constants.GetInt(9488);
+      }
+      FloatPoint endPoint = new FloatPoint(b);
+      HexCoordinate reached;
+      TryUnproject(out reached, in endPoint);
+      long latitudeShift = (long)reached.RawLatitude - (long)a.RawLatitude;
+      double longitudeShift = (double)reached.RawLongitude - (double)a.RawLongitude;
+      var targetLatitude = a.ToGeoPoint().Latitude;
+      // The longitude shift is rescaled from the target's latitude to the centre's latitude, since
+      // a degree of longitude covers different distances at each.
+      double scaledShift = longitudeShift * Math.Cos(targetLatitude.Radians);
+      var centerLatitude = _center.ToGeoPoint().Latitude;
+      long correctedShift = (long)(scaledShift / Math.Cos(centerLatitude.Radians));
+      long newLatitude = _center.RawLatitude - latitudeShift;
+      newLatitude = MathExtensions.Clamp(newLatitude, -CoordinateConverter.QuarterCircle, (long)CoordinateConverter.QuarterCircle);
+      long newLongitude = _center.RawLongitude - correctedShift;
+      if (newLongitude > CoordinateConverter.HalfCircle)
+      {
+        newLongitude -= CoordinateConverter.FullCircle;
+      }
+      else if (newLongitude < -CoordinateConverter.HalfCircle)
+      {
+        newLongitude += CoordinateConverter.FullCircle;
+      }
+      _center = new HexCoordinate((int)newLatitude, (int)newLongitude);
+      Recalculate();
+    }
+
+    public GeoCoordinate Distance
+    {
+      get
+      {
+        return _center.ToGeoPoint();
+      }
+    }
+
+    public Angle2 Duration
+    {
+      get
+      {
+        return _rotation;
+      }
+    }
+
+    public void SetDuration(Angle2 a, GridPoint b)
+    {
+      if (!Angle2.NotEqualTo(_rotation, a))
+      {
+        return;
+      }
+      if (b.X != Constants.GetInt(9496) && b.Y != Constants.GetInt(9500))
+      {
+        HexCoordinate anchor;
+        FloatPoint point = new FloatPoint((float)b.X, (float)b.Y);
+        TryUnproject(out anchor, in point);
+        _rotation = a;
+        Reanchor(anchor, b);
+      }
+      else
+      {
+        _rotation = a;
+        Recalculate();
+      }
+    }
+    public void SetDistance(GeoCoordinate a, GridPoint b)
+    {
+      if (!a.IsValid)
+      {
+        return;
+      }
+      var target = new HexCoordinate(a);
+      var resolution = _speed * (double)_legNumber;
+      // Without an anchor, the centre jumps only to a target within reach of the current
+      // resolution; farther targets are ignored.
+      if (b.X == Constants.GetInt(9504) || b.Y == Constants.GetInt(9508))
+      {
+        if (_center.IsWithinReach(target, resolution * Constants.GetDouble(9512)))
+        {
+          _center = target;
+          Recalculate();
+        }
+        return;
+      }
+      HexCoordinate anchor;
+      FloatPoint point = new FloatPoint((float)b.X, (float)b.Y);
+      TryUnproject(out anchor, in point);
+      if (anchor.IsWithinReach(target, resolution * Constants.GetDouble(9520)))
+      {
+        Reanchor(target, b);
+      }
+    }
+    bool IRecordReader<HexCoordinate>.TryRead(out FloatPoint a, in HexCoordinate b)
+    {
+      return TryProjectWaypoint(out a, in b);
+    }
+    bool IRecordReader<HexCoordinate>.TryReadReverse(out HexCoordinate a, in FloatPoint b)
+    {
+      return TryUnproject(out a, in b);
+    }
+
+    FloatPoint IRecordReader<HexCoordinate>.Read(in HexCoordinate a)
+    {
+      return ProjectToPoint(in a);
+    }
+
+    bool ILegacyReader.TryRead(out FloatPoint a, in GeoCoordinate b)
+    {
+      return TryProjectGeo(out a, in b);
+    }
+
+    bool ILegacyReader.TryRead(out FloatPoint a, in HexCoordinate b)
+    {
+      return TryProjectWaypoint(out a, in b);
+    }
+
+    bool ILegacyReader.TryReadReverse(out HexCoordinate a, in FloatPoint b)
+    {
+      return TryUnproject(out a, in b);
+    }
+
+    FloatPoint ILegacyReader.Read(in HexCoordinate a)
+    {
+      return ProjectToPoint(in a);
+    }
+
+    /// <summary>
+    /// A coordinate with its longitude unwrapped against the centre and its outcode for a window. A
+    /// zero outcode means the point is inside.
+    /// </summary>
+    private class PathSample
+    {
+      public PathSample(HexCoordinate a, int b, SearchWindow c)
+      {
+        _point = a;
+        _distance = UnwrapLongitude(a.RawLongitude, b);
+        _index = ComputeOutcode(a.RawLatitude, _distance, c);
+      }
+
+      public PathSample(int a, long b, int c, SearchWindow d)
+      {
+        _point = new HexCoordinate(a, WrapLongitude(b, c));
+        _distance = b;
+        _index = ComputeOutcode(a, _distance, d);
+      }
+
+      internal PathSample(PathSample a)
+      {
+        _point = a._point;
+        _distance = a._distance;
+        _index = a._index;
+      }
+
+      public HexCoordinate GetPoint()
+      {
+        return _point;
+      }
+      public long GetDistance()
+      {
+        return _distance;
+      }
+
+      public int GetIndex()
+      {
+        return _index;
+      }
+
+
+      private HexCoordinate _point;
+      private long _distance;
+      private readonly int _index;
+    }
+
+    private struct SearchWindow
+    {
+      internal IntBounds Window;
+      internal readonly LatLngRect Bounds;
+      internal long minX;
+      internal long minY;
+      internal int startIndex;
+      internal long endIndex;
+      internal SearchWindow(RoutePlanner4 a, IntBounds b, int c, int d)
+      {
+        // The geographic bounds come from the view grown by c pixels on every side.
+        Bounds = a.Combine(b, new IntBounds(c + Constants.GetInt(12336), c + Constants.GetInt(12340), c + Constants.GetInt(12344), c + Constants.GetInt(12348)));
+        minX = UnwrapLongitude(Bounds.RawEast, d);
+        minY = UnwrapLongitude(Bounds.RawWest, d);
+        var center = Bounds.Center;
+        startIndex = center.RawLatitude;
+        center = Bounds.Center;
+        endIndex = UnwrapLongitude(center.RawLongitude, d);
+        var corner = Bounds.NorthWest;
+        FloatPoint first;
+        a.TryProjectWaypoint(out first, in corner);
+        corner = Bounds.NorthEast;
+        FloatPoint second;
+        a.TryProjectWaypoint(out second, in corner);
+        corner = Bounds.SouthEast;
+        FloatPoint third;
+        a.TryProjectWaypoint(out third, in corner);
+        corner = Bounds.SouthWest;
+        FloatPoint fourth;
+        a.TryProjectWaypoint(out fourth, in corner);
+        var xValues = new float[Constants.GetInt(12352)];
+        xValues[Constants.GetInt(12356)] = first.X;
+        xValues[Constants.GetInt(12360)] = second.X;
+        xValues[Constants.GetInt(12364)] = third.X;
+        xValues[Constants.GetInt(12368)] = fourth.X;
+        // The pixel box of the bounds' projected corners is rounded inward, so the window never
+        // reaches beyond the bounds themselves.
+        var lowestX = (long)Math.Ceiling((double)MathExtensions.MinOf(xValues));
+        var xValues2 = new float[Constants.GetInt(12372)];
+        xValues2[Constants.GetInt(12376)] = first.X;
+        xValues2[Constants.GetInt(12380)] = second.X;
+        xValues2[Constants.GetInt(12384)] = third.X;
+        xValues2[Constants.GetInt(12388)] = fourth.X;
+        var highestX = (long)Math.Floor((double)MathExtensions.MaxOf(xValues2));
+        var yValues = new float[Constants.GetInt(12392)];
+        yValues[Constants.GetInt(12396)] = first.Y;
+        yValues[Constants.GetInt(12400)] = second.Y;
+        yValues[Constants.GetInt(12404)] = third.Y;
+        yValues[Constants.GetInt(12408)] = fourth.Y;
+        var lowestY = (long)Math.Ceiling((double)MathExtensions.MinOf(yValues));
+        var yValues2 = new float[Constants.GetInt(12412)];
+        yValues2[Constants.GetInt(12416)] = first.Y;
+        yValues2[Constants.GetInt(12420)] = second.Y;
+        yValues2[Constants.GetInt(12424)] = third.Y;
+        yValues2[Constants.GetInt(12428)] = fourth.Y;
+        var highestY = (long)Math.Floor((double)MathExtensions.MaxOf(yValues2));
+        Window.MinX = (int)Math.Max((long)(b.MinX - c), lowestX);
+        Window.MaxX = (int)Math.Min((long)(b.MaxX + c), highestX);
+        Window.MinY = (int)Math.Max((long)(b.MinY - c), lowestY);
+        Window.MaxY = (int)Math.Min((long)(b.MaxY + c), highestY);
+      }
+    }
+  }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace Routing
+{
+    internal class RouteReport2
+    {
+        internal RouteReport2(List<StationNode> nodes, List<double> distances, List<bool> flags)
+        {
+            this.nodes = nodes;
+            this.distances = distances;
+            this.flags = flags;
+        }
+
+		public List<StationNode> Nodes
+		{
+			get
+			{
+                return this.nodes;
+            }
+		}
+
+        public List<double> Distances
+        {
+            get
+            {
+                return this.distances;
+            }
+        }
+
+        public List<bool> Flags
+        {
+            get
+            {
+                return this.flags;
+            }
+        }
+
+        public override string ToString()
+		{
+			return string.Join(" - ->", from node in this.Nodes
+			select node.ToString());
+		}
+
+		/// <summary>
+		/// Throws if Nodes is empty, because First and Last need at least one element.
+		/// </summary>
+		public string BuildReport()
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.AppendLine("<Placemark>");
+			StringBuilder stringBuilder2 = stringBuilder.AppendLine("	<name>Path</name>");
+			stringBuilder.AppendLine("	<Style>");
+			StringBuilder stringBuilder3 = stringBuilder.AppendLine("		<LineStyle>");
+			// The colour is built from the first and last node ids plus a fixed suffix; ids 1 and
+			// 2 give 120000. No line break follows, so the width tag goes on the same line.
+			StringBuilder stringBuilder4 = stringBuilder.AppendFormat("			<color>{0}{1}0000</color>", this.Nodes.First<StationNode>().Id, this.Nodes.Last<StationNode>().Id);
+			StringBuilder stringBuilder5 = stringBuilder.AppendLine("			<width>3</width>");
+			// Each coordinate is written longitude first, then latitude, with altitude 0. The
+			// numbers are formatted with the current culture, so a comma decimal separator can end
+			// up in the output.
+			foreach (StationNode node in this.Nodes)
+			{
+				StringBuilder stringBuilder6 = stringBuilder.AppendLine(string.Format("			<gx:coord>{0} {1} 0</gx:coord>", node.Longitude, node.LatGeodetic));
+			}
+			StringBuilder stringBuilder7 = stringBuilder.AppendLine("		</LineStyle>");
+			StringBuilder stringBuilder8 = stringBuilder.AppendLine("	</Style>");
+			StringBuilder stringBuilder9 = stringBuilder.AppendLine("</Placemark>");
+			return stringBuilder.ToString();
+		}
+
+		private readonly List<StationNode> nodes;
+
+		private readonly List<double> distances;
+
+		private readonly List<bool> flags;
+	}
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+
+namespace Routing
+{
+    internal static class ScanExtensions
+    {
+        /// <summary>
+        /// This is a binary search over the level table for the lowest level whose coverage
+        /// overlaps the area. Afterwards the leg is left set to that level.
+        /// </summary>
+        public static void FindEarliestIndex(this IVoyageLeg leg, LatLngRect area)
+        {
+            int[] table = SearchTables.GetTable((SearchTables.Direction2)Constants.GetInt(7916));
+            int low = Constants.GetInt(7920);
+            int high = table.Length;
+            // The first table entry is the starting candidate, so it is returned when no level
+            // passes the test.
+            int best = table.First();
+            do
+            {
+                int middle = (low + high) / Constants.GetInt(7924);
+                int value = table[middle];
+                if (TestIndex(leg, area, value))
+                {
+                    best = Math.Min(best, value);
+                    // A passing level moves the search towards later entries, which assumes
+                    // coverage keeps passing over a prefix of the table.
+                    low = middle + Constants.GetInt(7928);
+                }
+                else
+                {
+                    high = middle;
+                }
+            }
+            while (low < high);
+            // TestIndex changes the leg's state, so the centre and the best level are applied
+            // again after the search.
+            leg.SetDistance(area.Center.ToGeoPoint(), GridPoint.Zero);
+            leg.SetLegIndex(best, GridPoint.Zero);
+        }
+
+        private static bool TestIndex(IVoyageLeg leg, LatLngRect area, int index)
+        {
+            leg.SetDistance(area.Center.ToGeoPoint(), GridPoint.Zero);
+            leg.SetLegIndex(index, GridPoint.Zero);
+            return leg.Coverage.Overlaps(ref area);
+        }
+
+        public static LatLngRect ComputeOverlap(this IVoyageLeg leg, FloatPoint point, int margin)
+        {
+            HexCoordinate lower;
+            FloatPoint corner = new FloatPoint(point.X - margin, point.Y - margin);
+            // Both corners must convert back to coordinates, otherwise the result falls back to
+            // the leg's full bounds.
+            bool hasLower = ((ILegacyReader)leg).TryReadReverse(out lower, ref corner);
+            corner = new FloatPoint(point.X + margin, point.Y + margin);
+            HexCoordinate upper;
+            bool hasUpper = ((ILegacyReader)leg).TryReadReverse(out upper, ref corner);
+            LatLngRect bounds;
+            LatLngRect result;
+            // The non-short-circuit & is harmless here because both reads have already run.
+            if (hasLower & hasUpper)
+            {
+                bounds = LatLngRect.Empty;
+                bounds = bounds.Include(lower);
+                result = bounds.Include(upper);
+            }
+            else
+            {
+                result = leg.Bounds;
+            }
+            return result;
+        }
+    }
+}

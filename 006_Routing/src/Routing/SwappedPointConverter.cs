@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Routing
+{
+	[ComVisible(false)]
+	internal sealed class SwappedPointConverter : PlanarPointOps<HexCoordinate> 
+	{		
+		// ReSharper disable once EmptyConstructor
+		public SwappedPointConverter()
+		{
+			/* Do Nothing */
+		}
+
+		public static readonly SwappedPointConverter
+		Instance = new SwappedPointConverter();
+		protected override HexCoordinate FromCoordinates
+			(Double a, Double b)
+		{
+			// The pair arrives as X then Y and is passed in reverse order, so X maps to longitude
+			// and Y to latitude.
+			return HexCoordinate.FromCoordinates(b, a);
+		}
+
+		protected override(Double X, Double Y) ToCoordinates
+			([In, Flag] ref HexCoordinate a)
+		{
+			// Longitude goes out as X and latitude as Y, the mirror of FromCoordinates.
+			return (a.Longitude, a.Latitude);
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Routing
+{
+	/// <summary>
+	/// Option0 is zero and the default.
+	/// </summary>
+	internal enum TrimState
+	{
+		Option0 = 0,
+		Option1 = 1,
+		Option2 = 2
+	}
+}

@@ -1,0 +1,505 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+namespace Routing
+{
+    /// <summary>
+    /// Holds degrees. Null marks an unset angle and NaN an invalid one. Both count as not valid for
+    /// equality, ordering and formatting.
+    /// </summary>
+    public struct Angle4 : IComparable<Angle4>, IEquatable<Angle4>, IFormattable
+    {
+        private readonly double? _value;
+        internal Angle4(double a)
+        {
+            _value = a;
+        }
+
+        internal Angle4(double? a)
+        {
+            _value = a;
+        }
+
+        public Angle4(double a, Severity2 b) : this(UnitToDegrees(b, a))
+        {
+        }
+
+        /// <summary>
+        /// A null input becomes NaN here, not null, so the result is invalid but is not the same as
+        /// Unset.
+        /// </summary>
+        public Angle4(double? a, Severity2 b) : this(UnitToDegrees(b, a.GetValueOrDefault(double.NaN)))
+        {
+        }
+
+        public static readonly Angle4 OneDegree = new Angle4(1.0, Severity2.None);
+
+        /// <summary>
+        /// Static initializers run in textual order. OneDegree must be declared before this line,
+        /// or Divide would see a default (null) value and produce Unset. The same applies to
+        /// OneArcsecond.
+        /// </summary>
+        public static readonly Angle4 OneArcminute = Divide(OneDegree, 60.0);
+
+        public static readonly Angle4 OneArcsecond = Divide(OneArcminute, 60.0);
+
+        /// <summary>
+        /// Severity2.Error is the unit this type uses for radians throughout.
+        /// </summary>
+        public static readonly Angle4 OneRadian = new Angle4(1.0, Severity2.Error);
+
+        public static readonly Angle4 Zero = new Angle4(0.0);
+        public static readonly Angle4 Unset = new Angle4((double?)null);
+        public static Angle4 FromDegrees(double? a)
+        {
+            return new Angle4(a);
+        }
+        public static Angle4 FromRadians(double? a)
+        {
+            return new Angle4(a, Severity2.Error);
+        }
+        public double ValueIn(Severity2 a)
+        {
+            // Unset converts as NaN, so Degrees and Radians return NaN rather than throwing.
+            return DegreesToUnit(a, _value.GetValueOrDefault(double.NaN));
+        }
+
+        public bool IsValid => !double.IsNaN(_value.GetValueOrDefault(double.NaN));
+
+        /// <summary>
+        /// An invalid angle hashes from NaN, which keeps equal invalid angles in step with Equals
+        /// treating them as equal.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            var value = Degrees;
+            var num = value.GetHashCode();
+            return 17 * 23 + num;
+        }
+
+        public Angle ToDms()
+        {
+            return ConvertToDms(this);
+        }
+        public static Angle ConvertToDms(Angle4 a)
+        {
+            return new Angle(a.Degrees, Severity2.None);
+        }
+        /// <summary>
+        /// If either side is unset the result is unset. NaN operands still spread through the
+        /// ordinary double arithmetic.
+        /// </summary>
+        public static Angle4 Add(Angle4 a, Angle4 b)
+        {
+            var a2 = a._value;
+            var b2 = b._value;
+
+            double? num;
+            if (a2 == null || b2 == null)
+            {
+                double? num2;
+                num2 = null;
+                num = num2;
+            }
+            else
+            {
+                num = a2.GetValueOrDefault() + b2.GetValueOrDefault();
+            }
+
+            return new Angle4(num);
+        }
+        public static Angle4 Divide(Angle4 a, double b)
+        {
+            var a2 = a._value;
+            var num = b;
+            double? num2;
+            if (a2 == null)
+            {
+                double? num0;
+                num0 = null;
+                num2 = num0;
+            }
+            else
+            {
+                num2 = a2.GetValueOrDefault() / num;
+            }
+
+            return new Angle4(num2);
+        }
+
+        public static Angle4 Multiply(Angle4 a, double b)
+        {
+            var a2 = a._value;
+            var num = b;
+            double? num2;
+            if (a2 == null)
+            {
+                double? num0;
+                num0 = null;
+                num2 = num0;
+            }
+            else
+            {
+                num2 = a2.GetValueOrDefault() * num;
+            }
+
+            return new Angle4(num2);
+        }
+
+        public static Angle4 Multiply(double a, Angle4 b)
+        {
+            var num = a;
+            var b2 = b._value;
+            double? num2;
+            if (b2 == null)
+            {
+                double? num0;
+                num0 = null;
+                num2 = num0;
+            }
+            else
+            {
+                num2 = num * b2.GetValueOrDefault();
+            }
+
+            return new Angle4(num2);
+        }
+        public static Angle4 Subtract(Angle4 a, Angle4 b)
+        {
+            var a2 = a._value;
+            var b2 = b._value;
+
+            double? num;
+            if (a2 == null || b2 == null)
+            {
+                double? num2;
+                num2 = null;
+                num = num2;
+            }
+            else
+            {
+                num = a2.GetValueOrDefault() - b2.GetValueOrDefault();
+            }
+
+            return new Angle4(num);
+        }
+        public static Angle4 Negate(Angle4 a)
+        {
+            var num = a._value;
+            double? num2;
+            if (num == null)
+            {
+                double? num0;
+                num0 = null;
+                num2 = num0;
+            }
+            else
+            {
+                num2 = -num.GetValueOrDefault();
+            }
+
+            return new Angle4(num2);
+        }
+        public double Cos()
+        {
+            return Math.Cos(ValueIn(Severity2.Error));
+        }
+        public double Sin()
+        {
+            return Math.Sin(ValueIn(Severity2.Error));
+        }
+        public double Tan()
+        {
+            return Math.Tan(ValueIn(Severity2.Error));
+        }
+        public Angle4 Abs()
+        {
+            // Unset and NaN angles are returned unchanged.
+            if (!IsValid)
+            {
+                return this;
+            }
+
+            var e = _value;
+            return new Angle4(Math.Abs(e.GetValueOrDefault()));
+        }
+        public static double DegreesToUnit(Severity2 a, double b)
+        {
+            return UnitConversion2.ConvertFromDegrees(b, a);
+        }
+
+        public static double UnitToDegrees(Severity2 a, double b)
+        {
+            return UnitConversion2.ConvertToDegrees(b, a);
+        }
+        /// <summary>
+        /// When both are valid, HasValue is true on both sides, so only the numbers decide. Any two
+        /// invalid angles are equal, whether null or NaN.
+        /// </summary>
+        public bool Equals(Angle4 other)
+        {
+            if (IsValid && other.IsValid)
+            {
+                var e = _value;
+                var num = other._value;
+                return e.GetValueOrDefault() == num.GetValueOrDefault() && e.HasValue == num.HasValue;
+            }
+
+            if (!IsValid)
+            {
+                return !other.IsValid;
+            }
+
+            return false;
+        }
+
+        public override bool Equals(object other)
+        {
+            if (other is Angle4 c)
+            {
+                return Equals(c);
+            }
+
+            return false;
+        }
+        public bool IsEqualTo(Angle4 a)
+        {
+            return Equals(a);
+        }
+        public static bool Equal(Angle4 a, Angle4 b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool NotEqual(Angle4 a, Angle4 b)
+        {
+            return !a.Equals(b);
+        }
+        /// <summary>
+        /// Invalid angles sort below every valid angle and compare equal to one another.
+        /// </summary>
+        public int CompareTo(Angle4 other)
+        {
+            if (!IsValid && !other.IsValid)
+            {
+                return 0;
+            }
+
+            if (!IsValid)
+            {
+                return -1;
+            }
+
+            if (!other.IsValid)
+            {
+                return 1;
+            }
+
+            var e = _value;
+            var num = e.GetValueOrDefault();
+            e = other._value;
+            return num.CompareTo(e.GetValueOrDefault());
+        }
+        /// <summary>
+        /// With an invalid tolerance, this returns whether the two angles differ. If both angles
+        /// are invalid it returns false; if only one is invalid it returns true. Otherwise it
+        /// returns true only when the absolute difference is strictly greater than the tolerance.
+        /// For example, this = 10, a = 12, b = 1 gives a difference of 2; 1 &lt; 2, so the result
+        /// is true.
+        /// </summary>
+        public bool IsWithin(Angle4 a, Angle4 b)
+        {
+            if (!b.IsValid)
+            {
+                return !Equals(a);
+            }
+
+            if (!IsValid)
+            {
+                if (!a.IsValid)
+                {
+                    return false;
+                }
+            }
+
+            if (IsValid && a.IsValid)
+            {
+                var e = _value;
+                var num = e.GetValueOrDefault();
+                e = a._value;
+                var num2 = Math.Abs(num - e.GetValueOrDefault());
+                return b.CompareTo(new Angle4(num2)) == -1;
+            }
+
+            return true;
+        }
+        /// <summary>
+        /// These test for exactly 1 or -1 from CompareTo, not just the sign.
+        /// </summary>
+        public static bool GreaterThan(Angle4 a, Angle4 b)
+        {
+            return a.CompareTo(b) == 1;
+        }
+
+        public static bool GreaterThanOrEqual(Angle4 a, Angle4 b)
+        {
+            return a.CompareTo(b) != -1;
+        }
+
+        public static bool LessThan(Angle4 a, Angle4 b)
+        {
+            return a.CompareTo(b) == -1;
+        }
+
+        public static bool LessThanOrEqual(Angle4 a, Angle4 b)
+        {
+            return a.CompareTo(b) != 1;
+        }
+
+        public override string ToString()
+        {
+            return ToString("D", CultureInfo.CurrentCulture);
+        }
+
+        public string ToString3(string a)
+        {
+            if (!IsValid)
+            {
+                return "N/A";
+            }
+
+            return ToString(a, CultureInfo.CurrentCulture);
+
+        }
+        public string ToString(string format, IFormatProvider provider)
+        {
+            if (!IsValid)
+            {
+                return "N/A";
+            }
+
+            if (string.IsNullOrEmpty(format))
+            {
+                format = "D";
+            }
+
+            // Trimming and upper-casing make format codes case-insensitive, so "dms" selects
+            // "DMS".
+            format = format.Trim().ToUpper();
+
+            var e = _value;
+
+            var num = e.GetValueOrDefault();
+
+            switch (format)
+            {
+                case "D":
+                    return string.Format(provider, ResourceStrings.GetString(382645), num);
+                case "DM":
+                    {
+                        // Degrees are truncated toward zero and minutes are made positive. For
+                        // example, 12.5 gives 750 % 60 = 30, which formats as 12 and 30. An input
+                        // of -12.5 gives -12 and 30, so the sign appears only on the degrees.
+                        var num2 = Math.Abs(num * 60.0 % 60.0);
+
+                        var num3 = (int)num;
+                        return string.Format(provider, ResourceStrings.GetString(382666), num3, num2);
+                    }
+                case "DMS":
+                    {
+                        // Seconds come from the fraction left after removing whole minutes. For
+                        // example, 12.5125 gives 750.75 total minutes; (int)750.75 / 60 = 12.5,
+                        // and 0.0125 * 3600 = 45. The minutes are (int)|750.75 % 60| = 30, so the
+                        // result is 12, 30, 45.
+                        var num4 = Math.Abs(num - (int)(num * 60.0) / 60.0) * 3600.0;
+                        double num5 = (int)Math.Abs(num * 60.0 % 60.0);
+
+                        var num6 = (int)num;
+                        return string.Format(provider, ResourceStrings.GetString(382703), num6, num5, num4);
+                    }
+                case "D+":
+                    // Negative values get "S" and zero or positive values get "N". The magnitude
+                    // is passed as an Angle4, not as a double.
+                    return string.Format(provider, ResourceStrings.GetString(382756), Abs(), num < 0.0 ? "S" : "N");
+                case "DM+":
+                    return string.Format(provider, ResourceStrings.GetString(382775), Abs(), num < 0.0 ? "S" : "N");
+                case "DMS+":
+                    return string.Format(provider, ResourceStrings.GetString(382794), Abs(), num < 0.0 ? "S" : "N");
+                case "DC":
+                    return ToDms().ToString("D", provider);
+                case "DMC":
+                    return ToDms().ToString("DM", provider);
+                case "DMSC":
+                    return ToDms().ToString("DMS", provider);
+                default:
+                    // Any other code is used as a composite format string with the degree value as
+                    // argument 0. Because it has already been upper-cased, case-sensitive custom
+                    // specifiers are altered.
+                    return string.Format(provider, format, num);
+            }
+        }
+        public double Degrees => ValueIn(Severity2.None);
+
+        public double Radians => ValueIn(Severity2.Error);
+    }
+
+    internal static class UnitConversion2
+    {
+        private const double DegreesPerCircle = 360.0;
+
+        private const double MilsPerCircle = 6400.0;
+
+        /// <summary>
+        /// Using 6400 mils per circle, 1 mil is 0.05625 degrees.
+        /// </summary>
+        private const double DegreesPerMil = 360.0 / 6400.0;
+
+        private const double ArcminutesPerCircle = 21600.0;
+
+        private const double DegreesPerArcminute = 1.0 / 60.0;
+
+        private const double RadiansPerCircle = 2.0 * Math.PI;
+
+        private const double DegreesPerRadian = 180.0 / Math.PI;
+
+        private const double ArcsecondsPerCircle = 1296000.0;
+
+        private const double DegreesPerArcsecond = 1.0 / 3600.0;
+        /// <summary>
+        /// This is indexed directly by the numeric Severity2 value. The order must match that enum:
+        /// degrees first, then arcminute, arcsecond, radian and mil. A value outside the array
+        /// throws IndexOutOfRangeException.
+        /// </summary>
+        private static readonly double[] Factors = new double[]
+        {
+        1.0,
+        DegreesPerArcminute,
+        DegreesPerArcsecond,
+        DegreesPerRadian,
+        DegreesPerMil
+        };
+
+        private static double GetFactor(Severity2 a)
+        {
+            return Factors[(int)a];
+        }
+        private static double GetReciprocalFactor(Severity2 a)
+        {
+            // Converting from degrees divides by the factor. For example, 180 degrees to radians
+            // is 180 / (180 / π) = π.
+            return 1.0 / GetFactor(a);
+        }
+        public static double ConvertFromDegrees(double a, Severity2 b)
+        {
+            // Degrees skip the table lookup, so the value comes back unchanged.
+            return b == Severity2.None ? a : a * GetReciprocalFactor(b);
+        }
+
+        public static double ConvertToDegrees(double a, Severity2 b)
+        {
+            return b != Severity2.None ? a * GetFactor(b) : a;
+        }
+    }
+}
