@@ -79,10 +79,10 @@ namespace LORVETRO.Calculations
                     derivative2[i] = (sig - 1.0) / k;
 
                     derivative1[i] =
-                        ((Offsets[i + 1].Y - Offsets[i].Y) / (Offsets[i + 1].X - Offsets[i].X)
-                         - (Offsets[i].Y - Offsets[i - 1].Y) / (Offsets[i].X - Offsets[i - 1].X))
-                        * 6.0
-                        / (Offsets[i + 1].X - Offsets[i - 1].X - sig * derivative1[i - 1])
+                        (((Offsets[i + 1].Y - Offsets[i].Y) / (Offsets[i + 1].X - Offsets[i].X)
+                          - (Offsets[i].Y - Offsets[i - 1].Y) / (Offsets[i].X - Offsets[i - 1].X))
+                         * 6.0
+                         / (Offsets[i + 1].X - Offsets[i - 1].X) - sig * derivative1[i - 1])
                         / k;
                 }
 
