@@ -415,6 +415,50 @@ namespace PRIRORIO.Updating
 			}
 		}
 
+		// _IUpdateEvents_Event: each event forwards to its add_ and remove_ method above.
+
+		event _IUpdateEvents_OnDataChange_LightsEventHandler _IUpdateEvents_Event.OnDataChange_Lights
+		{
+			add { add_OnDataChange_Lights(value); }
+			remove { remove_OnDataChange_Lights(value); }
+		}
+
+		event _IUpdateEvents_OnDataChange_ADRS6EventHandler _IUpdateEvents_Event.OnDataChange_ADRS6
+		{
+			add { add_OnDataChange_ADRS6(value); }
+			remove { remove_OnDataChange_ADRS6(value); }
+		}
+
+		event _IUpdateEvents_OnLicenceChangeEventHandler _IUpdateEvents_Event.OnLicenceChange
+		{
+			add { add_OnLicenceChange(value); }
+			remove { remove_OnLicenceChange(value); }
+		}
+
+		event _IUpdateEvents_OnNewsChangeEventHandler _IUpdateEvents_Event.OnNewsChange
+		{
+			add { add_OnNewsChange(value); }
+			remove { remove_OnNewsChange(value); }
+		}
+
+		event _IUpdateEvents_OnDataChange_ADRS2EventHandler _IUpdateEvents_Event.OnDataChange_ADRS2
+		{
+			add { add_OnDataChange_ADRS2(value); }
+			remove { remove_OnDataChange_ADRS2(value); }
+		}
+
+		event _IUpdateEvents_OnDataChange_ADRS1345EventHandler _IUpdateEvents_Event.OnDataChange_ADRS1345
+		{
+			add { add_OnDataChange_ADRS1345(value); }
+			remove { remove_OnDataChange_ADRS1345(value); }
+		}
+
+		event _IUpdateEvents_OnDataChange_TotalTideEventHandler _IUpdateEvents_Event.OnDataChange_TotalTide
+		{
+			add { add_OnDataChange_TotalTide(value); }
+			remove { remove_OnDataChange_TotalTide(value); }
+		}
+
 		/// <summary>
 		/// The container must implement IConnectionPointContainer, otherwise this cast throws. No
 		/// connection is made until the first handler is added.
@@ -625,6 +669,26 @@ namespace PRIRORIO.Updating
 			}
 		}
 
+		// _IApplyDataUpdatesEvents_Event: each event forwards to its add_ and remove_ method above.
+
+		event _IApplyDataUpdatesEvents_OnProgressEventHandler _IApplyDataUpdatesEvents_Event.OnProgress
+		{
+			add { add_OnProgress(value); }
+			remove { remove_OnProgress(value); }
+		}
+
+		event _IApplyDataUpdatesEvents_OnErrorEventHandler _IApplyDataUpdatesEvents_Event.OnError
+		{
+			add { add_OnError(value); }
+			remove { remove_OnError(value); }
+		}
+
+		event _IApplyDataUpdatesEvents_OnErrorQueryContinueEventHandler _IApplyDataUpdatesEvents_Event.OnErrorQueryContinue
+		{
+			add { add_OnErrorQueryContinue(value); }
+			remove { remove_OnErrorQueryContinue(value); }
+		}
+
 		public _IApplyDataUpdatesEvents_EventProvider(object container)
 		{
 			m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(container));
@@ -666,6 +730,12 @@ namespace PRIRORIO.Updating
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall), System.Runtime.InteropServices.DispId(4)]
 		public virtual extern bool CheckPath([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string updateFolderOrFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] out string message);
+
+		public virtual extern event _IApplyDataUpdatesEvents_OnProgressEventHandler OnProgress;
+
+		public virtual extern event _IApplyDataUpdatesEvents_OnErrorEventHandler OnError;
+
+		public virtual extern event _IApplyDataUpdatesEvents_OnErrorQueryContinueEventHandler OnErrorQueryContinue;
 	}
 
 	/// <summary>
@@ -697,6 +767,13 @@ namespace PRIRORIO.Updating
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall), System.Runtime.InteropServices.DispId(3)]
 		int DrawCertificate();
+
+		/// <summary>
+		/// XML of the installed products and their updated-to weeks. Added last, with a new DispId,
+		/// as the type library is not at hand.
+		/// </summary>
+		[System.Runtime.InteropServices.DispId(4)]
+		string DataUpdateStatus { [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall), System.Runtime.InteropServices.DispId(4)] get; }
 	}
 
 	/// <summary>
@@ -716,6 +793,23 @@ namespace PRIRORIO.Updating
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall), System.Runtime.InteropServices.DispId(3)]
 		public virtual extern int DrawCertificate();
+
+		[System.Runtime.InteropServices.DispId(4)]
+		public virtual extern string DataUpdateStatus { [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall), System.Runtime.InteropServices.DispId(4)] get; }
+
+		public virtual extern event _IUpdateEvents_OnDataChange_LightsEventHandler OnDataChange_Lights;
+
+		public virtual extern event _IUpdateEvents_OnDataChange_ADRS6EventHandler OnDataChange_ADRS6;
+
+		public virtual extern event _IUpdateEvents_OnLicenceChangeEventHandler OnLicenceChange;
+
+		public virtual extern event _IUpdateEvents_OnNewsChangeEventHandler OnNewsChange;
+
+		public virtual extern event _IUpdateEvents_OnDataChange_ADRS2EventHandler OnDataChange_ADRS2;
+
+		public virtual extern event _IUpdateEvents_OnDataChange_ADRS1345EventHandler OnDataChange_ADRS1345;
+
+		public virtual extern event _IUpdateEvents_OnDataChange_TotalTideEventHandler OnDataChange_TotalTide;
 	}
 
 }

@@ -18,7 +18,7 @@ namespace PRIRORIO.Updating
         /// handler stop the update.
         /// </summary>
         [DispId(1)]
-        void OnProgress(int nProgress, int nOverall, [MarshalAs(UnmanagedType.BStr)] string sDescription, out bool bCancel);
+        void OnProgress(int nProgress, int nOverall, [MarshalAs(UnmanagedType.BStr)] string sDescription, ref bool bCancel);
 
         [DispId(2)]
         void OnError([MarshalAs(UnmanagedType.BStr)] string sUserMsg, [MarshalAs(UnmanagedType.BStr)] string sTechnicalMsg);
@@ -28,6 +28,6 @@ namespace PRIRORIO.Updating
         /// this error.
         /// </summary>
         [DispId(3)]
-        void OnErrorQueryContinue([In][MarshalAs(UnmanagedType.BStr)] string sUserMsg, [In][MarshalAs(UnmanagedType.BStr)] string sTechnicalMsg, out bool bContinue);
+        void OnErrorQueryContinue([In][MarshalAs(UnmanagedType.BStr)] string sUserMsg, [In][MarshalAs(UnmanagedType.BStr)] string sTechnicalMsg, ref bool bContinue);
     }
 }

@@ -122,6 +122,15 @@ namespace PRIRORIO.Licensing {
             }
         }
         
+        event _IKeyManagerEvents_OnLicenceChangeEventHandler _IKeyManagerEvents_Event.OnLicenceChange {
+            add {
+                this.add_OnLicenceChange(value);
+            }
+            remove {
+                this.remove_OnLicenceChange(value);
+            }
+        }
+        
         public _IKeyManagerEvents_EventProvider(object connectionPointContainer) {
             // The cast throws InvalidCastException if the object does not implement
             // IConnectionPointContainer, so a bad source fails here and not at the first
@@ -130,7 +139,7 @@ namespace PRIRORIO.Licensing {
         }
         
         public void Dispose() {
-            this.Finalize();
+            typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }
     }
@@ -152,6 +161,18 @@ namespace PRIRORIO.Licensing {
         [System.Runtime.InteropServices.DispIdAttribute(7)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
         string ActivationRequest([System.Runtime.InteropServices.InAttribute()] bool bIsMain);
+        
+        /// <summary>
+        /// XML of the licence state and its licensed areas. Added last, with a new DispId, as the
+        /// type library is not at hand.
+        /// </summary>
+        [System.Runtime.InteropServices.DispIdAttribute(8)]
+        string LicenceStatus {
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispIdAttribute(8)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+        }
     }
     
     [System.Runtime.InteropServices.ComImportAttribute()]
@@ -173,6 +194,16 @@ namespace PRIRORIO.Licensing {
         [System.Runtime.InteropServices.DispIdAttribute(7)]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
         public virtual extern string ActivationRequest([System.Runtime.InteropServices.InAttribute()] bool bIsMain);
+        
+        [System.Runtime.InteropServices.DispIdAttribute(8)]
+        public virtual extern string LicenceStatus {
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [System.Runtime.InteropServices.DispIdAttribute(8)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+        }
+        
+        public virtual extern event _IKeyManagerEvents_OnLicenceChangeEventHandler OnLicenceChange;
     }
     
     [System.Runtime.InteropServices.ComImportAttribute()]

@@ -133,6 +133,12 @@ namespace PRIRORIO.ADRS1345
         extern string IAppBase.OperatingSystem { [return: MarshalAs(UnmanagedType.BStr)] [MethodImpl(MethodImplOptions.InternalCall)] [TypeLibFunc(TypeLibFuncFlags.FHidden)] get; }
 
         extern string IAppBase.Copyright { [return: MarshalAs(UnmanagedType.BStr)] [MethodImpl(MethodImplOptions.InternalCall)] get; }
+
+        public extern virtual event _IApplicationEvents_ScrollToPositionEventHandler ScrollToPosition;
+
+        public extern virtual event _IApplicationEvents_ScrollToExtentsEventHandler ScrollToExtents;
+
+        public extern virtual event _IApplicationEvents_OnDataChangedEventHandler OnDataChanged;
     }
 
     /// <summary>

@@ -276,9 +276,29 @@ namespace PRIRORIO.ADRS1345
             m_aEventSinkHelpers = new ArrayList();
         }
 
+        // _IApplicationEvents_Event: each event forwards to its add_ and remove_ method above.
+
+        event _IApplicationEvents_ScrollToPositionEventHandler _IApplicationEvents_Event.ScrollToPosition
+        {
+            add { add_ScrollToPosition(value); }
+            remove { remove_ScrollToPosition(value); }
+        }
+
+        event _IApplicationEvents_ScrollToExtentsEventHandler _IApplicationEvents_Event.ScrollToExtents
+        {
+            add { add_ScrollToExtents(value); }
+            remove { remove_ScrollToExtents(value); }
+        }
+
+        event _IApplicationEvents_OnDataChangedEventHandler _IApplicationEvents_Event.OnDataChanged
+        {
+            add { add_OnDataChanged(value); }
+            remove { remove_OnDataChanged(value); }
+        }
+
         public void Dispose()
         {
-            Finalize();
+            typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             GC.SuppressFinalize(this);
         }
 

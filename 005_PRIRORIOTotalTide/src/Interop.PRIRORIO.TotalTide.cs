@@ -328,6 +328,26 @@ namespace PRIRORIO.TotalTide
             return;
         }
 
+        // _IApplication2Events_Event: each event forwards to its add_ and remove_ method above.
+
+        event PRIRORIO.TotalTide._IApplication2Events_ScrollToPositionEventHandler PRIRORIO.TotalTide._IApplication2Events_Event.ScrollToPosition
+        {
+            add { this.add_ScrollToPosition(value); }
+            remove { this.remove_ScrollToPosition(value); }
+        }
+
+        event PRIRORIO.TotalTide._IApplication2Events_OnDataChangedEventHandler PRIRORIO.TotalTide._IApplication2Events_Event.OnDataChanged
+        {
+            add { this.add_OnDataChanged(value); }
+            remove { this.remove_OnDataChanged(value); }
+        }
+
+        event PRIRORIO.TotalTide._IApplication2Events_ScrollToExtentsEventHandler PRIRORIO.TotalTide._IApplication2Events_Event.ScrollToExtents
+        {
+            add { this.add_ScrollToExtents(value); }
+            remove { this.remove_ScrollToExtents(value); }
+        }
+
         public _IApplication2Events_EventProvider(object pContainer)
         {
             // The container is held weakly, so this provider never keeps the application's COM
@@ -594,6 +614,12 @@ namespace PRIRORIO.TotalTide
             [MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }
+        
+        public virtual extern event _IApplication2Events_ScrollToPositionEventHandler ScrollToPosition;
+        
+        public virtual extern event _IApplication2Events_OnDataChangedEventHandler OnDataChanged;
+        
+        public virtual extern event _IApplication2Events_ScrollToExtentsEventHandler ScrollToExtents;
     }
     
     /// <summary>

@@ -424,6 +424,38 @@ namespace PRIRORIO.Lights {
             }
         }
 
+        // _IApplicationEvents_Event: each event forwards to its add_ and remove_ method above.
+
+        event _IApplicationEvents_ScrollToPositionEventHandler _IApplicationEvents_Event.ScrollToPosition
+        {
+            add { this.add_ScrollToPosition(value); }
+            remove { this.remove_ScrollToPosition(value); }
+        }
+
+        event _IApplicationEvents_ScrollToExtentsEventHandler _IApplicationEvents_Event.ScrollToExtents
+        {
+            add { this.add_ScrollToExtents(value); }
+            remove { this.remove_ScrollToExtents(value); }
+        }
+
+        event _IApplicationEvents_OnDataChangedEventHandler _IApplicationEvents_Event.OnDataChanged
+        {
+            add { this.add_OnDataChanged(value); }
+            remove { this.remove_OnDataChanged(value); }
+        }
+
+        event _IApplicationEvents_OnViewFromChangedEventHandler _IApplicationEvents_Event.OnViewFromChanged
+        {
+            add { this.add_OnViewFromChanged(value); }
+            remove { this.remove_OnViewFromChanged(value); }
+        }
+
+        event _IApplicationEvents_OnViewFromClosedEventHandler _IApplicationEvents_Event.OnViewFromClosed
+        {
+            add { this.add_OnViewFromClosed(value); }
+            remove { this.remove_OnViewFromClosed(value); }
+        }
+
         /// <summary>
         /// The cast throws InvalidCastException if the container does not implement
         /// IConnectionPointContainer. No connection is made until the first handler is added.
@@ -561,6 +593,16 @@ namespace PRIRORIO.Lights {
             [MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }
+
+        public extern virtual event _IApplicationEvents_ScrollToPositionEventHandler ScrollToPosition;
+
+        public extern virtual event _IApplicationEvents_ScrollToExtentsEventHandler ScrollToExtents;
+
+        public extern virtual event _IApplicationEvents_OnDataChangedEventHandler OnDataChanged;
+
+        public extern virtual event _IApplicationEvents_OnViewFromChangedEventHandler OnViewFromChanged;
+
+        public extern virtual event _IApplicationEvents_OnViewFromClosedEventHandler OnViewFromClosed;
     }
 
     /// <summary>
