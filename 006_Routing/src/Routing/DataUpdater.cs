@@ -81,6 +81,13 @@ namespace Routing
 			return m_Updater.DataUpdateStatus;
 		}
 		#endregion
+		#region cs.6
+		public DataUpdater()
+		{
+			m_Timer = new DispatcherTimer();
+			m_Timer.Tick += OnTimerTick;
+		}
+		#endregion
 		#region p.0
 		public Action DataChanged { get; set; }
 		#endregion
@@ -156,6 +163,25 @@ namespace Routing
 		#region cs.10
 		public void Refresh()
 		{
+			// The updater and key manager are made on first use and again after Reset. The licence
+			// status is read at once, so players count as licensed only when it says so.
+			if (m_Updater == null)
+			{
+				m_Updater = new UpdateStateClass();
+				m_Updater.OnDataChange_TotalTide += OnDataUpdated;
+				m_Updater.OnDataChange_Lights += OnDataUpdated;
+				m_Updater.OnDataChange_ADRS1345 += OnDataUpdated;
+				m_Updater.OnDataChange_ADRS2 += OnDataUpdated;
+				m_Updater.OnDataChange_ADRS6 += OnDataUpdated;
+			}
+
+			if (m_KeyManager == null)
+			{
+				m_KeyManager = new KeyManagerClass();
+				m_KeyManager.OnLicenceChange += OnLicenceChanged;
+				m_LicenceStatus = m_KeyManager.LicenceStatus;
+			}
+
 			// The static flag makes the registry step run once per process, shared by all
 			// instances.
 			if (s_BrowserEmulationChecked)

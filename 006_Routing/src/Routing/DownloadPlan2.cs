@@ -1,4 +1,4 @@
-using Interop.PRIRORIOLicensing;
+using PRIRORIO.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using PRIRORIO.ADRS6;
 using PRIRORIO.Lights;
 using PRIRORIO.TotalTide;
 using Microsoft.CSharp.RuntimeBinder;
-using OBBEBEX.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

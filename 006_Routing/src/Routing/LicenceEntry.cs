@@ -19,7 +19,7 @@ namespace Routing
         {
             try
             {
-                Handle = Int32.Parse(licence.Element(ResourceStrings.GetString(3759)).Value);
+                Handle = int.Parse(licence.Element(ResourceStrings.GetString(3759)).Value);
                 Type = XmlExtensions2.ToEnum<LicenceAreaType>(licence.Element(ResourceStrings.GetString(3999)));
                 Label = licence.Element(ResourceStrings.GetString(4008)).Value;
                 Description = licence.Element(ResourceStrings.GetString(4019)).Value;
@@ -28,8 +28,8 @@ namespace Routing
                 XElement updatedTo = licence.Element(ResourceStrings.GetString(4042));
                 if (null != updatedTo)
                 {
-                    UpdatedToWeek = Int32.Parse(updatedTo.Element(ResourceStrings.GetString(3789)).Value);
-                    UpdatedToYear = Int32.Parse(updatedTo.Element(ResourceStrings.GetString(3802)).Value);
+                    UpdatedToWeek = int.Parse(updatedTo.Element(ResourceStrings.GetString(3789)).Value);
+                    UpdatedToYear = int.Parse(updatedTo.Element(ResourceStrings.GetString(3802)).Value);
                     // Invariant culture keeps the date parse independent of the user's regional
                     // settings.
                     UpdatedToDate = DateTime.Parse(updatedTo.Element(ResourceStrings.GetString(4061)).Value, CultureInfo.InvariantCulture);

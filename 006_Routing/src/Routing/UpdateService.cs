@@ -28,12 +28,12 @@ namespace Routing {
 
         #region Properties
 
-        public bool HasUpdates
+        public bool UpdatesAvailable
         {
             get { return Updates.Any(); }
         }
 
-        public bool HasLicences
+        public bool PrirorioInstalled
         {
             get { return Licences.Any(); }
         }
@@ -254,6 +254,39 @@ namespace Routing {
             finally
             {
                 Marshal.ReleaseComObject(var_updatestate);
+            }
+        }
+
+        /// <summary>
+        /// Hands the downloaded updates to the updater once the working folder has passed its
+        /// check. Its progress reports go to progress, and it is asked to stop at its next report
+        /// once cancellation is requested.
+        /// </summary>
+        private void Apply(CancellationToken cancellationToken, IProgress<double> progress)
+        {
+            CheckWorkingPath();
+
+            PRIRORIO.Updating.ApplyDataUpdates var_applyupdates=new PRIRORIO.Updating.ApplyDataUpdatesClass();
+            PRIRORIO.Updating._IApplyDataUpdatesEvents_OnProgressEventHandler var_onprogress=delegate(int nProgress, int nOverall, string sDescription, out bool bCancel)
+            {
+                if(progress!=null && nOverall>0)
+                    progress.Report((double)nProgress / nOverall);
+                bCancel=cancellationToken.IsCancellationRequested;
+            };
+
+            try
+            {
+                var_applyupdates.OnProgress+=var_onprogress;
+                bool var_applied=var_applyupdates.FromPath(workingDirectory);
+                var_applyupdates.OnProgress-=var_onprogress;
+
+                cancellationToken.ThrowIfCancellationRequested();
+                if(!var_applied)
+                    throw new Exception(string.Format("The updates in {0} were not applied.", workingDirectory));
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(var_applyupdates);
             }
         }
 

@@ -2,7 +2,6 @@
 
 using System.Text;
 using System.Windows.Controls;
-using PRIRORIOLib.ShipModel;
 using System.Xml.Linq;
 using System.IO;
 using System.Globalization;

@@ -1,0 +1,16 @@
+// Stand-in for the ADRS6 application's COM type library (namespace PRIRORIO.ADRS6), another program
+// that can't be had here. It holds only what this code uses: creating ApplicationClass, whose
+// licence areas are then asked for late-bound. The program counts as not installed: creating the
+// class fails as COM does for a class that is not registered, so it reports no licence at all.
+using System.Runtime.InteropServices;
+
+namespace PRIRORIO.ADRS6
+{
+    public class ApplicationClass
+    {
+        public ApplicationClass()
+        {
+            throw new COMException("The ADRS6 application is not installed.", unchecked((int)0x80040154));
+        }
+    }
+}
