@@ -5,7 +5,7 @@ namespace PRIRORIO.Updating
 {
     /// <summary>
     /// COM coclass wrapper for the updater's settings. The CLSID is new, as the type library is not
-    /// at hand, so creating it fails as "class not registered" wherever the updater's own is not.
+    /// at hand, so creating it finds no registered class and fails as "class not registered".
     /// </summary>
     [ComImport]
     [Guid("4234DA64-D09F-4D02-A660-BB444EF90728")]
