@@ -1,4 +1,5 @@
 using Adept.WeatherRouteOptimization;
+using VesselType = Adept.WeatherRouteOptimization.VesselType;
 using LORVETRO.NorreDor.Data;
 using System;
 using System.Collections.Generic;
