@@ -9,9 +9,9 @@ namespace Routing {
     class VesselFeedMonitor {
         private readonly VesselFixCache m_Service;
 
-        public event EventHandler<VesselInfo> VesselInfoChanged;
+        public event EventHandler<VesselInfo> VesselUpdated;
 
-        public event EventHandler VesselInfoSetChanged;
+        public event EventHandler VesselsChanged;
 
         private static TimeSpan s_timeAfterPorts => TimeSpan.FromHours(6);
 
@@ -30,8 +30,8 @@ namespace Routing {
             }
             
             // Cache events are re-raised with this monitor as sender.
-            this.m_Service.VesselInfoChanged += _VesselInfoChanged;
-            this.m_Service.VesselInfoSetChanged += _VesselInfoSetChanged;
+            this.m_Service.VesselUpdated += _VesselInfoChanged;
+            this.m_Service.CacheRefreshed += _VesselInfoSetChanged;
         }
         
         public IEnumerable<VesselInfo> GetVessels() => this.m_Service.GetVessels();
@@ -93,11 +93,11 @@ namespace Routing {
         }
 
         private void OnVesselInfoChanged(VesselInfo e) {
-            this.VesselInfoChanged?.Invoke(this, e);
+            this.VesselUpdated?.Invoke(this, e);
         }
         
         private void OnVesselInfoSetChanged() {
-            this.VesselInfoSetChanged?.Invoke(this, EventArgs.Empty);
+            this.VesselsChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -361,7 +361,7 @@ namespace Routing
 					TrackDocument filedata;
 					if (mArchiveDataLoader.Exists(fileName))
 					{
-						using (var f2 = mArchiveDataLoader.OpenWrite(fileName))
+						using (var f2 = mArchiveDataLoader.OpenRead(fileName))
 							filedata = TrackDocument.Load(f2);
 					}
 					else
@@ -376,7 +376,7 @@ namespace Routing
 					else
 						incomplete = true;
 					filedata.MergeFixes(vessel, weekFixes, fromTime, weekEnd);
-					using (var f1 = mArchiveDataLoader.OpenRead(fileName))
+					using (var f1 = mArchiveDataLoader.OpenWrite(fileName))
 						filedata.Save(f1);
 
 					fileInfo.ToDate = weekEnd;
@@ -408,7 +408,7 @@ namespace Routing
 		{
 			if (!mArchiveDataLoader.Exists(fileName))
 				return null;
-			using (var stream = mArchiveDataLoader.OpenWrite(fileName))
+			using (var stream = mArchiveDataLoader.OpenRead(fileName))
 			{
 				return TrackDocument.Load(stream);
 			}
@@ -418,7 +418,7 @@ namespace Routing
 		{
 			if (mArchiveDataLoader.Exists(ArchiveCacheFile))
 			{
-				using (var stream = mArchiveDataLoader.OpenWrite(ArchiveCacheFile))
+				using (var stream = mArchiveDataLoader.OpenRead(ArchiveCacheFile))
 				{
 					// An empty index file leaves the current in-memory cache untouched.
 					if (stream.Length == 0)
@@ -441,7 +441,7 @@ namespace Routing
 			// The lock is static, so all instances in the process share it when writing the index.
 			lock (LoadLocker)
 			{
-				var stream = mArchiveDataLoader.OpenRead(ArchiveCacheFile);
+				var stream = mArchiveDataLoader.OpenWrite(ArchiveCacheFile);
 				try
 				{
 					JsonStreamExtensions.WriteJson(new FleetSnapshot { LastUpdated = DateTimeOffset.UtcNow, Entries = mArchiveCache.Values.ToList() }, stream);
