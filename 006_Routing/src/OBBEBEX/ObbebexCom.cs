@@ -244,7 +244,7 @@ namespace OBBEBEX
 
     internal async Task<bool> HandleRequestAsync(DownloadPlan request)
     {
-      bool accepted = await ClassRegister.GetRequiredClass<OtherInformationPaneCom>().HandleRequestAsync(request);
+      bool accepted = await ClassRegister.GetRequiredClass<OtherInformationPaneCom>().DownloadWeather(request);
       return accepted;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,7 +13,7 @@ namespace OBBEBEX
   /// </summary>
   [Guid("EBBA3166-C600-47FE-9CC0-D3F4F18DF902")]
   [ClassInterface(ClassInterfaceType.None)]
-  public class PlanningPaneCom : IPlanningPaneCom
+  public class PlanningPaneCom : IPlanningPaneCom, IAutoRoutingCom
   {
     #region Private fields
 
@@ -169,6 +170,17 @@ namespace OBBEBEX
     public void OpenPublication(string catalogueNumber)
     {
       planningPage.RunUndoableEdit(catalogueNumber);
+    }
+
+    /// <summary>
+    /// The ports that auto-routing knows, as the pane's port list has them: quoted names in one
+    /// delimited line, in the form OnDropFiles reads, so the host can pass a name back to
+    /// AddAutoRoutePort or GenerateAutoRoute.
+    /// </summary>
+    public string GetPorts()
+    {
+      RoutePlanningViewModel viewModel = (RoutePlanningViewModel)planningPage.DataContext;
+      return string.Join(ResourceStrings.GetString(2283), viewModel.RoutingManager.DistanceTables.Select(port => "\"" + port.Name.Replace("\"", "\"\"") + "\""));
     }
 
     #endregion Public   methods

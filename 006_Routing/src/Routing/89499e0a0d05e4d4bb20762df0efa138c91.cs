@@ -317,6 +317,25 @@ namespace Routing
             }
         }
 
+        // The display targets: an error panel (ValidatingViewModel) shows the reports sent to its
+        // own target or to AnyTarget. The planning and OBBEBEX panes show Default, the charts and
+        // information panes Current; reports for the debug output or a message box reach no panel.
+        public static string AnyTarget { get { return Caption1; } }
+        public static string Default { get { return Caption2; } }
+        public static string Current { get { return Caption3; } }
+        public static string MESSAGEBOX { get { return Caption4; } }
+        public static string OUTPUTDEBUG { get { return Caption5; } }
+        public static string STORYBOARD { get { return AnyTarget; } }
+        public static string INFO { get { return AnyTarget; } }
+        public static string DefaultDisplayTarget { get { return AnyTarget; } }
+        public static string DisplayTarget { get { return Current; } }
+        public static string ErrorDisplayTarget { get { return Current; } }
+        public static string CloudErrors { get { return Current; } }
+        public static string InstallErrorTarget { get { return Default; } }
+        public static string UpdateErrorTarget { get { return Current; } }
+        public static string MDSErrors { get { return Default; } }
+        public static string TemplateErrorDisplayTarget { get { return Default; } }
+
         public static ErrorReport FromException(string origin, Exception ex)
         {
             // The message and ToString text are captured inside the culture scope so their

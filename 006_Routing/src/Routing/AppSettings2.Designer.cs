@@ -166,6 +166,17 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// The level below which the storage client logs nothing.
+        /// </summary>
+        internal static int LogLevel
+        {
+            get
+            {
+                return AppConfiguration.ReadInt32(AppConfiguration.MainSettings, "LogLevel", 0);
+            }
+        }
+
         internal static bool EnableAutoOSCharts
         {
             get

@@ -77,6 +77,15 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// The names the panes and view models subscribe under.
+        /// </summary>
+        public static event ReportHandler ErrorReported { add { DispatcherUnhandledException += value; } remove { DispatcherUnhandledException -= value; } }
+
+        public static event ReportHandler ReportRaised { add { DispatcherUnhandledException += value; } remove { DispatcherUnhandledException -= value; } }
+
+        public static event ReportHandler ReportLogged { add { DispatcherUnhandledException += value; } remove { DispatcherUnhandledException -= value; } }
+
         #endregion
 
         #region Public Methods and Operators
@@ -141,6 +150,11 @@ namespace Routing
         public static void LogException(ErrorReport creatureReport)
         {
             Publish(creatureReport, ErrorReport.STORYBOARD);
+        }
+
+        public static void LogReport(ErrorReport creatureReport)
+        {
+            LogException(creatureReport);
         }
 
         /// <summary>

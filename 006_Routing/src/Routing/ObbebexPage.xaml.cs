@@ -94,7 +94,7 @@ namespace Routing
 
       // Set last, after InitializeComponent, because VM and ViewModel read DataContext and return
       // null before this point.
-      DataContext = new RoutePlanningViewModel(obbebexPrirorioCom, notFiltered, sharesBusyness, (IDataSource) this.obbebexPrirorioCom.Main.Resolve<DataUpdater>(), exportVm);
+      DataContext = new RoutePlanningViewModel(obbebexPrirorioCom, notFiltered, sharesBusyness, (IDataSource) this.obbebexPrirorioCom.Registry.Resolve<DataUpdater>(), exportVm);
       chartLayout.ResetLicensedFilter();
      }
 

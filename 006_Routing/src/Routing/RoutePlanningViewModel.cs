@@ -199,7 +199,7 @@ namespace Routing
             FilterVM = new OBBEBEX.Planning.FilterVM(layerFilter, licenseManager);
             this.licenseManager = licenseManager;
 
-            eventDispatcher = pane.EventDispatcher;
+            eventDispatcher = pane.Events;
             chartCatalog = new ChartCatalog2(licenseManager.ChartReconciliation);
             busynessSharer = busyTracker;
             BusynessSharer.BusyChanged += OnBusyChanged;

@@ -32,6 +32,11 @@ namespace Routing
 			get { return loader; }
 		}
 
+		/// <summary>
+		/// Set from the settings when the plug-in starts.
+		/// </summary>
+		internal static int LogLevel { get; set; }
+
 		public static bool DisableBlobCDN
 		{
 			get { return BlobRequests.DisableBlobCDN; }
