@@ -176,6 +176,8 @@ namespace Routing
 
 		public event BusyChangedHandler BusyChanged;
 
+		public event BusyChangedHandler SharedPropertyChanged { add { BusyChanged += value; } remove { BusyChanged -= value; } }
+
 		private readonly WindowMessenger messenger;
 
 		private Dispatcher dispatcher = Dispatcher.CurrentDispatcher;

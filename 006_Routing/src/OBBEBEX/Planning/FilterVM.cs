@@ -2,6 +2,7 @@ using Routing;
 using System.ComponentModel;
 using System.Text;
 using System.Windows;
+using LicenseManager = Routing.LicenseManager;
 
 namespace OBBEBEX.Planning
 {
