@@ -32,5 +32,15 @@ namespace Routing
     public string Description { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, DescriptionKey, string.Empty); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, DescriptionKey, value); } }
     /// <summary>Gets/sets the stored title.</summary>
     public string Title { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, TitleKey, string.Empty); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, TitleKey, value); } }
+    /// <summary>Gets/sets the stored backup folder.</summary>
+    public string ExportPath { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, nameof(ExportPath), string.Empty); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, nameof(ExportPath), value); } }
+    /// <summary>Gets/sets the stored restore folder.</summary>
+    public string ImportPath { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, nameof(ImportPath), string.Empty); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, nameof(ImportPath), value); } }
+    /// <summary>Gets/sets whether overlays are backed up.</summary>
+    public bool ExportOverlaysFlag { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, nameof(ExportOverlaysFlag), false); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, nameof(ExportOverlaysFlag), value); } }
+    /// <summary>Gets/sets whether overlays are restored.</summary>
+    public bool ImportOverlaysFlag { get { return AppConfiguration.GetValue(AppConfiguration.SettingsFile, nameof(ImportOverlaysFlag), false); } set { AppConfiguration.SetValue(AppConfiguration.SettingsFile, nameof(ImportOverlaysFlag), value); } }
+    /// <summary>Gets/sets the open tab.</summary>
+    public int ActiveTab { get { return (int)AppConfiguration.GetNumber(AppConfiguration.SettingsFile, nameof(ActiveTab), 0d); } set { AppConfiguration.SetNumber(AppConfiguration.SettingsFile, nameof(ActiveTab), value); } }
   }
 }

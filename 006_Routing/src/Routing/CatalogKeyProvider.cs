@@ -39,7 +39,7 @@ namespace Routing
             SignatureVerifier verifier = new SignatureVerifier(this.dateCreated);
             // Only permits that pass signature verification against the date string are kept.
             // ToDictionary throws ArgumentException if two verified permits share a cell name.
-            this.cells = report.Permits.Where(new Func<PermitLine, bool>(verifier.Verify)).ToDictionary(line => line.CellName);
+            this.cells = report.FirstBlockLines.Where(new Func<PermitLine, bool>(verifier.Verify)).ToDictionary(line => line.CellName);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using OBBEBEX.Extensions;
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -21,7 +21,7 @@ namespace Routing
         /// <summary>
         /// Starts at Error; nothing in this class changes it.
         /// </summary>
-        private Enums.UpdateConfidence mUpdateConfidence = Enums.UpdateConfidence.Error;
+        private OBBEBEX.Enums.UpdateConfidence mUpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
         private string mToolTip = string.Empty;
 
         #endregion
@@ -146,7 +146,7 @@ namespace Routing
         /// <summary>
         /// Gets or sets the <see cref="OBBEBEX.Enums.UpdateConfidence"/>
         /// </summary>
-        public Enums.UpdateConfidence UpdateConfidence
+        public OBBEBEX.Enums.UpdateConfidence UpdateConfidence
         {
             get
             {

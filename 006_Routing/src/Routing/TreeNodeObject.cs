@@ -1,5 +1,4 @@
 using OBBEBEX.Enums;
-using OBBEBEX.Extensions;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
