@@ -100,12 +100,12 @@ namespace Routing
 
     internal void ReloadPlan()
     {
-      VM.ReloadPlan();
+      VM.RequestAutoRoute();
     }
 
     internal void ShowMessage(string message)
     {
-      VM.ShowStatusMessage(message);
+      VM.LoadVoyageRoutes(message);
     }
 
     #region Window
@@ -138,7 +138,7 @@ namespace Routing
     internal void SelectPlanTab()
     {
       // The plan tab is shown only when the view model reports the selection as complete.
-      if (VM.SelectionCompleted())
+      if (VM.StartNewAutoRoute())
       {
           planTab.IsSelected = true;
       }
@@ -147,7 +147,7 @@ namespace Routing
     {
       using (new BusyCursor())
       {
-        VM.RunUndoableEdit( tabName );
+        VM.OpenPublication( tabName );
       }
     }
     private void ToggleItalicCommand_ToggleStateChanged(object sender, StylePropertyChangedEventArgs<bool> e)
@@ -167,7 +167,7 @@ namespace Routing
 
     internal void SelectTabByOutcome(string path)
     {
-      var planningTab = VM.SelectPlanningTab(path);
+      var planningTab = VM.LoadRoute(path);
       // Any other load result leaves the current tab as it is.
       if (planningTab== RoutePlanningViewModel.RouteLoadResult.NewRoute)
       {
@@ -212,7 +212,7 @@ namespace Routing
     public void SelectTabAtPoint(double draught, double airDraft)
     {
       // The tab changes only when the view model reports that the underkeel check was toggled.
-      if (VM.ToggleUnderkeelCheck(draught, airDraft))
+      if (VM.AddStartPosition(draught, airDraft))
       {
         planTab.IsSelected = true;
       }
@@ -253,7 +253,7 @@ namespace Routing
             // named routes too.
             route.Name = importRoute.Count > 1 ? $"{fileNameWithoutExtension}-{number}" : fileNameWithoutExtension;
           }
-          VM.Create( route );
+          VM.PublishRoute( route );
           number++;
         }
       }
@@ -277,7 +277,7 @@ namespace Routing
       // Parsing happens before the busy cursor, so a malformed route XML fails without showing it.
       using (new BusyCursor())
       {
-        VM.Export( path, route, formatName );
+        VM.ExportRoute( path, route, formatName );
       }
     }
     public void RenameRoute(string path)
@@ -292,7 +292,7 @@ namespace Routing
     {
       if (VM.HasPlan)
       {
-        VM.GenerateReport();
+        VM.ExportRouteReport();
       }
     }
     internal void ApplyUnitSettings()
@@ -329,7 +329,7 @@ namespace Routing
         var formatname = ListFileFormatFileExtensions[dlg.FilterIndex - 1];
         using (new BusyCursor())
         {
-          VM.Export(dlg.FileName, VM.CurrentRoute, formatname);
+          VM.ExportRoute(dlg.FileName, VM.CurrentRoute, formatname);
         }
       }
     }
@@ -362,7 +362,7 @@ namespace Routing
     }
     private void RefreshTemplate_OnClick(object sender, RoutedEventArgs e)
     {
-      ViewModel.RefreshExportTemplates();
+      ViewModel.RefreshRouteTemplate();
     }
     private RoutePlanningViewModel ViewModel { get { return DataContext as RoutePlanningViewModel; } }
 
