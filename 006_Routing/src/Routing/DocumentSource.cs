@@ -50,9 +50,9 @@ namespace Routing
                         {
                             // Entries are matched by name only, ignoring case and any folder
                             // inside the archive.
-                            ZipArchiveEntry pdfEntry = archive.FindEntry("Document.pdf");
-                            ZipArchiveEntry packageEntry = archive.FindEntry("package.xml");
-                            ZipArchiveEntry xsOutputEntry = archive.FindEntry("XSOutput.xml");
+                            ZipArchiveEntry pdfEntry = ZipArchiveExtensions.FindEntry(archive, "Document.pdf");
+                            ZipArchiveEntry packageEntry = ZipArchiveExtensions.FindEntry(archive, "package.xml");
+                            ZipArchiveEntry xsOutputEntry = ZipArchiveExtensions.FindEntry(archive, "XSOutput.xml");
                             if (pdfEntry != null && packageEntry != null && xsOutputEntry != null)
                             {
                                 Data = MissionForm.FromZipEntry(packageEntry);

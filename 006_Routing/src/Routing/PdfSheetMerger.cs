@@ -128,7 +128,7 @@ namespace Routing {
       MergeDocument result = new MergeDocument(a, options);
 
       List<MergeDocument> list = new List<MergeDocument>();
-      foreach (TextField field in result.Form.Fields.GetTextFields()) {
+      foreach (ceTe.DynamicPDF.Forms.TextField field in result.Form.Fields.GetTextFields()) {
         String value = b.Resolve(field.FullName).Label;
         String overflow = _SafeCut(ref value, field.MaximumLength);
 
@@ -168,7 +168,7 @@ namespace Routing {
     }
 
     private String _FillFormAndGenerateOverflow(String fieldName, String value, MergeDocument doc) {
-      TextField field = (TextField)doc.Form.Fields[fieldName];
+      ceTe.DynamicPDF.Forms.TextField field = (ceTe.DynamicPDF.Forms.TextField)doc.Form.Fields[fieldName];
       String overflowValue = _SafeCut(ref value, field.MaximumLength);
       doc.Form.Fields[field.FullName].Value = value;
       return overflowValue;
@@ -219,7 +219,7 @@ namespace Routing {
     private MergeDocument _FillForm(PdfDocument a, IPackageResolver b) {
       MergeOptions c = new MergeOptions(true);
       MergeDocument d = new MergeDocument(a, c);
-      foreach (TextField e in d.Form.Fields.GetTextFields()) {
+      foreach (ceTe.DynamicPDF.Forms.TextField e in d.Form.Fields.GetTextFields()) {
         OptionValue f = b.Resolve(e.Name);
         e.Value = f.Label;
       }
