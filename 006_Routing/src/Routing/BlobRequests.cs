@@ -134,7 +134,7 @@ namespace Routing
         {
             var request = CreateRequest(ResourceStrings.GetString(381252), ResourceStrings.GetString(381468), 1.0m, Kind.Secondary, new object[6]
             {
-                item.OwnerId,
+                item.ProviderGuid,
                 item.Name,
                 item.VersionNumber.Major,
                 item.VersionNumber.Minor,
@@ -154,7 +154,7 @@ namespace Routing
         {
             return CreateRequest(ResourceStrings.GetString(381300), ResourceStrings.GetString(381468), 1.0m, Kind.Secondary, new object[6]
             {
-                item.OwnerId,
+                item.ProviderGuid,
                 item.Name,
                 item.VersionNumber.Major,
                 item.VersionNumber.Minor,
@@ -170,7 +170,7 @@ namespace Routing
             // sequence is enumerated twice. An empty sequence throws here, before any body is
             // built. Every line of the batch is sent under this one owner id, so items with other
             // owners are not separated.
-            var ownerId = items.First().OwnerId;
+            var ownerId = items.First().ProviderGuid;
             var body = new StringBuilder();
             foreach (var item in list)
             {

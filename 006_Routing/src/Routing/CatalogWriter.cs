@@ -127,7 +127,7 @@ namespace Routing {
                             withdrawn = filter.Edition.IsWithdrawal.Value;
                         }
                         else if(cell.CatCell != null) {
-                            var record = cell.CatCell.VersionRecords.FirstOrDefault(
+                            var record = cell.CatCell.Items.FirstOrDefault(
                                         rate => 
                                         {
                                             return rate.VersionNumber == filter.Edition.Version;
@@ -235,7 +235,7 @@ namespace Routing {
                             withdrawn = filter.Edition.IsWithdrawal.Value;
                         }
                         else if(cell.CatCell != null) {
-                            var record = cell.CatCell.VersionRecords.FirstOrDefault(
+                            var record = cell.CatCell.Items.FirstOrDefault(
                                         rate => 
                                         {
                                             return rate.VersionNumber == filter.Edition.Version;

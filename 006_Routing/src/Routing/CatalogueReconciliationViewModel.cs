@@ -29,7 +29,7 @@ namespace Routing
 		{
 			m_globals = g;
 			m_settings = s;
-			UpdateChecker.ContainerReconciliationChanged += ContainerChanged;
+			UpdateChecker.UpdateStatusChanged += ContainerChanged;
 		}
 
 		/// <summary>
@@ -68,7 +68,7 @@ namespace Routing
 				WorkingHard = true;
 				var p = m_globals.ChartReconciliation;
 
-				var productionASet = p.ActionsSet;
+				var productionASet = p.Permits;
 				var catalogue = p.GetPrimaryPublication();
 				var now = DateTimeOffset.UtcNow;
 				// Entries whose permits expire before one month from now, in UTC, are marked
@@ -93,13 +93,13 @@ namespace Routing
 				// rather than one per added entry.
 				var newList = new ObservableCollection<EncCatalogueEntryVM>();
 
-				foreach (var r in catalogue.Entries)
+				foreach (var r in catalogue.Components)
 				{
 					if (r.Suppressed)
 						continue;
 
 					// Entries on a decommissioned unit are skipped like suppressed ones.
-					if (catalogue.Pricing.IsAnyUnitDecommissioned(r.Unit))
+					if (catalogue.Pricing.ContainsCode(r.Unit) && catalogue.Pricing.IsUnavailable(r.Unit))
 						continue;
 
 					var actionable = actions.Contains(r.Name);
@@ -138,7 +138,7 @@ namespace Routing
 					var p = catalogue.FindPage(i);
 
 					if(p != null)
-						x = x.Join(p.Extent.Bounds);
+						x = x.Union(p.Extent.Bounds);
 
 				}
 

@@ -33,7 +33,7 @@ namespace Routing
         /// </summary>
         public IEnumerable<IDataSeries> CellsIntersecting(GeoBox a)
         {
-            return index.Query(a).Where(handle => handle.Pages.cba4653ff8eba73822481e348c8eecf94(a))
+            return index.Query(a).Where(handle => handle.Pages.Intersects(a))
                .Select(handle => handle.Cell);
         }
 
@@ -72,7 +72,7 @@ namespace Routing
             {
                 get
                 {
-                    return Cell.Extent.c17c5aa93daf0b891031f857bea656b4a;
+                    return Cell.Extent.Bounds;
                 }
             }
 

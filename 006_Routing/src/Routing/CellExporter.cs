@@ -33,17 +33,17 @@ namespace Routing
 				return;
 			}
 			VersionSet installed = this.packageSource.GetPackage(series.Name);
-			if (installed.HasVersion)
+			if (installed.HasBaseVersion)
 			{
 				// Only the last cell's version is compared, so cells must be ordered with the
 				// newest last.
-				if (installed.Version >= cells.Last<CellInfo>().Version)
+				if (installed.LatestVersion >= cells.Last<CellInfo>().Version)
 				{
 					logger.LogCellOutcome(series.Name, cells.Last<CellInfo>().Version, ImportLogger.ImportOutcome.Superseded);
 					return;
 				}
 			}
-			else if (!cells.Where((CellInfo cell) => cell.IsWithdrawn).Any<CellInfo>())
+			else if (!cells.Where((CellInfo cell) => cell.IsWithdrawal == true).Any<CellInfo>())
 			{
 				logger.LogCellOutcome(series.Name, default(MajorMinorVersion), ImportLogger.ImportOutcome.Withdrawn);
 				return;
@@ -64,7 +64,7 @@ namespace Routing
 				// under the series folder.
 				string cellDirectory = this.GetCellDirectory(cell);
 				DirectoryInfo cellDirectoryInfo = Directory.CreateDirectory(cellDirectory);
-				using (IEnumerator<string> enumerator = cell.Files.GetEnumerator())
+				using (IEnumerator<string> enumerator = cell.FilePaths.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -87,14 +87,14 @@ namespace Routing
 
 		private string GetSeriesDirectory(string seriesName)
 		{
-			return Path.Combine(this.pathResolver.RootDirectory, seriesName);
+			return Path.Combine(this.pathResolver.Root, seriesName);
 		}
 
 		private string GetCellDirectory(CellInfo cell)
 		{
 			return Path.Combine(new string[]
 			{
-				this.pathResolver.RootDirectory,
+				this.pathResolver.Root,
 				cell.CellName,
 				cell.EditionNumber.ToString(CultureInfo.InvariantCulture),
 				cell.UpdateNumber.ToString(CultureInfo.InvariantCulture)

@@ -15,11 +15,11 @@ namespace Routing {
     public override IEnumerable<IDataSeries> SelectFrom(CellCollection cells) {
       // The bounding box only narrows the candidates cheaply; Matches then keeps series whose
       // extent contains the whole polygon.
-      return cells.CellsIntersecting(boundary.BoundingBox);
+      return cells.CellsIntersecting(boundary.Bounds);
     }
 
     public override bool Matches(IDataSeries series) {
-      return series.Extent.Contains(boundary);
+      return series.Extent.ContainsSegment(boundary);
     }
   }
 }

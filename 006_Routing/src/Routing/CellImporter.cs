@@ -342,7 +342,7 @@ namespace Routing
 				}
 				// Files are sorted by cellSortCriteria before being handed to the builder, so the
 				// builder receives them in that order.
-				var currendAddsCellFiles = cellPermitFiles.OrderBy(c => c.cellSortCriteria).ToList();
+				var currendAddsCellFiles = cellPermitFiles.OrderBy(c => c.Version).ToList();
 				// Running total of files handed on so far, reported as progress after each group.
 				int totalWrittenData = Interlocked.Add(ref fileCount, currendAddsCellFiles.Count);
 				var permitAgainstRecord = _scdef.FindPage(ll.Key);

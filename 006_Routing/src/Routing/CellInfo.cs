@@ -140,6 +140,14 @@ namespace Routing
         }
 
         /// <summary>
+        /// Update 0 is the base edition; later numbers are updates to it.
+        /// </summary>
+        public bool IsBase
+        {
+            get { return UpdateNumber == 0; }
+        }
+
+        /// <summary>
         /// Built fresh on each call from edition and update numbers, so it always reflects the
         /// current values.
         /// </summary>

@@ -19,7 +19,7 @@ namespace Routing
             this.gProviderID = gProviderID;
 
             PermitReport oGeoFilter = PermitReport.FromFile(sFilterWKT);
-            oAttributeNames = new SortedSet<string>(oGeoFilter.Keys.Select(_ => _.CellName));
+            oAttributeNames = new SortedSet<string>(oGeoFilter.FirstBlockLines.Select(_ => _.CellName));
             }
 
         public CellNameFilter(Guid gProviderID, Stream oStream)
@@ -27,14 +27,14 @@ namespace Routing
             this.gProviderID = gProviderID;
 
             PermitReport oGeoFilter = PermitReport.FromStream(oStream);
-            oAttributeNames = new SortedSet<string>(oGeoFilter.Keys.Select(_ => _.CellName));
+            oAttributeNames = new SortedSet<string>(oGeoFilter.FirstBlockLines.Select(_ => _.CellName));
             }
 
         public CellNameFilter(Guid gProviderID, PermitReport geoFilter)
             {
             this.gProviderID = gProviderID;
 
-            oAttributeNames = new SortedSet<string>(geoFilter.Keys.Select(_ => _.CellName));
+            oAttributeNames = new SortedSet<string>(geoFilter.FirstBlockLines.Select(_ => _.CellName));
             }
 
         bool IFilter.Matches(IDataSeries item)

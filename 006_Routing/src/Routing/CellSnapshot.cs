@@ -30,7 +30,7 @@ namespace Routing
 		{
 			get
 			{
-				return cellInfo.get_c297b84303efd4bff13809824cbb06de6();
+				return cellInfo.Version;
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Routing
 		{
 			get
 			{
-				return cellInfo.get_c8b71096f1f87eaa0d10f4ac2451024c1();
+				return cellInfo.IsBase;
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace Routing
 				int num = 0;
 
 				string att = ResourceStrings.GetString(373752);
-				IEnumerable<string> b1 = cellInfo.get_cfb4fa287764d9968016a2b44b5cef2fb();
+				IEnumerable<string> b1 = cellInfo.FilePaths;
 				// The delegates are cached in static fields on first use; FileInfo.Length throws
 				// FileNotFoundException if a listed file no longer exists.
 				Func<string, FileInfo> ho1 = Callbacks.FileInfoFactory ?? (Callbacks.FileInfoFactory = new Func<string, FileInfo>(Callbacks.Instance.CreateFileInfo));

@@ -42,7 +42,7 @@ namespace Routing
         public static async Task InstallDownloadedCellsAsync(string root, string permit, IProgress<ProgressCounter> progress, CancellationToken cancellationToken)
         {
             var paths = new PathResolver(root);
-            var downloadFolder = paths.DownloadFolder;
+            var downloadFolder = paths.TempDownloadFolder;
             if (Directory.Exists(downloadFolder) == true)
             {
                 var cellFolders = Directory.EnumerateDirectories(downloadFolder, ResourceStrings.GetString(3407), SearchOption.TopDirectoryOnly);
@@ -148,7 +148,7 @@ namespace Routing
             try
             {
                 string failedFolder = paths.FailedFolder;
-                string relativePath = GetRelativePath(paths.DownloadFolder, cellFolder);
+                string relativePath = GetRelativePath(paths.TempDownloadFolder, cellFolder);
                 string destination = Path.Combine(failedFolder, relativePath);
 
                 logger.Log(ResourceStrings.GetString(40313) + cellFolder + ResourceStrings.GetString(40364) + destination);

@@ -120,7 +120,7 @@ namespace Routing
                 // Subscribes on every call, so calling StartUpdates more than once adds the
                 // handler again and the text is sent once per subscription.
                 Knowledge.BeforeFiringChartStoreHasChanged += InformAnythingOfUpdates;
-                Knowledge.ChartReconciliation.Update();
+                Knowledge.ChartReconciliation.ReinitializeRepository();
 
                 // Set before the list refresh starts on a worker thread.
                 ChartsListVM.WorkingHard = true;
@@ -195,12 +195,12 @@ namespace Routing
             // that expire within the next month.
             var notRenewed =
                 string.Join(",",
-                            Knowledge.ChartReconciliation.ChartIdAtMinEval.PermitsExpiredBefore(limit).Select(permit => permit.Key));
+                            Knowledge.ChartReconciliation.Permits.PermitsExpiredBefore(limit).Select(permit => permit.Key));
 
             // Reads the clock again rather than reusing time, so the two permit queries can use
             // instants a moment apart.
             var shortText = string.Join(",",
-                                        Knowledge.ChartReconciliation.ChartIdAtMinEval.PermitsExpiringOnOrAfter(DateTimeOffset.UtcNow).Select(permit => permit.Key));
+                                        Knowledge.ChartReconciliation.Permits.PermitsExpiringOnOrAfter(DateTimeOffset.UtcNow).Select(permit => permit.Key));
 
             Mercury.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(52619))
                                   .AddField(ResourceStrings.GetString(30411), shortText)

@@ -70,16 +70,16 @@ namespace Routing {
                 DocumentStore store = Knowledge.ChartReconciliation.Store;
                 // The stale file is removed and completion is reported only when the save
                 // succeeds. The catalogue is reapplied and marked UpToDate either way.
-                if (await Knowledge.UcsClient.TrySaveAsync(Provider, store)) {
+                if (await Knowledge.UcsClient.CheckExistsAsync(Provider, store)) {
                     RemoveStaleFile(Provider);
                     Knowledge.NotifyCompletedIfMatch(Provider);
                 }
                 AssociatedVM.ApplyCatalogue(store);
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.UpToDate;
                 AssociatedVM.ToolTip = ResourceStrings.GetString(459099) + System.DateTime.Now.ToString(ResourceStrings.GetString(28834));
-                VersionedFileStore fileStore = Knowledge.ChartReconciliation.GetFileStore(Provider);
-                await Knowledge.UcsClient.PublishAsync(fileStore, ResourceStrings.GetString(58026));
-                await Knowledge.UcsClient.PublishAsync(fileStore, ResourceStrings.GetString(58047));
+                VersionedFileStore fileStore = Knowledge.ChartReconciliation.OpenChartFile(Provider);
+                await Knowledge.UcsClient.ContainerHasAsync(fileStore, ResourceStrings.GetString(58026));
+                await Knowledge.UcsClient.ContainerHasAsync(fileStore, ResourceStrings.GetString(58047));
             } catch (System.Exception e) {
                 CrashLogger.WriteToFile(ResourceStrings.GetString(459217), e);
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;

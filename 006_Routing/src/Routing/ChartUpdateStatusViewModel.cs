@@ -127,7 +127,7 @@ namespace Routing
         {
             if (this.UpdatersRequiredComplete.Any())
             {
-                if (results != UpdateChecker.UpdateEventKind.UpToDate)
+                if (results != UpdateChecker.UpdateEventKind.Completed)
                     return;
 
                 if (!this.UpdatersRequiredComplete.Contains(sender))
@@ -229,7 +229,7 @@ namespace Routing
                 return;
             }
 
-            if (this.knowledge.ChartReconciliation.UpdateProgressIndicatorUntilFinished())
+            if (this.knowledge.ChartReconciliation.HasNoLocalOutline())
             {
                 initiateUpdateCheckResult();
                 return;

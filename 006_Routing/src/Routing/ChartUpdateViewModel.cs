@@ -70,7 +70,7 @@ namespace Routing
             this._chartOrdering = chartOrdering;
             this._busyness = busy;
             Busyness.IsBusyChanged += new BusyTracker.BusyChangedHandler(BusyChanged);
-            UpdateChecker.StatusChanged += new UpdateChecker.UpdateStatusHandler(ApplyToOrderCommand_CanExecuteChanged);
+            UpdateChecker.UpdateStatusChanged += new UpdateChecker.UpdateStatusHandler(ApplyToOrderCommand_CanExecuteChanged);
             Context = licenseManager;
             Messenger = messenger;
             StatusViewModel = statusViewModel;
@@ -219,7 +219,7 @@ namespace Routing
         /// </summary>
         private bool AreTodaysUserCellKeysInCache()
         {
-            if (!Context.ChartReconciliation.Store.ContainsUserPermitFileForGuid(ProductGuids.ThirdTypeId))
+            if (!Context.ChartReconciliation.Store.Exists(ProductGuids.ThirdTypeId))
             {
                 Error = "We have not done the prep work to check which new cells we can use today! Please contact VelnoTor support, we've messed up here";
                 return false;
@@ -243,7 +243,7 @@ namespace Routing
 
         private Catalog NewExistingUserKeyOrderSummaries()
         {
-            return Context.ChartReconciliation.Store.UserPermitFileForGuid(ProductGuids.ThirdTypeId);
+            return Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId);
         }
 
         private async void StartRegardlessDownloadProcessAsync()
@@ -441,7 +441,7 @@ namespace Routing
                 DownloadTransferProgress.ProgressChanged += DownloadProgressChangedHandler;
                 // The progress maximum is the planned total in bytes, to match the byte counts
                 // reported by the download handler.
-                MaximumProgress = UsablePermits.TotalSize;
+                MaximumProgress = UsablePermits.SumSize;
                 await DownloadPlanAsync(DownloadTransferProgress);
             }
             catch (TaskCanceledException)
@@ -509,7 +509,7 @@ namespace Routing
         {
             var pathResolver = new PathResolver(Context.Senc);
             var installer = new DirectoryInstaller(pathResolver);
-            var downloader = new UpdateDownloader(Context.UcsClient, installer, pathResolver.DownloadFolder, AppSettings2.DownloadTimeout, AppSettings2.MaxConcurrentDownloads);
+            var downloader = new UpdateDownloader(Context.UcsClient, installer, pathResolver.TempDownloadFolder, AppSettings2.DownloadTimeout, AppSettings2.MaxConcurrentDownloads);
             // The decryptor is registered only when one could be built. Without it, the downloader
             // runs with no handler for that key.
             PackageDecryptor decryptor = GetEncryptionContext();
@@ -802,7 +802,7 @@ namespace Routing
 
         PermitRegistry LicenceProvider
         {
-            get { return Context.ChartReconciliation.LicenceProvider; }
+            get { return Context.ChartReconciliation.Permits; }
         }
 
         public string UpdateAllSizeString
@@ -937,16 +937,16 @@ namespace Routing
         /// </summary>
         private void GetCacheStatusOfAllCharts()
         {
-            var ReEvaluate = Context.ChartReconciliation.Evaluate(ChartTask.GetRegion());
+            var ReEvaluate = Context.ChartReconciliation.SelectPublications(ChartTask.GetRegion());
             UsablePermits = ReEvaluate.CreatePlan(GetEncryptionContext(), false);
-            DownloadSizeInBytes = UsablePermits.TotalSize;
+            DownloadSizeInBytes = UsablePermits.SumSize;
             bool anyUpdatedVersions = ReEvaluate.UpdatedVersions.Any();
             bool anyDownloads = UsablePermits.Any();
             // Complete means nothing newer and at least one cell up to date. No licensed charts
             // means neither newer versions nor up-to-date cells exist.
             UpdatesComplete = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any());
             NoLicensedChartsToUpdate = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any() == false);
-            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.Current, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.UserPermitFileForGuid(ProductGuids.ThirdTypeId));
+            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.Current, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId));
             if (!sugg.Summaries.Any())
             {
                 // The progress area stays visible when there is something to download or an error
@@ -964,7 +964,7 @@ namespace Routing
             { 
                 if (AppSettings2.SuggestRouteCells)
                 {
-                    if (!Context.ChartReconciliation.AreAnyCellsOrNonLicenceOtherProduct())
+                    if (!Context.ChartReconciliation.HasLocalOutlines())
                     {
 
                         var algo = new CellSuggester(ChartTask.GetRegion(),

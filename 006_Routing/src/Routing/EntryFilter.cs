@@ -70,7 +70,7 @@ namespace Routing
             // whose package reports Exists are kept.
             return new PredicateFilter((Predicate<IDataSeries>)(area =>
             {
-                return packageSource.GetPackage(area.Name).Exists;
+                return packageSource.GetPackage(area.Name).HasBaseVersion;
             }));
         }
 

@@ -24,7 +24,7 @@ namespace Routing
         /// </summary>
         public EntryList(IEnumerable<IRateRecord> a)
         {
-            items.AddRange(a.Where(record => record.cb0efd452b831c21a68c646618c51b4eb.Count != 0)
+            items.AddRange(a.Where(record => record.Entries.Count != 0)
                .Select(record => new PackageItem(record, ResourceStrings.GetString(373752)))
                );
         }
@@ -34,7 +34,7 @@ namespace Routing
         /// </summary>
         public EntryList(IEnumerable<IRateRecord> a, IKeyFormatter b) : this()
         {
-            items.AddRange(a.Where(record => record.cb0efd452b831c21a68c646618c51b4eb.Count != 0)
+            items.AddRange(a.Where(record => record.Entries.Count != 0)
                .Select(record => new PackageItem(record, b.FormatKey(record)))
                );
         }

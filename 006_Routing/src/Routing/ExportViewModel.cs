@@ -236,8 +236,8 @@ namespace Routing
 				_progress.ProgressChanged += new EventHandler<ProgressReport>(OnProgressChanged);
 				DocumentStore store = _licenseManager.ChartReconciliation.Store;
 				Catalog catalog = store.GetDocument(productId);
-				VersionedFileStore fileStore = _licenseManager.ChartReconciliation.GetEcdis(productId);
-				PermitRegistry registry = _licenseManager.ChartReconciliation.PermitRegistry;
+				VersionedFileStore fileStore = _licenseManager.ChartReconciliation.OpenChartFile(productId);
+				PermitRegistry registry = _licenseManager.ChartReconciliation.Permits;
 				string logPath = LogPath;
 				logWriter = new LogWriter(logPath);
 				logWriter.WriteProviderHeader(catalog, path);
@@ -476,7 +476,7 @@ namespace Routing
 		}
 		private async Task ExportAvailableProductsAsync()
 		{
-			PermitRegistry registry = _licenseManager.ChartReconciliation.PermitRegistry;
+			PermitRegistry registry = _licenseManager.ChartReconciliation.Permits;
 			List<string> files = HoldingLoader.ListHoldingFiles(_licenseManager.Senc);
 			// Export runs straight away only when exactly one product is available; with two or
 			// three, the per-product buttons are shown and the user picks one.

@@ -23,7 +23,7 @@ namespace Routing
             if (!store.Exists(typeId))
                 return;
 
-            IEnumerable<IDataSeries> suppressed = store.GetDocument(typeId).Series.Where(s => s.Suppressed);
+            IEnumerable<IDataSeries> suppressed = store.GetDocument(typeId).Components.Where(s => s.Suppressed);
 
             var resolver = new PathResolver(folder);
             var logger = new SessionLogger(Path.Combine(folder, "DeleteAnnotationMaskDirectory.txt"), "UpdaterMaskDirectories");

@@ -17,12 +17,12 @@ namespace Routing
 
 		public static long SumSize(this IEnumerable<PackageItem> items)
 		{
-			return items.Sum(item => item.Size);
+			return items.Sum(item => item.StreamSize);
 		}
 
 		public static long SumOtherSize(this IEnumerable<PackageItem> items)
 		{
-			return items.Sum(item => item.OtherSize);
+			return items.Sum(item => item.ExtraSize);
 		}
 
 		/// <summary>

@@ -75,7 +75,7 @@ namespace Routing
             {
                 try
                 {
-                    var token = await TokenHolder.RunAsync();
+                    var token = await TokenHolder.GetTokenAsync();
                     if (token != null)
                     {
                         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.ToString());

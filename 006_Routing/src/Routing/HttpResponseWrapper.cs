@@ -236,6 +236,13 @@ namespace Routing
 
         public System.Nullable<long> ContentLength => this.Response.Content.Headers.ContentLength;
 
+        public bool IsSuccess => this.Response.IsSuccessStatusCode;
+
+        /// <summary>
+        /// The Content-MD5 header as base64, or null when the server sent none.
+        /// </summary>
+        public string ContentMd5 => this.Response.Content.Headers.ContentMD5 == null ? null : System.Convert.ToBase64String(this.Response.Content.Headers.ContentMD5);
+
         public string Url
         {
             get

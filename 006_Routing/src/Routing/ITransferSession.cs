@@ -50,6 +50,12 @@ get;
 bool IsResumable {
 get;
 }
+bool IsSuccess {
+get;
+}
+string ContentMd5 {
+get;
+}
 /// <summary>
 /// Stops a running FetchAsync or UploadAsync without a token; the session still has to be disposed.
 /// </summary>

@@ -142,7 +142,7 @@ namespace Routing
 				if (b == ImportLogger.ImportOutcome.Pending || b == ImportLogger.ImportOutcome.Imported)
 				{
 					log.Append(ResourceStrings.GetString(378760));
-					log.Append(string.Format(ResourceStrings.GetString(378789), a.CellName, a.CellFileExtension, a.get_c297b84303efd4bff13809824cbb06de6()));
+					log.Append(string.Format(ResourceStrings.GetString(378789), a.CellName, a.CellFileExtension, a.Version));
 					log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(b)));
 					int num = TotalFilesImportedCount;
 					TotalFilesImportedCount = num + 1;
@@ -159,7 +159,7 @@ namespace Routing
 				}
 				// Already inside the lock; re-entering it from this thread is allowed because
 				// Monitor locks are reentrant.
-				LogCellOutcome(a.CellName, a.get_c297b84303efd4bff13809824cbb06de6(), b);
+				LogCellOutcome(a.CellName, a.Version, b);
 			}
 		}
 

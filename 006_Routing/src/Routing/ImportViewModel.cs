@@ -737,7 +737,7 @@ namespace Routing
                 }
 
                 IPackageSource holding = new HoldingLoader(this.dataAccess.Senc).Holding;
-                PermitRegistry registry = dataAccess.ChartReconciliation.Registry;
+                PermitRegistry registry = dataAccess.ChartReconciliation.Permits;
                 DocumentStore store = dataAccess.ChartReconciliation.Store;
                 Catalog reconcilitation = store.Exists(x.Provider) ? store.GetDocument(x.Provider) : null;
                 PathResolver paths = new PathResolver(this.dataAccess.Senc);

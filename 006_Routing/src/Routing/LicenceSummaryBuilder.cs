@@ -41,7 +41,7 @@ namespace Routing
             DateTimeOffset? expiry = EarliestExpiry(options, activeConfig);
             // Aggregate without a seed throws on an empty sequence, so this relies on each priced
             // group matching at least one collected series by name.
-            GeoBox coverage = options.Select(a => a.Extent.BoundingBox).Aggregate((a, b) => a.Union(b));
+            GeoBox coverage = options.Select(a => a.Extent.Bounds).Aggregate((a, b) => a.Union(b));
 
             return new ChartLicenceOption(group, provider, period, expiry, coverage);
         }

@@ -81,7 +81,7 @@ namespace Routing
                 StringBuilder l = buffer.Append(ResourceStrings.GetString(378760));
                 // Each cell section counts as one entry and one cell, and each of its file
                 // references adds one more entry.
-                StringBuilder by = buffer.AppendLine(string.Format(ResourceStrings.GetString(23797), a.CellName, a.Edition));
+                StringBuilder by = buffer.AppendLine(string.Format(ResourceStrings.GetString(23797), a.CellName, a.EditionNumber));
                 cellCount++;
                 entryCount++;
 

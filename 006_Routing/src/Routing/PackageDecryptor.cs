@@ -57,7 +57,7 @@ namespace Routing
         {
             // A null range means the provider holds no key for the cell, and that is turned into
             // NotSupportedException.
-            var encryptionVector = this.EncryptionVectorProvider.GetRange(package.Download.CellName);
+            var encryptionVector = this.EncryptionVectorProvider.GetRange(package.Download.Name);
 
             if (encryptionVector == null) throw new NotSupportedException(ResourceStrings.GetString(373657));
 
@@ -71,7 +71,7 @@ namespace Routing
             {
                 // Only cryptographic failures mark a cell as failed; other exceptions pass through
                 // unrecorded. The exception is rethrown so the caller still sees it.
-                this.failedCells.Add(package.Download.CellName);
+                this.failedCells.Add(package.Download.Name);
                 throw;
             }
             return new InstalledPackage(package.Download.Version, destination);
@@ -81,7 +81,7 @@ namespace Routing
         {
             // Takes the first entry whose name matches the fixed resource string; later matches
             // are ignored.
-            var keyAuth = record.Sizes.FirstOrDefault(auth => auth.Name == ResourceStrings.GetString(461584));
+            var keyAuth = record.Entries.FirstOrDefault(auth => auth.Name == ResourceStrings.GetString(461584));
 
             // A cell that has already failed to decrypt keeps getting the fallback value, even
             // while its permit still looks valid.

@@ -38,7 +38,7 @@ namespace Routing
                 throw new NullReferenceException(ResourceStrings.GetString(468490));
             }
             DateTime? storedDate = store.GetUpdateDate(documentId);
-            using (ITransferSession session = await storageClient.Transfers.OpenSessionAsync(BlobRequests.GetBlobIfModified(documentId, storedDate), CancellationToken.None).ConfigureAwait(false))
+            using (ITransferSession session = await storageClient.Loader.LoadAsync(BlobRequests.GetBlobIfModified(documentId, storedDate), CancellationToken.None).ConfigureAwait(false))
             {
                 // Cancel is called before checking the status, so a not-modified reply returns
                 // without reading a body; the body is fetched separately below.

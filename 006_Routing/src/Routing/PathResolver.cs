@@ -138,6 +138,30 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// Session and import logs.
+        /// </summary>
+        public string LogFolder
+        {
+            get { return Path.Combine(this.Root, "Logs"); }
+        }
+
+        /// <summary>
+        /// Downloaded cells that could not be installed are moved here.
+        /// </summary>
+        public string FailedFolder
+        {
+            get { return Path.Combine(this.TempDownloadFolder, "Failed"); }
+        }
+
+        /// <summary>
+        /// Held while charts are installed or imported, so two runs do not write at once.
+        /// </summary>
+        public string LockFilePath
+        {
+            get { return Path.Combine(this.Root, "install.lock"); }
+        }
+
         #endregion
 
         #region Methods

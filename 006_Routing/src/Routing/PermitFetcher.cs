@@ -26,7 +26,7 @@ namespace Routing {
             string storePath = System.IO.Path.Combine(licenseManager.DataDirectory,
                                                       ResourceStrings.GetString(54151));
             var store = new PermitStore(storePath, true);
-            var downloaded = await licenseManager.UcsClient.DownloadPermitsAsync(permitId, store);
+            var downloaded = await licenseManager.UcsClient.CheckMetadataAsync(permitId, store);
             if (downloaded)
             {
                 PermitReport report =

@@ -41,7 +41,7 @@ namespace Routing
             // When nothing is stored yet, lastUpdate is null and the endpoint is asked for the
             // full list.
             DateTime? lastUpdate = current?.LastUpdate;
-            using (ITransferSession session = await storageClient.Transport.OpenSessionAsync(BlobRequests.GetBlobEndpoint(vesselId, lastUpdate, store.AllVesselPermits), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
+            using (ITransferSession session = await storageClient.Loader.LoadAsync(BlobRequests.GetBlobEndpoint(vesselId, lastUpdate, store.AllVesselPermits), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
             {
                 session.Cancel();
                 // Either status means no list newer than lastUpdate is available, so nothing is
@@ -127,7 +127,7 @@ namespace Routing
                 }
             }
 
-            using (ITransferSession metadata = await storageClient.Transport.OpenSessionAsync(BlobRequests.GetMetadata(vesselId, permit.UserPermit), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
+            using (ITransferSession metadata = await storageClient.Loader.LoadAsync(BlobRequests.GetMetadata(vesselId, permit.UserPermit), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
             {
                 metadata.Cancel();
                 if (metadata.StatusCode == HttpStatusCode.NotModified)
@@ -162,7 +162,7 @@ namespace Routing
             }
 
             checksum = ReadChecksum(checksumPath);
-            using (ITransferSession download = await storageClient.Transport.OpenSessionAsync(BlobRequests.GetRange(vesselId, permit.UserPermit, offset), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
+            using (ITransferSession download = await storageClient.Loader.LoadAsync(BlobRequests.GetRange(vesselId, permit.UserPermit, offset), CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false))
             {
                 download.Cancel();
                 if (download.StatusCode == HttpStatusCode.NotModified)

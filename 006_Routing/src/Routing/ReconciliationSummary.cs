@@ -63,8 +63,8 @@ namespace Routing
 
         internal void RefreshSummary()
         {
-            PermitRegistry reconcil = this.Knowledge.ChartReconciliation.CurrentData;
-            var localNotice = this.Knowledge.ChartReconciliation.GetCurrentLocalNotice();
+            PermitRegistry reconcil = this.Knowledge.ChartReconciliation.Permits;
+            var localNotice = this.Knowledge.ChartReconciliation.GetPrimaryPublication();
             // With no local notice there is nothing to check withdrawals against, so every permit
             // in the registry is counted.
             if (localNotice == null)

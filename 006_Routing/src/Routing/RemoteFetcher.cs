@@ -30,7 +30,7 @@ namespace Routing
             YearWeek storedVersion = store.GetInfo(key);
             YearWeek remoteVersion = null;
 
-            using (ITransferSession infoSession = await _storageClient.Transport.SendAsync(BlobRequests.GetBlobRequest(store.Provider, key, storedVersion), CancellationToken.None).ConfigureAwait(false))
+            using (ITransferSession infoSession = await _storageClient.Loader.LoadAsync(BlobRequests.GetBlobRequest(store.Provider, key, storedVersion), CancellationToken.None).ConfigureAwait(false))
             {
                 infoSession.Cancel();
                 // Not Modified or No Content both mean there is nothing newer to fetch, so the
@@ -41,10 +41,10 @@ namespace Routing
                 }
                 // Kept from the first response so the page written below is labelled with the
                 // version it was checked against.
-                remoteVersion = infoSession.Version;
+                remoteVersion = infoSession.Outcome;
             }
 
-            using (ITransferSession pageSession = await _storageClient.Transport.SendAsync(BlobRequests.GetPageRequest(store.Provider, key, storedVersion), CancellationToken.None).ConfigureAwait(false))
+            using (ITransferSession pageSession = await _storageClient.Loader.LoadAsync(BlobRequests.GetPageRequest(store.Provider, key, storedVersion), CancellationToken.None).ConfigureAwait(false))
             {
                 pageSession.Cancel();
                 using (MemoryStream pageStream = new MemoryStream())

@@ -162,7 +162,7 @@ namespace Routing {
                     // that edition.
                     if (cell.EditionNumber == 0) {
                         cell.IsWithdrawal = true;
-                        cell.EditionNumber = existing.Editions.First ().EditionNumber;
+                        cell.EditionNumber = existing.Versions.First ().EditionNumber;
                     }
                     added = existing.TryAddCell (cell);
                 } else {
@@ -170,7 +170,7 @@ namespace Routing {
                     if (tracker.TryAddCell (cell)) {
                         // Progress is reported before the new tracker is added, so the count shown
                         // leaves out the edition just accepted.
-                        ReportProgress (ProgressReport.ProgressState.Idle , cells.SelectMany (item => item.Editions).Count () , editionNumber , cell.CellName);
+                        ReportProgress (ProgressReport.ProgressState.Idle , cells.SelectMany (item => item.Versions).Count () , editionNumber , cell.CellName);
                         cells.Add (tracker);
                         added = true;
                     } else {
@@ -206,7 +206,7 @@ namespace Routing {
                 throw new Zalvedor.Ucsx.ExchangeSet.ExchangeSetCreationException ("The output directory has insufficient free space (" + requiredMegabytes + "MB required)");
             }
 
-            int total = cells.SelectMany (cell => cell.Editions).Count ();
+            int total = cells.SelectMany (cell => cell.Versions).Count ();
 
             try {
                 ReportProgress (ProgressReport.ProgressState.Reading , 0 , total , "");
@@ -214,7 +214,7 @@ namespace Routing {
                 foreach (var cell in cells) {
                     // Complete cells export every edition. Others export only the run chosen by
                     // SelectEditions, which may be empty.
-                    IEnumerable<CellInfo> editions = cell.IsComplete ? cell.Editions : SelectEditions (cell);
+                    IEnumerable<CellInfo> editions = cell.IsDiscoverable ? cell.Versions : SelectEditions (cell);
                     foreach (var edition in editions) {
                         cancellationToken.ThrowIfCancellationRequested ();
 
@@ -275,10 +275,10 @@ namespace Routing {
         /// result is 0, 1, 2. It is empty when no run starts with a base cell.
         /// </summary>
         IEnumerable<CellInfo> SelectEditions (CellUpdateTracker cell) {
-            var latestEdition = cell.Editions.Max (edition => edition.EditionNumber);
-            var latestEditions = cell.Editions.Where (edition => edition.EditionNumber == latestEdition);
-            IEnumerable<CellInfo> chain = GeneralExtensions2.ChunkWhile (latestEditions , (previous , next) => next.UpdateRecord.Number == previous.UpdateRecord.Number + 1)
-                .FirstOrDefault (run => run.First ().IsBaseCell);
+            var latestEdition = cell.Versions.Max (edition => edition.EditionNumber);
+            var latestEditions = cell.Versions.Where (edition => edition.EditionNumber == latestEdition);
+            IEnumerable<CellInfo> chain = GeneralExtensions2.ChunkWhile (latestEditions , (previous , next) => next.UpdateNumber == previous.UpdateNumber + 1)
+                .FirstOrDefault (run => run.First ().IsBase);
             return chain ?? Enumerable.Empty<CellInfo> ();
         }
 
@@ -290,7 +290,7 @@ namespace Routing {
         }
 
         IEnumerable<string> GetWarnings () {
-            foreach (var cell in cells.Where (item => !item.IsComplete)) {
+            foreach (var cell in cells.Where (item => !item.IsDiscoverable)) {
                 yield return "v" + cell.CellName + ".";
             }
         }
@@ -399,7 +399,7 @@ namespace Routing {
                 Directory.CreateDirectory (editionDirectory);
             }
 
-            foreach (var file in edition.FileNames) {
+            foreach (var file in edition.FilePaths) {
                 var destination = Path.Combine (editionDirectory , Path.GetFileName (file));
                 await CopyFileAsync (file , destination).ConfigureAwait (false);
             }
@@ -463,7 +463,7 @@ namespace Routing {
                                 var partialPermitDirectory = Path.Combine (destinationDirectory , "ENC_ROOT" , "PERMITS" , FileSystemHelper.SanitizeFileName (package.Name.ToUpperInvariant ()));
 
                                 var report = PermitReport.FromText (package.PermitTxt);
-                                var allowedLines = report.Lines.Where (line => allowedCellNames.Contains (line.CellName) || line.CellName.Equals ("DUMMY" , StringComparison.InvariantCultureIgnoreCase)).ToList ();
+                                var allowedLines = report.FirstBlockLines.Where (line => allowedCellNames.Contains (line.CellName) || line.CellName.Equals ("DUMMY" , StringComparison.InvariantCultureIgnoreCase)).ToList ();
                                 report.LoadFirstBlock (allowedLines);
                                 Directory.CreateDirectory (partialPermitDirectory);
                                 File.WriteAllText (Path.Combine (partialPermitDirectory , "PERMIT.TXT") , report.BuildText ());
@@ -527,12 +527,12 @@ namespace Routing {
             // Required bytes are a fixed 20,971,520 (20 MiB) of headroom plus the size of every
             // source file of every edition. Two 1,000,000-byte files need 22,971,520 bytes. A
             // source file missing on disk makes FileInfo.Length throw here.
-            return 20971520 + cells.SelectMany (cell => cell.Editions).SelectMany (edition => edition.FileNames).Sum (file => new FileInfo (file).Length);
+            return 20971520 + cells.SelectMany (cell => cell.Versions).SelectMany (edition => edition.FilePaths).Sum (file => new FileInfo (file).Length);
         }
 
         public void Process (InstalledPackage package) {
             package.DisposeAfterInstallation = false;
-            var added = AddEditionFromPath (package.Cell);
+            var added = AddEditionFromPath (CellInfo.LoadFromSource (package));
             installedPackages.Add (package);
         }
     }

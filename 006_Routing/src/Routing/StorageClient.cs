@@ -167,9 +167,9 @@ namespace Routing
 
 				// The content hash is preferred, with the fallback hash used only when it is null
 				// or empty.
-				hashFile = response.ContentHash;
+				hashFile = response.ContentMd5;
 				if(string.IsNullOrEmpty(hashFile))
-					hashFile = response.FallbackHash;
+					hashFile = response.ETag;
 			}
 
 			long existingSize = 0;
@@ -184,7 +184,7 @@ namespace Routing
 
 				// A local file longer than the server's size cannot be a partial download of it,
 				// so it is discarded and the download restarts from zero.
-				if (existingSize > descriptor.Size) // More bytes than server? Something is wrong with local cache
+				if (existingSize > descriptor.StreamSize) // More bytes than server? Something is wrong with local cache
 				{
 					currentCache.Delete ();
 					existingSize = 0;
@@ -194,7 +194,7 @@ namespace Routing
 			ITransferSession response2;
 			// When the local length equals the expected size, no request is made and progress
 			// reports the file as already complete.
-			if (existingSize == descriptor.Size) {
+			if (existingSize == descriptor.StreamSize) {
 				
 				if (progress != null) {
 					progress.Report (new TransferProgress (existingSize, existingSize, existingSize));
@@ -209,7 +209,7 @@ namespace Routing
 
 					cancellationToken.ThrowIfCancellationRequested ();
 
-					if (existingSize < descriptor.Size) {
+					if (existingSize < descriptor.StreamSize) {
 						Directory.CreateDirectory (cacheDirectory);
 
 						// File.OpenWrite does not truncate and starts at position zero, so the

@@ -198,7 +198,7 @@ namespace Routing {
 				ShowNoneAvailable();
 				return;
 			}
-			var permits = Knowledge.ChartReconciliation.PermitRegistry;
+			var permits = Knowledge.ChartReconciliation.Permits;
 			if(!permits.Permits.Any()) {
 				ShowNoValidPermits();
 				return;
@@ -224,11 +224,11 @@ namespace Routing {
 				}
 				return;
 			}
-			if(Knowledge.ChartReconciliation.IsUnassociated()) {
+			if(Knowledge.ChartReconciliation.HasNoLocalOutline()) {
 				ShowNotAssociated();
 				return;
 			}
-			var report = Knowledge.ChartReconciliation.CreateUpdateReport(ChartTask.CreateDefault().GetChartSelection());
+			var report = Knowledge.ChartReconciliation.SelectPublications(ChartTask.CreateDefault().GetChartSelection());
 			var decryptor = NavAreaUtilities.CreateEncryptionContext(Knowledge.Settings.UserPermit, permits);
 			var plan = report.CreatePlan(decryptor, false);
 			// The tracker is replaced only after a full report is built, so the early exits above

@@ -105,7 +105,7 @@ namespace Routing
                 // Reconciliation runs only when something new was installed.
                 if (installed)
                 {
-                    Knowledge.ChartReconciliation.Reconcile();
+                    Knowledge.ChartReconciliation.ReinitializeCache();
                 }
                 // Set only after the fetch completes without throwing. A failed check leaves the
                 // earlier timestamp in place.

@@ -119,7 +119,7 @@ namespace Routing
 			ItemSet selected = new ItemSet();
 			foreach (EntryFilter source in this.CellSources)
 			{
-				ItemSet fromSource = new ItemSet(this.products.SelectMany(product => source.SelectFrom(product.Series)));
+				ItemSet fromSource = new ItemSet(this.products.SelectMany(product => source.SelectFrom(product.Cells)));
 				available = ItemSet.Union(new ItemSet[]
 				{
 					available,
@@ -138,7 +138,7 @@ namespace Routing
 			{
 				// Exclusions apply only to the selection. Excluded cells can still count as
 				// available.
-				ItemSet excluded = new ItemSet(new ItemSet(this.products.SelectMany(product => exclusion.SelectFrom(product.Series))).Where(new Func<IDataSeries, bool>(exclusion.Matches)));
+				ItemSet excluded = new ItemSet(new ItemSet(this.products.SelectMany(product => exclusion.SelectFrom(product.Cells))).Where(new Func<IDataSeries, bool>(exclusion.Matches)));
 				selected = selected.Except(excluded);
 			}
 			// Duplicates are resolved before the installed and withdrawn checks, so those checks
@@ -217,7 +217,7 @@ namespace Routing
 
 		private bool IsInstalled(IDataSeries cell)
 		{
-			return this.packageSources.Any(packageSource => packageSource.GetPackage(cell.Name).Exists);
+			return this.packageSources.Any(packageSource => packageSource.GetPackage(cell.Name).HasBaseVersion);
 		}
 
 		private void AddVersions(IList<IRateRecord> versions, IEnumerable<IDataSeries> cells)
@@ -231,11 +231,11 @@ namespace Routing
 				foreach (IPackageSource packageSource in this.packageSources)
 				{
 					VersionSet versionSet = packageSource.GetPackage(cell.Name);
-					foreach (MajorMinorVersion item in versionSet.Versions)
+					foreach (MajorMinorVersion item in versionSet.AllVersions)
 					{
 						installedVersions.Add(item);
 					}
-					highestInstalled = MajorMinorVersion.Max(highestInstalled, versionSet.Latest);
+					highestInstalled = MajorMinorVersion.Max(highestInstalled, versionSet.LatestVersion);
 				}
 				this.AddVersionsForCell(cell, highestInstalled, installedVersions, versions);
 			}
@@ -248,7 +248,7 @@ namespace Routing
 		/// </summary>
 		private void AddVersionsForCell(IDataSeries cell, MajorMinorVersion highestInstalled, SortedSet<MajorMinorVersion> installedVersions, IList<IRateRecord> versions)
 		{
-			IEnumerable<IRateRecord> newestFirst = (from version in cell.Versions
+			IEnumerable<IRateRecord> newestFirst = (from version in cell.Items
 			orderby version.VersionNumber
 			select version).Reverse<IRateRecord>();
 			List<IRateRecord> list = new List<IRateRecord>();

@@ -38,7 +38,7 @@ namespace Routing
             // Keeps only one measure per cell, so two reports asking for different updates to the
             // same cell produce a single entry.
             merged.CellsRequiringUpdate =
-                reports.SelectMany(report => report.CellsRequiringUpdate).DistinctBy(measure => measure.Cell)
+                reports.SelectMany(report => report.CellsRequiringUpdate).DistinctBy(measure => measure.Underlying)
                     .ToList();
             merged.UpToDateCells = reports.SelectMany(report => report.UpToDateCells).Distinct().ToList();
             merged.MissingLicenses = reports.SelectMany(report => report.MissingLicenses).Distinct().ToList();

@@ -30,7 +30,7 @@ namespace Routing {
 
     public bool HasBaseVersion
     {
-      get { return baseVersion.HasValue; }
+      get { return baseVersion.IsNonZero; }
     }
 
     public MajorMinorVersion BaseVersion {
@@ -44,7 +44,7 @@ namespace Routing {
     public MajorMinorVersion LatestVersion {
       get {
         if (updates.Any())
-          return updates.OrderByDescending(version => version.Ordinal).First();
+          return updates.OrderByDescending(version => version).First();
         return baseVersion;
       }
     }
@@ -58,7 +58,7 @@ namespace Routing {
     /// </summary>
     public IEnumerable<MajorMinorVersion> AllVersions {
       get {
-        if (baseVersion.HasValue)
+        if (baseVersion.IsNonZero)
           yield return baseVersion;
 
         foreach (var update in updates)

@@ -335,14 +335,14 @@ namespace Routing
         /// <summary>
         /// Single throws unless exactly one stream has this format's name.
         /// </summary>
-        public long StreamSize => Version.Streams.Single(stream => stream.Name == Format).Size;
+        public long StreamSize => Version.Entries.Single(stream => stream.Name == Format).Size;
 
         /// <summary>
         /// Extra space is how much the largest stream is bigger than the chosen format's stream,
         /// never negative. XML needs none. For example, with streams of 500 and 800 bytes and the
         /// 500-byte one chosen, ExtraSize is 300.
         /// </summary>
-        public long ExtraSize => Format == "XML" ? 0 : Math.Max(0, Version.Streams.Select(stream => stream.Size).Max() - StreamSize);
+        public long ExtraSize => Format == "XML" ? 0 : Math.Max(0, Version.Entries.Select(stream => stream.Size).Max() - StreamSize);
 
         public string FileName => string.Format(CultureInfo.InvariantCulture, "{0}-{1}.{2}", Name, Version.VersionNumber, Format);
 
