@@ -124,6 +124,69 @@ namespace Routing
 			}
 		}
 
+		public bool IsArchive
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetExtension(this.FilePath), ".zip");
+			}
+		}
+
+		/// <summary>
+		/// The cell permit file of an exchange set.
+		/// </summary>
+		public bool IsPermit
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(this.FileName, "PERMIT.TXT");
+			}
+		}
+
+		/// <summary>
+		/// A special permit package, imported into the permit store.
+		/// </summary>
+		public bool IsSpecialPermit
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(Path.GetExtension(this.FilePath), ".pmt");
+			}
+		}
+
+		/// <summary>
+		/// The catalogue file that lists the contents of an exchange set.
+		/// </summary>
+		public bool IsManifest
+		{
+			get
+			{
+				return GeneralExtensions.EqualsIgnoreCase(this.FileName, "CATALOG.031");
+			}
+		}
+
+		/// <summary>
+		/// The folder holding a catalogue file is a transmittal.
+		/// </summary>
+		public bool IsTransmittalManifest
+		{
+			get
+			{
+				return this.IsManifest;
+			}
+		}
+
+		/// <summary>
+		/// An archive is extracted into a folder named after it.
+		/// </summary>
+		public string ExtractFolderName
+		{
+			get
+			{
+				return Path.GetFileNameWithoutExtension(this.FilePath);
+			}
+		}
+
 		public bool IsInRoot(string root)
 		{
 			string directoryName = Path.GetDirectoryName(this.FilePath);

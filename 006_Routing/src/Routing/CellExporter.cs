@@ -79,7 +79,7 @@ namespace Routing
 				cell.SaveToDirectory(cellDirectory);
 				logger.LogCellResult(cell, cell.IsWithdrawal.GetValueOrDefault(false) ? ImportLogger.ImportOutcome.Removed : ImportLogger.ImportOutcome.Installed);
 			}
-			string overlayName = ChartDownloadService.ProcessDirectory(this.pathResolver, this.key, series.Name, seriesDirectory);
+			string overlayName = ChartDownloadService.InstallDownloadedCell(this.pathResolver, this.key, series.Name, seriesDirectory);
 			logger.LogNote(overlayName);
 			// The series folder is removed once processing is done.
 			this.DeleteDirectory(seriesDirectory);

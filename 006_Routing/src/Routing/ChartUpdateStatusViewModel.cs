@@ -321,8 +321,8 @@ namespace Routing
             // Any updater that is neither ChartSyncItem nor UpdateCheckCommand gives a null from
             // the cast, so reading Confidence throws.
             IEnumerable< UpdateConfidence > states = RelevantUpdaters.Select(updater => updater is ChartSyncItem
-                ? (updater as ChartSyncItem).Confidence
-                : (updater as UpdateCheckCommand).Confidence);
+                ? (updater as ChartSyncItem).UpdateConfidence
+                : (updater as UpdateCheckCommand).UpdateConfidence);
 
             // The worst state wins: Error over Warning over UpToDate. An empty list gives
             // UpToDate.

@@ -69,7 +69,7 @@ namespace Routing
         {
             this._chartOrdering = chartOrdering;
             this._busyness = busy;
-            Busyness.IsBusyChanged += new BusyTracker.BusyChangedHandler(BusyChanged);
+            Busyness.BusyChanged += new BusyTracker.BusyChangedHandler(BusyChanged);
             UpdateChecker.UpdateStatusChanged += new UpdateChecker.UpdateStatusHandler(ApplyToOrderCommand_CanExecuteChanged);
             Context = licenseManager;
             Messenger = messenger;
@@ -298,7 +298,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(460910) + e.Message;
-                CrashLogger.LogReport(ErrorReport.FromException(Name, e));
+                CrashLogger.LogException(ErrorReport.FromException(Name, e));
             }
             finally
             {
@@ -343,7 +343,7 @@ namespace Routing
                 // Reports that have already been through general handling are not logged again.
                 if (!e2.BeenThroughGeneralEx)
                 {
-                    CrashLogger.LogReport(e2);
+                    CrashLogger.LogException(e2);
                 }
             }
             finally
@@ -401,7 +401,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461213) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461268), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461268), e));
             }
             finally
             {
@@ -420,12 +420,12 @@ namespace Routing
         {
             try
             {
-                await ChartDownloadService.ValidateSencAsync(Context.Senc);
+                await ChartDownloadService.RefreshCellDirectoryAsync(Context.Senc);
             }
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461313) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
         }
 
@@ -463,7 +463,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461213) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
             finally
             {
@@ -481,7 +481,7 @@ namespace Routing
             {
                 PermitTransferProgress.ProgressChanged += DownloadProgressChangedHandler;
                 CurrentProgressMessage = ResourceStrings.GetString(57508);
-                await ChartDownloadService.ImportPermitsAsync(Context.Senc, Context.User.AKY, PermitTransferProgress, CancellationTokenSource.Token);
+                await ChartDownloadService.InstallDownloadedCellsAsync(Context.Senc, Context.User.AKY, PermitTransferProgress, CancellationTokenSource.Token);
                 CurrentProgressMessage = ResourceStrings.GetString(461476);
                 FolderCleaner.CleanFolders(Context.ChartReconciliation.Store, Context.Senc, LicenceProvider);
                 CurrentProgressMessage = string.Empty;
@@ -497,7 +497,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461539) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
             finally
             {

@@ -217,8 +217,8 @@ namespace Routing
                     WeekNumber = YearWeek.Parse(weekNumberString.Value);
 
                     string mediaSetString = new Regex("[C][1-9][D][1-9]").Match(firstLine).Value;
-                    CurrentMediaSet = Int32.Parse(mediaSetString.Substring(1, 2));
-                    NumberOfMediaSets = Int32.Parse(mediaSetString.Substring(4, 2));
+                    CurrentMediaSet = int.Parse(mediaSetString.Substring(1, 2));
+                    NumberOfMediaSets = int.Parse(mediaSetString.Substring(4, 2));
 
                     // The second line is read and not used, so the loop starts at the set entries.
                     string secondLine = r.ReadLine();

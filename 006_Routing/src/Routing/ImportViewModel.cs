@@ -859,7 +859,7 @@ namespace Routing
             {
                 // The chart download service is refreshed even when the cell import throws or is
                 // cancelled.
-                await ChartDownloadService.RefreshAsync(dataAccess.Senc);
+                await ChartDownloadService.RefreshCellDirectoryAsync(dataAccess.Senc);
             }
         }
 

@@ -214,7 +214,7 @@ namespace Routing
 
             if (b.Success)
             {
-                if (Int32.TryParse(b.Groups[1].Value, out var d))
+                if (int.TryParse(b.Groups[1].Value, out var d))
                 {
                     c = d;
                 }

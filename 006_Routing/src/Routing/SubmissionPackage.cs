@@ -125,7 +125,7 @@ namespace Routing
                     if (dinger.IsArchive
                         || dinger.IsPermit
                         || dinger.IsManifest
-                        || dinger.IsDataFile
+                        || dinger.IsCellFile
                         )
                     {
                         return true;
@@ -231,7 +231,7 @@ namespace Routing
                 MultipleEmailUpdates = true;
             }
 
-            Catalogs = allManifests.Where(x => x.IsCatalog).Select(x => x.FilePath).ToList();
+            Catalogs = allManifests.Where(x => x.HasPackageId).Select(x => x.FilePath).ToList();
             SpecialPermitFiles = allManifests.Where(x => x.IsSpecialPermit).Select(x => x.FilePath).ToList();
             PermitFiles = allManifests.Where(x => x.IsPermit).Select(x => x.FilePath).ToList();
             // Transmittals must be set before LooseFiles, because the loose-file test skips data
@@ -251,7 +251,7 @@ namespace Routing
 
         private bool LooseFileCondition(CachedFile x)
         {
-            if (x.IsDataFile)
+            if (x.IsCellFile)
             {
                 string parentFolder = Path.GetDirectoryName(x.FilePath);
                 foreach (string foler in Transmittals)

@@ -178,7 +178,7 @@ namespace Routing {
 		private OBBEBEX.Enums.UpdateConfidence GetOverallConfidence() {
 			// Each updater is expected to be either a ChartSyncItem or an UpdateCheckCommand. Any
 			// other type makes the cast yield null, and reading Confidence then throws.
-			var confidences = RelevantUpdaters.Select(updater => updater is ChartSyncItem ? ((ChartSyncItem)updater).Confidence : (updater as UpdateCheckCommand).Confidence);
+			var confidences = RelevantUpdaters.Select(updater => updater is ChartSyncItem ? ((ChartSyncItem)updater).UpdateConfidence : (updater as UpdateCheckCommand).UpdateConfidence);
 			// Worst level wins: Error over Warning over UpToDate. With no relevant updaters,
 			// UpToDate is returned.
 			if(confidences.Contains(OBBEBEX.Enums.UpdateConfidence.Error)) {
