@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace Routing.Tests
+{
+    public class ChartsTests
+    {
+        const string HardwareId = "12345ABCDE";
+
+        // A cell permit line as an issuer writes it: name, expiry, two encrypted keys, and the
+        // CRC-32 of those 48 characters encrypted with the hardware id.
+        static string PermitLine(string cell, DateTime expiry, string hardwareId)
+        {
+            var cipher = new BlockCipher(hardwareId + hardwareId.Substring(0, 2));
+            string key1 = Convert.ToHexString(cipher.Encrypt(new byte[] { 1, 2, 3, 4, 5, 3, 3, 3 }));
+            string key2 = Convert.ToHexString(cipher.Encrypt(new byte[] { 6, 7, 8, 9, 10, 3, 3, 3 }));
+            string text = cell + expiry.ToString("yyyyMMdd") + key1 + key2;
+            byte[] crc = new Crc32Hash().ComputeHash(Encoding.ASCII.GetBytes(text));
+            byte[] check = cipher.Encrypt(crc.Concat(new byte[] { 4, 4, 4, 4 }).ToArray());
+            return text + Convert.ToHexString(check) + ",0,1,GB,,";
+        }
+
+        static CatalogKeyProvider Provider(params string[] lines)
+        {
+            PermitReport report = PermitReport.FromText(string.Empty);
+            report.LoadFirstBlock(lines.Select(line => new PermitLine(line)).ToList());
+            return new CatalogKeyProvider(report, HardwareId, 42UL);
+        }
+
+        // Jobs 47/49: only permits issued for this hardware id and still in date open a cell.
+        [Fact]
+        public void CellPermitsOpenOnlyTheirOwnCellsWhileInDate()
+        {
+            string tampered = PermitLine("GB100003", DateTime.UtcNow.AddYears(1), HardwareId);
+            tampered = tampered.Substring(0, 20) + (tampered[20] == '0' ? '1' : '0') + tampered.Substring(21);
+            CatalogKeyProvider provider = Provider(
+                PermitLine("GB100001", DateTime.UtcNow.AddYears(1), HardwareId),
+                PermitLine("GB100002", DateTime.UtcNow.AddYears(-1), HardwareId),
+                tampered,
+                PermitLine("GB100004", DateTime.UtcNow.AddYears(1), "FFFFFFFFFF"));
+
+            Assert.True(provider.IsValid("GB100001"));
+            Assert.NotNull(provider.GetRange("GB100001"));
+            Assert.False(provider.IsValid("GB100002"));
+            Assert.False(provider.IsValid("GB100003"));
+            Assert.Null(provider.GetRange("GB100003"));
+            Assert.False(provider.IsValid("GB100004"));
+        }
+    }
+}
