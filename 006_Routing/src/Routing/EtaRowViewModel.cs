@@ -8,8 +8,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Shared.Properties;
-using Shared.MapHelpers;
-using Utils;
 
 namespace Routing
 {

@@ -1,5 +1,4 @@
 using OBBEBEX.Enums;
-using OBBEBEX.Util;
 namespace Routing
 {
     /// <summary>

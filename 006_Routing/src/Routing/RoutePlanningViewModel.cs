@@ -84,9 +84,9 @@ namespace Routing
 
         private bool busyAutoRouting;
 
-        private List<OBBEBEX.Routing.PortInComboVM> ports;
+        private List<PortInComboVM> ports;
 
-        private OBBEBEX.Routing.PortInComboVM selectedPort;
+        private PortInComboVM selectedPort;
 
         private ObservableCollection<PortEntry> autoRouteStops =
             new ObservableCollection<PortEntry>();
@@ -1387,7 +1387,7 @@ namespace Routing
         /// <summary>
         /// The port list is built once on first read, under a busy cursor, and cached afterwards.
         /// </summary>
-        public List<OBBEBEX.Routing.PortInComboVM> Ports
+        public List<PortInComboVM> Ports
         {
             get
             {
@@ -1400,7 +1400,7 @@ namespace Routing
                     {
                         ports = RoutingManager.Ports.Select(delegate(Port2 port)
                         {
-                            return new OBBEBEX.Routing.PortInComboVM(port);
+                            return new PortInComboVM(port);
                         }).ToList();
                     }
 
@@ -1411,7 +1411,7 @@ namespace Routing
             }
         }
 
-        public OBBEBEX.Routing.PortInComboVM SelectedPort
+        public PortInComboVM SelectedPort
         {
             get { return selectedPort; }
             set

@@ -1,11 +1,6 @@
 using System;
-using OBBEBEX.Misc;
-using OBBEBEX.ViewModel.ExpandableList;
-using OBBEBEX.ViewModel.Route;
 using System.Collections.Generic;
-using OBBEBEX.View.Helpers;
 using System.Windows.Media;
-using static OBBEBEX.Misc.Helpers;
 using System.Linq;
 using System.Windows.Documents;
 using System.Windows.Controls;
@@ -145,6 +140,16 @@ namespace Routing
             get => this.speed;
             private set => this.speed = value;
         }
+
+        public DateTime? Eta { get; set; }
+
+        public bool EtaFixed { get; set; }
+
+        public string Name { get; set; }
+
+        public string Comment { get; set; }
+
+        public bool IsIndented { get; set; }
 
         public bool SpeedValid => this.Speed.IsValid;
 

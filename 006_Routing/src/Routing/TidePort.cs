@@ -1,16 +1,10 @@
 using System;
 using System.Windows.Media;
 using OBBEBEX.Enums;
-using OBBEBEX.Misc;
 using Telerik.Windows.Documents.Spreadsheet.Charting;
-using OBBEBEX.Tide;
-using OBBEBEX.ViewModel.ExpandableList;
-using OBBEBEX.ViewModel.TideList;
-using OBBEBEX.View.Helpers;
 using System.Windows.Input;
 using OBBEBEX.Model;
 using System.ComponentModel;
-using static OBBEBEX.Misc.Helpers;
 
 namespace Routing
 {
@@ -197,6 +191,12 @@ namespace Routing
             get => this.name;
             set => this.name = value;
         }
+
+        public string EtaString => this.Eta.HasValue ? this.Eta.Value.ToString(ResourceStrings.GetString(16431), System.Globalization.CultureInfo.CurrentCulture) : string.Empty;
+
+        public bool EtaFixed { get; set; }
+
+        public string Comment { get; set; }
 
         void ExecuteSelect()
         {

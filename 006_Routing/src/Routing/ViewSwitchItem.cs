@@ -1,4 +1,3 @@
-using Shared.TelerikExtension;
 using System;
 using System.ComponentModel;
 using System.Windows;

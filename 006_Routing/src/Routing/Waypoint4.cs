@@ -5,7 +5,7 @@ namespace Routing {
   /// keyed by name.
   /// </summary>
   public class Waypoint4 {
-    private Int32 _id = 0;
+    private int _id = 0;
     private Double _lat = 0;
     private Double _lon = 0;
     private DateTime? _eta = null;
@@ -18,7 +18,7 @@ namespace Routing {
     private String _name = string.Empty;
     private String _comment = string.Empty;
     private AttributeMap _properties = new AttributeMap();
-    public Int32 Id {
+    public int Id {
       get {
         return _id;
       }

@@ -4,7 +4,7 @@ namespace Zalvedor.RouteFormats
 	/// Members carry no explicit values, so each one's number is its position; inserting or
 	/// reordering shifts every later value.
 	/// </summary>
-	enum FileFormat
+	public enum FileFormat
 	{
 		TokyoKeikiCsv,
 		MarisRou,
