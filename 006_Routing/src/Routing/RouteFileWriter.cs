@@ -106,7 +106,7 @@ namespace Routing
             case Zalvedor.RouteFormats.FileFormat.MarisRou:
                 return new DetailedReportWriter();
             case Zalvedor.RouteFormats.FileFormat.RaytheonNscRoute:
-                return new BinaryRouteWriter();
+                return new BinaryRouteExporter();
             case Zalvedor.RouteFormats.FileFormat.SperryVisionmasterRoute:
                 return new RouteXmlExporter();
             case Zalvedor.RouteFormats.FileFormat.KelvinHughesMantaRadarRoute:

@@ -199,7 +199,7 @@ namespace Routing
             FilterVM = new OBBEBEX.Planning.FilterVM(layerFilter, licenseManager);
             this.licenseManager = licenseManager;
 
-            eventDispatcher = pane.EventDispatcher;
+            eventDispatcher = pane.Events;
             chartCatalog = new ChartCatalog2(licenseManager.ChartReconciliation);
             busynessSharer = busyTracker;
             BusynessSharer.BusyChanged += OnBusyChanged;
@@ -484,14 +484,14 @@ namespace Routing
                     // name.
                     if (from.IsAPort)
                     {
-                        var route = await RoutingManager.RouteBetweenPortsAsync(from.Name, to.Name,
+                        var route = await RoutingManager.BuildRequestAsync(from.Name, to.Name,
                             routeOptions.ReadRouteCodes(), routeOptions.GetAntiPiracySetting(),
                             0);
                         routes.Add(route);
                     }
                     else
                     {
-                        var route = await RoutingManager.RouteFromPositionAsync(from.Position.Latitude.Degrees,
+                        var route = await RoutingManager.BuildRequestAsync(from.Position.Latitude.Degrees,
                             from.Position.Longitude.Degrees,
                             to.Name, routeOptions.ReadRouteCodes(),
                             routeOptions.GetAntiPiracySetting(), 0);
@@ -826,13 +826,15 @@ namespace Routing
         {
             Failed,
             ChangedRoute,
-            SameRoute
+            SameRoute,
+            NewRoute
         }
 
         /// <summary>
         /// Loads a route from XML and refreshes every dependent view. Empty or whitespace XML
-        /// clears the pane and returns Failed. ChangedRoute means the route Id differs from the
-        /// previously loaded one, and SameRoute means a reload of the same Id. Parse errors return
+        /// clears the pane and returns Failed. NewRoute means no route was loaded before,
+        /// ChangedRoute means the route Id differs from the previously loaded one, and SameRoute
+        /// means a reload of the same Id. Parse errors return
         /// Failed with a message.
         /// </summary>
         public RouteLoadResult LoadRoute(string routeXml)
@@ -951,7 +953,7 @@ namespace Routing
                 // The optimisation state is rebuilt on every load, so the from-waypoint list
                 // reflects the current waypoints and the current time.
                 UpdateOptimizeTab(licenseManager.Licence.WeatherRouteOptimization);
-                return idChanged ? RouteLoadResult.ChangedRoute : RouteLoadResult.SameRoute;
+                return previousId == -1 ? RouteLoadResult.NewRoute : idChanged ? RouteLoadResult.ChangedRoute : RouteLoadResult.SameRoute;
             }
             catch (Exception e)
             {
@@ -1398,7 +1400,7 @@ namespace Routing
 
                     using (new BusyCursor())
                     {
-                        ports = RoutingManager.Ports.Select(delegate(Port2 port)
+                        ports = RoutingManager.DistanceTables.Select(delegate(Port2 port)
                         {
                             return new PortInComboVM(port);
                         }).ToList();

@@ -294,11 +294,11 @@ namespace Routing
             // position, and the route is built from the first waypoint's coordinates.
             if (IsKnownPort(_startWaypoint))
             {
-                route = await _sqliteRepo.CreateRouteAsync(_startWaypoint, _endWaypoint, routes, _antiPiracyRouting, _routeId);
+                route = await _sqliteRepo.BuildRequestAsync(_startWaypoint, _endWaypoint, routes, _antiPiracyRouting, _routeId);
             }
             else
             {
-                route = await _sqliteRepo.CreateRouteFromPositionAsync(_location.Latitude.Degrees, _location.Longitude.Degrees, _endWaypoint, routes, _antiPiracyRouting, _routeId);
+                route = await _sqliteRepo.BuildRequestAsync(_location.Latitude.Degrees, _location.Longitude.Degrees, _endWaypoint, routes, _antiPiracyRouting, _routeId);
             }
             // The route is published before the lists are rebuilt, and LoadRoutes splits the
             // harbours by their new Open flag.
