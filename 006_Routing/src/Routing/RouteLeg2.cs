@@ -42,6 +42,10 @@ namespace Routing
         {
             Geodesic = 0,
             Rhumb = 1,
+            // Names the readers use for the same two kinds.
+            GreatCircle = Geodesic,
+            RhumbLine = Rhumb,
+            Standard = Geodesic,
         }
     }
 }

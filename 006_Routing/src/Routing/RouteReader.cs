@@ -11,9 +11,9 @@ namespace Routing
     {
         public bool Exists(string fileName)
         {
-            // Only files with the "seg" extension are accepted by this reader.
+            // Only files with the ".seg" extension are accepted by this reader.
             var x = PathExtensions.GetLowerExtension(fileName);
-            return x == "seg";
+            return x == ".seg";
         }
 
         public List<Route5> ParseRecords(Stream fileStream)
