@@ -84,9 +84,9 @@ namespace Routing
 
         private bool busyAutoRouting;
 
-        private List<OBBEBEX.Routing.PortInComboVM> ports;
+        private List<PortInComboVM> ports;
 
-        private OBBEBEX.Routing.PortInComboVM selectedPort;
+        private PortInComboVM selectedPort;
 
         private ObservableCollection<PortEntry> autoRouteStops =
             new ObservableCollection<PortEntry>();
@@ -484,14 +484,14 @@ namespace Routing
                     // name.
                     if (from.IsAPort)
                     {
-                        var route = await RoutingManager.RouteBetweenPortsAsync(from.Name, to.Name,
+                        var route = await RoutingManager.BuildRequestAsync(from.Name, to.Name,
                             routeOptions.ReadRouteCodes(), routeOptions.GetAntiPiracySetting(),
                             0);
                         routes.Add(route);
                     }
                     else
                     {
-                        var route = await RoutingManager.RouteFromPositionAsync(from.Position.Latitude.Degrees,
+                        var route = await RoutingManager.BuildRequestAsync(from.Position.Latitude.Degrees,
                             from.Position.Longitude.Degrees,
                             to.Name, routeOptions.ReadRouteCodes(),
                             routeOptions.GetAntiPiracySetting(), 0);
@@ -826,13 +826,15 @@ namespace Routing
         {
             Failed,
             ChangedRoute,
-            SameRoute
+            SameRoute,
+            NewRoute
         }
 
         /// <summary>
         /// Loads a route from XML and refreshes every dependent view. Empty or whitespace XML
-        /// clears the pane and returns Failed. ChangedRoute means the route Id differs from the
-        /// previously loaded one, and SameRoute means a reload of the same Id. Parse errors return
+        /// clears the pane and returns Failed. NewRoute means no route was loaded before,
+        /// ChangedRoute means the route Id differs from the previously loaded one, and SameRoute
+        /// means a reload of the same Id. Parse errors return
         /// Failed with a message.
         /// </summary>
         public RouteLoadResult LoadRoute(string routeXml)
@@ -951,7 +953,7 @@ namespace Routing
                 // The optimisation state is rebuilt on every load, so the from-waypoint list
                 // reflects the current waypoints and the current time.
                 UpdateOptimizeTab(licenseManager.Licence.WeatherRouteOptimization);
-                return idChanged ? RouteLoadResult.ChangedRoute : RouteLoadResult.SameRoute;
+                return previousId == -1 ? RouteLoadResult.NewRoute : idChanged ? RouteLoadResult.ChangedRoute : RouteLoadResult.SameRoute;
             }
             catch (Exception e)
             {
@@ -1387,7 +1389,7 @@ namespace Routing
         /// <summary>
         /// The port list is built once on first read, under a busy cursor, and cached afterwards.
         /// </summary>
-        public List<OBBEBEX.Routing.PortInComboVM> Ports
+        public List<PortInComboVM> Ports
         {
             get
             {
@@ -1398,9 +1400,9 @@ namespace Routing
 
                     using (new BusyCursor())
                     {
-                        ports = RoutingManager.Ports.Select(delegate(Port2 port)
+                        ports = RoutingManager.DistanceTables.Select(delegate(Port2 port)
                         {
-                            return new OBBEBEX.Routing.PortInComboVM(port);
+                            return new PortInComboVM(port);
                         }).ToList();
                     }
 
@@ -1411,7 +1413,7 @@ namespace Routing
             }
         }
 
-        public OBBEBEX.Routing.PortInComboVM SelectedPort
+        public PortInComboVM SelectedPort
         {
             get { return selectedPort; }
             set
