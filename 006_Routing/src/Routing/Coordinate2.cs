@@ -131,6 +131,22 @@ namespace Routing
         }
 
         /// <summary>
+        /// Compares the stored vectors exactly, with no tolerance.
+        /// </summary>
+        public bool Equals(Coordinate2 other)
+        {
+            return this.vector.Equals(other.vector);
+        }
+
+        public double X => this.vector.X;
+
+        public double Y => this.vector.Y;
+
+        public double Z => this.vector.Z;
+
+        public double[] Values => this.vector.Values;
+
+        /// <summary>
         /// The separation is compared in meters against the tolerance.
         /// </summary>
         public bool NearlyEquals(Coordinate2 a, Length3 b)

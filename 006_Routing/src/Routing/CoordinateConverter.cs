@@ -65,6 +65,21 @@ namespace Routing
             }
         }
 
+        // The names the callers use for the same scaled values.
+        public static int UnitsPerDegree => Scale;
+        public static long FullCircle => ScaledCircle;
+        public static long HalfCircle => ScaledHalfCircle;
+        public static long WrapLimit => ScaledHalfCircle;
+        public static long LongitudeWrap => ScaledHalfCircle;
+        public static int MaxLongitude => ScaledLongitudeLimit;
+        public static int LongitudeLimit => ScaledLongitudeLimit;
+        public static int MaxLatitude => ScaledLatitudeLimit;
+        public static int QuarterCircle => ScaledLatitudeLimit;
+        public static int PoleUnits => ScaledLatitudeLimit;
+        public static int MaxCoordinate => ScaledValueLimit;
+        public static int LatitudeLimit => ScaledValueLimit;
+        public static int MercatorLimit => ScaledValueLimit;
+
         /// <summary>
         /// Converts to the base unit first, so the wrap and the scaling always work in one unit.
         /// </summary>

@@ -125,6 +125,12 @@ namespace Routing
         Running = 2,
         Cooldown = 3,
         Complete = 4,
+        // The geometry code reads the same values as angle units: 0 is degrees (under the names
+        // of its call sites) and 3 is radians.
+        Degrees = Initial, Geodetic = Initial, Default = Initial, PositiveInfinity = Initial, NegativeInfinity = Initial,
+        ArcEntry = Initial, ArcExit = Initial, ArcReturn = Initial, SideArcEntry = Initial, SideArcExit = Initial, SideArcReturn = Initial,
+        LowerCut = Initial, UpperCut = Initial, OffsetCut = Initial, ScaleCut = Initial,
+        Radians = Cooldown,
     }
 
     internal interface IProcessListener

@@ -74,6 +74,16 @@ namespace Routing
         internal RoutePlanner3 Planner => this.Source;
 
         /// <summary>
+        /// Gets the route planner that works out the route of a request.
+        /// </summary>
+        internal RoutePlanner3 PlanDisposition => this.Source;
+
+        /// <summary>
+        /// Gets the codes a routing-option registry accepts: those of all routing points and routes.
+        /// </summary>
+        internal IEnumerable<string> DatabaseRelease => this.ShortCodes;
+
+        /// <summary>
         /// Gets the data version info.
         /// </summary>
         /// <value>The data version info.</value>
@@ -203,7 +213,7 @@ namespace Routing
         /// <param name="id">The short code or name.</param>
         /// <returns>The port.</returns>
         /// <exception cref="System.InvalidOperationException">No port matches the id.</exception>
-        private Port2 FindPort(string id)
+        internal Port2 FindPort(string id)
         {
             // A short code match wins over a name match, so an id that is one port's code and
             // another port's name resolves to the code match.

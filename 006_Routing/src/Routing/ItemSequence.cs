@@ -1,4 +1,3 @@
-using OBBEBEX.Tidal;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using OBBEBEX.Logging;
 using System;
 namespace Routing
 {

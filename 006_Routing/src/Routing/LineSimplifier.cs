@@ -245,6 +245,24 @@ namespace Routing
 		public static partial class Metrics
 		{
 			/// <summary>
+			/// The same measure for elements that are value sets: the cross-product magnitude of
+			/// q - p0 and p1 - p0 over the squared segment length, in two or three dimensions.
+			/// </summary>
+			public static Double SquaredSegmentDistance<A>(A q, A p0, A p1)
+			{
+				Double[] a = ((IValueSet<Double>)q).Values, b = ((IValueSet<Double>)p0).Values, c = ((IValueSet<Double>)p1).Values;
+				if (a.Length < 3)
+					return SquaredSegmentDistance((a[0], a[1]), (b[0], b[1]), (c[0], c[1]));
+				Double ux = c[0] - b[0], uy = c[1] - b[1], uz = c[2] - b[2];
+				Double vx = a[0] - b[0], vy = a[1] - b[1], vz = a[2] - b[2];
+				Double n = ux * ux + uy * uy + uz * uz;
+				if (n == 0d)
+					return vx * vx + vy * vy + vz * vz;
+				Double cx = vy * uz - vz * uy, cy = vz * ux - vx * uz, cz = vx * uy - vy * ux;
+				return Math.Sqrt(cx * cx + cy * cy + cz * cz) / n;
+			}
+
+			/// <summary>
 			/// Calculates the distance from a point to a line that crosses over two other points.
 			/// </summary>
 			/// <param name="q">The point to calculate its distance from the line.</param>
@@ -313,6 +331,14 @@ namespace Routing
 			{
 				Point = point;
 				Position = position;
+			}
+
+			/// <summary>
+			/// The values of the selected position, which must itself be a value set.
+			/// </summary>
+			public Double[] Values
+			{
+				get { return ((IValueSet<Double>)Position).Values; }
 			}
 		}
 

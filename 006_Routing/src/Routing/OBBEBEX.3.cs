@@ -521,13 +521,13 @@ namespace Routing
 	[Obsolete("Don't use this in new code")]
 	internal interface ILegacyReader
 	{
-		bool TryRead(out FloatPoint result, [In] [Tag] ref GeoCoordinate source);
+		bool TryRead(out FloatPoint result, [Tag] in GeoCoordinate source);
 
-		bool TryRead(out FloatPoint result, [In] [Tag] ref HexCoordinate source);
+		bool TryRead(out FloatPoint result, [Tag] in HexCoordinate source);
 
-		bool TryReadReverse(out HexCoordinate result, [In] [Tag] ref FloatPoint source);
+		bool TryReadReverse(out HexCoordinate result, [Tag] in FloatPoint source);
 
-		FloatPoint Read([In] [Tag] ref HexCoordinate source);
+		FloatPoint Read([Tag] in HexCoordinate source);
 
 		bool TryFind(out PolylineSet result, Interval interval);
 

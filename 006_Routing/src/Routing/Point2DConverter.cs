@@ -22,7 +22,7 @@ namespace Routing
 		}
 
 		protected override(Double X, Double Y) ToCoordinates
-			([In, Flag] ref Vector2D2 a)
+			([Flag] in Vector2D2 a)
 		{
 			return (a.X, a.Y);
 		}

@@ -4,11 +4,11 @@ using System.Runtime.InteropServices;
 namespace Routing {
 	[ComVisible(false)]
 	internal partial class PointOperations : IVectorOperations<Vector2D2>, IVectorOperations<FloatPoint> {
-		public void Accumulate(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
+		public void Accumulate(in Vector2D2 a, in Vector2D2 b, ref Vector2D2 c) {
 			Clamp(a.X, b.X, a.Y, b.Y, ref c);
 		}
 
-		public void Accumulate(ref Vector2D2 a, ref Vector2D2 b, Vector2D2[] c) {
+		public void Accumulate(in Vector2D2 a, in Vector2D2 b, Vector2D2[] c) {
 			for (int num = EmbeddedData.ReadInt32(16); num < c.Length; num += EmbeddedData.ReadInt32(20)) {
 				Clamp(a.X, b.X, a.Y, b.Y, ref c[num]);
 			}
@@ -35,19 +35,19 @@ namespace Routing {
 		/// The test is inclusive on all four edges and expects a to be the low corner and b the
 		/// high corner; with the corners reversed it returns false for every point.
 		/// </summary>
-		public bool IsInside(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
+		public bool IsInside(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
 			return c.X >= a.X && c.X <= b.X && c.Y >= a.Y && c.Y <= b.Y;
 		}
 
-		public Vector2D2 Difference(ref Vector2D2 a, ref Vector2D2 b) {
+		public Vector2D2 Difference(in Vector2D2 a, in Vector2D2 b) {
 			return new Vector2D2(a.X + (b.X - a.X) / EmbeddedData.ReadDouble(44), a.Y + (b.Y - a.Y) / EmbeddedData.ReadDouble(52));
 		}
 
-		public void Accumulate(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
+		public void Accumulate(in FloatPoint a, in FloatPoint b, ref FloatPoint c) {
 			Clamp(a.X, b.X, a.Y, b.Y, ref c);
 		}
 
-		public void Accumulate(ref FloatPoint a, ref FloatPoint b, FloatPoint[] c) {
+		public void Accumulate(in FloatPoint a, in FloatPoint b, FloatPoint[] c) {
 			for (int num = EmbeddedData.ReadInt32(60); num < c.Length; num += EmbeddedData.ReadInt32(64)) {
 				Clamp(a.X, b.X, a.Y, b.Y, ref c[num]);
 			}
@@ -66,11 +66,11 @@ namespace Routing {
 			}
 		}
 
-		public bool IsInside(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
+		public bool IsInside(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
 			return c.X >= a.X && c.X <= b.X && c.Y >= a.Y && c.Y <= b.Y;
 		}
 
-		public FloatPoint Difference(ref FloatPoint a, ref FloatPoint b) {
+		public FloatPoint Difference(in FloatPoint a, in FloatPoint b) {
 			// The float version divides the sum of the coordinates, while the double version steps
 			// from a toward b; both give the midpoint when the divisors read are 2, e.g. (1,3) and
 			// (5,7) give (3,5).
@@ -81,14 +81,14 @@ namespace Routing {
 		/// Two boxes, (a, b) and (c, d), pass when their x ranges overlap and their y ranges also
 		/// overlap. The y test only runs after the x test succeeds.
 		/// </summary>
-		public bool IsCollinear(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c, ref Vector2D2 d) {
+		public bool IsCollinear(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
 			if (RangesOverlap(new ValueTuple<double, double>(a.X, b.X), new ValueTuple<double, double>(c.X, d.X))) {
 				return RangesOverlap(new ValueTuple<double, double>(a.Y, b.Y), new ValueTuple<double, double>(c.Y, d.Y));
 			}
 			return false;
 		}
 
-		public bool IsCollinear(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c, ref FloatPoint d) {
+		public bool IsCollinear(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
 			if (RangesOverlap(new ValueTuple<float, float>(a.X, b.X), new ValueTuple<float, float>(c.X, d.X))) {
 				return RangesOverlap(new ValueTuple<float, float>(a.Y, b.Y), new ValueTuple<float, float>(c.Y, d.Y));
 			}
@@ -104,7 +104,7 @@ namespace Routing {
 			d = new ValueTuple<T, T>(b.Item1, a.Item2);
 		}
 
-		public void Intersect(ref Vector2D2 a, ref Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
+		public void Intersect(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
 			ValueTuple<double, double> a2 = new ValueTuple<double, double>(a.X, a.Y);
 			ValueTuple<double, double> b2 = new ValueTuple<double, double>(b.X, b.Y);
 			SwapCorners(ref a2, ref b2, out var c2, out var d2);
@@ -112,7 +112,7 @@ namespace Routing {
 			d = new Vector2D2(d2.Item1, d2.Item2);
 		}
 
-		public void Intersect(ref FloatPoint a, ref FloatPoint b, out FloatPoint c, out FloatPoint d) {
+		public void Intersect(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
 			ValueTuple<float, float> a2 = new ValueTuple<float, float>(a.X, a.Y);
 			ValueTuple<float, float> b2 = new ValueTuple<float, float>(b.X, b.Y);
 			SwapCorners(ref a2, ref b2, out var c2, out var d2);
@@ -124,15 +124,15 @@ namespace Routing {
 		/// Widens the box a..b by c on each side; for a = (0,0), b = (4,2) and c = (1,1) the result
 		/// runs from (-1,-1) to (5,3). A negative c shrinks the box and can leave it inverted.
 		/// </summary>
-		public Envelope<Vector2D2> Blend(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
+		public Envelope<Vector2D2> Blend(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
 			return new Envelope<Vector2D2>(a - c, b + c);
 		}
 
-		public Envelope<FloatPoint> Blend(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
+		public Envelope<FloatPoint> Blend(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
 			return new Envelope<FloatPoint>(a - c, b + c);
 		}
 
-		public void ToPolar(ref Vector2D2 a, out double b, out double c) {
+		public void ToPolar(in Vector2D2 a, out double b, out double c) {
 			b = a.X;
 			c = a.Y;
 		}
@@ -140,9 +140,22 @@ namespace Routing {
 		/// <summary>
 		/// The float coordinates are widened to double, so no precision is lost here.
 		/// </summary>
-		public void ToPolar(ref FloatPoint a, out double b, out double c) {
+		public void ToPolar(in FloatPoint a, out double b, out double c) {
 			b = a.X;
 			c = a.Y;
+		}
+
+		/// <summary>
+		/// The span holds the start corner and then the end corner.
+		/// </summary>
+		public void Split(out Vector2D2 a, out Vector2D2 b, ReadOnlySpan<Vector2D2> c) {
+			a = c[0];
+			b = c[1];
+		}
+
+		public void Split(out FloatPoint a, out FloatPoint b, ReadOnlySpan<FloatPoint> c) {
+			a = c[0];
+			b = c[1];
 		}
 
 		public void Compose(double a, double b, out Vector2D2 c) {
@@ -159,68 +172,68 @@ namespace Routing {
 		/// The explicit interface members below only forward to the public overloads so that each
 		/// element type resolves to its own implementation.
 		/// </summary>
-		bool IVectorOperations<Vector2D2>.IsInside(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
-			return IsInside(ref a, ref b, ref c);
+		bool IVectorOperations<Vector2D2>.IsInside(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
+			return IsInside(in a, in b, in c);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
-			Accumulate(ref a, ref b, ref c);
+		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 a, in Vector2D2 b, ref Vector2D2 c) {
+			Accumulate(in a, in b, ref c);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(ref Vector2D2 a, ref Vector2D2 b, Vector2D2[] c) {
-			Accumulate(ref a, ref b, c);
+		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 a, in Vector2D2 b, Vector2D2[] c) {
+			Accumulate(in a, in b, c);
 		}
 
-		void IVectorOperations<Vector2D2>.ToPolar(ref Vector2D2 a, out double b, out double c) {
-			ToPolar(ref a, out b, out c);
+		void IVectorOperations<Vector2D2>.ToPolar(in Vector2D2 a, out double b, out double c) {
+			ToPolar(in a, out b, out c);
 		}
 
-		Vector2D2 IVectorOperations<Vector2D2>.Difference(ref Vector2D2 a, ref Vector2D2 b) {
-			return Difference(ref a, ref b);
+		Vector2D2 IVectorOperations<Vector2D2>.Difference(in Vector2D2 a, in Vector2D2 b) {
+			return Difference(in a, in b);
 		}
 
-		bool IVectorOperations<Vector2D2>.IsCollinear(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c, ref Vector2D2 d) {
-			return IsCollinear(ref a, ref b, ref c, ref d);
+		bool IVectorOperations<Vector2D2>.IsCollinear(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
+			return IsCollinear(in a, in b, in c, in d);
 		}
 
-		void IVectorOperations<Vector2D2>.Intersect(ref Vector2D2 a, ref Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
-			Intersect(ref a, ref b, out c, out d);
+		void IVectorOperations<Vector2D2>.Intersect(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
+			Intersect(in a, in b, out c, out d);
 		}
 
-		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Blend(ref Vector2D2 a, ref Vector2D2 b, ref Vector2D2 c) {
-			return Blend(ref a, ref b, ref c);
+		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Blend(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
+			return Blend(in a, in b, in c);
 		}
 
-		bool IVectorOperations<FloatPoint>.IsInside(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
-			return IsInside(ref a, ref b, ref c);
+		bool IVectorOperations<FloatPoint>.IsInside(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
+			return IsInside(in a, in b, in c);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
-			Accumulate(ref a, ref b, ref c);
+		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint a, in FloatPoint b, ref FloatPoint c) {
+			Accumulate(in a, in b, ref c);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(ref FloatPoint a, ref FloatPoint b, FloatPoint[] c) {
-			Accumulate(ref a, ref b, c);
+		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint a, in FloatPoint b, FloatPoint[] c) {
+			Accumulate(in a, in b, c);
 		}
 
-		void IVectorOperations<FloatPoint>.ToPolar(ref FloatPoint a, out double b, out double c) {
-			ToPolar(ref a, out b, out c);
+		void IVectorOperations<FloatPoint>.ToPolar(in FloatPoint a, out double b, out double c) {
+			ToPolar(in a, out b, out c);
 		}
 
-		FloatPoint IVectorOperations<FloatPoint>.Difference(ref FloatPoint a, ref FloatPoint b) {
-			return Difference(ref a, ref b);
+		FloatPoint IVectorOperations<FloatPoint>.Difference(in FloatPoint a, in FloatPoint b) {
+			return Difference(in a, in b);
 		}
 
-		bool IVectorOperations<FloatPoint>.IsCollinear(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c, ref FloatPoint d) {
-			return IsCollinear(ref a, ref b, ref c, ref d);
+		bool IVectorOperations<FloatPoint>.IsCollinear(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
+			return IsCollinear(in a, in b, in c, in d);
 		}
 
-		void IVectorOperations<FloatPoint>.Intersect(ref FloatPoint a, ref FloatPoint b, out FloatPoint c, out FloatPoint d) {
-			Intersect(ref a, ref b, out c, out d);
+		void IVectorOperations<FloatPoint>.Intersect(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
+			Intersect(in a, in b, out c, out d);
 		}
 
-		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Blend(ref FloatPoint a, ref FloatPoint b, ref FloatPoint c) {
-			return Blend(ref a, ref b, ref c);
+		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Blend(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
+			return Blend(in a, in b, in c);
 		}
 	}
 }

@@ -155,7 +155,7 @@ namespace Routing
                 // Each port exception below is rethrown as a different type carrying only the
                 // message; the original stack and inner exception are dropped.
                 return new RouteReport(
-                    _plan.PlanDisposition.GetPlanCalculationParameters(
+                    _plan.PlanDisposition.RoutePorts(
                         scheduleRequestPoints,
                         legsDTOs,
                         scanOptions)
@@ -183,7 +183,7 @@ namespace Routing
 
         ScanOptions GetScanOptions()
         {
-            ScanOptions scanOptions = _plan.PlanDisposition.BuildDefaultScanOptions();
+            ScanOptions scanOptions = _plan.PlanDisposition.CreateDefaultScanOptions();
             scanOptions.EnableEcaScanning = EnableEcaScanning;
             scanOptions.EnableLoadLineZoneScanning = EnableLoadLineZoneScanning;
             return scanOptions;
@@ -229,7 +229,7 @@ namespace Routing
 
         RouteCatalog GetLegDTO(int legIndex)
         {
-            RouteCatalog legDTO = _plan.PlanDisposition.BuildADefaultScheduleLeg();
+            RouteCatalog legDTO = _plan.PlanDisposition.CreateDefaultSegment();
             legDTO.UseAntiPiracyRouting = UseAntiPiracyRouting;
             legDTO.UseEnvNavRegRouting = UseEnvNavRegRouting;
             // Global settings go first so the leg's own open or close entries are applied after
@@ -270,7 +270,7 @@ namespace Routing
         {
             if (point.Port != null)
             {
-                return new PortReference(point.Port.FindOraclePortId);
+                return new PortReference(point.Port.Port);
             }
 
             if (point.LocationPoint != null)

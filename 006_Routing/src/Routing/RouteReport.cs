@@ -77,8 +77,8 @@ namespace Routing {
 
                 routeLegs.Add(new RouteLeg3(
                     voyage.Legs[index],
-                    planner.Waypoints[index],
-                    planner.Waypoints[index + 1]));
+                    planner.ScheduleRequestPoints[index],
+                    planner.ScheduleRequestPoints[index + 1]));
             }
 
             legs = routeLegs;

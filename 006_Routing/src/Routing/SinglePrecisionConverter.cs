@@ -20,7 +20,7 @@ namespace Routing
 		}
 
 		protected override(Double X, Double Y) ToCoordinates
-			([In, Flag] ref FloatPoint a)
+			([Flag] in FloatPoint a)
 		{
 			// Widening from Single to Double is exact.
 			return ((Double) a.X, (Double) a.Y);

@@ -38,7 +38,7 @@ namespace Routing {
 
             return ports
                 .SingleOrDefault(port => String.Equals(
-                    port.ShortCode,
+                    port.Code,
                     shortCode,
                     StringComparison.OrdinalIgnoreCase));
         }

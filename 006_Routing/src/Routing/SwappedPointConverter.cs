@@ -23,7 +23,7 @@ namespace Routing
 		}
 
 		protected override(Double X, Double Y) ToCoordinates
-			([In, Flag] ref HexCoordinate a)
+			([Flag] in HexCoordinate a)
 		{
 			// Longitude goes out as X and latitude as Y, the mirror of FromCoordinates.
 			return (a.Longitude, a.Latitude);

@@ -1,4 +1,3 @@
-using ADRS6;
 using System;
 
 namespace Routing

@@ -1,0 +1,82 @@
+using System;
+using System.Globalization;
+
+namespace Routing
+{
+	/// <summary>
+	/// A position held as two scaled integers (CoordinateConverter units): the integer form of
+	/// GeoCoordinate that the boxes, tiles and planners work in.
+	/// </summary>
+	internal struct HexCoordinate : IEquatable<HexCoordinate>
+	{
+		private readonly int latitude;
+		private readonly int longitude;
+
+		public HexCoordinate(int latitude, int longitude)
+		{
+			this.latitude = latitude;
+			this.longitude = longitude;
+		}
+
+		public HexCoordinate(double latitude, double longitude, Phase2 unit)
+		{
+			this.latitude = CoordinateConverter.ToScaledLatitude(latitude, unit);
+			this.longitude = CoordinateConverter.ToScaledLongitude(longitude, unit);
+		}
+
+		public HexCoordinate(GeoCoordinate coordinate)
+			: this(coordinate.Latitude.Degrees, coordinate.Longitude.Degrees, Phase2.Degrees)
+		{
+		}
+
+		public static HexCoordinate FromCoordinates(double latitude, double longitude)
+		{
+			return new HexCoordinate(latitude, longitude, Phase2.Degrees);
+		}
+
+		public int Latitude
+		{
+			get { return latitude; }
+		}
+
+		public int Longitude
+		{
+			get { return longitude; }
+		}
+
+		public double LatitudeDegrees
+		{
+			get { return (double)latitude / CoordinateConverter.Scale; }
+		}
+
+		public double LongitudeDegrees
+		{
+			get { return (double)longitude / CoordinateConverter.Scale; }
+		}
+
+		public GeoCoordinate ToGeoPoint()
+		{
+			return GeoCoordinate.Create2(LatitudeDegrees, LongitudeDegrees, Phase2.Degrees);
+		}
+
+		public override bool Equals(object o)
+		{
+			return o is HexCoordinate other && Equals(other);
+		}
+
+		public bool Equals(HexCoordinate other)
+		{
+			return latitude == other.latitude && longitude == other.longitude;
+		}
+
+		public override int GetHashCode()
+		{
+			return (latitude * 397) ^ longitude;
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1}", LatitudeDegrees, LongitudeDegrees);
+		}
+	}
+}
