@@ -67,7 +67,7 @@ namespace Routing {
 
                 // The tolerance combines a relative floating-point term at |b| with half the
                 // requested Accuracy.
-                double tol1 = (2.0 * MachineEpsilon) * Math.Abs(b) + 0.5 * Accuracy;
+                double tol1 = (2.0 * Epsilon) * Math.Abs(b) + 0.5 * Accuracy;
                 // rm is half the distance from b to c. A bisection step would move b by exactly
                 // rm.
                 rm = 0.5 * (c - b);

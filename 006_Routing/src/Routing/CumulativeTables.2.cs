@@ -9,7 +9,7 @@ namespace Routing
         /// block row 3. Adding, removing or reordering a step means reshaping every block of all 24
         /// tables to match.
         /// </summary>
-        private static readonly double[] ParameterSteps = new double[]
+        private static readonly double[] ScaleFactors = new double[]
 		{
 			0.1,
 			0.15,
@@ -24,7 +24,7 @@ namespace Routing
         /// 0.025. Every row in every table has exactly nine entries, and a change here has to be
         /// mirrored in all of them. Column 0 (0.0) holds 0 in every row.
         /// </summary>
-        private static readonly double[] ColumnSteps = new double[]
+        private static readonly double[] RateSteps = new double[]
 		{
 			0.0,
 			0.015,
@@ -47,7 +47,7 @@ namespace Routing
         /// array reference; the rows and their entries can still be written, and any write is seen
         /// by every instance.
         /// </summary>
-        private static readonly int[][] Table01A = new int[][]
+        private static readonly int[][] CumulativeTable01 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -239,7 +239,7 @@ namespace Routing
         /// same index rule applies. At the same position its counts can sit well below A's: row 1,
         /// column 8 is 222 here against 359 in Table01A.
         /// </summary>
-        private static readonly int[][] Table01B = new int[][]
+        private static readonly int[][] CumulativeTable02 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -431,7 +431,7 @@ namespace Routing
         /// and 2 (rows 0, 6 and 12). For example, row 7, which is block 1 at step 0.1, reads {0, 9,
         /// 20, 33, 46, 69, 86, 109, 122}.
         /// </summary>
-        private static readonly int[][] Table01C = new int[][]
+        private static readonly int[][] CumulativeTable03 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -622,7 +622,7 @@ namespace Routing
         /// The A table of group 02 has the same layout as Table01A. Block 0 at step 0.3 (row 5)
         /// ends at 895, against 859 at the same position in Table01A.
         /// </summary>
-        private static readonly int[][] Table02A = new int[][]
+        private static readonly int[][] CumulativeTable04 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -813,7 +813,7 @@ namespace Routing
         /// The B table of group 02 has the same 18-row, nine-column layout. Rows 0, 6 and 12 stay
         /// all zero, and each other row rises left to right.
         /// </summary>
-        private static readonly int[][] Table02B = new int[][]
+        private static readonly int[][] CumulativeTable05 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1005,7 +1005,7 @@ namespace Routing
         /// reads {0, 11, 24, 38, 53, 80, 99, 125, 139}, giving 125 - 99 = 26 between the 0.05 and
         /// 0.075 columns.
         /// </summary>
-        private static readonly int[][] Table02C = new int[][]
+        private static readonly int[][] CumulativeTable06 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1196,7 +1196,7 @@ namespace Routing
         /// The A table of group 03 has the same layout. Row 5 ends at 943, the largest entry in
         /// this table.
         /// </summary>
-        private static readonly int[][] Table03A = new int[][]
+        private static readonly int[][] CumulativeTable07 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1387,7 +1387,7 @@ namespace Routing
         /// The B table of group 03 has the same 18-row, nine-column layout, and the block and row
         /// rule matches Table01A's.
         /// </summary>
-        private static readonly int[][] Table03B = new int[][]
+        private static readonly int[][] CumulativeTable08 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1578,7 +1578,7 @@ namespace Routing
         /// The C table of group 03 has the same layout. Zero rows sit at indices 0, 6 and 12, and
         /// the first column of every row is 0.
         /// </summary>
-        private static readonly int[][] Table03C = new int[][]
+        private static readonly int[][] CumulativeTable09 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1768,7 +1768,7 @@ namespace Routing
         /// <summary>
         /// The A table of group 04 has the same layout. Row 5 ends at 977.
         /// </summary>
-        private static readonly int[][] Table04A = new int[][]
+        private static readonly int[][] CumulativeTable10 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -1958,7 +1958,7 @@ namespace Routing
         /// <summary>
         /// The B table of group 04 has the same 18-row, nine-column layout.
         /// </summary>
-        private static readonly int[][] Table04B = new int[][]
+        private static readonly int[][] CumulativeTable11 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -2149,7 +2149,7 @@ namespace Routing
         /// The C table of group 04 has the same layout. For example, row 9 (block 1, step 0.2)
         /// reads {0, 8, 23, 44, 66, 110, 149, 229, 304}.
         /// </summary>
-        private static readonly int[][] Table04C = new int[][]
+        private static readonly int[][] CumulativeTable12 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -2340,7 +2340,7 @@ namespace Routing
         /// The A table of group 05 has the same layout. Row 5 ends at 1027, the first entry in
         /// these A tables to pass 1000.
         /// </summary>
-        private static readonly int[][] Table05A = new int[][]
+        private static readonly int[][] CumulativeTable13 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -2530,7 +2530,7 @@ namespace Routing
         /// <summary>
         /// The B table of group 05 has the same 18-row, nine-column layout.
         /// </summary>
-        private static readonly int[][] Table05B = new int[][]
+        private static readonly int[][] CumulativeTable14 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -2720,7 +2720,7 @@ namespace Routing
         /// <summary>
         /// The C table of group 05 has the same layout. Rows 0, 6 and 12 are all zero.
         /// </summary>
-        private static readonly int[][] Table05C = new int[][]
+        private static readonly int[][] CumulativeTable15 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -2911,7 +2911,7 @@ namespace Routing
         /// The A table of group 06 has the same layout. Entries above 1000 appear in every block
         /// here: 1086 at row 5, 1042 at row 11 and 1073 at row 17.
         /// </summary>
-        private static readonly int[][] Table06A = new int[][]
+        private static readonly int[][] CumulativeTable16 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -3101,7 +3101,7 @@ namespace Routing
         /// <summary>
         /// The B table of group 06 has the same 18-row, nine-column layout.
         /// </summary>
-        private static readonly int[][] Table06B = new int[][]
+        private static readonly int[][] CumulativeTable17 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -3292,7 +3292,7 @@ namespace Routing
         /// The C table of group 06 has the same layout. For example, row 16 (block 2, step 0.25)
         /// reads {0, 9, 25, 50, 80, 144, 211, 373, 543}.
         /// </summary>
-        private static readonly int[][] Table06C = new int[][]
+        private static readonly int[][] CumulativeTable18 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -3482,7 +3482,7 @@ namespace Routing
         /// <summary>
         /// The A table of group 07 has the same layout. Row 17 ends at 1148.
         /// </summary>
-        private static readonly int[][] Table07A = new int[][]
+        private static readonly int[][] CumulativeTable19 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -3672,7 +3672,7 @@ namespace Routing
         /// <summary>
         /// The B table of group 07 has the same 18-row, nine-column layout.
         /// </summary>
-        private static readonly int[][] Table07B = new int[][]
+        private static readonly int[][] CumulativeTable20 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -3863,7 +3863,7 @@ namespace Routing
         /// The C table of group 07 has the same layout. Each row rises left to right, starting from
         /// 0.
         /// </summary>
-        private static readonly int[][] Table07C = new int[][]
+        private static readonly int[][] CumulativeTable21 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -4054,7 +4054,7 @@ namespace Routing
         /// The A table of group 08 has the same layout. Row 17 ends at 1155, the largest entry
         /// among all the tables.
         /// </summary>
-        private static readonly int[][] Table08A = new int[][]
+        private static readonly int[][] CumulativeTable22 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -4244,7 +4244,7 @@ namespace Routing
         /// <summary>
         /// The B table of group 08 has the same 18-row, nine-column layout.
         /// </summary>
-        private static readonly int[][] Table08B = new int[][]
+        private static readonly int[][] CumulativeTable23 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -4434,7 +4434,7 @@ namespace Routing
         /// <summary>
         /// The C table of group 08 has the same layout. Zero rows sit at indices 0, 6 and 12.
         /// </summary>
-        private static readonly int[][] Table08C = new int[][]
+        private static readonly int[][] CumulativeTable24 = new int[][]
 		{
 			new int[9],
 			new int[]
@@ -4630,7 +4630,7 @@ namespace Routing
         /// value rather than reducing it. Only multiples of 30 from 0 to 180 have rows, so no
         /// heading above 180 or between two steps matches a row.
         /// </summary>
-        private static readonly double[][] HeadingFactors = new double[][]
+        private static readonly double[][] AngleCoefficientTable = new double[][]
 		{
 			new double[]
 			{

@@ -11,7 +11,7 @@ namespace Routing
 
     public partial class CumulativeTables : IWaveResponseModel
     {
-        internal static double CalculateWaveLoad(double period, double waveDirection, bool useAlternateForceModel, bool useAlternatePhaseModel, DirectionalSpectrum spectrum)
+        internal static double CalculateWaveLoad(double period, double waveDirection, bool useAlternateForceModel, bool useAlternatePhaseModel, VesselLoadCase spectrum)
         {
             // A period that is zero, negative or NaN yields zero load without building any model.
             if (period > 0.0)
@@ -92,7 +92,7 @@ namespace Routing
         {
             // Initial, Intermediate and Final differ only in the heading case passed on. The
             // heading case selects which drift terms are read from the spectrum.
-            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.Initial, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
+            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.Low, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
         }
 
         public void CalculateIntermediate(
@@ -131,7 +131,7 @@ namespace Routing
             out double mpmqPitch, 
             out double mpmqYaw)
         {
-            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.Intermediate, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
+            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.Medium, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
         }
 
         public void CalculateFinal(
@@ -170,7 +170,7 @@ namespace Routing
             out double mpmqPitch, 
             out double mpmqYaw)
         {
-            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.Final, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
+            this.ComputeMotions(length, draught, trim, kmt, speed, primaryWaveHeight, primaryWaveDirection, primaryWavePeriod, secondaryWaveHeight, secondaryWaveDirection, secondaryWavePeriod, statisticsParameter1, statisticsParameter2, offsetX, offsetY, offsetZ, CumulativeTables.HeadingCase.High, out rmsSurge, out rmsSway, out rmsHeave, out rmsRoll, out rmsPitch, out rmsYaw, out mpmSurge, out mpmSway, out mpmHeave, out mpmRoll, out mpmPitch, out mpmYaw, out mpmqSurge, out mpmqSway, out mpmqHeave, out mpmqRoll, out mpmqPitch, out mpmqYaw);
         }
 
         public void ComputeMotions(
@@ -273,7 +273,7 @@ namespace Routing
 
             // The response spectrum depends only on loading condition and speed. It is fetched
             // once and shared by all four drift terms and by every offset.
-            DirectionalSpectrum spectrum = this.GetWaveResponse(draught, trim, kmt, speed);
+            VesselLoadCase spectrum = this.GetWaveResponse(draught, trim, kmt, speed);
             CumulativeTables.AlternateForceModel primaryForceModel = new CumulativeTables.AlternateForceModel(primaryWavePeriod);
             // Directions are mirrored as 180 minus the input. For example, 30 becomes 150 and 200
             // becomes -20; the result is not wrapped into 0 to 360.
@@ -354,7 +354,7 @@ namespace Routing
         /// The interpolation options are built from WaveResponseDataPoints on first use and reused
         /// on later calls. The method throws ArgumentException when there are no data points.
         /// </summary>
-        private DirectionalSpectrum GetWaveResponse(double draught, double trim, double kmt, double speed)
+        private VesselLoadCase GetWaveResponse(double draught, double trim, double kmt, double speed)
         {
             if (this.WaveResponseDataPoints == null || this.WaveResponseDataPoints.Count == 0)
             {
@@ -449,7 +449,7 @@ namespace Routing
             // The five geometry inputs act as the cache key for responseTable, and they are stored
             // in the surgeDamping to pitchDamping fields. A change beyond the tolerance stores the
             // new key and rebuilds the whole table before lookup.
-            if (System.Math.Abs(this.surgeDamping - scaleLength) > 0.001 || (System.Math.Abs(this.swayDamping - length) > 0.001 || (System.Math.Abs(this.heaveDamping - beam) > 0.001 || (System.Math.Abs(this.rollDamping - draught) > 0.001 || System.Math.Abs(this.pitchDamping - blockCoefficient) > this.minimumTolerance))))
+            if (System.Math.Abs(this.surgeDamping - scaleLength) > 0.001 || (System.Math.Abs(this.swayDamping - length) > 0.001 || (System.Math.Abs(this.heaveDamping - beam) > 0.001 || (System.Math.Abs(this.rollDamping - draught) > 0.001 || System.Math.Abs(this.pitchDamping - blockCoefficient) > minimumTolerance))))
             {
                 this.surgeDamping = scaleLength;
                 this.swayDamping = length;
@@ -466,7 +466,7 @@ namespace Routing
             // Finds the first grid index at or above the value, starting at 1 and clamped to the
             // last index. Values outside the grid therefore extrapolate from the first or last
             // cell instead of indexing out of range. The grid needs at least two entries.
-            for (; this.ScaleFactors[froudeIndex] < froudeNumber && froudeIndex < this.ScaleFactors.Length - 1; froudeIndex++)
+            for (; ScaleFactors[froudeIndex] < froudeNumber && froudeIndex < ScaleFactors.Length - 1; froudeIndex++)
             {
             }
 
@@ -474,7 +474,7 @@ namespace Routing
             // ClearCache built the grid.
             double amplitudeRatio = amplitude / this.surgeDamping;
             int ratioIndex = 1;
-            for (; this.RateSteps[ratioIndex] < amplitudeRatio && ratioIndex < this.RateSteps.Length - 1; ratioIndex++)
+            for (; RateSteps[ratioIndex] < amplitudeRatio && ratioIndex < RateSteps.Length - 1; ratioIndex++)
             {
             }
 
@@ -488,8 +488,8 @@ namespace Routing
             // This is bilinear interpolation written as base plus two slopes plus a cross term.
             // With both fractions at 0.5, it returns the mean of the four corners.
             double crossTerm = lowerLower - upperLower - lowerUpper + upperUpper;
-            double froudeFraction = (froudeNumber - this.ScaleFactors[froudeIndex - 1]) / (this.ScaleFactors[froudeIndex] - this.ScaleFactors[froudeIndex - 1]);
-            double ratioFraction = (amplitudeRatio - this.RateSteps[ratioIndex - 1]) / (this.RateSteps[ratioIndex] - this.RateSteps[ratioIndex - 1]);
+            double froudeFraction = (froudeNumber - ScaleFactors[froudeIndex - 1]) / (ScaleFactors[froudeIndex] - ScaleFactors[froudeIndex - 1]);
+            double ratioFraction = (amplitudeRatio - RateSteps[ratioIndex - 1]) / (RateSteps[ratioIndex] - RateSteps[ratioIndex - 1]);
             return baseValue + froudeTerm * froudeFraction + ratioTerm * ratioFraction + crossTerm * froudeFraction * ratioFraction;
         }
 
@@ -498,12 +498,12 @@ namespace Routing
             // Fills every grid node by converting the Froude and ratio axes back to speed and
             // amplitude for the current geometry, then evaluating ComputeShift. This costs one
             // full coefficient evaluation per node.
-            for (int froudeIndex = 0; froudeIndex < this.ScaleFactors.Length; froudeIndex++)
+            for (int froudeIndex = 0; froudeIndex < ScaleFactors.Length; froudeIndex++)
             {
-                for (int ratioIndex = 0; ratioIndex < this.RateSteps.Length; ratioIndex++)
+                for (int ratioIndex = 0; ratioIndex < RateSteps.Length; ratioIndex++)
                 {
-                    double speed = this.ScaleFactors[froudeIndex] * System.Math.Sqrt(this.Gravity * this.swayDamping);
-                    double amplitude = this.RateSteps[ratioIndex] * this.surgeDamping;
+                    double speed = ScaleFactors[froudeIndex] * System.Math.Sqrt(this.Gravity * this.swayDamping);
+                    double amplitude = RateSteps[ratioIndex] * this.surgeDamping;
                     double value = this.ComputeShift(this.surgeDamping, this.swayDamping, this.heaveDamping, this.rollDamping, this.pitchDamping, speed, amplitude);
                     this.responseTable[froudeIndex, ratioIndex] = value;
                 }

@@ -97,7 +97,7 @@ namespace Routing
 
             // The result length equals a.Count, and each element comes from MotionResponse.Add
             // applied to the pair at that index.
-            return a.Select((t, i) => MotionResponse.Add(t, b[i])).ToList().ToArray();
+            return a.Select((t, i) => t + b[i]).ToList().ToArray();
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Routing
         {
             // Dir is scaled together with the responses in Scale, so callers that keep headings
             // fixed must restore Dir afterwards.
-            return b.Select(t => MotionResponse.Scale(a, t)).ToList().ToArray();
+            return b.Select(t => a * t).ToList().ToArray();
         } 
         #endregion
 

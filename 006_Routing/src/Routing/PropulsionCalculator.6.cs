@@ -11,7 +11,7 @@ namespace Routing {
             // case.
             statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars                                           ,speed,heading,draught,trim
                                                      ,waveHeight,wavePeriod,waveDirection,swellHeight,swellPeriod,swellDirection,duration ?? 1,level ?? 0.5,offsets
-                                                     ,CumulativeTables.HeadingCase.ShortRun);
+                                                     ,CumulativeTables.HeadingCase.Medium);
         } 
         public void SimulateLongRun(double speed, double heading, double draught, double trim, 
                                                       double waveHeight, double wavePeriod, double waveDirection, double swellHeight, 
@@ -21,7 +21,7 @@ namespace Routing {
                 // evaluated as the long-run heading case.
                 statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars,speed,heading,draught,trim
                                                          ,waveHeight,wavePeriod,waveDirection,swellHeight,swellPeriod,swellDirection,duration ?? 3600,level ?? DefaultSummerDraughtFactor,offsets
-                                                         ,CumulativeTables.HeadingCase.LongRun);
+                                                         ,CumulativeTables.HeadingCase.High);
         }
         public double ApplyMarginCorrection(double speed, double draught, double displacement, bool applyCorrection) {
             var wakeFraction = Hull.GetWakeFraction(speed, displacement);

@@ -78,7 +78,7 @@ namespace Routing
                 // Mean draught is the average of fore and aft, trim is aft minus fore (positive
                 // means trimmed by the stern), and Kmt is passed twice. Roll, pitch and yaw RAOs
                 // are divided by LBP, so with LBP 200 a roll RAO of 4 becomes 0.02.
-                rootObject.Wave.AddWaveModel((0.5 * (data.DraughtFore + data.DraughtAft)), data.DraughtAft - data.DraughtFore, data.Kg, data.Kmt, data.Kmt, data.Kxx, data.Kyy, data.Kzz, data.Speed, data.WaveModelDirections.Select(r => new DirectionalResponse
+                rootObject.Wave.AddWavePoints((0.5 * (data.DraughtFore + data.DraughtAft)), data.DraughtAft - data.DraughtFore, data.Kg, data.Kmt, data.Kmt, data.Kxx, data.Kyy, data.Kzz, data.Speed, data.WaveModelDirections.Select(r => new DirectionalResponse
                 {
                     Dir = r.Direction,
                     Response = r.WaveModelResponses.Select(w => new MotionResponse

@@ -81,6 +81,11 @@ namespace Routing
 			set { _function = value; }
 		}
 
+		protected Transform Function
+		{
+			get { return _function; }
+		}
+
 		protected Transform OldF
 		{
 			get { return _oldFunction; }
