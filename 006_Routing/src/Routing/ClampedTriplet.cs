@@ -68,6 +68,28 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// The change-over names its callers use: distance, duration and fuel consumption are the
+        /// first, second and third value.
+        /// </summary>
+        public double Distance
+        {
+            get { return First; }
+            set { First = value; }
+        }
+
+        public double Duration
+        {
+            get { return Second; }
+            set { Second = value; }
+        }
+
+        public double FuelConsumption
+        {
+            get { return Third; }
+            set { Third = value; }
+        }
+
         public override string ToString()
         {
             return "" + ResourceStrings.GetString(411727) + Environment.NewLine + ResourceStrings.GetString(411766) + Environment.NewLine + Environment.NewLine + ResourceStrings.GetString(411805) + string.Format(ResourceStrings.GetString(411888), first) + Environment.NewLine + ResourceStrings.GetString(411921) + string.Format(ResourceStrings.GetString(412004), second) + Environment.NewLine + ResourceStrings.GetString(412041) + string.Format(ResourceStrings.GetString(412124), third) + Environment.NewLine;

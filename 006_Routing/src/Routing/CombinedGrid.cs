@@ -239,6 +239,14 @@ namespace Routing
 			record.Values[ 0 ] = record.Values[ 1 ] = record.Values[ 2 ] = null;
 			return false;
 		}
+
+		/// <summary>
+		/// <see cref="IGridDefinition.TryGetDouble"/>の実装: the magnitude at the grid point.
+		/// </summary>
+		public bool TryGetDouble( int lonIndex, int latIndex, int timeIndex, out double value )
+		{
+			return magnitudeGrid.TryGetDouble( lonIndex, latIndex, timeIndex, out value );
+		}
 		#endregion
 
 		#region IGridDefinitionの実装

@@ -89,11 +89,11 @@ namespace Routing
 
         public static bool Overlaps(ProcessStep first, ProcessStep second)
         {
-            if (second.StartOffset >= first.StartOffset ||
-                (second.StartOffset + second.Duration) >= first.StartOffset)
+            if (second.Start >= first.Start ||
+                (second.Start + second.Duration) >= first.Start)
             {
-                return first.StartOffset >= second.StartOffset ||
-                        (first.StartOffset + first.Duration) >= second.StartOffset;
+                return first.Start >= second.Start ||
+                        (first.Start + first.Duration) >= second.Start;
             }
 
             return false;
@@ -153,7 +153,7 @@ namespace Routing
                 }))
                 {
                     double elapsed = (time - ReferenceTime.AddSeconds(
-                        step.StartOffset)).TotalSeconds;
+                        step.Start)).TotalSeconds;
                     if (elapsed > 0 && elapsed < minElapsed)
                     {
                         minElapsed = elapsed;
@@ -179,7 +179,7 @@ namespace Routing
                 for (int i = 0; i < Events.Count; i++)
                 {
                     double elapsed = offset -
-                        Events[i].StartOffset;
+                        Events[i].Start;
                     if (elapsed > 0 && elapsed < minElapsed)
                     {
                         minElapsed = elapsed;
@@ -210,7 +210,7 @@ namespace Routing
                     return true;
                 }))
                 {
-                    double remaining = (ReferenceTime.AddSeconds(step.StartOffset)
+                    double remaining = (ReferenceTime.AddSeconds(step.Start)
                         - time).TotalSeconds;
                     if (remaining > 0 && remaining < minRemaining)
                     {
@@ -236,7 +236,7 @@ namespace Routing
                 double minRemaining = double.PositiveInfinity;
                 for (int i = 0; i < Events.Count; i++)
                 {
-                    double remaining = Events[i].StartOffset -
+                    double remaining = Events[i].Start -
                         offset;
                     if (remaining > 0 && remaining < minRemaining)
                     {
@@ -307,7 +307,7 @@ namespace Routing
             if (step != null)
             {
                 baseTime = ReferenceTime;
-                startTime = baseTime.AddSeconds(step.StartOffset);
+                startTime = baseTime.AddSeconds(step.Start);
             }
 
             return startTime;
@@ -432,7 +432,7 @@ namespace Routing
                             text += ResourceStrings.GetString(413538);
                             text += ResourceStrings.GetString(413378);
                             text += ResourceStrings.GetString(413395);
-                            text += string.Format(ResourceStrings.GetString(413575), step.StartOffset);
+                            text += string.Format(ResourceStrings.GetString(413575), step.Start);
                             text += ResourceStrings.GetString(413602);
                             text += ResourceStrings.GetString(413495);
                             text += ResourceStrings.GetString(413495);
@@ -443,7 +443,7 @@ namespace Routing
                             text += ResourceStrings.GetString(413623);
                             text += string.Format(ResourceStrings.GetString(413660), step.ID);
                             text += string.Format(ResourceStrings.GetString(413683), step.Description);
-                            text += string.Format(ResourceStrings.GetString(413575), step.StartOffset);
+                            text += string.Format(ResourceStrings.GetString(413575), step.Start);
                             text += string.Format(ResourceStrings.GetString(413575), step.Duration);
                             // Times are formatted with the invariant culture so the table does not
                             // change with the user's locale.
@@ -459,7 +459,7 @@ namespace Routing
                             text += ResourceStrings.GetString(413749);
                             text += ResourceStrings.GetString(413378);
                             text += ResourceStrings.GetString(413395);
-                            text += string.Format(ResourceStrings.GetString(413575), step.StartOffset);
+                            text += string.Format(ResourceStrings.GetString(413575), step.Start);
                             text += string.Format(ResourceStrings.GetString(413575), step.Duration);
                             text += this.GetStartTime(step).ToString(ResourceStrings.GetString(413704),
                                 System.Globalization.DateTimeFormatInfo.InvariantInfo);
@@ -585,7 +585,7 @@ namespace Routing
                                 // so its duration becomes 3400. Without a change-over of positive
                                 // length, it runs up to offset.
                                 double duration = offset -
-                                                  ChangeOver.Duration - Events[insertIndex - 1].StartOffset;
+                                                  ChangeOver.Duration - Events[insertIndex - 1].Start;
 
                                 // A zero or negative length means the new switch, or its
                                 // change-over, would start at or before the preceding step, so the
@@ -619,7 +619,7 @@ namespace Routing
                                 // A change-over step is added only when both its duration and its
                                 // rate are positive. It is also skipped when it would start before
                                 // offset 0.
-                                if (ChangeOver.Rate > 0)
+                                if (ChangeOver.FuelConsumption > 0)
                                 {
                                     if ((offset - ChangeOver.Duration) >= 0)
                                     {

@@ -148,9 +148,9 @@ namespace Routing
             switch (ss)
             {
                 case SeaSeverity.Option1:
-                    bool bOPP = Facade.PropulsionCalculator.IsPropulsionPlantEnabled(pofPrefix.ID);
-                    PropulsionCalculator pm = Facade.PropulsionCalculator.PM;
-                    double dblWaterDepth = Facade.BathymetryData.GetWaterDepthSafe(dblDecimalVector);
+                    bool bOPP = Facade.PropulsionCalculator.SelectPlant(pofPrefix.ID);
+                    PropulsionCalculator pm = Facade.PropulsionCalculator.ActivePerformanceModel;
+                    double dblWaterDepth = Facade.BathymetryData.GetDepth(dblDecimalVector);
                     // Unknown depth (NaN) is treated as 10000 m, which is deep enough to have no
                     // shallow-water effect.
                     double dblWD = 10000.0;
@@ -165,7 +165,7 @@ namespace Routing
                         dblWD = 999.9;
                     }
 
-                    WeatherSnapshot wif = Facade.WeatherData.GetWeatherInformationSafe(dtDateTime, dblDecimalVector);
+                    WeatherSnapshot wif = Facade.WeatherData.GetWeatherData(dtDateTime, dblDecimalVector);
                     OperatingPointCollection dblVarione;
 
                     if (wif != null)
@@ -211,7 +211,7 @@ namespace Routing
                     // Option2 has no power or RPM. Its flow is distance over load from the
                     // changeover data, and NaN when the load is not positive or the schedule is
                     // null.
-                    return new OperatingPoint(null, double.NaN, double.NaN, Schedule?.ChangeOver.LoadOnDisplacementCargo > 0 ? Schedule.ChangeOver.DistanceOnDisplacementCargo / Schedule.ChangeOver.LoadOnDisplacementCargo : double.NaN){ MaxPower = double.NaN, MaxFuelFlow = null };
+                    return new OperatingPoint(null, double.NaN, double.NaN, Schedule?.ChangeOver.Duration > 0 ? Schedule.ChangeOver.Distance / Schedule.ChangeOver.Duration : double.NaN){ MaxPower = double.NaN, MaxFuelFlow = null };
                 default:
                     return new OperatingPoint(null, double.NaN, double.NaN, double.NaN) {MaxPower = double.NaN, MaxFuelFlow = null};
             }

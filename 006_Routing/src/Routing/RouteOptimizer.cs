@@ -436,9 +436,9 @@ namespace Routing
 
 			statsBuilder.AppendLine(bathymetryDataPath);
 
-			var bathymetryFile = new SettingsFileValidator();
+			var bathymetryFile = new GridStore();
 
-			if (!bathymetryFile.TryOpen(bathymetryDataPath))
+			if (!bathymetryFile.Load(bathymetryDataPath))
 			{
 				throw new Exception(ResourceStrings.GetString(75252));
 			}
@@ -663,7 +663,7 @@ namespace Routing
 		/// <param name="wdf">The weather data facade</param>
 		/// <param name="cs">The calculator settings</param>
 		/// <returns>The route calculation, or null if shallow legs are not excluded</returns>
-		private RouteCalculation CalculateRoute(OptimizationRequest inputRoute, VesselModel vesselModel, SettingsFileValidator bathymetryStorage, WeatherDataFacade wdf, CalculatorSettings cs)
+		private RouteCalculation CalculateRoute(OptimizationRequest inputRoute, VesselModel vesselModel, GridStore bathymetryStorage, WeatherDataFacade wdf, CalculatorSettings cs)
 		{
 			//Optimize the route
 			HasNewRoute = false;
@@ -721,7 +721,7 @@ namespace Routing
 		/// <param name="cs">The calculator settings</param>
 		/// <param name="inputRoute">The input route</param>
 		/// <returns>Returns the best fitting route</returns>
-		private Route BuildRoute(OptimizationRequest inputRoute, VesselModel vesselModel, SettingsFileValidator bathymetryStorage, WeatherDataFacade wdf, CalculatorSettings cs, int[] shallowLegs)
+		private Route BuildRoute(OptimizationRequest inputRoute, VesselModel vesselModel, GridStore bathymetryStorage, WeatherDataFacade wdf, CalculatorSettings cs, int[] shallowLegs)
 		{
 			var overrideDraught = GetDraught(inputRoute.InputRoute);
 			var overrideTrim = GetTrim(inputRoute.InputRoute);

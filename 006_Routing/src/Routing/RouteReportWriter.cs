@@ -30,7 +30,7 @@ namespace Routing
         {
             // The vessel model is read from the input route, while every other section reads the
             // clone in _route.
-            _vesselModel = input.Facade.Pcf.VesselModel;
+            _vesselModel = input.Facade.PropulsionCalculator.VesselModel;
             // The report works on a clone, so later edits to the caller's route do not change what
             // a later WriteReport call prints.
             _route = input.Clone() as Route;
@@ -65,9 +65,9 @@ namespace Routing
 
         /// <summary>
         /// Writes the whole report to filePath. Any existing file is overwritten. Only
-        /// Alignment2.Extended adds the result sections.
+        /// Mode.Extended adds the result sections.
         /// </summary>
-        public void WriteReport(string filePath, Alignment2 format)
+        public void WriteReport(string filePath, Mode format)
         {
             // Any exception while opening or writing, including one thrown by a section builder,
             // is caught and discarded. The caller gets no signal, and the file may be left partly
@@ -98,7 +98,7 @@ namespace Routing
                     // The extended sections are written in this fixed order: state, optimiser
                     // statistics, averages, iteration points, then the two evaluation-point
                     // tables.
-                    if (format == Alignment2.Extended)
+                    if (format == Mode.Extended)
                     {
                         _outputFile.WriteLine(ValidationStatusText() + Environment.NewLine + Environment.NewLine);
                         _outputFile.WriteLine(OptimizerStatisticsText() + Environment.NewLine + Environment.NewLine);
@@ -177,11 +177,11 @@ namespace Routing
 
             // One row per plant of the vessel model. The limit values are taken from the route,
             // not from item, so every row repeats the same limit values.
-            foreach (var item in _route.Facade.Pcf.VesselModel.PropulsionPlants)
+            foreach (var item in _route.Facade.PropulsionCalculator.VesselModel.PropulsionPlants)
             {
                 text += string.Format("{0}", item.ID);
 
-                bool isNoonSpeedPropulsionPlant = _route.Facade.Pcf.IsNoonSpeedPropulsionPlant(item.ID);
+                bool isNoonSpeedPropulsionPlant = _route.Facade.PropulsionCalculator.IsNoonSpeedPropulsionPlant(item.ID);
 
                 text += string.Format("  {0}                   ", item.Name);
 
@@ -246,7 +246,7 @@ namespace Routing
 
             text += "---------------------------------------------------------------" + System.Environment.NewLine;
 
-            foreach (var item in this._route.VoluntarySpeedLimit.BallastedSpeedLimit)
+            foreach (var item in this._route.VoluntarySpeedLimit.Profiles)
             {
                 text += "Wave height [m]  " + string.Format("{0:f2}", item.WaveHeight) + Environment.NewLine;
                 text += ResourceStrings.GetString(425803);

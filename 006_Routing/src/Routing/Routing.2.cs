@@ -40,7 +40,7 @@ namespace Routing
             WeatherImporter reader = new WeatherImporter(cache);
             // Subscribe before ImportFile runs so that errors raised during the import are
             // collected into the list.
-            reader.ImportError += OnImportError;
+            reader.UpdateProgress += OnImportError;
             // Import errors do not stop construction; the weather object is still built from
             // whatever the cache holds, so callers must check Succeeded and Errors themselves.
             this.succeeded = reader.ImportFile(path);
@@ -48,47 +48,47 @@ namespace Routing
             WaveProvider wave = new WaveProvider();
             // Each series is fetched by its resource key after the import has finished, so it sees
             // what the importer stored, and has its gaps filled before use.
-            wave.Direction =
+            wave.DirectionGrid =
             cache.FindRoute(ResourceStrings.GetString(77066)).
             FillGaps();
 
-            wave.Height =
+            wave.HeightGrid =
             cache.FindRoute(ResourceStrings.GetString(77091)).
             FillGaps();
 
-            wave.Period =
+            wave.PeriodGrid =
             cache.FindRoute(ResourceStrings.GetString(77110)).
             FillGaps();
             facade.WaveDataStorage = wave;
             WindSampler wind = new WindSampler();
-            wind.Direction =
+            wind.DirectionData =
             cache.FindRoute(ResourceStrings.GetString(77129)).
             FillGaps();
 
-            wind.Speed =
+            wind.SpeedData =
             cache.FindRoute(ResourceStrings.GetString(77156)).
             FillGaps();
             facade.WindDataStorage = wind;
             CurrentProvider current = new CurrentProvider();
-            current.Direction =
+            current.DirectionGrid =
             cache.FindRoute(ResourceStrings.GetString(77175)).
             FillGaps();
 
-            current.Speed =
+            current.SpeedGrid =
             cache.FindRoute(ResourceStrings.GetString(77208)).
             FillGaps();
             facade.CurrentDataStorage = current;
             // Swell reuses the wave provider type with its own direction, height and period keys.
             WaveProvider swell = new WaveProvider();
-            swell.Direction =
+            swell.DirectionGrid =
             cache.FindRoute(ResourceStrings.GetString(77233)).
             FillGaps();
 
-            swell.Height =
+            swell.HeightGrid =
             cache.FindRoute(ResourceStrings.GetString(77262)).
             FillGaps();
 
-            swell.Period =
+            swell.PeriodGrid =
             cache.FindRoute(ResourceStrings.GetString(77285)).
             FillGaps();
             facade.SwellDataStorage = swell;

@@ -64,5 +64,65 @@ namespace Routing {
                 return ResourceManager.GetString("Route", resourceCulture);
             }
         }
+
+        internal static string CALLED_ABSTRACT_METHOD {
+            get {
+                return ResourceManager.GetString("CALLED_ABSTRACT_METHOD", resourceCulture);
+            }
+        }
+
+        internal static string CURR_DATETIME_SCEHDULE {
+            get {
+                return ResourceManager.GetString("CURR_DATETIME_SCEHDULE", resourceCulture);
+            }
+        }
+
+        internal static string DEV_SUGGESTION_CHECK_SCHEDULE {
+            get {
+                return ResourceManager.GetString("DEV_SUGGESTION_CHECK_SCHEDULE", resourceCulture);
+            }
+        }
+
+        internal static string NAME_NONE {
+            get {
+                return ResourceManager.GetString("NAME_NONE", resourceCulture);
+            }
+        }
+
+        internal static string NO_VALID_ENTRIES {
+            get {
+                return ResourceManager.GetString("NO_VALID_ENTRIES", resourceCulture);
+            }
+        }
+
+        internal static string RPM_COMMAND_NOT_FOUND {
+            get {
+                return ResourceManager.GetString("RPM_COMMAND_NOT_FOUND", resourceCulture);
+            }
+        }
+
+        internal static string SCEHDULE_EVALUATION_ERROR {
+            get {
+                return ResourceManager.GetString("SCEHDULE_EVALUATION_ERROR", resourceCulture);
+            }
+        }
+
+        internal static string SCHEDULE_ID {
+            get {
+                return ResourceManager.GetString("SCHEDULE_ID", resourceCulture);
+            }
+        }
+
+        internal static string SCHEDULE_POSITION {
+            get {
+                return ResourceManager.GetString("SCHEDULE_POSITION", resourceCulture);
+            }
+        }
+
+        internal static string SCHEDULE_STATE {
+            get {
+                return ResourceManager.GetString("SCHEDULE_STATE", resourceCulture);
+            }
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// </summary>
         public EvaluationPoint()
         {
-            PropulsionState = SeaSeverity.Idle;
+            PropulsionState = SeaSeverity.Option0;
             Name = string.Empty;
             Children = new List<EvaluationPoint>();
             isMinWaterDepthCalculated = false;

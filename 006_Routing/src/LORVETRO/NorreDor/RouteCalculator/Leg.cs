@@ -165,8 +165,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
 			this.Facade = facade;
 
 			// Waypoints are copied, so edits to the caller's waypoints do not reach this leg.
-			this.waypoint1 = waypoint1.CreateCopy() as Waypoint;
-			this.waypoint2 = waypoint2.CreateCopy() as Waypoint;
+			this.waypoint1 = waypoint1.Clone() as Waypoint;
+			this.waypoint2 = waypoint2.Clone() as Waypoint;
 
 			this.Geo = geo;
 
@@ -315,7 +315,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 			{
 				Coordinate c = new Coordinate(ep.Position.Latitude, ep.Position.Longitude);
 
-				ep.WaterDepth = this.Facade.BathymetryData.GetWaterDepth(c);
+				ep.WaterDepth = this.Facade.BathymetryData.GetDepth(c);
                 ep.LegType = this.legType;
 			}
 
@@ -405,7 +405,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
 		private void AssignWaterDepth(EvaluationPoint ep)
 		{
-			ep.WaterDepth = this.Facade.BathymetryData.GetWaterDepth(ep.Position);
+			ep.WaterDepth = this.Facade.BathymetryData.GetDepth(ep.Position);
 
 			foreach (EvaluationPoint epChild in ep.GetChildren)
 			{
@@ -501,7 +501,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
 					waterDepth = this.evaluationPoints[0].WaterDepth;
 
-					weather = this.Facade.WeatherData.GetWeatherInformation(previoustLocalTime, position);
+					weather = this.Facade.WeatherData.GetWeatherData(previoustLocalTime, position);
 				}
 				else
 				{
@@ -549,7 +549,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				{
 					case SeaSeverity.Option2:
 						{
-							this.Facade.PropulsionCalculator.InvalidateSpeed();
+							this.Facade.PropulsionCalculator.ClearActivePlant();
 
 							// Change-over moves at a fixed speed of distance / duration, for
 							// example 6000 m / 1200 s = 5 m/s. A zero duration gives infinity or
@@ -663,10 +663,10 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
 								epNew.Distance = this.evaluationPoints[index].Distance + modulateDistance;
 
-								epNew.WaterDepth = this.Facade.BathymetryData.GetWaterDepth(latLonC);
-								epNew.WeatherData = this.Facade.WeatherData.GetWeatherInformation(nextScheduleEntryTime, latLonC);
+								epNew.WaterDepth = this.Facade.BathymetryData.GetDepth(latLonC);
+								epNew.WeatherData = this.Facade.WeatherData.GetWeatherData(nextScheduleEntryTime, latLonC);
 
-								epNew.WeatherData = this.Facade.WeatherData.GetWeatherInformation(nextScheduleEntryTime, latLonC);
+								epNew.WeatherData = this.Facade.WeatherData.GetWeatherData(nextScheduleEntryTime, latLonC);
 								this.evaluationPoints[index].Time = previoustLocalTime;
 								this.evaluationPoints[index].SegmentDistance = modulateDistance;
 
@@ -727,8 +727,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
 							this.evaluationPoints[index].FuelConsumptionDerivative = double.NaN;
 
-							weather = this.Facade.WeatherData.GetWeatherInformation(previoustLocalTime, this.evaluationPoints[index].Position);
-							waterDepth = this.Facade.BathymetryData.GetWaterDepth(this.evaluationPoints[index].Position);
+							weather = this.Facade.WeatherData.GetWeatherData(previoustLocalTime, this.evaluationPoints[index].Position);
+							waterDepth = this.Facade.BathymetryData.GetDepth(this.evaluationPoints[index].Position);
 
 							this.evaluationPoints[index].WeatherData = weather.Clone() as WeatherSnapshot;
 							this.evaluationPoints[index].WaterDepth = waterDepth;
@@ -747,7 +747,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 						{
 							// A change of vessel properties forces the start state to be
 							// recomputed.
-							if (this.Facade.PropulsionCalculator.ChecksVesselProperties(scheduleEntry.ID))
+							if (this.Facade.PropulsionCalculator.SelectPlant(scheduleEntry.ID))
 							{
 								hasMoved = true;
 							}
@@ -840,8 +840,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
 									{
 										fuelConsumption = setting;
 
-										double fuelMinimum = this.Facade.PropulsionCalculator.GetMinimumFuelConsumption(true);
-										double fuelMaximum = this.Facade.PropulsionCalculator.GetMaximumFuelConsumption(true);
+										double fuelMinimum = this.Facade.PropulsionCalculator.LowestLimit(true);
+										double fuelMaximum = this.Facade.PropulsionCalculator.HighestLimit(true);
 
 										fuelConsumption = Math.Max(fuelConsumption, fuelMinimum);
 										fuelConsumption = Math.Min(fuelConsumption, fuelMaximum);
@@ -893,7 +893,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 							// start unless that segment is split or changed.
 							previousPosition = this.evaluationPoints[index + 1].Position.Clone() as CoordinateExt;
 							previousWaterDepth = this.evaluationPoints[index + 1].WaterDepth;
-							previousWeather = this.Facade.WeatherData.GetWeatherInformation(localTimeTemporary, previousPosition);
+							previousWeather = this.Facade.WeatherData.GetWeatherData(localTimeTemporary, previousPosition);
 
 							Tuple<double, OperatingPoint> endResult = this.GetInstantaneousSpeed(
 								rpmSettingScheme,
@@ -1029,8 +1029,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
 								}
 
 								epNew.Distance = this.evaluationPoints[index].Distance + distanceTraveled;
-								epNew.WaterDepth = this.Facade.BathymetryData.GetWaterDepth(newPosition);
-								epNew.WeatherData = this.Facade.WeatherData.GetWeatherInformation(nextScheduleEntryTime, newPosition);
+								epNew.WaterDepth = this.Facade.BathymetryData.GetDepth(newPosition);
+								epNew.WeatherData = this.Facade.WeatherData.GetWeatherData(nextScheduleEntryTime, newPosition);
 
 								// This sets the point's time to the switch time, unlike the
 								// change-over branch, which sets it to the segment start.
@@ -1066,7 +1066,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
 							this.evaluationPoints[index].FuelConsumptionDerivative =
 								this.Parent.DebuggerSettings.AlwaysCalculateFCD
-								? this.Facade.PropulsionCalculator.CalculateFCD(
+								? this.Facade.PropulsionCalculator.ComputeSensitivity(
 									position.Heading,
 									instantaneousSpeed,
 									waterDepth,
@@ -1123,7 +1123,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
             this.EvaluationPoints[n - 1].FuelConsumptionDerivative =
 				this.Parent.DebuggerSettings.AlwaysCalculateFCD
-				? this.Facade.PropulsionCalculator.CalculateFCD(
+				? this.Facade.PropulsionCalculator.ComputeSensitivity(
 					previousPosition.Heading,
 					previousInstantaneousSpeed,
 					previousWaterDepth,
@@ -1174,14 +1174,14 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				case ViewMode.Detailed:
 					// Detailed: the power for the calm-water speed is looked up first, then the
 					// speed that power gives in the current weather.
-					result = this.Facade.PropulsionCalculator.GetPerformanceCalc(
+					result = this.Facade.PropulsionCalculator.ComputePropulsion(
 						0,
 						constantSpeed,
 						999.9,
 						null,
 						this.Parent.DebuggerSettings);
 
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromPower(
+					speed = this.Facade.PropulsionCalculator.SolveSpeedForPower(
 						null,
 						position.Heading,
 						result.Power,
@@ -1193,7 +1193,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				case ViewMode.Grouped:
 				case ViewMode.Ordered:
 				case ViewMode.Custom:
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromPower(
+					speed = this.Facade.PropulsionCalculator.SolveSpeedForPower(
 						null,
 						position.Heading,
 						power,
@@ -1203,7 +1203,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 					break;
 
 				case ViewMode.Filtered:
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromRpm(
+					speed = this.Facade.PropulsionCalculator.ComputeRequiredSpeed(
 						null,
 						position.Heading,
 						rpmSetting,
@@ -1213,7 +1213,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 					break;
 
 				case ViewMode.Cached:
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromFuelConsumption(
+					speed = this.Facade.PropulsionCalculator.SolveSpeedBoundary(
 						position.Heading,
 						fuelConsumption,
 						waterDepth,
@@ -1229,11 +1229,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
 			if (!this.Parent.DebuggerSettings.IgnoreVoluntarySpeedLimits)
 			{
 				// Wave direction is converted from degrees to radians for the limit.
-				speed = this.Parent.VoluntarySpeedLimit.GetVoluntaryDeceleration(
+				speed = this.Parent.VoluntarySpeedLimit.GetSpeedAtWaveAndHeading(
 					speed,
-					position.Heading,
-					weatherData.DominantWaveData.Height,
 					weatherData.DominantWaveData.Direction * Math.PI / 180.0,
+					weatherData.DominantWaveData.Height,
+					position.Heading,
 					out bool wasVoluntarySpeedTruncated);
 
 				this.evaluationPoints[0].IsVoluntarySpeedTruncated = wasVoluntarySpeedTruncated;
@@ -1244,7 +1244,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				}
 			}
 
-			result = this.Facade.PropulsionCalculator.GetPerformanceCalc(
+			result = this.Facade.PropulsionCalculator.ComputePropulsion(
 				position.Heading,
 				speed,
 				waterDepth,
@@ -1278,7 +1278,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				// Recalculate the speed with the minimum or maximum power
 				if (rpmSettingScheme == ViewMode.Cached)
 				{
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromPower(
+					speed = this.Facade.PropulsionCalculator.SolveSpeedForPower(
 						0.9 * speed,
 						position.Heading,
 						result.Power,
@@ -1288,7 +1288,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				}
 				else
 				{
-					speed = this.Facade.PropulsionCalculator.GetSpeedFromPower(
+					speed = this.Facade.PropulsionCalculator.SolveSpeedForPower(
 						speed,
 						position.Heading,
 						result.Power,
@@ -1297,7 +1297,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 						this.Parent.DebuggerSettings);
 				}
 
-				result = this.Facade.PropulsionCalculator.GetPerformanceCalc(
+				result = this.Facade.PropulsionCalculator.ComputePropulsion(
 					position.Heading,
 					speed,
 					waterDepth,
@@ -1341,8 +1341,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
 		{
 			this.Parent = from.Parent;
 			this.legType = from.LegType;
-			this.waypoint1 = from.Waypoint1.CreateCopy() as Waypoint;
-			this.waypoint2 = from.Waypoint2.CreateCopy() as Waypoint;
+			this.waypoint1 = from.Waypoint1.Clone() as Waypoint;
+			this.waypoint2 = from.Waypoint2.Clone() as Waypoint;
 
 			// Deep copies, so changes to the copy's points do not affect the source leg.
 			this.evaluationPoints = from.evaluationPoints.Select(ep => ep.CreateCopy()).ToList();
@@ -1362,12 +1362,12 @@ namespace LORVETRO.NorreDor.RouteCalculator
 		internal int CountEvaluationPoints(double distance)
 		{
 			int tempoRatio = 1;
-			if (this.Facade.WeatherData.SignificantHeights.Count > 0)
+			if (this.Facade.WeatherData.SignificantHeights.Resolution > 0)
 			{
 				// Spacing of the weather grid in whole hours, used to scale the evaluation
 				// distance: a 48 h span with 9 samples gives 48 / 8 = 6. A single sample divides
 				// by zero, and a span under one hour truncates to 0, which is then forced to 1.
-				tempoRatio = (int)((this.Facade.WeatherData.SignificantHeights.EndTime - this.Facade.WeatherData.SignificantHeights.StartTime).TotalHours / (this.Facade.WeatherData.SignificantHeights.Count - 1));
+				tempoRatio = (int)((this.Facade.WeatherData.SignificantHeights.EndTime - this.Facade.WeatherData.SignificantHeights.StartTime).TotalHours / (this.Facade.WeatherData.SignificantHeights.Resolution - 1));
 				tempoRatio = (tempoRatio <= 0) ? 1 : tempoRatio;
 			}
 

@@ -183,7 +183,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
             foreach (var ponItr in EvaluationPoints) {
                 ponItr.RelativeDistance = ponItr.Distance/dLegDistance;
                 Coordinate xCoord = new Coordinate(ponItr.Position.Latitude, ponItr.Position.Longitude);
-                ponItr.WaterDepth = Facade.BathymetryData.WaterDepth(xCoord);
+                ponItr.WaterDepth = Facade.BathymetryData.GetDepth(xCoord);
                 // LegType overwrites every per-point state set above.
                 ponItr.LegType = LegType;
             }
@@ -369,7 +369,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                         // Without exclusion areas every drawn position is accepted at once, and
                         // bBestCase keeps its last value.
                         if (Facade?.ExclusionAreas != null) {
-                            bool bNOTPTCrossesLand = Facade.ExclusionAreas.PointOnLand(new Coordinate(newLatitude, newLongitude));
+                            bool bNOTPTCrossesLand = Facade.ExclusionAreas.ContainsPoint(new Coordinate(newLatitude, newLongitude));
 
                             bool bCrossesLand = false;
         
@@ -388,13 +388,13 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                                     xCorrect.Longitude = Waypoint1.Position.Longitude;
                                     xIncorrect.Latitude = newLatitude;
                                     xIncorrect.Longitude = newLongitude;
-                                    isect1 = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect1 = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
 
                                     xCorrect.Latitude = newLatitude;
                                     xCorrect.Longitude = newLongitude;
                                     xIncorrect.Latitude = Waypoint2.Position.Latitude;
                                     xIncorrect.Longitude = Waypoint2.Position.Longitude;
-                                    isect = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
                                 }
                                 else if (i == 0)
                                 {
@@ -402,13 +402,13 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                                     xCorrect.Longitude = Waypoint1.Position.Longitude;
                                     xIncorrect.Latitude = newLatitude;
                                     xIncorrect.Longitude = newLongitude;
-                                    isect1 = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect1 = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
 
                                     xCorrect.Latitude = newLatitude;
                                     xCorrect.Longitude = newLongitude;
                                     xIncorrect.Latitude = ControlPoints[i + 1].Position.Latitude;
                                     xIncorrect.Longitude = ControlPoints[i + 1].Position.Longitude;
-                                    isect = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
                                 }
                                 else if (i == nControlPoints - 1)
                                 {
@@ -416,13 +416,13 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                                     xCorrect.Longitude = ControlPoints[nControlPoints - 2].Position.Longitude;
                                     xIncorrect.Latitude = newLatitude;
                                     xIncorrect.Longitude = newLongitude;
-                                    isect1 = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect1 = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
 
                                     xCorrect.Latitude = newLatitude;
                                     xCorrect.Longitude = newLongitude;
                                     xIncorrect.Latitude = Waypoint2.Position.Latitude;
                                     xIncorrect.Longitude = Waypoint2.Position.Longitude;
-                                    isect = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
                                 }
                                 else
                                 {
@@ -430,16 +430,16 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                                     xCorrect.Longitude = ControlPoints[i - 1].Position.Longitude;
                                     xIncorrect.Latitude = newLatitude;
                                     xIncorrect.Longitude = newLongitude;
-                                    isect1 = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect1 = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
 
                                     xCorrect.Latitude = newLatitude;
                                     xCorrect.Longitude = newLongitude;
                                     xIncorrect.Latitude = ControlPoints[i + 1].Position.Latitude;
                                     xIncorrect.Longitude = ControlPoints[i + 1].Position.Longitude;
-                                    isect = Facade.ExclusionAreas.Intersection(xCorrect, xIncorrect);
+                                    isect = Facade.ExclusionAreas.CrossesAreas(xCorrect, xIncorrect);
                                 }
 
-                                if (isect1 != Weekday2.NoIntersection || isect != Weekday2.NoIntersection)
+                                if (isect1 != Weekday2.Option0 || isect != Weekday2.Option0)
                                 {
                                     bCrossesLand = true;
                                 }

@@ -2508,7 +2508,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 var pss = p1.Events[index];
                 var pse = p1.Events[index + 1];
 
-                var beginningTime = pss.Time;
+                var beginningTime = pss.Start;
                 var endingTime = beginningTime + pss.Duration;
                 // endTime covers the durations of both events. An open-ended last event gives
                 // infinity, so the elapsed time at the lowest power is used as the upper limit of
@@ -2616,8 +2616,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
         private static void PropulsionScheduleStartingIterativeSearch(double beginningTime, double endTime,
             ProcessStep pss, ProcessStep pse)
         {
-            pss.Duration = beginningTime - pss.Time;
-            pse.Time = beginningTime;
+            pss.Duration = beginningTime - pss.Start;
+            pse.Start = beginningTime;
             pse.Duration = endTime - beginningTime;
         }
 

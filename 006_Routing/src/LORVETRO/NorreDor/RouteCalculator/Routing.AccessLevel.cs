@@ -84,7 +84,7 @@ using Routing;
                     e = (d / this.fixedElapsedTime);
                 }
                 WeatherSnapshot i =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 a,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
@@ -92,7 +92,7 @@ using Routing;
                                 )
                         );
                 WeatherSnapshot j =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 c,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
@@ -231,14 +231,14 @@ using Routing;
 
             // Water depth is looked up only at the two waypoints; nothing between them is sampled.
             this.EvaluationPoints[0].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint1.Position.Latitude,
                                     this.Waypoint1.Position.Longitude)
 
                     );
             this.EvaluationPoints[1].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint2.Position.Latitude,
                                     this.Waypoint2.Position.Longitude)
@@ -362,7 +362,7 @@ using Routing;
                     d = (this.fixedDistance / this.fixedElapsedTime);
                 }
                 WeatherSnapshot e =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 a,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
@@ -371,7 +371,7 @@ using Routing;
 
                         );
                 WeatherSnapshot i =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 c, new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
                                         Waypoint2.Position.Longitude
@@ -488,14 +488,14 @@ using Routing;
                     this.fixedDistance, 1, this.fixedDistance));
 
             this.EvaluationPoints[0].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint1.Position.Latitude,
                                     this.Waypoint1.Position.Longitude)
 
                     );
             this.EvaluationPoints[1].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint2.Position.Latitude,
                                     this.Waypoint2.Position.Longitude)
@@ -592,7 +592,7 @@ using Routing;
                     e = (d / this.fixedElapsedTime);
                 }
                 WeatherSnapshot i =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 a,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
@@ -600,7 +600,7 @@ using Routing;
                                 )
                         );
                 WeatherSnapshot j =
-                        base.Facade.WeatherData.GetData(
+                        base.Facade.WeatherData.GetWeatherData(
                                 c,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
@@ -635,7 +635,7 @@ using Routing;
                 // Segment fuel is the fuel rate times the fixed seconds, and the same value is
                 // written to both points.
                 base.EvaluationPoints[0].SegmentFuelConsumption =
-                        base.Facade.PropulsionCalculator.GetFuelRate(k) *
+                        base.Facade.PropulsionCalculator.ComputeFuelRate(k) *
                         this.fixedElapsedTime;
 #pragma warning restore CS0618 // Type or member is obsolete
                 base.EvaluationPoints[0].AccumulatedFuelConsumption = 0.0;
@@ -673,7 +673,7 @@ using Routing;
                 base.EvaluationPoints[1].RPM = Double.NaN;
 #pragma warning disable CS0618 // Type or member is obsolete
                 base.EvaluationPoints[1].SegmentFuelConsumption =
-                        base.Facade.PropulsionCalculator.GetFuelRate(k) *
+                        base.Facade.PropulsionCalculator.ComputeFuelRate(k) *
                         this.fixedElapsedTime;
 #pragma warning restore CS0618 // Type or member is obsolete
                 // Accumulated fuel at the end equals the segment fuel computed just above, so it
@@ -727,14 +727,14 @@ using Routing;
                     ), a, 1.0, a));
 
             this.EvaluationPoints[0].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint1.Position.Latitude,
                                     this.Waypoint1.Position.Longitude)
 
                     );
             this.EvaluationPoints[1].WaterDepth =
-                    base.Facade.BathymetryData.GetData(
+                    base.Facade.BathymetryData.GetDepth(
                             new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                     this.Waypoint2.Position.Latitude,
                                     this.Waypoint2.Position.Longitude)

@@ -436,7 +436,7 @@ namespace Routing
     }
 
     [ComVisible(false)]
-    public class XmlIntList : XmlItemList<Int32>
+    public class XmlIntList : XmlItemList<int>
     {
         public XmlIntList() : base() { }
 
