@@ -174,7 +174,7 @@ namespace Routing
             float lastPositionY = 0;
             lastPositionY = AddTextArea(ResourceStrings.GetString(30461), lastPositionY, requestPage);
 
-            var fileDownload = new PublicationIndex(request.AENPFolders.FileDownloadSite);
+            var fileDownload = new PublicationIndex(request.AENPFolders.CatalogueFile);
 
             var selectedCatalogNumbers = routeModel.GetZoneNames();
 
@@ -211,7 +211,7 @@ namespace Routing
             document.Pages.Add(requestPage);
 
             var userPermit = ClientIdentity.BuildLicenceKey(request.reportDetails.UserPermit);
-            var certificate = LicenseManagerViewModel.ExportActivationFile(false, new PermitReport2(request.AENPFolders, request.reportDetails.AENPPermits, request.Distributor, PricingConfig.CertificateVersion, PricingConfig.ApplicationVersion));
+            var certificate = LicenseManagerViewModel.ExportActivationFile(false, new PermitReport2(request.AENPFolders, request.reportDetails.AENPPermits, request.Distributor, PricingConfig.SiteName, PricingConfig.SiteMark));
             // The activation file is appended after the request pages and before the installed
             // charts.
             var permitCertificate = document.Append(certificate);

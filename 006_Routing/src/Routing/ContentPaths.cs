@@ -44,5 +44,9 @@ namespace Routing
         public string SendItProductFilePath { get { return Path.Combine( Root, "SNDApp", "Senditctrl.ini" ); } }
         public string SendItPath { get { return Path.Combine( Root, ResourceStrings.GetString( 67076 ) ); } }
         public string PRIRORIOCertificatesPath { get { return Path.Combine( Root, ResourceStrings.GetString( 67085 ) ); } }
+        /// <summary>
+        /// The installed publication catalogue, kept with the publications.
+        /// </summary>
+        public string CatalogueFile { get { return Path.Combine( PublicationsPath, "Catalogue.xml" ); } }
     }
 }

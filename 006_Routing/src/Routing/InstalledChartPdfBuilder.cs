@@ -45,7 +45,7 @@ namespace Routing
             float y = PrintMainHeading(ResourceStrings.GetString(48589), 0f, page);
 
             // Date, user and area
-            y = PrintDateAndName(PricingConfig.UserName, PricingConfig.AreaCode, page, y);
+            y = PrintDateAndName(PricingConfig.SiteName, PricingConfig.SiteMark, page, y);
 
             // Outline and update information
             y = PrintSyncInformation(Publications, page, y);

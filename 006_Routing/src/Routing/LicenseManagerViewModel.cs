@@ -316,7 +316,7 @@ namespace Routing
         internal static string ExportActivationFile(bool open, PermitReport2 report)
         {
             CertificateDocumentBuilder builder = new CertificateDocumentBuilder(report);
-            PdfSaver saver = builder.Build();
+            PdfSaver saver = builder.CreateDocument();
             string fileName = ResourceStrings.GetString(5193);
             string path = Path.Combine(Path.GetTempPath(), fileName);
             if (File.Exists(path))
@@ -342,7 +342,7 @@ namespace Routing
                     return string.Empty;
                 }
                 this.Error = string.Empty;
-                PermitReport2 report = new PermitReport2(this.Folders, this.Knowledge.CurrentLicence.AENPPermits, this.Knowledge.Distributor, PricingConfig.Catalogue, PricingConfig.Rates);
+                PermitReport2 report = new PermitReport2(this.Folders, this.Knowledge.CurrentLicence.AENPPermits, this.Knowledge.Distributor, PricingConfig.SiteName, PricingConfig.SiteMark);
                 return LicenseManagerViewModel.ExportActivationFile(open, report);
             }
             catch (Exception exception)

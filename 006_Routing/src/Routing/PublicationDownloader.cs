@@ -19,7 +19,7 @@ namespace Routing
             fileStore = new FileStore(paths.StatusDirectory);
             fileStore.Load();
             fileStore.SetStatusMessage(ResourceStrings.GetString(64086));
-            publicationIndex = new PublicationIndex(contentPaths.IndexFilePath);
+            publicationIndex = new PublicationIndex(contentPaths.CatalogueFile);
         }
         public async Task DownloadPublicationsAsync(IEnumerable<PublicationItem> items, TextResult session, Uri sourceUri, IProgress<UpdateProgress> progress, CancellationToken cancellationToken)
         {
@@ -67,7 +67,7 @@ namespace Routing
                     await UpdateClient.DownloadFileWithProgressAsync(entry.PublicationFileName, session, contentPaths.DownloadDirectory, sourceUri, cancellationToken, byteProgress);
                     string path = Path.Combine(contentPaths.DownloadDirectory, entry.PublicationFileName);
                     MoveToLibrary(path);
-                    fileStore.SetFileStatus(Path.Combine(contentPaths.LibraryDirectory, entry.PublicationFileName), FileStore.ProgressStatus.Downloaded);
+                    fileStore.SetFileStatus(Path.Combine(contentPaths.PublicationsPath, entry.PublicationFileName), FileStore.ProgressStatus.Downloaded);
                     item.CanDownload = false;
                     // Pins progress to the start plus this item's megabyte size, so the totals add
                     // up to MaximumProgress.
@@ -100,7 +100,7 @@ namespace Routing
 
         private void MoveToLibrary(string sourcePath)
         {
-            string text = Path.Combine(contentPaths.LibraryDirectory, Path.GetFileName(sourcePath));
+            string text = Path.Combine(contentPaths.PublicationsPath, Path.GetFileName(sourcePath));
             Directory.CreateDirectory(Path.GetDirectoryName(text));
             // Copy with overwrite then delete, so an existing library file of the same name is
             // replaced.

@@ -27,7 +27,7 @@ namespace Routing
             {
                 _purchasableCatalogNumbers = purchasableCatalogNumbers;
             }
-            var publicationEntries = new PublicationIndex(_installFolders.IndexFolder).Entries;
+            var publicationEntries = new PublicationIndex(_installFolders.CatalogueFile).Entries;
             // An empty purchasable list means no filter at all, not an empty result; a null
             // argument is treated the same way.
             IEnumerable<PublicationEntry> filterResults = (_purchasableCatalogNumbers.Any()) ? publicationEntries.Where(e => (_purchasableCatalogNumbers.Contains(e.CatalogNumber))) : publicationEntries.Where(e => true);

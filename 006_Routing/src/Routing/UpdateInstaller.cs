@@ -156,10 +156,10 @@ namespace Routing
             busyTextSetter(requestingPublicationsText);
             // Creating the folder first lets every publication go to its file name under it.
             // Existing files are kept.
-            var publicationsFolder = Directory.CreateDirectory(contentPaths.PublicationsFolder);
+            var publicationsFolder = Directory.CreateDirectory(contentPaths.PublicationsPath);
             foreach (var publication in installationChecker.Publications)
             {
-                await CopyFileAsync(publication, Path.Combine(contentPaths.PublicationsFolder, Path.GetFileName(publication)));
+                await CopyFileAsync(publication, Path.Combine(contentPaths.PublicationsPath, Path.GetFileName(publication)));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Routing
             busyTextSetter(requestingPublicationsText);
             var manifestContent = contentStore.ReadContent();
             var manifest = new ManifestIndex(manifestContent, localUpdaterFile);
-            var publicationsFolder = Directory.CreateDirectory(contentPaths.PublicationsFolder);
+            var publicationsFolder = Directory.CreateDirectory(contentPaths.PublicationsPath);
             var publicationCollection = installationChecker.Publications;
             foreach (var publication in publicationCollection)
             {
@@ -177,7 +177,7 @@ namespace Routing
                 var fileName = GetPublicationKey(publication);
                 if (manifest.Find(fileName) != null)
                 {
-                    await CopyFileAsync(publication, Path.Combine(contentPaths.PublicationsFolder, Path.GetFileName(publication)));
+                    await CopyFileAsync(publication, Path.Combine(contentPaths.PublicationsPath, Path.GetFileName(publication)));
                 }
                 else
                 {

@@ -61,11 +61,11 @@ namespace Routing
                     }
                 }
 
-                var sd = new PublicationIndex(contentPaths.PublicationIndexFile);
+                var sd = new PublicationIndex(contentPaths.CatalogueFile);
 
                 var c2 = sd.GetEntryByCatalogNumber(catologueNumber);
 
-                string targetPublicationFilename = Path.Combine(contentPaths.PublicationsFolder, c2.PublicationFileName);
+                string targetPublicationFilename = Path.Combine(contentPaths.PublicationsPath, c2.PublicationFileName);
                 //check if publication already downloaded
                 if (PublicationFileVerifier.NeedsDownload(contentPaths, c2))
                 {
@@ -74,7 +74,7 @@ namespace Routing
                     throw new FormatException(ResourceStrings.GetString(64910) + targetPublicationFilename + ResourceStrings.GetString(64945));
                 }
 
-                string publicationFilename = Path.Combine(contentPaths.PublicationsFolder, targetPublicationFilename);
+                string publicationFilename = Path.Combine(contentPaths.PublicationsPath, targetPublicationFilename);
                 var startInfo = new ProcessStartInfo()
                 {
                     FileName = GetToolPath(),
