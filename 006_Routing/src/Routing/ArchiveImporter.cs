@@ -169,7 +169,7 @@ namespace Routing
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        if (entry.FullName == ProductReport.ManifestEntryName)
+                        if (entry.FullName == ProductReport.ManifestLabel)
                         {
                             continue;
                         }

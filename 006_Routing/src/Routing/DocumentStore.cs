@@ -178,9 +178,9 @@ namespace Routing
                 }
                 // Turns on inheritance of the folder's access rules on the moved file, since a
                 // move keeps the rules it had.
-                var fileSecurity = File.GetAccessControl(destPath);
+                var fileSecurity = new FileInfo(destPath).GetAccessControl();
                 fileSecurity.SetAccessRuleProtection(false, false);
-                File.SetAccessControl(destPath, fileSecurity);
+                new FileInfo(destPath).SetAccessControl(fileSecurity);
             }
 		}
 

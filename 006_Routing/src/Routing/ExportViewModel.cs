@@ -431,7 +431,7 @@ namespace Routing
 				return;
 			}
 			string message = GetStateMessage(report);
-			if (report.HasTotals)
+			if (report.HasStarted)
 			{
 				MaximumProgress = report.TotalToDo;
 				CurrentProgress = report.NumberDone;

@@ -27,7 +27,7 @@ namespace Routing
 
             // Both selection labels are padded to 10 characters, so the fields after them start at
             // a fixed column.
-            if (b == SelectionState.Full)
+            if (b == SelectionState.Selected)
             {
                 selectionText = ResourceStrings.GetString(376754).PadRight(10, ' ');
             } else

@@ -71,7 +71,7 @@ namespace Routing
             }
             // Tertiary always asks for a token, even when the holder reports none is available.
             // Other non-No kinds ask only while a token may be available.
-            if (httpRequest.UseToken == Kind.Tertiary || (httpRequest.UseToken != Kind.No && !TokenHolder.TokenUnavailable))
+            if (httpRequest.UseToken == Kind.Tertiary || (httpRequest.UseToken != Kind.Primary && !TokenHolder.TokenUnavailable))
             {
                 try
                 {

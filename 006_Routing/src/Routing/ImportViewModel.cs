@@ -433,7 +433,7 @@ namespace Routing
                 }
 
                 ReportActivity(log, $"Manifest sequence {files.Manifest.Sequence}");
-                if (files.Manifest.FinalImport)
+                if (files.Manifest.ExpectedToFullyUpdate)
                 {
                     ReportActivity(log, "Final Import for week " + files.Manifest.DvdWeekNumber + ResourceStrings.GetString(376176));
                     ReportActivity(log, "No more email updates are required.");
@@ -746,7 +746,7 @@ namespace Routing
                 // Strikes are rebuilt when the provider has no catalogue yet, or when the stored
                 // one is a local outline from an older week than this transmittal. The catalogue
                 // is then reloaded so the importer works on the new document.
-                if (reconcilitation == null || (reconcilitation.IsLocalOutline && reconcilitation.WeekNumber.LessThan(x.WeekNumber)))
+                if (reconcilitation == null || (reconcilitation.IsLocalOutline && reconcilitation.WeekNumber.IsBefore(x.WeekNumber)))
                 {
                     await CalculateStrikesAsync(store, x);
                     reconcilitation = store.GetDocument(x.Provider);

@@ -57,7 +57,7 @@ namespace Routing
             // background import runs.
             using (var package = new SubmissionPackage(files))
             {
-                if (package.HasSupportedFiles)
+                if (package.HasSupportedContent)
                 {
                     // The tab is shown before the import starts, so progress appears on the
                     // install-from-disk tab.

@@ -199,9 +199,9 @@ namespace Routing
 				File.Copy(filePath, destPath);
                 // The copy gets inherited access rules enabled, matching the folder rather than
                 // keeping explicit rules.
-                var fileSecurity = File.GetAccessControl(destPath);
+                var fileSecurity = new FileInfo(destPath).GetAccessControl();
                 fileSecurity.SetAccessRuleProtection(false, false);
-                File.SetAccessControl(destPath, fileSecurity);
+                new FileInfo(destPath).SetAccessControl(fileSecurity);
             }
 		}
 

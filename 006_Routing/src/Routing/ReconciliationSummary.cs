@@ -91,7 +91,7 @@ namespace Routing
 
                 // Last() throws if a page exists with no records, so a page found here is expected
                 // to hold at least one.
-                return !series.Records.Last().IsWithdrawal;
+                return !series.Items.Last().IsWithdrawal;
             });
             // The query is deferred, so FindPage runs here, once per permit, during the Count.
             this.UpdateInformation(apps.Count());

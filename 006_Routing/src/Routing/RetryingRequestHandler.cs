@@ -53,7 +53,7 @@ namespace Routing
 
                 session = await ExecuteAttemptAsync(request, cancellationToken).ConfigureAwait(false);
 
-                if (request.UseToken != UseToken.Never && session.StatusCode == HttpStatusCode.Unauthorized)
+                if (request.UseToken != Kind.Primary && session.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     // The refresh uses up one of the five attempts; the next pass resends with the
                     // renewed token.
@@ -67,7 +67,7 @@ namespace Routing
 
             // Session is never null here because MaxAttempts is above zero; an unauthorized last
             // answer throws without cancelling that session.
-            if (request.UseToken != UseToken.Never && session.StatusCode == HttpStatusCode.Unauthorized)
+            if (request.UseToken != Kind.Primary && session.StatusCode == HttpStatusCode.Unauthorized)
                 throw new InvalidTokenException(ResourceStrings.GetString(467765));
 
             // Only the last session is cancelled; earlier failed sessions are not touched here.

@@ -222,7 +222,7 @@ namespace Routing
 			}
 		
 			FilePackageSource result = new FilePackageSource (descriptor, filePath);
-			string calculatedHashFile = result.Hash;
+			string calculatedHashFile = result.Description;
 			// With no hash from either header, the file is returned unverified.
 			if (!string.IsNullOrEmpty (hashFile)) {
 				// For a mismatch, Apply runs on the file before the exception is thrown, so the

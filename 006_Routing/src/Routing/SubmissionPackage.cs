@@ -40,7 +40,7 @@ namespace Routing
             // The file name alone may identify an update; an invalid parse leaves Manifest null
             // until a scan finds one.
             UpdateManifest2 possibleManifst = UpdateManifest2.ParseFileName(filpath);
-            if (possibleManifst.IsValid)
+            if (possibleManifst.IsSequenceSet)
             {
                 Manifest = possibleManifst;
             }
@@ -63,7 +63,7 @@ namespace Routing
 
             // Several parts of one split archive collapse to one base path here.
             inputPaths = inputPaths.Distinct().ToList();
-            var manifests = inputPaths.Select(x => UpdateManifest2.ParseFileName(x)).Where(x => x.IsValid);
+            var manifests = inputPaths.Select(x => UpdateManifest2.ParseFileName(x)).Where(x => x.IsSequenceSet);
             // More than one manifest name means the inputs hold separate updates, so none is
             // chosen.
             MultipleEmailUpdates = manifests.Count() > 1;

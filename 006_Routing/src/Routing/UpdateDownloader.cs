@@ -136,7 +136,7 @@ namespace Routing
                 // unreachable, no further cells are queued.
                 if (await downloadBlock.SendAsync(cell, token).ConfigureAwait(false) == false)
                 {
-                    if (await sourceManager.FetchBlobAsync() == LayerKind.None)
+                    if (await sourceManager.FetchBlobAsync() == LayerKind.Annotation)
                         break;
                 }
 
@@ -180,11 +180,11 @@ namespace Routing
             catch (Exception ex)
             {
                 // A failed download is only reported as an unreachable source when the source
-                // check gives LayerKind.None; any other failure is rethrown unchanged so callers
+                // check gives LayerKind.Annotation; any other failure is rethrown unchanged so callers
                 // can tell the two apart.
                 var test = await sourceManager.FetchBlobAsync();
 
-                if (test == LayerKind.None)
+                if (test == LayerKind.Annotation)
                     throw new DownloadException(download, "Cant get to source", ex);
                 else
                     throw;

@@ -54,7 +54,7 @@ namespace Routing
 
 		public IEnumerable<string> ListKeys()
 		{
-			return GetCatalog().Entries;
+			return GetCatalog().AllInstanceIds;
 		}
 
 		public YearWeek GetInfo(string path)
