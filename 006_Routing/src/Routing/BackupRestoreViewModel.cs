@@ -73,13 +73,13 @@ namespace Routing
 			this.CancelClickCommand = new RelayCommand2(CancelClickCommand_Executed);
 			this.RestartClickCommand = new RelayCommand2(RestartClickCommand_Executed);
 
-			m_exporter.Finished += OnBackupCancelled;
-			m_exporter.Updated += ShowBackupProgress;
-			m_exporter.Failed += OnBackupError;
+			m_exporter.ImportFinished += OnBackupCancelled;
+			m_exporter.ImportStarted += ShowBackupProgress;
+			m_exporter.MessageReported += OnBackupError;
 
-			m_importer.Finished += OnRestoreSucceeded;
-			m_importer.Updated += OnRestoreCompleted;
-			m_importer.Failed += OnRestoreError;
+			m_importer.ImportFinished += OnRestoreSucceeded;
+			m_importer.ImportStarted += OnRestoreCompleted;
+			m_importer.MessageReported += OnRestoreError;
 
 			// take the saved settings without writing them back
 			this.EnableImportOverlays = true;

@@ -77,7 +77,7 @@ namespace Routing
 					}
 				}
 				cell.SaveToDirectory(cellDirectory);
-				logger.LogCellResult(cell, cell.IsWithdrawal.GetValueOrDefault(false) ? ImportLogger.ImportOutcome.Removed : ImportLogger.ImportOutcome.Installed);
+				logger.LogCellResult(cell, cell.IsWithdrawal.GetValueOrDefault(false) ? ImportLogger.ImportOutcome.Withdrawn : ImportLogger.ImportOutcome.Imported);
 			}
 			string overlayName = ChartDownloadService.InstallDownloadedCell(this.pathResolver, this.key, series.Name, seriesDirectory);
 			logger.LogNote(overlayName);

@@ -279,7 +279,7 @@ namespace Routing
             // Builds licence summaries with missing licences included; any summary means nothing
             // more can be downloaded but something still needs attention.
             LicenceSummaryBuilder promptAbout = new LicenceSummaryBuilder(report,
-                Knowledge.ChartReconciliation.Permits, PricingConfig.Current, LicenceSummaryBuilder.MissingLicenceMode.Include, Knowledge.ChartReconciliation.Store.GetDocument(workWeNeedConcludingID));
+                Knowledge.ChartReconciliation.Permits, PricingConfig.LicencePeriod, LicenceSummaryBuilder.MissingLicenceMode.Include, Knowledge.ChartReconciliation.Store.GetDocument(workWeNeedConcludingID));
 
             bool completedAndWeCareButCantHaveMoreToDownload = promptAbout.Summaries.Any();
             UpdateConfidence newStatus = this.FindUpdateState();

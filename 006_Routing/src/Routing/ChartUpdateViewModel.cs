@@ -946,7 +946,7 @@ namespace Routing
             // means neither newer versions nor up-to-date cells exist.
             UpdatesComplete = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any());
             NoLicensedChartsToUpdate = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any() == false);
-            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.Current, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId));
+            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.LicencePeriod, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId));
             if (!sugg.Summaries.Any())
             {
                 // The progress area stays visible when there is something to download or an error

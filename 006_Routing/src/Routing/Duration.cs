@@ -311,9 +311,9 @@ namespace Routing
                 case Unit.Second:
                     return value;
                 case Unit.Minute:
-                    return new Length3(value, Length3.LengthUnit.Minute).GetMeters();
+                    return value * 60.0;
                 case Unit.Hour:
-                    return new Length3(value, Length3.LengthUnit.Hour).GetMeters();
+                    return value * 3600.0;
                 default: throw new ArgumentOutOfRangeException();
             }
         }
@@ -335,9 +335,9 @@ namespace Routing
                 case Unit.Second:
                     return length.GetValueIn(Length3.LengthUnit.Meter);
                 case Unit.Minute:
-                    return length.GetValueIn(Length3.LengthUnit.Minute);
+                    return length.GetValueIn(Length3.LengthUnit.Meter) / 60.0;
                 case Unit.Hour:
-                    return length.GetValueIn(Length3.LengthUnit.Hour);
+                    return length.GetValueIn(Length3.LengthUnit.Meter) / 3600.0;
                 default: throw new ArgumentOutOfRangeException();
             }
         }

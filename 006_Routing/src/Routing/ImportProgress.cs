@@ -16,6 +16,17 @@ namespace Routing
 			}
 		}
 
+		/// <summary>
+		/// A bar can show progress only once the total is known.
+		/// </summary>
+		public bool IsCalculable
+		{
+			get
+			{
+				return TotalToDo > 0;
+			}
+		}
+
 		public ImportProgress.ImportState State
 		{
 			get

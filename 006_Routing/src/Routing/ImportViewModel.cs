@@ -83,7 +83,7 @@ namespace Routing
         {
             // The feature needs an activated licence that is not out of date; it is recalculated
             // whenever the licence details change.
-            FeatureAvailable = dataAccess.LicenceDetails.IsActivated && dataAccess.LicenceDetails.Expiry != Expiry.OutOfDate;
+            FeatureAvailable = dataAccess.LicenceDetails.IsActivated && dataAccess.LicenceDetails.LicenceExpiry != Expiry.OutOfDate;
         }
         #endregion
 
@@ -606,7 +606,7 @@ namespace Routing
                 ((UcsCom.IInstallTransmittal)transmittal).InstallPermits(
                     file,
                     dataAccess.Senc,
-                    dataAccess.LicenceDetails.LicenceKey,
+                    dataAccess.LicenceDetails.AKY,
                     "OTHER"
                     );
                 Marshal.ReleaseComObject(transmittal);
@@ -835,7 +835,7 @@ namespace Routing
                     chartFromStrikes.Save(ms);
                     // The stream is rewound after Save so the import reads the document from its
                     // start.
-                    store.Import(chartConnection.Provider, StreamExtensions.Rewind(ms, true));
+                    store.Save(chartConnection.Provider, StreamExtensions.Rewind(ms, true));
                     dataAccess.NotifyCompletedIfMatch(chartConnection.Provider);
                 }
             });
@@ -849,7 +849,7 @@ namespace Routing
             Catalog reconcilitation,
             PathResolver parametersForFile)
         {
-            CellExporter exporter = new CellExporter(parametersForFile, dataAccess.LicenceDetails.LicenceKey, registry, holding);
+            CellExporter exporter = new CellExporter(parametersForFile, dataAccess.LicenceDetails.AKY, registry, holding);
             CellImporter importer = new CellImporter(exchangeSet, reconcilitation, progress, cancellationTokenSource.Token, log, exporter);
             try
             {

@@ -84,7 +84,7 @@ namespace Routing
 
         public IEnumerable<XmlElement> SelectElements(DocumentTree.PathNode rawDataDirectory)
         {
-            return this.SelectElements(rawDataDirectory.Path);
+            return this.SelectElements(rawDataDirectory.FullPath);
         }
 
         public IEnumerable<XmlElement> SelectElements(string path)

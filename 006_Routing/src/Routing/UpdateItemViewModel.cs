@@ -10,6 +10,11 @@ namespace Routing
         /// unticked, 0.005 MB and at warning confidence, whatever the update's real state.
         /// </summary>
         public UpdateItemViewModel() { }
+
+        /// <summary>
+        /// This item stands for no real update, so there is nothing to apply.
+        /// </summary>
+        public void Apply() { }
         public Boolean Busy
         {
             get { return true; }

@@ -16,17 +16,17 @@ namespace Routing {
         /// <summary>
         /// Occurs when the current operation completes
         /// </summary>
-        public event Action Completion;
+        public event Action ImportFinished;
 
         /// <summary>
         /// Occurs when the current operation starts
         /// </summary>
-        public event Action Started;
+        public event Action ImportStarted;
 
         /// <summary>
         /// The returned status of an operation
         /// </summary>
-        public event Action<string> StatusReport;
+        public event Action<string> MessageReported;
 
         #endregion
     
@@ -50,7 +50,7 @@ namespace Routing {
         public virtual void OnStarted() {
             // The delegate is copied first so a handler removed on another thread between the
             // check and the call does not cause a null invocation.
-            var handle = Started;
+            var handle = ImportStarted;
             if (handle != null) {
                 handle();
             }
@@ -61,7 +61,7 @@ namespace Routing {
         /// </summary>
         public virtual void OnFinished() {
             // Same local copy as OnStarted; nothing happens if no handler is attached.
-            var handle = Completion;
+            var handle = ImportFinished;
             if (handle != null) {
                 handle();
             }
@@ -71,9 +71,9 @@ namespace Routing {
         /// Publish a status report
         /// </summary>
         public virtual void Load(string status) {
-            // Despite its name, this only raises StatusReport with the given text and loads
+            // Despite its name, this only raises MessageReported with the given text and loads
             // nothing.
-            var handle = StatusReport;
+            var handle = MessageReported;
             if (handle != null) {
                 handle(status);
             }
