@@ -50,7 +50,7 @@ namespace Routing
 
         public static Angle FromRadians(double? radians)
         {
-            return new Angle(radians, Severity2.Error);
+            return new Angle(radians.GetValueOrDefault(double.NaN), Severity2.Error);
         }
 
         public static Angle FromAtan2(double y, double x)

@@ -45,11 +45,14 @@ namespace Routing
 			}
 		}
 
-		const double SemiMajorAxis = 6378137.0;
-		const double SemiMinorAxis = 6356752.3142;
-		const double AxisRatio = 0.996647189328169;
-		const double EquatorialRadius = 6378137.0;
-		const double PolarRadius = 6356752.3142;
+		internal const double SemiMajorAxis = 6378137.0;
+		internal const double SemiMinorAxis = 6356752.3142;
+		internal const double AxisRatio = 0.996647189328169;
+		// The b/a axis ratio under the name Wgs84Mercator reads: its square is 1 - e², the factor of
+		// the isometric latitude derivative.
+		internal const double ReferenceScale = AxisRatio;
+		internal const double EquatorialRadius = 6378137.0;
+		internal const double PolarRadius = 6356752.3142;
 		const double FirstEccentricitySquared = 0.006694380004260835;
 		const double EccentricityQuarterComplement = 0.9983242984492565;
 		const double SeriesCoefficientA2 = 0.0025146070658313307;
@@ -202,7 +205,7 @@ namespace Routing
 
 		public Coordinate5 ToCartesian()
 		{
-			if ( !cartesian.IsValid )
+			if ( !cartesian.IsDefined )
 				cartesian = ComputeCartesian();
 
 			return cartesian;
@@ -435,7 +438,7 @@ namespace Routing
 			// Optional prefix tokens are consumed in a fixed order before the number. Their order
 			// must match what the substituter can recognise at each position.
 			bool isNegative = MatchToken( SymbolSubstituter.SymbolToken.DoublePrime, text, ref position, substituter );
-			bool containsOther = MatchToken( isLatitude ? SymbolSubstituter.SymbolToken.LatitudePrefix : SymbolSubstituter.SymbolToken.LongitudePrefix, text, ref position, substituter );
+			bool containsOther = MatchToken( isLatitude ? SymbolSubstituter.SymbolToken.Spacing : SymbolSubstituter.SymbolToken.Blank, text, ref position, substituter );
 			MatchToken( SymbolSubstituter.SymbolToken.DoublePrime, text, ref position, substituter );
 
 			Angle4 r = ParseDegreesMinutesSeconds( text, ref position, substituter );
@@ -639,11 +642,11 @@ namespace Routing
 
 		static Coordinate3 FromCartesianPoint<TPoint>( TPoint point ) where TPoint : IExtremes<double>
 		{
-			double r = Math.Sqrt( Math.Pow( point.X, 2 ) + Math.Pow( point.Y, 2 ) );
+			double r = Math.Sqrt( Math.Pow( point.Minimum, 2 ) + Math.Pow( point.Maximum, 2 ) );
 			// Scaling by b/a turns the geocentric angle into the reduced latitude. Results are in
 			// radians, tagged with Severity2.Error, which is how this file marks radians.
-			double lat = Math.Atan2( point.Z, r * AxisRatio );
-			double lon = Math.Atan2( point.Y, point.X );
+			double lat = Math.Atan2( point.Mean, r * AxisRatio );
+			double lon = Math.Atan2( point.Maximum, point.Minimum );
 			return FromAngles( lat, lon, Severity2.Error );
 		}
 

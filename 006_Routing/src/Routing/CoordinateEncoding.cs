@@ -47,6 +47,27 @@ namespace Routing
             get { return 3600000000L; }
         }
 
+        // The same limits under the names their callers use: MaxLatitude, LatitudeLimit and
+        // PoleValue are 90 degrees; MaxLongitude, HalfCircle, HalfTurn, LongitudeLimit,
+        // MapWidthHalf and AntimeridianThreshold are 180 degrees; FullCircle, FullTurn,
+        // FullLongitudeRange and MapWidth are 360 degrees; Factor and Scale are one degree.
+        public static int MaxLatitude => MaxLatitudeUnitsValue;
+        public static int LatitudeLimit => MaxLatitudeUnitsValue;
+        public static int PoleValue => MaxLatitudeUnitsValue;
+        public static int MaxLongitude => MaxLongitudeUnitsValue;
+        public static int HalfCircle => MaxLongitudeUnitsValue;
+        public static int HalfTurn => MaxLongitudeUnitsValue;
+        public static int LongitudeLimit => MaxLongitudeUnitsValue;
+        public static int MapWidthHalf => MaxLongitudeUnitsValue;
+        public static int AntimeridianThreshold => MaxLongitudeUnitsValue;
+        public static long HalfLongitudeRange => MaxLongitudeUnitsLong;
+        public static long FullCircle => FullCircleUnits;
+        public static long FullTurn => FullCircleUnits;
+        public static long FullLongitudeRange => FullCircleUnits;
+        public static long MapWidth => FullCircleUnits;
+        public static int Factor => UnitsPerDegreeValue;
+        public static int Scale => UnitsPerDegreeValue;
+
         internal static int EncodeLongitude(double a, Severity2 b)
         {
             a = Angle4.UnitToDegrees(b, a);

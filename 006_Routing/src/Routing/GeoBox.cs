@@ -14,6 +14,11 @@ namespace Routing
         }
 
 
+        public GeoBox(int northBound, int southBound, int eastBound, int westBound)
+            : this(true, northBound, southBound, eastBound, westBound)
+        {
+        }
+
         private GeoBox(bool isValid, int northBound, int southBound, int eastBound, int westBound)
         {
             north = northBound;
@@ -27,10 +32,10 @@ namespace Routing
         public GeoBox(GeoPoint point)
         {
             valid = true;
-            north = point.Latitude;
-            south = point.Latitude;
-            east = point.Longitude;
-            west = point.Longitude;
+            north = point.EncodedLatitude;
+            south = point.EncodedLatitude;
+            east = point.EncodedLongitude;
+            west = point.EncodedLongitude;
         }
 
         public GeoBox(Coordinate3 coordinate)
@@ -52,20 +57,20 @@ namespace Routing
         public GeoBox(GeoPoint first, GeoPoint second)
         {
             valid = true;
-            north = System.Math.Max(first.Latitude, second.Latitude);
-            south = System.Math.Min(first.Latitude, second.Latitude);
+            north = System.Math.Max(first.EncodedLatitude, second.EncodedLatitude);
+            south = System.Math.Min(first.EncodedLatitude, second.EncodedLatitude);
             // Longitudes are compared in 64-bit so that adding MaxLongitude to a coordinate cannot
             // overflow. When the two longitudes are more than MaxLongitude apart, the short way
             // crosses the date line, so east takes the smaller value and west the larger, giving a
             // wrapped range with east < west.
-            if (first.Longitude > second.Longitude ? (long)CoordinateEncoding.MaxLongitude + (long)second.Longitude < first.Longitude : (long)CoordinateEncoding.MaxLongitude + (long)first.Longitude < second.Longitude) {
-                east = System.Math.Min(first.Longitude, second.Longitude);
-                west = System.Math.Max(first.Longitude, second.Longitude);
+            if (first.EncodedLongitude > second.EncodedLongitude ? (long)CoordinateEncoding.MaxLongitude + (long)second.EncodedLongitude < first.EncodedLongitude : (long)CoordinateEncoding.MaxLongitude + (long)first.EncodedLongitude < second.EncodedLongitude) {
+                east = System.Math.Min(first.EncodedLongitude, second.EncodedLongitude);
+                west = System.Math.Max(first.EncodedLongitude, second.EncodedLongitude);
             }
             else
             {
-                east = System.Math.Max(first.Longitude, second.Longitude);
-                west = System.Math.Min(first.Longitude, second.Longitude);
+                east = System.Math.Max(first.EncodedLongitude, second.EncodedLongitude);
+                west = System.Math.Min(first.EncodedLongitude, second.EncodedLongitude);
             }
         }
 
@@ -81,10 +86,10 @@ namespace Routing
         public GeoBox(GeoPoint center, Length2 radius)
         {
             valid = true;
-            north = center.Latitude;
-            south = center.Latitude;
-            east = center.Longitude;
-            west = center.Longitude;
+            north = center.EncodedLatitude;
+            south = center.EncodedLatitude;
+            east = center.EncodedLongitude;
+            west = center.EncodedLongitude;
             // The box starts as the centre point. Tiny radii return this single-point box.
             if (Length2.IsLessThan(radius, Length2.FromNullable(new System.Nullable<double>(0.01)))) // radius of 1 cm as an immediate bailout (with a little margin for error)
                 return;
@@ -98,8 +103,8 @@ namespace Routing
             // One nautical mile is one minute of latitude, so the value divided by 60 gives
             // degrees. Example: 60 NM → 1° × 1.01 → 1.01 degrees of units.
             double latitudeRadius = radius.ValueIn(Length2.LengthUnit.NauticalMiles) / 60d * (1.01) * CoordinateEncoding.UnitsPerDegree; // latitude radius in units, with a 1% margin for error
-            double top = center.Latitude + latitudeRadius;
-            double bottom = center.Latitude - latitudeRadius;
+            double top = center.EncodedLatitude + latitudeRadius;
+            double bottom = center.EncodedLatitude - latitudeRadius;
             // A box that crosses a pole covers every longitude, so east and west are set to the
             // full circle.
             if (top > CoordinateEncoding.MaxLatitude) { // overlaps N Pole
@@ -123,8 +128,8 @@ namespace Routing
                 }
                 else
                 {
-                    double right = center.Longitude + longitudeRadius;
-                    double left = center.Longitude - longitudeRadius;
+                    double right = center.EncodedLongitude + longitudeRadius;
+                    double left = center.EncodedLongitude - longitudeRadius;
                     double fullCircle = 2 * (double)CoordinateEncoding.MaxLongitude;
                     // Edges that pass the date line are wrapped, which gives a wrapped range with
                     // right < left.
@@ -170,6 +175,13 @@ namespace Routing
         public int East => east;
 
         public int West => west;
+
+        // The bounds and the longitude span under the names SphericalEdge reads.
+        public int NorthValue => north;
+        public int SouthValue => south;
+        public int EastValue => east;
+        public int WestValue => west;
+        public long SpanValue => Width;
 
         public double NorthDegrees => (double)north / CoordinateEncoding.UnitsPerDegree;
         public double SouthDegrees => (double)south / CoordinateEncoding.UnitsPerDegree;
@@ -241,6 +253,8 @@ namespace Routing
         }
 
         public bool IsEmpty => !valid;
+
+        public bool IsInvalid => !valid;
 
         public Angle4 LatitudeSpan => Angle4.FromDegrees((double)((float)Height / (float)CoordinateEncoding.UnitsPerDegree));
         public Angle4 LongitudeSpan => Angle4.FromDegrees((double)((float)Width / (float)CoordinateEncoding.UnitsPerDegree));
@@ -646,7 +660,7 @@ namespace Routing
             long kHi = South;
             long iLo = East;
             long iHi = West;
-            long jLatDiff = to.Latitude - from.Latitude;
+            long jLatDiff = to.EncodedLatitude - from.EncodedLatitude;
             // Bound by the poles.
             if (kLo + jLatDiff > CoordinateEncoding.MaxLatitude)
                 jLatDiff = CoordinateEncoding.MaxLatitude - kLo;
@@ -656,7 +670,7 @@ namespace Routing
             kHi += jLatDiff;
             // This is done in long so that the difference of two longitudes cannot overflow. Each
             // edge is wrapped back by one full turn if it passes half the range.
-            var jLonDiff = (long)to.Longitude - from.Longitude;
+            var jLonDiff = (long)to.EncodedLongitude - from.EncodedLongitude;
             iLo += jLonDiff;
             if (iLo > CoordinateEncoding.HalfLongitudeRange) iLo -= CoordinateEncoding.HalfLongitudeRange * 2L;
             else if (iLo < -CoordinateEncoding.HalfLongitudeRange) iLo += CoordinateEncoding.HalfLongitudeRange * 2L;
@@ -827,7 +841,7 @@ namespace Routing
             public static int UnitsPerNauticalMile(GeoPoint point)
             {
                 // Latitudes beyond the table use its last entry.
-                return unitsPerMile[MercatorGeometry.Clamp<int>(System.Math.Abs(point.Latitude / CoordinateEncoding.UnitsPerDegree), 0, TableSize - 1)];
+                return unitsPerMile[MercatorGeometry.Clamp<int>(System.Math.Abs(point.EncodedLatitude / CoordinateEncoding.UnitsPerDegree), 0, TableSize - 1)];
             }
         }
     }

@@ -59,6 +59,9 @@ namespace Routing {
         }
         public double Degrees => ValueIn(AngleUnit.Degrees);
         public bool HasValue => value.HasValue;
+        // The raw stored value and its validity under the names other callers use.
+        public double Value => value ?? double.NaN;
+        public bool IsSet => IsValid;
         /// <summary>
         /// False both for Empty and for a stored NaN. HasValue alone does not exclude NaN.
         /// </summary>

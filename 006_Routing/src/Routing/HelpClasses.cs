@@ -42,6 +42,13 @@ namespace Routing
 
         public double Mean => this._z;
 
+        // The three components under the names GeodesicLine and Coordinate3 read.
+        public double X => this._x;
+
+        public double Y => this._y;
+
+        public double Z => this._z;
+
         /// <summary>
         /// Returns the Euclidean length, not a median; for (3, 4, 0) it gives 5.
         /// </summary>

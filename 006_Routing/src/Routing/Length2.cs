@@ -167,6 +167,16 @@ namespace Routing {
             }
         }
 
+        // The same readings under the names other callers use: Value is the value in meters,
+        // NauticalMiles the value in nautical miles, IsSet and IsDefined say whether it is valid.
+        public double Value => Meters;
+
+        public double NauticalMiles => ValueIn(LengthUnit.NauticalMiles);
+
+        public bool IsSet => IsValid;
+
+        public bool IsDefined => IsValid;
+
         /// <summary>
         /// Throws an error if this length is not a number. Note that we don't return the value
         /// </summary>

@@ -70,14 +70,14 @@ namespace Routing
         [Pure]
         static (double, double) LongitudeLatitude(in GeoPoint a)
         {
-            return (a.Longitude, a.Latitude);
+            return (a.LongitudeDegrees, a.LatitudeDegrees);
         }
 
         [Pure]
         internal static (double, double) NormalizeCoordinate(in GeoPoint a)
         {
-            double lon = MathExtensions2.WrapPeriod(a.Longitude, 360);
-            return (lon, a.Latitude);
+            double lon = MathExtensions2.WrapPeriod(a.LongitudeDegrees, 360);
+            return (lon, a.LatitudeDegrees);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Routing
             {
                 return 0;  //empty polygon...
             }
-            double py = reference.Latitude;
+            double py = reference.LatitudeDegrees;
 
             int wn = 0;    // the  winding number counter
             GeoPoint c = e.Current;
@@ -147,7 +147,7 @@ namespace Routing
         {
             // Cross product of (b - a) and (c - a). Positive means c is left of a->b, negative
             // means right, and 0 means collinear.
-            double A = (b.Longitude - a.Longitude) * (c.Latitude - a.Latitude) - (c.Longitude - a.Longitude) * (b.Latitude - a.Latitude);
+            double A = (b.LongitudeDegrees - a.LongitudeDegrees) * (c.LatitudeDegrees - a.LatitudeDegrees) - (c.LongitudeDegrees - a.LongitudeDegrees) * (b.LatitudeDegrees - a.LatitudeDegrees);
             // Magnitudes at or below 5e-323 are returned as exactly 0 so they count as collinear.
             if (A > 5e-323 || A < -5e-323)
             {
@@ -242,7 +242,7 @@ namespace Routing
             var line2 = new GeoBox(c, d);
 
             // Cheap bounding-box rejection before the exact line solve.
-            if (!line1.PreciseIntersects(line2))
+            if (!line1.Intersects(line2))
             {                return false;            }
 
             var (x1, y1) = LongitudeLatitude(in a);

@@ -40,14 +40,14 @@ namespace Routing
             route.Properties = new AttributeMap(ele_r.Element("ExtraVariables"));
 
             // Extract route basics
-            route.Id         = (Int32) ele_r.Attribute("ID");
+            route.Id         = (int) ele_r.Attribute("ID");
             route.Name       = ele_r.Attribute("Name").Value;
             // The first Replace turns the stored "\n\n" marker into a real line break, and the
             // second turns every line break back into the marker. The comment therefore always
             // ends up in marker form, whichever form it was saved in.
             route.Comment    = ele_r.Attribute("Comment").Value.Replace(@"\n\n", "\r\n")
                                                                   .Replace("\r\n", @"\n\n");
-            route.AutoRoute  = Convert.ToBoolean(Int32.Parse(ele_r.Attribute("AutoRoute").Value));
+            route.AutoRoute  = Convert.ToBoolean(int.Parse(ele_r.Attribute("AutoRoute").Value));
 
             // Read distance tables date if possible
             var att = ele_r.Attribute("DistanceTablesDate");
@@ -109,7 +109,7 @@ namespace Routing
 
             var orgs = a.Elements("Route").Select(rs => new OtherRoute
             {
-                Id               = (Int32  ) rs.Attribute("ID"),
+                Id               = (int    ) rs.Attribute("ID"),
                 Name             = (String ) rs.Attribute("Name"),
                 Active           = (Boolean) rs.Attribute("Active"),
                 OriginalRouteId  = GetOriginalRouteId(rs),
@@ -122,18 +122,18 @@ namespace Routing
         /// <summary>
         /// Gets an element's original route
         /// </summary>
-        private static Int32 GetOriginalRouteId(XElement ele)
+        private static int GetOriginalRouteId(XElement ele)
         {
             XAttribute att;
             att = ele.Attribute("OriginalRouteId");
             // A missing OriginalRouteId reads as 0.
-            return att != null ? (Int32) att : 0;
+            return att != null ? (int) att : 0;
         }
 
         /// <summary>
         /// Create a waypoint given a waypoint XML element and previous waypoint
         /// </summary>
-        private static Waypoint4 CreateWaypoint(XElement wp, Waypoint4 prev, Int32 index, Int32 count)
+        private static Waypoint4 CreateWaypoint(XElement wp, Waypoint4 prev, int index, int count)
         {
             // Defaults from previous waypoint
             var greatCircle    = false;
@@ -148,7 +148,7 @@ namespace Routing
             }
 
             // Function variables
-            var id             = Int32.Parse(wp.Attribute("ID").Value);
+            var id             = int.Parse(wp.Attribute("ID").Value);
             var name           = wp.Attribute("Name").Value;
             var comment        = wp.Attribute("Comment").Value;
             var eta            = (DateTimeOffset?) wp.Attribute("ETA");
@@ -220,7 +220,7 @@ namespace Routing
         /// <summary>
         /// Check if the waypoint is significant
         /// </summary>
-        private static Boolean IsSignificantWaypoint(String name, String comment, Boolean eta_fixed, Boolean speed_fixed, Boolean speed_changed, Boolean gc, Boolean errored, Int32 index, Int32 count)
+        private static Boolean IsSignificantWaypoint(String name, String comment, Boolean eta_fixed, Boolean speed_fixed, Boolean speed_changed, Boolean gc, Boolean errored, int index, int count)
         {
             // The first and last waypoints are always significant, whatever else is set.
             if (index == 0 || index == count - 1)

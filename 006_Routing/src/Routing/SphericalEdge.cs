@@ -73,6 +73,9 @@ namespace Routing
 
         public abstract Angle LowerChord { get; }
         public abstract Angle UpperChord { get; }
+        // The initial bearing under the names the route writers and RouteLeg2 read.
+        public Angle Course => LowerChord;
+        public Angle Bearing => LowerChord;
         public abstract Angle ChordBetween(Coordinate3 p0, Coordinate3 p1);
         public abstract Coordinate3 PointAtChord(Coordinate3 p0, Angle p1, Length2 p2);
         internal abstract Coordinate3 MidpointOf(Coordinate3 p0, Coordinate3 p1);
@@ -359,8 +362,8 @@ namespace Routing
 
             // If both edges are narrower than 0.025°, clipping by longitude is unreliable, so both
             // edges are used as they are.
-            if (Angle4.LessThan(this.Bounds.Width, NarrowWidth)
-                && Angle4.LessThan(a.Bounds.Width, NarrowWidth))
+            if (Angle4.LessThan(this.Bounds.LongitudeSpan, NarrowWidth)
+                && Angle4.LessThan(a.Bounds.LongitudeSpan, NarrowWidth))
             {
                 b = this;
                 c = a;
@@ -396,8 +399,8 @@ namespace Routing
                 }
             }
 
-            bool thisIsNarrow = Angle4.LessThan(this.Bounds.Width, SmallAngle);
-            bool otherIsNarrow = Angle4.LessThan(a.Bounds.Width, SmallAngle);
+            bool thisIsNarrow = Angle4.LessThan(this.Bounds.LongitudeSpan, SmallAngle);
+            bool otherIsNarrow = Angle4.LessThan(a.Bounds.LongitudeSpan, SmallAngle);
             // The two middle sorted corners belong to the same edge. This means one edge's
             // longitude range lies inside the other's. Only the wider edge is clipped, to the
             // first piece of its box left after removing the inner edge's box.
@@ -405,7 +408,7 @@ namespace Routing
             {
                 if (corners[1].Item2 == true)
                 {
-                    if (Angle4.LessThan(a.Bounds.Width, NarrowWidth))
+                    if (Angle4.LessThan(a.Bounds.LongitudeSpan, NarrowWidth))
                     {
                         b = this;
                         c = a;
@@ -424,7 +427,7 @@ namespace Routing
                 }
                 else
                 {
-                    if (Angle4.LessThan(this.Bounds.Width, NarrowWidth))
+                    if (Angle4.LessThan(this.Bounds.LongitudeSpan, NarrowWidth))
                     {
                         b = this;
                         c = a;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media;
 using OBBEBEX.Enums;
-using Telerik.Windows.Documents.Spreadsheet.Charting;
 using System.Windows.Input;
 using OBBEBEX.Model;
 using System.ComponentModel;

@@ -443,6 +443,12 @@ namespace Routing
         public double Degrees => ValueIn(Severity2.None);
 
         public double Radians => ValueIn(Severity2.Error);
+
+        // The value in degrees under the name XmlRouteParser reads, and wrapped into [-180, 180)
+        // degrees for the coordinate writers.
+        public double InDegrees => Degrees;
+
+        public double Normalized => MathExtensions2.WrapCentered(Radians) * 180.0 / System.Math.PI;
     }
 
     internal static class UnitConversion2
