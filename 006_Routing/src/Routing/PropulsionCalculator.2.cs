@@ -10,7 +10,7 @@ namespace Routing {
 		/// </summary>
 		private void CalculatePropulsion(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double waterDensityFactor, double density, out double totalPower, double target, out double rpm, OperatingPointCollection operatingPoints) {
 			PropulsionCalculator.CalculationState savedState = this.SaveState();
-			this.ApplyState(forwardSpeed, breadth, draft, serviceSpeed, shaftPower, density, waterDensityFactor);
+			this.RestoreState(forwardSpeed, breadth, draft, serviceSpeed, shaftPower, density, waterDensityFactor);
 			this.ForwardSpeed = forwardSpeed;
 			this.Breadth = breadth;
 			this.Draft = draft;
@@ -38,7 +38,7 @@ namespace Routing {
 					throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(391819));
 				}
 			}
-			this.ApplyState(savedState);
+			this.RestoreState(savedState);
 			totalPower = 0.0;
 			double rpmSum = 0.0;
 			double power = 0.0;
@@ -62,7 +62,7 @@ namespace Routing {
 						double thrust = thrustCoefficient * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0 * (1.0 - thrustDeduction);
 						double hullEfficiency = (1.0 - thrustDeduction) / (1.0 - wake);
 						double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, serviceSpeed, pitch, propeller.ExpandedBladeAreaRatio, true);
-						double openWaterEfficiency = propeller.GetOpenWaterEfficiency(pitch, advanceRatio, 0.0, thrustCoefficient, waterDensityFactor);
+						double openWaterEfficiency = propeller.ComputeEfficiency(pitch, advanceRatio, 0.0, thrustCoefficient, waterDensityFactor);
 						double propulsiveEfficiency = hullEfficiency * relativeEfficiency * openWaterEfficiency * this.ShaftingEfficiency;
 						power = thrust * serviceSpeed / propulsiveEfficiency;
 						// Negative power, which can happen with negative thrust at a high advance
@@ -194,7 +194,7 @@ namespace Routing {
 			// When both limits are set, the cached load factors are recomputed for this speed and
 			// written back to the fields.
 			if (this.OptionalThrustLimit.HasValue && this.OptionalTorqueLimit.HasValue) {
-				WindModel2.ComputeLoadFactors(speed, 0.0, this.OptionalThrustLimit.Value, this.OptionalTorqueLimit.Value, out this.CachedLoadFactor, out this.CachedLoadFactorB);
+				WindModel2.ComputeResultantVector(speed, 0.0, this.OptionalThrustLimit.Value, this.OptionalTorqueLimit.Value, out this.CachedLoadFactor, out this.CachedLoadFactorB);
 			}
 			if (speed > 0.0) {
 				double secondaryResult;
@@ -228,7 +228,7 @@ namespace Routing {
 			while ((!previousBalance.HasValue || resistance < 0.0 || (Math.Abs(previousBalance.Value) > 0.0001 * (Math.Abs(resistance) + Math.Abs(thrust)) && Math.Abs(step) > 0.0001)) && iterations < 1000) {
 				iterations++;
 				if (thrustLimit.HasValue && torqueLimit.HasValue) {
-					WindModel2.ComputeLoadFactors(speed, 0.0, thrustLimit.Value, torqueLimit.Value, out currentLoadFactor, out currentLoadFactorB);
+					WindModel2.ComputeResultantVector(speed, 0.0, thrustLimit.Value, torqueLimit.Value, out currentLoadFactor, out currentLoadFactorB);
 				}
 				resistance = CalculateTotalResistance(forwardSpeed, breadth, draft, speed, shaftPower, referenceRpm, thrustDeduction, wakeFraction, bladeCount, rpmLimit, pitchRatio, shaftCount, pitchLimit, currentLoadFactor, currentLoadFactorB, slipRatio, density);
 				double rpm;
@@ -274,10 +274,10 @@ namespace Routing {
 					if (train.CombinatorCurve == null) {
 						// With no combinator curve, rpm is swept in steps of 1 from RpmSweepStart
 						// up to OptionalRpmCap.
-						double candidateRpm = RpmSweepStart;
+						double candidateRpm = this.combinatorThreshold.GetValueOrDefault();
 						while (candidateRpm <= this.OptionalRpmCap) {
 							double advanceRatio = advanceSpeed / (candidateRpm / 60.0 * propeller.Diameter);
-							double openWaterEfficiency = propeller.GetOpenWaterEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, waterDensityFactor);
+							double openWaterEfficiency = propeller.ComputeEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, waterDensityFactor);
 							double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, propeller.Pitch * pitchFactor / propeller.Diameter, propeller.ExpandedBladeAreaRatio, true);
 							if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
 								bestEfficiency = openWaterEfficiency * relativeEfficiency;
@@ -291,7 +291,7 @@ namespace Routing {
 							double advanceRatio = advanceSpeed / (entry.RPM / 60.0 * propeller.Diameter);
 							// Combinator entries with an advance ratio above 1 are skipped.
 							if (!(advanceRatio > 1.0)) {
-								double openWaterEfficiency = propeller.GetOpenWaterEfficiency(entry.PDR * pitchFactor, advanceRatio, waterDensityFactor);
+								double openWaterEfficiency = propeller.ComputeEfficiency(entry.PDR * pitchFactor, advanceRatio, waterDensityFactor);
 								double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, entry.PDR * pitchFactor, propeller.ExpandedBladeAreaRatio, true);
 								if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
 									bestEfficiency = openWaterEfficiency * relativeEfficiency;
@@ -395,7 +395,7 @@ namespace Routing {
 					// 0.55].
 					double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
 					double upperBound = initialSpeed.Value + 0.25;
-					double tolerance = Tolerance * 0.001;
+					double tolerance = ConvergenceTolerance * 0.001;
 					bool solved;
 					do {
 						solved = true;
@@ -408,7 +408,7 @@ namespace Routing {
 							// double the tolerance, until it passes a quarter of Tolerance.
 							// Starting at Tolerance * 0.001, that allows eight retries before the
 							// error is raised.
-							if (ex.Type == LogLevel.Information && tolerance < 0.25 * Tolerance) {
+							if (ex.Type == LogLevel.Information && tolerance < 0.25 * ConvergenceTolerance) {
 								tolerance *= 2.0;
 								solved = false;
 							}

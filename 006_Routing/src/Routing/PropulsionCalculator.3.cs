@@ -243,7 +243,7 @@ namespace Routing
                     // Every engine adds its minimum continuous rating. Its power and fuel use come
                     // from MCR if that is positive, otherwise from CSR, and an engine with neither
                     // stops the whole calculation.
-                    foreach (EngineModel engine in PP.PropulsionTrains.SelectMany(train => train.Propulsors))
+                    foreach (EngineModel engine in PP.PropulsionTrains.SelectMany(train => train.DieselEngine))
                     {
                         minContinuousRating += engine.DieselEngineMinContinousRating;
                         if (engine.DieselEngineMCR > 0)
@@ -382,7 +382,7 @@ namespace Routing
                             double load;
                             // Because setting is passed by ref, each train's call starts from the
                             // value the previous train left.
-                            train.CombinatorCurve.GetSetting(ref setting, out load);
+                            train.CombinatorCurve.GetRpmRange(ref setting, out load);
                             thresholdSum += setting;
                             loadSum += load;
                             count++;
@@ -437,7 +437,7 @@ namespace Routing
             {
                 if (OptionalTorqueLimit.HasValue)
                 {
-                    WindModel2.ComputeComponents(speed, 0d,
+                    WindModel2.ComputeResultantVector(speed, 0d,
                         OptionalThrustLimit.Value, OptionalTorqueLimit.Value,
                         out CachedLoadFactor, out CachedLoadFactorB);
                 }

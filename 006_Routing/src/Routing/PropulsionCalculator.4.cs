@@ -267,16 +267,16 @@ namespace Routing
         {
             var performance=this.Performance;
             // Returns 0 when no performance data is attached.
-            return performance==null?0:performance.HullModel.GetFactor(date);
+            return performance==null?0:performance.HullModel.GetFactorAt(date);
         }
         public double GetPropellerCoefficient(DateTime date)
         {
-            return this.Performance?.PropellerModel.GetFactor(date) ?? 0;
+            return this.Performance?.PropellerModel.GetFactorAt(date) ?? 0;
         }
         public double GetEngineCoefficient(DateTime date)
         {
             var performance=this.Performance;
-            return performance==null?0:performance.EngineModel.GetFactor(date);
+            return performance==null?0:performance.EngineModel.GetFactorAt(date);
         }
         public static double GetPowerFactor(int index)
         {

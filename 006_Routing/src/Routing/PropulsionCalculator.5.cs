@@ -73,12 +73,12 @@ namespace Routing
 
         private void InitializeCacheResistance(double T, double Trim, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr)
         {
-            var oldActive = c89fd2af099504556b8fc89f8fdf8d649;
+            var oldActive = cachingSuspended;
             // The caching flag is switched off while the table is built, so the ComputeResistance
             // calls below compute directly instead of calling back into InterpolateResistance and
             // this rebuild; the previous value is put back at the end.
-            c89fd2af099504556b8fc89f8fdf8d649 = false;
-            var cache = cd3295a56698af2af0ac86b04b33b63b8;
+            cachingSuspended = false;
+            var cache = coefficientSet;
             cache.Draught = T;
             cache.TRIM = Trim;
             cache.TEWA = TEWA;
@@ -88,7 +88,7 @@ namespace Routing
 
             // The table spans twice the solved speed in equal steps, index 0 being speed 0.
             // Example: solved speed 10 and RswArraySize 101 give a step of 20 / 100 = 0.2.
-            double maxSpeed = SolveSpeedFromPower(T, Trim, 1, cb3c5e1ce2cebb9fe6719b01095a11691, null, TEWA, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
+            double maxSpeed = SolveSpeedFromPower(T, Trim, 1, TotalMcr, null, TEWA, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
             maxSpeed *= 2;
             cache.SpeedStep = maxSpeed / (cache.RswArraySize - 1);
 
@@ -99,7 +99,7 @@ namespace Routing
                 cache.RelativeSpeedWake[i] = Rsw;
             }
 
-            c89fd2af099504556b8fc89f8fdf8d649 = oldActive;
+            cachingSuspended = oldActive;
         }
 
         /// <summary>
@@ -107,13 +107,13 @@ namespace Routing
         /// </summary>
         public double InterpolateResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr)
         {
-            var cache = cd3295a56698af2af0ac86b04b33b63b8;
+            var cache = coefficientSet;
             // Draught and trim within 0.001 reuse the table; fouling and the TEWA term use their
             // own tolerances, and the two flags must match exactly.
             if (Math.Abs(cache.Draught - T) > 0.001
                 || Math.Abs(cache.TRIM - Trim) > 0.001
-                || Math.Abs(cache.TEWA - TEWA) > cc9dba16ba1e5a83f6a6a20b5a4425c7c
-                || Math.Abs(cache.CF_Fouling - CF_Fouling) > c2a9133a48b7e4a231f701de5391bef2b
+                || Math.Abs(cache.TEWA - TEWA) > SmallTolerance
+                || Math.Abs(cache.CF_Fouling - CF_Fouling) > FoulingTolerance
                 || cache.MTCorr != MTCorr
                 || cache.FSCorr != FSCorr)
             {
@@ -135,7 +135,7 @@ namespace Routing
         /// </summary>
         public double ComputeResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr)
         {
-            if (c89fd2af099504556b8fc89f8fdf8d649)
+            if (cachingSuspended)
                 return InterpolateResistance(T, Trim, U, TEWA, CF_Fouling, MTCorr, FSCorr);
 
             // Model-test points are used only when present and MTCorr is set; otherwise the hull
@@ -180,7 +180,7 @@ namespace Routing
             while (Err > 0.01 && Err < err)
             {
                 T0 = T1;
-                double deltaSpeed = T0 * (0.1242 * (T * Hull.Beam * Hull.GetMidshipCoefficient(T) / (Depth * Depth) - 0.05) + 1 - Math.Sqrt(Math.Tanh(cff7b2c0f37b7d3d18d3da056e1b397d3 * Depth / (T0 * T0))));
+                double deltaSpeed = T0 * (0.1242 * (T * Hull.Beam * Hull.GetMidshipCoefficient(T) / (Depth * Depth) - 0.05) + 1 - Math.Sqrt(Math.Tanh(Gravity * Depth / (T0 * T0))));
                 T1 = U + deltaSpeed;
                 err = Err;
                 Err = T1 - T0;
@@ -212,7 +212,7 @@ namespace Routing
         /// </summary>
         public double ComputeEfficiency(double T, double Trim, double U, double pdr, double DP, bool MTCorr)
         {
-            if (c89fd2af099504556b8fc89f8fdf8d649)
+            if (cachingSuspended)
                 return InterpolateEfficiency(T, Trim, U, pdr, DP, MTCorr);
 
             double etar = Hull.GetRelativeRotativeEfficiency(T, pdr, DP);
@@ -228,14 +228,14 @@ namespace Routing
         {
             // One table is kept per propeller diameter. Only draught and MTCorr are compared, so a
             // table built at another trim is reused.
-            if (!c8b6233f6078a0740ea5c290e19e401f4.ContainsKey(DP)
-                || Math.Abs(T - c8b6233f6078a0740ea5c290e19e401f4[DP].Draught) > 0.001
-                || MTCorr != c8b6233f6078a0740ea5c290e19e401f4[DP].MTCorr)
+            if (!diameterCache.ContainsKey(DP)
+                || Math.Abs(T - diameterCache[DP].Draught) > 0.001
+                || MTCorr != diameterCache[DP].MTCorr)
             {
                 InitializeCacheConsumptionRatio(T, Trim, DP, MTCorr);
             }
 
-            var cache = c8b6233f6078a0740ea5c290e19e401f4[DP];
+            var cache = diameterCache[DP];
             int s0 = (int)Math.Floor(U / cache.SpeedStep);
             if (s0 < 0) s0 = 0;
             if (s0 > cache.NSpeeds - 2) s0 = cache.NSpeeds - 2;
@@ -263,19 +263,19 @@ namespace Routing
         private void InitializeCacheConsumptionRatio(double T, double Trim, double DP, bool MTCorr)
         {
             var builder = new EfficiencyBuilder();
-            if (!c8b6233f6078a0740ea5c290e19e401f4.ContainsKey(DP))
+            if (!diameterCache.ContainsKey(DP))
             {
-                c8b6233f6078a0740ea5c290e19e401f4.Add(DP, new CachedResult());
+                diameterCache.Add(DP, new CachedResult());
             }
 
-            bool oldActive = c89fd2af099504556b8fc89f8fdf8d649;
-            c89fd2af099504556b8fc89f8fdf8d649 = false;
+            bool oldActive = cachingSuspended;
+            cachingSuspended = false;
 
-            var cache = c8b6233f6078a0740ea5c290e19e401f4[DP];
+            var cache = diameterCache[DP];
             cache.Draught = T;
             cache.MTCorr = MTCorr;
 
-            double maxSpeed = SolveSpeedFromPower(T, Trim, 10, cb3c5e1ce2cebb9fe6719b01095a11691, null, 25, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
+            double maxSpeed = SolveSpeedFromPower(T, Trim, 10, TotalMcr, null, 25, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
             maxSpeed *= 2;
             cache.SpeedStep = maxSpeed / (cache.NSpeeds - 1);
 
@@ -314,7 +314,7 @@ namespace Routing
             }
             else
             {
-                cache.PdrCount = c0e6e245328dece5f6b623bd9012d3b52;
+                cache.PdrCount = DefaultPercent;
                 cache.PdrStep = (maxPdr - minPdr) / (cache.PdrCount - 1);
             }
             cache.MinPdr = minPdr;
@@ -330,14 +330,14 @@ namespace Routing
                 }
             }
 
-            c89fd2af099504556b8fc89f8fdf8d649 = oldActive;
+            cachingSuspended = oldActive;
         }
 
         private void InitializeCacheWakeFraction(double T, double Trim, double TEWA, double DP, double CF_Fouling, bool MTCorr, bool FSCorr)
         {
-            var oldActive = c89fd2af099504556b8fc89f8fdf8d649;
-            c89fd2af099504556b8fc89f8fdf8d649 = false;
-            var cache = c5f371704055afd749444a13d4b202d96;
+            var oldActive = cachingSuspended;
+            cachingSuspended = false;
+            var cache = wakeCache;
             cache.Draught = T;
             cache.TRIM = Trim;
             cache.TEWA = TEWA;
@@ -346,7 +346,7 @@ namespace Routing
             cache.MTCorr = MTCorr;
             cache.FSCorr = FSCorr;
 
-            double maxSpeed = SolveSpeedFromPower(T, Trim, 1, cb3c5e1ce2cebb9fe6719b01095a11691, null, TEWA, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
+            double maxSpeed = SolveSpeedFromPower(T, Trim, 1, TotalMcr, null, TEWA, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
             maxSpeed *= 2;
             cache.SpeedStep = maxSpeed / (cache.WFTArraySize - 1);
 
@@ -356,7 +356,7 @@ namespace Routing
                 cache.WFT[i] = ComputeWakeFraction(T, Trim, cache.SpeedStep * i, TEWA, DP, CF_Fouling, MTCorr, FSCorr, true);
             }
 
-            c89fd2af099504556b8fc89f8fdf8d649 = oldActive;
+            cachingSuspended = oldActive;
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace Routing
         /// </summary>
         public double InterpolateWake(double T, double Trim, double U, double TEWA, double DP, double CF_Fouling, bool MTCorr, bool FSCorr)
         {
-            var cache = c5f371704055afd749444a13d4b202d96;
+            var cache = wakeCache;
             // A tolerance of double.Epsilon means any change in these inputs rebuilds the wake
             // table, unlike the 0.001 draught tolerance of the resistance cache.
             if (Math.Abs(cache.Draught - T) > double.Epsilon
@@ -392,7 +392,7 @@ namespace Routing
         {
             // When caching is on, the table is built with the over-1 check enabled whatever this
             // argument says.
-            if (c89fd2af099504556b8fc89f8fdf8d649)
+            if (cachingSuspended)
                 return InterpolateWake(T, Trim, U, TEWA, DP, CF_Fouling, MTCorr, FSCorr);
 
             double wake;
@@ -424,7 +424,7 @@ namespace Routing
         public void ComputeWaveSpectrum(double parameter1, double parameter2, double parameter3, double parameter4, double parameter5, double parameter6, double parameter7, double parameter8, double parameter9, double parameter10, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics)
         {
             statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars, parameter1, parameter2, parameter3, parameter4, parameter5, parameter6, parameter7, parameter8, parameter9, parameter10,
-                duration ?? 3600, timeStep ?? cc9dba16ba1e5a83f6a6a20b5a4425c7c, offsets, default(CumulativeTables.HeadingCase));
+                duration ?? 3600, timeStep ?? SmallTolerance, offsets, default(CumulativeTables.HeadingCase));
         }
     }
 }

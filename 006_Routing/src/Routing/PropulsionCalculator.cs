@@ -482,7 +482,7 @@ namespace Routing
                             requiredThrust / (SeawaterDensity * rpm * rpm /
                                               3600 *
                                               p.Diameter * p.Diameter * p.Diameter * p.Diameter);
-                        double efficiency = p.GetOpenWaterEfficiency(
+                        double efficiency = p.ComputeEfficiency(
                             pitchRatio,
                             advanceRatio,
                             0,
@@ -539,7 +539,7 @@ namespace Routing
 
             // ComputeTotalThrust reads its condition from instance state, so the state is set here
             // for the solver. The caller's state is saved first and restored afterwards.
-            ApplyState(draftFore, draftAft, resistanceFactor, speed, hullFouling, wakeAdjustment, propellerFactor);
+            RestoreState(draftFore, draftAft, resistanceFactor, speed, hullFouling, wakeAdjustment, propellerFactor);
 
             // The lever range comes from the first and last entries of the first train's
             // combinator curve. That curve must exist and be non-empty.
@@ -570,7 +570,7 @@ namespace Routing
             }
             // The state is restored before computing power. Everything after this point takes the
             // draft, speed and fouling values from the parameters, not from instance state.
-            ApplyState(savedState);
+            RestoreState(savedState);
 
             double pitchRatio;
             // Only the first train's combinator curve fixes the common rpm. Every train then looks
@@ -605,7 +605,7 @@ namespace Routing
                         double effectiveThrust = thrustCoefficient * SeawaterDensity * rpm * rpm * prop.Diameter * prop.Diameter * prop.Diameter * prop.Diameter / 3600 * (1 - thrustDeduction);
                         double hullEfficiency = (1 - thrustDeduction) / (1 - wakeFraction);
                         double relativeEfficiency = ComputeEfficiency(draftFore, draftAft, speed, pitchRatio, prop.ExpandedBladeAreaRatio, true);
-                        double efficiency = prop.GetOpenWaterEfficiency(pitchRatio, advanceRatio, 0, thrustCoefficient, propellerFactor);
+                        double efficiency = prop.ComputeEfficiency(pitchRatio, advanceRatio, 0, thrustCoefficient, propellerFactor);
                         double propulsiveEfficiency = hullEfficiency * relativeEfficiency * efficiency * ShaftingEfficiency;
                         propellerPower = effectiveThrust * speed / propulsiveEfficiency;
                         if (propellerPower < 0)

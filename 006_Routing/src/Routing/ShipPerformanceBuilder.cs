@@ -57,14 +57,14 @@ namespace Routing
             }
             if (vesselModel.IsherwoodShipType != null)
             {
-                rootObject.Wind.SetIsherwoodShipTypeNumber(vesselModel.IsherwoodShipType.ID);
+                rootObject.Wind.SetTimestamp(vesselModel.IsherwoodShipType.ID);
             }
 
             foreach (var data in vesselModel.WindModels)
             {
                 // Averages aft and fore draught into the mean draught the wind tables are keyed
                 // by; a direction with no degrees is treated as 0.
-                rootObject.Wind.AddWindCoefficientsFullLoad((data.DraughtAft + data.DraughtFore) / 2, data.ProjectedFrontArea, data.Coefficients.Select(d => new WindCoefficientModel() { Cx = d.Cx, Dir = (int)(d.Direction.Degrees ?? 0) }).ToList());
+                rootObject.Wind.LoadSamples((data.DraughtAft + data.DraughtFore) / 2, data.ProjectedFrontArea, data.Coefficients.Select(d => new WindCoefficientModel() { Cx = d.Cx, Dir = (int)(d.Direction.Degrees ?? 0) }).ToList());
             }
             #endregion
 
@@ -206,19 +206,19 @@ namespace Routing
             }
             else if (vesselModel.ModelTest != null)
             {
-                rootObject.MT.AddInputCheck(vesselModel.ModelTest.WaterTemperature, vesselModel.ModelTest.FormFactor);
+                rootObject.MT.SetAmbient(vesselModel.ModelTest.WaterTemperature, vesselModel.ModelTest.FormFactor);
 
                 foreach (var data in vesselModel.ModelTest.Observations)
                 {
                     // Each observation is keyed by mean draught (average of fore and aft) and trim
                     // (aft minus fore), matching the wave models.
-                    rootObject.MT.AddModelTest((data.DraughtAft + data.DraughtFore) / 2,
+                    rootObject.MT.AddPoint((data.DraughtAft + data.DraughtFore) / 2,
                         data.DraughtAft - data.DraughtFore, data.Speed, data.TotalResistance,
                         data.Wake, data.ThrustDeduction, data.RelativeRotativeEfficiency);
                 }
                 // Runs after all observations are added, since it builds the table from them
                 // together with the hull set up above.
-                rootObject.MT.GeneratePCTable(rootObject.Hull);
+                rootObject.MT.BuildIndex(rootObject.Hull);
             }
 
             #endregion
@@ -228,7 +228,7 @@ namespace Routing
             {
                 foreach (var data in vesselModel.FullScaleObservationData.Observations)
                 {
-                    rootObject.FS.AddPerformanceTest((data.DraughtAft + data.DraughtFore) / 2.0,
+                    rootObject.FS.AddSample((data.DraughtAft + data.DraughtFore) / 2.0,
                         data.DraughtAft - data.DraughtFore, data.Speed, data.Power,
                         data.WaterTemperature, data.PropellerRevolution,
                         data.PropellerPitchDiameterRatio);

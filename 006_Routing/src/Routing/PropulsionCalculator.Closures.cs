@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace Routing
+{
+    internal partial class PropulsionCalculator
+    {
+        /// <summary>
+        /// The shared delegates that the calculator hands to LINQ over its trains and propellers.
+        /// </summary>
+        private sealed class DelegateCache
+        {
+            public static readonly DelegateCache Instance = new DelegateCache();
+            public static Func<PropulsionTrain2, IEnumerable<PropellerModel>> TorquePropellers;
+
+            internal IEnumerable<PropellerModel> SelectPropellersForSpeed(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForRevs(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForDiameter(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForTorque(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForEfficiency(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForPitch(PropulsionTrain2 train) { return train.Propeller; }
+            internal IEnumerable<PropellerModel> SelectPropellersForWake(PropulsionTrain2 train) { return train.Propeller; }
+
+            /// <summary>
+            /// Pitch over diameter of the propeller.
+            /// </summary>
+            internal double ComputePitchRatio(PropellerModel propeller) { return propeller.Pitch / propeller.Diameter; }
+
+            internal PropellerPair<PropellerModel, double> PairWithPitchRatio(PropellerModel propeller) { return new PropellerPair<PropellerModel, double>(propeller, ComputePitchRatio(propeller)); }
+
+            internal PropellerPair<PropellerModel, double> PairWithDiameterRatio(PropellerModel propeller) { return PairWithPitchRatio(propeller); }
+
+            /// <summary>
+            /// True once any propeller is of another type than the default (fixed) one, so its
+            /// pitch setting has to be given.
+            /// </summary>
+            internal bool PassesPropellerTypeFilter(bool found, PropellerModel propeller) { return found || propeller.PropellerType != PropellerModel.DefaultPropellerType; }
+
+            /// <summary>
+            /// Thrust of one propeller less its thrust deduction: T * (1 - t).
+            /// </summary>
+            internal double ComputeEffectiveThrust(Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double> curve)
+            {
+                return curve.Second * (1.0 - curve.GetFirst().Second);
+            }
+        }
+
+        /// <summary>
+        /// EvaluateThrust's inputs, carried through the per-propeller steps: wake fraction, advance
+        /// ratio, pitch ratio, thrust coefficient, thrust deduction and thrust.
+        /// </summary>
+        private sealed partial class PowerCurveContext
+        {
+            public PropulsionCalculator Owner;
+            public double LowerLimit;
+            public double torqueCoefficient;
+            public double UpperLimit;
+            public double thrustDeduction;
+            public double rotationalSpeed;
+            public bool useCavitation;
+            public bool useSkew;
+            public double ShipSpeed;
+            public double scaleFactor;
+            public double Revolutions;
+
+            internal FirstSecondPair<PropellerModel, double> CreateThrustCase(PropellerModel propeller)
+            {
+                return new FirstSecondPair<PropellerModel, double>(propeller, Owner.ComputeWakeFraction(LowerLimit, torqueCoefficient, UpperLimit, thrustDeduction, propeller.Diameter, rotationalSpeed, useCavitation, useSkew));
+            }
+
+            internal TupleTwo<FirstSecondPair<PropellerModel, double>, double> CreateWakeStep(FirstSecondPair<PropellerModel, double> a)
+            {
+                return new TupleTwo<FirstSecondPair<PropellerModel, double>, double>(a, a.propeller.ComputeRpmFromSpeed(UpperLimit, ShipSpeed, a.Second));
+            }
+
+            internal TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> CreateEfficiencyStep(TupleTwo<FirstSecondPair<PropellerModel, double>, double> a)
+            {
+                PropellerModel propeller = a.GetFirst().propeller;
+                return new TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>(a, propeller.Pitch / propeller.Diameter * scaleFactor / 100);
+            }
+        }
+    }
+}
