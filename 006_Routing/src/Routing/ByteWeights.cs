@@ -11,7 +11,7 @@ namespace Routing
         /// </summary>
         internal static HuffmanTree<Byte> ByteTable = new HuffmanTree<Byte>(
             new Byte[] {1,2,3,255}, 			
-            new Int32[] {1000,100,500,1}
+            new int[] {1000,100,500,1}
         );
     }
 }

@@ -8,34 +8,7 @@ namespace Routing
     partial class ChainAnalyzer
     {
         #region Fields
-
-        List<ColumnKey> ValidRecords;
-        List<PendingRecord> PendingEntries;
-        bool isValid;
-        bool isComplete;
-        bool abortRequested;
-
-        List<ColumnKey> WarningRecords;
-        Dictionary<Category2, List<ColumnKey>> namesByClass;
-        List<ColumnKey> InfoRecords;
-        Dictionary<uint, List<ColumnKey>> nodesByCode;
-        List<ColumnKey> ErrorRecords;
-        Dictionary<ColumnKey, Package> recordByObject;
-        List<ColumnKey> LineRecords;
-        List<ColumnKey> AreaRecords;
-        List<ColumnKey> ProcessedRecords;
-        List<ColumnKey> PointRecords;
-
-        int currentOffset;
-        bool hasUpdates;
-
-        GeometryFactory pointFactory;
-
-        readonly List<RecordFieldReader> sources = new List<RecordFieldReader>();
-
-        private List<ValidationFinding> Issues;
-        private Dictionary<ColumnKey, List<ColumnKey>> Relations;
-
+        // The fields are declared in ChainAnalyzer.cs.
         #endregion
         #region Public Methods
 

@@ -13,7 +13,7 @@ namespace Routing
             // report entry and no issue.
             VerifyCode(obbebexRecord);
 
-            RecordKey recordName = ToRecordId(obbebexRecord);
+            ColumnKey recordName = ToRecordId(obbebexRecord);
             ReportEntry validation = new ReportEntry
             {
                 RecordName = recordName,
@@ -142,7 +142,7 @@ namespace Routing
         private void ValidateSimpleRecord(Guard guard,
             Package obbebexRecord,
             ref ReportEntry validation,
-            RecordKey recordName)
+            ColumnKey recordName)
         {
             // The sequence check runs before InnerMessages is created. Messages added by the later
             // calls depend on the list built here.
@@ -321,16 +321,16 @@ namespace Routing
         {
             // Maps each pending entry's long name to its index. With duplicate long names, the
             // last index wins.
-            Dictionary<FeatureLongName, int> key = new Dictionary<FeatureLongName, int>();
+            Dictionary<Category2, int> key = new Dictionary<Category2, int>();
             for (int i = 0; i < PendingEntries.Count; i++)
             {
-                FeatureLongName longName = ToRecordKey(GetSection(PendingEntries[i].Name));
+                Category2 longName = ToRecordKey(GetSection(PendingEntries[i].Name));
                 key[longName] = i;
             }
             Dictionary<int, List<PendingRecord>> priorityList = new Dictionary<int, List<ChainAnalyzer.PendingRecord>>();
             for (int i = 0; i < PendingEntries.Count; i++)
             {
-                RecordKey recordName = PendingEntries[i].Name;
+                ColumnKey recordName = PendingEntries[i].Name;
                 // Entries are bucketed by dependency depth. Within a bucket they keep their
                 // current order, so the regrouping is stable.
                 int priority = ResolveDepth(key, recordName);
@@ -358,13 +358,13 @@ namespace Routing
 
         private void OrderByRecordType()
         {
-            List<RecordKey> insertList = new List<RecordKey>();
-            List<RecordKey> updateList = new List<RecordKey>();
-            List<RecordKey> statusList = new List<RecordKey>();
-            List<RecordKey> deleteList = new List<RecordKey>();
+            List<ColumnKey> insertList = new List<ColumnKey>();
+            List<ColumnKey> updateList = new List<ColumnKey>();
+            List<ColumnKey> statusList = new List<ColumnKey>();
+            List<ColumnKey> deleteList = new List<ColumnKey>();
             for (int i = 0; i < ProcessedRecords.Count; i++)
             {
-                RecordKey recordName = ProcessedRecords[i];
+                ColumnKey recordName = ProcessedRecords[i];
                 Package record = GetSection(recordName);
                 switch (ReadEntryCode(record))
                 {
@@ -394,7 +394,7 @@ namespace Routing
             }
             // Final order is inserts, updates, status changes, then deletes. Within each group the
             // original order is kept.
-            ProcessedRecords = new List<RecordKey>();
+            ProcessedRecords = new List<ColumnKey>();
             ProcessedRecords.AddRange(insertList);
             ProcessedRecords.AddRange(updateList);
             ProcessedRecords.AddRange(statusList);
@@ -420,17 +420,17 @@ namespace Routing
             }
         }
 
-        private IEnumerable<RecordKey> GetRecordsOfType(uint recordType)
+        private IEnumerable<ColumnKey> GetRecordsOfType(uint recordType)
         {
             return GetNodesByCode(recordType);
         }
 
-        private Feature CreateRecordReader(RecordKey recordName)
+        private Feature CreateRecordReader(ColumnKey recordName)
         {
             return new Feature(this, recordName);
         }
 
-        private Feature CreateEntryReader(RecordKey recordName)
+        private Feature CreateEntryReader(ColumnKey recordName)
         {
             return new Feature(this, recordName);
         }
@@ -459,7 +459,7 @@ namespace Routing
             return GetMinSample(record.BuildGeometry());
         }
 
-        private Feature CreateNamedReader(RecordKey recordName)
+        private Feature CreateNamedReader(ColumnKey recordName)
         {
             return new Feature(this, recordName);
         }
@@ -469,19 +469,19 @@ namespace Routing
         /// </summary>
         private class PendingRecord
         {
-            internal PendingRecord(RecordKey name, FeatureLongName longName)
+            internal PendingRecord(ColumnKey name, Category2 longName)
             {
                 Name = name;
                 LongName = longName;
             }
 
-            internal RecordKey Name { get; private set; }
-            internal FeatureLongName LongName { get; private set; }
+            internal ColumnKey Name { get; private set; }
+            internal Category2 LongName { get; private set; }
         }
 
         private struct ObjectRecord
         {
-            internal ObjectRecord(FeatureLongName longName, DiagnosticCode objectClass, int updateNumber, SampleStatus primitive)
+            internal ObjectRecord(Category2 longName, DiagnosticCode objectClass, int updateNumber, SampleStatus primitive)
             {
                 LongName = longName;
                 ObjectClass = objectClass;
@@ -489,7 +489,7 @@ namespace Routing
                 Primitive = primitive;
             }
 
-            internal FeatureLongName LongName { get; private set; }
+            internal Category2 LongName { get; private set; }
             internal DiagnosticCode ObjectClass { get; private set; }
             internal int UpdateNumber { get; private set; }
             internal SampleStatus Primitive { get; private set; }

@@ -137,7 +137,7 @@ namespace Routing
 		/// <summary>
 		/// Gets the DO.
 		/// </summary>
-		public RecordKey DataObject
+		public ColumnKey DataObject
 		{
 			get
 			{
@@ -150,7 +150,7 @@ namespace Routing
 		/// <summary>
 		/// Gets the DSID.
 		/// </summary>
-		public RecordKey Dsid
+		public ColumnKey Dsid
 		{
 			get
 			{
@@ -222,7 +222,7 @@ namespace Routing
 		/// Gets the CSD version.
 		/// </summary>
 		public string CsdVersion => FileRecord.CsdVersion;
-		private readonly List<ValidationFinding> Issues = new List<ValidationFinding>();
+		private List<ValidationFinding> Issues = new List<ValidationFinding>();
 
 
 		/// <summary>
@@ -304,10 +304,10 @@ namespace Routing
 		/// </summary>
 		/// <remarks>
 		/// - The key is the UPI
-		/// - The value is a tuple of: <see cref="RecordKey" />, object class,
+		/// - The value is a tuple of: <see cref="ColumnKey" />, object class,
 		///   and the update number.
 		/// </remarks>
-		public Dictionary<FeatureLongName, Tuple<RecordKey, DiagnosticCode, int>> UpiLookup
+		public Dictionary<Category2, Tuple<ColumnKey, DiagnosticCode, int>> UpiLookup
 		{
 			get
 			{
@@ -316,15 +316,15 @@ namespace Routing
 				if (objectIndex == null)
 				{
 					objectIndex =
-						new Dictionary<FeatureLongName, Tuple<RecordKey, DiagnosticCode, int>>(
+						new Dictionary<Category2, Tuple<ColumnKey, DiagnosticCode, int>>(
 							);
 
 					// Records whose long name equals null are left out. Dictionary.Add throws if
 					// two records share a long name.
 					foreach (var o in objectRecords)
-						if (FeatureLongName.NotEqual(o.Value.LongName, null))
+						if (Category2.NotEqual(o.Value.LongName, null))
 							objectIndex.Add(o.Value.LongName,
-								new Tuple<RecordKey, DiagnosticCode, int>(
+								new Tuple<ColumnKey, DiagnosticCode, int>(
 									o.Key, o.Value.ObjectClass, o.Value.UpdateNumber));
 				}
 
@@ -332,33 +332,33 @@ namespace Routing
 			}
 		}
 
-		private List<RecordKey> ValidRecords;
+		private List<ColumnKey> ValidRecords;
 
-		private Dictionary<RecordKey, System.Collections.Generic.List<RecordKey>> Relations = new Dictionary<RecordKey, System.Collections.Generic.List<RecordKey>>();
+		private Dictionary<ColumnKey, System.Collections.Generic.List<ColumnKey>> Relations = new Dictionary<ColumnKey, System.Collections.Generic.List<ColumnKey>>();
 
-		private Dictionary<RecordKey, ObjectRecord> objectRecords = new Dictionary<RecordKey, ObjectRecord>();
+		private Dictionary<ColumnKey, ObjectRecord> objectRecords = new Dictionary<ColumnKey, ObjectRecord>();
 
-		private Dictionary<RecordKey, PointTypeHolder> typeRecords =
-			new Dictionary<RecordKey, PointTypeHolder>();
+		private Dictionary<ColumnKey, PointTypeHolder> typeRecords =
+			new Dictionary<ColumnKey, PointTypeHolder>();
 
-		private Dictionary<FeatureLongName, System.Collections.Generic.List<RecordKey>> namesByClass;
+		private Dictionary<Category2, System.Collections.Generic.List<ColumnKey>> namesByClass;
 
-		private List<RecordKey> InfoRecords;
+		private List<ColumnKey> InfoRecords;
 
-		private Dictionary<uint, System.Collections.Generic.List<RecordKey>> nodesByCode;
+		private Dictionary<uint, System.Collections.Generic.List<ColumnKey>> nodesByCode;
 
-		private List<RecordKey> ErrorRecords;
+		private List<ColumnKey> ErrorRecords;
 
-		private Dictionary<RecordKey, Package>
+		private Dictionary<ColumnKey, Package>
 			recordByObject;
 
-		private List<RecordKey> LineRecords;
+		private List<ColumnKey> LineRecords;
 
-		private List<RecordKey> AreaRecords;
+		private List<ColumnKey> AreaRecords;
 
-		private List<RecordKey> ProcessedRecords;
+		private List<ColumnKey> ProcessedRecords;
 
-		private List<RecordKey> PointRecords;
+		private List<ColumnKey> PointRecords;
 
 		private int recordCount;
 
@@ -378,12 +378,12 @@ namespace Routing
 
 		private int currentOffset;
 
-		private Dictionary<FeatureLongName, Tuple<RecordKey, DiagnosticCode, int>>
+		private Dictionary<Category2, Tuple<ColumnKey, DiagnosticCode, int>>
 			objectIndex;
 
 		private bool hasUpdates;
 
-		private List<RecordKey> WarningRecords;
+		private List<ColumnKey> WarningRecords;
 
 		private Dictionary<int, IReadOnlyList<PointRoute>> areasByKey;
 

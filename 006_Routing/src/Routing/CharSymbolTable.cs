@@ -20,8 +20,8 @@ namespace Routing
         /// One weight per symbol, by index: '0' has weight 97270 and 'Z' has weight 830; both
         /// arrays hold 36 entries.
         /// </summary>
-        static Int32[] Weights = 
-			new Int32[]{97270,13373,11950,10721,13266,10682,7204,6728,4632,4260,7988,5200,4902,2490,4692,2966,5148,1410,4033,2912,5187,5868,9264,6246,3780,3828,748,6430,4966,2020,6312,836,730,706,570,830};
+        static int[] Weights = 
+			new int[]{97270,13373,11950,10721,13266,10682,7204,6728,4632,4260,7988,5200,4902,2490,4692,2966,5148,1410,4033,2912,5187,5868,9264,6246,3780,3828,748,6430,4966,2020,6312,836,730,706,570,830};
 
         public static HuffmanTree<Char> SymbolTable = new HuffmanTree<Char>(
             Symbols,

@@ -14,7 +14,7 @@ namespace Routing {
             var excludedCodes = ExcludedCodes;
             var commonRules = CommonRules;
             var slotRules = SlotRules;
-            foreach (var slot in CategoryGroups.AllTimeSlots) {
+            foreach (var slot in CategoryGroups.All) {
                 // Throws KeyNotFoundException if a slot listed in AllTimeSlots has no entry in
                 // SlotRules. Every slot needs an entry, even one with no slot-specific codes.
                 var slotSpecific = slotRules[slot];

@@ -37,7 +37,7 @@ namespace Routing
 
 		private static void WriteFieldDefinitions(RecordWriter a, DataFile b) {
 			foreach (Record2 c in b.Fields) {
-				Record d = b.Records.Lookup(c.Label);
+				Record d = b.Records.FindByName(c.Label);
 				a.WriteNumber((int)d.Kind, 1);
 				a.WriteNumber((int)d.Flavor, 1);
 				a.WriteNumber(0, 2);
@@ -49,13 +49,13 @@ namespace Routing
 				}
 				if (d is TreeRecord) {
 					var treeRecord = (TreeRecord)d;
-					a.Write(treeRecord.Title);
+					a.Write(treeRecord.RecordType);
 					a.WriteUnitSeparator();
-					a.Write(treeRecord.TagPairs);
+					a.Write(treeRecord.RecordContents);
 				}
 				else if (d is FieldDefinition) {
 					var definition = (FieldDefinition)d;
-					a.Write(definition.FieldName);
+					a.Write(definition.get_VariableName());
 					a.WriteUnitSeparator();
 					// For Quadrant.First definitions the names are left empty, but the separator
 					// after them is still written.
@@ -92,7 +92,7 @@ namespace Routing
 					if (field.Label != record.Name) {
 						throw new InvalidOperationException();
 					}
-					WriteField(writer, record, dataFile.Records.Lookup(record.Name) as FieldDefinition);
+					WriteField(writer, record, dataFile.Records.FindByName(record.Name) as FieldDefinition);
 				}
 				writer.WriteRecordSeparator();
 				scope.FlushAndClose();
@@ -117,7 +117,7 @@ namespace Routing
 				foreach (var taggedValue in section) {
 					// Each tag must match exactly one subfield definition, or Single throws.
 					var definition = c.entries.Single(entry => entry.Name == taggedValue.Tag);
-					a.WriteValue(taggedValue.HasValue ? taggedValue.GetValue() : null, definition);
+					a.WriteValue(taggedValue.IsValid ? taggedValue.GetValue() : null, definition);
 				}
 			}
 		}

@@ -19,7 +19,7 @@ namespace Routing
         {
             // Returned as given. Whether this is a shared collection or a copy is decided by
             // CategoryGroups, so callers should not assume they may change it.
-            get { return CategoryGroups.c3e0df7684a8badcc10152a12e77637c7; }
+            get { return CategoryGroups.All; }
         }
 
         /// <summary>

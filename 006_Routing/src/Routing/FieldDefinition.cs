@@ -173,7 +173,7 @@ namespace Routing
         /// </summary>
         private string DescribeByteOrder(FieldDefinition2 entry)
         {
-            switch (entry.Operation)
+            switch (entry.DataType)
             {
                 case Operation.Render:
                     return ResourceStrings.GetString(96869);
@@ -200,7 +200,7 @@ namespace Routing
         /// </summary>
         private string DescribeDataType(FieldDefinition2 entry)
         {
-            switch (entry.Operation)
+            switch (entry.DataType)
             {
                 case Operation.Render:
                     return ResourceStrings.GetString(96869);

@@ -71,7 +71,7 @@ namespace Routing
 		public FieldRangeEditor(Package record, string tag)
 		{
 			dataRecord = record;
-			participatingDataFields = record.Entries.GetFieldsByTag(tag).ToList();
+			participatingDataFields = record.Entries.FindAll(tag).ToList();
 			collectionFieldTag = tag;
 			elementsDescription = GetElementsDescription(tag);
 		}

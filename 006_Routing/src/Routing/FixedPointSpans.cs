@@ -126,6 +126,8 @@ namespace Routing
             set => this = FromSeconds(Angle4.FromDegrees((double?)value));
         }
 
+        public double UnitValue => Value;
+
         public Angle4 ToQuantity()
         {
             return Angle4.Multiply(
@@ -198,6 +200,8 @@ namespace Routing
             get => this.ToQuantity().Degrees;
             set => this = FromSeconds(Angle4.FromDegrees((double?)value));
         }
+
+        public double UnitValue => Value;
 
         public Angle4 ToQuantity()
         {

@@ -15,7 +15,7 @@ namespace Routing
 		{
 			RecordFile2 recordFile = RecordFile2.Load(path, false);
 			// First() throws on a file with no records, so an empty forecast file fails at load.
-			this.analyseTime = recordFile.Records.First<VolumeImage>().AnalysisTime;
+			this.analyseTime = recordFile.Records.First<VolumeImage>().ReferenceTime;
 			string fileName = Path.GetFileName(path);
 			// The lead time is the text between two markers in the file name; a missing marker
 			// gives -1 and makes Substring or int.Parse throw.

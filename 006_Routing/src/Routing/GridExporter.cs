@@ -39,7 +39,7 @@ namespace Routing
             Tuple<int, int> e = GetGridSize();
             numColumns = e.Item1;
             numRows = e.Item2;
-            timeReference = d.TimeReference;
+            timeReference = d.ReferenceTime;
 
             // time stamp bins
             timeStamps = GetTimeStamps(c);
@@ -71,12 +71,12 @@ namespace Routing
 
         private static double GetLatitudeStep(VolumeImage a)
         {
-            return a.Shape.Chunk.LatitudeStep.UnitValue;
+            return a.Shape.LatLonGrid.LatitudeStep.UnitValue;
         }
 
         private static double GetLongitudeStep(VolumeImage a)
         {
-            return a.Shape.Chunk.LongitudeStep.UnitValue;
+            return a.Shape.LatLonGrid.LongitudeStep.UnitValue;
         }
 
         private static void CheckUniformSteps(double a, double b, VolumeImage[] c)
@@ -103,22 +103,22 @@ namespace Routing
             // but important as this becomes the new data origin
 
             // top right
-            maxLatitude = b.Shape.Chunk.MaxLatitude.UnitValue;
-            maxLongitude = b.Shape.Chunk.MaxLongitude.UnitValue;
+            maxLatitude = b.Shape.LatLonGrid.MaxLatitude.UnitValue;
+            maxLongitude = b.Shape.LatLonGrid.MaxLongitude.UnitValue;
 
             // bottom left
-            minLatitude = b.Shape.Chunk.MinLatitude.UnitValue;
-            minLongitude = b.Shape.Chunk.MinLongitude.UnitValue;
+            minLatitude = b.Shape.LatLonGrid.MinLatitude.UnitValue;
+            minLongitude = b.Shape.LatLonGrid.MinLongitude.UnitValue;
 
             foreach (VolumeImage d in a)
             {
                 // top right
-                maxLatitude = Math.Max(maxLatitude, d.Shape.Chunk.MaxLatitude.UnitValue);
-                maxLongitude = Math.Max(maxLongitude, d.Shape.Chunk.MaxLongitude.UnitValue);
+                maxLatitude = Math.Max(maxLatitude, d.Shape.LatLonGrid.MaxLatitude.UnitValue);
+                maxLongitude = Math.Max(maxLongitude, d.Shape.LatLonGrid.MaxLongitude.UnitValue);
 
                 // bottom left
-                minLatitude = Math.Min(minLatitude, d.Shape.Chunk.MinLatitude.UnitValue);
-                minLongitude = Math.Min(minLongitude, d.Shape.Chunk.MinLongitude.UnitValue);
+                minLatitude = Math.Min(minLatitude, d.Shape.LatLonGrid.MinLatitude.UnitValue);
+                minLongitude = Math.Min(minLongitude, d.Shape.LatLonGrid.MinLongitude.UnitValue);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Routing
 
             // Offsets are not mergeable - they are relative to the strata start time
 
-            return a.Select(r => r.TimeStamp).OrderBy(t => t).Distinct().ToArray();
+            return a.Select(r => r.Interval).OrderBy(t => t).Distinct().ToArray();
         }
 
         private string GetTimeStampsText()
@@ -246,7 +246,7 @@ namespace Routing
 
             foreach (VolumeImage e in a)
             {
-                ChunkData i = e.Shape.Chunk;
+                ChunkData i = e.Shape.LatLonGrid;
                 MilliSpan j = i.MinLatitude;
                 // start pos of this grid
                 double y = j.UnitValue;
@@ -266,9 +266,9 @@ namespace Routing
                 double[,] q = e.ToGrid();
 
                 // put it into b, translating the index
-                for (int r = 0; r < e.Shape.Chunk.LengthY; r++)
+                for (int r = 0; r < e.Shape.LatLonGrid.LengthY; r++)
                 {
-                    for (int s = 0; s < e.Shape.Chunk.LengthX; s++)
+                    for (int s = 0; s < e.Shape.LatLonGrid.LengthX; s++)
                     {
                         // Column and row offsets come from truncating the distance to the overall
                         // minimum divided by this record's own cell size. This lines up only

@@ -19,7 +19,7 @@ namespace Routing
             // on Report to log anything.
             if (this.config == ChainAnalyzer.Config.Strict)
             {
-                throw new ValidationException(message, detail);
+                throw new RecordException2(message, detail);
             }
         }
 
@@ -27,7 +27,7 @@ namespace Routing
         {
             if (this.config == ChainAnalyzer.Config.Strict)
             {
-                throw new ValidationException(message, key, detail);
+                throw new RecordException2(message, key, detail);
             }
         }
     }

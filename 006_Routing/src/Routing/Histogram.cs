@@ -27,17 +27,17 @@ namespace Routing
         /// A new key starts at b, not at zero plus b through the indexer, because the indexer
         /// getter throws for an absent key.
         /// </summary>
-        internal void Add(TKey a, Int32 b = 1)
+        internal void Add(TKey a, int b = 1)
         {
             lock (syncRoot)
             {
                 if (Contains(a))
                 {
-                    this[a] += (UInt64)b;
+                    this[a] += (ulong)b;
                 }
                 else
                 {
-                    counts.Add(a, (UInt64)b);
+                    counts.Add(a, (ulong)b);
                 }
             }
         }

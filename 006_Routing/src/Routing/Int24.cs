@@ -31,6 +31,16 @@ namespace Routing
             return new Int24(value);
         }
 
+        public static Int24 FromInt32(int value)
+        {
+            return new Int24(value);
+        }
+
+        public static int ToInt32(Int24 value)
+        {
+            return value.ToInt32();
+        }
+
         public int ToInt32()
         {
             if ((((int) bits) & ((int) UInt24.SignBit)) == 0)

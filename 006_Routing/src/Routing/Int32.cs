@@ -34,6 +34,16 @@ namespace Routing
             return new Int32(value);
         }
 
+        public static Int32 FromInt32(int value)
+        {
+            return new Int32(value);
+        }
+
+        public static int ToInt32(Int32 value)
+        {
+            return value.ToInt32();
+        }
+
         public int ToInt32()
         {
             if ((((uint) bits) & ((uint) UInt32.SignBit)) == 0)

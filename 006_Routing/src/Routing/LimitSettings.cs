@@ -11,7 +11,7 @@ namespace Routing
         /// </summary>
         internal static HuffmanTree<Byte> LimitTable = new HuffmanTree<Byte>(
             new Byte[] {110,120,130}, 			
-            new Int32[] {1000,500,200}
+            new int[] {1000,500,200}
         );
         /// <summary>
         /// Uses the Small kind with three steps, unlike the six-step Default parameter sets.
@@ -19,7 +19,7 @@ namespace Routing
         internal static SequenceDecoder CreateLimitParameters()
         {
             return new SequenceDecoder(0, 32,
-                new Int32[] { 6, 14, 22 },
+                new int[] { 6, 14, 22 },
                 SequenceDecoder.SequenceKind.Small);
         }
 

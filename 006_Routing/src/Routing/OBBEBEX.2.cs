@@ -28,11 +28,11 @@ namespace Routing
 			stringBuilder.Append((ResourceStrings.GetString(97445) + Environment.NewLine));
 			if (!detailed)
 			{
-				stringBuilder.Append(this.Header.Summarize());
+				stringBuilder.Append(this.Header.Describe());
 			}
 			else
 			{
-				stringBuilder.Append(this.Header.Dump());
+				stringBuilder.Append(this.Header.DescribeVerbose());
 			}
 			// This assumes the first record is the TreeRecord. Anything else makes tree null, and
 			// the Serialize call then throws.

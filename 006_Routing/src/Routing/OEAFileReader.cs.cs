@@ -33,7 +33,7 @@ namespace Routing
             using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 // A fresh GUID map name keeps concurrent loads from sharing a named mapping.
-                using (MemoryMappedFile mappedFile = MemoryMappedFile.CreateFromFile(stream, Guid.NewGuid().ToString(), 0L, MemoryMappedFileAccess.Read, null, HandleInheritability.None, false))
+                using (MemoryMappedFile mappedFile = MemoryMappedFile.CreateFromFile(stream, Guid.NewGuid().ToString(), 0L, MemoryMappedFileAccess.Read, HandleInheritability.None, false))
                 {
                     // Size 0 maps the whole file from offset 0, so absolute file offsets serve as
                     // view positions.

@@ -148,7 +148,7 @@ namespace Routing
                     }
                     foreach (var record in recordList)
                     {
-                        if (!record.HasData)
+                        if (!record.IsValid)
                         {
                             rs.Add("VALS_WITHOUT_DATA: " + val);
                         }
@@ -223,7 +223,7 @@ namespace Routing
                     if (v != "WantsFileName")
                     {
                         // Tags whose item carries no data are left out of the report.
-                        if (r.GetItem(v).HasData)
+                        if (r.GetItem(v).IsValid)
                             rs.Add("VALS_MISSING_IN_VALUES: " + r.GetItem(v));
                     }
                 }                          

@@ -16,7 +16,7 @@ namespace Routing
         public static SequenceDecoder CreateFirstParameters()
         {
             return new SequenceDecoder(0, 32,
-                new Int32[] { 5, 8, 11, 15, 21, 25 },
+                new int[] { 5, 8, 11, 15, 21, 25 },
                 SequenceDecoder.SequenceKind.Default);
         }
 
@@ -26,7 +26,7 @@ namespace Routing
         public static SequenceDecoder CreateSecondParameters()
         {
             return new SequenceDecoder(0, 16,
-                new Int32[] { 4, 6, 8, 10, 12, 15 },
+                new int[] { 4, 6, 8, 10, 12, 15 },
                 SequenceDecoder.SequenceKind.Default
             );
         }

@@ -167,6 +167,8 @@ namespace Routing
         /// </summary>
         public long TotalBytesWritten => this.totalBytesWritten;
 
+        public long Position => this.totalBytesWritten;
+
         [System.Diagnostics.Conditional("DEBUG")]
         private void DebugPrintSizeCheckBeforeWrite<T>(string structName)
         {

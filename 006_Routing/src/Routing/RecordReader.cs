@@ -117,7 +117,7 @@ namespace Routing {
                 data.Entries = this.ReadDataFields(data.Header, data.Fields, out size);
 				// RecordId is the value of the field whose definition has a header; it stays 0
 				// when no such field exists.
-				data.RecordId = size;
+				data.CellLoaderID = size;
                 data.BytesRead = (data.BytesRead + data.Entries.BytesRead);
                 if ((this.RecordRead != null)) {
                     this.RecordRead(data);
@@ -246,7 +246,7 @@ namespace Routing {
                 Record matchingDdr = null;
                 foreach (Record s in this.DataDescriptiveRecord.Records) {
                     // No break here: if two definitions share a tag, the last one wins.
-                    if ((s.Tag == t.Label)) {
+                    if ((s.Name == t.Label)) {
                         matchingDdr = s;
                     }
                 }

@@ -157,7 +157,7 @@ namespace Routing
 		}
 
 		public void WriteValue(object a, FieldDefinition2 b) {
-			Operation c = b.Operation;
+			Operation c = b.DataType;
 			int d = b.RepeatCount;
 			switch (c) {
 			case Operation.Idle:

@@ -42,7 +42,7 @@ namespace Routing
         /// </summary>
         void RecurseDatasetFile(RecordReader scDatasetFile, bool verbose)
         {
-            output.Append(scDatasetFile.DataDescriptiveRecord.Serialize(verbose));
+            output.Append(scDatasetFile.DataDescriptiveRecord.ToDisplayString(verbose));
             if (verbose)
             {
                 output.AppendLine();

@@ -29,8 +29,8 @@ namespace Routing
         {
             decryptBuffer = null;
             inflateBuffer = null;
-            decryptCapacity = Int32.MaxValue;
-            inflateCapacity = Int32.MinValue;
+            decryptCapacity = int.MaxValue;
+            inflateCapacity = int.MinValue;
             decryptBuffer = new MemoryStream(0);
             inflateBuffer = new MemoryStream(0);
             syncRoot = new object();

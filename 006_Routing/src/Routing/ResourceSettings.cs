@@ -25,23 +25,23 @@ namespace Routing
             // The entry is looked up once, when the object is built. Each item is read only when
             // its property is first used, so a missing or malformed item shows up at that point,
             // not here.
-            var amlSettings = source.Entries.FindByName("common");
+            var amlSettings = source.Entries.Find("common");
             // Item keys come from the property names through nameof, so renaming a property also
             // changes the key it reads.
-            _AmlCommonDigital = new Lazy<string>(amlSettings.GetItem(nameof(AmlCommonDigital)).FindDefault);
-            _AmlCommonAnalog = new Lazy<string>(amlSettings.GetItem(nameof(AmlCommonAnalog)).FindDefault);
-            _GlonassDigital = new Lazy<string>(amlSettings.GetItem(nameof(GlonassDigital)).FindDefault);
-            _GlonassAnalog = new Lazy<string>(amlSettings.GetItem(nameof(GlonassAnalog)).FindDefault);
-            _GpsDigital = new Lazy<string>(amlSettings.GetItem(nameof(GpsDigital)).FindDefault);
-            _GpsAnalog = new Lazy<string>(amlSettings.GetItem(nameof(GpsAnalog)).FindDefault);
-            _MtrmDigital = new Lazy<string>(amlSettings.GetItem(nameof(MtrmDigital)).FindDefault);
-            _MtrmAnalog = new Lazy<string>(amlSettings.GetItem(nameof(MtrmAnalog)).FindDefault);
+            _AmlCommonDigital = new Lazy<string>(amlSettings.GetItem(nameof(AmlCommonDigital)).AsString);
+            _AmlCommonAnalog = new Lazy<string>(amlSettings.GetItem(nameof(AmlCommonAnalog)).AsString);
+            _GlonassDigital = new Lazy<string>(amlSettings.GetItem(nameof(GlonassDigital)).AsString);
+            _GlonassAnalog = new Lazy<string>(amlSettings.GetItem(nameof(GlonassAnalog)).AsString);
+            _GpsDigital = new Lazy<string>(amlSettings.GetItem(nameof(GpsDigital)).AsString);
+            _GpsAnalog = new Lazy<string>(amlSettings.GetItem(nameof(GpsAnalog)).AsString);
+            _MtrmDigital = new Lazy<string>(amlSettings.GetItem(nameof(MtrmDigital)).AsString);
+            _MtrmAnalog = new Lazy<string>(amlSettings.GetItem(nameof(MtrmAnalog)).AsString);
             // The numeric settings are read through FindDefaultDouble, and each value is kept
             // after the first read.
-            _LimitInflation = new Lazy<double>(amlSettings.GetItem(nameof(LimitInflation)).FindDefaultDouble);
-            _CrossCount = new Lazy<double>(amlSettings.GetItem(nameof(CrossCount)).FindDefaultDouble);
-            _CheckFillingSdfDk = new Lazy<double>(amlSettings.GetItem(nameof(CheckFillingSdfDk)).FindDefaultDouble);
-            _TimeCorrection = new Lazy<double>(amlSettings.GetItem(nameof(TimeCorrection)).FindDefaultDouble);
+            _LimitInflation = new Lazy<double>(amlSettings.GetItem(nameof(LimitInflation)).AsDouble);
+            _CrossCount = new Lazy<double>(amlSettings.GetItem(nameof(CrossCount)).AsDouble);
+            _CheckFillingSdfDk = new Lazy<double>(amlSettings.GetItem(nameof(CheckFillingSdfDk)).AsDouble);
+            _TimeCorrection = new Lazy<double>(amlSettings.GetItem(nameof(TimeCorrection)).AsDouble);
         }
 
         public string AmlCommonDigital => _AmlCommonDigital.Value;

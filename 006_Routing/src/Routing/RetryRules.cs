@@ -19,7 +19,7 @@ namespace Routing
         /// </summary>
         public static HuffmanTree<Int32> RetryDelays = new HuffmanTree<Int32>(
             new Int32[] {400,401,402,-1}, 			
-            new Int32[] {5,5,1000,1}
+            new int[] {5,5,1000,1}
         );
     }
 }

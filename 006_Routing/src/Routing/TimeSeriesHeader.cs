@@ -153,6 +153,27 @@ namespace Routing
 
         #endregion Property Setters & Getters
 
+        #region Section Properties
+        public uint Size => get_Length();
+        public byte TableVersion => headerVersion;
+        public byte Center => errorCode;
+        public byte ProcessId => sourceType;
+        public byte GridId => sourceSubtype;
+        public byte SectionFlags { get => statusFlags; set => statusFlags = value; }
+        public byte Parameter => sensorNumber;
+        public byte LevelType => channelNumber;
+        public byte FirstLevel => (byte)(reserved & 255);
+        public byte SecondLevel => (byte)(reserved >> 8);
+        public byte TimeUnit => intervalUnit;
+        public byte Period1 => intervalCount;
+        public byte Period2 => second;
+        public byte TimeRangeIndicator => hundredths;
+        public int AverageCount => get_Phase();
+        public byte MissingCount => spare;
+        public short DecimalScale => get_Offset();
+        public DateTime ReferenceTime => get_StartTime();
+        #endregion Section Properties
+
         private void SetErrorKind(ErrorKind kind)
         {
             set_ErrorCode((byte)kind);

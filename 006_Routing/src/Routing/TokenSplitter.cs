@@ -29,7 +29,7 @@ namespace Routing
         /// Weights pair with Tokens by index; the first three weights repeat at positions five to
         /// seven.
         /// </summary>
-        static Int32[] Weights = new Int32[]{10289, 2429, 6701, 75, 6, 10289, 2429, 6701, 6, 1};
+        static int[] Weights = new int[]{10289, 2429, 6701, 75, 6, 10289, 2429, 6701, 6, 1};
 
         public static HuffmanTree<String> TokenTable = new HuffmanTree<String>(
             Tokens,

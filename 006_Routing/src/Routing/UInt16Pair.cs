@@ -38,6 +38,16 @@ namespace Routing
             return new UInt16Pair(value);
         }
 
+        public static UInt16Pair FromUInt16(ushort value)
+        {
+            return new UInt16Pair(value);
+        }
+
+        public static ushort ToUInt16(UInt16Pair value)
+        {
+            return value.ToUInt16();
+        }
+
         public ushort ToUInt16()
         {
             // The ushort casts keep the shift within 16 bits; 0x12, 0x34 gives 0x1234.

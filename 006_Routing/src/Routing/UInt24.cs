@@ -47,6 +47,21 @@ namespace Routing
 			return new UInt24((int)value);
 		}
 
+		public static UInt24 FromInt32(int value)
+		{
+			return new UInt24(value);
+		}
+
+		public static UInt24 FromUInt32(uint value)
+		{
+			return value;
+		}
+
+		public static uint ToInt32(UInt24 value)
+		{
+			return value;
+		}
+
 		public int ToInt32()
 		{
 			// The result is always 0 to 0xFFFFFF, never negative.

@@ -1,4 +1,4 @@
-using FT.Annotations;
+using JetBrains.Annotations;
 using System;
 using System.IO;
 using System.Linq;

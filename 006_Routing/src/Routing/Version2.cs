@@ -40,6 +40,18 @@ namespace Routing
 
         public int Revision { get => revision; }
 
+        public int SizeOfFieldLength { get => major; }
+
+        public int SizeOfFieldPosition { get => minor; }
+
+        public int SizeOfFieldTag { get => revision; }
+
+        public int FieldLengthSize { get => major; }
+
+        public int FieldPositionSize { get => minor; }
+
+        public int FieldTagSize { get => revision; }
+
         public override string ToString()
         {
             return FormatDetails();

@@ -42,7 +42,7 @@ namespace Routing
         /// <summary>
         /// Counts run from 1683326 for the first word down to 1 for the last.
         /// </summary>
-        public static List<Int32> WordCounts = new List<Int32>(){ 
+        public static List<int> WordCounts = new List<int>(){ 
             1683326, 1072609, 896017, 610320, 610320, 609444, 536601, 481929, 55688, 17002, 15729, 14184, 794, 794, 794, 397, 46, 46, 46, 46, 1, 
         };
         public static HuffmanTree<String> WordTable = new HuffmanTree<String>(
