@@ -737,7 +737,7 @@ namespace Routing
                 }
 
                 IPackageSource holding = new HoldingLoader(this.dataAccess.Senc).Holding;
-                PermitRegistry registry = dataAccess.ChartReconciliation.Registry;
+                PermitRegistry registry = dataAccess.ChartReconciliation.Permits;
                 DocumentStore store = dataAccess.ChartReconciliation.Store;
                 Catalog reconcilitation = store.Exists(x.Provider) ? store.GetDocument(x.Provider) : null;
                 PathResolver paths = new PathResolver(this.dataAccess.Senc);
@@ -859,7 +859,7 @@ namespace Routing
             {
                 // The chart download service is refreshed even when the cell import throws or is
                 // cancelled.
-                await ChartDownloadService.RefreshAsync(dataAccess.Senc);
+                await ChartDownloadService.RefreshCellDirectoryAsync(dataAccess.Senc);
             }
         }
 
