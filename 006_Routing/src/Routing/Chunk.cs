@@ -30,6 +30,16 @@ namespace Routing
 
         public ExtendedChunkData PolarGrid => ExtendedData;
 
+        /// <summary>
+        /// A grid section has no interior rings.
+        /// </summary>
+        public System.Collections.Generic.IReadOnlyList<Chunk> Interiors => System.Array.Empty<Chunk>();
+
+        /// <summary>
+        /// The corners of the lat/lon grid (South, North, West, East).
+        /// </summary>
+        public ChunkData Bounds => Data;
+
         public uint GetWidth()
         {
             return Header.RepresentationType == 5 ? ExtendedData.XCount : Data.ColumnCount;

@@ -99,5 +99,13 @@ namespace Routing
         public MilliSpan MinLongitude => firstLongitude.FixedPoint <= lastLongitude.FixedPoint ? firstLongitude : lastLongitude;
 
         public MilliSpan MaxLongitude => firstLongitude.FixedPoint >= lastLongitude.FixedPoint ? firstLongitude : lastLongitude;
+
+        public MilliSpan South => MinLatitude;
+
+        public MilliSpan North => MaxLatitude;
+
+        public MilliSpan West => MinLongitude;
+
+        public MilliSpan East => MaxLongitude;
     }
 }

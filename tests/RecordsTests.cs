@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using Xunit;
+
+namespace Routing.Tests
+{
+    public class RecordsTests
+    {
+        private static T ReadBack<T>(byte[] bytes) where T : struct
+        {
+            // The forecast reader maps the file and reads each section with the view accessor.
+            using (var file = MemoryMappedFile.CreateNew(null, bytes.Length))
+            using (var accessor = file.CreateViewAccessor())
+            {
+                accessor.WriteArray(0, bytes, 0, bytes.Length);
+                accessor.Read(0, out T value);
+                return value;
+            }
+        }
+
+        private static byte[] Write<T>(T value) where T : struct
+        {
+            var stream = new MemoryStream();
+            using (var store = BinaryStoreBase.Create(stream))
+            {
+                store.Write(ref value);
+            }
+            return stream.ToArray();
+        }
+
+        [Fact]
+        public void ForecastProductSectionWrittenAndMappedBackKeepsTimeScaleAndSpan()
+        {
+            var start = new DateTime(2000, 3, 5, 6, 30, 0, DateTimeKind.Utc);
+            var written = new TimeSeriesHeader(false, 11, -2, 1, 6, start, ErrorKind.Value1);
+
+            var bytes = Write(written);
+            var read = ReadBack<TimeSeriesHeader>(bytes);
+
+            // 28 bytes, the size RecordReader2 insists on; 2000 is stored as century 20, year 100.
+            Assert.Equal(28, bytes.Length);
+            Assert.Equal(28u, read.Size);
+            Assert.Equal(20, read.get_Century());
+            Assert.Equal(start, read.ReferenceTime);
+            Assert.Equal(-2, read.DecimalScale);
+            Assert.Equal(11, read.Parameter);
+            Assert.Equal(TimeSpan.FromHours(6), read.ComputeInterval());
+        }
+
+        [Fact]
+        public void ForecastProductSectionWithUnknownTimeUnitIsRejected()
+        {
+            var header = new TimeSeriesHeader(false, 11, 0, 1, 6, new DateTime(2024, 1, 1), ErrorKind.Value1);
+            header.set_IntervalUnit(99);
+
+            var read = ReadBack<TimeSeriesHeader>(Write(header));
+
+            Assert.Throws<NotSupportedException>(() => read.ComputeInterval());
+        }
+    }
+}
