@@ -45,7 +45,7 @@ namespace Routing
         public uint UnusedBits
         {
             get { return (uint)(flags & 0x0F); }
-            set { flags = (byte)((flags & 0xF0) | (value & 0x0F)); }
+            set { flags = (byte)((flags & 0xF0) | (byte)(value & 0x0F)); }
         }
 
         public short BinaryScale

@@ -110,6 +110,9 @@ namespace Routing
                 }
             }
 
+            // Moves the bits of the last value up, so the unused bits of the last byte are its
+            // low bits.
+            packed[packed.Length - 1] <<= unusedBits;
             return packed;
         }
 

@@ -31,7 +31,7 @@ namespace Routing
             // The length is taken before the mapping is made, and it bounds the record loop.
             var length = new FileInfo(file).Length;
             using (var fs = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
-            using (var mmFile = MemoryMappedFile.CreateFromFile(fs, Guid.NewGuid().ToString(), 0, MemoryMappedFileAccess.Read, HandleInheritability.None, false))
+            using (var mmFile = MemoryMappedFile.CreateFromFile(fs, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, false))
             using (var accessor = mmFile.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read))
             {
                 var position = 0L;
