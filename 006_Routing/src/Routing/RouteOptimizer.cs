@@ -163,9 +163,9 @@ namespace Routing
 				var thisWaypoint = welt[i];
 				var nextWaypoint = welt[i + 1];
 
-				if (thisWaypoint.HasSpeedSetting)
+				if (thisWaypoint.HasExtraValue)
 				{
-					if (thisWaypoint.SpeedOptimizationEnabled)
+					if (thisWaypoint.ExtraValueEnabled)
 					{
 						// routingDonePreviousIteration keeps its value from one waypoint to the
 						// next. Only a waypoint with a speed setting switches optimization on or
@@ -397,7 +397,7 @@ namespace Routing
 		{
 			var inputRoute = offshoreRoute.InputRoute;
 
-			statsBuilder.AppendLine(ResourceStrings.GetString(74876) + inputRoute.Name + ResourceStrings.GetString(74913) + offshoreRoute.Summary);
+			statsBuilder.AppendLine(ResourceStrings.GetString(74876) + inputRoute.Name + ResourceStrings.GetString(74913) + offshoreRoute.OptimizeFromName);
 
 			ReportStatus(ResourceStrings.GetString(74930));
 
@@ -517,7 +517,7 @@ namespace Routing
 			var offshoreOptimizedRoute = new Route5()
 			{
 				AutoRoute = false,
-				Name = info.TrimAtMarker(offshoreRoute.ApproachName) + info.BuildFileName(),
+				Name = info.TrimAtMarker(offshoreRoute.RouteName) + info.BuildFileName(),
 				Comment = offshoreRoute.InputRoute.Comment + ResourceStrings.GetString(70376) + info.Describe(),
 				Properties = offshoreRoute.InputRoute.Properties
 			};
@@ -826,8 +826,8 @@ namespace Routing
 		/// <exception cref="Exception"></exception>
 		private double GetDraught(Route5 route)
 		{
-			var sp = route.DraughtAft;
-			var ep = route.DraughtForward;
+			var sp = route.PlannedAftDraft;
+			var ep = route.PlannedBowDraft;
 
 			// Both draughts must be present and greater than zero. The mean of 8 m aft and 10 m
 			// forward is 9 m.
@@ -835,7 +835,7 @@ namespace Routing
 				ep.HasValue && Length2.IsGreaterThan(ep, Length2.Zero))
 			{
 				//Average draught fore and aft
-				return (sp.Value + ep.Value) / 2.0;
+				return (sp.Meters + ep.Meters) / 2.0;
 			}
 			else
 			{
@@ -851,14 +851,14 @@ namespace Routing
 		/// <exception cref="Exception"></exception>
 		private double GetTrim(Route5 route)
 		{
-			var sp = route.DraughtAft;
-			var ep = route.DraughtForward;
+			var sp = route.PlannedAftDraft;
+			var ep = route.PlannedBowDraft;
 
 			if (sp.HasValue && Length2.IsGreaterThan(sp, Length2.Zero) &&
 				ep.HasValue && Length2.IsGreaterThan(ep, Length2.Zero))
 			{
 				// Trim is forward minus aft, so 10 m forward and 8 m aft gives +2.
-				return Length2.Subtract(ep, sp).Value;
+				return Length2.Subtract(ep, sp).Meters;
 			}
 			else
 			{
@@ -886,9 +886,9 @@ namespace Routing
 				// ecaArc keeps its value across waypoints. A speed setting switches arc mode on or
 				// off for every following leg until the next waypoint that has its own speed
 				// setting.
-				if (controlPoints[i].HasSpeedSetting)
+				if (controlPoints[i].HasExtraValue)
 				{
-					ecaArc = !controlPoints[i].SpeedOptimizationEnabled;
+					ecaArc = !controlPoints[i].ExtraValueEnabled;
 				}
 
 				if (ecaArc)
