@@ -69,8 +69,8 @@ namespace Routing
         {
             this._chartOrdering = chartOrdering;
             this._busyness = busy;
-            Busyness.IsBusyChanged += new BusyTracker.BusyChangedHandler(BusyChanged);
-            UpdateChecker.StatusChanged += new UpdateChecker.UpdateStatusHandler(ApplyToOrderCommand_CanExecuteChanged);
+            Busyness.BusyChanged += new BusyTracker.BusyChangedHandler(BusyChanged);
+            UpdateChecker.UpdateStatusChanged += new UpdateChecker.UpdateStatusHandler(ApplyToOrderCommand_CanExecuteChanged);
             Context = licenseManager;
             Messenger = messenger;
             StatusViewModel = statusViewModel;
@@ -219,7 +219,7 @@ namespace Routing
         /// </summary>
         private bool AreTodaysUserCellKeysInCache()
         {
-            if (!Context.ChartReconciliation.Store.ContainsUserPermitFileForGuid(ProductGuids.ThirdTypeId))
+            if (!Context.ChartReconciliation.Store.Exists(ProductGuids.ThirdTypeId))
             {
                 Error = "We have not done the prep work to check which new cells we can use today! Please contact VelnoTor support, we've messed up here";
                 return false;
@@ -243,7 +243,7 @@ namespace Routing
 
         private Catalog NewExistingUserKeyOrderSummaries()
         {
-            return Context.ChartReconciliation.Store.UserPermitFileForGuid(ProductGuids.ThirdTypeId);
+            return Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId);
         }
 
         private async void StartRegardlessDownloadProcessAsync()
@@ -298,7 +298,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(460910) + e.Message;
-                CrashLogger.LogReport(ErrorReport.FromException(Name, e));
+                CrashLogger.LogException(ErrorReport.FromException(Name, e));
             }
             finally
             {
@@ -343,7 +343,7 @@ namespace Routing
                 // Reports that have already been through general handling are not logged again.
                 if (!e2.BeenThroughGeneralEx)
                 {
-                    CrashLogger.LogReport(e2);
+                    CrashLogger.LogException(e2);
                 }
             }
             finally
@@ -401,7 +401,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461213) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461268), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461268), e));
             }
             finally
             {
@@ -420,12 +420,12 @@ namespace Routing
         {
             try
             {
-                await ChartDownloadService.ValidateSencAsync(Context.Senc);
+                await ChartDownloadService.RefreshCellDirectoryAsync(Context.Senc);
             }
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461313) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
         }
 
@@ -441,7 +441,7 @@ namespace Routing
                 DownloadTransferProgress.ProgressChanged += DownloadProgressChangedHandler;
                 // The progress maximum is the planned total in bytes, to match the byte counts
                 // reported by the download handler.
-                MaximumProgress = UsablePermits.TotalSize;
+                MaximumProgress = UsablePermits.SumSize;
                 await DownloadPlanAsync(DownloadTransferProgress);
             }
             catch (TaskCanceledException)
@@ -463,7 +463,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461213) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
             finally
             {
@@ -481,7 +481,7 @@ namespace Routing
             {
                 PermitTransferProgress.ProgressChanged += DownloadProgressChangedHandler;
                 CurrentProgressMessage = ResourceStrings.GetString(57508);
-                await ChartDownloadService.ImportPermitsAsync(Context.Senc, Context.User.AKY, PermitTransferProgress, CancellationTokenSource.Token);
+                await ChartDownloadService.InstallDownloadedCellsAsync(Context.Senc, Context.User.AKY, PermitTransferProgress, CancellationTokenSource.Token);
                 CurrentProgressMessage = ResourceStrings.GetString(461476);
                 FolderCleaner.CleanFolders(Context.ChartReconciliation.Store, Context.Senc, LicenceProvider);
                 CurrentProgressMessage = string.Empty;
@@ -497,7 +497,7 @@ namespace Routing
             catch (Exception e)
             {
                 Error = ResourceStrings.GetString(461539) + e.ToString();
-                CrashLogger.LogReport(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
+                CrashLogger.LogException(ErrorReport.FromException(ResourceStrings.GetString(461392), e));
             }
             finally
             {
@@ -509,7 +509,7 @@ namespace Routing
         {
             var pathResolver = new PathResolver(Context.Senc);
             var installer = new DirectoryInstaller(pathResolver);
-            var downloader = new UpdateDownloader(Context.UcsClient, installer, pathResolver.DownloadFolder, AppSettings2.DownloadTimeout, AppSettings2.MaxConcurrentDownloads);
+            var downloader = new UpdateDownloader(Context.UcsClient, installer, pathResolver.TempDownloadFolder, AppSettings2.DownloadTimeout, AppSettings2.MaxConcurrentDownloads);
             // The decryptor is registered only when one could be built. Without it, the downloader
             // runs with no handler for that key.
             PackageDecryptor decryptor = GetEncryptionContext();
@@ -802,7 +802,7 @@ namespace Routing
 
         PermitRegistry LicenceProvider
         {
-            get { return Context.ChartReconciliation.LicenceProvider; }
+            get { return Context.ChartReconciliation.Permits; }
         }
 
         public string UpdateAllSizeString
@@ -937,16 +937,16 @@ namespace Routing
         /// </summary>
         private void GetCacheStatusOfAllCharts()
         {
-            var ReEvaluate = Context.ChartReconciliation.Evaluate(ChartTask.GetRegion());
+            var ReEvaluate = Context.ChartReconciliation.SelectPublications(ChartTask.GetRegion());
             UsablePermits = ReEvaluate.CreatePlan(GetEncryptionContext(), false);
-            DownloadSizeInBytes = UsablePermits.TotalSize;
+            DownloadSizeInBytes = UsablePermits.SumSize;
             bool anyUpdatedVersions = ReEvaluate.UpdatedVersions.Any();
             bool anyDownloads = UsablePermits.Any();
             // Complete means nothing newer and at least one cell up to date. No licensed charts
             // means neither newer versions nor up-to-date cells exist.
             UpdatesComplete = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any());
             NoLicensedChartsToUpdate = (anyUpdatedVersions == false && ReEvaluate.UpToDateCells.Any() == false);
-            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.Current, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.UserPermitFileForGuid(ProductGuids.ThirdTypeId));
+            var sugg = new LicenceSummaryBuilder(ReEvaluate, LicenceProvider, PricingConfig.Current, ChartTask.GetMissingLicenceMode(), Context.ChartReconciliation.Store.GetDocument(ProductGuids.ThirdTypeId));
             if (!sugg.Summaries.Any())
             {
                 // The progress area stays visible when there is something to download or an error
@@ -964,7 +964,7 @@ namespace Routing
             { 
                 if (AppSettings2.SuggestRouteCells)
                 {
-                    if (!Context.ChartReconciliation.AreAnyCellsOrNonLicenceOtherProduct())
+                    if (!Context.ChartReconciliation.HasLocalOutlines())
                     {
 
                         var algo = new CellSuggester(ChartTask.GetRegion(),
