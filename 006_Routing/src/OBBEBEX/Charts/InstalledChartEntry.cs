@@ -153,8 +153,8 @@ namespace OBBEBEX.Charts
                 return false;
             // Up to date only when both edition and update match exactly; a permit-only entry is
             // never up to date.
-            if ( this._chartEntry.Edition == version.VersionNumber.EDTN )
-                if ( this._chartEntry.Update == version.VersionNumber.UPDN )
+            if ( this._chartEntry.Edition == version.VersionNumber.Major )
+                if ( this._chartEntry.Update == version.VersionNumber.Minor )
                     return true;
             return false;
         }
