@@ -1,18 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Telerik.Windows.Controls.Docking;
 using System.Xml.Linq;
-using OBBEBEX.Cache;
-using OBBEBEX.View.TextEditor;
-using OBBEBEX.ViewModel.ExpandableList;
-using OBBEBEX.Dialogs;
 using System.Net.Http;
-using OBBEBEX.Misc;
-using OBBEBEX.Service;
-using static OBBEBEX.Misc.Helpers;
 using static System.ComponentModel.DesignerProperties;
-using OBBEBEX.WPFControls;
-using OBBEBEX.View.ContentReview;
 
 namespace Routing
 {

@@ -28,6 +28,14 @@ namespace Routing
        /// </summary>
        static public string TilesFolder => Path.Combine(GribFolder, "Tiles");
        static public string ChartsFolder => Path.Combine(GribFolder, "Charts");
+       /// <summary>
+       /// Kept open by the running download (InstanceLock) so another instance can tell it is busy.
+       /// </summary>
+       static public string CancelTracker => Path.Combine(GribFolder, "Download.lock");
+       /// <summary>
+       /// The forecast times last fetched from the weather service.
+       /// </summary>
+       static public string PredictionTimesFile => Path.Combine(GribFolder, "PredictionTimes.txt");
 
     }
 }

@@ -178,11 +178,11 @@ namespace Routing
                     System.Threading.Thread.SpinWait(100);
                 }
                 System.IO.File.Copy(filename, newFilename);
-                var accessControl = System.IO.File.GetAccessControl(newFilename);
+                var accessControl = System.IO.FileSystemAclExtensions.GetAccessControl(new System.IO.FileInfo(newFilename));
                 // Turns inheritance of access rules back on for the copy and keeps no copy of the
                 // rules that were set on it.
                 accessControl.SetAccessRuleProtection(false, false);
-                System.IO.File.SetAccessControl(newFilename, accessControl);
+                System.IO.FileSystemAclExtensions.SetAccessControl(new System.IO.FileInfo(newFilename), accessControl);
             }
         }
 	}

@@ -288,7 +288,7 @@ namespace Routing
 
                 // Success saves the returned vessel details before building a licence from the
                 // returned access key.
-                if (response.Activated)
+                if (response.IsOk)
                 {
                     RouteSettingsPage.SaveTitles(response.VesselName, response.ImoNumber);
 
@@ -297,13 +297,13 @@ namespace Routing
                 else
                 {
                     // A deactivated key yields null, the same result as an unactivated licence.
-                    if (response.AkyAlreadyDeactivated)
+                    if (response.IsInvalidKey)
                     {
                         result = null;
                     }
                     else
                     {
-                        if (response.UsageLimitReached)
+                        if (response.IsPermissionDenied)
                         {
                             // Reaching the usage limit yields a licence from an empty key, which
                             // does not decode as valid and so is not activated.

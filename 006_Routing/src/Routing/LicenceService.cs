@@ -31,18 +31,18 @@ namespace Routing
             // Each region has its own registry value name and its own default address. To add a
             // region, add an entry here.
             var endpoints = new[]{
-                new Endpoint { Region = LabelCatalog.Region1Label, registryName = ResourceStrings.GetString(0xA0F8), defaultValue = ResourceStrings.GetString(0xA127) },
-new Endpoint { Region = LabelCatalog.Region2Label, registryName = ResourceStrings.GetString(0xA164), defaultValue = ResourceStrings.GetString(0xA1A9) },
-new Endpoint { Region = LabelCatalog.Region3Label, registryName = ResourceStrings.GetString(0xA1DE), defaultValue = ResourceStrings.GetString(0xA201) },
-new Endpoint { Region = LabelCatalog.Region4Label, registryName = ResourceStrings.GetString(0xA23A), defaultValue = ResourceStrings.GetString(0xA25B) },
-new Endpoint { Region = LabelCatalog.Region5Label, registryName = ResourceStrings.GetString(0xA292), defaultValue = ResourceStrings.GetString(0xA2C3) },
-new Endpoint { Region = LabelCatalog.Region6Label, registryName = ResourceStrings.GetString(0xA2FE), defaultValue = ResourceStrings.GetString(0xA32D) },
-new Endpoint { Region = LabelCatalog.Region7Label, registryName = ResourceStrings.GetString(0xA372), defaultValue = ResourceStrings.GetString(0xA3A3) },
-new Endpoint { Region = LabelCatalog.Region8Label, registryName = ResourceStrings.GetString(0xA3EA), defaultValue = ResourceStrings.GetString(0xA413) },
-new Endpoint { Region = LabelCatalog.Region9Label, registryName = ResourceStrings.GetString(0xA452), defaultValue = ResourceStrings.GetString(0xA487) },
-new Endpoint { Region = LabelCatalog.Region10Label, registryName = ResourceStrings.GetString(0xA4D2), defaultValue = ResourceStrings.GetString(0xA505) },
-new Endpoint { Region = LabelCatalog.Region11Label, registryName = ResourceStrings.GetString(0xA542), defaultValue = ResourceStrings.GetString(0xA56D) },
-new Endpoint { Region = LabelCatalog.Region12Label, registryName = ResourceStrings.GetString(0xA5B0), defaultValue = ResourceStrings.GetString(0xA5D3) }};
+                new Endpoint { Region = LabelCatalog.Label1, registryName = ResourceStrings.GetString(0xA0F8), defaultValue = ResourceStrings.GetString(0xA127) },
+new Endpoint { Region = LabelCatalog.Label2, registryName = ResourceStrings.GetString(0xA164), defaultValue = ResourceStrings.GetString(0xA1A9) },
+new Endpoint { Region = LabelCatalog.Label3, registryName = ResourceStrings.GetString(0xA1DE), defaultValue = ResourceStrings.GetString(0xA201) },
+new Endpoint { Region = LabelCatalog.Label4, registryName = ResourceStrings.GetString(0xA23A), defaultValue = ResourceStrings.GetString(0xA25B) },
+new Endpoint { Region = LabelCatalog.Label5, registryName = ResourceStrings.GetString(0xA292), defaultValue = ResourceStrings.GetString(0xA2C3) },
+new Endpoint { Region = LabelCatalog.Label6, registryName = ResourceStrings.GetString(0xA2FE), defaultValue = ResourceStrings.GetString(0xA32D) },
+new Endpoint { Region = LabelCatalog.Label7, registryName = ResourceStrings.GetString(0xA372), defaultValue = ResourceStrings.GetString(0xA3A3) },
+new Endpoint { Region = LabelCatalog.Label8, registryName = ResourceStrings.GetString(0xA3EA), defaultValue = ResourceStrings.GetString(0xA413) },
+new Endpoint { Region = LabelCatalog.Label9, registryName = ResourceStrings.GetString(0xA452), defaultValue = ResourceStrings.GetString(0xA487) },
+new Endpoint { Region = LabelCatalog.Label10, registryName = ResourceStrings.GetString(0xA4D2), defaultValue = ResourceStrings.GetString(0xA505) },
+new Endpoint { Region = LabelCatalog.Label11, registryName = ResourceStrings.GetString(0xA542), defaultValue = ResourceStrings.GetString(0xA56D) },
+new Endpoint { Region = LabelCatalog.Label12, registryName = ResourceStrings.GetString(0xA5B0), defaultValue = ResourceStrings.GetString(0xA5D3) }};
             foreach (var endpoint in endpoints)
             {
                 if (endpoint.Region.Equals(region, StringComparison.InvariantCultureIgnoreCase))

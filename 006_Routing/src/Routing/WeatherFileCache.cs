@@ -244,7 +244,7 @@ namespace Routing
         /// </summary>
         private string GetLocalPath(string url)
         {
-            var text = AppPaths.WeatherDirectory;
+            var text = AppPaths.GribFolder;
             if (url.Contains(ResourceStrings.GetString(2558)))
             {
                 var path = Path.Combine(text, ResourceStrings.GetString(2558), FormatPredictionTime(GeneralPredTime));
@@ -360,7 +360,7 @@ namespace Routing
 
         public void CleanOldFiles()
         {
-            CleanOldFiles(AppPaths.WeatherDirectory);
+            CleanOldFiles(AppPaths.GribFolder);
         }
 
         private static void CleanOldFiles(string weatherDirectory)
@@ -549,7 +549,7 @@ namespace Routing
         /// </summary>
         internal void PruneOldCacheFiles()
         {
-            using (IEnumerator<IGrouping<string, string>> enumerator = (from file in Directory.EnumerateFileSystemEntries(Path.Combine(AppPaths.WeatherDirectory, ResourceStrings.GetString(2558)), ResourceStrings.GetString(3497), SearchOption.AllDirectories)
+            using (IEnumerator<IGrouping<string, string>> enumerator = (from file in Directory.EnumerateFileSystemEntries(Path.Combine(AppPaths.GribFolder, ResourceStrings.GetString(2558)), ResourceStrings.GetString(3497), SearchOption.AllDirectories)
                                                                         group file by GetGroupKey(file)).GetEnumerator())
             {
                 while (enumerator.MoveNext())
