@@ -1,20 +1,15 @@
 namespace Routing
 {
     /// <summary>
-    /// Element and attribute names of the small XML files the stores write.
+    /// Element and attribute names of the token and KSF store files.
     /// </summary>
     internal static class SchemaValues
     {
-        public const string KsfDateModified = "KsfDateModified";
-
-        public const string DateModifiedValue = "value";
-
-        public const string TokensElement = "Tokens";
-
-        public const string TokenElement = "Token";
-
-        public const string TokenKeyElement = "Key";
-
-        public const string TokenValueElement = "Value";
+        internal const string TokensElement = "Tokens";
+        internal const string TokenElement = "Token";
+        internal const string TokenKeyElement = "Key";
+        internal const string TokenValueElement = "Value";
+        internal const string KsfDateModified = "KsfDateModified";
+        internal const string DateModifiedValue = "DateModified";
     }
 }
