@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
+using Zalvedor.Ucsx.Security;
 
 namespace Routing.Tests
 {
@@ -48,6 +50,39 @@ namespace Routing.Tests
             Assert.False(provider.IsValid("GB100003"));
             Assert.Null(provider.GetRange("GB100003"));
             Assert.False(provider.IsValid("GB100004"));
+        }
+
+        class CountingSource : TextSource
+        {
+            public int Calls;
+            public bool Fail;
+
+            public override Task<TextResult> RunAsync()
+            {
+                Calls++;
+                if (Fail)
+                    throw new InvalidOperationException("server down");
+                return Task.FromResult(new TextResult("token" + Calls));
+            }
+        }
+
+        // Job 48: downloads ask for a bearer token; a failed fetch is reported as unavailable and
+        // retried on the next request, a fetched token is reused.
+        [Fact]
+        public async Task TokenIsFetchedOnceAndRetriedAfterAFailure()
+        {
+            var source = new CountingSource { Fail = true };
+            var tokens = new TokenProvider(source);
+
+            await Assert.ThrowsAsync<TokenUnavailableException>(() => tokens.GetTokenAsync());
+            Assert.True(tokens.TokenUnavailable);
+            Assert.False(tokens.HasSessionID);
+
+            source.Fail = false;
+            Assert.Equal("token2", (await tokens.GetTokenAsync()).ToString());
+            Assert.Equal("token2", (await tokens.GetTokenAsync()).ToString());
+            Assert.Equal(2, source.Calls);
+            Assert.False(tokens.TokenUnavailable);
         }
     }
 }
