@@ -26,12 +26,12 @@ namespace Routing
             // A null savedAt is passed on unchanged to the request, so the first sync carries no
             // last-save time.
             DateTime? savedAt = store.GetSavedAt();
-            using (ITransferSession session = await storageClient.c19760372c1810ac8df576543a6063f38.cdd7fcfb4e24acf50381efb1fd9c2508c(BlobRequests.ListContainers(savedAt, path), CancellationToken.None).ConfigureAwait(false))
+            using (ITransferSession session = await storageClient.Loader.LoadAsync(BlobRequests.ListContainers(savedAt, path), CancellationToken.None).ConfigureAwait(false))
             {
                 session.Cancel();
                 // NotModified or NoContent means nothing newer than savedAt exists; the store is
                 // left untouched and false is returned.
-                if (session.cee48728e6b0f028e729f674b04a88815 == HttpStatusCode.NotModified || session.cee48728e6b0f028e729f674b04a88815 == HttpStatusCode.NoContent)
+                if (session.StatusCode == HttpStatusCode.NotModified || session.StatusCode == HttpStatusCode.NoContent)
                 {
                     return false;
                 }
