@@ -78,7 +78,7 @@ namespace Routing
 			}
 			catch (OperationCanceledException)
 			{
-				SendProgressStepMessage(ImportProgress.ImportState.Cancelled, _currentImporter.ImportCount);
+				SendProgressStepMessage(ImportProgress.ImportState.Failed, _currentImporter.ImportCount);
 				throw;
 			}
 		}
@@ -89,7 +89,7 @@ namespace Routing
 
 		private void FindFilesToImport()
 		{
-			SendProgressStepMessage(ImportProgress.ImportState.ReadingCatalogues);
+			SendProgressStepMessage(ImportProgress.ImportState.Running);
 
 			_encCellDictionary = new Dictionary<string, List<CellInfo>>();
 
@@ -97,7 +97,7 @@ namespace Routing
 			{
 				_cancellationToken.ThrowIfCancellationRequested();
 
-				List<ResourceSettings> catalogRecords = ReadCatalog040Record(exchangeSet.EncRootPath).BuildSummaries();
+				List<CatalogEntry> catalogRecords = ReadCatalog040Record(exchangeSet.EncRootPath).BuildCatalogEntries();
 
 				// Ordering by the negated comparison puts records whose implementation method
 				// matches resource 377530 first (false sorts before true), so every such record
@@ -121,7 +121,7 @@ namespace Routing
 				}
 			}
 		}
-		private void ProcessApuRecord(ResourceSettings record, ExchangeSetInfo exchangeSet)
+		private void ProcessApuRecord(CatalogEntry record, ExchangeSetInfo exchangeSet)
 		{
 			FileInfo file = new FileInfo(Path.Combine(exchangeSet.EncRootPath, record.Filename));
 			string directory = file.DirectoryName;
@@ -201,7 +201,7 @@ namespace Routing
 			}
 		}
 
-		private void ProcessCellRecord(ResourceSettings record, ExchangeSetInfo exchangeSet)
+		private void ProcessCellRecord(CatalogEntry record, ExchangeSetInfo exchangeSet)
 		{
 			var fileInfo = new FileInfo(Path.Combine(exchangeSet.EncRootPath, record.Filename));
 
@@ -303,7 +303,7 @@ namespace Routing
 		}
 
 
-		private static bool ShouldIncludeCatalogRecord(ResourceSettings item)
+		private static bool ShouldIncludeCatalogRecord(CatalogEntry item)
 		{
 			// The catalogue files themselves are listed in the catalogue and must not be imported
 			// as cell files.
@@ -324,7 +324,7 @@ namespace Routing
 			var fileCount = 0;
 			var totalEncFiles = _encCellDictionary.SelectMany(x => x.Value).Count();
 
-			SendProgressStepMessage(ImportProgress.ImportState.ImportingCells, totalNumberToDo: totalEncFiles);
+			SendProgressStepMessage(ImportProgress.ImportState.Running, totalNumberToDo: totalEncFiles);
 
 			_currentImporter.WriteHeader(_taskItem);
 
@@ -361,11 +361,11 @@ namespace Routing
 					_au2Writer.Build(permitAgainstRecord, currendAddsCellFiles, _scdef, _currentImporter);
 				}
 
-				SendProgressStepMessage(ImportProgress.ImportState.ImportingCells, totalWrittenData, totalEncFiles);
+				SendProgressStepMessage(ImportProgress.ImportState.Running, totalWrittenData, totalEncFiles);
 			}
 
 
-			SendProgressStepMessage(ImportProgress.ImportState.Finished, _currentImporter.ImportCount);
+			SendProgressStepMessage(ImportProgress.ImportState.Completed, _currentImporter.ImportCount);
 		}
 
 		internal static int ParseEditionNumber(string record)

@@ -2,7 +2,7 @@ namespace Routing
 {
     // Placeholder: the real values are hidden in the shipped program and are not restored here.
     // A number is its own id; an array to fill is left as it is.
-    internal static class Constants
+    internal static partial class Constants
     {
         public static int GetInt(int id) => id;
 

@@ -42,6 +42,20 @@ namespace Routing
             }
             return records;
         }
+
+        /// <summary>
+        /// The packages read as catalogue directory records, in read order.
+        /// </summary>
+        public List<CatalogEntry> BuildCatalogEntries()
+        {
+            List<CatalogEntry> entries = new List<CatalogEntry>();
+
+            foreach (Package record in packages)
+            {
+                entries.Add(new CatalogEntry(record));
+            }
+            return entries;
+        }
     }
 
 }
