@@ -8,7 +8,7 @@ namespace Routing
     /// <summary>
     /// Writes a route as NMEA 0183 sentences in the form RouteFileReader reads back: for each
     /// waypoint a position sentence (latitude and longitude as degrees and minutes with their
-    /// hemisphere letters) followed by a name sentence, whose last field marks a rhumb line leg.
+    /// hemisphere letters) followed by a name sentence, whose last field marks a great circle leg.
     /// </summary>
     internal class CoordinateListWriter : ILogWriter
     {
@@ -20,13 +20,13 @@ namespace Routing
                 sb.Append('$').Append(ResourceStrings.GetString(466071)).Append(',')
                     .Append(FormatAngle(w.Lat, 2)).Append(',').Append(w.Lat < 0.0 ? 'S' : 'N').Append(',')
                     .Append(FormatAngle(w.Lon, 3)).Append(',').Append(w.Lon < 0.0 ? 'W' : 'E').AppendLine();
-                // The reader takes the leg kind from the last field: the rhumb marker, or anything
-                // else for a great circle leg.
-                var rhumb = w.Leg != null && !w.Leg.GreatCircle;
+                // The reader takes the leg kind from the last field: the marker gives LegKind.Rhumb,
+                // which RouteMapper makes a great circle leg; anything else a rhumb line leg.
+                var greatCircle = w.Leg != null && w.Leg.GreatCircle;
                 sb.Append('$').Append(ResourceStrings.GetString(466062)).Append(',')
                     .Append(ResourceStrings.GetString(466089)).Append(',')
                     .Append(w.Name).Append(',')
-                    .Append(rhumb ? ResourceStrings.GetString(74469) : string.Empty).AppendLine();
+                    .Append(greatCircle ? ResourceStrings.GetString(74469) : string.Empty).AppendLine();
             }
             File.WriteAllText(path, sb.ToString());
         }

@@ -122,7 +122,7 @@ namespace Routing
             // throws. An empty route gives Take(-1), which yields nothing.
             var legs = a.Waypoints.Take(a.Waypoints.Count - 1).Select(w => w.Leg.Distance);
             // Legs without a distance are skipped rather than making the total unknown.
-            return Length2.FromNullable(legs.Where(d => d.HasValue).Sum(d => d.NauticalMiles));
+            return Length2.FromNullable(legs.Where(d => d.HasValue).Sum(d => d.Meters));
         }
 
         public static bool AllEtasValid(this Route5 a)

@@ -42,9 +42,11 @@ namespace Routing
         {
             Geodesic = 0,
             Rhumb = 1,
-            // Names the readers use for the same two kinds.
-            GreatCircle = Geodesic,
-            RhumbLine = Rhumb,
+            // Names other readers use. RouteMapper.MapWayPoint makes a great circle leg of Rhumb
+            // (1), and LegacyRecordFileReader reads a rhumb flag as 0, so GreatCircle is 1 and
+            // RhumbLine and Standard are 0.
+            GreatCircle = Rhumb,
+            RhumbLine = Geodesic,
             Standard = Geodesic,
         }
     }

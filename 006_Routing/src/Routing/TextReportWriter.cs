@@ -24,8 +24,9 @@ namespace Routing
                 {
                     sb.AppendLine("[PortFuel] " + w.Leg.PlannedPortCrossTrack.Meters.ToString(CultureInfo.InvariantCulture));
                 }
-                // "mt" reads back as a geodesic (great circle) leg, any other value as rhumb.
-                sb.AppendLine("[MassUnits] " + (w.Leg != null && !w.Leg.GreatCircle ? "rl" : "mt"));
+                // "mt" reads back as LegKind.Geodesic, which RouteMapper makes a rhumb line leg; any
+                // other value reads back as a great circle leg.
+                sb.AppendLine("[MassUnits] " + (w.Leg != null && w.Leg.GreatCircle ? "gc" : "mt"));
                 sb.AppendLine();
             }
             File.WriteAllText(path, sb.ToString());

@@ -67,9 +67,8 @@ namespace Routing
 				// skips the element.
 				if ((att != null) && ((bool)att))
 				{
-					// The NM figure is scaled by Length2.Meter, so 12.5 in the attribute becomes
-					// 12.5 meters.
-					var d = Length2.Multiply(Convert.ToDouble(e.Attribute("DistanceOverGroundNM").Value, CultureInfo.InvariantCulture), Length2.Meter);
+					// The figure is in nautical miles, so 12.5 in the attribute becomes 12.5 NM.
+					var d = Length2.Multiply(Convert.ToDouble(e.Attribute("DistanceOverGroundNM").Value, CultureInfo.InvariantCulture), Length2.NauticalMile);
 					XAttribute timeAtt = e.Attribute("TimeSpentNS");
 					TimeSpan t = TimeSpan.Zero;
 					if (timeAtt != null)
