@@ -127,7 +127,7 @@ namespace Routing
         {
             if (this.UpdatersRequiredComplete.Any())
             {
-                if (results != UpdateChecker.UpdateEventKind.UpToDate)
+                if (results != UpdateChecker.UpdateEventKind.Completed)
                     return;
 
                 if (!this.UpdatersRequiredComplete.Contains(sender))
@@ -229,7 +229,7 @@ namespace Routing
                 return;
             }
 
-            if (this.knowledge.ChartReconciliation.UpdateProgressIndicatorUntilFinished())
+            if (this.knowledge.ChartReconciliation.HasNoLocalOutline())
             {
                 initiateUpdateCheckResult();
                 return;
@@ -279,7 +279,7 @@ namespace Routing
             // Builds licence summaries with missing licences included; any summary means nothing
             // more can be downloaded but something still needs attention.
             LicenceSummaryBuilder promptAbout = new LicenceSummaryBuilder(report,
-                Knowledge.ChartReconciliation.Permits, PricingConfig.Current, LicenceSummaryBuilder.MissingLicenceMode.Include, Knowledge.ChartReconciliation.Store.GetDocument(workWeNeedConcludingID));
+                Knowledge.ChartReconciliation.Permits, PricingConfig.LicencePeriod, LicenceSummaryBuilder.MissingLicenceMode.Include, Knowledge.ChartReconciliation.Store.GetDocument(workWeNeedConcludingID));
 
             bool completedAndWeCareButCantHaveMoreToDownload = promptAbout.Summaries.Any();
             UpdateConfidence newStatus = this.FindUpdateState();
@@ -321,8 +321,8 @@ namespace Routing
             // Any updater that is neither ChartSyncItem nor UpdateCheckCommand gives a null from
             // the cast, so reading Confidence throws.
             IEnumerable< UpdateConfidence > states = RelevantUpdaters.Select(updater => updater is ChartSyncItem
-                ? (updater as ChartSyncItem).Confidence
-                : (updater as UpdateCheckCommand).Confidence);
+                ? (updater as ChartSyncItem).UpdateConfidence
+                : (updater as UpdateCheckCommand).UpdateConfidence);
 
             // The worst state wins: Error over Warning over UpToDate. An empty list gives
             // UpToDate.
