@@ -216,6 +216,15 @@ namespace LORVETRO.NorreDor.RouteCalculator
             return false;
         }
 
+        /// <summary>
+        /// True for the plant that noon-report speeds are taken with: the single or default plant
+        /// of the vessel model.
+        /// </summary>
+        public bool IsNoonSpeedPropulsionPlant(int powerTrain)
+        {
+            return ShipPerformanceBuilder.GetSinglePlant(VesselModel.PropulsionPlants).ID == powerTrain;
+        }
+
         public double ZeroLimit(bool absolute)
         {
             return 0.0;
@@ -238,11 +247,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Select(a => a.Value.MaxPower).Concat(new[] { val }).Max();
+                val = PMCollection.Select(a => a.Value.TotalMcr).Concat(new[] { val }).Max();
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.MaxPower;
+                    val = pm.TotalMcr;
             return val;
         }
 
@@ -259,11 +268,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.MinPower).Concat(new[] { val }).Max() : Double.MaxValue;
+                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.TotalMinContinuousRating).Concat(new[] { val }).Max() : Double.MaxValue;
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.MinPower;
+                    val = pm.TotalMinContinuousRating;
             return val;
         }
 
@@ -278,11 +287,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Select(a => a.Value.MaxRpm).Concat(new[] { val }).Max();
+                val = PMCollection.Select(a => a.Value.CombinatorLoad).Concat(new[] { val }).Max();
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.MaxRpm;
+                    val = pm.CombinatorLoad;
             return val;
         }
 
@@ -298,11 +307,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.MinRpm).Concat(new[] { val }).Max() : Double.MaxValue;
+                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.CombinatorThreshold).Concat(new[] { val }).Max() : Double.MaxValue;
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.MinRpm;
+                    val = pm.CombinatorThreshold;
             return val;
         }
 
@@ -328,11 +337,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.1;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Select(a => a.Value.MinSpeed).Concat(new[] { val }).Max();
+                val = PMCollection.Select(a => a.Value.ReferencePower).Concat(new[] { val }).Max();
             else
                 // take current model only
                 if (pm != null)
-                    val = Math.Min(val, pm.MinSpeed);
+                    val = Math.Min(val, pm.ReferencePower);
             return val;
         }
 
@@ -347,12 +356,12 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double dforReturn = 5.0;
             if (!absolute)
                 // take into account all models
-                dforReturn = PMCollection.Select(a => a.Value.MaxRatio).Concat(new[] { dforReturn }).Max();
+                dforReturn = PMCollection.Select(a => a.Value.TrainPower).Concat(new[] { dforReturn }).Max();
             else
             {
                 // take current model only
                 if (pm != null)
-                    dforReturn = Math.Max(dforReturn, pm.MaxRatio);
+                    dforReturn = Math.Max(dforReturn, pm.TrainPower);
             }
             return dforReturn;
         }
@@ -1146,30 +1155,30 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
                 // A missing draught falls back to the hull's TMS, and the message records that
                 // this happened.
-                if (double.IsNaN(pwo.LadenDeparture))
+                if (double.IsNaN(pwo.Draft))
                 {
                     // use current draught, which has been preloaded
-                    pwo.LadenDeparture = ActivePerformanceModel.Hull.TMS;
+                    pwo.Draft = ActivePerformanceModel.Hull.MidshipDraft;
                     problemsAdmiraltyRun = "Admiralty - use current draught in array";
                 }
                 // Draught is changed temporarily so that ComputePropulsion uses each entry's
                 // draught. It is restored after the loop.
-                Draught = pwo.LadenDeparture;
+                Draught = pwo.Draft;
 
-                var thepwr = ComputePropulsion(pwo.COG, pwo.STW, pwo.StaticDraught, pwo.Weather, null);
+                var thepwr = ComputePropulsion(pwo.Speed, pwo.PowerOut, pwo.Rpm, pwo.Weather, null);
                 // Power receives the fuel rate, not the shaft power. The sums below therefore
                 // integrate fuel.
-                pwo.Power = ComputeFuelRate(thepwr.Power);
+                pwo.FuelFlow = ComputeFuelRate(thepwr.Power);
 
                 // calculate apparent wind
-                LORVETRO.NorreDor.Weather.WindData apparentWind = GeoMath.ResolveWindVector(pwo.STW, pwo.COG / degTorad, pwo.Weather.WindData);
+                LORVETRO.NorreDor.Weather.WindData apparentWind = GeoMath.ResolveWindVector(pwo.PowerOut, pwo.Speed / degTorad, pwo.Weather.WindData);
 
-                double windResistance = ActivePerformanceModel.Wind.Calculate(pwo.LadenDeparture, pwo.STW, pwo.Weather.AirTemperature, pwo.Weather.BarometricPressure, apparentWind.MeanSpeed, apparentWind.Direction);
+                double windResistance = ActivePerformanceModel.Wind.ComputeResistance(pwo.Draft, pwo.PowerOut, pwo.Weather.AirTemperature, pwo.Weather.BarometricPressure, apparentWind.MeanSpeed, apparentWind.Direction);
                 pwo.WindResistance = windResistance;
 
-                int waveRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.COG / degTorad, pwo.Weather.WaveData.Direction));
-                int swellRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.COG / degTorad, pwo.Weather.SwellData.Direction));
-                double wavesResistance = ActivePerformanceModel.Wave.ComputeTerm(ActivePerformanceModel.Hull.LPP, ActivePerformanceModel.Hull.LBP(pwo.LadenDeparture), ActivePerformanceModel.Hull.B, pwo.LadenDeparture, Trim, 1, ActivePerformanceModel.Hull.CB(pwo.LadenDeparture), pwo.STW, pwo.Weather.WaveData.Height, waveRelativeDirection, null, pwo.Weather.SwellData.Height, swellRelativeDirection, null);
+                int waveRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.Speed / degTorad, pwo.Weather.WaveData.Direction));
+                int swellRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.Speed / degTorad, pwo.Weather.SwellData.Direction));
+                double wavesResistance = ActivePerformanceModel.Wave.ComputeTerm(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(pwo.Draft), ActivePerformanceModel.Hull.Beam, pwo.Draft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(pwo.Draft), pwo.PowerOut, pwo.Weather.WaveData.Height, waveRelativeDirection, null, pwo.Weather.SwellData.Height, swellRelativeDirection, null);
                 pwo.WaveResistance = wavesResistance;
             }
 
@@ -1191,11 +1200,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 var td = results[i].LogTime - results[i - 1].LogTime;
                 double ti = td.TotalSeconds;
                 sumTime = sumTime + ti;
-                sumFuel = sumFuel + ti * (results[i - 1].Power + results[i].Power) / 2;
+                sumFuel = sumFuel + ti * (results[i - 1].FuelFlow + results[i].FuelFlow) / 2;
                 SumWr = SumWr + ti * (results[i - 1].WindResistance + results[i].WindResistance) / 2;
                 SumWw = SumWw + ti * (results[i - 1].WaveResistance + results[i].WaveResistance) / 2;
-                sumML = sumML + ti * (results[i - 1].LadenDeparture + results[i].LadenDeparture) / 2;
-                sumTW = sumTW + ti * (results[i - 1].STW + results[i].STW) / 2;
+                sumML = sumML + ti * (results[i - 1].Draft + results[i].Draft) / 2;
+                sumTW = sumTW + ti * (results[i - 1].PowerOut + results[i].PowerOut) / 2;
                 sumAT = sumAT + ti * (results[i - 1].Weather.AirTemperature + results[i].Weather.AirTemperature) / 2;
                 sumBP = sumBP + ti * (results[i - 1].Weather.BarometricPressure + results[i].Weather.BarometricPressure) / 2;
             }
@@ -1211,13 +1220,13 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
             // The averaged wind resistance is converted back to an equivalent figure at the mean
             // conditions, with zero relative wind inputs.
-            sumStestimated = ActivePerformanceModel.Wind.CalculateFromResistance(estimatedDraft, sumTWL, sumATL, sumBPL, 0, 0, windCoef);
+            sumStestimated = ActivePerformanceModel.Wind.ComputePower(estimatedDraft, sumTWL, sumATL, sumBPL, 0, 0, windCoef);
 
             // A zero mean wave resistance skips the inverse wave calculation and reports 0.
             if (Math.Abs(waveCoef) < double.Epsilon)
                 waveEstimated = 0;
             else
-                waveEstimated = ActivePerformanceModel.Wave.ComputeEnvelope(ActivePerformanceModel.Hull.LPP, ActivePerformanceModel.Hull.LBP(estimatedDraft), ActivePerformanceModel.Hull.B, estimatedDraft, Trim, 1, ActivePerformanceModel.Hull.CB(estimatedDraft), sumTWL, waveCoef, 0, null);
+                waveEstimated = ActivePerformanceModel.Wave.ComputeEnvelope(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(estimatedDraft), ActivePerformanceModel.Hull.Beam, estimatedDraft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(estimatedDraft), sumTWL, waveCoef, 0, null);
         }
 
         #region Misc

@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using LORVETRO.NorreDor.Data;
+using LORVETRO.NorreDor.RootSolver;
+using Xunit;
+
+namespace Routing.Tests
+{
+    public class PropulsionTests
+    {
+        static double Parabola(double x) => x * x - 2.0;
+        static double Slope(double x) => 2.0 * x;
+        static double NoRoot(double x) => x * x + 1.0;
+
+        static SolverBase Solver(string name, Transform f)
+        {
+            switch (name)
+            {
+                case "Bisection": return new BisectionSolver(f, 100, 1e-9);
+                case "BrentDekker": return new BrentDekkerSolver(f, 100, 1e-9);
+                case "Brent": return new BrentSolver(f, 100, 1e-9);
+                case "BrentWithValues": return new BrentSolverWithValues(f, 100, 1e-9);
+                case "Dekker": return new DekkerSolver(f, 100, 1e-9);
+                case "Muller": return new MullerSolver(f);
+                case "NewtonRaphson": return new NewtonRaphsonSolver(f, Slope, 100, 1e-9);
+                default: return new RiddersSolver(f, 100, 1e-9);
+            }
+        }
+
+        [Theory]
+        [InlineData("Bisection")]
+        [InlineData("BrentDekker")]
+        [InlineData("Brent")]
+        [InlineData("BrentWithValues")]
+        [InlineData("Dekker")]
+        [InlineData("Muller")]
+        [InlineData("NewtonRaphson")]
+        [InlineData("Ridders")]
+        public void RootSolverFindsTheRootInTheBracketAndRefusesABracketWithoutOne(string name)
+        {
+            Assert.Equal(Math.Sqrt(2.0), Solver(name, Parabola).Solve(0.0, 2.0, false), 3);
+            Assert.Throws<RootSolverException>(() => Solver(name, NoRoot).Solve(0.0, 2.0, false));
+        }
+
+        [Fact]
+        public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
+        {
+            // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.
+            var solver = new BrentSolverWithValues(x => x * x, 100, 1e-9);
+            Assert.Equal(3.0, solver.SolveForTarget(0.0, 1.0, 9.0, true), 6);
+        }
+
+        [Fact]
+        public void PowerForASpeedGivesThatSpeedBackThroughTheSolver()
+        {
+            // A 180 m vessel from the builder, in calm deep water at its summer draught, as the
+            // route calculator's facade asks it without weather.
+            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
+            // The model's hull type names are hidden strings; the hull is given the first of them.
+            model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
+            var calculator = ShipPerformanceBuilder.Build(model, ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants), false, false, false);
+
+            calculator.CalculateOperatingPoint(11, 0, 1, 7.0, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, 10000, 0, 0, out double power, out double rpm);
+            Assert.True(power > 0 && rpm > 0);
+            calculator.CalculateOperatingPoint(11, 0, 1, 8.0, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, 10000, 0, 0, out double fasterPower, out _);
+            Assert.True(fasterPower > power);
+
+            double speed = calculator.SolveSpeedFromPower(11, 0, 1, power, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
+            Assert.Equal(7.0, speed, 2);
+        }
+
+        static DirectionalResponse Heading(double dir) => new DirectionalResponse
+        {
+            Dir = dir,
+            Response = new[]
+            {
+                new MotionResponse { Omega = 0.5, SurgeWaveDriftRAO = 2 },
+                new MotionResponse { Omega = 1.0, SurgeWaveDriftRAO = 4 },
+                new MotionResponse { Omega = 1.5, SurgeWaveDriftRAO = 6 },
+            }
+        };
+
+        [Fact]
+        public void WaveLoadSumsTheDriftOverFrequencyAndHeading()
+        {
+            // Headings 0 and 90 are given; the oblique 90 is mirrored to 270.
+            var tables = new CumulativeTables();
+            tables.AddWavePoints(10, 0, 5, 8, 8, 10, 40, 40, 5, new[] { Heading(90), Heading(0) });
+            var loadCase = tables.WaveResponseDataPoints.Single();
+            Assert.Equal(new[] { 0.0, 90.0, 270.0 }, loadCase.Direction.Select(d => d.Dir));
+
+            // A period of 2 pi puts the whole (delta) spectrum at omega 1, and waves from 180
+            // degrees weigh heading 0 alone. Over omega: 0.5 * (0 + 4) * 0.5 + 0.5 * (4 + 0) * 0.5
+            // = 2; over heading, the two 90-degree steps beside heading 0: 2 * 0.5 * 90 * 2 = 180.
+            Assert.Equal(180.0, CumulativeTables.CalculateWaveLoad(2 * Math.PI, 180.0, false, false, loadCase), 9);
+            Assert.Equal(0.0, CumulativeTables.CalculateWaveLoad(0.0, 180.0, false, false, loadCase));
+        }
+    }
+}
