@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using LORVETRO.NorreDor.Data;
+using LORVETRO.NorreDor.RouteCalculator;
 using LORVETRO.NorreDor.RootSolver;
 using Xunit;
 
@@ -51,22 +52,24 @@ namespace Routing.Tests
         }
 
         [Fact]
-        public void PowerForASpeedGivesThatSpeedBackThroughTheSolver()
+        public void FacadeGivesPowerAndFuelForASpeedAndTheSpeedBackForThatPower()
         {
-            // A 180 m vessel from the builder, in calm deep water at its summer draught, as the
-            // route calculator's facade asks it without weather.
+            // A 180 m vessel from the builder, in calm deep water at its summer draught, asked
+            // through the facade as the route optimiser builds it. The model's hull type names are
+            // hidden strings; the hull is given the first of them.
             var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
-            // The model's hull type names are hidden strings; the hull is given the first of them.
             model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
-            var calculator = ShipPerformanceBuilder.Build(model, ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants), false, false, false);
+            var facade = new PropulsionCalculatorFacade(model, true, false, false);
+            facade.SelectPlant(ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants).ID);
+            facade.Draught = 11;
+            var calm = new DebuggerSettings { IgnoreWindResistance = true };
 
-            calculator.CalculateOperatingPoint(11, 0, 1, 7.0, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, 10000, 0, 0, out double power, out double rpm);
-            Assert.True(power > 0 && rpm > 0);
-            calculator.CalculateOperatingPoint(11, 0, 1, 8.0, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, 10000, 0, 0, out double fasterPower, out _);
-            Assert.True(fasterPower > power);
+            var point = facade.ComputePropulsion(0, 7.0, double.NaN, null, calm);
+            Assert.True(point.Power > 0 && point.RPM > 0);
+            Assert.True(facade.ComputePropulsion(0, 8.0, double.NaN, null, calm).Power > point.Power);
+            Assert.True(facade.ComputeFuelRate(point.Power) > 0);
 
-            double speed = calculator.SolveSpeedFromPower(11, 0, 1, power, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);
-            Assert.Equal(7.0, speed, 2);
+            Assert.Equal(7.0, facade.SolveSpeedForPower(null, 0, point.Power, double.NaN, null, calm), 2);
         }
 
         static DirectionalResponse Heading(double dir) => new DirectionalResponse
