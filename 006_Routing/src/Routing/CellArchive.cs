@@ -27,7 +27,7 @@ namespace Routing
           stream.CopyTo(memoryStream);
           memoryStream.Position = 0L;
           this.key = CellArchive.FindKey(memoryStream, primaryKey, secondaryKey);
-          using (MemoryStream memoryStream1 = new MemoryStream(PaddingExtensions.RemovePkcs7Padding(new Cipher(this.key).Decrypt(memoryStream.ToArray())).Skip(2).ToArray()))
+          using (MemoryStream memoryStream1 = new MemoryStream(PaddingExtensions.RemovePkcs7Padding(new BlockCipher(BitConverter.GetBytes(this.key)).Decrypt(memoryStream.ToArray())).Skip(2).ToArray()))
           {
             this.LoadRecords(memoryStream1);
             return;
@@ -121,7 +121,7 @@ namespace Routing
 
     private static bool IsKeyValid(byte[] header, ulong candidate)
     {
-      Cipher cipher = new Cipher(BitConverter.GetBytes(candidate));
+      BlockCipher cipher = new BlockCipher(BitConverter.GetBytes(candidate));
       byte[] decrypted = cipher.Decrypt(header);
       return decrypted[0] == byte.MaxValue && decrypted[1] == byte.MaxValue;
     }
@@ -153,14 +153,14 @@ namespace Routing
       private string directory;
       private string cellFileName;
       private MemoryStream buffer;
-      private EncryptionKey key;
+      private ShortKey key;
       private BinaryWriter writer;
       private Severity compressionKind;
 
       public ExtractionWriter(ulong key, string directory)
       {
         this.Directory = directory;
-        this.key = new EncryptionKey(key);
+        this.key = new ShortKey(key);
         this.ResetBuffer();
       }
 
@@ -269,7 +269,7 @@ namespace Routing
         {
           data = PaddingExtensions.AddPkcs7Padding(data);
           string path = this.GetTargetPath(this.CellFileName);
-          using (Stream encrypted = ZipStreamCipher.EncryptZipStream(ByteExtensions.ToHexString(ShortKeyFactory.ComputeShortKey(this.key)), new MemoryStream(data)))
+          using (Stream encrypted = ZipStreamCipher.EncryptZipStream(ByteExtensions.ToHexString(this.key.Key), new MemoryStream(data)))
           {
             using (FileStream destination = new FileStream(path, FileMode.Create))
             {
