@@ -139,6 +139,11 @@ namespace Routing
 
         public string AKY { get; set; }
 
+        /// <summary>
+        /// The name the licence's users read the key under.
+        /// </summary>
+        public string LicenceKey { get { return AKY; } }
+
         public string UserPermit { get; set; }
 
         private bool ProductInLicenseIsAdept { get; set; }

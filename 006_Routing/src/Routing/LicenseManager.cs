@@ -689,7 +689,7 @@ namespace Routing
         /// <summary>
         /// True once the primary chart catalogue is held.
         /// </summary>
-        internal bool AvcsDataSourceEnabled { get { return ChartReconciliation.Store.HasProduct(ProductGuids.ThirdTypeId); } }
+        internal bool AvcsDataSourceEnabled { get { return ChartReconciliation.Store.Exists(ProductGuids.ThirdTypeId); } }
 
         public event LicenceChangedHandler ProductActivationChanged { add { LicenceChanged += value; } remove { LicenceChanged -= value; } }
 

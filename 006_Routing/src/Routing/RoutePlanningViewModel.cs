@@ -164,7 +164,7 @@ namespace Routing
             if (DesignerProperties.GetIsInDesignMode(new DependencyObject()))
             {
                 FilterVM = new OBBEBEX.Planning.FilterVM();
-                messenger = WindowMessenger.Default;
+                messenger = WindowMessenger.Empty;
                 routingManager = new RouteRepository();
                 RouteOptions = new RoutingViewModel();
                 Title = ResourceStrings.GetString(30063);
