@@ -34,6 +34,24 @@ namespace Routing.Tests
             Assert.Equal(string.Empty, messenger.TakeNextMessage());
         }
 
+        // Job 1 (ApplyPermits) and 16: only the permits stored under this machine's key count, the
+        // one that expires last per publication; the registration state reads the other keys.
+        [Fact]
+        public void PermitIndexKeepsThisMachinesLatestPermits()
+        {
+            const string content = @"{ ""RegistrationAttempts"": 3, ""Machines"": {
+                ""pc_A_user"": [ { ""CatalogueNumber"": ""NP100"", ""Permit"": ""old"", ""Expiry"": ""2020-01-01T00:00:00Z"" },
+                                { ""CatalogueNumber"": ""NP100"", ""Permit"": ""new"", ""Expiry"": ""2030-01-01T00:00:00Z"" } ],
+                ""oldstyle"": [ { ""CatalogueNumber"": ""NP200"", ""Permit"": ""other"", ""Expiry"": ""2030-01-01T00:00:00Z"" } ] } }";
+            var index = new ManifestIndex(content, "pc_A_user");
+            Assert.Equal("new", index.GetPermit("np100").PermitString);
+            Assert.Null(index.GetPermit("NP200"));
+            Assert.True(index.FileValidForThisMachineExists);
+            Assert.True(index.HasEntryFor("oldstyle"));
+            Assert.Equal(3, index.RegistrationAttempts);
+            Assert.False(new ManifestIndex(content, "pc_B_user").FileValidForThisMachineExists);
+        }
+
         class Updater
         {
         }
