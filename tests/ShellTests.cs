@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -41,6 +42,46 @@ namespace Routing.Tests
             document.Internals.AddObject(form);
             document.Internals.Catalog.Elements["/AcroForm"] = form.Reference;
             document.Save(path);
+        }
+
+        // A route plan template package (.qcpackage): the three files it must hold and the given
+        // form pages.
+        private string WritePackage(string name, params string[] pages)
+        {
+            string path = Path.Combine(folder, name + ".qcpackage");
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                string pdf = Path.Combine(folder, "form.pdf");
+                WriteFormPdf(pdf, 0);
+                foreach (string page in new[] { "Document.pdf" }.Concat(pages))
+                {
+                    archive.CreateEntryFromFile(pdf, page);
+                }
+                using (var writer = new StreamWriter(archive.CreateEntry("package.xml").Open()))
+                {
+                    writer.Write("<" + ResourceStrings.GetString(70501) + " " + ResourceStrings.GetString(39135) + "=\"1\"/>");
+                }
+                archive.CreateEntry("XSOutput.xml");
+            }
+            return path;
+        }
+
+        // Job 40: a route plan template is imported into the template folder and selected; a
+        // package without a waypoint form page is refused before anything is copied.
+        [Fact]
+        public void RouteTemplateIsImportedAndSelected()
+        {
+            string data = Path.Combine(folder, "data");
+            var library = new TemplateLibrary(data);
+
+            library.ImportTemplate(WritePackage("Coastal", "TestData_1.pdf", "Sample_1.pdf"));
+            Assert.True(File.Exists(Path.Combine(data, "PanTemplates", "Coastal.qcpackage")));
+            Assert.Equal("Coastal", library.SelectedTemplate.Name);
+            Assert.Single(library.Templates, t => t.Name == "Coastal");
+
+            Assert.ThrowsAny<Exception>(() => library.ImportTemplate(WritePackage("Broken", "Sample_1.pdf")));
+            Assert.False(File.Exists(Path.Combine(data, "PanTemplates", "Broken.qcpackage")));
+            Assert.Equal("Coastal", library.SelectedTemplate.Name);
         }
 
         // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
