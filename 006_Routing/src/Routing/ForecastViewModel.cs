@@ -438,7 +438,7 @@ namespace Routing
 
                     this.NumberOfDownloadSteps = temp.Count;
 
-                    TextResult token = await this.model.TokenMaker.GetTokenMaker();
+                    TextResult token = await this.model.TokenMaker.RunAsync();
 
                     // The token is converted to text once and reused for every file instead of
                     // being built again per request.

@@ -162,7 +162,7 @@ namespace Routing
                     {
                         return;
                     }
-                    TextResult token = await this.Knowledge.TokenMaker.GetTokenAsync();
+                    TextResult token = await this.Knowledge.TokenMaker.RunAsync();
                     Uri serviceUri = new Uri(LicenceService.UpdateServiceUrl);
                     // This token source is what Cancel and CanCancel look at. It is set only now,
                     // so cancelling before this point does nothing.

@@ -40,7 +40,7 @@ namespace Routing
             this.paneCom = paneCom;
             this.busyTracker = busyTracker;
             this.windowMessenger = messenger;
-            this.routeSettingsPage = new RouteSettingsPage(Knowledge, this.paneCom.RouteSettings, this.paneCom.UnitSettings);
+            this.routeSettingsPage = new RouteSettingsPage(Knowledge, this.paneCom.MercuryMessenger, this.paneCom.EventHub);
             this.statusViewModel = status;
             this.internetChecking = new CheckingOptionsViewModel();
         }

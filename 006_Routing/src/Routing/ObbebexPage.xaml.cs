@@ -304,7 +304,7 @@ namespace Routing
         VM.SelectedDistanceUnit = ModeProvider.GetMode();
         VM.SelectedSpeedUnit = ModeProvider.GetStyle();
         VM.SelectedDepthUnit = ModeProvider.GetDefaultMode();
-        VM.PlannedDraftAndTrimVM.ApplyUnitSettings();
+        VM.PlannedDraftAndTrimVM.Refresh();
       }
     }
     private void Export_OnClick( object sender, RoutedEventArgs e )

@@ -28,7 +28,7 @@ namespace Routing
 
         void ClickSendSupportMessage(object sender, RoutedEventArgs e)
         {
-            ViewModel.MakeSupportEmailVM.SendSupportEmail();
+            ViewModel.MakeSupportEmailVM.MakeSupportZipCommand.Execute(null);
         }
 
         /// <summary>
