@@ -48,5 +48,9 @@ namespace Routing
         /// The installed publication catalogue, kept with the publications.
         /// </summary>
         public string CatalogueFile { get { return Path.Combine( PublicationsPath, "Catalogue.xml" ); } }
+        /// <summary>
+        /// The status log of the last install or download pass.
+        /// </summary>
+        public string StatusFile { get { return Path.Combine( Root, "Status.xml" ); } }
     }
 }

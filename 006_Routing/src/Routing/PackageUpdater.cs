@@ -17,7 +17,7 @@ namespace Routing
         {
             this.Changed = false;
             this.paths = paths;
-            this.store = new FileStore(paths.StatusFolder);
+            this.store = new FileStore(paths.StatusFile);
             this.store.Initialize();
             this.store.Begin(ResourceStrings.GetString(64086));
         }

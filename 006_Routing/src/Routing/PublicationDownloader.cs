@@ -16,7 +16,7 @@ namespace Routing
         public PublicationDownloader(ContentPaths paths)
         {
             contentPaths = paths;
-            fileStore = new FileStore(paths.StatusDirectory);
+            fileStore = new FileStore(paths.StatusFile);
             fileStore.Load();
             fileStore.SetStatusMessage(ResourceStrings.GetString(64086));
             publicationIndex = new PublicationIndex(contentPaths.CatalogueFile);
