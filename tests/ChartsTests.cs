@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
 using Xunit;
 using Zalvedor.Ucsx.Security;
 
@@ -83,6 +84,40 @@ namespace Routing.Tests
             Assert.Equal("token2", (await tokens.GetTokenAsync()).ToString());
             Assert.Equal(2, source.Calls);
             Assert.False(tokens.TokenUnavailable);
+        }
+
+        // Job 49: a catalogue update names the cells it changes; the stored catalogue is merged
+        // with it, replacing one cell and changing attributes of another, the rest untouched.
+        [Fact]
+        public void CatalogueUpdateIsMergedIntoTheStoredCatalogue()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog><Cell id='1' ed='1'/><Cell id='2' ed='1'><Note/></Cell><Cell id='3' ed='1'/></Catalog>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:u='http://lorvevel.net/adprogs'>"
+                + "<Cell u:Command='Remove' u:Locator=\"xpredicate(@id='2')\" id='2' ed='3'/>"
+                + "<Cell u:Command='Attributes' u:Locator=\"xpredicate(@id='1')\" ed='2'/>"
+                + "</Catalog>");
+
+            XmlDocument merged = DocumentTree.Transform(source, update);
+
+            Assert.Equal("2", merged.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+            Assert.Equal("3", merged.SelectSingleNode("/Catalog/Cell[@id='2']/@ed").Value);
+            Assert.Null(merged.SelectSingleNode("/Catalog/Cell[@id='2']/Note"));
+            Assert.Equal("1", merged.SelectSingleNode("/Catalog/Cell[@id='3']/@ed").Value);
+            Assert.Equal(3, merged.SelectNodes("/Catalog/Cell").Count);
+            Assert.Equal("1", source.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+        }
+
+        // The update must say which schema it follows; anything else is refused before any change.
+        [Fact]
+        public void CatalogueUpdateWithoutSchemaDeclarationIsRefused()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog/>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog/>");
+            Assert.Throws<System.IO.InvalidDataException>(() => DocumentTree.Transform(source, update));
         }
     }
 }

@@ -708,12 +708,12 @@ namespace Routing
 			{
 				// The entry is added before the await and removed in the finally block, so the
 				// buttons become usable again even when ImportAsync throws or is cancelled.
-				m_busy_tracker.UpdateEntry(ComponentKind.Running, "BackupRestore", this, true);
+				m_busy_tracker.UpdateEntry(ComponentKind.Option3, "BackupRestore", this, true);
 				await importer.ImportAsync(path, m_autosave_progress, m_cts_autosave.Token);
 			}
 			finally
 			{
-				m_busy_tracker.UpdateEntry(ComponentKind.Running, "BackupRestore", this, false);
+				m_busy_tracker.UpdateEntry(ComponentKind.Option3, "BackupRestore", this, false);
 			}
 		}
 

@@ -112,7 +112,7 @@ namespace Routing
                             if (!initialized)
                             {
                                 // Check for valid update first
-                                var declaredNamespace = updateFile.GetAttribute("xmlns", "xsi");
+                                var declaredNamespace = updateFile.GetAttribute("xmlns:xsi");
 
                                 if (declaredNamespace == null)
                                 {

@@ -46,6 +46,43 @@ namespace Routing
             return this;
         }
 
+        /// <summary>
+        /// Applies one update step below this node. A Remove step takes out the located element
+        /// and puts the step's own element, which it carries whole, in its place (or at the end
+        /// when none was found); an Attributes step sets its attributes on the located element.
+        /// The returned query is the context for the step's children.
+        /// </summary>
+        internal XmlNodeQuery ApplyNode(DocumentTree.OperationNode operation)
+        {
+            XmlElement target = operation.Locator != null
+                ? this.SelectSingle(operation.ElementPath, operation.Locator)
+                : this.SelectSingle(operation.ElementPath);
+
+            if (operation.Operation.Remove)
+            {
+                XmlElement replacement = operation.CloneInto(this._root);
+                if (target != null)
+                {
+                    target.ParentNode.ReplaceChild(replacement, target);
+                }
+                else
+                {
+                    this._root.AppendChild(replacement);
+                }
+                return new XmlNodeQuery(replacement);
+            }
+
+            if (operation.Operation.Attributes)
+            {
+                foreach (var attribute in operation.Attributes)
+                {
+                    target.SetAttribute(attribute.Item1, attribute.Item2);
+                }
+            }
+
+            return new XmlNodeQuery(target);
+        }
+
         private XmlElement SelectSingle(string elementPath)
         {
             // A match that is not an element, such as an attribute or text node, yields null.
