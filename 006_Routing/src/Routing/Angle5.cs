@@ -319,6 +319,10 @@ namespace Routing
             // FormatException.
             return string.Format(provider, format, value);
         }
+        public double Value => Degrees;
+
+        public bool IsValid => IsNumber;
+
         public double Degrees
         {
             get

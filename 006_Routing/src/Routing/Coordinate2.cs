@@ -147,6 +147,16 @@ namespace Routing
         public double[] Values => this.vector.Values;
 
         /// <summary>
+        /// A point that collapsed to the zero vector, or holds NaN, has no position.
+        /// </summary>
+        public bool IsValid => !double.IsNaN(this.vector.X) && !this.vector.Equals(Vector3D2.Zero);
+
+        public Vector3D2 Normalize()
+        {
+            return this.vector.Normalize();
+        }
+
+        /// <summary>
         /// The separation is compared in meters against the tolerance.
         /// </summary>
         public bool NearlyEquals(Coordinate2 a, Length3 b)

@@ -41,6 +41,8 @@ namespace Routing
     {
         Off = 0,
         On = 1,
+        Avoid = Off,
+        Prefer = On,
     }
 
     /// <summary>

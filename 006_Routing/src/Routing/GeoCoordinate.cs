@@ -16,7 +16,7 @@ namespace Routing
         /// The first group gives the ellipsoid axes and their ratio. ComputeCartesian uses its own
         /// factor from Numbers, not these fields.
         /// </summary>
-        private const double SemiMajorAxisMeters = 6378137.0, SemiMinorAxisMeters = 6356752.3142, AxisRatio = 0.996647189328169; // WGS84 constants
+        internal const double SemiMajorAxisMeters = 6378137.0, SemiMinorAxisMeters = 6356752.3142, AxisRatio = 0.996647189328169; // WGS84 constants
         /// <summary>
         /// The eccentricity and series coefficients for the meridian arc sit here as named
         /// constants. Forward and Inverse read their own factors from Numbers instead.
@@ -208,6 +208,16 @@ namespace Routing
         /// <param name="y">The second component.</param>
         /// <param name="z">The third component.</param>
         /// <returns>A geodetic position.</returns>
+        /// <summary>
+        /// The components are read as the unit vector of the reduced latitude, so scaling the
+        /// distance from the axis by b/a gives back the geodetic latitude.
+        /// </summary>
+        private static GeoCoordinate ConvertVector<T>(T vector) where T : IInterval<double>
+        {
+            double r = Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
+            return Create2(Math.Atan2(vector.Z, r * AxisRatio), Math.Atan2(vector.Y, vector.X), Phase2.Radians);
+        }
+
         public static GeoCoordinate FromVector(double x, double y, double z)
         {
             return FromVector(new Vector3D2(x, y, z));
@@ -217,6 +227,19 @@ namespace Routing
         /// Gets an undefined geodetic position.
         /// </summary>
         public static GeoCoordinate Undefined => new GeoCoordinate(Numbers.GetDouble(2359), Numbers.GetDouble(2367));
+
+        // The names other callers use for the undefined position, the axes and Create2.
+        public static GeoCoordinate Empty => Undefined;
+
+        public static GeoCoordinate Invalid => Undefined;
+
+        internal static double SemiMajorAxis => SemiMajorAxisMeters;
+
+        internal static double SemiMinorAxis => SemiMinorAxisMeters;
+
+        public static GeoCoordinate FromDegrees(double latitude, double longitude, Phase2 unit) => Create2(latitude, longitude, unit);
+
+        public static GeoCoordinate Create(double latitude, double longitude, Phase2 unit) => Create2(latitude, longitude, unit);
 
         /// <summary>
         /// Gets a value indicating whether this instance is defined.

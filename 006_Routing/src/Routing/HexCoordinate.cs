@@ -54,9 +54,36 @@ namespace Routing
 			get { return (double)longitude / CoordinateConverter.Scale; }
 		}
 
+		public int RawLatitude
+		{
+			get { return latitude; }
+		}
+
+		public int RawLongitude
+		{
+			get { return longitude; }
+		}
+
 		public GeoCoordinate ToGeoPoint()
 		{
 			return GeoCoordinate.Create2(LatitudeDegrees, LongitudeDegrees, Phase2.Degrees);
+		}
+
+		public GeoCoordinate ToGeoCoordinate()
+		{
+			return ToGeoPoint();
+		}
+
+		/// <summary>
+		/// True when both offsets, in scaled units and with the longitude taken the short way round,
+		/// are within reach.
+		/// </summary>
+		public bool IsWithinReach(HexCoordinate other, double reach)
+		{
+			long dLongitude = Math.Abs((long)longitude - other.longitude);
+			if (dLongitude > CoordinateConverter.HalfCircle)
+				dLongitude = CoordinateConverter.FullCircle - dLongitude;
+			return Math.Abs((long)latitude - other.latitude) <= reach && dLongitude <= reach;
 		}
 
 		public override bool Equals(object o)

@@ -33,23 +33,23 @@ namespace Routing
             // Each Lazy uses the default thread-safe mode, so its factory runs once and a thrown
             // exception is cached and rethrown on later reads.
             this.stops = new Lazy<StopCollection>(
-                () => new StopCollection(this.Source.Stops));
+                () => new StopCollection(this.Source.AllPorts));
 
             // Not materialized, so each enumeration of Zones creates fresh ZoneDescriptor objects.
             this.zones = new Lazy<IEnumerable<ZoneDescriptor>>(
-                () => this.Source.Zones.Select(s => new ZoneDescriptor(s)));
+                () => this.Source.EcaZones.Concat(this.Source.PiracyZones).Concat(this.Source.LLZones).Concat(this.Source.MarpolZones).Select(s => new ZoneDescriptor(s)));
 
             // Forces the Stops value, so stops are always loaded before the port summaries.
             this.portSummaries = new Lazy<PortSummaryCollection>(
                 () => new PortSummaryCollection(
-                    this.Source.Ports,
+                    this.Source.PortRecords,
                     this.Stops));
 
             // ToList keeps one fixed set of RoutingPoint2 instances, so the rules matched in
             // GetRulePoints and the codes in ShortCodes all refer to the same objects.
             this.routingPoints = new Lazy<IEnumerable<RoutingPoint2>>(
                 () => this.Source.CreateDefaultSegment()
-                        .Entries
+                        .Filters
                         .Select(s => new RoutingPoint2(s.ShortCode, s.Name, s.IsOpen, s.IndicativePointPosition))
                         .ToList());
 

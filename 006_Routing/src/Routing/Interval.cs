@@ -120,6 +120,10 @@ namespace Routing
         /// The value is cached after the first read. A result that is not valid is measured again
         /// on each call.
         /// </summary>
+        public Length3 Distance => Separation();
+
+        public Length3 Length => Separation();
+
         public Length3 Separation()
         {
             if (!separationCache.IsValid)

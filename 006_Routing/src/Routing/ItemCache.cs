@@ -27,7 +27,11 @@ namespace Routing
 
 		public IEnumerable<T> Fetch(ref LatLngRect box)
 		{
-			LatLngRect query = box;
+			return Fetch(box);
+		}
+
+		private IEnumerable<T> Fetch(LatLngRect query)
+		{
 			foreach (T item in items)
 			{
 				LatLngRect itemBox = item.BoundingBox;

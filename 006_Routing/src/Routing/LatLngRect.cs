@@ -153,6 +153,8 @@ namespace Routing
 		}
 
 		private static readonly LatLngRect s_full = CreateFull();
+
+		public static LatLngRect World => s_full;
 		private static readonly LatLngRect s_empty = default(LatLngRect);
 
 		public static LatLngRect Full => s_full;

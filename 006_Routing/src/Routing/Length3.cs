@@ -95,6 +95,11 @@ namespace Routing {
         public double GetMeters() {
             return meters;
         }
+        /// <summary>
+        /// A finite length; NaN and the infinities are not valid.
+        /// </summary>
+        public bool IsValid => double.IsFinite(meters);
+
         public bool HasValue {
             get {
                 return double.IsNaN(meters) == false;

@@ -142,6 +142,8 @@ internal class PortRecord
 	/// </summary>
 	public IReadOnlyList<PortSummary2> Costs => new ReadOnlyCollection<PortSummary2>(costs);
 
+	public IReadOnlyList<PortSummary2> Channels => Costs;
+
 	public RoutingPort NearestPort
 	{
 		get

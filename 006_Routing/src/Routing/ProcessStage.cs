@@ -9,5 +9,12 @@ namespace Routing
         Running = 1,
         Completed = 2,
         Failed = 3,
+        // Zone kinds read under the same values, in the order ZoneCatalog builds them.
+        Eca = Pending,
+        AntiPiracy = Running,
+        LoadLine = Completed,
+        Marpol = Failed,
+        Avoid = AntiPiracy,
+        Prefer = Eca,
     }
 }

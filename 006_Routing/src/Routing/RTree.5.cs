@@ -847,6 +847,54 @@ namespace Routing
         childEnumerator.Dispose();
       }
 
+      private List<T> found;
+      private int position;
+
+      /// <summary>
+      /// The first call walks the tree from the search node and collects every item whose
+      /// envelope meets the search envelope; each call then hands out the next of them.
+      /// </summary>
+      bool System.Collections.IEnumerator.MoveNext()
+      {
+        if (found == null)
+        {
+          found = new List<T>();
+          position = 0;
+          Collect(searchNode);
+        }
+        if (position >= found.Count)
+        {
+          return false;
+        }
+        current = found[position++];
+        return true;
+      }
+
+      private void Collect(Node start)
+      {
+        if (start == null || !start.Envelope.Intersects(in searchEnvelope))
+        {
+          return;
+        }
+        if (start is BranchNode<T> leaf)
+        {
+          foreach (T item in leaf.Children)
+          {
+            if (!(item is IHasEnvelope bounded) || bounded.Envelope.Intersects(in searchEnvelope))
+            {
+              found.Add(item);
+            }
+          }
+        }
+        else if (start is BranchNode<Node> branch)
+        {
+          foreach (Node child in branch.Children)
+          {
+            Collect(child);
+          }
+        }
+      }
+
       T IEnumerator<T>.Current
       {
         get

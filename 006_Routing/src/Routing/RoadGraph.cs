@@ -83,13 +83,13 @@ namespace Routing
                     break;
                 }
                 visited.Add(tentativeRoute);
-                if (tentativeRoute.Node == destination)
+                if (tentativeRoute.ToNode == destination)
                 {
                     // Reaching the destination on dequeue, not on enqueue, lets a cheaper entry
                     // queued later still win.
                     return this.BuildReport(tentativeRoute, visited);
                 }
-                foreach (Edge current in tentativeRoute.Node.Edges)
+                foreach (Edge current in tentativeRoute.ToNode.Edges)
                 {
                     // With no excluded tags the Any scan is skipped; otherwise the edge is dropped
                     // if any one of its tags is excluded. avoidTags must not be null.
@@ -120,7 +120,7 @@ namespace Routing
                                 RouteEdge closed = visited.Find(to);
                                 if (closed == null || !(closed.Cost < num2))
                                 {
-                                    queue.Add(new RouteEdge(to, tentativeRoute.Node, num2, num3, current.Weight, current.IsOneWay));
+                                    queue.Add(new RouteEdge(to, tentativeRoute.ToNode, num2, num3, current.Weight, current.IsOneWay));
                                 }
                             }
                         }
@@ -136,7 +136,7 @@ namespace Routing
             foreach (StationNode current in this.nodes)
             {
                 GeodesicCurve curve = new GeodesicCurve(position, GeoCoordinate.Create2(current.LatGeodetic, current.Longitude, Phase2.Geodetic));
-                Length3 item = curve.Distance();
+                Length3 item = curve.Separation();
                 list.Add(new Tuple<Length3, StationNode>(item, current));
             }
             // Take returns fewer nodes than requested when the graph has fewer, and none for a
@@ -155,7 +155,7 @@ namespace Routing
         {
             // The box starts at 1 nautical mile and grows by 0.5 each pass; e.g. the third pass
             // searches 2 nautical miles.
-            Length3 currentEpsilon = new Length3(1f, Length3.LengthUnit.NauticalMiles);
+            Length3 currentEpsilon = new Length3(1f, Length3.LengthUnit.NauticalMile);
             LatLngRect box;
             IEnumerable<NodeEntry> ctv;
             do
@@ -163,7 +163,7 @@ namespace Routing
                 box = new LatLngRect(new HexCoordinate(position), currentEpsilon);
                 // BuildSpatialIndex must run first, since the index is null until then.
                 ctv = this.spatialIndex.Fetch(ref box).ToList<NodeEntry>();
-                currentEpsilon = currentEpsilon + new Length3(0.5f, Length3.LengthUnit.NauticalMiles);
+                currentEpsilon = currentEpsilon + new Length3(0.5f, Length3.LengthUnit.NauticalMile);
             } 
             while (ctv.Count<NodeEntry>() < count);
             List<Tuple<Length3, StationNode>> list = new List<Tuple<Length3, StationNode>>();
@@ -171,7 +171,7 @@ namespace Routing
             {
                 NodeEntry node = current;
                 GeodesicCurve curve = new GeodesicCurve(position, GeoCoordinate.Create2(node.Node.LatGeodetic, node.Node.Longitude, Phase2.Geodetic));
-                Length3 item = curve.Distance();
+                Length3 item = curve.Separation();
                 list.Add(new Tuple<Length3, StationNode>(item, node.Node));
             }
             // The box only guarantees enough candidates, so they are reranked by true geodesic
@@ -225,14 +225,14 @@ namespace Routing
             RouteEdge step = last;
             while (step != null)
             {
-                list.Add(step.Node);
-                list2.Add(step.Weight);
-                list3.Add(step.IsOneWay);
-                if (step.Previous != null)
+                list.Add(step.ToNode);
+                list2.Add(step.Length);
+                list3.Add(step.IsMajor);
+                if (step.FromNode != null)
                 {
                     // The path is followed back through the visited entries by each step's
                     // previous node, so every predecessor must already be visited.
-                    step = visited.Find(step.Previous);
+                    step = visited.Find(step.FromNode);
                 }
                 else
                 {

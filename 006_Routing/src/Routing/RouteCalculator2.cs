@@ -175,7 +175,7 @@ namespace Routing
             foreach( StationNode node in nodes )
             {
                 GeodesicCurve curve = new GeodesicCurve( position, GeoCoordinate.Create2( node.LatGeodetic, node.Longitude, (Phase2)EmbeddedData2.ReadInt32( 2130 ) ));
-                Length3 length = curve.DistanceBetween();
+                Length3 length = curve.Separation();
                 distances.Add( new Tuple<Length3, StationNode>( length, node ) );
             }
             // The selectors are created once and cached in static fields for later calls.
@@ -252,7 +252,7 @@ namespace Routing
 
         private RouteResult ToRouteResult(RouteReport2 report)
         {
-            return BuildResult(report.Nodes, report.Distances, report.GreatCircleFlags);
+            return BuildResult(report.Nodes, report.Distances, report.Flags);
         }
 
         /// <summary>
@@ -310,14 +310,14 @@ namespace Routing
             {
                 nodes.Add(fullRoute.Nodes[headIndex]);
                 distances.Add(fullRoute.Distances[headIndex]);
-                greatCircleFlags.Add(fullRoute.GreatCircleFlags[headIndex]);
+                greatCircleFlags.Add(fullRoute.Flags[headIndex]);
             }
             int majorIndex = EmbeddedData2.ReadInt32( 2198 );
             while (majorIndex < majorRoute.Nodes.Count)
             {
                 nodes.Add(majorRoute.Nodes[majorIndex]);
                 distances.Add(majorRoute.Distances[majorIndex]);
-                greatCircleFlags.Add(majorRoute.GreatCircleFlags[majorIndex]);
+                greatCircleFlags.Add(majorRoute.Flags[majorIndex]);
                 majorIndex += EmbeddedData2.ReadInt32( 2202 );
             }
             // The tail starts after the exit node, which was already added as the major route's
@@ -327,7 +327,7 @@ namespace Routing
             {
                 nodes.Add(fullRoute.Nodes[tailIndex]);
                 distances.Add(fullRoute.Distances[tailIndex]);
-                greatCircleFlags.Add(fullRoute.GreatCircleFlags[tailIndex]);
+                greatCircleFlags.Add(fullRoute.Flags[tailIndex]);
                 tailIndex += EmbeddedData2.ReadInt32( 2210 );
             }
             return BuildResult(nodes, distances, greatCircleFlags);

@@ -15,6 +15,8 @@ namespace Routing
             get { return filters; }
         }
         private readonly List<RegionEntry> filters;
+        public IEnumerable<RegionEntry> Regions => filters;
+        public IEnumerable<RegionEntry> RoutingPoints => filters;
 
         private RouteCatalog()
         {

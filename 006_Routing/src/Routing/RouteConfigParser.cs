@@ -117,7 +117,7 @@ namespace Routing
                         while (ruleEnumerator.MoveNext())
                         {
                             var closedRuleCode = ruleEnumerator.Current;
-                            catalog.Entries.Single((RegionEntry candidate) => candidate.ShortCode == closedRuleCode).CloseIfFlagged();
+                            catalog.Filters.Single((RegionEntry candidate) => candidate.ShortCode == closedRuleCode).CloseIfFlagged();
                         }
                     }
 
@@ -130,7 +130,7 @@ namespace Routing
                         while (openRuleEnumerator.MoveNext())
                         {
                             var openedRuleCode = openRuleEnumerator.Current;
-                            catalog.Entries.Single((RegionEntry candidate) => candidate.ShortCode == openedRuleCode).OpenIfFlagged();
+                            catalog.Filters.Single((RegionEntry candidate) => candidate.ShortCode == openedRuleCode).OpenIfFlagged();
                         }
                     }
                 }
@@ -188,7 +188,7 @@ namespace Routing
                 // Managed regions not in the exclusion list and not the rule group are opened when
                 // listed and closed otherwise; a closed region's long code is dropped so it is not
                 // later treated as a closure request or as unknown.
-                foreach (var managedEntry in from candidate in catalog.Entries
+                foreach (var managedEntry in from candidate in catalog.Filters
                                              where ManagedShortCodes.Contains(candidate.ShortCode)
                                              select candidate)
                 {
@@ -220,7 +220,7 @@ namespace Routing
                     while (remainingEnumerator.MoveNext())
                     {
                         var remainingCode = remainingEnumerator.Current;
-                        RegionEntry foundEntry = catalog.Entries.FirstOrDefault((RegionEntry candidate) => candidate.ShortCode == remainingCode);
+                        RegionEntry foundEntry = catalog.Filters.FirstOrDefault((RegionEntry candidate) => candidate.ShortCode == remainingCode);
                         if (foundEntry != null)
                         {
                             foundEntry.OpenIfFlagged();
@@ -232,7 +232,7 @@ namespace Routing
                 // For unmanaged regions the long codes work the other way round: a listed code
                 // closes the region, and an unlisted one opens it unless one of its additional
                 // codes is listed.
-                foreach (var unmanagedEntry in from candidate in catalog.Entries
+                foreach (var unmanagedEntry in from candidate in catalog.Filters
                                                where (ManagedShortCodes.Contains(candidate.ShortCode) ? 1 : 0) == EmbeddedData2.ReadInt32(3588)
                                                select candidate)
                 {
@@ -259,7 +259,7 @@ namespace Routing
                 }
                 // Managed regions are also closed by any of their additional codes, even if their
                 // short code opened them above.
-                foreach (var additionalEntry in from candidate in catalog.Entries
+                foreach (var additionalEntry in from candidate in catalog.Filters
                                                 where ManagedShortCodes.Contains(candidate.ShortCode)
                                                 select candidate)
                 {
@@ -282,7 +282,7 @@ namespace Routing
             }
             // Runs outside the try, so any long code belonging to a managed region is consumed
             // here and never reported, whether or not it changed anything.
-            foreach (var countryEntry in from candidate in catalog.Entries
+            foreach (var countryEntry in from candidate in catalog.Filters
                                          where ManagedShortCodes.Contains(candidate.ShortCode)
                                          select candidate)
             {

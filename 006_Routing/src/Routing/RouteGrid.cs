@@ -171,7 +171,7 @@ namespace Routing
                         // Great-circle edges are traced along a geodesic curve and all others
                         // along a rhumb line, so cell membership follows the path the edge is
                         // flown on, not a straight line on the chart.
-                        if (edge.IsGreatCircle)
+                        if (edge.IsOneWay)
                         {
                             interval = new GeodesicCurve(ToCoordinate(edge.From), ToCoordinate(edge.To));
                         }

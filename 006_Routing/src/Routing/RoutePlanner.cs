@@ -199,9 +199,9 @@ namespace Routing
 
             // A legacy string is accepted only when the global registry and every leg registry
             // exist; otherwise the request fails below.
-            if (RoutingPoints.Exists)
+            if (RoutingPoints.IsBalanced)
             {
-                if (_legsBetweenRequestPoints.All(f => f.Exists))
+                if (_legsBetweenRequestPoints.All(f => f.IsBalanced))
                 {
                     return ExtractLegacyRouting();
                 }

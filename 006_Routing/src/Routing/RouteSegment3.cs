@@ -16,7 +16,7 @@ namespace Routing
             // Position is copied at construction; Source latitude and longitude are not read
             // again.
             Location = new GeoPoint4(Source.LatGeodetic, Source.Longitude);
-            RoutingPoint = source.RoutingPointCode;
+            RoutingPoint = source.ShortCode;
             _distanceFromStart = distanceFromStart;
         }
 

@@ -194,6 +194,13 @@ internal class RoutingPort
 	/// </summary>
 	internal List<string> Nodelist => nodelist;
 
+	// The names the planner and the port views read the same lists under.
+	public IReadOnlyList<PortSummary2> Aliases => Costs;
+
+	public IReadOnlyList<PortSummary2> Channels => Costs;
+
+	internal List<string> ExcludedCodes => nodelist;
+
 	/// <summary>
 	/// Only the id and costs are set here; everything else stays default until assigned.
 	/// </summary>

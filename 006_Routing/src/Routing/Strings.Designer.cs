@@ -64,5 +64,23 @@ namespace Routing {
                 return ResourceManager.GetString("Route", resourceCulture);
             }
         }
+
+        internal static string ScheduleRouteRequestMustHaveAtLeastTwoPorts {
+            get {
+                return ResourceManager.GetString("ScheduleRouteRequestMustHaveAtLeastTwoPorts", resourceCulture);
+            }
+        }
+
+        internal static string Route_must_have_at_least_one_port_with_coordinates {
+            get {
+                return ResourceManager.GetString("Route_must_have_at_least_one_port_with_coordinates", resourceCulture);
+            }
+        }
+
+        internal static string InvalidRoutingPointsMustHaveAllPortsSpecWhenUsingCustomRoute {
+            get {
+                return ResourceManager.GetString("InvalidRoutingPointsMustHaveAllPortsSpecWhenUsingCustomRoute", resourceCulture);
+            }
+        }
     }
 }

@@ -84,7 +84,7 @@ namespace Routing
 							// Commas in the name become spaces so they don't split the field; a
 							// null name gives an empty field.
 							string arg = (leg.Name == null) ? "" : leg.Name.Replace(",", " ");
-							stringBuilder.AppendLine(arg + "," + leg.PointString + "," + leg.DistanceToPrevious.ToString() + "," + leg.Code + "," + text + "," + text2 + "," + text3);
+							stringBuilder.AppendLine(arg + "," + leg.FormattedPosition + "," + leg.DistanceToPrevious.ToString() + "," + leg.Code + "," + text + "," + text2 + "," + text3);
 						}
 					}
 				}
