@@ -71,11 +71,11 @@ namespace Routing
             }
             // Tertiary always asks for a token, even when the holder reports none is available.
             // Other non-No kinds ask only while a token may be available.
-            if (httpRequest.UseToken == Kind.Tertiary || (httpRequest.UseToken != Kind.No && !TokenHolder.TokenUnavailable))
+            if (httpRequest.UseToken == Kind.Tertiary || (httpRequest.UseToken != Kind.Primary && !TokenHolder.TokenUnavailable))
             {
                 try
                 {
-                    var token = await TokenHolder.RunAsync();
+                    var token = await TokenHolder.GetTokenAsync();
                     if (token != null)
                     {
                         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.ToString());

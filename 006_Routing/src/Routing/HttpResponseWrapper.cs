@@ -236,6 +236,13 @@ namespace Routing
 
         public System.Nullable<long> ContentLength => this.Response.Content.Headers.ContentLength;
 
+        public bool IsSuccess => this.Response.IsSuccessStatusCode;
+
+        /// <summary>
+        /// The Content-MD5 header as hex digits (the form FilePackageSource.Description gives), or null when the server sent none.
+        /// </summary>
+        public string ContentMd5 => this.Response.Content.Headers.ContentMD5 == null ? null : System.BitConverter.ToString(this.Response.Content.Headers.ContentMD5).Replace("-", "");
+
         public string Url
         {
             get

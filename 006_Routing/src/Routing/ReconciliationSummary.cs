@@ -21,7 +21,7 @@ namespace Routing
         /// <summary>
         /// Starts at Error; nothing in this class changes it.
         /// </summary>
-        private Enums.UpdateConfidence mUpdateConfidence = Enums.UpdateConfidence.Error;
+        private OBBEBEX.Enums.UpdateConfidence mUpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
         private string mToolTip = string.Empty;
 
         #endregion
@@ -63,8 +63,8 @@ namespace Routing
 
         internal void RefreshSummary()
         {
-            PermitRegistry reconcil = this.Knowledge.ChartReconciliation.CurrentData;
-            var localNotice = this.Knowledge.ChartReconciliation.GetCurrentLocalNotice();
+            PermitRegistry reconcil = this.Knowledge.ChartReconciliation.Permits;
+            var localNotice = this.Knowledge.ChartReconciliation.GetPrimaryPublication();
             // With no local notice there is nothing to check withdrawals against, so every permit
             // in the registry is counted.
             if (localNotice == null)
@@ -91,7 +91,7 @@ namespace Routing
 
                 // Last() throws if a page exists with no records, so a page found here is expected
                 // to hold at least one.
-                return !series.Records.Last().IsWithdrawal;
+                return !series.Items.Last().IsWithdrawal;
             });
             // The query is deferred, so FindPage runs here, once per permit, during the Count.
             this.UpdateInformation(apps.Count());
@@ -146,7 +146,7 @@ namespace Routing
         /// <summary>
         /// Gets or sets the <see cref="OBBEBEX.Enums.UpdateConfidence"/>
         /// </summary>
-        public Enums.UpdateConfidence UpdateConfidence
+        public OBBEBEX.Enums.UpdateConfidence UpdateConfidence
         {
             get
             {

@@ -42,6 +42,12 @@ namespace Routing
         {
             Geodesic = 0,
             Rhumb = 1,
+            // Names other readers use. RouteMapper.MapWayPoint makes a great circle leg of Rhumb
+            // (1), and LegacyRecordFileReader reads a rhumb flag as 0, so GreatCircle is 1 and
+            // RhumbLine and Standard are 0.
+            GreatCircle = Rhumb,
+            RhumbLine = Geodesic,
+            Standard = Geodesic,
         }
     }
 }

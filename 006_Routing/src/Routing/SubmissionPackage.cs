@@ -40,7 +40,7 @@ namespace Routing
             // The file name alone may identify an update; an invalid parse leaves Manifest null
             // until a scan finds one.
             UpdateManifest2 possibleManifst = UpdateManifest2.ParseFileName(filpath);
-            if (possibleManifst.IsValid)
+            if (possibleManifst.IsSequenceSet)
             {
                 Manifest = possibleManifst;
             }
@@ -63,7 +63,7 @@ namespace Routing
 
             // Several parts of one split archive collapse to one base path here.
             inputPaths = inputPaths.Distinct().ToList();
-            var manifests = inputPaths.Select(x => UpdateManifest2.ParseFileName(x)).Where(x => x.IsValid);
+            var manifests = inputPaths.Select(x => UpdateManifest2.ParseFileName(x)).Where(x => x.IsSequenceSet);
             // More than one manifest name means the inputs hold separate updates, so none is
             // chosen.
             MultipleEmailUpdates = manifests.Count() > 1;
@@ -125,7 +125,7 @@ namespace Routing
                     if (dinger.IsArchive
                         || dinger.IsPermit
                         || dinger.IsManifest
-                        || dinger.IsDataFile
+                        || dinger.IsCellFile
                         )
                     {
                         return true;
@@ -231,7 +231,7 @@ namespace Routing
                 MultipleEmailUpdates = true;
             }
 
-            Catalogs = allManifests.Where(x => x.IsCatalog).Select(x => x.FilePath).ToList();
+            Catalogs = allManifests.Where(x => x.HasPackageId).Select(x => x.FilePath).ToList();
             SpecialPermitFiles = allManifests.Where(x => x.IsSpecialPermit).Select(x => x.FilePath).ToList();
             PermitFiles = allManifests.Where(x => x.IsPermit).Select(x => x.FilePath).ToList();
             // Transmittals must be set before LooseFiles, because the loose-file test skips data
@@ -251,7 +251,7 @@ namespace Routing
 
         private bool LooseFileCondition(CachedFile x)
         {
-            if (x.IsDataFile)
+            if (x.IsCellFile)
             {
                 string parentFolder = Path.GetDirectoryName(x.FilePath);
                 foreach (string foler in Transmittals)
