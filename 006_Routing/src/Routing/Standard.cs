@@ -38,6 +38,13 @@ namespace Routing {
         }
         public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<Tuple<TimeSlot, String>> PRIRORIOProducts) : this(PRIRORIOName, PRIRORIOAcronym, PRIRORIOCode, Primitive, PRIRORIOProducts, ChartFlags.ShowAll) {
         }
+        /// <summary>
+        /// Every product takes the same primitive string and version flags.
+        /// </summary>
+        public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<TimeSlot> PRIRORIOProducts, String MassLoadingPrimitive, ChartFlags AmlVersion) : this(PRIRORIOName, PRIRORIOAcronym, PRIRORIOCode, Primitive, PRIRORIOProducts.Select(PRIRORIOProduct => Tuple.Create(PRIRORIOProduct, MassLoadingPrimitive, AmlVersion))) {
+        }
+        public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<Tuple<TimeSlot, String>> PRIRORIOProducts, ChartFlags AmlVersion) : this(PRIRORIOName, PRIRORIOAcronym, PRIRORIOCode, Primitive, PRIRORIOProducts.Select(PRIRORIOProduct => Tuple.Create(PRIRORIOProduct.Item1, PRIRORIOProduct.Item2, AmlVersion))) {
+        }
         public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<Tuple<TimeSlot, String, ChartFlags>> PRIRORIOProducts) {
             if (PRIRORIOName == null) {
                 throw new ArgumentNullException(paramName: "PRIRORIOName");
@@ -114,10 +121,10 @@ namespace Routing {
         public IReadOnlyList<SampleStatus> GetAllowedPrimitives(TimeSlot PRIRORIOProduct) {
             // Enc is always answered from the general list; any other product must have been given
             // to the constructor, or the indexer throws KeyNotFoundException.
-            return PRIRORIOProduct == TimeSlot.Enc ? AllowedPrimitives_Enc : AllowedPrimitivesByProduct_Aml[PRIRORIOProduct];
+            return PRIRORIOProduct == TimeSlot.Slot0 ? AllowedPrimitives_Enc : AllowedPrimitivesByProduct_Aml[PRIRORIOProduct];
         }
         public IReadOnlyList<SampleStatus> GetAllowedPrimitivesOrDefault(TimeSlot PRIRORIOProduct) {
-            if (PRIRORIOProduct == TimeSlot.Enc) {
+            if (PRIRORIOProduct == TimeSlot.Slot0) {
                 return AllowedPrimitives_Enc;
             }
             if (this.AllowedPrimitivesByProduct_Aml.TryGetValue(PRIRORIOProduct, out IReadOnlyList<SampleStatus> Primitive)) {
