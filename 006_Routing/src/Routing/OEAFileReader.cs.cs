@@ -59,7 +59,7 @@ namespace Routing
                                 }
                                 // Advances by the header's own length; a zero length would re-read
                                 // the same offset forever.
-                                offset += recording.header.RecordLength;
+                                offset += recording.header.Length;
                             }
                             catch (InvalidDataException invalidDataException)
                             {

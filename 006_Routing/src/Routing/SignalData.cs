@@ -1,0 +1,53 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Routing
+{
+    /// <summary>
+    /// Grid section of a recording: its header and the grid dimensions (Size, also read as
+    /// Dimensions).
+    /// </summary>
+    internal class SignalData
+    {
+        public SectionPart Header;
+        public GridPart Size;
+
+        public GridPart Dimensions => Size;
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        internal struct SectionPart
+        {
+            public uint Size;
+            public byte Type;
+            public DateTime Created;
+            public DateTime Modified;
+            public ushort Source;
+            public ushort Description;
+            public ushort Units;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        internal struct GridPart
+        {
+            public double Left;
+            public double Top;
+            public double Right;
+            public double Bottom;
+            public double ScaleX;
+            public double ScaleY;
+            public double Rotation;
+            public uint Width;
+            public uint Height;
+            public double OffsetX;
+            public double OffsetY;
+            public byte UnitsX;
+            public byte UnitsY;
+            public double MinimumValue;
+            public double MaximumValue;
+            public double MeanValue;
+            public double StepX;
+            public double StepY;
+            public byte Origin;
+        }
+    }
+}

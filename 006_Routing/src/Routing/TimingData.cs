@@ -1,0 +1,42 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Routing
+{
+    /// <summary>
+    /// Timing section of a recording: its header and the sampling (Group, also read as Sampling):
+    /// start and interval in seconds, and the number of intervals.
+    /// </summary>
+    internal class TimingData
+    {
+        public SectionPart Header;
+        public SamplingPart Group;
+
+        public SamplingPart Sampling => Group;
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        internal struct SectionPart
+        {
+            public uint Size;
+            public byte Type;
+            public byte Mode;
+            public byte Reference;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        internal struct SamplingPart
+        {
+            public int StartTime;
+            public int Interval;
+            public int Count;
+
+            /// <summary>
+            /// The span the samples cover: Count intervals.
+            /// </summary>
+            public TimeSpan Duration()
+            {
+                return TimeSpan.FromSeconds((double)Interval * Count);
+            }
+        }
+    }
+}
