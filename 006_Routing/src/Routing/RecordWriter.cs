@@ -19,6 +19,110 @@ namespace Routing
 			Encoding = b;
 		}
 
+		private readonly DataFile descriptor;
+
+		private readonly List<RecordBuilder> records = new List<RecordBuilder>();
+
+		/// <summary>
+		/// Collects data records described by the descriptive record a; WriteTo writes a and then
+		/// the records.
+		/// </summary>
+		public RecordWriter(DataFile a) : this(new MemoryStream(), Encoding.UTF8) {
+			descriptor = a;
+		}
+
+		public RecordBuilder AddRecord() {
+			RecordBuilder b = new RecordBuilder();
+			records.Add(b);
+			return b;
+		}
+
+		/// <summary>
+		/// Writes the descriptive record and every added record to the stream under a, which is
+		/// left open.
+		/// </summary>
+		public void WriteTo(BinaryWriter a) {
+			DocumentWriter b = new DocumentWriter(a.BaseStream, Encoding);
+			b.WriteDocument(descriptor);
+			foreach (RecordBuilder c in records) {
+				b.WriteUpdate(c.ToPackage(descriptor, Encoding));
+			}
+			b.Flush();
+		}
+
+		internal class RecordBuilder {
+			private readonly List<FieldBuilder> fields = new List<FieldBuilder>();
+
+			public FieldBuilder AddField(string a) {
+				FieldBuilder b = new FieldBuilder(a);
+				fields.Add(b);
+				return b;
+			}
+
+			/// <summary>
+			/// Lays the fields out as DocumentWriter.WriteUpdate writes them: each field's values,
+			/// with one field terminator after the last field, behind a directory that uses the
+			/// descriptive record's entry map.
+			/// </summary>
+			internal Package ToPackage(DataFile a, Encoding b) {
+				Version2 map = a.Header.EntryMap;
+				Package package = new Package();
+				package.Fields = new FieldDescriptorList(map.FieldTagSize, map.FieldLengthSize, map.FieldPositionSize, new byte[] { AsciiRecordSeparator });
+				package.Entries = new EntryList2();
+				int offset = 0;
+				for (int i = 0; i < fields.Count; i++) {
+					ValueRecord entry = fields[i].ToValueRecord();
+					int size = fields[i].Measure((FieldDefinition)a.Records.FindByName(entry.Name), b) + (i == fields.Count - 1 ? 1 : 0);
+					package.Fields.Add(new Record2 { Label = entry.Name, Size = size, Offset = offset });
+					package.Entries.Add(entry);
+					offset += size;
+				}
+				int baseAddress = 24 + fields.Count * (map.FieldTagSize + map.FieldLengthSize + map.FieldPositionSize) + 1;
+				string leader = (baseAddress + offset).ToString("D5", CultureInfo.InvariantCulture) + " D     " + baseAddress.ToString("D5", CultureInfo.InvariantCulture) + "   " + map.FieldLengthSize + map.FieldPositionSize + "0" + map.FieldTagSize;
+				package.Header = new RecordLeader(Encoding.ASCII.GetBytes(leader));
+				return package;
+			}
+		}
+
+		internal class FieldBuilder {
+			private readonly string tag;
+
+			private readonly TaggedValueList values = new TaggedValueList();
+
+			public FieldBuilder(string a) {
+				tag = a;
+			}
+
+			/// <summary>
+			/// A null value is kept as an unset subfield.
+			/// </summary>
+			public FieldBuilder SetSubfield(string a, object b) {
+				values.Add(new TaggedValue(a, b, b != null));
+				return this;
+			}
+
+			internal ValueRecord ToValueRecord() {
+				ValueRecord a = new ValueRecord(tag);
+				a.Sections.Add(values);
+				return a;
+			}
+
+			/// <summary>
+			/// The number of bytes the subfield values take when written with definition a.
+			/// </summary>
+			internal int Measure(FieldDefinition a, Encoding b) {
+				using (MemoryStream c = new MemoryStream()) {
+					using (RecordWriter d = new RecordWriter(c, b)) {
+						foreach (TaggedValue e in values) {
+							d.WriteValue(e.IsValid ? e.GetValue() : null, a.entries.Single(f => f.Name == e.Tag));
+						}
+						d.Flush();
+						return (int)c.Length;
+					}
+				}
+			}
+		}
+
 		public Encoding Encoding {
 			get {
 				return encoding;
