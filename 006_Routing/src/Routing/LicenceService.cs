@@ -103,6 +103,17 @@ new Endpoint { Region = LabelCatalog.Label12, registryName = ResourceStrings.Get
         }
 
         /// <summary>
+        /// The storage client's address: the service of the region SelectServiceForRegion chose.
+        /// </summary>
+        public static string UcsServiceAddress
+        {
+            get
+            {
+                return AdeptLicensingWebService;
+            }
+        }
+
+        /// <summary>
         /// Follows the same read-or-seed rule as ReadOrInitialise, using a fixed value name and
         /// default.
         /// </summary>
