@@ -46,6 +46,10 @@ namespace Routing
 
         internal static string TransferFilesFolder => Path.Combine(DataFolder, "Transfer");
 
-        internal static string WeatherRoutingFolder => Path.Combine(DataFolder, "WeatherRouting");
+        /// <summary>
+        /// The folder that holds the weather and weather-routing subfolders (LicenseManager makes
+        /// both under the data folder; RouteOptimizer adds their names to this one).
+        /// </summary>
+        internal static string WeatherRoutingFolder => DataFolder;
     }
 }
