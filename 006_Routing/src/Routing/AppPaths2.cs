@@ -40,7 +40,10 @@ namespace Routing
 
         internal static string ApplicationLogPath => LogFolder;
 
-        internal static string HelpDeskDirectory => Path.Combine(DataFolder, "HelpDesk");
+        /// <summary>
+        /// The support zip packs the data folder's own subfolders (UpdatePathExtensions.CreateArchive).
+        /// </summary>
+        internal static string HelpDeskDirectory => DataFolder;
 
         internal static string OverlaysFolder => Path.Combine(DataFolder, "Overlays");
 
