@@ -84,6 +84,24 @@ namespace Routing.Tests
             Assert.Equal("Coastal", library.SelectedTemplate.Name);
         }
 
+        // Job 32: the download plan of a publication sync takes the packages new to the catalogue
+        // (a package changed in place counts as new) and copies the updates only when the old list
+        // is wholly kept.
+        [Fact]
+        public void DownloadPlanTakesNewAndChangedPackages()
+        {
+            PackageRecord P(string title, long size) => new PackageRecord { Title = title, Location = title + ".zip", Size = size };
+            var old = new FileSnapshot(new[] { P("a", 1), P("b", 2) });
+
+            var plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 3), P("c", 4) }));
+            Assert.Equal(new[] { "b", "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.False(plan.CopyUpdates);
+
+            plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 2), P("c", 4) }));
+            Assert.Equal(new[] { "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.True(plan.CopyUpdates);
+        }
+
         // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
         // longer than the field spills into a copy of the form), flattened and stacked onto pages
         // of a PDF that a reader opens, with no form left in it.

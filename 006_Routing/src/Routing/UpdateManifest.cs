@@ -68,7 +68,7 @@ namespace Routing
             {
                 // Keeps only paths that are also absent under the data folder, using each path's
                 // place relative to the manifest folder.
-                var missing = Missing.Where(o => !File.Exists(Path.Combine(contentPaths.DataFolder, MakeRelativePath(manifestFolder, o))));
+                var missing = Missing.Where(o => !File.Exists(Path.Combine(contentPaths.Root, MakeRelativePath(manifestFolder, o))));
                 Missing = missing.ToList();
             }
         }

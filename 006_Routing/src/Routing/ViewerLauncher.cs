@@ -81,7 +81,7 @@ namespace Routing
                     Arguments = ResourceStrings.GetString(64988) + StripQuotes(publicationFilename) +
                                 ResourceStrings.GetString(65015) +
                                 StripQuotes(permit.PermitString) + ResourceStrings.GetString(65026) +
-                                StripQuotes(contentPaths.DataFolder) +
+                                StripQuotes(contentPaths.Root) +
                                 ResourceStrings.GetString(65037),
 
                     CreateNoWindow = true,
