@@ -102,6 +102,26 @@ namespace Routing.Tests
             Assert.True(plan.CopyUpdates);
         }
 
+        // Job 37: a dropped deactivation record applies to this machine only when the machine and
+        // user it names match (both when it names both, ignoring case); another document never
+        // matches, and a record naming neither is refused.
+        [Fact]
+        public void DeactivationRecordMatchesItsMachineAndUser()
+        {
+            string Record(string machine, string upn) =>
+                "<" + ResourceStrings.GetString(37873) + ">" +
+                (machine == null ? "" : "<" + ResourceStrings.GetString(37898) + ">" + machine + "</" + ResourceStrings.GetString(37898) + ">") +
+                (upn == null ? "" : "<" + ResourceStrings.GetString(37921) + ">" + upn + "</" + ResourceStrings.GetString(37921) + ">") +
+                "</" + ResourceStrings.GetString(37873) + ">";
+
+            var both = new DeactivationRecord(Record("BRIDGE-PC", "mate@ship"));
+            Assert.True(both.Matches("bridge-pc", "MATE@ship"));
+            Assert.False(both.Matches("bridge-pc", "master@ship"));
+            Assert.True(new DeactivationRecord(Record(" BRIDGE-PC ", null)).Matches("BRIDGE-PC", "anyone"));
+            Assert.False(new DeactivationRecord("<Licence><Machine>BRIDGE-PC</Machine></Licence>").Matches("BRIDGE-PC", ""));
+            Assert.Throws<FormatException>(() => new DeactivationRecord(Record(" ", null)));
+        }
+
         // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
         // longer than the field spills into a copy of the form), flattened and stacked onto pages
         // of a PDF that a reader opens, with no form left in it.
