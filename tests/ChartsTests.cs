@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
+using System.Xml.Linq;
 using Xunit;
 using Zalvedor.Ucsx.Security;
 
@@ -118,6 +119,48 @@ namespace Routing.Tests
             var update = new XmlDocument();
             update.LoadXml("<Catalog/>");
             Assert.Throws<System.IO.InvalidDataException>(() => DocumentTree.Transform(source, update));
+        }
+
+        static string HoldingsFile(int version, params XElement[] charts)
+        {
+            string path = System.IO.Path.GetTempFileName();
+            new XElement(ResourceStrings.GetString(373457), new XAttribute(ResourceStrings.GetString(69983), version), charts).Save(path);
+            return path;
+        }
+
+        // Element and attribute names are the ones the code reads, from the same hidden-string calls.
+        static XElement Chart(string name, int edition, int update, string baseIssued = null, bool? withdrawn = null)
+        {
+            var chart = new XElement(ResourceStrings.GetString(373537),
+                new XAttribute(ResourceStrings.GetString(164), name),
+                new XAttribute(ResourceStrings.GetString(373557), 50000),
+                new XAttribute(ResourceStrings.GetString(373566), edition),
+                new XAttribute(ResourceStrings.GetString(373575), update),
+                new XAttribute(ResourceStrings.GetString(373584), "2024-05-01T00:00:00Z"),
+                new XAttribute(ResourceStrings.GetString(373617), baseIssued ?? " "));
+            if (withdrawn.HasValue)
+                chart.Add(new XAttribute(ResourceStrings.GetString(373638), withdrawn.Value));
+            return chart;
+        }
+
+        // Job 47: the installed-chart list is read from the holdings catalogue; a catalogue of an
+        // unknown version is refused.
+        [Fact]
+        public void HoldingsCatalogueListsInstalledChartsAndRefusesUnknownVersions()
+        {
+            var catalog = new ChartCatalog(HoldingsFile(2,
+                Chart("GB100001", 3, 2, "2023-01-01T00:00:00Z"),
+                Chart("GB100002", 1, 0, withdrawn: true)));
+
+            Assert.Equal(new[] { "GB100001", "GB100002" }, catalog.Charts.Select(c => c.CellName));
+            CellRecord first = catalog.Charts[0];
+            Assert.Equal((3, 2, 50000), (first.Edition, first.Update, first.Scale));
+            Assert.Equal(new DateTimeOffset(2023, 1, 1, 0, 0, 0, TimeSpan.Zero), first.BaseIssued);
+            Assert.False(first.Withdrawn);
+            Assert.Null(catalog.Charts[1].BaseIssued);
+            Assert.True(catalog.Charts[1].Withdrawn);
+
+            Assert.Throws<FormatException>(() => new ChartCatalog(HoldingsFile(3)));
         }
     }
 }
