@@ -66,7 +66,7 @@ namespace Routing {
             Mercury.QueueAndNotify(new XmlMessage("UpdateRouteDBRequest")
                 .AddField("ID", Route.Id)
                 .AddField("ObjectName", propertyName)
-                .AddField("Property", Route.Properties.GetValue(propertyName)));
+                .AddField("Property", Route.Properties.GetString(propertyName)));
         }
 
         private Length2.LengthUnit distanceUnits;

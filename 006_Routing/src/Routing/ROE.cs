@@ -364,6 +364,20 @@ namespace Routing
             }
         }
 
+        // The planned drafts are kept in Properties under their own names, in meters, where
+        // DraftPlanViewModel reads the value it sends to the host.
+        public Length2 PlannedBowDraft
+        {
+            get { return Length2.FromNullable(_properties.GetDouble("PlannedBowDraft")); }
+            set { _properties.SetValue("PlannedBowDraft", value.Meters.ToString(CultureInfo.InvariantCulture)); }
+        }
+
+        public Length2 PlannedAftDraft
+        {
+            get { return Length2.FromNullable(_properties.GetDouble("PlannedAftDraft")); }
+            set { _properties.SetValue("PlannedAftDraft", value.Meters.ToString(CultureInfo.InvariantCulture)); }
+        }
+
         public Length2 Beam
         {
             // Beam and draught are kept as text in the extra route settings, in meters, written

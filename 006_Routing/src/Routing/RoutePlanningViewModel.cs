@@ -264,7 +264,7 @@ namespace Routing
             UpdatePassagePlanningLicence(this.licenseManager.Licence);
 
             CanAutoRoute = this.licenseManager.Licence.AutoRouting;
-            layerFilter.Changed += OnFilterChanged;
+            layerFilter.FilterChanged += OnFilterChanged;
             this.licenseManager.LicenceChanged += OnLicenceChanged;
 
             SelectedDistanceUnit = ModeProvider.GetMode();
@@ -930,7 +930,7 @@ namespace Routing
                         {
                             return leg.Speed.IsValid && Angle3.NotEqual(leg.Speed, Angle3.Zero);
                         })
-                        .Sum(delegate(LegViewModel leg) { return leg.Distance.Value / leg.Speed.Rate; }));
+                        .Sum(delegate(LegViewModel leg) { return leg.Distance.Value / leg.Speed.Value; }));
                 }
 
                 AutoRoute = currentRoute.AutoRoute;
@@ -1019,7 +1019,7 @@ namespace Routing
                 // The default start is the first waypoint flagged After the current time, or else
                 // the first waypoint.
                 SelectedWaypointToOptimizeFrom = firstAfter ?? OptimizeFromWaypoints.First();
-                ShowVentoInformation = currentRoute.Properties.Contains(ResourceStrings.GetString(26938)) || currentRoute.Properties.Contains(ResourceStrings.GetString(26971));
+                ShowVentoInformation = currentRoute.Properties.HasAttribute(ResourceStrings.GetString(26938)) || currentRoute.Properties.HasAttribute(ResourceStrings.GetString(26971));
             }
             else
             {

@@ -69,7 +69,7 @@ namespace Routing
         {
             _messenger = d;
             _sqliteRepo = a;
-            var phs = b.Properties.GetValue(ResourceStrings.GetString(22279));
+            var phs = b.Properties.GetString(ResourceStrings.GetString(22279));
             if (string.IsNullOrEmpty(phs))
             {
                 // If the route carries no options property, a fixed default document is parsed
