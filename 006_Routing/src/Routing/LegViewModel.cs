@@ -105,7 +105,7 @@ namespace Routing {
             get {
                 // An unset bearing or a great-circle leg shows nothing, since a single heading
                 // does not hold along a great circle.
-                if (!Bearing.HasValue || GreatCircle) {
+                if (!Bearing.IsDefined || GreatCircle) {
                     return string.Empty;
                 }
                 // A bearing of 7.4 gives "7º", padded to "07º" and shown as "07ºt". The degree

@@ -159,6 +159,12 @@ namespace Routing
 			}
 		}
 
+		private static IEnumerable<Inline> ReadInlineFormattedText(string text)
+		{
+			// Bold, then italic, and what is left is read for links and plain text.
+			return ReadFormattedInlines(text, ParseLinkedInlines);
+		}
+
 		private static IEnumerable<Inline> ReadFormattedInlines(string text, Func<string, IEnumerable<Inline>> fallback)
 		{
 			if (text == null)

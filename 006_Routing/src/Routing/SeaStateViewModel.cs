@@ -101,7 +101,7 @@ namespace Routing
                 // Passed by ref so SetProperty writes straight into the Dimensions field; if
                 // Dimensions is a struct this still updates the held copy because seaState is a
                 // field.
-                if (SetProperty(ref this.seaState.Length, new_value.Metres, ResourceStrings.GetString(14031)))
+                if (SetProperty(ref this.seaState.Length, new_value.Meters, ResourceStrings.GetString(14031)))
                 {
                     this.NotifyChanged();
                 }
