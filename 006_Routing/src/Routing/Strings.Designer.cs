@@ -65,6 +65,24 @@ namespace Routing {
             }
         }
 
+        internal static string ScheduleRouteRequestMustHaveAtLeastTwoPorts {
+            get {
+                return ResourceManager.GetString("ScheduleRouteRequestMustHaveAtLeastTwoPorts", resourceCulture);
+            }
+        }
+
+        internal static string Route_must_have_at_least_one_port_with_coordinates {
+            get {
+                return ResourceManager.GetString("Route_must_have_at_least_one_port_with_coordinates", resourceCulture);
+            }
+        }
+
+        internal static string InvalidRoutingPointsMustHaveAllPortsSpecWhenUsingCustomRoute {
+            get {
+                return ResourceManager.GetString("InvalidRoutingPointsMustHaveAllPortsSpecWhenUsingCustomRoute", resourceCulture);
+            }
+        }
+
         internal static string CALLED_ABSTRACT_METHOD {
             get {
                 return ResourceManager.GetString("CALLED_ABSTRACT_METHOD", resourceCulture);
