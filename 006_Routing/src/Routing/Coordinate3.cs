@@ -188,6 +188,9 @@ namespace Routing
 			}
 		}
 
+		// The latitude that FromClampedLatitude takes back, under the name SphericalPolygon reads.
+		public Angle4 ClampedLatitude => IsometricLatitude;
+
 		public Angle4 SquaredGeodeticLatitude
 		{
 			get { return IsValid ? new Angle4( Wgs84Mercator.GeocentricToGeodeticLatitudeSquared( latLon.Value.Latitude ) ) : Angle4.Unset; }

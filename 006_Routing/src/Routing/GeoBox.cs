@@ -193,6 +193,9 @@ namespace Routing
         public GeoPoint SouthEast => new GeoPoint(south, east);
         public GeoPoint SouthWest => new GeoPoint(south, west);
 
+        // The four corners in ring order, as SphericalPolygon.FromBounds reads them.
+        public System.Collections.Generic.IEnumerable<Coordinate3> Vertices => new[] { NorthWest.GetResult(), NorthEast.GetResult(), SouthEast.GetResult(), SouthWest.GetResult() };
+
         public System.Collections.Generic.IEnumerable<Coordinate3> Corners
         {
             get

@@ -60,9 +60,9 @@ namespace Routing
 
             // All four endpoints are normalised against one meridian, the centre of the combined
             // box, so legs on either side of ±180° compare in a single continuous longitude range.
-            box2 = box2.Include(box1);
+            box2 = box2.Union(box1);
             GeoPoint center = box2.Center;
-            double referenceLon = center.Longitude;
+            double referenceLon = center.LongitudeDegrees;
 
             FlatPoint a = new FlatPoint(start1.Latitude.Degrees, NormalizeLongitude(start1.Longitude.Degrees, referenceLon));
             FlatPoint b = new FlatPoint(p1.Latitude.Degrees, NormalizeLongitude(p1.Longitude.Degrees, referenceLon));
@@ -86,6 +86,15 @@ namespace Routing
         {
             get { return _p3; }
         }
+
+        // The edge's start (P2), arc centre (P1) and turn direction (Left) under the names
+        // SphericalPolygon and IntersectionEnumerator read; the four-point constructor takes them
+        // in the order centre, start, end, direction.
+        public Coordinate3 Start => _p2;
+
+        public Coordinate3 Center => _p1;
+
+        public bool Clockwise => _left;
 
         public bool IsArc
         {
@@ -146,7 +155,7 @@ namespace Routing
                         Length2 radius = _radius;
                         for (int i = 0; i < 4; i++)
                         {
-                            box.Include(new GeoPoint(GetQuadrantPoint(_p1, radius, i)).Pages);
+                            box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, i)).Pages);
                         }
                     }
                 }
@@ -160,7 +169,7 @@ namespace Routing
                         // boundary.
                         for (int q = startQuadrant; q != endQuadrant; q = (q + 1) & 3)
                         {
-                            box.Include(new GeoPoint(GetQuadrantPoint(_p1, radius, q)).Pages);
+                            box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, q)).Pages);
                         }
                     }
                     else
@@ -169,7 +178,7 @@ namespace Routing
                         {
                             // Stepping counter-clockwise crosses the boundary at the start of
                             // quadrant q, which is the extreme belonging to quadrant (q + 3) & 3.
-                            box.Include(new GeoPoint(GetQuadrantPoint(_p1, radius, (q + 3) & 3)).Pages);
+                            box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, (q + 3) & 3)).Pages);
                         }
                     }
                 }
@@ -234,8 +243,8 @@ namespace Routing
                 lonDiff = 360d - lonDiff;
             }
 
-            double latDiff = Math.Abs(from.TrueLatitude.Degrees - to.TrueLatitude.Degrees);
-            double maxLat = Math.Max(Math.Abs(from.TrueLatitude.Degrees), Math.Abs(to.TrueLatitude.Degrees));
+            double latDiff = Math.Abs(from.Latitude.Degrees - to.Latitude.Degrees);
+            double maxLat = Math.Max(Math.Abs(from.Latitude.Degrees), Math.Abs(to.Latitude.Degrees));
 
             GreatCircleArc arc = new GreatCircleArc(from, to);
 
@@ -335,7 +344,7 @@ namespace Routing
                 // latitude, clamped to 1..100% extra. Example: 100 NM at 65° gives ratio 0.5 and
                 // scale 0.5, so 150 NM.
                 double ratio = Length2.Divide(radius, new Length2(200d, Length2.LengthUnit.NauticalMiles));
-                double scale = ratio * Math.Abs(center.TrueLatitude.Degrees) / 65d;
+                double scale = ratio * Math.Abs(center.Latitude.Degrees) / 65d;
                 radius = Length2.Add(radius, Length2.Multiply(radius, MathExtensions2.Clamp(scale, 0.01, 1d)));
             }
 

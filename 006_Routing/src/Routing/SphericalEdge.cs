@@ -76,6 +76,7 @@ namespace Routing
         // The initial bearing under the names the route writers and RouteLeg2 read.
         public Angle Course => LowerChord;
         public Angle Bearing => LowerChord;
+        public Angle FinalBearing => UpperChord;
         public abstract Angle ChordBetween(Coordinate3 p0, Coordinate3 p1);
         public abstract Coordinate3 PointAtChord(Coordinate3 p0, Angle p1, Length2 p2);
         internal abstract Coordinate3 MidpointOf(Coordinate3 p0, Coordinate3 p1);

@@ -24,14 +24,14 @@ namespace Routing
         {
             Init(a);
 
-            centerLongitude = bounds.Center.Longitude;
+            centerLongitude = bounds.Center.LongitudeDegrees;
         }
 
         public SphericalPolygon(IList<Coordinate3> a, IList<int> b) : this()
         {
             InitWithArcs(a, b);
 
-            centerLongitude = bounds.Center.Longitude;
+            centerLongitude = bounds.Center.LongitudeDegrees;
         }
 
         public SphericalPolygon(List<GeoRegion> a) : this()
@@ -50,7 +50,7 @@ namespace Routing
                 bounds = bounds.Union(edges[i].BuildPath(end));
             }
 
-            centerLongitude = bounds.Center.Longitude;
+            centerLongitude = bounds.Center.LongitudeDegrees;
         }
 
         private readonly Length2 pointTolerance = Length2.Meter;
@@ -73,7 +73,7 @@ namespace Routing
         public static SphericalPolygon FromBounds(GeoBox a)
         {
             GeoPoint center = a.Center;
-            double longitude = center.Longitude;
+            double longitude = center.LongitudeDegrees;
             // The split meridian is the one opposite the box centre, so a box straddling the date
             // line is not cut through its middle.
             double offset = longitude <= 0.0D ? 180D : -180D;
@@ -396,7 +396,7 @@ namespace Routing
             // separately about this polygon's centre longitude.
             int pieces = c.Subtract(out first, out second, bounds);
 
-            double longitude = Bounds.Center.Longitude;
+            double longitude = Bounds.Center.LongitudeDegrees;
 
             switch (pieces)
             {
@@ -452,7 +452,7 @@ namespace Routing
             if (box.North > maxLatitude) return false;
             if (box.South < -maxLatitude) return false;
 
-            double center = box.Center.Longitude;
+            double center = box.Center.LongitudeDegrees;
             // The winding is measured about the meridian opposite the box centre, so the ring does
             // not straddle the unwrap seam.
             double split = center + (center >= 0.0D ? -180.0D : 180.0D);
@@ -477,7 +477,7 @@ namespace Routing
 
             if (Contains(a.Start) || Contains(a.End)) return true;
 
-            return Arcs.Any(arc => arc.Intersects(a));
+            return Arcs.Any(arc => arc.IntersectionsWith(a).Any());
         }
 
         private bool ContainsEdgeRecursive(SphericalEdge a)
@@ -882,14 +882,14 @@ namespace Routing
 
             for (IntersectionEnumerator.IntersectionPair pair = enumerator.NextPair(); pair != null; pair = enumerator.NextPair())
             {
-                if (GeoRegion.Intersects(pair.FirstEdge, pair.FirstEnd, pair.SecondEdge, pair.SecondEnd))
+                if (GeoRegion.Intersects(pair.FirstRegion, pair.FirstEnd, pair.SecondRegion, pair.SecondEnd))
                 {
                     // Crossings at shared endpoints, within 0.0001 in Length2's default unit, are
                     // ignored so that polygons that only touch at vertices do not count as
                     // overlapping.
-                    if (pair.FirstEdge.Start.IsFartherThan(pair.SecondEdge.Start, tolerance)
-                        && pair.FirstEnd.IsFartherThan(pair.SecondEdge.Start, tolerance)
-                        && pair.FirstEdge.Start.IsFartherThan(pair.SecondEnd, tolerance)
+                    if (pair.FirstRegion.Start.IsFartherThan(pair.SecondRegion.Start, tolerance)
+                        && pair.FirstEnd.IsFartherThan(pair.SecondRegion.Start, tolerance)
+                        && pair.FirstRegion.Start.IsFartherThan(pair.SecondEnd, tolerance)
                         && pair.FirstEnd.IsFartherThan(pair.SecondEnd, tolerance))
                     {
                         return true;
@@ -920,7 +920,7 @@ namespace Routing
 
             Coordinate3 center = box.Center.GetResult();
             double referenceLongitude = center.Longitude.Degrees;
-            double referenceLatitude = center.AuxiliaryLatitude.Degrees;
+            double referenceLatitude = center.Latitude.Degrees;
 
             Coordinate3 first = c;
             Coordinate3 second = d;
@@ -1642,8 +1642,8 @@ namespace Routing
 
             double north = box.NorthWest.GetResult().ClampedLatitude.Degrees;
             double south = box.SouthEast.GetResult().ClampedLatitude.Degrees;
-            double west = NormalizeLongitude(box.NorthWest.Longitude, a.SplitLongitude);
-            double east = NormalizeLongitude(box.SouthEast.Longitude, a.SplitLongitude);
+            double west = NormalizeLongitude(box.NorthWest.LongitudeDegrees, a.SplitLongitude);
+            double east = NormalizeLongitude(box.SouthEast.LongitudeDegrees, a.SplitLongitude);
 
             int flags = 0;
             if (south > a.North)
