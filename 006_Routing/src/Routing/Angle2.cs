@@ -119,6 +119,11 @@ namespace Routing {
         /// <param name="b">The angle to subtract.</param>
         public static Angle2 operator -(Angle2 a, Angle2 b) => new Angle2(a.value - b.value);
 
+        // The operators under the method names their callers use.
+        public static Angle2 Add(Angle2 a, Angle2 b) => a + b;
+
+        public static Angle2 Subtract(Angle2 a, Angle2 b) => a - b;
+
         /// <summary>
         /// Multiplies an instance of <see cref="Angle2"/> by a value of type double.
         /// </summary>
@@ -230,6 +235,12 @@ namespace Routing {
             (a.CompareTo(b) == Numbers.GetInt32(513) ? 1 : 0) == Numbers.GetInt32(517);
 
         public static bool operator <(Angle2 a, Angle2 b) => a.CompareTo(b) == Numbers.GetInt32(497);
+
+        public static bool IsOrderedLess(Angle2 a, Angle2 b) => a < b;
+
+        public static bool IsOrderedNotGreater(Angle2 a, Angle2 b) => a <= b;
+
+        public static bool EqualTo(Angle2 a, Angle2 b) => a == b;
 
         public static bool operator <=(Angle2 a, Angle2 b) =>
             (a.CompareTo(b) == Numbers.GetInt32(501) ? 1 : 0) == Numbers.GetInt32(505);

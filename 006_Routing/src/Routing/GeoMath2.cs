@@ -18,7 +18,7 @@ namespace Routing
             Angle2 bearing = line.Bearing;
             // Truncation drops the remainder, so the final gap to the end can be shorter than the
             // rule length; a leg shorter than the rule gives zero steps.
-            int steps = (int)(line.Length() / rule);
+            int steps = (int)(line.Separation() / rule);
             GeoCoordinate position = start.ToGeoPoint();
             for (int i = Constants.GetInt(12180); i < steps; i += Constants.GetInt(12196))
             {
@@ -45,7 +45,7 @@ namespace Routing
             var greatCircle = new GeodesicCurve(p0.ToGeoPoint(), p1.ToGeoPoint());
             var rhumbLine = new RhumbLine(p0.ToGeoPoint(), p1.ToGeoPoint());
             var midGap = new GeodesicCurve(greatCircle.Mid(), rhumbLine.Mid());
-            if (midGap.Length() < tolerance)
+            if (midGap.Separation() < tolerance)
             {
                 var intermediateLoc = new HexCoordinate(greatCircle.Mid());
                 // The first half is processed before the second so points are appended in path

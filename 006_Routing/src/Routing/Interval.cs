@@ -359,6 +359,11 @@ namespace Routing
             return IsShort(ShortLength);
         }
 
+        private bool IsShort(Length3 limit)
+        {
+            return Separation() < limit;
+        }
+
         /// <summary>
         /// Legs of different Kind are handled first, before any distance checks.
         /// </summary>

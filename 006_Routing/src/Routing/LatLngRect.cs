@@ -229,6 +229,17 @@ namespace Routing
 
 		public int West => _west;
 
+		// The edge and size names Interval reads.
+		public int Left => West;
+
+		public int Right => East;
+
+		public int MaxY => North;
+
+		public int MinY => South;
+
+		public long Width => LongitudeSize;
+
 		public double NorthDegrees => (double)North / (double)CoordinateConverter.Scale;
 
 		public double SouthDegrees => (double)South / (double)CoordinateConverter.Scale;
@@ -479,6 +490,10 @@ namespace Routing
 		/// Touching edges count as overlap, because every comparison is strict. Boxes that cross
 		/// the date line are compared by testing the span on each side of it.
 		/// </summary>
+		public bool Overlaps(in LatLngRect other) => Intersects2(in other);
+
+		public bool Overlaps(HexCoordinate point) => Intersects2(point);
+
 		public bool Intersects2(in LatLngRect other)
 		{
 			if (IsEmpty || other.IsEmpty)

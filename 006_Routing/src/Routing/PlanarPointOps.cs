@@ -11,7 +11,7 @@ namespace Routing
         /// Derived classes define the mapping between TPoint and plane coordinates. Every operation
         /// here goes through it, so it must round-trip with FromCoordinates.
         /// </summary>
-        protected abstract (double X, double Y) ToCoordinates(in TPoint point);
+        protected abstract (double x, double y) ToCoordinates(in TPoint point);
 
         protected abstract TPoint FromCoordinates(double x, double y);
 

@@ -21,7 +21,7 @@ namespace Routing
 			return new Vector2D2(a, b);
 		}
 
-		protected override(Double X, Double Y) ToCoordinates
+		protected override(Double x, Double y) ToCoordinates
 			([Flag] in Vector2D2 a)
 		{
 			return (a.X, a.Y);

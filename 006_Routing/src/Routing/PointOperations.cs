@@ -78,6 +78,13 @@ namespace Routing {
 		}
 
 		/// <summary>
+		/// Two closed ranges, each (low, high), overlap when neither ends before the other starts.
+		/// </summary>
+		private static bool RangesOverlap<T>(ValueTuple<T, T> a, ValueTuple<T, T> b) where T : IComparable<T> {
+			return a.Item1.CompareTo(b.Item2) <= 0 && b.Item1.CompareTo(a.Item2) <= 0;
+		}
+
+		/// <summary>
 		/// Two boxes, (a, b) and (c, d), pass when their x ranges overlap and their y ranges also
 		/// overlap. The y test only runs after the x test succeeds.
 		/// </summary>

@@ -19,7 +19,7 @@ namespace Routing
 			return new FloatPoint((Single) a, (Single) b);
 		}
 
-		protected override(Double X, Double Y) ToCoordinates
+		protected override(Double x, Double y) ToCoordinates
 			([Flag] in FloatPoint a)
 		{
 			// Widening from Single to Double is exact.

@@ -22,7 +22,7 @@ namespace Routing
 			return HexCoordinate.FromCoordinates(b, a);
 		}
 
-		protected override(Double X, Double Y) ToCoordinates
+		protected override(Double x, Double y) ToCoordinates
 			([Flag] in HexCoordinate a)
 		{
 			// Longitude goes out as X and latitude as Y, the mirror of FromCoordinates.
