@@ -58,5 +58,35 @@ namespace Routing.Tests
 
             Assert.Throws<NotSupportedException>(() => read.ComputeInterval());
         }
+
+        [Fact]
+        public void UpdateManifestSavedAndLoadedKeepsItsValues()
+        {
+            var manifest = new UpdateManifest2 { Sequence = 12, WeekNumber = "2024-07", ExpectedToFullyUpdate = false, AVCS = "1234", IMO = "9876543", DvdWeekNumber = "2024-05", MaxAttachmentSizeKB = 512 };
+            var stream = new MemoryStream();
+            manifest.SaveTo(stream);
+            stream.Position = 0;
+
+            var read = UpdateManifest2.LoadFromStream(stream);
+
+            Assert.Equal(12, read.Sequence);
+            Assert.Equal("2024-07", read.WeekNumber);
+            Assert.False(read.ExpectedToFullyUpdate);
+            Assert.Equal("9876543", read.IMO);
+            Assert.Equal("2024-05", read.DvdWeekNumber);
+            Assert.Equal(512, read.MaxAttachmentSizeKB);
+        }
+
+        [Fact]
+        public void UpdateManifestWithoutSequenceIsRejectedAndPackageNamesGiveIt()
+        {
+            var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<version><ExpectedToFullyUpdate>true</ExpectedToFullyUpdate></version>"));
+            Assert.Throws<InvalidDataException>(() => UpdateManifest2.LoadFromStream(stream));
+
+            var named = UpdateManifest2.ParseFileName("OBBEBEX_1234_x_12_2024_07.zip");
+            Assert.Equal(12, named.Sequence);
+            Assert.Equal("2024-07", named.WeekNumber);
+            Assert.Equal(-1, UpdateManifest2.ParseFileName("other_1234_x_12_2024_07.zip").Sequence);
+        }
     }
 }
