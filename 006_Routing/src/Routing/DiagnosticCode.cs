@@ -132,13 +132,13 @@ namespace Routing
 
             switch (gradeLevel)
             {
-                case GradeLevel.Primary:
+                case GradeLevel.Option0:
                     return IsKnownStandard;
-                case GradeLevel.Tertiary:
+                case GradeLevel.Option2:
                     // Special and standard together cover every code except the three legacy
                     // codes.
                     return IsSpecialCode(this) || IsStandard(this);
-                case GradeLevel.Secondary:
+                case GradeLevel.Option1:
                     return IsKnownLegacy;
             }
 
