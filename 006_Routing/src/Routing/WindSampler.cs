@@ -114,8 +114,8 @@ namespace Routing
             if (null == this.resolver)
             {
                 // The CombinedGrid is built once and reused until SpeedData or DirectionData is
-                // set again. The direction grid is passed first.
-                this.resolver = new CombinedGrid(this.DirectionData, this.SpeedData);
+                // set again.
+                this.resolver = new CombinedGrid(this.SpeedData, this.DirectionData);
             }
 
             // Compute the wind.
@@ -175,7 +175,7 @@ namespace Routing
             // Create the resolver.
             if (null == this.resolver)
             {
-                this.resolver = new CombinedGrid(this.DirectionData, this.SpeedData);
+                this.resolver = new CombinedGrid(this.SpeedData, this.DirectionData);
             }
 
             // Compute the wind.

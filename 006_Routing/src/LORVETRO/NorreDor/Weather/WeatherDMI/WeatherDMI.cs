@@ -228,7 +228,7 @@ namespace LORVETRO.NorreDor.Weather.WeatherDMI
         public string Type
         { get; set; }
 
-        [XmlAttribute("issueTime", Type=typeof(DateTime))]
+        [XmlAttribute("issueTime")]
         public DateTime IssueTime
         { get; set; }
 
