@@ -19,18 +19,18 @@ namespace Routing.Tests
         }
 
         // Job 2: GetNextMessage hands the host the queued messages in the order they were queued,
-        // then empty text.
+        // then empty text (the second is job 45's licence-change notice).
         [Fact]
         public void MessengerHandsOverQueuedMessagesInOrder()
         {
             var messenger = new WindowMessenger(IntPtr.Zero, 0x8001);
             Queue(messenger, new XmlMessage("RouteUpdate").AddField("Id", 7));
-            Queue(messenger, new XmlMessage("IntegrationTab"));
+            Queue(messenger, new XmlMessage(OBBEBEX.Constants.IntegrationTabName));
 
             var first = System.Xml.Linq.XElement.Parse(messenger.TakeNextMessage());
             Assert.Equal("RouteUpdate", first.Attribute(ResourceStrings.GetString(0x8DEC)).Value);
             Assert.Equal("7", first.Element("Id").Value);
-            Assert.Contains("IntegrationTab", messenger.TakeNextMessage());
+            Assert.Contains(OBBEBEX.Constants.IntegrationTabName, messenger.TakeNextMessage());
             Assert.Equal(string.Empty, messenger.TakeNextMessage());
         }
 
