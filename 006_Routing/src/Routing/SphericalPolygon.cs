@@ -786,6 +786,15 @@ namespace Routing
         /// <summary>
         /// Two areas that both reach the same pole are taken to overlap without further checks.
         /// </summary>
+        /// <summary>
+        /// Whether the other polygon lies wholly inside this one, as RouteCollection.ContainsSegment
+        /// asks: every vertex inside and no edges crossing.
+        /// </summary>
+        public bool Contains(SphericalPolygon a)
+        {
+            return a.Vertices.All(v => Contains(v)) && !HasCrossingEdges(this, a);
+        }
+
         public bool Overlaps(SphericalPolygon a)
         {
             if (Bounds.North == 90.0D && a.Bounds.North == 90.0D)
