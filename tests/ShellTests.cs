@@ -84,6 +84,44 @@ namespace Routing.Tests
             Assert.Equal("Coastal", library.SelectedTemplate.Name);
         }
 
+        // Job 32: the download plan of a publication sync takes the packages new to the catalogue
+        // (a package changed in place counts as new) and copies the updates only when the old list
+        // is wholly kept.
+        [Fact]
+        public void DownloadPlanTakesNewAndChangedPackages()
+        {
+            PackageRecord P(string title, long size) => new PackageRecord { Title = title, Location = title + ".zip", Size = size };
+            var old = new FileSnapshot(new[] { P("a", 1), P("b", 2) });
+
+            var plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 3), P("c", 4) }));
+            Assert.Equal(new[] { "b", "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.False(plan.CopyUpdates);
+
+            plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 2), P("c", 4) }));
+            Assert.Equal(new[] { "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.True(plan.CopyUpdates);
+        }
+
+        // Job 37: a dropped deactivation record applies to this machine only when the machine and
+        // user it names match (both when it names both, ignoring case); another document never
+        // matches, and a record naming neither is refused.
+        [Fact]
+        public void DeactivationRecordMatchesItsMachineAndUser()
+        {
+            string Record(string machine, string upn) =>
+                "<" + ResourceStrings.GetString(37873) + ">" +
+                (machine == null ? "" : "<" + ResourceStrings.GetString(37898) + ">" + machine + "</" + ResourceStrings.GetString(37898) + ">") +
+                (upn == null ? "" : "<" + ResourceStrings.GetString(37921) + ">" + upn + "</" + ResourceStrings.GetString(37921) + ">") +
+                "</" + ResourceStrings.GetString(37873) + ">";
+
+            var both = new DeactivationRecord(Record("BRIDGE-PC", "mate@ship"));
+            Assert.True(both.Matches("bridge-pc", "MATE@ship"));
+            Assert.False(both.Matches("bridge-pc", "master@ship"));
+            Assert.True(new DeactivationRecord(Record(" BRIDGE-PC ", null)).Matches("BRIDGE-PC", "anyone"));
+            Assert.False(new DeactivationRecord("<Licence><Machine>BRIDGE-PC</Machine></Licence>").Matches("BRIDGE-PC", ""));
+            Assert.Throws<FormatException>(() => new DeactivationRecord(Record(" ", null)));
+        }
+
         // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
         // longer than the field spills into a copy of the form), flattened and stacked onto pages
         // of a PDF that a reader opens, with no form left in it.

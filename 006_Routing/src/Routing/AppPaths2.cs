@@ -40,12 +40,19 @@ namespace Routing
 
         internal static string ApplicationLogPath => LogFolder;
 
-        internal static string HelpDeskDirectory => Path.Combine(DataFolder, "HelpDesk");
+        /// <summary>
+        /// The support zip packs the data folder's own subfolders (UpdatePathExtensions.CreateArchive).
+        /// </summary>
+        internal static string HelpDeskDirectory => DataFolder;
 
         internal static string OverlaysFolder => Path.Combine(DataFolder, "Overlays");
 
         internal static string TransferFilesFolder => Path.Combine(DataFolder, "Transfer");
 
-        internal static string WeatherRoutingFolder => Path.Combine(DataFolder, "WeatherRouting");
+        /// <summary>
+        /// The folder that holds the weather and weather-routing subfolders (LicenseManager makes
+        /// both under the data folder; RouteOptimizer adds their names to this one).
+        /// </summary>
+        internal static string WeatherRoutingFolder => DataFolder;
     }
 }
