@@ -237,6 +237,8 @@ namespace Routing
 
         internal static double SemiMinorAxis => SemiMinorAxisMeters;
 
+        internal static double PolarScale => AxisRatio;
+
         public static GeoCoordinate FromDegrees(double latitude, double longitude, Phase2 unit) => Create2(latitude, longitude, unit);
 
         public static GeoCoordinate Create(double latitude, double longitude, Phase2 unit) => Create2(latitude, longitude, unit);

@@ -375,7 +375,7 @@ namespace Routing
                             double k = (Constants.GetDouble(4954) - Square(z)) / (Square(l2) + Square(m2));
                             k = System.Math.Sqrt(k);
                             Vector3D2 s = new Vector3D2(l2 * k, m2 * k, z);
-                            GeoCoordinate m = GeoCoordinate.FromCartesian(x + s.X, y + s.Y,
+                            GeoCoordinate m = GeoCoordinate.FromVector(x + s.X, y + s.Y,
                                 z + s.Z);
 
                             o = m.Latitude;
@@ -410,7 +410,7 @@ namespace Routing
                             double k = (Constants.GetDouble(5026) - Square(z)) / (Square(l2) + Square(m2));
                             k = System.Math.Sqrt(k);
                             Vector3D2 s = new Vector3D2(l2 * k, m2 * k, z);
-                            GeoCoordinate m = GeoCoordinate.FromCartesian(x + s.X, y + s.Y,
+                            GeoCoordinate m = GeoCoordinate.FromVector(x + s.X, y + s.Y,
                                 z + s.Z);
 
                             o = m.Latitude;
@@ -629,7 +629,7 @@ namespace Routing
                 MoveToSurface(ref xm, ref ym, ref zm, vx, vy, vz, lambda);
             }
 
-            return GeoCoordinate.FromCartesian(xm, ym, zm);
+            return GeoCoordinate.FromVector(xm, ym, zm);
         }
 
         internal override GeoCoordinate Step(GeoCoordinate a, GeoCoordinate b)
@@ -834,7 +834,7 @@ namespace Routing
             double lon = longitude1 + lambda - (Constants.GetDouble(5650) - cc) * correction * bb;
 
             double rst = System.Math.Cos(latitude);
-            return GeoCoordinate.FromCartesian(rst * System.Math.Cos(lon), rst * System.Math.Sin(lon), System.Math.Sin(latitude));
+            return GeoCoordinate.FromVector(rst * System.Math.Cos(lon), rst * System.Math.Sin(lon), System.Math.Sin(latitude));
         }
 
         private static double Square(double a)

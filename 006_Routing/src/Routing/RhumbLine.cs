@@ -319,7 +319,7 @@ namespace Routing
                     double abs = Math.Sqrt((Constants.GetDouble(6662) - Math.Pow(mean, Constants.GetDouble(6670))) / (Math.Pow(dx, Constants.GetDouble(6678)) + Math.Pow(dy, Constants.GetDouble(6686))));
                     dx *= abs;
                     dy *= abs;
-                    return GeoCoordinate.FromCartesian(dx, dy, mean);
+                    return GeoCoordinate.FromVector(dx, dy, mean);
                 }
             }
 
@@ -330,7 +330,7 @@ namespace Routing
             satel = b.IsometricLatitude;
             double l2 = satel.Radians;
             double p2 = b.Longitude.Radians;
-            GeoCoordinate new1 = GeoCoordinate.FromIsometric((p1 + l2) / Constants.GetDouble(6694), Constants.GetDouble(6702), (Phase2)Constants.GetInt(6710));
+            GeoCoordinate new1 = GeoCoordinate.FromConformal((p1 + l2) / Constants.GetDouble(6694), Constants.GetDouble(6702), (Phase2)Constants.GetInt(6710));
             satel = new1.Latitude;
             double po = satel.Radians;
             double d2 = (l1 + p2) / Constants.GetDouble(6714);
@@ -394,7 +394,7 @@ namespace Routing
             pss = this.End;
             Angle5 n12p = Angle5.Multiply(x, pss.IsometricLatitude);
 
-            return GeoCoordinate.FromIsometric(Angle5.Add(n11p, n12p), a);
+            return GeoCoordinate.FromConformal(Angle5.Add(n11p, n12p), a);
         }
 
         protected override bool IsUnbounded() => Constants.GetInt(6782) != 0;
