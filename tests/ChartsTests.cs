@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Linq;
 using Xunit;
 using Zalvedor.Ucsx.Security;
 
@@ -83,6 +85,82 @@ namespace Routing.Tests
             Assert.Equal("token2", (await tokens.GetTokenAsync()).ToString());
             Assert.Equal(2, source.Calls);
             Assert.False(tokens.TokenUnavailable);
+        }
+
+        // Job 49: a catalogue update names the cells it changes; the stored catalogue is merged
+        // with it, replacing one cell and changing attributes of another, the rest untouched.
+        [Fact]
+        public void CatalogueUpdateIsMergedIntoTheStoredCatalogue()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog><Cell id='1' ed='1'/><Cell id='2' ed='1'><Note/></Cell><Cell id='3' ed='1'/></Catalog>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:u='http://lorvevel.net/adprogs'>"
+                + "<Cell u:Command='Remove' u:Locator=\"xpredicate(@id='2')\" id='2' ed='3'/>"
+                + "<Cell u:Command='Attributes' u:Locator=\"xpredicate(@id='1')\" ed='2'/>"
+                + "</Catalog>");
+
+            XmlDocument merged = DocumentTree.Transform(source, update);
+
+            Assert.Equal("2", merged.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+            Assert.Equal("3", merged.SelectSingleNode("/Catalog/Cell[@id='2']/@ed").Value);
+            Assert.Null(merged.SelectSingleNode("/Catalog/Cell[@id='2']/Note"));
+            Assert.Equal("1", merged.SelectSingleNode("/Catalog/Cell[@id='3']/@ed").Value);
+            Assert.Equal(3, merged.SelectNodes("/Catalog/Cell").Count);
+            Assert.Equal("1", source.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+        }
+
+        // The update must say which schema it follows; anything else is refused before any change.
+        [Fact]
+        public void CatalogueUpdateWithoutSchemaDeclarationIsRefused()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog/>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog/>");
+            Assert.Throws<System.IO.InvalidDataException>(() => DocumentTree.Transform(source, update));
+        }
+
+        static string HoldingsFile(int version, params XElement[] charts)
+        {
+            string path = System.IO.Path.GetTempFileName();
+            new XElement(ResourceStrings.GetString(373457), new XAttribute(ResourceStrings.GetString(69983), version), charts).Save(path);
+            return path;
+        }
+
+        // Element and attribute names are the ones the code reads, from the same hidden-string calls.
+        static XElement Chart(string name, int edition, int update, string baseIssued = null, bool? withdrawn = null)
+        {
+            var chart = new XElement(ResourceStrings.GetString(373537),
+                new XAttribute(ResourceStrings.GetString(164), name),
+                new XAttribute(ResourceStrings.GetString(373557), 50000),
+                new XAttribute(ResourceStrings.GetString(373566), edition),
+                new XAttribute(ResourceStrings.GetString(373575), update),
+                new XAttribute(ResourceStrings.GetString(373584), "2024-05-01T00:00:00Z"),
+                new XAttribute(ResourceStrings.GetString(373617), baseIssued ?? " "));
+            if (withdrawn.HasValue)
+                chart.Add(new XAttribute(ResourceStrings.GetString(373638), withdrawn.Value));
+            return chart;
+        }
+
+        // Job 47: the installed-chart list is read from the holdings catalogue; a catalogue of an
+        // unknown version is refused.
+        [Fact]
+        public void HoldingsCatalogueListsInstalledChartsAndRefusesUnknownVersions()
+        {
+            var catalog = new ChartCatalog(HoldingsFile(2,
+                Chart("GB100001", 3, 2, "2023-01-01T00:00:00Z"),
+                Chart("GB100002", 1, 0, withdrawn: true)));
+
+            Assert.Equal(new[] { "GB100001", "GB100002" }, catalog.Charts.Select(c => c.CellName));
+            CellRecord first = catalog.Charts[0];
+            Assert.Equal((3, 2, 50000), (first.Edition, first.Update, first.Scale));
+            Assert.Equal(new DateTimeOffset(2023, 1, 1, 0, 0, 0, TimeSpan.Zero), first.BaseIssued);
+            Assert.False(first.Withdrawn);
+            Assert.Null(catalog.Charts[1].BaseIssued);
+            Assert.True(catalog.Charts[1].Withdrawn);
+
+            Assert.Throws<FormatException>(() => new ChartCatalog(HoldingsFile(3)));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -41,6 +42,84 @@ namespace Routing.Tests
             document.Internals.AddObject(form);
             document.Internals.Catalog.Elements["/AcroForm"] = form.Reference;
             document.Save(path);
+        }
+
+        // A route plan template package (.qcpackage): the three files it must hold and the given
+        // form pages.
+        private string WritePackage(string name, params string[] pages)
+        {
+            string path = Path.Combine(folder, name + ".qcpackage");
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                string pdf = Path.Combine(folder, "form.pdf");
+                WriteFormPdf(pdf, 0);
+                foreach (string page in new[] { "Document.pdf" }.Concat(pages))
+                {
+                    archive.CreateEntryFromFile(pdf, page);
+                }
+                using (var writer = new StreamWriter(archive.CreateEntry("package.xml").Open()))
+                {
+                    writer.Write("<" + ResourceStrings.GetString(70501) + " " + ResourceStrings.GetString(39135) + "=\"1\"/>");
+                }
+                archive.CreateEntry("XSOutput.xml");
+            }
+            return path;
+        }
+
+        // Job 40: a route plan template is imported into the template folder and selected; a
+        // package without a waypoint form page is refused before anything is copied.
+        [Fact]
+        public void RouteTemplateIsImportedAndSelected()
+        {
+            string data = Path.Combine(folder, "data");
+            var library = new TemplateLibrary(data);
+
+            library.ImportTemplate(WritePackage("Coastal", "TestData_1.pdf", "Sample_1.pdf"));
+            Assert.True(File.Exists(Path.Combine(data, "PanTemplates", "Coastal.qcpackage")));
+            Assert.Equal("Coastal", library.SelectedTemplate.Name);
+            Assert.Single(library.Templates, t => t.Name == "Coastal");
+
+            Assert.ThrowsAny<Exception>(() => library.ImportTemplate(WritePackage("Broken", "Sample_1.pdf")));
+            Assert.False(File.Exists(Path.Combine(data, "PanTemplates", "Broken.qcpackage")));
+            Assert.Equal("Coastal", library.SelectedTemplate.Name);
+        }
+
+        // Job 32: the download plan of a publication sync takes the packages new to the catalogue
+        // (a package changed in place counts as new) and copies the updates only when the old list
+        // is wholly kept.
+        [Fact]
+        public void DownloadPlanTakesNewAndChangedPackages()
+        {
+            PackageRecord P(string title, long size) => new PackageRecord { Title = title, Location = title + ".zip", Size = size };
+            var old = new FileSnapshot(new[] { P("a", 1), P("b", 2) });
+
+            var plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 3), P("c", 4) }));
+            Assert.Equal(new[] { "b", "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.False(plan.CopyUpdates);
+
+            plan = new DownloadPlan2(old, new FileSnapshot(new[] { P("a", 1), P("b", 2), P("c", 4) }));
+            Assert.Equal(new[] { "c" }, plan.Downloads.Select(d => d.Title));
+            Assert.True(plan.CopyUpdates);
+        }
+
+        // Job 37: a dropped deactivation record applies to this machine only when the machine and
+        // user it names match (both when it names both, ignoring case); another document never
+        // matches, and a record naming neither is refused.
+        [Fact]
+        public void DeactivationRecordMatchesItsMachineAndUser()
+        {
+            string Record(string machine, string upn) =>
+                "<" + ResourceStrings.GetString(37873) + ">" +
+                (machine == null ? "" : "<" + ResourceStrings.GetString(37898) + ">" + machine + "</" + ResourceStrings.GetString(37898) + ">") +
+                (upn == null ? "" : "<" + ResourceStrings.GetString(37921) + ">" + upn + "</" + ResourceStrings.GetString(37921) + ">") +
+                "</" + ResourceStrings.GetString(37873) + ">";
+
+            var both = new DeactivationRecord(Record("BRIDGE-PC", "mate@ship"));
+            Assert.True(both.Matches("bridge-pc", "MATE@ship"));
+            Assert.False(both.Matches("bridge-pc", "master@ship"));
+            Assert.True(new DeactivationRecord(Record(" BRIDGE-PC ", null)).Matches("BRIDGE-PC", "anyone"));
+            Assert.False(new DeactivationRecord("<Licence><Machine>BRIDGE-PC</Machine></Licence>").Matches("BRIDGE-PC", ""));
+            Assert.Throws<FormatException>(() => new DeactivationRecord(Record(" ", null)));
         }
 
         // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
