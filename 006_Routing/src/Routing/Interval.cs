@@ -120,9 +120,25 @@ namespace Routing
         /// The value is cached after the first read. A result that is not valid is measured again
         /// on each call.
         /// </summary>
-        public Length3 Distance => Separation();
+        // The names other callers use for a leg's length, end bearings, points and validity
+        // (IsEmpty holds whether both ends are valid).
+        public Length3 Distance() => Separation();
 
-        public Length3 Length => Separation();
+        public Angle2 InitialBearing => Minimum;
+
+        public Angle2 Bearing => Minimum;
+
+        public Angle2 Course => Minimum;
+
+        public Angle2 FinalBearing => Maximum;
+
+        public GeoCoordinate EndPoint => End;
+
+        public GeoCoordinate Midpoint() => Mid();
+
+        public GeoCoordinate MidPoint() => Mid();
+
+        public bool IsValid => IsEmpty;
 
         public Length3 Separation()
         {

@@ -120,9 +120,9 @@ namespace Routing
                 minEast = PathPlanner.UnwrapLongitude(gridRect.Left, referenceLongitude);
                 // The middle row and middle sweep split the region into quadrants. AddRingSegment
                 // counts ring crossings of these lines.
-                pixelWidth = planner.projection.ToScaled(gridRect.Center).Row;
+                pixelWidth = planner.projection.Project(gridRect.Center).Row;
                 sweepLimit = PathPlanner.UnwrapLongitude(gridRect.Center.RawLongitude, referenceLongitude);
-                limits = planner.projection.ToScaled(gridRect);
+                limits = planner.projection.Project(gridRect);
                 // Projects the four corners of the rectangle back to the screen. With a rotated
                 // view these corners do not line up with the pixel rectangle.
                 HexCoordinate corner = gridRect.NorthWest;
@@ -241,8 +241,8 @@ namespace Routing
         internal PathPlanner(Projection sourceProjection, LatLngRect bounds)
         {
             projection = sourceProjection;
-            hexToScaled = new Func<HexCoordinate, ScaledPoint>(projection.ToScaled);
-            tileToScaled = new Func<TileIndex2, ScaledPoint>(projection.ToScaled);
+            hexToScaled = new Func<HexCoordinate, ScaledPoint>(projection.Project);
+            tileToScaled = new Func<TileIndex2, ScaledPoint>(projection.Project);
             speed = Length3.FromMeters(Constants.GetDouble(10976));
             // Clamps the chart latitude limits to a fixed range. ClampLatitude later keeps the
             // center inside these limits minus a margin.
@@ -520,8 +520,8 @@ namespace Routing
             {
                 // Each endpoint keeps both its source position and its projected form. Subdivide
                 // needs the projected form for the seam test.
-                var start = new ClipResultFromSource(interval.Start, projection.ToScaled(interval.Start), this);
-                var end = new ClipResultFromSource(interval.End, projection.ToScaled(interval.End), this);
+                var start = new ClipResultFromSource(interval.Start, projection.Project(interval.Start), this);
+                var end = new ClipResultFromSource(interval.End, projection.Project(interval.End), this);
                 // Lines are clipped against the innerBounds pixel rectangle.
                 var clipper = new LineClipper(interval, new FloatBounds(innerBounds.bounds));
                 int kind = interval.Kind;
@@ -632,7 +632,7 @@ namespace Routing
             }
 
             HexCoordinate point = points.First();
-            var first = new ScanEvent(projection.ToScaled(point), center.RawLongitude, ref activeBounds);
+            var first = new ScanEvent(projection.Project(point), center.RawLongitude, ref activeBounds);
             var previous = first;
             // The region clipper starts at the first vertex's screen position and uses the axis
             // vector set in Refresh or Contains.
@@ -640,7 +640,7 @@ namespace Routing
             for (int index = Constants.GetInt(9844); index < points.Count; index += Constants.GetInt(9848))
             {
                 point = points[index];
-                var current = new ScanEvent(projection.ToScaled(point), center.RawLongitude, ref activeBounds);
+                var current = new ScanEvent(projection.Project(point), center.RawLongitude, ref activeBounds);
                 AddRingSegment(ref clipper, previous, current, ref activeBounds);
                 previous = current;
             }
@@ -707,7 +707,7 @@ namespace Routing
             // The midpoint comes from the interval source along the true path, not from the
             // projected chord. The distance between the two is what measures the curvature.
             var midpoint = clipper.Source.Step(from.Context, to.Context);
-            var middle = new ClipResultFromSource(midpoint, projection.ToScaled(midpoint), this);
+            var middle = new ClipResultFromSource(midpoint, projection.Project(midpoint), this);
             // A seam-crossing piece is split blindly at the midpoint until the halves no longer
             // cross. At low depth, a longitude gap that is nearly zero or nearly a full circle is
             // given up, because further splitting would not separate the halves.
@@ -1432,12 +1432,12 @@ namespace Routing
 
         private double MercatorY(HexCoordinate coordinate)
         {
-            return projection.MercatorY(coordinate);
+            return projection.GetY(coordinate);
         }
 
         private double MercatorY(TileIndex2 tile)
         {
-            return projection.MercatorY(tile);
+            return projection.GetY(tile);
         }
 
         private double Forward(double latitude)

@@ -66,6 +66,18 @@ namespace Routing
 			}
 		}
 
+		// The first value is the projected northing and the second the easting; the planners read
+		// them under these names.
+		public double Northing => X;
+
+		public double Easting => Y;
+
+		public double MercatorY => X;
+
+		public int Row => rawX;
+
+		public int RawLongitude => rawY;
+
 		/// <summary>
 		/// Formats with the invariant culture so the decimal separator is the same on every
 		/// machine.
