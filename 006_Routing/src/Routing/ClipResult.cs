@@ -43,6 +43,8 @@ namespace Routing
         return this.inExtent;
       }
     }
+    public FloatPoint Point => ExtentCenter;
+
     public FloatPoint ExtentCenter
     {
       get

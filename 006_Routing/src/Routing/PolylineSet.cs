@@ -153,6 +153,8 @@ namespace Routing
 
 		public bool IsEmpty { get { return this._Points == null || this._Points.Count == 0; } }
 
+		public bool IsDisabled => IsEmpty;
+
 		internal void EnsureCapacity(int a)
 		{
 			if (this._Points == null)
