@@ -56,7 +56,7 @@ namespace Routing
             GeoPoint point)
         {
             return (from route in cell.Extent.Routes
-                select route.Points).Any(
+                select route.Outline).Any(
                     ring => MercatorGeometry.IsInsideRing(ref point, ring));
         }
 

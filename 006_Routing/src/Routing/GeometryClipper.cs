@@ -75,8 +75,8 @@ namespace Routing
             // With one crossing, the edge is cut at that point into two edges.
             if (intersections.Count == 1)
             {
-                yield return edge.ConnectTo(edge.StartPoint, intersections[0]);
-                yield return edge.ConnectTo(intersections[0], edge.EndPoint);
+                yield return edge.ConnectTo(edge.Start, intersections[0]);
+                yield return edge.ConnectTo(intersections[0], edge.End);
             }
             else if (intersections.Count == 0)
             {
@@ -86,7 +86,7 @@ namespace Routing
 
         private IEnumerable<GeoPoint> ClipGeometryVertices(SphericalEdge edge, Length2 window)
         {
-            Angle4 longitudeSpan = Angle4.Subtract(edge.StartPoint.Longitude, edge.EndPoint.Longitude).Abs();
+            Angle4 longitudeSpan = Angle4.Subtract(edge.Start.Longitude, edge.End.Longitude).Abs();
             // A longitude difference of 180 degrees or more is taken to mean the edge crosses the
             // 180° meridian.
             if (longitudeSpan.Degrees >= 180.0)
@@ -102,7 +102,7 @@ namespace Routing
             // 100 m window halves to 125 m and then to 62.5 m, giving four points.
             if (Length2.Divide(edge.GetLength(), window) <= 1.0)
             {
-                yield return new GeoPoint(edge.StartPoint);
+                yield return new GeoPoint(edge.Start);
                 yield break;
             }
             SphericalEdge firstHalf = edge.FirstHalf();
@@ -124,7 +124,7 @@ namespace Routing
             }
             // Adds the route's end point once, because each edge contributes only its start
             // points.
-            yield return new GeoPoint(last.EndPoint);
+            yield return new GeoPoint(last.End);
         }
 
         private IEnumerable<SphericalEdge> GetRingGeometry()

@@ -77,12 +77,12 @@ namespace Routing
 
         public bool IsDefault
         {
-            get => this.modelData.IsDefault;
+            get => this.modelData.isDefault;
         }
 
         public string State
         {
-            get => this.modelData.State;
+            get => this.modelData.defaultText;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -163,7 +163,7 @@ namespace Routing
                         return;
                     }
                     TextResult token = await this.Knowledge.TokenMaker.RunAsync();
-                    Uri serviceUri = new Uri(LicenceService.UpdateServiceUrl);
+                    Uri serviceUri = new Uri(LicenceService.ServiceUrl);
                     // This token source is what Cancel and CanCancel look at. It is set only now,
                     // so cancelling before this point does nothing.
                     this.cancelTokenSource = new CancellationTokenSource();
@@ -244,7 +244,7 @@ namespace Routing
         private void UpdateFeatureAvailability(Licence licence)
         {
             bool available;
-            if (licence.IsActivated && licence.ExpiryState != Expiry.OutOfDate)
+            if (licence.IsActivated && licence.LicenceExpiry != Expiry.OutOfDate)
             {
                 available = licence.AENP;
             }
@@ -857,7 +857,7 @@ namespace Routing
                     UpdateManifest manifest = new UpdateManifest(this.Folders);
                     // When up to date but files are listed as missing, the list is logged as an
                     // error report while the user still sees the up-to-date text.
-                    if (manifest.UpToDate)
+                    if (manifest.IsUpToDate)
                     {
                         if (manifest.Missing.Any())
                         {

@@ -79,7 +79,7 @@ namespace Routing
             // element with no NunoFile children.
             foreach (var nunoFile in nunoFiles.Where(x => x.Included))
             {
-                bool isPriced = catalog.Pricing.ContainsItem(nunoFile.Name);
+                bool isPriced = catalog.Pricing.ContainsCode(nunoFile.Name);
 
                 root.Add(new XElement("NunoFile",
                     new XAttribute("caption", "_NunoMaintenance"),

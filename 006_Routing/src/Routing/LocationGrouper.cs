@@ -13,7 +13,7 @@ namespace Routing
       this IEnumerable<RouteSegment3> segments)
     {
       return RouteExtensions.ChunkSegments(segments.Select(segment => segment.Source))
-        .Select(chunk => chunk.Select(point => new GeoPoint4(point.Lat, point.Lon)).ToList())
+        .Select(chunk => chunk.Select(point => new GeoPoint4(point.LatitudeDegrees, point.LongitudeDegrees)).ToList())
         .ToList();
     }
   }

@@ -240,7 +240,7 @@ namespace Routing
         {
             // All three must hold: activated, not out of date, and licensed for nav areas.
             FeatureAvailable = pa.IsActivated &&
-                pa.Expiry != OBBEBEX.Enums.Expiry.OutOfDate && // No nav areas for out of date licences.
+                pa.LicenceExpiry != OBBEBEX.Enums.Expiry.OutOfDate && // No nav areas for out of date licences.
                 pa.NavAreas;
         }
 

@@ -44,7 +44,7 @@ namespace Routing
                 // A null token still yields a link, with an empty last segment.
                 var token = await licenseManager.FetchWebLoginTokenAsync();
                 System.Uri baseUri = new System.Uri(LicenceService.
-                    BaseUrl);
+                    ServiceUrl);
 
                 ViewOrderStatusUri = UriExtensions.
                     CombineSegments(

@@ -125,5 +125,35 @@ namespace Routing
                 AppConfiguration.Write(AppConfiguration.CalculationSettings, ResourceStrings.GetString(41155), value);
             }
         }
+
+        /// <summary>
+        /// Route options changed from their default, as "code,flag;code,flag" (RouteManager).
+        /// </summary>
+        public static string RouteState
+        {
+            get
+            {
+                return AppConfiguration.Read(AppConfiguration.CalculationSettings, "RouteState", string.Empty);
+            }
+            set
+            {
+                AppConfiguration.Write(AppConfiguration.CalculationSettings, "RouteState", value);
+            }
+        }
+
+        /// <summary>
+        /// Whether routing through the route options is enabled (RouteManager).
+        /// </summary>
+        public static bool IsEnabled
+        {
+            get
+            {
+                return AppConfiguration.Read(AppConfiguration.CalculationSettings, "RouteOptionsEnabled", false);
+            }
+            set
+            {
+                AppConfiguration.Write(AppConfiguration.CalculationSettings, "RouteOptionsEnabled", value);
+            }
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace Routing
             InitializeComponent();
             GeneralExtensions.SetPanningMode(PublicationGrid, System.Windows.Controls.PanningMode.Both);
             GeneralExtensions.SetPanningMode(PurchaseGrid, System.Windows.Controls.PanningMode.Both);
-            bool state = LicensedOnlySettings.ShowLicensedOnly;
+            bool state = LicensedOnlySettings.Enabled;
             ShowLicensedCheckBox.IsChecked = state;
             // Setting IsChecked to false when it is already false raises no Unchecked event, so
             // the filter is applied here explicitly to cover both states.
@@ -298,7 +298,7 @@ namespace Routing
                 if (element.IsChecked.HasValue)
                 {
                     ApplyLicensedFilter(element.IsChecked.Value);
-                    LicensedOnlySettings.ShowLicensedOnly = element.IsChecked.Value;
+                    LicensedOnlySettings.Enabled = element.IsChecked.Value;
                 }
             }
         }

@@ -651,7 +651,7 @@ namespace Routing
 			{
 				TextResult licence = await new LicenseFetcher(Knowledge).RunAsync();
 				PublicationDownloader downloader = new PublicationDownloader(Knowledge.AENPFolders);
-				await downloader.DownloadPublicationsAsync(selection, licence, new Uri(LicenceService.ServiceUri), progress, CancelTokenSource.Token);
+				await downloader.DownloadPublicationsAsync(selection, licence, new Uri(LicenceService.ServiceUrl), progress, CancelTokenSource.Token);
 				Error = "Done!";
 			}
 			catch (TaskCanceledException)

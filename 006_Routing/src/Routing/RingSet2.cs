@@ -23,7 +23,7 @@ namespace Routing
 
         internal void AddRing(IntBounds bounds)
         {
-            var ring = bounds.get_cfd2f0f8c560ee4474ca4fb80f961b641();
+            var ring = bounds.Corners;
             AppendRing(ring);
         }
 

@@ -33,7 +33,7 @@ public class Route3
         {
             // Built lazily on first use and then cached. Later changes to the outline list are not
             // reflected.
-            return this.polygon ?? (this.polygon = new SphericalPolygon(Outline));
+            return this.polygon ?? (this.polygon = new SphericalPolygon(Outline.Select(point => point.GetResult()).ToList()));
         }
     }
     public GeoBox Bounds
@@ -46,18 +46,18 @@ public class Route3
                 return GeoBox.Invalid();
             }
             GeoPoint point = Outline[0];
-            int maxLatitude = point.IntLatitude;
+            int maxLatitude = point.EncodedLatitude;
             int minLatitude = maxLatitude;
             point = Outline[0];
-            int maxLongitude = point.IntLongitude;
+            int maxLongitude = point.EncodedLongitude;
             int minLongitude = maxLongitude;
             for (int i = 1; i < Outline.Count; i++)
             {
                 point = Outline[i];
-                maxLatitude = Math.Max(maxLatitude, point.IntLatitude);
-                minLatitude = Math.Min(minLatitude, point.IntLatitude);
-                maxLongitude = Math.Max(maxLongitude, point.IntLongitude);
-                minLongitude = Math.Min(minLongitude, point.IntLongitude);
+                maxLatitude = Math.Max(maxLatitude, point.EncodedLatitude);
+                minLatitude = Math.Min(minLatitude, point.EncodedLatitude);
+                maxLongitude = Math.Max(maxLongitude, point.EncodedLongitude);
+                minLongitude = Math.Min(minLongitude, point.EncodedLongitude);
             }
             // The bounds use integer coordinates. For points (10,20) and (12,18), the box is
             // latitude 10..12 and longitude 18..20.

@@ -165,16 +165,16 @@ namespace Routing
             foreach (var point in Lines)
             {
                 // The extent starts from the default GeoBox and grows by one point at a time with
-                // each Include.
-                extent = extent.Include(point);
+                // each Union.
+                extent = extent.Union(point);
             }
 
             foreach (var corridorSet in CorridorLines)
             {
                 foreach (Tuple<GeoPoint, GeoPoint> line in corridorSet)
                 {
-                    extent = extent.Include(line.Item1);
-                    extent = extent.Include(line.Item2);
+                    extent = extent.Union(line.Item1);
+                    extent = extent.Union(line.Item2);
                 }
             }
         }

@@ -78,7 +78,7 @@ namespace Routing
             var catalog = new InstrumentCatalog();
             // Clearing first means repeated refreshes never duplicate options.
             options.Clear();
-            options.AddRange(catalog.Points.Select((point) => new ServiceOption
+            options.AddRange(catalog.RoutingPoints.Select((point) => new ServiceOption
             {
                 ShortCode = point.ShortCode,
                 Name = point.Name,
@@ -122,7 +122,7 @@ namespace Routing
         /// <summary>
         /// Gets a value indicating whether any option is not at its default.
         /// </summary>
-        public bool IsValid { get { return options.Any(option => !option.IsDefault); } }
+        public bool IsValid { get { return options.Any(option => !option.isDefault); } }
 
         /// <summary>
         /// Writes the route state.
@@ -132,7 +132,7 @@ namespace Routing
             // Only options changed from their default are stored, so an all-default list saves an
             // empty state.
             var list = options
-                .Where(option => !option.IsDefault)
+                .Where(option => !option.isDefault)
                 .Select(option => string.Format(ResourceStrings.GetString(81800), option.ShortCode, option.Open ? 1 : 0));
 
             PricingConfig.RouteState = string.Join(ResourceStrings.GetString(17223), list);

@@ -83,7 +83,7 @@ namespace Routing
             this.tiles = ComputeTiles().ToDictionary(tile => tile.Id);
         }
 
-        public TileGrid(GeoBox extent, double tileSize) : this(extent.Latitude_South, extent.Latitude_North, extent.Longitude_East, extent.Longitude_West, tileSize) { }
+        public TileGrid(GeoBox extent, double tileSize) : this(extent.SouthDegrees, extent.NorthDegrees, extent.EastDegrees, extent.WestDegrees, tileSize) { }
 
         public int MinLatitude
         {
@@ -155,9 +155,9 @@ namespace Routing
                 // 15.
                 while (y < this.longitudeMax)
                 {
-                    var extent = new GeoBox(latSouth: x + this.latitudeStep, latNorth: x,
-                        lonEast: y + this.longitudeStep, lonWest: y,
-                        reference: Severity2.None);
+                    var extent = new GeoBox(southDegrees: x + this.latitudeStep, northDegrees: x,
+                        eastDegrees: y + this.longitudeStep, westDegrees: y,
+                        severity: Severity2.None);
                     // i counts rows and j counts columns from 0. Together they form the cell key.
                     yield return new TileCell(extent, southIndex: i, eastIndex: j);
                     

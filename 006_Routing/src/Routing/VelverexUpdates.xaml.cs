@@ -326,7 +326,7 @@ namespace Routing
                 // product installed; licence changes raise this name so the binding re-reads it.
                 if (this.licenseManager.CurrentLicence.IsActivated)
                 {
-                    if (this.licenseManager.CurrentLicence.ExpiryStatus !=
+                    if (this.licenseManager.CurrentLicence.LicenceExpiry !=
                         OBBEBEX.Enums.Expiry.OutOfDate && this.PrirorioInstalled)
                     {
                         return true;

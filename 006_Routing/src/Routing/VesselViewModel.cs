@@ -181,7 +181,7 @@ namespace Routing
             set
             {
                 Length2 sdd = new Length2(value, _distanceUnits);
-                double metres = sdd.Metres;
+                double metres = sdd.Meters;
 
                 // Compared in metres, so a value that converts to the stored metres causes no
                 // notification and no save.
@@ -224,7 +224,7 @@ namespace Routing
             set
             {
                 Length2 lbp = new Length2(value, _distanceUnits);
-                double metres = lbp.Metres;
+                double metres = lbp.Meters;
 
                 if (metres != _vesselModel.LengthBetweenPerpendicularsMetres)
                 {
@@ -245,7 +245,7 @@ namespace Routing
             set
             {
                 Length2 bd = new Length2(value, _distanceUnits);
-                double metres = bd.Metres;
+                double metres = bd.Meters;
 
                 if (metres != _vesselModel.BreadthMetres)
                 {

@@ -34,7 +34,7 @@ namespace Routing
             SeaIceSurveyTime = seaIceSurveyTimeValue;
             httpClient = new HttpClient
             {
-                BaseAddress = new Uri(LicenceService.ServiceBaseUrl)
+                BaseAddress = new Uri(LicenceService.ServiceUrl)
             };
         }
 
