@@ -122,6 +122,8 @@ namespace Routing {
         // The operators under the method names their callers use.
         public static Angle2 Add(Angle2 a, Angle2 b) => a + b;
 
+        public static Angle5 ConvertToAngleValue(Angle2 a) => a;
+
         public static Angle2 Subtract(Angle2 a, Angle2 b) => a - b;
 
         /// <summary>

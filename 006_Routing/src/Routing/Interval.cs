@@ -124,6 +124,8 @@ namespace Routing
         // (IsEmpty holds whether both ends are valid).
         public Length3 Distance() => Separation();
 
+        protected LatLngRect Bounds => BoundingRect;
+
         public Angle2 InitialBearing => Minimum;
 
         public Angle2 Bearing => Minimum;

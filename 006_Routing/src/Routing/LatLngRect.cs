@@ -492,6 +492,36 @@ namespace Routing
 		/// </summary>
 		public bool Overlaps(in LatLngRect other) => Intersects2(in other);
 
+		/// <summary>
+		/// The boxes both rectangles cover: none when they miss, two when the longitude ranges meet
+		/// on both sides of the date line. A range with West greater than East is split at the date
+		/// line first.
+		/// </summary>
+		public IEnumerable<LatLngRect> Intersections(LatLngRect other)
+		{
+			if (IsEmpty || other.IsEmpty || !Intersects2(in other))
+				yield break;
+			int north = Math.Min(North, other.North), south = Math.Max(South, other.South);
+			foreach ((int west, int east) a in LongitudeRanges())
+				foreach ((int west, int east) b in other.LongitudeRanges())
+				{
+					int west = Math.Max(a.west, b.west), east = Math.Min(a.east, b.east);
+					if (west <= east && south <= north)
+						yield return Create(north, south, east, west);
+				}
+		}
+
+		private IEnumerable<(int west, int east)> LongitudeRanges()
+		{
+			if (West <= East)
+			{
+				yield return (West, East);
+				yield break;
+			}
+			yield return (West, CoordinateConverter.MaxLongitude);
+			yield return (-CoordinateConverter.MaxLongitude, East);
+		}
+
 		public bool Overlaps(HexCoordinate point) => Intersects2(point);
 
 		public bool Intersects2(in LatLngRect other)
