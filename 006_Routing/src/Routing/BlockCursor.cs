@@ -122,7 +122,7 @@ namespace Routing {
                     if (secondBlock < secondBlocks.Count) {
                         var firstRect = firstBlocks[firstBlock].Rect;
                         var secondRect = secondBlocks[secondBlock].Rect;
-                        if (firstRect.Intersects(ref secondRect)) {
+                        if (firstRect.Intersects2(in secondRect)) {
                             firstIndex = firstBlocks[firstBlock].Begin;
                             secondIndex = secondBlocks[secondBlock].Begin;
                             return CreateSegment();

@@ -24,18 +24,18 @@ namespace Routing
             // than the live references.
             this.m_relevantCellNames = this.BasketEntry.References.Select( reference => reference.Name ).ToArray();
 
-            if ( BasketEntry.Detail.HasPeriods )
-                this.AvailablePeriods = new LicencePeriodOptions( BasketEntry.Detail.Periods.Select( price => price.Week ) );
+            if ( BasketEntry.Detail.HasAnyPrice )
+                this.AvailablePeriods = new LicencePeriodOptions( BasketEntry.Detail.Prices.Select( price => price.Week ) );
             else
             {
                 // An entry whose name starts with Lang.BasketManager and has no periods gets an
                 // empty period list; any other entry without periods gets the default list.
-                if ( basketEntry.Name.StartsWith( Lang.BasketManager, StringComparison.InvariantCultureIgnoreCase ) )
+                if ( basketEntry.Code.StartsWith( Lang.BasketManager, StringComparison.InvariantCultureIgnoreCase ) )
                     this.AvailablePeriods = new LicencePeriodOptions( new int[] { } );
                 else
                     this.AvailablePeriods = new LicencePeriodOptions();
             }
-            Name = BasketEntry.Name;
+            Name = BasketEntry.Code;
             Title = BasketEntry.Title;
             // Usage and ExpiryString are computed only here, so later changes to the entry or its
             // expiry do not refresh them.
@@ -102,7 +102,7 @@ namespace Routing
         /// The cast means the price lookup is keyed by the period's integer value; null means no
         /// price for that period.
         /// </summary>
-        public decimal? Rrp { get { return this.BasketEntry.Detail.GetRetailPriceFor( (int)SelectedPeriod ); } }
+        public decimal? Rrp { get { return this.BasketEntry.Detail.GetPrice( (int)SelectedPeriod ); } }
 
         /// <summary>
         /// The currency is formatted with the invariant culture, so the symbol does not follow the
@@ -153,7 +153,7 @@ namespace Routing
             // Substring throws if the name has fewer than three characters; this also differs from
             // the StartsWith test in the constructor when Lang.BasketManager is not three
             // characters long.
-            if ( this.BasketEntry.Name.Substring( 0, 3 ).Equals( Lang.BasketManager, StringComparison.InvariantCultureIgnoreCase ) )
+            if ( this.BasketEntry.Code.Substring( 0, 3 ).Equals( Lang.BasketManager, StringComparison.InvariantCultureIgnoreCase ) )
                 return Lang.CommercialChart;
 
             foreach ( string name in RelevantCellNames )

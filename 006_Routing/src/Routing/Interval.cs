@@ -1429,6 +1429,14 @@ namespace Routing
             return Angle2.Subtract(Minimum, Delta(Start, point)).Cosine() * Measure(Start, point);
         }
 
+        /// <summary>
+        /// The projected distance of the point an IPointHolder item holds (SortPoints).
+        /// </summary>
+        private Length3 HolderDistance<T>(T item)
+        {
+            return ProjectedDistance(((IPointHolder)item).Point);
+        }
+
         private Length3 DistanceFromStart(GeoCoordinate point)
         {
             return Span(Start, point).Separation();

@@ -36,7 +36,7 @@ namespace Routing {
         private int SplitBounds([System.Runtime.InteropServices.InAttribute()] [FlagAttribute] ref LatLngRect bounds, out BoundingBox2 first, out BoundingBox2 second) {
             // Maximum longitude below minimum longitude means the rectangle wraps across the 180°
             // meridian. It is cut into one box ending at East and one starting at West.
-            if ((bounds.MaxLongitude < bounds.MinLongitude)) {
+            if ((bounds.East < bounds.West)) {
                 first = new BoundingBox2(EmbeddedData.ReadDouble(496), bounds.South, bounds.East, bounds.North);
                 second = new BoundingBox2(bounds.West, bounds.South, EmbeddedData.ReadDouble(504), bounds.North);
                 return EmbeddedData.ReadInt32(512);
