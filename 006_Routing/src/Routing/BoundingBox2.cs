@@ -17,9 +17,9 @@ namespace Routing
         /// the second.
         /// </summary>
         public BoundingBox2(LatLngRect rect)
-            : this(rect.get_cfe5d2262bea5f16f5c3790040d07cce0(), rect.get_cb4e4b1df3963ad1f01abd30f2a0ff3a3(), rect.get_c16d2a7854322837bb5272a07792f5ea4(), rect.get_c0222b00fa740bcdba96d77066f26760e())
+            : this(rect.West, rect.South, rect.East, rect.North)
         {
-            if (rect.get_c28a6859e94d39066606a0e4476ea9df4() < rect.get_cb11b386c5bd0769c0e58b199055a593f())
+            if (rect.East < rect.West)
             {
                 throw new System.ArgumentException(StringPool.ReadInternedString(55));
             }

@@ -191,7 +191,7 @@ namespace Routing
 			ContainsContext context = new ContainsContext();
 			context.outline = interval;
 			LatLngRect own = Bounds;
-			LatLngRect other = context.outline.Bounds;
+			LatLngRect other = context.outline.BoundingRect;
 			if (!own.Overlaps(ref other))
 				return Constants.GetInt(1702) != 0;
 			if (Overlaps(context.outline.Start) || Overlaps(context.outline.End))
@@ -202,7 +202,7 @@ namespace Routing
 		private bool ContainsRecursive(Interval interval)
 		{
 			LatLngRect own = Bounds;
-			LatLngRect other = interval.Bounds;
+			LatLngRect other = interval.BoundingRect;
 			if (!own.Overlaps(ref other))
 				return Constants.GetInt(1710) != 0;
 			if (Overlaps(interval.Start) || Overlaps(interval.End))
@@ -224,7 +224,7 @@ namespace Routing
 				return (PointLocation)Constants.GetInt(1726);
 
 			double latitude = point.Latitude.Degrees;
-			double mercator = point.MercatorLatitude.Degrees;
+			double mercator = point.IsometricLatitude.Degrees;
 			double longitude = WrapNearReference(point.Longitude.Degrees, centerLongitude);
 			int leftCrossings = Constants.GetInt(1730);
 			int rightCrossings = Constants.GetInt(1734);
@@ -252,7 +252,7 @@ namespace Routing
 					// Arc edges are intersected with the horizontal line through the point; each
 					// returned crossing is counted on the side of the point's longitude where it
 					// falls.
-					int hits = FindOffsetIntersection(out firstCrossing, out secondCrossing, previous.Start, start, previous.Center, latitude, mercator, centerLongitude, previous.Clockwise);
+					int hits = FindOffsetIntersection(out firstCrossing, out secondCrossing, previous.Start, start, previous.Center, latitude, mercator, centerLongitude, previous.IsClockwise);
 					if (hits > Constants.GetInt(1786))
 					{
 						if (hits >= Constants.GetInt(1790))
@@ -273,8 +273,8 @@ namespace Routing
 				}
 				else
 				{
-					double fromY = previous.Start.MercatorLatitude.Degrees;
-					double toY = start.MercatorLatitude.Degrees;
+					double fromY = previous.Start.IsometricLatitude.Degrees;
+					double toY = start.IsometricLatitude.Degrees;
 					// A straight edge takes part only when its end points lie on opposite sides of
 					// the point's Mercator latitude, where a rhumb line is straight and the line
 					// test is exact.

@@ -69,14 +69,14 @@ namespace Routing {
 							// keepsStart is true when the start lies strictly on the kept side; a
 							// start exactly on the limit counts as outside.
 							bool keepsStart = side == 0 ? (!(latitude <= limit)) == true : (!(latitude >= limit)) == true;
-							int crossings = FindOffsetIntersection(out firstCrossing, out secondCrossing, edge.Start, nextStart, edge.Center, extent, limit, bounds.Tolerance, edge.Clockwise);
+							int crossings = FindOffsetIntersection(out firstCrossing, out secondCrossing, edge.Start, nextStart, edge.Center, extent, limit, bounds.Tolerance, edge.IsClockwise);
 							// With one or two crossings the arc is split at the limit; the pieces
 							// lying on the limit become straight segments and keep the side bit,
 							// the rest keep the arc's centre and direction.
 							if (crossings > 0) {
 								GeoCoordinate entry = GeoCoordinate.FromDegrees(limit, UnwrapAngle(firstCrossing, bounds.Tolerance), Phase2.ArcEntry);
 								if (keepsStart) {
-									clipped.Add(new SmoothCurve(edge.Center, edge.Start, entry, edge.Clockwise));
+									clipped.Add(new SmoothCurve(edge.Center, edge.Start, entry, edge.IsClockwise));
 									clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), entry) & ~bit);
 									if (crossings == 2) {
 										clipped.Add(new SmoothCurve(entry, nextStart));
@@ -86,7 +86,7 @@ namespace Routing {
 									GeoCoordinate exit = GeoCoordinate.FromDegrees(limit, UnwrapAngle(secondCrossing, bounds.Tolerance), Phase2.ArcExit);
 									clipped.Add(new SmoothCurve(entry, exit));
 									clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), exit) | bit);
-									clipped.Add(new SmoothCurve(edge.Center, exit, nextStart, edge.Clockwise));
+									clipped.Add(new SmoothCurve(edge.Center, exit, nextStart, edge.IsClockwise));
 									clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) & ~bit);
 									continue;
 								}
@@ -96,12 +96,12 @@ namespace Routing {
 								if (AddClippedVertex(clipped, clippedCodes, bit, entry, bounds))
 									closeRequired = true;
 								if (crossings == 2) {
-									clipped.Add(new SmoothCurve(edge.Center, entry, nextStart, edge.Clockwise));
+									clipped.Add(new SmoothCurve(edge.Center, entry, nextStart, edge.IsClockwise));
 									clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) & ~bit);
 									continue;
 								}
 								GeoCoordinate reentry = GeoCoordinate.FromDegrees(limit, UnwrapAngle(secondCrossing, bounds.Tolerance), Phase2.ArcReturn);
-								clipped.Add(new SmoothCurve(edge.Center, entry, reentry, edge.Clockwise));
+								clipped.Add(new SmoothCurve(edge.Center, entry, reentry, edge.IsClockwise));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), reentry) & ~bit);
 								clipped.Add(new SmoothCurve(reentry, nextStart));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) | bit);
@@ -117,11 +117,11 @@ namespace Routing {
 						bool keepsSideStart = side == 2 ? (!(longitude <= wrappedLimit)) == true : (!(longitude >= wrappedLimit)) == true;
 						// Side 2 and 3 arcs use the wrapped limit for comparison and the unwrapped
 						// limit as the longitude of the new points.
-						int sideCrossings = ResolveIntersection(firstCrossing, secondCrossing, edge.Start, nextStart, edge.Center, longitudeLimit, wrappedLimit, bounds.Tolerance, edge.Clockwise);
+						int sideCrossings = ResolveIntersection(firstCrossing, secondCrossing, edge.Start, nextStart, edge.Center, longitudeLimit, wrappedLimit, bounds.Tolerance, edge.IsClockwise);
 						if (sideCrossings > 0) {
 							GeoCoordinate sideEntry = GeoCoordinate.FromDegrees(firstCrossing, longitudeLimit, Phase2.SideArcEntry);
 							if (keepsSideStart) {
-								clipped.Add(new SmoothCurve(edge.Center, edge.Start, sideEntry, edge.Clockwise));
+								clipped.Add(new SmoothCurve(edge.Center, edge.Start, sideEntry, edge.IsClockwise));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), sideEntry) & ~bit);
 								if (sideCrossings == 2) {
 									clipped.Add(new SmoothCurve(sideEntry, nextStart));
@@ -131,19 +131,19 @@ namespace Routing {
 								GeoCoordinate sideExit = GeoCoordinate.FromDegrees(secondCrossing, longitudeLimit, Phase2.SideArcExit);
 								clipped.Add(new SmoothCurve(sideEntry, sideExit));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), sideExit) | bit);
-								clipped.Add(new SmoothCurve(edge.Center, sideExit, nextStart, edge.Clockwise));
+								clipped.Add(new SmoothCurve(edge.Center, sideExit, nextStart, edge.IsClockwise));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) & ~bit);
 								continue;
 							}
 							if (AddClippedVertex(clipped, clippedCodes, bit, sideEntry, bounds))
 								closeRequired = true;
 							if (sideCrossings == 2) {
-								clipped.Add(new SmoothCurve(edge.Center, sideEntry, nextStart, edge.Clockwise));
+								clipped.Add(new SmoothCurve(edge.Center, sideEntry, nextStart, edge.IsClockwise));
 								clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) & ~bit);
 								continue;
 							}
 							GeoCoordinate sideReentry = GeoCoordinate.FromDegrees(secondCrossing, longitudeLimit, Phase2.SideArcReturn);
-							clipped.Add(new SmoothCurve(edge.Center, sideEntry, sideReentry, edge.Clockwise));
+							clipped.Add(new SmoothCurve(edge.Center, sideEntry, sideReentry, edge.IsClockwise));
 							clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), sideReentry) & ~bit);
 							clipped.Add(new SmoothCurve(sideReentry, nextStart));
 							clippedCodes.Add(ComputeOutCode(bounds, clipped.Last(), nextStart) | bit);

@@ -72,11 +72,11 @@ namespace Routing
         {
             int count = curves.Count;
             SmoothCurve curve = curves[count - Constants.GetInt(2950)];
-            GeoCoordinate point = curve.Point;
+            GeoCoordinate point = curve.Start;
             Angle5 angle = point.Longitude;
             double originX = WrapToReference(angle.Value, reference);
             curve = curves[count - Constants.GetInt(2954)];
-            point = curve.Point;
+            point = curve.Start;
             angle = point.Latitude;
             double originY = angle.Value;
             double sum = Constants.GetDouble(2958);
@@ -85,7 +85,7 @@ namespace Routing
             for (int i = Constants.GetInt(2982); i < count; i += Constants.GetInt(3030))
             {
                 SmoothCurve current = curves[i];
-                point = current.Point;
+                point = current.Start;
                 angle = point.Longitude;
                 double x = WrapToReference(angle.Value, reference) - originX;
                 angle = point.Latitude;
@@ -119,11 +119,11 @@ namespace Routing
                     // Acos only yields the smaller angle. When the arc's stated direction
                     // disagrees with the turn from the start radius to the end radius, the arc
                     // takes the long way round, so the sweep is replaced by its complement.
-                    if (previous.IsClockwiseArc == IsLeftTurn(fromX, fromY, Constants.GetDouble(3006), Constants.GetDouble(3014), toX, toY))
+                    if (previous.IsClockwise == IsLeftTurn(fromX, fromY, Constants.GetDouble(3006), Constants.GetDouble(3014), toX, toY))
                         sweep = Constants.GetDouble(3022) - sweep;
                     // Counter-clockwise arcs contribute with the opposite sign, keeping the sector
                     // term consistent with the cross-product convention.
-                    if (!previous.IsClockwiseArc)
+                    if (!previous.IsClockwise)
                         sweep = -sweep;
                     // The product of the two radii times the sweep stands in for the sector area
                     // term. It matches the exact sector only when both radii are equal.
@@ -166,9 +166,9 @@ namespace Routing
             // vertex is inserted first. This keeps the box sampling of each half representative.
             if ((flags & Constants.GetInt(3074)) > Constants.GetInt(3078))
             {
-                if (AngularSeparation(vertices.Last().Point, point, bounds.Tolerance) > Constants.GetDouble(3082))
+                if (AngularSeparation(vertices.Last().Start, point, bounds.Tolerance) > Constants.GetDouble(3082))
                 {
-                    GeoCoordinate last = vertices.Last().Point;
+                    GeoCoordinate last = vertices.Last().Start;
                     Angle5 angle = last.Longitude;
                     double lastLongitude = WrapNearReference(angle.Value, bounds.Tolerance);
                     angle = point.Longitude;
@@ -181,7 +181,7 @@ namespace Routing
                     SmoothCurve middle = new SmoothCurve(GeoCoordinate.Create2(angle.Value, middleLongitude, (Phase2)Constants.GetInt(3098)), point);
                     // The pending code slot belongs to the edge from the last vertex, which now
                     // ends at the midpoint.
-                    codes[codes.Count - Constants.GetInt(3102)] = ComputeOutCode(bounds, vertices.Last(), middle.Point) | flags;
+                    codes[codes.Count - Constants.GetInt(3102)] = ComputeOutCode(bounds, vertices.Last(), middle.Start) | flags;
                     vertices.Add(middle);
                     // A placeholder code is added for the new midpoint edge and is overwritten by
                     // the assignment below.

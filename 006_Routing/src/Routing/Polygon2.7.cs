@@ -228,12 +228,12 @@ namespace Routing
 			for (var index = Constants.GetInt(3578); index < count; index += Constants.GetInt(3586))
 			{
 				var curve = edges[index];
-				var start = curve.Coordinates;
+				var start = curve.Start;
 				// The modulo joins the last point back to the first, closing the outline. An empty
 				// edge list gives an empty list, and a single edge gives a zero-length line from
 				// that point to itself.
 				curve = edges[(index + Constants.GetInt(3582)) % count];
-				var end = curve.Coordinates;
+				var end = curve.Start;
 				lines.Add(new RhumbLine(start, end));
 			}
 
@@ -281,12 +281,12 @@ namespace Routing
 
 			internal GeoCoordinate SelectVertex(SmoothCurve curve)
 			{
-				return curve.Coordinates;
+				return curve.Start;
 			}
 
 			internal bool HasRegions(SmoothCurve curve)
 			{
-				return curve.IsKnown;
+				return curve.IsArc;
 			}
 
 			internal bool Accept(SmoothCurve curve)
@@ -357,10 +357,10 @@ namespace Routing
 
 			internal bool IsNear(SmoothCurve other)
 			{
-				var position = other.Coordinates;
+				var position = other.Start;
 				// The comparison against a constant chooses whether a curve counts as near when it
 				// is within range or when it is outside range.
-				return (position.IsWithinDistance(curve.Coordinates, Length3.FromMeters(Constants.GetDouble(12124))) ? 1 : 0) == Constants.GetInt(12132);
+				return (position.IsWithinDistance(curve.Start, Length3.FromMeters(Constants.GetDouble(12124))) ? 1 : 0) == Constants.GetInt(12132);
 			}
 		}
 

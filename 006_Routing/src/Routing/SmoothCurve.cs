@@ -65,7 +65,7 @@ namespace Routing
             // The static constructor fills the correction table once per type, before any instance
             // can use ScaleByTable.
             double[] table = new double[Constants.GetInt(852)];
-            Constants.FillArray(table, 856);
+            Constants.LoadArray(table, 856);
             correctionTable = table;
         }
         internal static bool DoCurvesIntersect(SmoothCurve first, GeoCoordinate firstEnd, SmoothCurve second, GeoCoordinate secondEnd)
@@ -244,12 +244,12 @@ namespace Routing
                 // bearings advance the same way as the arc.
                 if (!IsClockwise)
                 {
-                    step = Angle2.Complement(step);
+                    step = -step;
                 }
                 int index = Constants.GetInt(432);
                 while (index < stepCount)
                 {
-                    Angle2 bearing = Angle2.Add(startBearing, Angle2.Scale(step, (double)index));
+                    Angle2 bearing = Angle2.Add(startBearing, step * (double)index);
                     RhumbLine line = new RhumbLine(center, bearing, arcRadius);
                     points.Add(new HexCoordinate(line.EndPoint));
                     index += Constants.GetInt(436);
@@ -271,13 +271,13 @@ namespace Routing
             {
                 longitudeSpan = Constants.GetDouble(448) - longitudeSpan;
             }
-            angle = from.GeographicLatitude;
+            angle = from.Latitude;
             double fromLatitude = angle.Degrees;
-            angle = to.GeographicLatitude;
+            angle = to.Latitude;
             double latitudeSpan = System.Math.Abs(fromLatitude - angle.Degrees);
-            angle = from.GeographicLatitude;
+            angle = from.Latitude;
             double fromAbsoluteLatitude = System.Math.Abs(angle.Degrees);
-            angle = to.GeographicLatitude;
+            angle = to.Latitude;
             double maxLatitude = System.Math.Max(fromAbsoluteLatitude, System.Math.Abs(angle.Degrees));
             RhumbLine line = new RhumbLine(from, to);
             // The slope is the chord's angle in latitude/longitude space and is folded into a
@@ -386,7 +386,7 @@ namespace Routing
             if ((quadrant & Constants.GetInt(632)) == 0)
             {
                 double ratio = distance / new Length3(Constants.GetDouble(636), (Length3.LengthUnit)Constants.GetInt(644));
-                Angle5 latitude = origin.GeographicLatitude;
+                Angle5 latitude = origin.Latitude;
                 double factor = ratio * System.Math.Abs(latitude.Degrees) / Constants.GetDouble(648);
                 distance = distance + distance * MathExtensions.Clamp(factor, Constants.GetDouble(656), Constants.GetDouble(664));
             }

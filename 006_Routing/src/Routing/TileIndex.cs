@@ -18,8 +18,8 @@ namespace Routing
 				nodes[i] = new GuardedCollection<TItem>();
 			}
 			currentRegion = region;
-			latitudeSpan = currentRegion.LatitudeSpan;
-			longitudeSpan = currentRegion.LongitudeSpan;
+			latitudeSpan = currentRegion.Height;
+			longitudeSpan = currentRegion.Width;
 			centerLongitude = System.Convert.ToInt64(currentRegion.West + longitudeSpan / 2);
 			BuildLookupTables();
 		}
@@ -31,7 +31,7 @@ namespace Routing
 		private int MaxTreeSize => (int)System.Math.Pow(2, Depth);
 		public void Insert(TItem item)
 		{
-			GeoBox bounds = item.TablePath;
+			GeoBox bounds = item.Pages;
 			if (bounds.IsEmpty)
 			{
 				return;
@@ -72,7 +72,7 @@ namespace Routing
 		{
 			// The search starts at the node that covers the item's box and walks up through its
 			// ancestors, because Insert may have stopped higher up.
-			for (int node = FindNodeIndex(item.TablePath); node > 0; node /= 2)
+			for (int node = FindNodeIndex(item.Pages); node > 0; node /= 2)
 			{
 				if (nodes[node].Exists && nodes[node].Remove(item))
 				{
@@ -88,14 +88,14 @@ namespace Routing
 			int i = FindNodeIndex(bounds);
 			foreach (TItem item in GetDescendantItems(i))
 			{
-				if (item.TablePath.Intersects(bounds))
+				if (item.Pages.Intersects(bounds))
 				{
 					yield return item;
 				}
 			}
 			foreach (TItem item2 in GetAncestorItems(i))
 			{
-				if (item2.TablePath.Intersects(bounds))
+				if (item2.Pages.Intersects(bounds))
 				{
 					yield return item2;
 				}
@@ -155,7 +155,7 @@ namespace Routing
 			System.Collections.Generic.List<TItem> list = new System.Collections.Generic.List<TItem>();
 			foreach (TItem item in c)
 			{
-				GeoBox r = item.TablePath;
+				GeoBox r = item.Pages;
 				bool inLeft = leftBounds.Intersects(r);
 				bool inRight = rightBounds.Intersects(r);
 				// Items touching both children stay in the parent. All other items are copied to a
@@ -328,35 +328,35 @@ namespace Routing
 		}
 		private TileCoord ToGridCoord(GeoPoint point)
 		{
-			long lonOffset = (long)point.Longitude - currentRegion.West;
+			long lonOffset = (long)point.EncodedLongitude - currentRegion.West;
 			// The longitude offset is moved by one map width when the point lies on the far side
 			// of the date line from the region's center.
 			if (currentRegion.West < currentRegion.East)
 			{
 				if (centerLongitude < 0)
 				{
-					if (point.Longitude > centerLongitude + CoordinateEncoding.MapWidthHalf)
+					if (point.EncodedLongitude > centerLongitude + CoordinateEncoding.MapWidthHalf)
 					{
 						lonOffset -= CoordinateEncoding.MapWidth;
 					}
 				}
-				else if (point.Longitude < centerLongitude - CoordinateEncoding.MapWidthHalf)
+				else if (point.EncodedLongitude < centerLongitude - CoordinateEncoding.MapWidthHalf)
 				{
 					lonOffset += CoordinateEncoding.MapWidth;
 				}
 			}
 			else if (centerLongitude < 0)
 			{
-				if (point.Longitude < centerLongitude + CoordinateEncoding.MapWidthHalf)
+				if (point.EncodedLongitude < centerLongitude + CoordinateEncoding.MapWidthHalf)
 				{
 					lonOffset += CoordinateEncoding.MapWidth;
 				}
 			}
-			else if (point.Longitude < centerLongitude - CoordinateEncoding.MapWidthHalf)
+			else if (point.EncodedLongitude < centerLongitude - CoordinateEncoding.MapWidthHalf)
 			{
 				lonOffset += CoordinateEncoding.MapWidth;
 			}
-			long latOffset = (long)point.Latitude - currentRegion.South;
+			long latOffset = (long)point.EncodedLatitude - currentRegion.South;
 			int x = (int)(lonOffset * GridWidth / longitudeSpan);
 			int y = (int)(latOffset * GridHeight / latitudeSpan);
 			return new TileCoord
