@@ -64,18 +64,18 @@ namespace Routing
 
             // With no flags there is only a lone vertex, and its kind comes from whichever
             // interval end lies nearer to it.
-            var startSeparation = interval.Span(vertices[Constants.GetInt(1934)], interval.From).Separation();
-            var endSeparation = interval.Span(vertices[Constants.GetInt(1938)], interval.To).Separation();
+            var startSeparation = interval.Span(vertices[Constants.GetInt(1934)], interval.Start).Separation();
+            var endSeparation = interval.Span(vertices[Constants.GetInt(1938)], interval.End).Separation();
             EdgeKind kind;
             if (startSeparation < endSeparation)
             {
-                kind = (EdgeKind)((int)Classify(interval.From) == Constants.GetInt(1942)
+                kind = (EdgeKind)((int)Classify(interval.Start) == Constants.GetInt(1942)
                                       ? Constants.GetInt(1950)
                                       : Constants.GetInt(1946));
             }
             else
             {
-                kind = (EdgeKind)((int)Classify(interval.To) == Constants.GetInt(1954)
+                kind = (EdgeKind)((int)Classify(interval.End) == Constants.GetInt(1954)
                                       ? Constants.GetInt(1962)
                                       : Constants.GetInt(1958));
             }
@@ -248,7 +248,7 @@ namespace Routing
             var ownBounds = Bounds;
             var otherBounds = other.Bounds;
             // A failed bounding-box test settles the result without looking at any vertex.
-            if (!ownBounds.Intersects(ref otherBounds))
+            if (!ownBounds.Intersects2(in otherBounds))
             {
                 return Constants.GetInt(2158) != 0;
             }
@@ -363,14 +363,14 @@ namespace Routing
 
             for (var segment = cursor.Next(); segment != null; segment = cursor.Next())
             {
-                if (SmoothCurve.DoCurvesIntersect(segment.FirstCurve, segment.FirstPoint, segment.SecondCurve, segment.SecondPoint))
+                if (SmoothCurve.DoCurvesIntersect(segment.FirstCurve, segment.FirstEnd, segment.SecondCurve, segment.SecondEnd))
                 {
                     // Curves count as shared only when all four endpoint pairings lie within the
                     // tolerance, so crossings alone do not count.
                     if (segment.FirstCurve.Start.IsWithinDistance(segment.SecondCurve.Start, tolerance) &&
-                        segment.FirstPoint.IsWithinDistance(segment.SecondCurve.Start, tolerance) &&
-                        segment.FirstCurve.Start.IsWithinDistance(segment.SecondPoint, tolerance) &&
-                        segment.FirstPoint.IsWithinDistance(segment.SecondPoint, tolerance))
+                        segment.FirstEnd.IsWithinDistance(segment.SecondCurve.Start, tolerance) &&
+                        segment.FirstCurve.Start.IsWithinDistance(segment.SecondEnd, tolerance) &&
+                        segment.FirstEnd.IsWithinDistance(segment.SecondEnd, tolerance))
                     {
                         return Constants.GetInt(2282) != 0;
                     }

@@ -30,7 +30,7 @@ namespace Routing
 			double referenceLongitude = angle.Degrees;
 			center = bounds.Center;
 			centerPoint = center.ToGeoPoint();
-			angle = centerPoint.GeodeticLatitude;
+			angle = centerPoint.Latitude;
 			double referenceLatitude = angle.Degrees;
 			GeoCoordinate pointA = first;
 			GeoCoordinate pointB = second;

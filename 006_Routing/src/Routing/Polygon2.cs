@@ -306,8 +306,8 @@ namespace Routing
             // Half of the distance in absolute units is compared with degree differences, with
             // longitude taken the short way around the date line.
             double d = Math.Abs(c.GetValueIn(Length3.LengthUnit.Absolute) / 2.0);
-            double i = Math.Abs(a.LatitudeAngle.Degrees -
-                                b.LatitudeAngle.Degrees);
+            double i = Math.Abs(a.Latitude.Degrees -
+                                b.Latitude.Degrees);
             double j = Math.Abs(a.Longitude.Degrees -
                                 b.Longitude.Degrees);
             if (j > 180.0)
