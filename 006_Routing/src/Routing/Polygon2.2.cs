@@ -155,12 +155,12 @@ namespace Routing
 				LatLngRect leg = new LatLngRect(points[previous], points[i]);
 				// A single leg whose width reaches the limit returns at once, before the extent is
 				// built.
-				if (leg.Width.Degrees >= Constants.GetDouble(1642))
+				if (leg.LongitudeSpan.Degrees >= Constants.GetDouble(1642))
 					return Constants.GetInt(1650) != 0;
 				extent = extent.Union(ref leg);
 			}
 
-			if (extent.Width.Degrees > MaxExtent)
+			if (extent.LongitudeSpan.Degrees > MaxExtent)
 				return Constants.GetInt(1658) != 0;
 			if (extent.MaxLatitude > SlopeLimit)
 				return Constants.GetInt(1662) != 0;

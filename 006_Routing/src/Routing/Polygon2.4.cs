@@ -180,13 +180,13 @@ namespace Routing
 			options.Offset = WrapNearReference(options.End, referenceLongitude);
 			options.Step = (double)rect.South / CoordinateConverter.UnitsPerDegree;
 			options.Limit = (double)rect.North / CoordinateConverter.UnitsPerDegree;
-			HexCoordinate corner = rect.LowerCorner;
+			HexCoordinate corner = rect.SouthWest;
 			GeoCoordinate cornerPoint = corner.ToGeoPoint();
-			Angle5 angle = cornerPoint.Northing;
+			Angle5 angle = cornerPoint.IsometricLatitude;
 			options.Lower = angle.Degrees;
-			corner = rect.UpperCorner;
+			corner = rect.NorthEast;
 			cornerPoint = corner.ToGeoPoint();
-			angle = cornerPoint.Northing;
+			angle = cornerPoint.IsometricLatitude;
 			options.Upper = angle.Degrees;
 			options.Tolerance = referenceLongitude;
 			int count = this.edges.Count;

@@ -243,19 +243,19 @@ namespace Routing
         private static int ComputeOutCode(ClipBounds bounds, SmoothCurve curve, GeoCoordinate point)
         {
             LatLngRect rect = curve.SampleTo(point);
-            HexCoordinate corner = rect.Min;
+            HexCoordinate corner = rect.SouthWest;
             GeoCoordinate position = corner.ToGeoPoint();
             Angle5 angle = position.Latitude;
             double firstLatitude = angle.Value;
-            corner = rect.Max;
+            corner = rect.NorthEast;
             position = corner.ToGeoPoint();
             angle = position.Latitude;
             double secondLatitude = angle.Value;
-            corner = rect.Min;
+            corner = rect.SouthWest;
             // The box longitudes are wrapped the same way as the clip bounds so that comparisons
             // stay valid across the meridian.
             double firstLongitude = WrapNearReference(corner.Longitude, bounds.Tolerance);
-            corner = rect.Max;
+            corner = rect.NorthEast;
             double secondLongitude = WrapNearReference(corner.Longitude, bounds.Tolerance);
             int result = Constants.GetInt(3214);
             if (secondLatitude > bounds.Lower)

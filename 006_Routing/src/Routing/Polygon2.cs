@@ -87,7 +87,7 @@ namespace Routing
             // The bounds centre is moved a full turn (above 180 goes down by 360, otherwise up by
             // 360) and used as the reference longitude for unwrapping the corners.
             double c = b + (b > 180.0 ? -3.6e2 : 3.6e2);
-            return Unwrap(a.Corners.ToList(), c);
+            return Unwrap(a.Vertices.ToList(), c);
         }
 
         public static Polygon2 Unwrap(IList<SmoothCurve> a,
