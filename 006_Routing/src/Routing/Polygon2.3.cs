@@ -145,7 +145,7 @@ namespace Routing
                             var to = edges[(found + Constants.GetInt(2030)) % edges.Count].Start;
                             // The bearing of the matched polygon edge, compared against a fixed
                             // angle, decides which flag a step lying along that edge receives.
-                            if (Angle2.IsOrderedNotEqual(new RhumbLine(from, to).Bearing, Angle2.FromRadians(Constants.GetDouble(2034))))
+                            if (new RhumbLine(from, to).Bearing != Angle2.FromRadians(Constants.GetDouble(2034)))
                             {
                                 flags.Add(Constants.GetInt(2042) != 0);
                             }
@@ -240,7 +240,7 @@ namespace Routing
             // Bounds of zero width, or zero height, on both polygons are handled before the
             // general test.
             if ((Bounds.Width == Constants.GetDouble(2122) && other.Bounds.Width == Constants.GetDouble(2130)) ||
-                (Bounds.Height == Constants.GetDouble(2138) && other.Bounds.Height == Constants.GetDouble(2146)))
+                (Bounds.LatitudeSize == Constants.GetDouble(2138) && other.Bounds.LatitudeSize == Constants.GetDouble(2146)))
             {
                 return Constants.GetInt(2154) != 0;
             }
@@ -269,8 +269,8 @@ namespace Routing
             var firstStride = firstCount / Constants.GetInt(2166) + Constants.GetInt(2170);
             var secondStride = secondCount / Constants.GetInt(2174) + Constants.GetInt(2178);
             // Visited flags keep a vertex from being classified twice as the stride shrinks.
-            var firstVisited = first.edges.Select(Cache.Handlers.InitialOwnFlag).ToList();
-            var secondVisited = second.edges.Select(Cache.Handlers.InitialOtherFlag).ToList();
+            var firstVisited = first.edges.Select(Cache.Handlers.Accept).ToList();
+            var secondVisited = second.edges.Select(Cache.Handlers.Accept2).ToList();
             var firstInside = Constants.GetInt(2182) != 0;
             var secondInside = Constants.GetInt(2186) != 0;
             var firstIndex = Constants.GetInt(2190);
@@ -383,9 +383,9 @@ namespace Routing
         private bool ContainsAnyVertex(Polygon2 first, Polygon2 second)
         {
             var filter = new EdgeFilter();
-            filter.Polygon = second;
+            filter.owner = second;
             // Each edge of the first polygon is tested by a filter bound to the second polygon.
-            return first.edges.Any(filter.Matches);
+            return first.edges.Any(filter.HasNeighbour);
         }
     }
 }
