@@ -61,7 +61,7 @@ namespace Routing
 
 			// Only corner indices inside the range of points are kept, so out-of-range entries are
 			// ignored.
-			HashSet<int> cornerSet = new HashSet<int>(corners.Where(state.IsInRange));
+			HashSet<int> cornerSet = new HashSet<int>(corners.Where(state.IsWithinRange));
 			for (int i = Constants.GetInt(1558); i < state.Count2; i += Constants.GetInt(1586))
 			{
 				if (cornerSet.Contains(i))

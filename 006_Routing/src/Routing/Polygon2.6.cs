@@ -177,7 +177,7 @@ namespace Routing
                     // tolerance reference. Otherwise a meridian crossing would put the midpoint on
                     // the far side of the globe.
                     double middleLongitude = (lastLongitude + pointLongitude) / Constants.GetDouble(3090);
-                    angle = point.AuxiliaryLatitude;
+                    angle = point.Latitude;
                     SmoothCurve middle = new SmoothCurve(GeoCoordinate.Create2(angle.Value, middleLongitude, (Phase2)Constants.GetInt(3098)), point);
                     // The pending code slot belongs to the edge from the last vertex, which now
                     // ends at the midpoint.
@@ -332,7 +332,7 @@ namespace Routing
             // Half chord width from Pythagoras. The value is NaN if the scaled radius is smaller
             // than the latitude offset.
             double halfWidth = Math.Sqrt(Math.Pow(scaled, Constants.GetDouble(3318)) - Math.Pow(latitudeOffset, Constants.GetDouble(3326)));
-            angle = center.AuxiliaryLatitude;
+            angle = center.Latitude;
             double? crossing = FindCrossingAngle(angle.Value, distance, offsetLatitude, latitude, halfWidth);
             // A null crossing means no usable angle, so the outputs keep their initial values.
             if (!crossing.HasValue)
