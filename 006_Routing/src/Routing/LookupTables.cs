@@ -17,7 +17,7 @@ namespace Routing
             Dictionary<TimeSlot, IReadOnlyDictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>> grouped = new Dictionary<TimeSlot, IReadOnlyDictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>>();
             IReadOnlyDictionary<uint, IReadOnlyList<IReadOnlyList<uint>>> defaults = CreateDefaultLookups();
             IReadOnlyDictionary<TimeSlot, IReadOnlyDictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>> specific = CreateSlotLookups();
-            foreach (var slot in CategoryGroups.AllSlots)
+            foreach (var slot in CategoryGroups.Core)
             {
                 // The indexer throws KeyNotFoundException if a slot in AllSlots has no table from
                 // CreateSlotLookups. Every slot listed there needs an entry.
@@ -77,7 +77,7 @@ namespace Routing
             codes.Add(43u, Either(Segment<uint>.Create(20615u), Segment<uint>.Create(174u)));
             codes.Add(308u, Single(144u));
             codes.Add(310u, Either(Segment<uint>.Create(150u), Segment<uint>.Create(151u), Segment<uint>.Create(152u)));
-            lookups.Add(TimeSlot.EarlyMorning, codes);
+            lookups.Add(TimeSlot.Slot1, codes);
             // A fresh dictionary is needed for each slot, because the previous one is already
             // stored in lookups and adding to it would change that slot.
             codes = new Dictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>();
@@ -113,7 +113,7 @@ namespace Routing
             codes.Add(122u, Single(60u));
             codes.Add(20522u, Single(20511u));
             codes.Add(158u, Single(70u));
-            lookups.Add(TimeSlot.Morning, codes);
+            lookups.Add(TimeSlot.Slot2, codes);
             codes = new Dictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>();
             codes.Add(20501u, Single(20623u));
             codes.Add(300u, Single(401u));
@@ -124,7 +124,7 @@ namespace Routing
             codes.Add(20519u, Single(20623u));
             codes.Add(153u, Sequence(20623u, 187u));
             codes.Add(159u, Either(Segment<uint>.Create(71u), Segment<uint>.Create(20623u), Segment<uint>.Create(187u)));
-            lookups.Add(TimeSlot.Midday, codes);
+            lookups.Add(TimeSlot.Slot3, codes);
             codes = new Dictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>();
             codes.Add(1u, Single(20496u));
             codes.Add(5u, Single(13u));
@@ -159,7 +159,7 @@ namespace Routing
             codes.Add(142u, Either(Segment<uint>.Create(168u), Segment<uint>.Create(169u), Segment<uint>.Create(162u)));
             codes.Add(141u, Either(Segment<uint>.Create(163u), Segment<uint>.Create(164u)));
             codes.Add(140u, Either(Segment<uint>.Create(163u), Segment<uint>.Create(167u)));
-            lookups.Add(TimeSlot.Afternoon, codes);
+            lookups.Add(TimeSlot.Slot4, codes);
             codes = new Dictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>();
             codes.Add(2u, Either(Segment<uint>.Create(20516u), Segment<uint>.Create(7u)));
             codes.Add(20485u, Either(Segment<uint>.Create(20516u), Segment<uint>.Create(20497u)));
@@ -191,7 +191,7 @@ namespace Routing
             codes.Add(134u, Either(Segment<uint>.Create(87u), Segment<uint>.Create(20589u), Segment<uint>.Create(20668u)));
             codes.Add(135u, Either(Segment<uint>.Create(111u), Segment<uint>.Create(149u)));
             codes.Add(20524u, Single(116u));
-            lookups.Add(TimeSlot.Evening, codes);
+            lookups.Add(TimeSlot.Slot5, codes);
             codes = new Dictionary<uint, IReadOnlyList<IReadOnlyList<uint>>>();
             codes.Add(20493u, Single(20591u));
             codes.Add(20494u, Either(Segment<uint>.Create(20574u), Segment<uint>.Create(20598u)));
@@ -200,7 +200,7 @@ namespace Routing
             codes.Add(310u, Either(Segment<uint>.Create(150u), Segment<uint>.Create(151u), Segment<uint>.Create(152u)));
             codes.Add(311u, Sequence(89u, 96u));
             codes.Add(21486u, Single(22488u));
-            lookups.Add(TimeSlot.Night, codes);
+            lookups.Add(TimeSlot.Slot6, codes);
             return lookups;
         }
         /// <summary>

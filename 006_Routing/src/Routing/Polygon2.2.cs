@@ -105,8 +105,8 @@ namespace Routing
 			first = new Polygon2();
 			second = new Polygon2();
 			LatLngRect firstPart, secondPart;
-			// SplitBy takes the bounds by reference, so Bounds is read only after this call.
-			int parts = cut.SplitBy(out firstPart, out secondPart, ref bounds);
+			// Subtract takes the bounds by reference, so Bounds is read only after this call.
+			int parts = cut.Subtract(out firstPart, out secondPart, in bounds);
 			LatLngRect own = Bounds;
 			// The center longitude is taken once and shared by both parts.
 			double longitude = own.Center.Longitude;
@@ -162,9 +162,9 @@ namespace Routing
 
 			if (extent.LongitudeSpan.Degrees > MaxExtent)
 				return Constants.GetInt(1658) != 0;
-			if (extent.MaxLatitude > SlopeLimit)
+			if (extent.NorthDegrees > SlopeLimit)
 				return Constants.GetInt(1662) != 0;
-			if (extent.MinLatitude < -SlopeLimit)
+			if (extent.SouthDegrees < -SlopeLimit)
 				return Constants.GetInt(1666) != 0;
 
 			double centerLon = extent.Center.Longitude;

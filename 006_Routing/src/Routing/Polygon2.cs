@@ -72,10 +72,10 @@ namespace Routing
             Length3.FromMeters(0.01);
 
         private static readonly Length3 epsilon =
-            new Length3(0.001, Length3.LengthUnit.Absolute);
+            new Length3(0.001, Length3.LengthUnit.NauticalMile);
 
         private static readonly Length3 Forward =
-            new Length3(0.01, Length3.LengthUnit.Absolute);
+            new Length3(0.01, Length3.LengthUnit.NauticalMile);
 
         private static readonly double MaxExtent = 1e-3;
 
@@ -108,9 +108,9 @@ namespace Routing
                     throw new ArgumentOutOfRangeException(nameof(a) + " must not contain a stopover segment");
                 }
 
-                // Degenerate curves are copied through without any check for crossing the date
+                // Arc curves are copied through without any check for crossing the date
                 // line.
-                if (!a[i].IsDegenerate)
+                if (!a[i].IsArc)
                 {
                     int m = (i > 0 ? i : e) - 1;
                     int n = i == e - 1 ? 0 : i + 1;
@@ -303,9 +303,9 @@ namespace Routing
                 return Equals(b);
             }
 
-            // Half of the distance in absolute units is compared with degree differences, with
+            // Half of the distance in nautical miles is compared with degree differences, with
             // longitude taken the short way around the date line.
-            double d = Math.Abs(c.GetValueIn(Length3.LengthUnit.Absolute) / 2.0);
+            double d = Math.Abs(c.GetValueIn(Length3.LengthUnit.NauticalMile) / 2.0);
             double i = Math.Abs(a.Latitude.Degrees -
                                 b.Latitude.Degrees);
             double j = Math.Abs(a.Longitude.Degrees -
