@@ -71,7 +71,7 @@ namespace Routing
                 
                 // Scale factor that turns the residual into a correction step, evaluated at the
                 // current estimate.
-                Double p = Math.Cos(tanhLatitude)*(Numbers.GetDouble(2231) - Numbers.GetDouble(2239) * sinTanhLatitude * sinTanhLatitude) / Math.Pow(GeoCoordinate.EccentricityFactor, Numbers.GetDouble(2247));
+                Double p = Math.Cos(tanhLatitude)*(Numbers.GetDouble(2231) - Numbers.GetDouble(2239) * sinTanhLatitude * sinTanhLatitude) / Math.Pow(SqrtOneMinusEccentricitySquared, Numbers.GetDouble(2247));
                 Double derivative = delta * p;               
                 tanhLatitude += derivative;
             }

@@ -47,7 +47,7 @@ namespace Routing
         {
             get
             {
-                return PricingConfig.Description;
+                return PricingConfig.SiteName;
             }
         }
 
@@ -55,7 +55,7 @@ namespace Routing
         {
             get
             {
-                return PricingConfig.Name;
+                return PricingConfig.SiteMark;
             }
         }
 
@@ -87,8 +87,8 @@ namespace Routing
         /// </summary>
         internal static void SaveTitles(string description, string name)
         {
-            PricingConfig.Description = description;
-            PricingConfig.Name = name;
+            PricingConfig.SiteName = description;
+            PricingConfig.SiteMark = name;
         }
     }
 }
