@@ -342,7 +342,7 @@ namespace Routing
         /// receive null. As a property, it reads CategoryGroups.AllSlots at the moment each entry
         /// is constructed.
         /// </summary>
-        private static System.Collections.Generic.IEnumerable<TimeSlot> DefaultSlots => CategoryGroups.AllSlots;
+        private static System.Collections.Generic.IEnumerable<TimeSlot> DefaultSlots => CategoryGroups.Core;
         /// <summary>
         /// Without this helper, mixed arrays such as those for codes 13 or 310 would not compile.
         /// In Tuple.Create(TimeSlot.Slot4, null) the null has no type, so generic inference fails.

@@ -49,7 +49,7 @@ namespace Routing
             {
                 // Each read refreshes the cached value from the setting, so the setter's
                 // comparison uses the last value read or written.
-                speed = Angle3.FromDegrees(PricingConfig.DefaultSpeed).ValueIn(speedUnits);
+                speed = Angle3.FromDegrees(PricingConfig.Krav).ValueIn(speedUnits);
                 return speed.Value;
             }
             set
@@ -61,7 +61,7 @@ namespace Routing
                     // Math.Min caps the value at s_MinSpeed, so despite its name it acts as the
                     // upper bound; for example, with degrees as the unit, 40 is stored as 28.6.
                     speed = Math.Min(value, s_MinSpeed.ValueIn(speedUnits));
-                    PricingConfig.DefaultSpeed = new Angle3(speed.Value, speedUnits).Degrees;
+                    PricingConfig.Krav = new Angle3(speed.Value, speedUnits).Degrees;
                     Changed();
                 }
             }
@@ -114,7 +114,7 @@ namespace Routing
         {
             get
             {
-                Length2 d = Length2.FromNullable(new double?(PricingConfig.CorridorWidth)); // 'read the setting as a distance'
+                Length2 d = Length2.FromNullable(new double?(PricingConfig.VerticalDistanceBetweenAccounts)); // 'read the setting as a distance'
                 double m = d.ValueIn(distanceUnits); // translate to the working units - (work in a 'double' rather than a 'Distance')
                 // The read clamps too, so an out-of-range stored width is shown within bounds but
                 // stays unchanged in the setting until the next write.
@@ -128,7 +128,7 @@ namespace Routing
                     // Range is 100 m to 20000 m in the current units; for example, with metres, 50
                     // is stored as 100 and 25000 as 20000.
                     corridorWidth = Clamp(value, CorridorWidthMin, CorridorWidthMax);
-                    PricingConfig.CorridorWidth = new Length2(corridorWidth.Value, distanceUnits).Metres;
+                    PricingConfig.VerticalDistanceBetweenAccounts = new Length2(corridorWidth.Value, distanceUnits).Meters;
                     Changed();
                 }
             }
@@ -170,7 +170,7 @@ namespace Routing
             {
                 // Unlike the corridor width, the read does not clamp, so a stored value above the
                 // maximum is returned as is.
-                safeDepth = Length2.FromNullable(new double?(PricingConfig.SafeDepth)).ValueIn(distanceUnits);
+                safeDepth = Length2.FromNullable(new double?(PricingConfig.HorizontalDistanceBetweenAccounts)).ValueIn(distanceUnits);
                 return safeDepth.Value;
             }
             set
@@ -179,7 +179,7 @@ namespace Routing
                 {
                     // Capped above only at 200 m; zero and negative values pass through unchanged.
                     safeDepth = Math.Min(value, SafeDepthMax);
-                    PricingConfig.SafeDepth = new Length2(safeDepth.Value, distanceUnits).Metres;
+                    PricingConfig.HorizontalDistanceBetweenAccounts = new Length2(safeDepth.Value, distanceUnits).Meters;
                     Changed();
                 }
             }
@@ -201,7 +201,7 @@ namespace Routing
         {
             get
             {
-                length = Length2.FromNullable(new double?(PricingConfig.Length)).ValueIn(distanceUnits);
+                length = Length2.FromNullable(new double?(PricingConfig.FreezeInTime)).ValueIn(distanceUnits);
                 return length.Value;
             }
             set
@@ -210,7 +210,7 @@ namespace Routing
                 {
                     // Capped at 2000 m with no lower bound.
                     length = Math.Min(value, LengthMax);
-                    PricingConfig.Length = new Length2(length.Value, distanceUnits).Metres;
+                    PricingConfig.FreezeInTime = new Length2(length.Value, distanceUnits).Meters;
                     Changed();
                 }
             }
@@ -232,7 +232,7 @@ namespace Routing
         {
             get
             {
-                beam = Length2.FromNullable(new double?(PricingConfig.Beam)).ValueIn(distanceUnits);
+                beam = Length2.FromNullable(new double?(PricingConfig.BufferPeriod)).ValueIn(distanceUnits);
                 return beam.Value;
             }
             set
@@ -241,7 +241,7 @@ namespace Routing
                 {
                     // Capped at 200 m with no lower bound.
                     beam = Math.Min(value, BeamMax);
-                    PricingConfig.Beam = new Length2(beam.Value, distanceUnits).Metres;
+                    PricingConfig.BufferPeriod = new Length2(beam.Value, distanceUnits).Meters;
                     Changed();
                 }
             }

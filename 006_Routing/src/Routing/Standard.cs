@@ -38,6 +38,8 @@ namespace Routing {
         }
         public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<Tuple<TimeSlot, String>> PRIRORIOProducts) : this(PRIRORIOName, PRIRORIOAcronym, PRIRORIOCode, Primitive, PRIRORIOProducts, ChartFlags.ShowAll) {
         }
+        public Standard(String PRIRORIOName, String PRIRORIOAcronym, UInt32 PRIRORIOCode, String Primitive, IEnumerable<Tuple<TimeSlot, ChartFlags>> PRIRORIOProducts) : this(PRIRORIOName, PRIRORIOAcronym, PRIRORIOCode, Primitive, PRIRORIOProducts.Select(PRIRORIOProduct => Tuple.Create(PRIRORIOProduct.Item1, Primitive, PRIRORIOProduct.Item2))) {
+        }
         /// <summary>
         /// Every product takes the same primitive string and version flags.
         /// </summary>
