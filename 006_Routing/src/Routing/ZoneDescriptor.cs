@@ -20,11 +20,11 @@ namespace Routing
             foreach (var area in a.Areas)
             {
                 var destinations = new List<GeoPoint4>();
-                foreach (var destination in area.Destinations)
+                foreach (var destination in area.Vertices)
                 {
-                    string origin = destination.Origin.Name;
-                    string destination1 = destination.Destination.Name;
-                    // Each destination becomes a pair of point names, origin first, so the view
+                    double origin = destination.Latitude.Degrees;
+                    double destination1 = destination.Longitude.Degrees;
+                    // Each vertex becomes a latitude/longitude pair, latitude first, so the view
                     // holds no references to the underlying points.
                     destinations.Add(new GeoPoint4(
                         origin,
