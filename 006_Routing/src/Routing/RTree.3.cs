@@ -13,7 +13,7 @@ namespace Routing
       {
         // Orders items by the pair returned for the X axis, and uses the second component only to
         // break ties.
-        return CompareTuples(c044645f52258af87929ede165bb51ba8(a), c044645f52258af87929ede165bb51ba8(b));
+        return CompareTuples(GetXPair(a), GetXPair(b));
       });
 
       /// <summary>
@@ -21,7 +21,7 @@ namespace Routing
       /// </summary>
       private static readonly Comparer<TItem> MidYComparerField = Comparer<TItem>.Create(delegate(TItem a, TItem b)
       {
-        return CompareTuples(c1fca47b60308deeaaf3d9a06bf91dfe5(a), c1fca47b60308deeaaf3d9a06bf91dfe5(b));
+        return CompareTuples(GetYPair(a), GetYPair(b));
       });
 
       /// <summary>
@@ -29,12 +29,12 @@ namespace Routing
       /// </summary>
       private static readonly Comparison<TItem> XField = delegate(TItem a, TItem b)
       {
-        return CompareTuples(c044645f52258af87929ede165bb51ba8(a), c044645f52258af87929ede165bb51ba8(b));
+        return CompareTuples(GetXPair(a), GetXPair(b));
       };
 
       private static readonly Comparison<TItem> YField = delegate(TItem a, TItem b)
       {
-        return CompareTuples(c1fca47b60308deeaaf3d9a06bf91dfe5(a), c1fca47b60308deeaaf3d9a06bf91dfe5(b));
+        return CompareTuples(GetYPair(a), GetYPair(b));
       };
 
       // Methods

@@ -106,8 +106,8 @@ namespace Routing
       object[] args = new object[EmbeddedData.ReadInt32(740)];
       args[EmbeddedData.ReadInt32(744)] = node.Envelope.X1;
       args[EmbeddedData.ReadInt32(748)] = node.Envelope.Y1;
-      args[EmbeddedData.ReadInt32(752)] = node.Envelope.cd65a32e928bcbb6d3cf44d0b4c8ab3eb;
-      args[EmbeddedData.ReadInt32(756)] = node.Envelope.c52f2d6f58f9224347e8c5b3a300fc6cd;
+      args[EmbeddedData.ReadInt32(752)] = node.Envelope.X2;
+      args[EmbeddedData.ReadInt32(756)] = node.Envelope.Y2;
       builder.AppendLine(string.Format(StringPool.ReadInternedString(484), args));
       builder.AppendLine(StringPool.ReadInternedString(618));
       Dump(node, EmbeddedData.ReadInt32(760), builder);
@@ -119,8 +119,8 @@ namespace Routing
     {
       // An envelope whose far corner matches the sentinel is printed in the short form with only
       // X1 and Y1.
-      if (envelope.cd65a32e928bcbb6d3cf44d0b4c8ab3eb == EmbeddedData.ReadDouble(772)
-        && envelope.c52f2d6f58f9224347e8c5b3a300fc6cd == EmbeddedData.ReadDouble(780))
+      if (envelope.X2 == EmbeddedData.ReadDouble(772)
+        && envelope.Y2 == EmbeddedData.ReadDouble(780))
       {
         builder.AppendLine(string.Format(StringPool.ReadInternedString(727), label, envelope.X1, envelope.Y1));
         return;
@@ -130,8 +130,8 @@ namespace Routing
       args[EmbeddedData.ReadInt32(792)] = label;
       args[EmbeddedData.ReadInt32(796)] = envelope.X1;
       args[EmbeddedData.ReadInt32(800)] = envelope.Y1;
-      args[EmbeddedData.ReadInt32(804)] = envelope.cd65a32e928bcbb6d3cf44d0b4c8ab3eb;
-      args[EmbeddedData.ReadInt32(808)] = envelope.c52f2d6f58f9224347e8c5b3a300fc6cd;
+      args[EmbeddedData.ReadInt32(804)] = envelope.X2;
+      args[EmbeddedData.ReadInt32(808)] = envelope.Y2;
       builder.AppendLine(string.Format(StringPool.ReadInternedString(820), args));
     }
 
@@ -185,7 +185,7 @@ namespace Routing
       }
       // A stored envelope must equal the union recomputed from the children; a stale envelope
       // breaks search pruning.
-      BoundingBox2 expected = c47de1d348616c3691557370f84df9f8b.cfa0c1c9780008294ccf426177604a7e5<TChild>(node.Children);
+      BoundingBox2 expected = GetEnclosingEnvelope<TChild>(node.Children);
       BoundingBox2 actual = node.Envelope;
       if (!actual.IsEqualTo(expected))
       {
@@ -229,7 +229,7 @@ namespace Routing
       if (itemCount <= maxEntries)
       {
         RootHeight = EmbeddedData.ReadInt32(836);
-        Root = c69933ded0c754da613497877695b477d(null, items, EmbeddedData.ReadInt32(840), itemCount);
+        Root = CreateLeaf(null, items, EmbeddedData.ReadInt32(840), itemCount);
         if (Count != items.Length)
         {
           throw new InvalidOperationException(StringPool.ReadInternedString(1349));
@@ -283,10 +283,10 @@ namespace Routing
         {
           BranchNode<Node> branch = new BranchNode<Node>(parent, new List<Node>(maxEntries + EmbeddedData.ReadInt32(872)));
           Node child = BuildTree(branch, items, start, itemCount, height - EmbeddedData.ReadInt32(876), slices, nodeCapacity);
-          branch.c2187cd227338e9a44b78eee260284855(child);
+          branch.AddChild(child);
           return branch;
         }
-        return c69933ded0c754da613497877695b477d(parent, items, start, itemCount);
+        return CreateLeaf(parent, items, start, itemCount);
       }
 
       // Rounds up the division. For example, 25 items with capacity 9 gives 33 / 9 = 3 items per
@@ -318,7 +318,7 @@ namespace Routing
               ValueTuple<int, int> range = nodeRanges.Current;
               // Children are built with maxEntries as capacity and a fresh slice count.
               Node child = BuildTree(node, items, range.Item1, range.Item2, height - EmbeddedData.ReadInt32(900), EmbeddedData.ReadInt32(904), maxEntries);
-              node.c2187cd227338e9a44b78eee260284855(child);
+              node.AddChild(child);
             }
           }
           finally
@@ -336,14 +336,14 @@ namespace Routing
 
     internal void Insert<TChild>(in TChild item, int level)
     {
-      c94304ba392ed24b945f985c4a40449d0<TChild>(item, level, EmbeddedData.ReadInt32(916) != 0);
+      InsertAtLevel<TChild>(item, level, EmbeddedData.ReadInt32(916) != 0);
     }
 
     private void AddToNode<TChild>(BranchNode<TChild> node, in TChild item, bool allowReinsert)
     {
       // Adds the item first, then re-parents it if it is a node, and only then checks for
       // overflow.
-      node.c2187cd227338e9a44b78eee260284855(item);
+      node.AddChild(item);
       Node childNode = (object)item as Node;
       if (childNode != null)
       {
@@ -396,7 +396,7 @@ namespace Routing
       // of splitting. A null return means no sibling was produced.
       if ((node == Root ? 1 : 0) == EmbeddedData.ReadInt32(928) & allowReinsert)
       {
-        cf5d3856f1b57673d626bc90d28620883<TChild>(node);
+        Reinsert<TChild>(node);
         return null;
       }
 
@@ -449,7 +449,7 @@ namespace Routing
       for (int i = splitIndex; i < node.Children.Count; i += EmbeddedData.ReadInt32(988))
       {
         TChild child = node.Children[i];
-        sibling.c2187cd227338e9a44b78eee260284855(child);
+        sibling.AddChild(child);
       }
       node.Children.RemoveRange(splitIndex, node.Children.Count - splitIndex);
       node.RecalculateEnvelope();
@@ -472,8 +472,8 @@ namespace Routing
       children.Sort(SortComparers<TChild>.XComparison);
       for (int i = first; i <= last; i += EmbeddedData.ReadInt32(1012))
       {
-        var (left, right) = c78cedfb6459b5cc986b827fa97a43630(children, i);
-        double margin = left.c5a4e275ae7944664c8bb0ab16cb24c16 + right.c5a4e275ae7944664c8bb0ab16cb24c16;
+        var (left, right) = GetSplitEnvelopes(children, i);
+        double margin = left.Margin + right.Margin;
         if (margin < minMargin)
         {
           minMargin = margin;
@@ -483,8 +483,8 @@ namespace Routing
       children.Sort(SortComparers<TChild>.YComparison);
       for (int i = first; i <= last; i += EmbeddedData.ReadInt32(1020))
       {
-        var (left, right) = c78cedfb6459b5cc986b827fa97a43630(children, i);
-        if (left.c5a4e275ae7944664c8bb0ab16cb24c16 + right.c5a4e275ae7944664c8bb0ab16cb24c16 < minMargin)
+        var (left, right) = GetSplitEnvelopes(children, i);
+        if (left.Margin + right.Margin < minMargin)
         {
           return EmbeddedData.ReadInt32(1016) != 0;
         }
@@ -503,9 +503,9 @@ namespace Routing
       int bestIndex = first;
       for (int i = first; i <= last; i += EmbeddedData.ReadInt32(1044))
       {
-        var (left, right) = c78cedfb6459b5cc986b827fa97a43630(children, i);
+        var (left, right) = GetSplitEnvelopes(children, i);
         double overlap = left.GetIntersectionArea(right);
-        double area = left.c910beb503eb4db2a415fa81978e20f5d + right.c910beb503eb4db2a415fa81978e20f5d;
+        double area = left.Area + right.Area;
         if (overlap < minOverlap || overlap == minOverlap && area < minArea)
         {
           minOverlap = overlap;
@@ -520,7 +520,7 @@ namespace Routing
     public void Remove(in T item)
     {
       // Locates the leaf and position of the item; a missing item throws.
-      var (leaf, index) = c7a268a48211c048615ed59dd61a8b43d(Root, item);
+      var (leaf, index) = FindLeaf(Root, item);
       if (leaf == null)
       {
         throw new InvalidOperationException();
@@ -662,8 +662,8 @@ namespace Routing
       for (int i = EmbeddedData.ReadInt32(1140); i < nodes.Count; i += EmbeddedData.ReadInt32(1144))
       {
         Node node = nodes[i];
-        double area = node.Envelope.c910beb503eb4db2a415fa81978e20f5d;
-        double enlargement = node.Envelope.Union(envelope).c910beb503eb4db2a415fa81978e20f5d - area;
+        double area = node.Envelope.Area;
+        double enlargement = node.Envelope.Union(envelope).Area - area;
         double overlap = OverlapEnlargement(nodes, i, envelope);
         // Picks the least overlap growth, then the least area growth. Later candidates win exact
         // ties.
@@ -685,8 +685,8 @@ namespace Routing
       int i = EmbeddedData.ReadInt32(1168);
       foreach (Node node in nodes)
       {
-        double area = node.Envelope.c910beb503eb4db2a415fa81978e20f5d;
-        double enlargement = node.Envelope.Union(envelope).c910beb503eb4db2a415fa81978e20f5d - area;
+        double area = node.Envelope.Area;
+        double enlargement = node.Envelope.Union(envelope).Area - area;
         // Picks the least enlargement, then the smallest area. Earlier candidates win exact ties.
         if (enlargement < minEnlargement || enlargement == minEnlargement && area < minArea)
         {
@@ -754,7 +754,7 @@ namespace Routing
         List<TChild> children = this.Children;
         this.Envelope = ((children == null) ?
           BoundingBox2.EmptyBounds :
-          c47de1d348616c3691557370f84df9f8b.cfa0c1c9780008294ccf426177604a7e5<TChild>(children));
+          GetEnclosingEnvelope<TChild>(children));
       }
 
       // Properties
@@ -818,7 +818,7 @@ namespace Routing
         int currentState = state;
         // Only states that may hold resources release them; the stack is released even if
         // disposing the child enumerator throws.
-        if ((uint)(currentState - EmbeddedData.ReadInt32(1572)) <= (uint)EmbeddedData.ReadInt32(1576)
+        if ((uint)(currentState - EmbeddedData.ReadInt32(1572)) <= (uint)(int)EmbeddedData.ReadInt32(1576)
           || currentState == EmbeddedData.ReadInt32(1580))
         {
           try
