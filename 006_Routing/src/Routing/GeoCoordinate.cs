@@ -359,6 +359,11 @@ namespace Routing
         }
 
         /// <summary>
+        /// The stored longitude as it is, without the validity check of Longitude.
+        /// </summary>
+        public Angle5 RawLongitude => new Angle5(longitude);
+
+        /// <summary>
         /// Cartesian coordinates of this geodetic position on the unit sphere.
         /// </summary>
         public Coordinate2 ToVector3()

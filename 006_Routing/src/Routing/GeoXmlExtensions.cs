@@ -27,8 +27,8 @@ namespace Routing {
         /// Writes the same pair format ToLatLonPath reads, so outlines round-trip through XML.
         /// </summary>
         public static XElement ToXElement(this SphericalPolygon polygon) {
-            var points = polygon.Points;
-            var ertst = string.Join(@" ", points.Select(point => point.LatitudeAngle.Degrees.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.Degrees.ToString(CultureInfo.InvariantCulture)));
+            var points = polygon.Vertices;
+            var ertst = string.Join(@" ", points.Select(point => point.Latitude.Degrees.ToString(CultureInfo.InvariantCulture) + "," + point.Longitude.Degrees.ToString(CultureInfo.InvariantCulture)));
             return new XElement("polygon", new XElement("exterior", ertst));
         }
     }

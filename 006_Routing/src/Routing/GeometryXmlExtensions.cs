@@ -19,7 +19,7 @@ namespace Routing
         {
             // Writes RawLongitude rather than Longitude, so the value read back by
             // ToPositionCollection may differ.
-            string text = string.Join(" ", polygon.Points.Select(position => position.RawLongitude.Value.ToString(NumberFormatInfo.InvariantInfo) + "," + position.Latitude.Value.ToString(NumberFormatInfo.InvariantInfo)));
+            string text = string.Join(" ", polygon.Vertices.Select(position => position.RawLongitude.Value.ToString(NumberFormatInfo.InvariantInfo) + "," + position.Latitude.Value.ToString(NumberFormatInfo.InvariantInfo)));
             return new XElement("GL", new XElement("G", text));
         }
     }
