@@ -162,16 +162,16 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.TextBased.Csv
     public class CsvSettings
     {
         public Encoding Encoding { get; set; } = new UTF8Encoding(true);
-
-        public char Delimiter { get; set; } = ',';
-
-        public char Quote { get; set; } = '"';
     }
 
     /// <summary>Writes the first sheet as delimited text: every row from the first to the last used,
     /// every column from the first to the last used, numbers in the current culture.</summary>
     public class CsvFormatProvider
     {
+        private const char Delimiter = ',';
+
+        private const char Quote = '"';
+
         public CsvSettings Settings { get; } = new CsvSettings();
 
         public void Export(Workbook workbook, Stream output)
@@ -190,7 +190,7 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.TextBased.Csv
                         sheet.Values.TryGetValue((row, column), out object value);
                         fields[column] = Escape(value is double number ? number.ToString(CultureInfo.CurrentCulture) : (string)value ?? string.Empty);
                     }
-                    writer.Write(string.Join(Settings.Delimiter.ToString(), fields));
+                    writer.Write(string.Join(Delimiter.ToString(), fields));
                     writer.Write("\r\n");
                 }
             }
@@ -199,11 +199,11 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.TextBased.Csv
 
         private string Escape(string text)
         {
-            if (text.IndexOfAny(new[] { Settings.Delimiter, Settings.Quote, '\r', '\n' }) < 0)
+            if (text.IndexOfAny(new[] { Delimiter, Quote, '\r', '\n' }) < 0)
             {
                 return text;
             }
-            string quote = Settings.Quote.ToString();
+            string quote = Quote.ToString();
             return quote + text.Replace(quote, quote + quote) + quote;
         }
     }
