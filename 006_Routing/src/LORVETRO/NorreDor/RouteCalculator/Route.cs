@@ -629,7 +629,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <param name="evaluatedLoadConditionsImmediately">   Is the load condition of the model not allowed to be changed in the calculator? </param>
         internal double MinimumConstantPower(bool evaluatedLoadConditionsImmediately)
         {
-            return facade?.PropulsionCalculator?.MaxPowerLimit(evaluatedLoadConditionsImmediately) ?? 0.1;
+            return facade?.PropulsionCalculator?.MinPowerLimit(evaluatedLoadConditionsImmediately) ?? 0.1;
         }
 
         /// <summary>
@@ -638,7 +638,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <param name="evaluatedLoadConditionsImmediately">   Is the load condition of the model not allowed to be changed in the calculator? </param>
         internal double MaximumConstantPower(bool evaluatedLoadConditionsImmediately)
         {
-            return facade?.PropulsionCalculator?.MinPowerLimit(evaluatedLoadConditionsImmediately) ?? 1E+9;
+            return facade?.PropulsionCalculator?.MaxPowerLimit(evaluatedLoadConditionsImmediately) ?? 1E+9;
         }
 
         /// <summary>
@@ -665,7 +665,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <param name="evaluatedLoadConditionsImmediately">   Is the load condition of the model not allowed to be changed in the calculator? </param>
         internal double MinimumConstantRPM(bool evaluatedLoadConditionsImmediately)
         {
-            return facade?.PropulsionCalculator?.MaxRpmLimit(evaluatedLoadConditionsImmediately) ?? 0.1;
+            return facade?.PropulsionCalculator?.MinRpmLimit(evaluatedLoadConditionsImmediately) ?? 0.1;
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <param name="evaluatedLoadConditionsImmediately">   Is the load condition of the model not allowed to be changed in the calculator? </param>
         internal double MaximumConstantRPM(bool evaluatedLoadConditionsImmediately)
         {
-            return facade?.PropulsionCalculator?.MinRpmLimit(evaluatedLoadConditionsImmediately) ?? 999.9;
+            return facade?.PropulsionCalculator?.MaxRpmLimit(evaluatedLoadConditionsImmediately) ?? 999.9;
         }
 
         #endregion
