@@ -24,5 +24,22 @@ namespace Routing.Tests
             Assert.Equal(TimeSpan.FromHours(1), time);
             Assert.Empty(ZoneCrossing.ParseZoneCrossings("", out _, out _));
         }
+
+        [Fact]
+        public void RouteLegMatchesAChartAreaItsCorridorCrossesAndTheBareTrackMisses()
+        {
+            // Job 20: the charts along a route are chosen leg by leg; the area lies 6-18 NM north
+            // of the track, inside a 20 NM corridor (10 NM each side).
+            var area = new DataSeries { Extent = new RouteCollection(new[] { new Route3(new[] {
+                GeoPoint.FromDegrees(50.1, 0.9), GeoPoint.FromDegrees(50.1, 1.1), GeoPoint.FromDegrees(50.3, 1.1), GeoPoint.FromDegrees(50.3, 0.9) }) }) };
+            var start = GeoPoint.FromDegrees(50, 0);
+            var end = GeoPoint.FromDegrees(50, 2);
+
+            var withCorridor = new RouteLeg(1, 2, start, end, OptionState.Disabled, new Length2(20, Length2.LengthUnit.NauticalMiles));
+            var bareTrack = new RouteLeg(1, 2, start, end, OptionState.Disabled, Length2.Zero);
+
+            Assert.True(withCorridor.Matches(area));
+            Assert.False(bareTrack.Matches(area));
+        }
     }
 }

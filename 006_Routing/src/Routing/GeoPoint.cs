@@ -81,14 +81,15 @@ namespace Routing
             get { return (double) encodedLongitude / CoordinateEncoding.Factor; }
         }
 
-        public Angle4 Longitude
+        // In encoded units, as every caller reads them (the planners clip and unwrap in these units).
+        public int Longitude
         {
-            get { return Angle4.Multiply(Angle4.OneDegree, LongitudeDegrees); }
+            get { return encodedLongitude; }
         }
 
-        public Angle4 Latitude
+        public int Latitude
         {
-            get { return Angle4.Multiply(Angle4.OneDegree, LatitudeDegrees); }
+            get { return encodedLatitude; }
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ internal abstract class MapProjection {
             verticalScale = ComputeBlendWeight(state, center, halfSpan, scale);
             horizontalScale = verticalScale;
         }
-        public override double ProjectY(TileIndex3 tile) => tile.ProjectedLatitude;
+        public override double ProjectY(TileIndex3 tile) => tile.LatitudeDegrees;
     }
     private class MercatorProjection : MapProjection {
         public override bool IsCylindrical => true;
@@ -65,12 +65,12 @@ internal abstract class MapProjection {
     public static readonly MapProjection Mercator = new MercatorProjection();
     public static readonly MapProjection Planar = new PlanarProjection();
 
-    public virtual double ProjectY(GeoPoint point) => ProjectLatitude(point.Latitude);
+    public virtual double ProjectY(GeoPoint point) => ProjectLatitude(point.LatitudeDegrees);
     /// <summary>
     /// The tile stores an isometric latitude, so it is turned back to geodetic before this
     /// projection is applied.
     /// </summary>
-    public virtual double ProjectY(TileIndex3 tile) => ProjectLatitude(Wgs84Mercator.InverseIsometricLatitude(tile.ProjectedLatitude));
+    public virtual double ProjectY(TileIndex3 tile) => ProjectLatitude(Wgs84Mercator.InverseIsometricLatitude(tile.LatitudeDegrees));
 
     public abstract double ProjectLatitude(double latitude);
     public abstract double UnprojectLatitude(double value);
@@ -83,8 +83,8 @@ internal abstract class MapProjection {
     /// their order.
     /// </summary>
     public GridBox ToProjectedBounds(GeoBox box) {
-        var min = ToProjected(box.Min);
-        var max = ToProjected(box.Max);
+        var min = ToProjected(box.SouthWest);
+        var max = ToProjected(box.NorthEast);
 
         return new(min, max);
     }
@@ -96,17 +96,17 @@ internal abstract class MapProjection {
     /// The projected point holds the Y value in its latitude slot and leaves longitude as it is.
     /// </summary>
     public ScaledPoint2 ToProjected(GeoPoint point) =>
-        new(ProjectY(point), point.Longitude, Severity2.None);
+        new(ProjectY(point), point.LongitudeDegrees, Severity2.None);
 
     public Coordinate3 Unproject(ScaledPoint2 point) => 
-        Coordinate3.FromAngles(UnprojectLatitude(point.Latitude), point.Longitude, Severity2.None);
+        Coordinate3.FromAngles(UnprojectLatitude(point.DegreesX), point.DegreesY, Severity2.None);
     public void Unproject(ScaledPoint2 point, out GeoPoint result) => 
-        result = GeoPoint.FromDegrees(UnprojectLatitude(point.Latitude), point.Longitude);
+        result = GeoPoint.FromDegrees(UnprojectLatitude(point.DegreesX), point.DegreesY);
     public void Unproject(ScaledPoint2 point, out TileIndex3 result) => 
-        result = TileIndex3.From(GeoPoint.FromDegrees(UnprojectLatitude(point.Latitude), point.Longitude));
+        result = TileIndex3.From(GeoPoint.FromDegrees(UnprojectLatitude(point.DegreesX), point.DegreesY));
 
     public ScaledPoint2 ToProjected(TileIndex3 tile) => 
-        new(ProjectY(tile), tile.Longitude, Severity2.None);
+        new(ProjectY(tile), tile.LongitudeDegrees, Severity2.None);
 
     /// <summary>
     /// Cosine of the midpoint latitude, used to shorten horizontal distance away from the equator.

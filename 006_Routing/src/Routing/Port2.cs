@@ -67,6 +67,14 @@ namespace Routing
       }
     }
 
+    public IEnumerable<string> Aliases
+    {
+      get
+      {
+        return this._port.Aliases.Select(alias => alias.Name);
+      }
+    }
+
     /// <summary>
     /// Exposes the wrapped instance so callers can match ports by reference.
     /// </summary>

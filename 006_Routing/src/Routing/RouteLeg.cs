@@ -236,9 +236,9 @@ namespace Routing
         {
             // The result is true as soon as any polygon meets any track segment or corridor line.
             // An area with no polygons never matches.
-            foreach (Route3 polygon in area.Extent.Polygons)
+            foreach (Route3 polygon in area.Extent.Routes)
             {
-                IList<GeoPoint> points = polygon.Points;
+                IList<GeoPoint> points = polygon.Outline;
 
                 //Straight lines between waypoints
                 for (int i = 0; i < Lines.Count - 1; i++)

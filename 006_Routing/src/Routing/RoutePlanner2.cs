@@ -162,7 +162,7 @@ namespace Routing
 			// Returns true only if the position lies in the visible region, its pixel lies in
 			// viewBounds and it lies outside clipBounds. The point is always written, even when
 			// the result is false.
-			if(this.currentRegion.Contains(position))
+			if(this.currentRegion.Intersects(position))
 			{
 				var cell = new CellIndex((int)point.X, (int)point.Y);
 				if(this.viewBounds.ContainsPoint(cell))
@@ -214,7 +214,7 @@ namespace Routing
 				return false;
 			}
 			position = new GeoPoint((int)latitude, (int)longitude);
-			if(this.currentRegion.Contains(position))
+			if(this.currentRegion.Intersects(position))
 			{
 				var cell = new CellIndex((int)point.X, (int)point.Y);
 				if(this.viewBounds.ContainsPoint(cell))
@@ -258,12 +258,12 @@ namespace Routing
 				var start = new ClippedPoint(edge.Start, this);
 				var end = new ClippedPoint(edge.End, this);
 				var clipper = new ExtentClipper(edge, new BoundingBox(this.baseFrame.Bounds));
-				switch(edge.Kind)
+				switch(edge.Hemisphere)
 				{
-					case EdgeKind.Line:
+					case OptionState.Disabled:
 						this.Subdivide(ref polyline, clipper, start, end, 0.0, 0);
 						break;
-					case EdgeKind.Arc:
+					case OptionState.Enabled:
 						this.Subdivide(ref polyline, clipper, start, end, -1.0, 999);
 						break;
 					default:
@@ -330,7 +330,7 @@ namespace Routing
 			var clipper = new PolylineClipper(this.outerFrame.Bounds, this.offset);
 			clipper.AddPoint(this.ProjectPoint(first));
 			var previous = first;
-			if(route.IsClosed)
+			if(route.HasMore)
 			{
 				while(points.MoveNext())
 				{
@@ -1015,7 +1015,7 @@ namespace Routing
 
 		private Angle4 AdjustLongitude(Angle4 longitude, Angle4 margin, GeoBox bounds)
 		{
-			if(bounds.Span < CoordinateEncoding.FullCircle)
+			if(bounds.Width < CoordinateEncoding.FullCircle)
 			{
 				var east = (double)bounds.East / (double)CoordinateEncoding.UnitsPerDegree;
 				var west = (double)bounds.West / (double)CoordinateEncoding.UnitsPerDegree;
@@ -1284,7 +1284,7 @@ namespace Routing
 			this.viewBounds.right = this.viewBounds.left + this.viewExtent.X;
 			this.viewBounds.bottom = this.viewBounds.top + this.viewExtent.Y;
 			var unitsY = (this.ProjectLatitude(this.currentRegion.NorthDegrees) - this.ProjectLatitude(this.currentRegion.SouthDegrees)) / this.viewExtent.Y;
-			var unitsX = (double)this.currentRegion.Span / (double)CoordinateEncoding.UnitsPerDegree / this.viewExtent.X;
+			var unitsX = (double)this.currentRegion.Width / (double)CoordinateEncoding.UnitsPerDegree / this.viewExtent.X;
 			var pixelSize = new Length2(60.0 * unitsY, Length2.LengthUnit.NauticalMiles);
 			var centerCoordinate = this.currentPosition.GetResult();
 			var latitude = centerCoordinate.Latitude;
@@ -1622,10 +1622,10 @@ namespace Routing
 				this.minLongitude = RoutePlanner2.UnwrapLongitude(this.Region.West, centerLongitude);
 				this.centerY = this.Region.Center.Latitude;
 				this.centerX = RoutePlanner2.UnwrapLongitude(this.Region.Center.Longitude, centerLongitude);
-				planner.TryReadStation(out Vector2 topLeft, this.Region.TopLeft);
-				planner.TryReadStation(out Vector2 topRight, this.Region.TopRight);
-				planner.TryReadStation(out Vector2 bottomRight, this.Region.BottomRight);
-				planner.TryReadStation(out Vector2 bottomLeft, this.Region.BottomLeft);
+				planner.TryReadStation(out Vector2 topLeft, this.Region.NorthWest);
+				planner.TryReadStation(out Vector2 topRight, this.Region.NorthEast);
+				planner.TryReadStation(out Vector2 bottomRight, this.Region.SouthEast);
+				planner.TryReadStation(out Vector2 bottomLeft, this.Region.SouthWest);
 				var minX = (long)System.Math.Ceiling((double)MathExtensions2.Minimum(new float[]
 				{
 					topLeft.X,

@@ -83,7 +83,7 @@ namespace Routing
           // on the waypoint where the leg starts.
           voyagePlan.Waypoints.Last().Leg = new Leg3()
           {
-            GreatCircle = outWaypoint.GreatCircle
+            GreatCircle = outWaypoint.GreatCircleToPrevious
           };
         }
 
@@ -159,8 +159,8 @@ namespace Routing
       // attributes.
       if (routingPoint.WaypointLocation.IsValid)
       {
-        pointXElement.Add(new XAttribute(ResourceStrings.GetString(21944), routingPoint.WaypointLocation.LatDegMin.OldString(Severity2.None)));
-        pointXElement.Add(new XAttribute(ResourceStrings.GetString(21955), routingPoint.WaypointLocation.LonDegMin.OldString(Severity2.None)));
+        pointXElement.Add(new XAttribute(ResourceStrings.GetString(21944), XmlVoyageExporter.FormatDegreesMinutes(routingPoint.WaypointLocation.Latitude.Degrees, true)));
+        pointXElement.Add(new XAttribute(ResourceStrings.GetString(21955), XmlVoyageExporter.FormatDegreesMinutes(routingPoint.WaypointLocation.Longitude.Degrees, false)));
       }
 
       return pointXElement;

@@ -91,7 +91,7 @@ namespace Routing
             // span by its Height. The two divisors are read exactly as written.
             double temp = this.Area.Width;
             double heightScale = heightMeters / (temp * this.Selected.Meters);
-            double widthMeters = bounds.Width.Degrees * 60.0 * 1852.0;
+            double widthMeters = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0;
             double temp2 = this.Area.Height;
             double widthScale = widthMeters / (temp2 * this.Selected.Meters);
             // The cast truncates toward zero before rounding up to the next scale step.
@@ -106,7 +106,7 @@ namespace Routing
             // CellIndex.Invalid (-1) means there is no anchor. Report then rescales around the
             // current centre, and Notify re-centres outright instead of pinning a pixel.
             this.Report(roundedScale, CellIndex.Invalid);
-            this.Notify(Coordinate3.FromAngles(middleLatitude, bounds.CenterGeo.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
+            this.Notify(Coordinate3.FromAngles(middleLatitude, bounds.Center.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
         }
 
         public Length2 Selected
@@ -167,8 +167,8 @@ namespace Routing
         /// </summary>
         private void Project(out Vector2 screenPoint, ScaledPoint2 point)
         {
-            double dx = UnwrapLongitude(point.Longitude, this.currentPosition.Longitude) - this.currentPosition.Longitude;
-            double dy = (point.MercatorY - this.originY) * CoordinateEncoding.UnitsPerDegree;
+            double dx = UnwrapLongitude(point.Y, this.currentPosition.Longitude) - this.currentPosition.Longitude;
+            double dy = (point.DegreesX - this.originY) * CoordinateEncoding.UnitsPerDegree;
             float x = (float)(this.scaleX * dx + this.skewX * dy + (double)this.viewCenter.X);
             float y = (float)(this.skewY * dx + this.scaleY * dy + (double)this.viewCenter.Y);
             screenPoint = new Vector2(x, y);
@@ -191,7 +191,7 @@ namespace Routing
         {
             double dx = vertex.GetX() - this.currentPosition.Longitude;
             ScaledPoint2 node = vertex.GetNode();
-            double dy = (node.MercatorY - this.originY) * CoordinateEncoding.UnitsPerDegree;
+            double dy = (node.DegreesX - this.originY) * CoordinateEncoding.UnitsPerDegree;
             return new Vector2((float)(this.scaleX * dx + this.skewX * dy + (double)this.viewCenter.X), (float)(this.skewY * dx + this.scaleY * dy + (double)this.viewCenter.Y));
         }
 
@@ -203,7 +203,7 @@ namespace Routing
         public bool TryReadStation(out Vector2 screenPoint, GeoPoint point)
         {
             this.Project(out screenPoint, point);
-            if (this.currentRegion.Contains(point))
+            if (this.currentRegion.Intersects(point))
             {
                 // The cast truncates toward zero, so a small negative coordinate such as -0.5 maps
                 // to pixel 0 and counts as inside.
@@ -258,7 +258,7 @@ namespace Routing
                 return false;
             }
             point = new GeoPoint((int)latitude, (int)longitude);
-            if (this.currentRegion.Contains(point))
+            if (this.currentRegion.Intersects(point))
             {
                 CellIndex cell = new CellIndex((int)screenPoint.X, (int)screenPoint.Y);
                 return this.viewBounds.ContainsPoint(cell) && !this.clipBounds.ContainsPoint(cell);
@@ -301,12 +301,12 @@ namespace Routing
         /// </summary>
         private void AddEdge(ref Polyline polyline, SphericalEdge edge)
         {
-            if (edge.IsDefined)
+            if (edge.IsValid)
             {
                 ExtentMatch start = new ExtentMatch(edge.Start, this.projection.ToProjected(edge.Start), this);
                 ExtentMatch end = new ExtentMatch(edge.End, this.projection.ToProjected(edge.End), this);
                 ExtentClipper clipper = new ExtentClipper(edge, new BoundingBox(this.baseFrame.bounds));
-                switch (edge.Kind)
+                switch ((int)edge.Hemisphere)
                 {
                     case 0:
                         this.Subdivide(ref polyline, clipper, start, end, 0.0, 0);
@@ -389,7 +389,7 @@ namespace Routing
             ClipVertex first = default(ClipVertex);
             ClipVertex previous = default(ClipVertex);
             PolylineClipper clipper = new PolylineClipper(this.outerFrame.bounds, this.offsetScale);
-            bool isClosed = sequence.IsClosed;
+            bool isClosed = sequence.HasMore;
             using (IEnumerator<TItem> enumerator = sequence.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -479,11 +479,11 @@ namespace Routing
         private static int ComputeOutcode(int northing, long x, ref ClipContext context)
         {
             int outcode = 0;
-            if (northing > context.clipBounds.North)
+            if (northing > context.clipBounds.X2)
             {
                 outcode |= 1;
             }
-            if (northing < context.clipBounds.South)
+            if (northing < context.clipBounds.X1)
             {
                 outcode |= 2;
             }
@@ -533,8 +533,8 @@ namespace Routing
         /// </summary>
         private static bool CrossesAntimeridian(ScaledPoint2 first, ScaledPoint2 second, int centerLongitude)
         {
-            long firstX = UnwrapLongitude(first.Longitude, centerLongitude);
-            long secondX = UnwrapLongitude(second.Longitude, centerLongitude);
+            long firstX = UnwrapLongitude(first.Y, centerLongitude);
+            long secondX = UnwrapLongitude(second.Y, centerLongitude);
             return Math.Abs(firstX - secondX) > CoordinateEncoding.HalfTurn;
         }
 
@@ -553,14 +553,14 @@ namespace Routing
             {
                 if (!crosses)
                 {
-                    clipper.AddClippedSegment(ref polyline, start.ScreenPoint, end.ScreenPoint);
+                    clipper.AddClippedSegment(ref polyline, start.Station, end.Station);
                 }
                 return;
             }
-            double startX = start.ScreenPoint.X;
-            double startY = start.ScreenPoint.Y;
-            double endX = end.ScreenPoint.X;
-            double endY = end.ScreenPoint.Y;
+            double startX = start.Station.X;
+            double startY = start.Station.Y;
+            double endX = end.Station.X;
+            double endY = end.Station.Y;
             double lengthSquared = Math.Pow(endX - startX, 2.0) + Math.Pow(endY - startY, 2.0);
             // Chords shorter than 10 px (squared length under 100) are drawn straight. This
             // shortcut is skipped when depth is 1000 or more.
@@ -568,7 +568,7 @@ namespace Routing
             {
                 if (!crosses)
                 {
-                    clipper.AddClippedSegment(ref polyline, start.ScreenPoint, end.ScreenPoint);
+                    clipper.AddClippedSegment(ref polyline, start.Station, end.Station);
                 }
                 return;
             }
@@ -581,7 +581,7 @@ namespace Routing
                     // A crossing piece whose endpoints are within 10 units of each other, or
                     // within 10 units of a full turn apart, is dropped instead of split further,
                     // which ends the recursion on these pieces.
-                    uint longitudeGap = AbsDifference(start.Owner.Longitude, end.Owner.Longitude);
+                    uint longitudeGap = AbsDifference(start.Owner.Y, end.Owner.Y);
                     if (longitudeGap < 10u || longitudeGap > (uint)(360 * CoordinateEncoding.UnitsPerDegree - 10))
                     {
                         return;
@@ -593,8 +593,8 @@ namespace Routing
             }
             double chordX = (startX + endX) / 2.0;
             double chordY = (startY + endY) / 2.0;
-            double midX = middle.ScreenPoint.X;
-            double midY = middle.ScreenPoint.Y;
+            double midX = middle.Station.X;
+            double midY = middle.Station.Y;
             bool keepFirst = true;
             bool keepSecond = true;
             BoundingBox box = new BoundingBox(this.baseFrame.bounds);
@@ -646,20 +646,20 @@ namespace Routing
                 expanded = BoundingBox.Expand(expanded, new BoundingBox(margin, margin, margin, margin));
                 if (keepFirst)
                 {
-                    if ((start.ScreenPoint.Y < expanded.MinY && middle.ScreenPoint.Y < expanded.MinY)
-                        || (start.ScreenPoint.X < expanded.MinX && middle.ScreenPoint.X < expanded.MinX)
-                        || (start.ScreenPoint.X > expanded.MaxX && middle.ScreenPoint.X > expanded.MaxX)
-                        || (start.ScreenPoint.Y > expanded.MaxY && middle.ScreenPoint.Y > expanded.MaxY))
+                    if ((start.Station.Y < expanded.MinY && middle.Station.Y < expanded.MinY)
+                        || (start.Station.X < expanded.MinX && middle.Station.X < expanded.MinX)
+                        || (start.Station.X > expanded.MaxX && middle.Station.X > expanded.MaxX)
+                        || (start.Station.Y > expanded.MaxY && middle.Station.Y > expanded.MaxY))
                     {
                         keepFirst = false;
                     }
                 }
                 if (keepSecond)
                 {
-                    if ((end.ScreenPoint.Y < expanded.MinY && middle.ScreenPoint.Y < expanded.MinY)
-                        || (end.ScreenPoint.X < expanded.MinX && middle.ScreenPoint.X < expanded.MinX)
-                        || (end.ScreenPoint.X > expanded.MaxX && middle.ScreenPoint.X > expanded.MaxX)
-                        || (end.ScreenPoint.Y > expanded.MaxY && middle.ScreenPoint.Y > expanded.MaxY))
+                    if ((end.Station.Y < expanded.MinY && middle.Station.Y < expanded.MinY)
+                        || (end.Station.X < expanded.MinX && middle.Station.X < expanded.MinX)
+                        || (end.Station.X > expanded.MaxX && middle.Station.X > expanded.MaxX)
+                        || (end.Station.Y > expanded.MaxY && middle.Station.Y > expanded.MaxY))
                     {
                         keepSecond = false;
                     }
@@ -674,11 +674,11 @@ namespace Routing
                 {
                     if (keepFirst)
                     {
-                        clipper.AddClippedSegment(ref polyline, start.ScreenPoint, middle.ScreenPoint);
+                        clipper.AddClippedSegment(ref polyline, start.Station, middle.Station);
                     }
                     if (keepSecond)
                     {
-                        clipper.AddClippedSegment(ref polyline, middle.ScreenPoint, end.ScreenPoint);
+                        clipper.AddClippedSegment(ref polyline, middle.Station, end.Station);
                     }
                 }
                 return;
@@ -761,7 +761,7 @@ namespace Routing
                     // The clipped point is kept only if it actually lands inside. When both ends
                     // start outside, a single-edge clip can land on the extension of a boundary
                     // beyond the frame.
-                    if (current.GetOutcode() == 0 || ComputeOutcode(clippedStart.Northing, UnwrapLongitude(clippedStart.Longitude, this.currentPosition.Longitude), ref context) == 0)
+                    if (current.GetOutcode() == 0 || ComputeOutcode(clippedStart.X, UnwrapLongitude(clippedStart.Y, this.currentPosition.Longitude), ref context) == 0)
                     {
                         points.Add(clippedStart);
                     }
@@ -769,7 +769,7 @@ namespace Routing
                 if (current.GetOutcode() != 0)
                 {
                     ScaledPoint2 clippedEnd = this.ClipToBounds(previous, current, current.GetOutcode(), ref context);
-                    if (previous.GetOutcode() == 0 || ComputeOutcode(clippedEnd.Northing, UnwrapLongitude(clippedEnd.Longitude, this.currentPosition.Longitude), ref context) == 0)
+                    if (previous.GetOutcode() == 0 || ComputeOutcode(clippedEnd.X, UnwrapLongitude(clippedEnd.Y, this.currentPosition.Longitude), ref context) == 0)
                     {
                         points.Add(clippedEnd);
                     }
@@ -813,16 +813,16 @@ namespace Routing
             ClipVertex clipped = new ClipVertex(outside);
             if ((outcode & 3) != 0)
             {
-                int northing = clipped.GetNode().Northing;
-                long northingDelta = (long)(northing - inside.GetNode().Northing);
+                int northing = clipped.GetNode().X;
+                long northingDelta = (long)(northing - inside.GetNode().X);
                 // A zero northing delta means the segment is parallel to the boundary, so this
                 // step is skipped instead of dividing by zero.
                 if (northingDelta != 0L)
                 {
                     long clippedX = clipped.GetX();
                     long insideX = inside.GetX();
-                    int edge = ((outcode & 1) != 0) ? context.clipBounds.North : context.clipBounds.South;
-                    long x = insideX + (clippedX - insideX) * (long)(edge - inside.GetNode().Northing) / northingDelta;
+                    int edge = ((outcode & 1) != 0) ? context.clipBounds.X2 : context.clipBounds.X1;
+                    long x = insideX + (clippedX - insideX) * (long)(edge - inside.GetNode().X) / northingDelta;
                     clipped = new ClipVertex(edge, x, this.currentPosition.Longitude, ref context);
                     outcode = clipped.GetOutcode();
                 }
@@ -835,8 +835,8 @@ namespace Routing
                 if (xDelta != 0L)
                 {
                     long edgeX = ((outcode & 4) != 0) ? context.maxX : context.maxY;
-                    long insideNorthing = inside.GetNode().Northing;
-                    long northing = insideNorthing + (long)(clipped.GetNode().Northing - inside.GetNode().Northing) * (edgeX - insideX) / xDelta;
+                    long insideNorthing = inside.GetNode().X;
+                    long northing = insideNorthing + (long)(clipped.GetNode().X - inside.GetNode().X) * (edgeX - insideX) / xDelta;
                     clipped = new ClipVertex((int)northing, edgeX, this.currentPosition.Longitude, ref context);
                 }
             }
@@ -898,8 +898,8 @@ namespace Routing
                 // is affected.
                 if ((current.GetX() > context.edgeTop) != (previous.GetX() > context.edgeTop))
                 {
-                    bool currentAbove = current.GetNode().Northing > context.edgeLeft;
-                    bool previousAbove = previous.GetNode().Northing > context.edgeLeft;
+                    bool currentAbove = current.GetNode().X > context.edgeLeft;
+                    bool previousAbove = previous.GetNode().X > context.edgeLeft;
                     if (currentAbove == previousAbove)
                     {
                         if (currentAbove)
@@ -1005,7 +1005,7 @@ namespace Routing
         private static bool IsLeftOf(ClipVertex from, ClipVertex to, int northing, long x)
         {
             long xDelta = to.GetX() - from.GetX();
-            long cross = (long)(to.GetNode().Northing - from.GetNode().Northing) * (x - from.GetX()) + (long)(from.GetNode().Northing - northing) * xDelta;
+            long cross = (long)(to.GetNode().X - from.GetNode().X) * (x - from.GetX()) + (long)(from.GetNode().X - northing) * xDelta;
             if (xDelta <= 0L)
             {
                 return cross <= 0L;
@@ -1023,7 +1023,7 @@ namespace Routing
         {
             long x = outside.GetX();
             ScaledPoint2 outsideNode = outside.GetNode();
-            int northing = outsideNode.Northing;
+            int northing = outsideNode.X;
             long insideX = inside.GetX();
             int centerLongitude = this.currentPosition.Longitude;
             if (insideX < (long)centerLongitude)
@@ -1043,25 +1043,25 @@ namespace Routing
                 // An inside point east of centre leaves through maxX, and one west of centre
                 // through the limit held in maxY.
                 x = ((insideX >= (long)centerLongitude) ? context.maxX : context.maxY);
-                long startNorthing = (long)inside.GetNode().Northing;
-                northing = (int)(startNorthing + (long)(northing - inside.GetNode().Northing) * (x - insideX) / xDelta);
+                long startNorthing = (long)inside.GetNode().X;
+                northing = (int)(startNorthing + (long)(northing - inside.GetNode().X) * (x - insideX) / xDelta);
             }
-            if (northing > context.clipBounds.North)
+            if (northing > context.clipBounds.X2)
             {
-                long northingDelta = (long)(northing - inside.GetNode().Northing);
+                long northingDelta = (long)(northing - inside.GetNode().X);
                 if (northingDelta != 0L)
                 {
-                    northing = context.clipBounds.North;
-                    x = insideX + (x - insideX) * ((long)northing - (long)inside.GetNode().Northing) / northingDelta;
+                    northing = context.clipBounds.X2;
+                    x = insideX + (x - insideX) * ((long)northing - (long)inside.GetNode().X) / northingDelta;
                 }
             }
-            else if (northing < context.clipBounds.South)
+            else if (northing < context.clipBounds.X1)
             {
-                long northingDelta = (long)(northing - inside.GetNode().Northing);
+                long northingDelta = (long)(northing - inside.GetNode().X);
                 if (northingDelta != 0L)
                 {
-                    northing = context.clipBounds.South;
-                    x = insideX + (x - insideX) * ((long)northing - (long)inside.GetNode().Northing) / northingDelta;
+                    northing = context.clipBounds.X1;
+                    x = insideX + (x - insideX) * ((long)northing - (long)inside.GetNode().X) / northingDelta;
                 }
             }
             return new ScaledPoint2(northing, WrapLongitude(x, this.currentPosition.Longitude));
@@ -1154,7 +1154,7 @@ namespace Routing
         private static Angle4 ClampLongitude(Angle4 longitude, Angle4 halfSpan, GeoBox bounds)
         {
             double result;
-            if (bounds.LongitudeSpan >= CoordinateEncoding.FullTurn)
+            if (bounds.Width >= CoordinateEncoding.FullTurn)
             {
                 return longitude;
             }
@@ -1164,7 +1164,7 @@ namespace Routing
             double upper = east - margin;
             double lower = west + margin;
             double degrees = longitude.ValueIn(Severity2.None);
-            if (Math.Abs(degrees - bounds.CenterGeo.LongitudeDegrees) > 180.0)
+            if (Math.Abs(degrees - bounds.Center.LongitudeDegrees) > 180.0)
             {
                 if (degrees > 0.0)
                 {
@@ -1399,7 +1399,7 @@ namespace Routing
             double south = this.ProjectLatitude(bounds.SouthDegrees);
             double middle = (north + south) * 0.5;
             double middleLatitude = this.UnprojectLatitude(middle);
-            GeoPoint center = new GeoPoint(Coordinate3.FromAngles(middleLatitude, bounds.CenterGeo.LongitudeDegrees, Severity2.None));
+            GeoPoint center = new GeoPoint(Coordinate3.FromAngles(middleLatitude, bounds.Center.LongitudeDegrees, Severity2.None));
             this.currentPosition = center;
             this.originY = this.ProjectLatitude(this.currentPosition.LatitudeDegrees);
             this.currentRegion = bounds;
@@ -1411,7 +1411,7 @@ namespace Routing
             // Pixel height is in projected units per pixel and pixel width in degrees per pixel,
             // so the Y axis is linear in projected latitude.
             double pixelHeight = (this.ProjectLatitude(this.currentRegion.NorthDegrees) - this.ProjectLatitude(this.currentRegion.SouthDegrees)) / (double)this.viewExtent.Y;
-            double pixelWidth = (double)this.currentRegion.LongitudeSpan / (double)CoordinateEncoding.UnitsPerDegree / (double)this.viewExtent.X;
+            double pixelWidth = (double)this.currentRegion.Width / (double)CoordinateEncoding.UnitsPerDegree / (double)this.viewExtent.X;
             Length2 height = new Length2(60.0 * pixelHeight, Length2.LengthUnit.NauticalMiles);
             Coordinate3 coordinate = this.currentPosition.GetResult();
             Angle4 latitude = coordinate.Latitude;
@@ -1612,7 +1612,7 @@ namespace Routing
         /// </summary>
         public void Notify(Coordinate3 coordinate, CellIndex anchor)
         {
-            if (!coordinate.IsDefined)
+            if (!coordinate.IsValid)
             {
                 return;
             }
@@ -1726,8 +1726,8 @@ namespace Routing
             public ClipVertex(ScaledPoint2 point, int centerLongitude, ref RouteSmoother.ClipContext context)
             {
                 this.node = point;
-                this.x = RouteSmoother.UnwrapLongitude(point.Longitude, centerLongitude);
-                this.outcode = RouteSmoother.ComputeOutcode(point.Northing, this.x, ref context);
+                this.x = RouteSmoother.UnwrapLongitude(point.Y, centerLongitude);
+                this.outcode = RouteSmoother.ComputeOutcode(point.X, this.x, ref context);
             }
 
             /// <summary>
@@ -1784,9 +1784,9 @@ namespace Routing
                 this.view = owner.Compose(viewRect, new IntRect2(margin + 1, margin + 1, margin + 1, margin + 1));
                 this.maxX = RouteSmoother.UnwrapLongitude(this.view.East, centerLongitude);
                 this.maxY = RouteSmoother.UnwrapLongitude(this.view.West, centerLongitude);
-                ScaledPoint2 center = owner.projection.ToProjected(this.view.CenterGeo);
-                this.edgeLeft = center.Northing;
-                this.edgeTop = RouteSmoother.UnwrapLongitude(this.view.CenterGeo.Longitude, centerLongitude);
+                ScaledPoint2 center = owner.projection.ToProjected(this.view.Center);
+                this.edgeLeft = center.X;
+                this.edgeTop = RouteSmoother.UnwrapLongitude(this.view.Center.Longitude, centerLongitude);
                 this.clipBounds = owner.projection.ToProjectedBounds(this.view);
                 Vector2 firstCorner;
                 owner.TryReadStation(out firstCorner, this.view.NorthWest);
