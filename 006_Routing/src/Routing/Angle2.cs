@@ -126,6 +126,8 @@ namespace Routing {
 
         public static Angle2 Subtract(Angle2 a, Angle2 b) => a - b;
 
+        public static bool NotEqualTo(Angle2 a, Angle2 b) => a != b;
+
         /// <summary>
         /// Multiplies an instance of <see cref="Angle2"/> by a value of type double.
         /// </summary>

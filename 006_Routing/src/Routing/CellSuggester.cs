@@ -48,7 +48,7 @@ namespace Routing
             // The spatial index narrows candidates by box; the ring test then confirms the point
             // lies inside a cell's real extent. Suppressed cells are never returned.
             var box = new GeoBox(point);
-            return catalog.SpatialIndex.Search(box)
+            return catalog.Cells.CellsIntersecting(box)
                 .Where(cell => !cell.Suppressed && IsInsideExtent(cell, point));
         }
 

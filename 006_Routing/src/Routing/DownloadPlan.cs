@@ -17,16 +17,16 @@ namespace Routing {
             RequestString = new List<string>();
             GeoBox v = area;
             this.Name = Name;
-            if (v.Intersect(Coverages.NorthIceRect)) {
+            if (v.Intersects(Coverages.NorthIceRect)) {
                 RequestString.Add(ResourceStrings.GetString(3519));
             }
-            if (v.Intersect(Coverages.SouthIceRect)) {
+            if (v.Intersects(Coverages.SouthIceRect)) {
                 RequestString.Add(ResourceStrings.GetString(3580));
             }            
 
             // Tile requests are a fixed resource prefix followed by the tile key; distinct keys
             // give distinct strings, which the route merge relies on.
-            var z = Coverages.Tiles.Where(c => c.Value.Intersect(v)).Select(c => ResourceStrings.GetString(2941)  + c.Key);
+            var z = Coverages.Tiles.Where(c => c.Value.Intersects(v)).Select(c => ResourceStrings.GetString(2941)  + c.Key);
             RequestString.AddRange(z);
         }
 
@@ -95,17 +95,17 @@ namespace Routing {
             double Max,Miy;
             // Near the poles the northward or southward reach is clamped to 85 degrees instead of
             // being computed geodesically.
-            if (!(point.Lat.Degrees >= 85)) {
-                var InverseNorth = new GeodesicLine(point.GetResult(), Angle.Zero, cutoff).Destination;
-                Max = InverseNorth.Lat.Degrees;
+            if (!(point.LatitudeDegrees >= 85)) {
+                var InverseNorth = new GeodesicLine(point.GetResult(), Angle.Zero, cutoff).End;
+                Max = InverseNorth.Latitude.Degrees;
             }
             else {
                 Max = 85;
             }
 
-            if (!(point.Lat.Degrees <= -85)) {
-                var InverseSouth = new GeodesicLine(point.GetResult(), Angle.FromDegrees(180d), cutoff).Destination;
-                Miy = InverseSouth.Lat.Degrees;
+            if (!(point.LatitudeDegrees <= -85)) {
+                var InverseSouth = new GeodesicLine(point.GetResult(), Angle.FromDegrees(180d), cutoff).End;
+                Miy = InverseSouth.Latitude.Degrees;
             }
             else {
                 Miy = -85;
@@ -115,8 +115,8 @@ namespace Routing {
 
             // East and west edges come from travelling the same distance at bearings 90 and 270
             // from the point.
-            var Maxx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(90d), cutoff).Destination.Lon.Degrees;
-            var Minx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(270d), cutoff).Destination.Lon.Degrees;
+            var Maxx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(90d), cutoff).End.Longitude.Degrees;
+            var Minx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(270d), cutoff).End.Longitude.Degrees;
 
 
             return new GeoBox(Max,Miny,Maxx, Minx,Severity2.None

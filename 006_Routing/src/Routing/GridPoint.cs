@@ -17,6 +17,14 @@ namespace Routing
 			Y = y;
 		}
 
+		/// <summary>
+		/// The pixel nearest to a projected point.
+		/// </summary>
+		public GridPoint(FloatPoint point)
+			: this((int)Math.Round(point.X), (int)Math.Round(point.Y))
+		{
+		}
+
 		public static readonly GridPoint Zero = new GridPoint(0, 0);
 
 		public static readonly GridPoint Invalid = new GridPoint(int.MinValue, int.MinValue);

@@ -75,11 +75,12 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// True when both offsets, in scaled units and with the longitude taken the short way round,
-		/// are within reach.
+		/// True when both offsets, with the longitude taken the short way round, are within reach:
+		/// the length is turned into scaled units of arc at one nautical mile to the minute.
 		/// </summary>
-		public bool IsWithinReach(HexCoordinate other, double reach)
+		public bool IsWithinReach(HexCoordinate other, Length3 distance)
 		{
+			double reach = distance.GetValueIn(Length3.LengthUnit.NauticalMile) / 60.0 * CoordinateConverter.Scale;
 			long dLongitude = Math.Abs((long)longitude - other.longitude);
 			if (dLongitude > CoordinateConverter.HalfCircle)
 				dLongitude = CoordinateConverter.FullCircle - dLongitude;

@@ -73,7 +73,7 @@ namespace Routing {
         }
 
         public ScaledPoint Project ( TileIndex2 tile ) {
-            return new ScaledPoint ( GetY ( tile ), tile.Longitude, (Phase2) Constants.GetInt ( 7730 ) );
+            return new ScaledPoint ( GetY ( tile ), tile.Longitude.Degrees, (Phase2) Constants.GetInt ( 7730 ) );
         }
 
         private class SphericalProjection : Projection {

@@ -524,14 +524,14 @@ namespace Routing
                 var end = new ClipResultFromSource(interval.End, projection.Project(interval.End), this);
                 // Lines are clipped against the innerBounds pixel rectangle.
                 var clipper = new LineClipper(interval, new FloatBounds(innerBounds.bounds));
-                int kind = interval.Kind;
+                var kind = interval.Kind;
                 if (kind == 0)
                 {
                     Subdivide(ref lines, clipper, start, end, Constants.GetDouble(9744), Constants.GetInt(9752));
                     return;
                 }
 
-                if (kind == Constants.GetInt(9740))
+                if (kind == (ToggleState3)Constants.GetInt(9740))
                 {
                     Subdivide(ref lines, clipper, start, end, Constants.GetDouble(9756), Constants.GetInt(9764));
                     return;
@@ -597,12 +597,12 @@ namespace Routing
         private static int ComputeOutcode(int row, long sweep, ref SearchBounds searchBounds)
         {
             int outcode = Constants.GetInt(9820);
-            if (row > searchBounds.limits.Top)
+            if (row > searchBounds.limits.EndX)
             {
                 outcode |= Constants.GetInt(9824);
             }
 
-            if (row < searchBounds.limits.Bottom)
+            if (row < searchBounds.limits.StartX)
             {
                 outcode |= Constants.GetInt(9828);
             }
@@ -706,7 +706,7 @@ namespace Routing
 
             // The midpoint comes from the interval source along the true path, not from the
             // projected chord. The distance between the two is what measures the curvature.
-            var midpoint = clipper.Source.Step(from.Context, to.Context);
+            var midpoint = clipper.Range.Step(from.Context, to.Context);
             var middle = new ClipResultFromSource(midpoint, projection.Project(midpoint), this);
             // A seam-crossing piece is split blindly at the midpoint until the halves no longer
             // cross. At low depth, a longitude gap that is nearly zero or nearly a full circle is
@@ -983,7 +983,7 @@ namespace Routing
                 {
                     long outsideSweep = clipped.GetSweepX();
                     long insideSweep = inside.GetSweepX();
-                    int edgeRow = ((outcode & Constants.GetInt(10128)) != 0) ? searchBounds.limits.Top : searchBounds.limits.Bottom;
+                    int edgeRow = ((outcode & Constants.GetInt(10128)) != 0) ? searchBounds.limits.EndX : searchBounds.limits.StartX;
                     long startSweep = insideSweep;
                     long sweepDelta = outsideSweep - insideSweep;
                     int targetRow = edgeRow;
@@ -1256,26 +1256,26 @@ namespace Routing
 
             // If the crossing at the sweep limit lies beyond the top or bottom row, the edge is
             // clipped to that row instead, and the sweep is interpolated back along it.
-            if (row > searchBounds.limits.Top)
+            if (row > searchBounds.limits.EndX)
             {
                 int unclippedRow = row;
                 long rowDelta = unclippedRow - inside.GetPoint().Row;
                 if (rowDelta != 0)
                 {
-                    row = searchBounds.limits.Top;
+                    row = searchBounds.limits.EndX;
                     long startSweep = insideSweep;
                     long spanSweep = sweep - insideSweep;
                     int targetRow = row;
                     sweep = startSweep + spanSweep * (targetRow - inside.GetPoint().Row) / rowDelta;
                 }
             }
-            else if (row < searchBounds.limits.Bottom)
+            else if (row < searchBounds.limits.StartX)
             {
                 int unclippedRow = row;
                 long rowDelta = unclippedRow - inside.GetPoint().Row;
                 if (rowDelta != 0)
                 {
-                    row = searchBounds.limits.Bottom;
+                    row = searchBounds.limits.StartX;
                     long startSweep = insideSweep;
                     long spanSweep = sweep - insideSweep;
                     int targetRow = row;
@@ -1375,8 +1375,8 @@ namespace Routing
         /// </summary>
         private static Angle5 ClampLatitude(Angle5 latitude, Angle5 margin, LatLngRect bounds)
         {
-            double top = (double)bounds.Top / (double)CoordinateConverter.Scale;
-            double bottom = (double)bounds.Bottom / (double)CoordinateConverter.Scale;
+            double top = (double)bounds.North / (double)CoordinateConverter.Scale;
+            double bottom = (double)bounds.South / (double)CoordinateConverter.Scale;
             double inset = Math.Min((top - bottom) * Constants.GetDouble(10220), margin.ValueIn((Phase2)Constants.GetInt(10228))) * Constants.GetDouble(10232);
             double upper = Math.Min(top - inset, Constants.GetDouble(10240));
             double lower = Math.Max(bottom + inset, Constants.GetDouble(10248));
@@ -1687,7 +1687,7 @@ namespace Routing
             double horizontalScale = (double)visibleArea.Width / (double)CoordinateConverter.Scale / viewSize.X;
             var height = new Length3(Constants.GetDouble(10708) * verticalScale, (Length3.LengthUnit)Constants.GetInt(10716));
             GeoCoordinate geoCenter = center.ToGeoPoint();
-            Angle5 latitudeAngle = geoCenter.LatitudeAngle;
+            Angle5 latitudeAngle = geoCenter.Latitude;
             Evaluate(out double factor, out _, displayMode, latitudeAngle, Angle5.Zero, Constants.GetInt(10720));
             // The zoom is rounded to the nearest integer, so later Refresh calls can scale the
             // view slightly differently from this exact fit.
@@ -1822,9 +1822,9 @@ namespace Routing
                     // The step size grows with the difference in latitude stretch between the
                     // anchor and the target. Where the scale changes quickly, smaller pans per
                     // step avoid overshooting.
-                    double anchorStretch = Math.Abs(baseline / Math.Cos(anchorCoordinate.ToGeoPoint().LatitudeAngle.Radians));
+                    double anchorStretch = Math.Abs(baseline / Math.Cos(anchorCoordinate.ToGeoPoint().Latitude.Radians));
                     double reference = Constants.GetDouble(10876);
-                    double stretchDifference = Math.Abs(anchorStretch - Math.Abs(reference / Math.Cos(target.ToGeoPoint().LatitudeAngle.Radians)));
+                    double stretchDifference = Math.Abs(anchorStretch - Math.Abs(reference / Math.Cos(target.ToGeoPoint().Latitude.Radians)));
                     int step = Constants.GetInt(10884);
                     if (stretchDifference > Constants.GetDouble(10888))
                     {
@@ -1861,8 +1861,8 @@ namespace Routing
             // latitude, then subtracted from the center.
             long latitudeShift = (long)current.RawLatitude - (long)target.RawLatitude;
             double longitudeShift = (double)current.RawLongitude - (double)target.RawLongitude;
-            double groundShift = longitudeShift * Math.Cos(target.ToGeoPoint().LatitudeAngle.Radians);
-            long centerLongitudeShift = (long)(groundShift / Math.Cos(center.ToGeoPoint().LatitudeAngle.Radians));
+            double groundShift = longitudeShift * Math.Cos(target.ToGeoPoint().Latitude.Radians);
+            long centerLongitudeShift = (long)(groundShift / Math.Cos(center.ToGeoPoint().Latitude.Radians));
             long latitude = center.RawLatitude - latitudeShift;
             latitude = MathExtensions.Clamp(latitude, -CoordinateConverter.MaxLatitude, (long)CoordinateConverter.MaxLatitude);
             long longitude = center.RawLongitude - centerLongitudeShift;
@@ -1947,6 +1947,91 @@ namespace Routing
                 rotation = angle;
                 Recenter(anchorCoordinate, anchor);
             }
+        }
+
+        /// <summary>
+        /// Clips the polylines that the source holds within the inner bounds. Each element is
+        /// projected with toScaled, and every run that stays inside becomes its own polyline.
+        /// </summary>
+        private bool TryLoadRecords<T, TSource>(out PolylineSet lines, TSource source, Func<T, ScaledPoint> toScaled)
+            where TSource : IRecordSource<T>
+        {
+            lines = default(PolylineSet);
+            IEnumerator<T> enumerator = source.Enumerate(innerBounds.gridRect);
+            if (enumerator == null || !enumerator.MoveNext())
+            {
+                return false;
+            }
+
+            var points = new List<ScaledPoint>();
+            var previous = new ScanEvent(toScaled(enumerator.Current), center.RawLongitude, ref innerBounds);
+            if (previous.GetFlags() == 0)
+            {
+                points.Add(previous.GetPoint());
+            }
+
+            while (enumerator.MoveNext())
+            {
+                var current = new ScanEvent(toScaled(enumerator.Current), center.RawLongitude, ref innerBounds);
+                ClipPolylineSegment(ref lines, points, previous, current, ref innerBounds);
+                previous = current;
+            }
+
+            FlushPoints(ref lines, points);
+            lines.TrimLast();
+            return !lines.IsEmpty;
+        }
+
+        /// <summary>
+        /// Clips the areas the query finds into rings against the outer bounds. A complete
+        /// sequence is a closed ring and keeps the winding counts; any other is an open outline.
+        /// Both get a closing edge back to the first point.
+        /// </summary>
+        private bool TryFindRecords<T, TQuery>(out RingSet2 rings, TQuery query, Func<T, ScaledPoint> toScaled)
+            where TQuery : IRangeQuery<T>
+        {
+            rings = default(RingSet2);
+            IOrderedSequence<T> sequence = query.Query(Midpoint, outerBounds.gridRect, activeBounds.gridRect);
+            if (sequence == null)
+            {
+                return false;
+            }
+
+            IEnumerator<T> enumerator = sequence.GetEnumerator();
+            if (!enumerator.MoveNext())
+            {
+                return false;
+            }
+
+            var first = new ScanEvent(toScaled(enumerator.Current), center.RawLongitude, ref outerBounds);
+            var clipper = new RegionClipper(outerBounds.bounds, axis, ToScreen(in first));
+            var previous = first;
+            while (enumerator.MoveNext())
+            {
+                var current = new ScanEvent(toScaled(enumerator.Current), center.RawLongitude, ref outerBounds);
+                if (sequence.IsComplete)
+                {
+                    AddRingSegment(ref clipper, previous, current, ref outerBounds);
+                }
+                else
+                {
+                    AddOpenSegment(ref clipper, previous, current, ref outerBounds);
+                }
+
+                previous = current;
+            }
+
+            if (sequence.IsComplete)
+            {
+                AddRingSegment(ref clipper, previous, first, ref outerBounds);
+            }
+            else
+            {
+                AddOpenSegment(ref clipper, previous, first, ref outerBounds);
+            }
+
+            clipper.Flush(ref rings, default(PolylineSet));
+            return !rings.IsEmpty;
         }
 
         public bool TryRead(out FloatPoint screenPoint, in TileIndex2 tile)

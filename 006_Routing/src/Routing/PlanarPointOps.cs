@@ -271,10 +271,81 @@ namespace Routing
         }
 
         /// <summary>
+        /// The point halfway between the first and the last point.
+        /// </summary>
+        public TPoint Midpoint(IEnumerable<TPoint> points)
+        {
+            (double x, double y)? first = null;
+            (double x, double y) last = default;
+            foreach ((double x, double y) coordinates in this.ToCoordinateSequence(points))
+            {
+                first ??= coordinates;
+                last = coordinates;
+            }
+
+            if (first == null)
+            {
+                throw new ArgumentException("No points", nameof(points));
+            }
+
+            var sum = PlanarPointOps<TPoint>.Add(first.Value, in last);
+            return this.FromCoordinates(PlanarPointOps<TPoint>.Scale(in sum, 0.5));
+        }
+
+        /// <summary>
+        /// The length of the open path through the points, with no closing edge.
+        /// </summary>
+        public double PathLength(IEnumerable<TPoint> points)
+        {
+            double length = 0.0;
+            foreach (var (start, end) in this.ToConsecutivePairs(points))
+            {
+                length += PlanarPointOps<TPoint>.Length(PlanarPointOps<TPoint>.Subtract(in end, in start));
+            }
+
+            return length;
+        }
+
+        /// <summary>
+        /// The point the given distance along the open path, found on the edge where the distance
+        /// runs out. A distance past the end gives the last point; a single point is returned as is.
+        /// </summary>
+        public TPoint PointAlong(IEnumerable<TPoint> points, double distance)
+        {
+            (double x, double y)? last = null;
+            foreach (var (start, end) in this.ToConsecutivePairs(points))
+            {
+                var edge = PlanarPointOps<TPoint>.Subtract(in end, in start);
+                double edgeLength = PlanarPointOps<TPoint>.Length(in edge);
+                if (distance <= edgeLength && edgeLength > 0.0)
+                {
+                    var step = PlanarPointOps<TPoint>.Scale(in edge, distance / edgeLength);
+                    return this.FromCoordinates(PlanarPointOps<TPoint>.Add(in start, in step));
+                }
+
+                distance -= edgeLength;
+                last = end;
+            }
+
+            if (last != null)
+            {
+                return this.FromCoordinates(last.Value);
+            }
+
+            foreach (TPoint point in points)
+            {
+                return point;
+            }
+
+            throw new ArgumentException("No points", nameof(points));
+        }
+
+        /// <summary>
         /// One point is returned as is and two points use Midpoint. Any other input yields the
         /// point halfway along the path length, not an area centroid.
         /// </summary>
         public TPoint Centroid<T0>(T0 points)
+            where T0 : IEnumerable<TPoint>
         {
             if (points is IReadOnlyList<TPoint> readOnlyList)
             {

@@ -10,7 +10,7 @@ namespace Routing {
     internal static class PolygonGeometry {
         public static bool PointInPolygon(Bathymetry.Coordinate p, Polygon poly) {
             // A point outside the bounding box returns false before the winding sum runs.
-            if (poly.BoundingBox.Within(p)) {
+            if (poly.BoundingBox.Contains(p)) {
                 var sum = 0.0;
                 var c = poly.Count;
                 for (var i = 0; i < c; i++) {

@@ -9,22 +9,22 @@ namespace Routing
         public static Voyage2 Scale(this Voyage2 @this, double scaleFactor)
         {
             var totalDist = @this.TotalDistance;
-            var chunks = @this.PathChunks.Select(x => x.Scale(scaleFactor)).ToList();
+            var chunks = @this.Legs.Select(x => x.Scale(scaleFactor)).ToList();
 
-            return new Voyage2(totalDist, chunks, @this.RMPoints);
+            return new Voyage2(totalDist, chunks, @this.ZoneDistances);
         }
 
         public static Voyage2 Scale(this Voyage2 @this)
         {
             var totalDist = @this.TotalDistance;
-            var chunks = @this.PathChunks.Select(x => x.Scale(EmbeddedData2.ReadDouble(3096))).ToList();
+            var chunks = @this.Legs.Select(x => x.Scale(EmbeddedData2.ReadDouble(3096))).ToList();
 
-            return new Voyage2(totalDist, chunks, @this.RMPoints);
+            return new Voyage2(totalDist, chunks, @this.ZoneDistances);
         }
 
         public static Leg2 Scale(this Leg2 @this, double scaleFactor)
         {
-            return new Leg2(@this.FromPort, @this.ToPort, @this.Distance, @this.PathPoints.Scale(scaleFactor).ToList());
+            return new Leg2(@this.FromPort, @this.ToPort, @this.Distance, @this.Points.Scale(scaleFactor).ToList());
         }
 
         public static IEnumerable<RoutePoint> Scale(this IEnumerable<RoutePoint> @this, double scaleFactor)
@@ -140,13 +140,13 @@ namespace Routing
             }
 
             var projection = ProjectionFactory.Create((DisplayKind)EmbeddedData2.ReadInt32(3360));
-            projection.ViewportSize = new IntVector(EmbeddedData2.ReadInt32(3364), EmbeddedData2.ReadInt32(3368));
+            projection.Wind = new IntVector(EmbeddedData2.ReadInt32(3364), EmbeddedData2.ReadInt32(3368));
             projection.Contains(new LatLngRect(EmbeddedData2.ReadDouble(3372), EmbeddedData2.ReadDouble(3380), EmbeddedData2.ReadDouble(3388), EmbeddedData2.ReadDouble(3396), (Phase2)EmbeddedData2.ReadInt32(3404)));
 
             PolylineSet x;
             ((ILegacyReader)projection).TryFindAll(out x, transformedPts);
 
-            foreach (var ptList in x.BoxShape)
+            foreach (var ptList in x.Lines)
             {
                 var result = new List<HexCoordinate>();
 
@@ -180,7 +180,7 @@ namespace Routing
 
             foreach (var p in pts)
             {
-                var value = p.Longitude.Degrees;
+                var value = p.LongitudeDegrees;
                 if (value < min)
                     min = value;
                 if (value > max)

@@ -138,11 +138,11 @@ namespace Routing
         legNumber = SearchTables.FindNearest(legNumber, (SearchTables.Direction2)Constants.GetInt(8000));
       }
 
-      SetLegIndex(legNumber, GridPoint.Empty);
+      SetLegIndex(legNumber, GridPoint.Invalid);
 
-      SetDistance(GeoCoordinate.Create2(centerLatitude, a.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Empty);
+      SetDistance(GeoCoordinate.Create2(centerLatitude, a.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Invalid);
 
-      _visibleRect.Assign(ref a);
+      _visibleRect = a;
     }
 
     private void Transform(out FloatPoint a, in HexCoordinate b)
@@ -296,7 +296,7 @@ namespace Routing
         {
           Subdivide(ref a, clipper, start, end, Constants.GetDouble(8052), Constants.GetInt(8060));
         }
-        else if (kind == Constants.GetInt(8048))
+        else if (kind == (ToggleState3)Constants.GetInt(8048))
         {
           Subdivide(ref a, clipper, start, end, Constants.GetDouble(8064), Constants.GetInt(8072));
         }
@@ -374,7 +374,7 @@ namespace Routing
       var previous = first;
       // A closed ring gets a closing edge from the last sample back to the first. The open path
       // gets a final edge the same way, but through AddOpenEdge, which keeps no winding depth.
-      if (sequence.IsClosed)
+      if (sequence.IsComplete)
       {
         while (enumerator.MoveNext())
         {
@@ -498,7 +498,7 @@ namespace Routing
       }
       // The middle point comes from the path's own interpolation, so it can stray from the chord
       // midpoint when the path is curved on screen.
-      ClipResult middle = new ClipResult(b.Segment.Step(c.Context, d.Context), this);
+      ClipResult middle = new ClipResult(b.Range.Step(c.Context, d.Context), this);
       if (crosses)
       {
         if (i < Constants.GetInt(8196))
@@ -988,8 +988,8 @@ namespace Routing
     /// </summary>
     private Angle5 ClampLatitude(Angle5 a, Angle5 b, LatLngRect c)
     {
-      var north = (double)c.RawNorth / (double)CoordinateConverter.UnitsPerDegree;
-      var south = (double)c.RawSouth / (double)CoordinateConverter.UnitsPerDegree;
+      var north = (double)c.North / (double)CoordinateConverter.UnitsPerDegree;
+      var south = (double)c.South / (double)CoordinateConverter.UnitsPerDegree;
       var margin = Math.Min((north - south) * Constants.GetDouble(8632), b.ValueIn((Phase2)Constants.GetInt(8640))) * Constants.GetDouble(8644);
       var upper = Math.Min(north - margin, Constants.GetDouble(8652));
       var lower = Math.Max(south + margin, Constants.GetDouble(8660));
@@ -1001,12 +1001,12 @@ namespace Routing
     /// </summary>
     private Angle5 ClampLongitude(Angle5 a, Angle5 b, LatLngRect c)
     {
-      if (c.RawWidth >= CoordinateConverter.FullCircle)
+      if (c.Width >= CoordinateConverter.FullCircle)
       {
         return a;
       }
-      var east = (double)c.RawEast / (double)CoordinateConverter.UnitsPerDegree;
-      var west = (double)c.RawWest / (double)CoordinateConverter.UnitsPerDegree;
+      var east = (double)c.East / (double)CoordinateConverter.UnitsPerDegree;
+      var west = (double)c.West / (double)CoordinateConverter.UnitsPerDegree;
       var span = east - west;
       // When the east edge is west of the west edge, the limits cross the date line and a full
       // circle is added to the span.
@@ -1259,7 +1259,7 @@ namespace Routing
       var top = Forward(_visibleRect.North);
       var bottom = Forward(_visibleRect.South);
       var verticalScale = (top - bottom) / _viewSize.Y;
-      double rawWidth = _visibleRect.RawWidth;
+      double rawWidth = _visibleRect.Width;
       var horizontalScale = rawWidth / CoordinateConverter.UnitsPerDegree / _viewSize.X;
       var extent = new Length3(Constants.GetDouble(9184) * verticalScale, (Length3.LengthUnit)Constants.GetInt(9192));
       var latitude = _center.ToGeoPoint().Latitude;
@@ -1560,6 +1560,106 @@ namespace Routing
     }
 
     /// <summary>
+    /// Outcode of a point against a window: one bit for each side the point lies beyond (north,
+    /// south, east, west), with the longitude taken on the window's unwrapped axis. Zero means
+    /// inside.
+    /// </summary>
+    private static int ComputeOutcode(int a, long b, SearchWindow c)
+    {
+      int outcode = 0;
+      if (a > c.Bounds.North)
+      {
+        outcode |= 1;
+      }
+      if (a < c.Bounds.South)
+      {
+        outcode |= 2;
+      }
+      if (b > c.minX)
+      {
+        outcode |= 4;
+      }
+      if (b < c.minY)
+      {
+        outcode |= 8;
+      }
+      return outcode;
+    }
+
+    /// <summary>
+    /// Moves the outside end b of the edge from a onto the window: the latitude limit first, then,
+    /// with the outcode taken again, the east or west limit.
+    /// </summary>
+    private HexCoordinate ClipToWindow(in PathSample a, in PathSample b, int c, in SearchWindow d)
+    {
+      var clipped = new PathSample(b);
+      if ((c & 3) != 0)
+      {
+        long latitudeDelta = (long)clipped.GetPoint().RawLatitude - a.GetPoint().RawLatitude;
+        if (latitudeDelta != 0)
+        {
+          int edgeLatitude = (c & 1) != 0 ? d.Bounds.North : d.Bounds.South;
+          long edgeLongitude = a.GetDistance() + (clipped.GetDistance() - a.GetDistance()) * (edgeLatitude - a.GetPoint().RawLatitude) / latitudeDelta;
+          clipped = new PathSample(edgeLatitude, edgeLongitude, _center.RawLongitude, d);
+          c = clipped.GetIndex();
+        }
+      }
+      if ((c & 12) != 0)
+      {
+        long longitudeDelta = clipped.GetDistance() - a.GetDistance();
+        if (longitudeDelta != 0)
+        {
+          long edgeLongitude = (c & 4) != 0 ? d.minX : d.minY;
+          long edgeLatitude = a.GetPoint().RawLatitude + ((long)clipped.GetPoint().RawLatitude - a.GetPoint().RawLatitude) * (edgeLongitude - a.GetDistance()) / longitudeDelta;
+          clipped = new PathSample((int)edgeLatitude, edgeLongitude, _center.RawLongitude, d);
+        }
+      }
+      return clipped.GetPoint();
+    }
+
+    /// <summary>
+    /// Where an edge that crosses the date line leaves the window on the side of the inside point
+    /// a: the outside point b is brought round a full circle next to a, the edge is cut at the
+    /// east or west limit and, when that cut lies beyond the north or south limit, at that limit.
+    /// </summary>
+    private HexCoordinate CrossingPoint(in PathSample a, in PathSample b, SearchWindow c)
+    {
+      long longitude = b.GetDistance();
+      long latitude = b.GetPoint().RawLatitude;
+      long insideLongitude = a.GetDistance();
+      long insideLatitude = a.GetPoint().RawLatitude;
+      long centerLongitude = _center.RawLongitude;
+      if (insideLongitude < centerLongitude)
+      {
+        if (longitude > centerLongitude)
+        {
+          longitude -= CoordinateConverter.FullCircle;
+        }
+      }
+      else if (longitude < centerLongitude)
+      {
+        longitude += CoordinateConverter.FullCircle;
+      }
+      long longitudeDelta = longitude - insideLongitude;
+      if (longitudeDelta != 0)
+      {
+        longitude = insideLongitude >= centerLongitude ? c.minX : c.minY;
+        latitude = insideLatitude + (latitude - insideLatitude) * (longitude - insideLongitude) / longitudeDelta;
+      }
+      if (latitude > c.Bounds.North || latitude < c.Bounds.South)
+      {
+        long latitudeDelta = latitude - insideLatitude;
+        if (latitudeDelta != 0)
+        {
+          long edgeLatitude = latitude > c.Bounds.North ? c.Bounds.North : c.Bounds.South;
+          longitude = insideLongitude + (longitude - insideLongitude) * (edgeLatitude - insideLatitude) / latitudeDelta;
+          latitude = edgeLatitude;
+        }
+      }
+      return new HexCoordinate((int)latitude, WrapLongitude(longitude, _center.RawLongitude));
+    }
+
+    /// <summary>
     /// A coordinate with its longitude unwrapped against the centre and its outcode for a window. A
     /// zero outcode means the point is inside.
     /// </summary>
@@ -1618,8 +1718,8 @@ namespace Routing
       {
         // The geographic bounds come from the view grown by c pixels on every side.
         Bounds = a.Combine(b, new IntBounds(c + Constants.GetInt(12336), c + Constants.GetInt(12340), c + Constants.GetInt(12344), c + Constants.GetInt(12348)));
-        minX = UnwrapLongitude(Bounds.RawEast, d);
-        minY = UnwrapLongitude(Bounds.RawWest, d);
+        minX = UnwrapLongitude(Bounds.East, d);
+        minY = UnwrapLongitude(Bounds.West, d);
         var center = Bounds.Center;
         startIndex = center.RawLatitude;
         center = Bounds.Center;

@@ -44,7 +44,7 @@ namespace Routing
         {
             leg.SetDistance(area.Center.ToGeoPoint(), GridPoint.Zero);
             leg.SetLegIndex(index, GridPoint.Zero);
-            return leg.Coverage.Overlaps(ref area);
+            return leg.Midpoint.Overlaps(ref area);
         }
 
         public static LatLngRect ComputeOverlap(this IVoyageLeg leg, FloatPoint point, int margin)
@@ -63,12 +63,12 @@ namespace Routing
             if (hasLower & hasUpper)
             {
                 bounds = LatLngRect.Empty;
-                bounds = bounds.Include(lower);
-                result = bounds.Include(upper);
+                bounds = bounds.Union(lower);
+                result = bounds.Union(upper);
             }
             else
             {
-                result = leg.Bounds;
+                result = leg.Midpoint;
             }
             return result;
         }

@@ -100,6 +100,14 @@ namespace Routing
         {
             get { return (double)y / CoordinateConverter.UnitsPerDegree; }
         }
+        /// <summary>
+        /// The conformal latitude in degrees, which x holds: ToRawCoordinate turns it back into a
+        /// geodetic latitude with GeodeticFromConformal.
+        /// </summary>
+        public double ConformalLatitude
+        {
+            get { return (double)x / CoordinateConverter.UnitsPerDegree; }
+        }
         public Angle5 Latitude
         {
             get { return Angle5.Multiply(Angle5.Degree, LatitudeDegrees); }
