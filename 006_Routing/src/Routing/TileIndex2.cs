@@ -54,7 +54,7 @@ namespace Routing
         {
             // The projected longitude is converted with IsometricLatitude before scaling;
             // ToRawCoordinate applies GeodeticFromConformal to go the other way.
-            return new TileIndex2(GeoProjection.IsometricLatitude(raw.ProjectedLongitude), raw.LatitudeDegrees, Phase2.Degrees);
+            return new TileIndex2(GeoProjection.IsometricLatitude(raw.LatitudeDegrees), raw.LongitudeDegrees, Phase2.Degrees);
         }
         /// <summary>
         ///  Back to real co-ordinates
@@ -99,6 +99,14 @@ namespace Routing
         public double LatitudeDegrees
         {
             get { return (double)y / CoordinateConverter.UnitsPerDegree; }
+        }
+        /// <summary>
+        /// The conformal latitude in degrees, which x holds: ToRawCoordinate turns it back into a
+        /// geodetic latitude with GeodeticFromConformal.
+        /// </summary>
+        public double ConformalLatitude
+        {
+            get { return (double)x / CoordinateConverter.UnitsPerDegree; }
         }
         public Angle5 Latitude
         {
