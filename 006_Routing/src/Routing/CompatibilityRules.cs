@@ -43,7 +43,7 @@ namespace Routing {
                         var projOverlap = System.Linq.Enumerable.Intersect(entry.Value, excludedCodes);
                         if (System.Linq.Enumerable.Any(projOverlap)) {
                             var overlap = System.Linq.Enumerable.First(projOverlap);
-                            throw new System.Exception(ResourceStrings.GetString(157737) + string.Format(ResourceStrings.GetString(158027), ResourceStrings.GetString(158096), ResourceStrings.GetString(158191), overlap, DicomTag.GetAcronym(overlap)));
+                            throw new System.Exception(ResourceStrings.GetString(157737) + string.Format(ResourceStrings.GetString(158027), ResourceStrings.GetString(158096), ResourceStrings.GetString(158191), overlap, DiagnosticCode.GetAcronym(overlap)));
                         }
                     }
                     // Base codes always follow the rule's own codes in their declared order. For

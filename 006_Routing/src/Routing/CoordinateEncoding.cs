@@ -68,6 +68,10 @@ namespace Routing
         public static int Factor => UnitsPerDegreeValue;
         public static int Scale => UnitsPerDegreeValue;
 
+        // Margin added on each side of a weather download tile (TileGrid2) so that neighbouring
+        // tiles overlap. No file gives its size; one degree is used.
+        public static int BorderSize => UnitsPerDegreeValue;
+
         internal static int EncodeLongitude(double a, Severity2 b)
         {
             a = Angle4.UnitToDegrees(b, a);

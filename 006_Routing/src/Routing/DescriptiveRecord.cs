@@ -10,20 +10,20 @@ namespace Routing
         Package secondaryPackage;
         public DescriptiveRecord(RecordReader reader )
         {
-            DataDescriptor = reader.DataDescriptiveRecord;
+            DescriptiveRecord = reader.DataDescriptiveRecord;
             // BytesRead grows by the descriptor and only by the packages kept here; a package
             // pushed back is not counted, so the reader or a later consumer can account for it.
-            BytesRead = BytesRead + DataDescriptor.BytesRead;
+            BytesRead = BytesRead + DescriptiveRecord.BytesRead;
 
             Package package = reader.ReadNextRecord();
 
 
             // Only keep this package as primary if one of its entries carries the primary key;
             // otherwise it is handed back to the reader.
-            if (package.Entries.Any(record => record.Key == ResourceStrings.GetString(98588))) 
+            if (package.Entries.Any(record => record.Name == ResourceStrings.GetString(98588))) 
             {
-                PrimaryPackage = package;
-                BytesRead = BytesRead + PrimaryPackage.BytesRead;
+                Record = package;
+                BytesRead = BytesRead + Record.BytesRead;
             }
             else
             {
@@ -37,7 +37,7 @@ namespace Routing
 
             // Same rule as for the primary: the package must contain the secondary key, or it is
             // returned to the reader untouched for whoever reads next.
-            if (package.Entries.Any(record => record.Key == ResourceStrings.GetString(150056)))
+            if (package.Entries.Any(record => record.Name == ResourceStrings.GetString(150056)))
             {
                 SecondaryPackage = package;
                 BytesRead = BytesRead + SecondaryPackage.BytesRead;
@@ -95,14 +95,14 @@ namespace Routing
                 {
                     // Missing and excluded names are checked against both primary key groups
                     // together, before any per-group validation.
-                    items.AddRange(PrimaryPackage.MissingNames( ResourceStrings.GetString(98588)
+                    items.AddRange(Record.MissingNames( ResourceStrings.GetString(98588)
                                                             ,ResourceStrings.GetString(150191) ));
-                    items.AddRange( PrimaryPackage.ExcludeNames(ResourceStrings.GetString(98588)
+                    items.AddRange( Record.ExcludeNames(ResourceStrings.GetString(98588)
                                                             ,ResourceStrings.GetString(150191) ) );
 
                     // First primary key group: validate the listed names, then list unused
                     // entries, then report unset ones.
-                    items.AddRange( PrimaryPackage.ValidateEntries(  ResourceStrings.GetString(98588)
+                    items.AddRange( Record.ValidateEntries(  ResourceStrings.GetString(98588)
                                                                , ResourceStrings.GetString(149948)
                                                                , ResourceStrings.GetString(149957)
                                                                , ResourceStrings.GetString(351197)
@@ -122,7 +122,7 @@ namespace Routing
 
                     // Same names as the validation above plus one extra name, which is therefore
                     // never reported as unused.
-                    items.AddRange( PrimaryPackage.ListUnused(  ResourceStrings.GetString(98588)
+                    items.AddRange( Record.ListUnused(  ResourceStrings.GetString(98588)
                                                                , ResourceStrings.GetString(149948)
                                                                , ResourceStrings.GetString(149957)
                                                                , ResourceStrings.GetString(351197)
@@ -141,7 +141,7 @@ namespace Routing
 
 
                     // Only a subset of the validated names is checked for being unset.
-                    items.AddRange( PrimaryPackage.FindUnset(  ResourceStrings.GetString(98588)
+                    items.AddRange( Record.FindUnset(  ResourceStrings.GetString(98588)
                                                                , ResourceStrings.GetString(149948)
                                                                , ResourceStrings.GetString(351197)
                                                                , ResourceStrings.GetString(351206)
@@ -150,7 +150,7 @@ namespace Routing
 
                     // Second primary key group follows the same validate, unused, unset sequence
                     // as the first.
-                    items.AddRange( PrimaryPackage.ValidateEntries(  ResourceStrings.GetString(150191)
+                    items.AddRange( Record.ValidateEntries(  ResourceStrings.GetString(150191)
                                                                , ResourceStrings.GetString(150200)
                                                                , ResourceStrings.GetString(351251)
                                                                , ResourceStrings.GetString(351260)
@@ -165,7 +165,7 @@ namespace Routing
 
                     // Again the validated names plus the same extra name passed to the first
                     // group's unused check.
-                    items.AddRange( PrimaryPackage.ListUnused(  ResourceStrings.GetString(150191)
+                    items.AddRange( Record.ListUnused(  ResourceStrings.GetString(150191)
                                                                , ResourceStrings.GetString(150200)
                                                                , ResourceStrings.GetString(351251)
                                                                , ResourceStrings.GetString(351260)
@@ -180,7 +180,7 @@ namespace Routing
                                                                , ResourceStrings.GetString(150011) ) );
 
 
-                    items.AddRange( PrimaryPackage.FindUnset(  ResourceStrings.GetString(150191)
+                    items.AddRange( Record.FindUnset(  ResourceStrings.GetString(150191)
                                                                , ResourceStrings.GetString(150200)
                                                                , ResourceStrings.GetString(351251)
                                                                , ResourceStrings.GetString(351260) ) );
@@ -261,7 +261,7 @@ namespace Routing
                     // Duplicates are searched across both primary key groups in one call, so a
                     // name repeated between the groups can be reported.
                     items.AddRange(
-                      PrimaryPackage.FindDuplicates(
+                      Record.FindDuplicates(
                       new string[] {  ResourceStrings.GetString(98588)
                                     , ResourceStrings.GetString(150191) }
                       ) );

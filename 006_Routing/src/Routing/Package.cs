@@ -72,7 +72,7 @@ namespace Routing
         /// <summary>
         /// Checks by name only; an entry that is present but empty still counts as found.
         /// </summary>
-        public IEnumerable<string> MissingNames(string[] fields)
+        public IEnumerable<string> MissingNames(params string[] fields)
         {
             List<string> rs = new List<string>();
             foreach (string fieldName in fields)
@@ -85,7 +85,7 @@ namespace Routing
             return rs;
         }
 
-        public IEnumerable<string> ExcludeNames(IEnumerable<string> expectedFields)
+        public IEnumerable<string> ExcludeNames(params IEnumerable<string> expectedFields)
         {
             List<string> rs = new List<string>();
             // Works on a copy, so removing expected names never alters Entries.
@@ -130,7 +130,7 @@ namespace Routing
         }
 
         // verify single has in set value(s)
-        public IEnumerable<string> ValidateEntries(string fld, string[] values)
+        public IEnumerable<string> ValidateEntries(string fld, params string[] values)
         {
             List<string> rs = new List<string>();
             var r = Entries.Find(fld);
@@ -161,7 +161,7 @@ namespace Routing
         /// <summary>
         /// Flags records whose unsigned value equals 0xff (255), once per matching record.
         /// </summary>
-        public IEnumerable<string> FindUnset(string fld, string[] values)
+        public IEnumerable<string> FindUnset(string fld, params string[] values)
         {
             List<string> rs = new List<string>();
             var r = Entries.Find(fld);
@@ -191,7 +191,7 @@ namespace Routing
         /// Collects each distinct tag across all sections, in first-seen order, then drops the
         /// expected values.
         /// </summary>
-        public IEnumerable<string> ListUnused(string fld, string[] values)
+        public IEnumerable<string> ListUnused(string fld, params string[] values)
         {
             List<string> rs = new List<string>();
             var r = Entries.Find(fld);

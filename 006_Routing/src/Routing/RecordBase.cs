@@ -86,7 +86,7 @@ namespace Routing
             {
                 // The raw unsigned subfield value is cast straight to Orientation, so a number
                 // with no named member still comes through as an unnamed enum value.
-                return (Orientation)Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351197)).GetUInt32Value();
+                return (Orientation)Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351197)).AsUnsigned();
             }
         }
 
@@ -96,7 +96,7 @@ namespace Routing
             {
                 // The edition is stored as text, so it is parsed here rather than read as a
                 // number.
-                string text = Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351224)).GetStringValue();
+                string text = Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351224)).AsString();
                 int num;
                 // Whole-number text is the common case and is parsed first, using the current
                 // culture's integer rules.
@@ -123,7 +123,7 @@ namespace Routing
             {
                 // Unlike EditionNumber, this has no fallback, so decimal or empty text makes
                 // int.Parse throw.
-                return int.Parse(Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351233)).GetStringValue(), CultureInfo.InvariantCulture);
+                return int.Parse(Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351233)).AsString(), CultureInfo.InvariantCulture);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Routing
         {
             get
             {
-                return new RenderOptions(Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351206)).GetUInt32Value());
+                return new RenderOptions(Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351206)).AsUnsigned());
             }
         }
 
@@ -139,7 +139,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351215)).GetStringValue();
+                return Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351215)).AsString();
             }
         }
 
@@ -152,7 +152,7 @@ namespace Routing
                 // gives null rather than an exception.
                 try
                 {
-                    string text = Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(150137)).GetStringValue();
+                    string text = Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150137)).AsString();
                     // A blank or whitespace-only date counts as absent, not as an error.
                     if (text.Trim() == string.Empty)
                     {
@@ -175,7 +175,7 @@ namespace Routing
             {
                 // There is no try block around the field lookup here, so a missing field can
                 // throw, unlike IssueDate. Bad date text still yields null through ParseDate.
-                return ParseDate(Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(150110)).GetStringValue());
+                return ParseDate(Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150110)).AsString());
             }
         }
 
@@ -183,7 +183,7 @@ namespace Routing
         {
             get
             {
-                return new Agency(Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(152052)).GetUInt32Value());
+                return new Agency(Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(152052)).AsUnsigned());
             }
         }
 
@@ -191,7 +191,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(150155)).GetDoubleValue();
+                return Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150155)).AsDouble();
             }
         }
 
@@ -199,7 +199,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(150011)).GetStringValue();
+                return Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150011)).AsString();
             }
         }
 
@@ -228,7 +228,7 @@ namespace Routing
                 // The count properties below read unsigned subfields of the second header field
                 // (key 150191). The edition and identity values above come from the first (key
                 // 98588).
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351269)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351269)).AsUnsigned();
             }
         }
 
@@ -236,7 +236,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351278)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351278)).AsUnsigned();
             }
         }
 
@@ -244,7 +244,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351287)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351287)).AsUnsigned();
             }
         }
 
@@ -252,7 +252,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351296)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351296)).AsUnsigned();
             }
         }
 
@@ -260,7 +260,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351305)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351305)).AsUnsigned();
             }
         }
 
@@ -268,7 +268,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351314)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351314)).AsUnsigned();
             }
         }
 
@@ -276,7 +276,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351323)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351323)).AsUnsigned();
             }
         }
 
@@ -284,7 +284,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351332)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351332)).AsUnsigned();
             }
         }
 
@@ -292,7 +292,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(150173)).GetStringValue();
+                return Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150173)).AsString();
             }
         }
 
@@ -300,7 +300,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351251)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351251)).AsUnsigned();
             }
         }
 
@@ -308,7 +308,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(150191)).GetSubfield(ResourceStrings.GetString(351260)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(351260)).AsUnsigned();
             }
         }
 
@@ -316,7 +316,7 @@ namespace Routing
         {
             get
             {
-                return Record.Entries.GetField(ResourceStrings.GetString(98588)).GetSubfield(ResourceStrings.GetString(351242)).GetUInt32Value();
+                return Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351242)).AsUnsigned();
             }
         }
     }

@@ -54,7 +54,7 @@ namespace Routing
         {
             // The projected longitude is converted with IsometricLatitude before scaling;
             // ToRawCoordinate applies GeodeticFromConformal to go the other way.
-            return new TileIndex2(GeoProjection.IsometricLatitude(raw.ProjectedLongitude), raw.LatitudeDegrees, Phase2.Degrees);
+            return new TileIndex2(GeoProjection.IsometricLatitude(raw.LatitudeDegrees), raw.LongitudeDegrees, Phase2.Degrees);
         }
         /// <summary>
         ///  Back to real co-ordinates

@@ -32,17 +32,17 @@ namespace Routing {
             } while (low < high);
             // FitsAt leaves the source at the last probed step, so the centre and best step are
             // applied again here.
-            source.Notify(box.Center.GetResult(), CellIndex.Origin);
-            source.Report(best, CellIndex.Origin);
+            source.Notify(box.Center.GetResult(), CellIndex.Invalid);
+            source.Report(best, CellIndex.Invalid);
         }
 
         /// <summary>
         /// Changes the source's centre and scale as a side effect of testing.
         /// </summary>
         static bool FitsAt(IWeatherSource source, GeoBox box, int step) {
-            source.Notify(box.Center.GetResult(), CellIndex.Origin);
-            source.Report(step, CellIndex.Origin);
-            return source.ViewBox.IsBefore(box);
+            source.Notify(box.Center.GetResult(), CellIndex.Invalid);
+            source.Report(step, CellIndex.Invalid);
+            return source.FallbackChart.IsBefore(box);
         }
 
         /// <summary>
@@ -57,10 +57,10 @@ namespace Routing {
             GeoBox box, result;
             if (hasLower & hasUpper) {
                 box = GeoBox.Invalid();
-                box = box.Include(lower);
-                result = box.Include(upper);
+                box = box.Union(lower);
+                result = box.Union(upper);
             } else {
-                result = source.Extent;
+                result = source.FallbackChart;
             }
             return result;
         }
