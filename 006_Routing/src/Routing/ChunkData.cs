@@ -100,6 +100,26 @@ namespace Routing
 
         public MilliSpan MaxLongitude => firstLongitude.FixedPoint >= lastLongitude.FixedPoint ? firstLongitude : lastLongitude;
 
+        /// <summary>
+        /// Latitude of row index, stepping from the first latitude by the increment: northward
+        /// when scanning-mode bit 0x40 is set, southward otherwise.
+        /// </summary>
+        public MilliSpan LatitudeAt(int index)
+        {
+            int step = (scanningMode & 0x40) != 0 ? latitudeIncrement.FixedPoint : -latitudeIncrement.FixedPoint;
+            return new MilliSpan(firstLatitude.FixedPoint + index * step);
+        }
+
+        /// <summary>
+        /// Longitude of column index, stepping from the first longitude by the increment: westward
+        /// when scanning-mode bit 0x80 is set, eastward otherwise.
+        /// </summary>
+        public MilliSpan LongitudeAt(int index)
+        {
+            int step = (scanningMode & 0x80) != 0 ? -longitudeIncrement.FixedPoint : longitudeIncrement.FixedPoint;
+            return new MilliSpan(firstLongitude.FixedPoint + index * step);
+        }
+
         public MilliSpan South => MinLatitude;
 
         public MilliSpan North => MaxLatitude;

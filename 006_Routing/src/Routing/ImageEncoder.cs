@@ -17,7 +17,7 @@ namespace Routing
             // Stays null when the recording has no bitmap; the header flags below follow the same
             // test.
             BitMask mask = null;
-            if (recording.annotations.IsPresent)
+            if (recording.annotations.HasValues)
             {
                 mask = CreateBitMask(recording);
             }
@@ -33,18 +33,18 @@ namespace Routing
         /// </summary>
         private static VolumeImage ShiftToDateLine(VolumeImage image)
         {
-            ChunkData grid = image.Shape.Grid;
+            ChunkData grid = image.Shape.LatLonGrid;
             MilliSpan firstLongitude = grid.FirstLongitude;
             // 180000 thousandths of a degree is 180°, so a grid already starting at ±180° is
             // returned unchanged.
-            if (Math.Abs(firstLongitude.Value) == 180000)
+            if (Math.Abs(firstLongitude.FixedPoint) == 180000)
             {
                 return image;
             }
 
             // The values are unpacked before the grid description is changed.
             double[,] values = image.ToGrid();
-            ChunkData shifted = image.Shape.Grid;
+            ChunkData shifted = image.Shape.LatLonGrid;
             shifted.FirstLongitude = new MilliSpan(-180000);
 
             // Reads the longitude back so the last longitude is derived from the value just
@@ -54,14 +54,14 @@ namespace Routing
             // For example, width 360 with a 1000 step gives -180000 + 359 * 1000 = 179000.
             shifted.LastLongitude =
                 new MilliSpan(
-                    firstLongitude.Value
-                        + (shifted.Width - 1)
-                        * shifted.LongitudeStep.Value);
+                    firstLongitude.FixedPoint
+                        + ((int)shifted.ColumnCount - 1)
+                        * shifted.LongitudeIncrement.FixedPoint);
 
             // Column m is swapped with column m + half, so the left and right halves trade places
             // in each row.
-            int half = (int)shifted.Width / 2;
-            for (int row = 0; row < (int)shifted.Height; row++)
+            int half = (int)shifted.ColumnCount / 2;
+            for (int row = 0; row < (int)shifted.RowCount; row++)
             {
                 int m = 0;
                 int n = half;
@@ -76,7 +76,7 @@ namespace Routing
             }
 
             // The new chunk reuses the old section header and carries only the updated grid data.
-            Chunk chunk = new Chunk(image.Shape.Section, shifted);
+            Chunk chunk = new Chunk(image.Shape.Header, shifted);
             return VolumeImage.Create(image, chunk, values);
         }
 
@@ -86,31 +86,30 @@ namespace Routing
         /// </summary>
         private static TimeSeriesHeader CreateProductHeader(Recording recording)
         {
-            VersionKey parameterKey = new VersionKey(recording.header.Discipline, recording.timing.Template.ParameterCategory, recording.timing.Template.ParameterNumber);
-            return new TimeSeriesHeader
-            {
-                Length = 28, // 头段常规长度
-                TableVersion = 2,
-                Centre = (byte)recording.info.Centre,
-                GeneratingProcess = recording.timing.Template.GeneratingProcess,
-                GridId = 0,
-                Flags = recording.annotations.IsPresent
+            VersionKey parameterKey = new VersionKey(recording.header.Version, recording.timing.Sampling.StartTime, recording.timing.Sampling.Interval);
+            TimeSeriesHeader header = new TimeSeriesHeader();
+            header.set_Length(28); // 头段常规长度
+            header.set_HeaderVersion(2);
+            header.set_ErrorCode((byte)recording.info.Station);
+            header.set_SourceType(recording.timing.Sampling.GeneratingProcess);
+            header.set_SourceSubtype(0);
+            header.set_StatusFlags(recording.annotations.HasValues
                     ? (byte)192
-                    : (byte)128,
-                Parameter = parameterKey.ToCode(),
-                LevelType = 1,
-                Level = 0,
-                TimeUnit = recording.timing.Template
-                    .TimeUnit,
-                Period1 =
-                    (byte)recording.timing.Template.ForecastTime,
-                Period2 = 0,
-                TimeRange = 0,
-                MissingCount = 0,
-                ReferenceTime = recording.info.ReferenceTime,
-                DecimalScale = recording.configuration.Packing
-                    .DecimalScale
-            };
+                    : (byte)128);
+            header.set_SensorNumber(parameterKey.ToCode());
+            header.set_ChannelNumber(1);
+            header.set_Reserved(0);
+            header.set_IntervalUnit(recording.timing.Sampling
+                    .TimeUnit);
+            header.set_IntervalCount(
+                    (byte)recording.timing.Sampling.Count);
+            header.set_Second(0);
+            header.set_Hundredths(0);
+            header.set_Spare(0);
+            header.set_StartTime(recording.info.StartTime);
+            header.set_Offset(recording.configuration.Format
+                    .MaxValue);
+            return header;
         }
 
         /// <summary>
@@ -120,41 +119,41 @@ namespace Routing
         private static Chunk CreateGridChunk(Recording recording)
         {
             ChunkData grid = new ChunkData();
-            AccessedTime source = recording.body.Grid;
-            grid.Width = (ushort)source.Width;
-            source = recording.body.Grid;
-            grid.Height = (ushort)source.Height;
-            source = recording.body.Grid;
-            MicroSpan coordinate = source.FirstLatitude;
+            SignalData.GridPart source = recording.body.Dimensions;
+            grid.ColumnCount = (ushort)source.Width;
+            source = recording.body.Dimensions;
+            grid.RowCount = (ushort)source.Height;
+            source = recording.body.Dimensions;
+            MicroSpan coordinate = source.UnitsX;
             grid.FirstLatitude =
                 MilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            coordinate = source.FirstLongitude;
+            source = recording.body.Dimensions;
+            coordinate = source.UnitsY;
             grid.FirstLongitude =
                 MilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            coordinate = source.LastLatitude;
+            source = recording.body.Dimensions;
+            coordinate = source.MaximumValue;
             grid.LastLatitude =
                 MilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            coordinate = source.LastLongitude;
+            source = recording.body.Dimensions;
+            coordinate = source.MeanValue;
             grid.LastLongitude =
                 MilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            coordinate = source.LongitudeStep;
-            grid.LongitudeStep =
+            source = recording.body.Dimensions;
+            coordinate = source.StepX;
+            grid.LongitudeIncrement =
                 CompactMilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            coordinate = source.LatitudeStep;
-            grid.LatitudeStep =
+            source = recording.body.Dimensions;
+            coordinate = source.StepY;
+            grid.LatitudeIncrement =
                 CompactMilliSpan.FromSeconds(coordinate.ToQuantity());
-            source = recording.body.Grid;
-            grid.ScanMode = source.ScanMode;
+            source = recording.body.Dimensions;
+            grid.ScanningMode = source.Origin;
             ChunkData result = grid;
-            source = recording.body.Grid;
+            source = recording.body.Dimensions;
             // Source bits 16 and 32 say the direction increments are given; either one sets bit
             // 128 in the output.
-            if ((source.ResolutionFlags & 48) > 0)
+            if ((source.MinimumValue & 48) > 0)
             {
                 result.ResolutionFlags =
                     (byte)(result.ResolutionFlags
@@ -163,12 +162,12 @@ namespace Routing
 
             // Source bit 8 is copied as it stands, so it keeps the same position in both layouts.
             byte flags = result.ResolutionFlags;
-            source = recording.body.Grid;
+            source = recording.body.Dimensions;
             result.ResolutionFlags =
-                (byte)(flags | (byte)(source.ResolutionFlags & 8));
+                (byte)(flags | (byte)(source.MinimumValue & 8));
             // Grids with vertical coordinate values cannot be written here and are rejected.
-            if (recording.timing.Section
-                .CoordinateCount > 0)
+            if (recording.timing.Header
+                .Mode > 0)
             {
                 throw new InvalidDataException(ResourceStrings.GetString(89256));
             }
@@ -177,10 +176,10 @@ namespace Routing
             // list of vertical coordinates.
             ChunkHeader chunkHeader = new ChunkHeader
             {
-                Length = result.Length + ChunkHeader.Size,
+                Length = ChunkData.Length + ChunkHeader.Size,
                 VerticalCount = 0,
-                ListOffset = 0xff,
-                DataType = 0
+                VerticalLocation = 0xff,
+                RepresentationType = 0
             };
             return new Chunk(chunkHeader, result);
         }
@@ -190,12 +189,12 @@ namespace Routing
         /// </summary>
         private static BitMask CreateBitMask(Recording recording)
         {
-            AccessedTime source = recording.body.Grid;
+            SignalData.GridPart source = recording.body.Dimensions;
             uint width = source.Width;
-            source = recording.body.Grid;
+            source = recording.body.Dimensions;
             uint height = source.Height;
-            source = recording.body.Grid;
-            byte scanMode = source.ScanMode;
+            source = recording.body.Dimensions;
+            byte scanMode = source.Origin;
             // Padding is the unused tail of the last byte; for example 5 x 3 points is 15 bits, so
             // 1 bit is unused.
             uint padding = GetPaddingBits(1, width, height);
@@ -204,7 +203,7 @@ namespace Routing
                 .Length
                                                       + SectionHeader.Size;
             sectionHeader.UnusedBits = (byte)padding;
-            sectionHeader.TableReference = 0;
+            sectionHeader.Flags = 0;
             return new BitMask(sectionHeader, recording.annotations.Data, (ushort)width, (ushort)height, scanMode);
         }
 
@@ -228,8 +227,8 @@ namespace Routing
         /// </summary>
         private static Payload CreatePayload(Recording recording)
         {
-            uint bitsPerValue = recording.configuration.Packing.BitsPerValue;
-            uint pointCount = recording.configuration.Section.PointCount;
+            uint bitsPerValue = recording.configuration.Format.SampleSize;
+            uint pointCount = recording.configuration.Header.Index;
             byte[] data = PadToOddLength(recording.metadata.Data);
             // For example, 11 bytes holding 10 values of 8 bits gives 88 - 80 = 8 unused bits.
             long unusedBits = data.Length * 8L - pointCount * bitsPerValue;
@@ -239,8 +238,8 @@ namespace Routing
             // Every edge state is Absent and the last argument is false.
             header.Flags = new TileFlags(TileFlags.SouthEdgeState.Absent, TileFlags.WestEdgeState.Absent, TileFlags.EastEdgeState.Absent, false);
             header.UnusedBits = (uint)unusedBits;
-            header.BinaryScale = recording.configuration.Packing.BinaryScale;
-            header.ReferenceValue = recording.configuration.Packing.ReferenceValue;
+            header.BinaryScale = recording.configuration.Format.MinValue;
+            header.ReferenceValue = recording.configuration.Format.Scale;
             header.BitsPerValue = (byte)bitsPerValue;
             return new Payload(header, data);
         }

@@ -5,7 +5,10 @@ namespace Routing
 {
     /// <summary>
     /// Grid section of a recording: its header and the grid dimensions (Size, also read as
-    /// Dimensions).
+    /// Dimensions). ImageEncoder reads the grid's first point (UnitsX latitude, UnitsY longitude),
+    /// resolution flags (MinimumValue), last point (MaximumValue, MeanValue), increments (StepX
+    /// along a parallel, StepY along a meridian) and scanning mode (Origin); the points and
+    /// increments are millionths of a degree.
     /// </summary>
     internal class SignalData
     {
@@ -40,13 +43,13 @@ namespace Routing
             public uint Height;
             public double OffsetX;
             public double OffsetY;
-            public byte UnitsX;
-            public byte UnitsY;
-            public double MinimumValue;
-            public double MaximumValue;
-            public double MeanValue;
-            public double StepX;
-            public double StepY;
+            public MicroSpan UnitsX;
+            public MicroSpan UnitsY;
+            public byte MinimumValue;
+            public MicroSpan MaximumValue;
+            public MicroSpan MeanValue;
+            public MicroSpan StepX;
+            public MicroSpan StepY;
             public byte Origin;
         }
     }

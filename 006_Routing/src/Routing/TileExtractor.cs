@@ -138,12 +138,12 @@ namespace Routing
 			public TileGrid(VolumeImage image, Routing.TileGrid grid)
 			{
 				int tileSize = (int)grid.TileSize;
-				ChunkData layout = image.Shape.Layout;
+				ChunkData layout = image.Shape.LatLonGrid;
 				IndexRange[] latRanges = new IndexRange[grid.NumberOfTilesLatitudinally];
-				int latIndex = layout.LatCount - 1;
+				int latIndex = (int)layout.RowCount - 1;
 				// Coordinates are compared in thousandths of a degree. The scan starts at the last
 				// latitude index and walks down past every latitude above the grid's top edge.
-				while (layout.LatitudeAt(latIndex).Value > grid.MaxLatitude * 1000)
+				while (layout.LatitudeAt(latIndex).FixedPoint > grid.MaxLatitude * 1000)
 				{
 					latIndex--;
 				}
@@ -156,7 +156,7 @@ namespace Routing
 					int start = latIndex;
 					// Every latitude still above the bottom edge belongs to this row, so start
 					// moves down until it reaches the first latitude at or below that edge.
-					while (layout.LatitudeAt(start).Value > bottom)
+					while (layout.LatitudeAt(start).FixedPoint > bottom)
 					{
 						latIndex--;
 						start--;
@@ -167,11 +167,11 @@ namespace Routing
 				}
 				IndexRange[] lonRanges = new IndexRange[grid.NumberOfTilesLongitudinally];
 				int lonIndex = 0;
-				while (layout.LongitudeAt(lonIndex).Value < grid.MinLongitude * 1000)
+				while (layout.LongitudeAt(lonIndex).FixedPoint < grid.MinLongitude * 1000)
 				{
 					lonIndex++;
 				}
-				for (int column = 0; lonIndex < layout.LonCount && column < grid.NumberOfTilesLongitudinally; column++)
+				for (int column = 0; lonIndex < layout.ColumnCount && column < grid.NumberOfTilesLongitudinally; column++)
 				{
 					// This is the right edge of this tile column. With MinLongitude 0, tileSize 5
 					// and column 2, it is 15000.
@@ -180,7 +180,7 @@ namespace Routing
 					int start = lonIndex;
 					// The LonCount - 1 bound keeps end + 1 inside the layout, so the last column
 					// stops at the final longitude.
-					while (lonIndex < layout.LonCount - 1 && layout.LongitudeAt(end + 1).Value < right)
+					while (lonIndex < (int)layout.ColumnCount - 1 && layout.LongitudeAt(end + 1).FixedPoint < right)
 					{
 						lonIndex++;
 						end++;
@@ -196,14 +196,14 @@ namespace Routing
 						IndexRange latRange = latRanges[row];
 						GridCell cell = new GridCell(grid.GetTile(row, column), lonRange, latRange, layout.LatitudeAt(latRange.Start), layout.LatitudeAt(latRange.End), layout.LongitudeAt(lonRange.Start), layout.LongitudeAt(lonRange.End));
 						// Dictionary.Add throws if two tiles share a CanonicalString.
-						cells.Add(cell.Tile.CanonicalString, cell);
+						cells.Add(cell.Tile.Id, cell);
 					}
 				}
 			}
 
 			public GridCell GetCell(TileCell tile)
 			{
-				return GetCell(tile.CanonicalString);
+				return GetCell(tile.Id);
 			}
 
 			public GridCell GetCell(string key)
@@ -220,8 +220,8 @@ namespace Routing
 			int tileSize = (int)grid.TileSize;
 			// This is the number of grid points per tile along each axis. A 5 degree tile with a
 			// step of 250 thousandths gives 20.
-			int lonPerTile = tileSize * 1000 / layout.LonStep.Value;
-			int latPerTile = tileSize * 1000 / layout.LatStep.Value;
+			int lonPerTile = tileSize * 1000 / layout.LongitudeIncrement.FixedPoint;
+			int latPerTile = tileSize * 1000 / layout.LatitudeIncrement.FixedPoint;
 			int row = lonIndex % lonPerTile;
 			int column = latPerTile - latIndex % latPerTile - 1;
 			int tileColumn = lonIndex / lonPerTile;
@@ -249,14 +249,14 @@ namespace Routing
 			}
 			foreach (TileGrid.GridCell cell in tileGrid.Cells)
 			{
-				ChunkData layout = image.Shape.Layout;
-				layout.LatFirst = cell.LatFirst;
-				layout.LatLast = cell.LatLast;
-				layout.LonFirst = cell.LonFirst;
-				layout.LonLast = cell.LonLast;
+				ChunkData layout = image.Shape.LatLonGrid;
+				layout.FirstLatitude = cell.LatFirst;
+				layout.LastLatitude = cell.LatLast;
+				layout.FirstLongitude = cell.LonFirst;
+				layout.LastLongitude = cell.LonLast;
 				// The cast to ushort truncates counts above 65535.
-				layout.LonCount = (ushort)cell.RowRange.Count;
-				layout.LatCount = (ushort)cell.ColumnRange.Count;
+				layout.ColumnCount = (ushort)cell.RowRange.Count;
+				layout.RowCount = (ushort)cell.ColumnRange.Count;
 				Chunk chunk = new Chunk(image.Shape.Header, layout);
 				groups.Groups.Add(new TileGroup(cell.Tile, VolumeImage.Create(image, chunk, cell.Values)));
 			}
@@ -271,11 +271,11 @@ namespace Routing
 			double lonEnd = 180.0;
 			double latStart = -81.0;
 			double latEnd = 81.0;
-			short noDataValue = image.Info.NoDataValue;
-			int tileWidth = (int)(zoom / image.Shape.Layout.LonStep.ToQuantity().Degrees);
-			int tileHeight = (int)(zoom / image.Shape.Layout.LatStep.ToQuantity().Degrees);
-			int rowLength = image.Shape.GetRowLength();
-			int valueSize = image.Data.Header.ValueSize;
+			short noDataValue = image.Info.DecimalScale;
+			int tileWidth = (int)(zoom / image.Shape.LatLonGrid.LongitudeIncrement.ToQuantity().Degrees);
+			int tileHeight = (int)(zoom / image.Shape.LatLonGrid.LatitudeIncrement.ToQuantity().Degrees);
+			int rowLength = (int)image.Shape.GetWidth();
+			int valueSize = image.Data.Header.BitsPerValue;
 			// The mask offsets must be computed with the same start, end, span and tile sizes as
 			// the loops below. ExtractPayload looks them up by the same payload offsets.
 			Dictionary<int, int> maskOffsets = GetMaskOffsets(image, tileSpan, MathExtensions2.ToAngle(lonStart, Severity2.None), MathExtensions2.ToAngle(lonEnd, Severity2.None), MathExtensions2.ToAngle(latStart, Severity2.None), MathExtensions2.ToAngle(latEnd, Severity2.None), tileWidth, tileHeight);
@@ -330,7 +330,7 @@ namespace Routing
 				return null;
 			}
 			Dictionary<int, int> result = new Dictionary<int, int>();
-			int rowLength = image.Shape.GetRowLength();
+			int rowLength = (int)image.Shape.GetWidth();
 			int offset = 0;
 			int maskOffset = 0;
 			for (Angle4 latitude = latStart; Angle4.LessThan(latitude, latEnd); latitude = Angle4.Add(latitude, span))
@@ -357,25 +357,25 @@ namespace Routing
 
 		private static Chunk CropChunk(this Chunk chunk, Angle4 latitude, Angle4 longitude, Angle4 span)
 		{
-			if (chunk.Header.Compression != 0)
+			if (chunk.Header.RepresentationType != 0)
 			{
 				// Only uncompressed chunks can be cut by offset.
 				throw new NotSupportedException("1KMAreasTC is not supported for your task.");
 			}
-			ChunkData layout = chunk.Layout;
+			ChunkData layout = chunk.LatLonGrid;
 			ChunkHeader header = chunk.Header;
-			layout.LatFirst = MilliSpan.FromSeconds(latitude);
-			layout.LonFirst = MilliSpan.FromSeconds(longitude);
+			layout.FirstLatitude = MilliSpan.FromSeconds(latitude);
+			layout.FirstLongitude = MilliSpan.FromSeconds(longitude);
 			// Last is one step short of first plus span, so neighbouring tiles do not share an
 			// edge point.
-			layout.LatLast = MilliSpan.FromSeconds(Angle4.Subtract(Angle4.Add(latitude, span), chunk.Layout.LatStep.ToQuantity()));
-			layout.LonLast = MilliSpan.FromSeconds(Angle4.Subtract(Angle4.Add(longitude, span), chunk.Layout.LonStep.ToQuantity()));
+			layout.LastLatitude = MilliSpan.FromSeconds(Angle4.Subtract(Angle4.Add(latitude, span), chunk.LatLonGrid.LatitudeIncrement.ToQuantity()));
+			layout.LastLongitude = MilliSpan.FromSeconds(Angle4.Subtract(Angle4.Add(longitude, span), chunk.LatLonGrid.LongitudeIncrement.ToQuantity()));
 			// The division is truncated, so a span that is not a whole number of steps drops the
 			// partial step.
-			double lonCount = span.Degrees / layout.LonStep.ToQuantity().Degrees;
-			layout.LonCount = (ushort)lonCount;
-			double latCount = span.Degrees / layout.LatStep.ToQuantity().Degrees;
-			layout.LatCount = (ushort)latCount;
+			double lonCount = span.Degrees / layout.LongitudeIncrement.ToQuantity().Degrees;
+			layout.ColumnCount = (ushort)lonCount;
+			double latCount = span.Degrees / layout.LatitudeIncrement.ToQuantity().Degrees;
+			layout.RowCount = (ushort)latCount;
 			return new Chunk(header, layout);
 		}
 
@@ -392,7 +392,7 @@ namespace Routing
 			SectionHeader header = mask.Header;
 			header.Length = SectionHeader.Size + (uint)array.Length;
 			header.UnusedBits = (byte)unusedBits;
-			return new BitMask(header, array, width, height, shape.GetMaskFormat());
+			return new BitMask(header, array, width, height, shape.GetResolution());
 		}
 
 		private static Payload ExtractPayload(Payload payload, BitMask mask, Chunk chunk, short noDataValue, int valueSize, int width, int height, int rowLength, int offset, Dictionary<int, int> maskOffsets)

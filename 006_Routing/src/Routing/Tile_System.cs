@@ -96,6 +96,11 @@ namespace Routing
             get { return (int)longitudeMin; }
         }
 
+        public int MaxLatitude
+        {
+            get { return (int)latitudeMax; }
+        }
+
         public int NumberOfTilesLatitudinally
         {
             get { return tilesLatitudinally; }

@@ -5,7 +5,10 @@ namespace Routing
 {
     /// <summary>
     /// Timing section of a recording: its header and the sampling (Group, also read as Sampling):
-    /// start and interval in seconds, and the number of intervals.
+    /// start and interval in seconds, and the number of intervals. ImageEncoder reads the header's
+    /// Mode as the count of vertical coordinates, StartTime and Interval as the parameter category
+    /// and number (as Recording.Key does), the generating process, and Count intervals of TimeUnit
+    /// as the forecast time.
     /// </summary>
     internal class TimingData
     {
@@ -28,6 +31,8 @@ namespace Routing
         {
             public int StartTime;
             public int Interval;
+            public byte GeneratingProcess;
+            public byte TimeUnit;
             public int Count;
 
             /// <summary>
