@@ -47,9 +47,9 @@ namespace Routing {
                 return FormatZoneIntersections();
             // Custom properties are checked only after every built-in key, so a property named
             // like a built-in key is never reached.
-            if (waypoint.Properties.Contains(key))
-                return OptionValue.Create(waypoint.Properties.GetValue(key));
-            return OptionValue.NotFound;
+            if (waypoint.Properties.HasAttribute(key))
+                return OptionValue.Create(waypoint.Properties.GetString(key));
+            return OptionValue.Disabled;
         }
         OptionValue FormatZoneIntersections() {
             List<Tuple<Zone2, RouteWaypoint>> intersections = new List<Tuple<Zone2, RouteWaypoint>>();
@@ -75,10 +75,10 @@ namespace Routing {
         }
         OptionValue FormatEta(Waypoint4 target) {
             if (target == null)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             DateTime? eta = target.Eta;
             if (!eta.HasValue)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             DateTime value = eta.Value;
             return OptionValue.Create(value.ToString(ResourceStrings.GetString(16431), CultureInfo.CurrentCulture));
         }
@@ -90,21 +90,21 @@ namespace Routing {
         }
         OptionValue FormatSpeed() {
             if (waypoint.Leg == null)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             // A leg whose speed calculation failed gives an empty value, not a stale or zero
             // speed.
             if (waypoint.Leg.SpeedErrored)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             Angle3 speed = waypoint.Leg.Speed;
             if (!speed.HasValue)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             return OptionValue.Create(speed.Format(Angle3.AngleUnit.Minutes, ResourceStrings.GetString(7625), CultureInfo.CurrentCulture));
         }
         OptionValue FormatBearing() {
             // Bearing is shown whenever a leg exists, with no error or HasValue check like the one
             // FormatSpeed makes.
             if (waypoint.Leg == null)
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             return OptionValue.Create(Angle.FromDegrees(new double?(waypoint.Leg.BearingToNext)).ToString());
         }
         OptionValue FormatDistanceFromStart() {
@@ -132,7 +132,7 @@ namespace Routing {
             if (distance.IsValid)
                 if (distance.HasValue)
                     return OptionValue.Create(distance.Format(Length2.LengthUnit.NauticalMiles, ResourceStrings.GetString(7625), null));
-            return OptionValue.Empty;
+            return OptionValue.Disabled;
         }
         bool IsNotCurrent(Waypoint4 item) {
             // Reference comparison: another waypoint object with equal data does not count as the

@@ -142,17 +142,22 @@ namespace Routing
         }
 
         /// <summary>
-        /// Whether routing through the route options is enabled (RouteManager).
+        /// The route plan header's schema name and version: the values RouteViewModel2 hands its
+        /// RouteHeader.
         /// </summary>
-        public static bool IsEnabled
+        public static string SchemaName
         {
             get
             {
-                return AppConfiguration.Read(AppConfiguration.CalculationSettings, "RouteOptionsEnabled", false);
+                return ResourceStrings.GetString(457638);
             }
-            set
+        }
+
+        public static string VersionNumber
+        {
+            get
             {
-                AppConfiguration.Write(AppConfiguration.CalculationSettings, "RouteOptionsEnabled", value);
+                return ResourceStrings.GetString(72950);
             }
         }
     }

@@ -179,8 +179,8 @@ namespace Routing
         /// </summary>
         public bool IsEnabled
         {
-            get => PricingConfig.IsEnabled;
-            set => PricingConfig.IsEnabled = value;
+            get => PricingConfig.LoadLibertyLytens;
+            set => PricingConfig.LoadLibertyLytens = value;
         }
 
         private void RecalculateRouting()

@@ -61,7 +61,7 @@ namespace Routing
                 routingPoints.
                     AddRange(
                     (vessel.Routing.
-                        RoutingPoints).Select(
+                        Items).Select(
                             c => new ItemViewModel(c)));
                 // The designer passes null for the licence manager and the event hub, so
                 // VesselViewModel gets only the unit values here.
@@ -115,7 +115,7 @@ namespace Routing
             RoutePlanTemplatesManager = a.RoutePlanTemplatesManager;
             // Setting this copies the manager's template into the field; SetProperty then reports
             // a change and the same value is written back to the manager.
-            CurrentRoutePlanTemplate = RoutePlanTemplatesManager.CurrentTemplate;
+            CurrentRoutePlanTemplate = RoutePlanTemplatesManager.SelectedTemplate;
             RoutePlanTemplatesManager.TemplateChanged +=
                 OnTemplateChanged;
         }
@@ -165,7 +165,7 @@ namespace Routing
 
         private void OnTemplateChanged()
         {
-            CurrentRoutePlanTemplate = RoutePlanTemplatesManager.CurrentTemplate;
+            CurrentRoutePlanTemplate = RoutePlanTemplatesManager.SelectedTemplate;
         }
 
         private void RecalculationComplete()
@@ -175,7 +175,7 @@ namespace Routing
             routingPoints.Clear();
             routingPoints.
                 AddRange(
-                vessel.Routing.RoutingPoints.
+                vessel.Routing.Items.
                 Select(c => new ItemViewModel(c)));
             OnPropertyChanged("Alert");
             OnPropertyChanged("RoutingPoints");
@@ -238,7 +238,7 @@ namespace Routing
                 // The manager is updated only when the value really changes, so setting it again
                 // from OnTemplateChanged writes nothing back and cannot loop.
                 if(SetProperty(ref currentRoutePlanTemplate,value, "CurrentRoutePlanTemplate"))
-                    RoutePlanTemplatesManager.CurrentTemplate = value;
+                    RoutePlanTemplatesManager.SelectedTemplate = value;
             }
         }
 
@@ -254,7 +254,7 @@ namespace Routing
         {
             get
             {
-                return vessel.Routing.HasRoutingPoints;
+                return vessel.Routing.IsReady;
             }
         }
 
@@ -263,7 +263,7 @@ namespace Routing
             get
             {
                 return
-                    vessel.Routing.HasNonDefaults;
+                    vessel.Routing.IsValid;
             }
         }
 
@@ -490,13 +490,13 @@ namespace Routing
         {
             get
             {
-                return vessel.Routing.AntiPiracyRouting;
+                return vessel.Routing.IsEnabled;
             }
             set
             {
-                if(value != vessel.Routing.AntiPiracyRouting)
+                if(value != vessel.Routing.IsEnabled)
                     {
-                    vessel.Routing.AntiPiracyRouting = value;
+                    vessel.Routing.IsEnabled = value;
                     // Anti-piracy routing can change what is shown elsewhere on the panel, so
                     // every binding refreshes.
                     OnPropertyChanged("");
@@ -625,7 +625,7 @@ namespace Routing
         {
             // A reset is asked for only when something differs from the defaults; otherwise the
             // command does nothing and no confirmation appears.
-            if(vessel.Routing.HasNonDefaults)
+            if(vessel.Routing.IsValid)
                 AwaitingResetConfirmation = true;
         }
     }

@@ -725,7 +725,7 @@ namespace Routing
         /// </summary>
         internal void RefreshRouteTemplate()
         {
-            var template = TemplateManager.CurrentTemplate;
+            var template = TemplateManager.SelectedTemplate;
             template.Reload();
             ApplyTemplate(template);
         }
@@ -761,7 +761,7 @@ namespace Routing
 
         private void OnTemplateChanged()
         {
-            ApplyTemplate(TemplateManager.CurrentTemplate);
+            ApplyTemplate(TemplateManager.SelectedTemplate);
         }
 
         public bool ShowAutoRouteTab
@@ -940,7 +940,7 @@ namespace Routing
 
                 // The template is applied after currentRoute is set, because ApplyTemplate clears
                 // the checklist when no route is loaded.
-                ApplyTemplate(TemplateManager.CurrentTemplate);
+                ApplyTemplate(TemplateManager.SelectedTemplate);
 
                 OnPropertyChanged(ResourceStrings.GetString(26689));
                 OnPropertyChanged(ResourceStrings.GetString(26704));
@@ -1164,10 +1164,10 @@ namespace Routing
             }
 
             fullRoutePlan = new RouteViewModel2(currentRoute, routeInfo, false, messenger, licenseManager,
-                TemplateManager.CurrentTemplate);
+                TemplateManager.SelectedTemplate);
 
             condensedRoutePlan = new RouteViewModel2(currentRoute, routeInfo, true, messenger, licenseManager,
-                TemplateManager.CurrentTemplate);
+                TemplateManager.SelectedTemplate);
 
             OnPropertyChanged(ResourceStrings.GetString(27203));
             OnPropertyChanged(ResourceStrings.GetString(5689));
@@ -1299,18 +1299,18 @@ namespace Routing
                     if (dialog.ShowDialog().Value)
                     {
                         var commentDocument = new Telerik.Windows.Documents.FormatProviders.Xaml.XamlFormatProvider().Import(routeComment);
-                        RouteViewModel3 context = CreateTemplateContext(TemplateManager.CurrentTemplate);
+                        RouteViewModel3 context = CreateTemplateContext(TemplateManager.SelectedTemplate);
 
                         ChartReportBuilder report;
                         // After an areas lookup has failed with a COM error, the report is built
                         // without areas.
                         if (prirorioAvailable)
                         {
-                            report = new ChartReportBuilder(fullRoutePlan, licenseManager, context, TemplateManager.CurrentTemplate, ChartsOnRoute.List, PRIRORIOAreas.AreasOnRoute);
+                            report = new ChartReportBuilder(fullRoutePlan, licenseManager, context, TemplateManager.SelectedTemplate, ChartsOnRoute.List, PRIRORIOAreas.AreasOnRoute);
                         }
                         else
                         {
-                            report = new ChartReportBuilder(fullRoutePlan, licenseManager, context, TemplateManager.CurrentTemplate, ChartsOnRoute.List, null);
+                            report = new ChartReportBuilder(fullRoutePlan, licenseManager, context, TemplateManager.SelectedTemplate, ChartsOnRoute.List, null);
                         }
 
                         report.Save(dialog.FileName);

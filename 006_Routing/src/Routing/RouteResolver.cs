@@ -90,11 +90,11 @@ namespace Routing
             }
             // The custom property lookup uses the name exactly as given, unlike the fixed names,
             // which match without regard to case.
-            if (RouteModel.Properties.ContainsKey(name))
+            if (RouteModel.Properties.HasAttribute(name))
             {
-                return OptionValue.Create(RouteModel.Properties.GetValue(name));
+                return OptionValue.Create(RouteModel.Properties.GetString(name));
             }
-            return OptionValue.NotFound;
+            return OptionValue.Disabled;
         }
 
         #endregion Public Methods
@@ -109,9 +109,9 @@ namespace Routing
             if (distance.HasValue)
             {
                 // The distance is always given in nautical miles, whatever unit the route uses.
-                return OptionValue.Create(distance.Format(Length2.LengthUnit.NauticalMile, ResourceStrings.GetString(7625), null));
+                return OptionValue.Create(distance.Format(Length2.LengthUnit.NauticalMiles, ResourceStrings.GetString(7625), null));
             }
-            return OptionValue.Empty;
+            return OptionValue.Disabled;
         }
 
         /// <summary>
@@ -176,12 +176,12 @@ namespace Routing
         {
             if (waypoint == null)
             {
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             }
 
             if (!waypoint.Eta.HasValue)
             {
-                return OptionValue.Empty;
+                return OptionValue.Disabled;
             }
 
             var datetime = waypoint.Eta.Value;
@@ -219,7 +219,7 @@ namespace Routing
                 // The duration is shown with at most two parts.
                 return OptionValue.Create(GeneralExtensions.ToFriendlyDuration(span, 2));
             }
-            return OptionValue.Empty;
+            return OptionValue.Disabled;
         }
 
         #endregion Private Methods

@@ -64,7 +64,7 @@ namespace Routing
 
         /// <summary>
         /// Keys are checked in this order, ignoring case, with or without a "Route." prefix. An
-        /// unknown key gives OptionValue.Empty rather than throwing.
+        /// unknown key gives OptionValue.Disabled rather than throwing.
         /// </summary>
         public OptionValue Resolve(string key)
         {
@@ -84,7 +84,7 @@ namespace Routing
             {
                 return FormatTimestamp();
             }
-            return OptionValue.Empty;
+            return OptionValue.Disabled;
         }
 
         private OptionValue FormatTimestamp()

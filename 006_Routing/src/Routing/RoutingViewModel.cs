@@ -324,14 +324,14 @@ namespace Routing
 
         public IEnumerable<Harbour> ReadRouteCodes()
         {
-            return PricingConfig.RouteCodes
+            return PricingConfig.RouteState
                 .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(x => ParseRouteCode(x));
         }
 
         public bool GetAntiPiracySetting()
         {
-            return PricingConfig.AntiPiracyRouting;
+            return PricingConfig.LoadLibertyLytens;
         }
 
         private Harbour ParseRouteCode(string item)

@@ -154,7 +154,7 @@ namespace Routing
 
             // Attention features are not filtered per item. This flag hides or shows all of them
             // together.
-            ShowAtt = preferences.ShowAttFeatures;
+            ShowAtt = preferences.ShowTides;
         }
 
         public List<Waypoint3> GetAttFeatures()
@@ -170,7 +170,7 @@ namespace Routing
         /// </summary>
         private bool FilterZone(LayerFilter p, Zone2 z)
         {
-            if (!p.ShowCoarsePredictions)
+            if (!p.ShowMarineServices)
             {
                 if (z.Type.Equals("coarsePrediction", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -178,7 +178,7 @@ namespace Routing
                 }
             }
 
-            if (!p.ShowFinePredictions)
+            if (!p.ShowNavAreas)
             {
                 if (z.Type.Equals("finePrediction", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -186,7 +186,7 @@ namespace Routing
                 }
             }
 
-            if (!p.ShowPortblockPredictions)
+            if (!p.ShowSars)
             {
                 if (z.Type.Equals("portBlockPrediction", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -194,7 +194,7 @@ namespace Routing
                 }
             }
 
-            if (!p.ShowIntendedMove)
+            if (!p.ShowAenp)
             {
                 if (z.Type.Equals("IntendedMove", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -202,7 +202,7 @@ namespace Routing
                 }
             }
 
-            if (!p.ShowTowageSupportPredictions)
+            if (!p.ShowZones)
             {
                 if (z.Type.Equals("TowageSupportPrediction", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -210,7 +210,7 @@ namespace Routing
                 }
             }
 
-            if (!p.ShowAtt)
+            if (!p.ShowOverlays)
             {
                 if (z.Type.Equals("Att", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -219,7 +219,7 @@ namespace Routing
             }
 
             // A single preference controls both RestrictedArea and ZonesOfTransits.
-            if (!p.ShowRestrictedAreaorZonesOfTransits)
+            if (!p.ShowMarpol)
             {
                 if (z.Type.Equals("RestrictedArea", StringComparison.InvariantCultureIgnoreCase) ||
                     z.Type.Equals("ZonesOfTransits", StringComparison.InvariantCultureIgnoreCase))
@@ -227,7 +227,7 @@ namespace Routing
                     return false;
                 }
             }
-            if (!p.ShowOrangezone)
+            if (!p.ShowLoadLines)
             {
                 if (z.Type.Equals("Orangezone", StringComparison.InvariantCultureIgnoreCase))
                     return false;
