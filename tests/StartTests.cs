@@ -74,5 +74,24 @@ namespace Routing.Tests
             registry.RegisterClass(replacement);
             Assert.Same(replacement, registry.GetRequiredClass<Updater>());
         }
-    }
+
+        // Job 55: a chart task published before the charts page has registered its handler (the
+        // planning pane asks first) waits and reaches the handler when it registers; a later task
+        // goes straight through, after it.
+        [Fact]
+        public void ChartTasksReachTheChartsPageHandlerInOrder()
+        {
+            var hub = new EventDispatcher();
+            var early = new OBBEBEX.ChartTask(EntryFilter.ByProviderNames(new[] { "GB100001" }, ProductGuids.ThirdTypeId), "GB100001");
+            hub.Publish(early);
+
+            var received = new System.Collections.Generic.List<OBBEBEX.ChartTask>();
+            hub.RegisterChartTaskHandler(received.Add);
+            Assert.Same(early, Assert.Single(received));
+
+            var all = OBBEBEX.ChartTask.CreateUpdateAll();
+            hub.QueueChartTask(all);
+            Assert.Equal(new[] { early, all }, received);
+        }
+}
 }

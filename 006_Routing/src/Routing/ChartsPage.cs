@@ -63,7 +63,7 @@ namespace Routing
 		internal void SelectItem(ChartListItem item)
 		{
 			_messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31396))
-				.AddField("Entitlements", _logSink.Description)
+				.AddField("Entitlements", _logSink.EntryCount)
 				.AddField(ResourceStrings.GetString(11696), item.GetKey())
 				.AddField(ResourceStrings.GetString(26830), item.GetValue()));
 
@@ -85,7 +85,7 @@ namespace Routing
 			if (field is TextPrompt)
 			{
 				var prompt = (TextPrompt) field;
-				string d = resolver.Resolve(prompt.Name).Description;
+				string d = resolver.Resolve(prompt.Name).Label;
 				return new FormFieldItem(this, prompt, d);
 			}
 

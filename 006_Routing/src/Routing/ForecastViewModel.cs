@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Input;
 using System.Collections.Generic;
 using System.Globalization;
-using OBBEBEX.Helpers;
 using System.Xml.Linq;
 using System.Linq;
 
@@ -69,13 +68,13 @@ namespace Routing
         public BusyTracker BusynessSharer { get; }
 
         /// <summary>
-        /// This is false while either Option2 or Option3 is busy, or while the expiry state lacks
-        /// FreshMemory. BusyChanged and LicenceChanged both re-notify it, so the button state
+        /// This is false while either Option2 or Option3 is busy, or while the licence has no
+        /// weather component (IsWeatherAvailable). BusyChanged and LicenceChanged both re-notify it, so the button state
         /// follows either change.
         /// </summary>
         public bool CanDownloadForView =>
             !BusynessSharer.IsBusy(ComponentKind.Option2, ComponentKind.Option3) &&
-            this.model.Expiry.FreshMemory;
+            this.model.Expiry.IsWeatherAvailable;
 
         private void CheckForMessages(Licence licence)
         {
@@ -112,11 +111,11 @@ namespace Routing
 
                 HaveAvailableInformation = false;
 
-                // Without FreshMemory nothing is fetched, yet HaveAvailableInformation still ends
+                // Without a weather component nothing is fetched, yet HaveAvailableInformation still ends
                 // up true and the previous times stay in place.
-                if (this.model.Expiry.FreshMemory)
+                if (this.model.Expiry.IsWeatherAvailable)
                 {
-                    UpdateStatus brk = await StatusFetcher.FetchStatusAsync(LicenceService.CurrentKey, ct);
+                    UpdateStatus brk = await StatusFetcher.FetchStatusAsync(LicenceService.StatusResponseLocation, ct);
 
                     this.GeneralPredTime = brk.General;
                     this.IceAndLowPredTime = brk.IceAndLow;
@@ -365,7 +364,7 @@ namespace Routing
             this.ResetErrorInformation();
             // An out-of-date licence stops the download before the instance lock is taken or the
             // network is touched.
-            if (this.model.Expiry.StateOfPlay == OBBEBEX.Enums.Expiry.OutOfDate)
+            if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
             {
                 this.ErrorDetail = Strings.DownloadExpired;
                 this.ErrorContext = Strings.MessageViewModel562;
@@ -712,7 +711,7 @@ namespace Routing
                 // The conversion happens first, but an expired licence overrides the time. When
                 // the licence is valid but this forecast is not allowed, the text shows DoNotUse
                 // instead of the time.
-                if (this.model.Expiry.StateOfPlay == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }
@@ -734,7 +733,7 @@ namespace Routing
                 DateTime d = this.IceAndLowPredTime;
                 d = d.ToLocalTime();
                 string s = d.ToString(Strings.TimeFormat, CultureInfo.CurrentCulture);
-                if (this.model.Expiry.StateOfPlay == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }
@@ -756,7 +755,7 @@ namespace Routing
                 DateTime d = this.SeaIceSurveyTime;
                 d = d.ToLocalTime();
                 string s = d.ToString(Strings.TimeFormat, CultureInfo.CurrentCulture);
-                if (this.model.Expiry.StateOfPlay == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }

@@ -52,7 +52,7 @@ namespace Routing
         public async Task RenameAsync(string dir)
         {
             // Only the top directory is searched; subfolders are ignored.
-            var keyFiles = Directory.EnumerateFiles(dir, Constants.FileExtensions.KeyFileSearchPattern, SearchOption.TopDirectoryOnly);
+            var keyFiles = Directory.EnumerateFiles(dir, OBBEBEX.Resources.Constants.FileExtensions.KeyFileSearchPattern, SearchOption.TopDirectoryOnly);
 
             // The success message is shown once if at least one file imported, even when others
             // failed.
@@ -64,7 +64,7 @@ namespace Routing
                     ImportLicenseFile(fileName);
                     // The file is renamed only after a successful import, so a failed file keeps
                     // its extension and will be found again next time.
-                    File.Move(fileName, Path.ChangeExtension(fileName, Constants.FileExtensions.ImportedKeyFile));
+                    File.Move(fileName, Path.ChangeExtension(fileName, OBBEBEX.Resources.Constants.FileExtensions.ImportedKeyFile));
                     importSuccess = true;
                 }
                 catch (Exception ex)
@@ -90,7 +90,7 @@ namespace Routing
         /// </summary>
         public void Attach(string[] files)
         {
-            var filterWithoutNewFilePatternOperand = files.Where(a => Path.GetExtension(a).Equals(Constants.FileExtensions.KeyFile, StringComparison.InvariantCultureIgnoreCase));
+            var filterWithoutNewFilePatternOperand = files.Where(a => Path.GetExtension(a).Equals(OBBEBEX.Resources.Constants.FileExtensions.KeyFile, StringComparison.InvariantCultureIgnoreCase));
 
             bool AssociatedVMSuccess = false;
             foreach (string fileName in filterWithoutNewFilePatternOperand)
@@ -131,12 +131,12 @@ namespace Routing
             }
 
             var aenpfull = new ServiceStatusResponse(result);
-            if (aenpfull.IsValidDCExpiredPayload)
+            if (aenpfull.IsNotAuthorised)
             {
                 throw new Exception(OBBEBEX.Exceptions.MemorizedUserAccountSecurityCredentialsResource.AVCSDate);
             }
 
-            if (!aenpfull.IsValidContentTypePayload)
+            if (!aenpfull.IsAuthorised)
             {
                 throw new Exception(OBBEBEX.Exceptions.MemorizedUserAccountSecurityCredentialsResource.AVCSNotActivated);
             }
@@ -149,7 +149,7 @@ namespace Routing
                 throw new Exception(OBBEBEX.Exceptions.MemorizedMemberResource.AVCSAKYIsInvalid);
             }
 
-            if (body.ExpiredAt == OBBEBEX.Enums.Expiry.OutOfDate)
+            if (body.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
             {
                 throw new Exception(OBBEBEX.Exceptions.MemorizedMemberResource.AVCSAccessLicenseExpired);
             }
@@ -169,7 +169,7 @@ namespace Routing
                         aenpfull.AenpLastUpdated ?? DateTime.UtcNow,
                         aenpfull.AenpPermits);
 
-                    FileStore.EncryptDirectoryStructure(Knowledge.AenpStore.RootPath, Knowledge.AENPFolders,
+                    OBBEBEX.Storage.FileStore.EncryptDirectoryStructure(Knowledge.AenpStore.RootPath, Knowledge.AENPFolders,
                         OBBEBEX.Encryption.EncryptionConstants.EncryptionModeCheckSelectedFiles);
                     Knowledge.ApplyPermits();
                     u = true;

@@ -87,7 +87,7 @@ namespace Routing
             // not observed here.
             System.Threading.Tasks.Task dp = System.Threading.Tasks.Task.Run(new Func<System.Threading.Tasks.Task>(this.SendSupportOnStartup));
             PathResolver pathResolver = new PathResolver(Knowledge.Senc);
-            this.emailUpdateSequence = new SequenceResetPrompt(BusynessSharer, pathResolver.ResolvedPath);
+            this.emailUpdateSequence = new SequenceResetPrompt(BusynessSharer, pathResolver.LogFolder);
             // Runs after licensing and applicationVersion are created so both null checks pass and
             // the licence state is applied at start.
             UpdateEnabledStates();

@@ -142,5 +142,221 @@ namespace Routing {
                 return ResourceManager.GetString("SCHEDULE_STATE", resourceCulture);
             }
         }
+
+        internal static string Cancelling {
+            get {
+                return ResourceManager.GetString("Cancelling", resourceCulture);
+            }
+        }
+
+        internal static string CheckBreakAccess {
+            get {
+                return ResourceManager.GetString("CheckBreakAccess", resourceCulture);
+            }
+        }
+
+        internal static string CheckBreakErrContext {
+            get {
+                return ResourceManager.GetString("CheckBreakErrContext", resourceCulture);
+            }
+        }
+
+        internal static string CodePlace {
+            get {
+                return ResourceManager.GetString("CodePlace", resourceCulture);
+            }
+        }
+
+        internal static string DesignDownloadMessage {
+            get {
+                return ResourceManager.GetString("DesignDownloadMessage", resourceCulture);
+            }
+        }
+
+        internal static string DoNotUse {
+            get {
+                return ResourceManager.GetString("DoNotUse", resourceCulture);
+            }
+        }
+
+        internal static string DownloadAccess {
+            get {
+                return ResourceManager.GetString("DownloadAccess", resourceCulture);
+            }
+        }
+
+        internal static string DownloadCancel {
+            get {
+                return ResourceManager.GetString("DownloadCancel", resourceCulture);
+            }
+        }
+
+        internal static string DownloadClearing {
+            get {
+                return ResourceManager.GetString("DownloadClearing", resourceCulture);
+            }
+        }
+
+        internal static string DownloadExpired {
+            get {
+                return ResourceManager.GetString("DownloadExpired", resourceCulture);
+            }
+        }
+
+        internal static string DownloadFailed {
+            get {
+                return ResourceManager.GetString("DownloadFailed", resourceCulture);
+            }
+        }
+
+        internal static string DownloadForView {
+            get {
+                return ResourceManager.GetString("DownloadForView", resourceCulture);
+            }
+        }
+
+        internal static string DownloadNothingWritten {
+            get {
+                return ResourceManager.GetString("DownloadNothingWritten", resourceCulture);
+            }
+        }
+
+        internal static string DownloadPickPlace {
+            get {
+                return ResourceManager.GetString("DownloadPickPlace", resourceCulture);
+            }
+        }
+
+        internal static string DownloadRequired {
+            get {
+                return ResourceManager.GetString("DownloadRequired", resourceCulture);
+            }
+        }
+
+        internal static string DownloadStarting {
+            get {
+                return ResourceManager.GetString("DownloadStarting", resourceCulture);
+            }
+        }
+
+        internal static string DownloadSuccess {
+            get {
+                return ResourceManager.GetString("DownloadSuccess", resourceCulture);
+            }
+        }
+
+        internal static string DownloadTidyFailed {
+            get {
+                return ResourceManager.GetString("DownloadTidyFailed", resourceCulture);
+            }
+        }
+
+        internal static string DownloadTidying {
+            get {
+                return ResourceManager.GetString("DownloadTidying", resourceCulture);
+            }
+        }
+
+        internal static string GeneralElement {
+            get {
+                return ResourceManager.GetString("GeneralElement", resourceCulture);
+            }
+        }
+
+        internal static string IceAndLowElement {
+            get {
+                return ResourceManager.GetString("IceAndLowElement", resourceCulture);
+            }
+        }
+
+        internal static string Json {
+            get {
+                return ResourceManager.GetString("Json", resourceCulture);
+            }
+        }
+
+        internal static string MessageViewModel447 {
+            get {
+                return ResourceManager.GetString("MessageViewModel447", resourceCulture);
+            }
+        }
+
+        internal static string MessageViewModel562 {
+            get {
+                return ResourceManager.GetString("MessageViewModel562", resourceCulture);
+            }
+        }
+
+        internal static string Messages {
+            get {
+                return ResourceManager.GetString("Messages", resourceCulture);
+            }
+        }
+
+        internal static string MessagesCall {
+            get {
+                return ResourceManager.GetString("MessagesCall", resourceCulture);
+            }
+        }
+
+        internal static string MessagesExpired {
+            get {
+                return ResourceManager.GetString("MessagesExpired", resourceCulture);
+            }
+        }
+
+        internal static string MessagesMenu {
+            get {
+                return ResourceManager.GetString("MessagesMenu", resourceCulture);
+            }
+        }
+
+        internal static string PredictionRoot {
+            get {
+                return ResourceManager.GetString("PredictionRoot", resourceCulture);
+            }
+        }
+
+        internal static string PredictionTimes {
+            get {
+                return ResourceManager.GetString("PredictionTimes", resourceCulture);
+            }
+        }
+
+        internal static string SeaIce {
+            get {
+                return ResourceManager.GetString("SeaIce", resourceCulture);
+            }
+        }
+
+        internal static string SeaIceElement {
+            get {
+                return ResourceManager.GetString("SeaIceElement", resourceCulture);
+            }
+        }
+
+        internal static string Source {
+            get {
+                return ResourceManager.GetString("Source", resourceCulture);
+            }
+        }
+
+        internal static string SourceName {
+            get {
+                return ResourceManager.GetString("SourceName", resourceCulture);
+            }
+        }
+
+        internal static string TimeFormat {
+            get {
+                return ResourceManager.GetString("TimeFormat", resourceCulture);
+            }
+        }
+
+        internal static string XmlTimeFormat {
+            get {
+                return ResourceManager.GetString("XmlTimeFormat", resourceCulture);
+            }
+        }
     }
 }
