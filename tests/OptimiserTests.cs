@@ -131,6 +131,10 @@ namespace Routing.Tests
             Assert.True(route.PerformEvaluation().IsValid);
             var inputCost = route.GetOptimizationObjective();
 
+            // The calculator dumps its reports to the debugger settings' folder, application data
+            // (on Linux the XDG config folder), which is pointed into a folder of the test's own.
+            var dumps = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dumps);
             var calculation = new RouteCalculation(route);
             var last = new CalculationStatusEventArgs();
             calculation.StatusChanged += (s, e) => last = e;
@@ -142,6 +146,7 @@ namespace Routing.Tests
             Assert.True(best.PerformEvaluation().IsValid);
             Assert.True(best.GetOptimizationObjective() <= inputCost, best.GetOptimizationObjective() + " > " + inputCost);
             Assert.Equal(Arrival, best.Legs.Last().EvaluationPoints.Last().Time, TimeSpan.FromMinutes(1));
+            Assert.Contains("OPTIMIZATION", File.ReadAllText(Path.Combine(dumps, "RouteCalculatorPost.txt")));
         }
 
         /// <summary>
@@ -158,7 +163,9 @@ namespace Routing.Tests
             Directory.CreateDirectory(optimiser.WROFolder);
             File.WriteAllText(Path.Combine(optimiser.WROFolder, ResourceStrings.GetString(15839)), vessel.ToXml());
 
-            var run = DateTime.UtcNow.ToString(ResourceStrings.GetString(2800), CultureInfo.InvariantCulture);
+            // The run folder is named in the converter's own time format, from a time whose every
+            // field has two digits so that the name reads back under any format.
+            var run = new DateTime(2026, 2, 28, 12, 10, 30, DateTimeKind.Utc).ToString(ResourceStrings.GetString(2800), CultureInfo.InvariantCulture);
             var runFolder = Directory.CreateDirectory(Path.Combine(optimiser.WeatherDirectory, ResourceStrings.GetString(2558), run)).FullName;
             File.WriteAllText(Path.Combine(runFolder, ResourceStrings.GetString(3497)), string.Empty);
             File.WriteAllText(Path.Combine(optimiser.WROFolder, string.Format(ResourceStrings.GetString(78798), run, 1)), weatherText);

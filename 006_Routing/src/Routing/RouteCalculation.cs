@@ -1,5 +1,7 @@
 using LORVETRO.NorreDor.RouteCalculator;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Routing
@@ -7,7 +9,8 @@ namespace Routing
 	/// <summary>
 	/// Runs the simulated annealing search over the control points of a LORVETRO route's
 	/// optimised legs, as set by the route's <see cref="SimulatedAnnealingSettings"/>, and keeps
-	/// the cheapest valid route found. Progress goes out through <see cref="StatusChanged"/>.
+	/// the cheapest valid route found. Progress goes out through <see cref="StatusChanged"/>; the route
+	/// before and after goes to a <see cref="RouteReportWriter"/> report when its debugger settings ask for a dump.
 	/// </summary>
 	internal class RouteCalculation
 	{
@@ -51,6 +54,11 @@ namespace Routing
 		public OptimizerStatistics Statistics { get; private set; } = new OptimizerStatistics();
 
 		/// <summary>
+		/// Statistics of every temperature loop, for the post-calculation report
+		/// </summary>
+		private readonly List<OptimizerStatistics> loopStatistics = new List<OptimizerStatistics>();
+
+		/// <summary>
 		/// Stops the search at the next trial
 		/// </summary>
 		public void Cancel()
@@ -71,7 +79,21 @@ namespace Routing
 			{
 				Raise(Phase4.Initializing, string.Empty, PeriodCode.Evaluating, progress);
 
-				var current = new State(inputRoute.Clone() as Route);
+				var debug = inputRoute.DebuggerSettings;
+				if (debug.DumpRouteToFile)
+				{
+					new RouteReportWriter(inputRoute).WriteReport(DumpPath(debug.PreCalculationDumpFilePrefix, debug.PreCalculationDumpFilePostfix), Mode.Standard);
+				}
+
+				// The route as given is the first best, so the result is never costlier than the
+				// input; the search starts from it with its control points placed.
+				var best = new State(inputRoute.Clone() as Route);
+				best.Route.MarkEvaluationOutdated();
+				best.EvStatus = best.Route.PerformEvaluation();
+				var bestCost = CostOf(best);
+				BestRoute = best.Route;
+
+				var current = best.Clone() as State;
 				foreach (var leg in current.Route.Legs)
 				{
 					leg.Reset();
@@ -81,9 +103,12 @@ namespace Routing
 				current.EvStatus = current.Route.PerformEvaluation();
 				var currentCost = CostOf(current);
 
-				var best = current.Clone() as State;
-				var bestCost = currentCost;
-				BestRoute = best.Route;
+				if (currentCost < bestCost)
+				{
+					best = current.Clone() as State;
+					bestCost = currentCost;
+					BestRoute = best.Route;
+				}
 
 				Raise(Phase4.Evaluating, current.Route.EvaluationStateMessage, current.Route.EvaluationState, progress);
 				Raise(Phase4.IterationEnded, bestCost.ToString(), ResultOf(bestCost, best), progress);
@@ -98,6 +123,7 @@ namespace Routing
 				for (var loop = 0; optimizable && loop < sa.MaxNumberTemperatureLoops && !cancelled; loop++)
 				{
 					Statistics = new OptimizerStatistics { Temperature = temperature, AdjustmentRadius = radius, CostBefore = bestCost };
+					loopStatistics.Add(Statistics);
 
 					Raise(Phase4.Optimizing, temperature.ToString(), PeriodCode.Evaluating, progress);
 
@@ -166,6 +192,11 @@ namespace Routing
 					radius *= sa.AdjustmentRadiusDecayFactor;
 				}
 
+				if (debug.DumpRouteToFile)
+				{
+					new RouteReportWriter(BestRoute, BestRoute.GetEvaluationPointsByTime(false), BestRoute.GetEvaluationPoints(false), loopStatistics).WriteReport(DumpPath(debug.PostCalculationDumpFilePrefix, debug.PostCalculationDumpFilePostfix), Mode.Extended);
+				}
+
 				Raise(cancelled ? Phase4.Idle : Phase4.Completed, bestCost.ToString(), ResultOf(bestCost, best), progress);
 			}
 			catch (Exception ex)
@@ -190,6 +221,14 @@ namespace Routing
 		private static PeriodCode ResultOf(double bestCost, State best)
 		{
 			return bestCost < double.MaxValue ? PeriodCode.NewRouteFound : best.Route.EvaluationState;
+		}
+
+		/// <summary>
+		/// A route report file in the debugger settings' output folder
+		/// </summary>
+		private string DumpPath(string prefix, string postfix)
+		{
+			return Path.Combine(inputRoute.DebuggerSettings.GetOutputFolder(), prefix + postfix + ".txt");
 		}
 
 		private void Raise(Phase4 status, string text, PeriodCode evaluationStatus, CalculationProgress progress)

@@ -746,7 +746,8 @@ namespace Routing
 				OptimizerSettings = cs.OptimizerSettings,
 				EvaluationSettings = cs.EvaluationSettings,
 				RouteSettings = cs.RouteSettings,
-				SaSettings = cs.SaSettings
+				SaSettings = cs.SaSettings,
+				DebuggerSettings = cs.DebuggerSettings
 			};
 
 			var controlPoints = inputRoute.GetWaypointsAfterOrigin();
