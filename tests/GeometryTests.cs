@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
+using LORVETRO.NorreDor.RouteCalculator;
 using Xunit;
+using Coordinate = LORVETRO.NorreDor.Bathymetry.Coordinate;
 
 namespace Routing.Tests
 {
@@ -15,6 +19,112 @@ namespace Routing.Tests
             Assert.True(quarter > 0);
             Assert.Equal(quarter / 2, half, 3);
             Assert.Equal(90.0, arc.LowerChord.Degrees, 3);
+        }
+            private static Polygon Square(double south, double west, double size)
+        {
+            var polygon = new Polygon();
+            polygon.AddPoint(new Coordinate(south, west));
+            polygon.AddPoint(new Coordinate(south, west + size));
+            polygon.AddPoint(new Coordinate(south + size, west + size));
+            polygon.AddPoint(new Coordinate(south + size, west));
+            return polygon;
+        }
+
+        private static List<GeoPoint> Ring(params (double lat, double lon)[] points)
+        {
+            return points.Select(p => GeoPoint.FromDegrees(p.lat, p.lon)).ToList();
+        }
+
+        // Point in polygon, as the route calculator's zones (PolygonGeometry, by winding angle)
+        // and the chart cells along a route (MercatorGeometry, by winding count) test it: inside,
+        // outside past the bounding box, inside the box but outside a concave ring, on a vertex.
+        [Fact]
+        public void PointInPolygonSeparatesInsideFromOutside()
+        {
+            var square = Square(10, 20, 10);
+            Assert.True(PolygonGeometry.PointInPolygon(new Coordinate(15, 25), square));
+            Assert.False(PolygonGeometry.PointInPolygon(new Coordinate(15, 35), square));
+            Assert.True(PolygonGeometry.PointInPolygon(new Coordinate(10, 20), square));
+            var notch = new Polygon();
+            foreach (var (lat, lon) in new[] { (0.0, 0.0), (0.0, 10.0), (10.0, 10.0), (5.0, 5.0), (10.0, 0.0) })
+            {
+                notch.AddPoint(new Coordinate(lat, lon));
+            }
+            Assert.False(PolygonGeometry.PointInPolygon(new Coordinate(9, 5), notch));
+            Assert.True(PolygonGeometry.PointInPolygon(new Coordinate(2, 5), notch));
+
+            var ring = Ring((0, 0), (0, 10), (10, 10), (5, 5), (10, 0));
+            var inside = GeoPoint.FromDegrees(2, 5);
+            var inNotch = GeoPoint.FromDegrees(9, 5);
+            var outside = GeoPoint.FromDegrees(5, 15);
+            Assert.True(MercatorGeometry.IsInsideRing(in inside, ring));
+            Assert.False(MercatorGeometry.IsInsideRing(in inNotch, ring));
+            Assert.False(MercatorGeometry.IsInsideRing(in outside, ring));
+        }
+
+        // Segment and polygon crossings: a leg through a zone crosses it, one that passes beside
+        // it, or runs parallel to an edge, does not; a leg with one end inside counts as touching
+        // the ring for the chart-cell test.
+        [Fact]
+        public void SegmentCrossingsFollowTheEdges()
+        {
+            var square = Square(10, 20, 10);
+            Assert.True(PolygonGeometry.SegmentCrossesPolygon(new Coordinate(15, 10), new Coordinate(15, 40), square));
+            Assert.False(PolygonGeometry.SegmentCrossesPolygon(new Coordinate(35, 10), new Coordinate(35, 40), square));
+            Assert.False(PolygonGeometry.SegmentsIntersect(new Coordinate(0, 0), new Coordinate(0, 10), new Coordinate(1, 0), new Coordinate(1, 10)));
+            Assert.True(PolygonGeometry.SegmentsIntersect(new Coordinate(0, 0), new Coordinate(10, 10), new Coordinate(0, 10), new Coordinate(10, 0)));
+
+            Assert.True(MercatorGeometry.SegmentsIntersect(GeoPoint.FromDegrees(-5, -5), GeoPoint.FromDegrees(5, 5), GeoPoint.FromDegrees(-5, 5), GeoPoint.FromDegrees(5, -5)));
+            Assert.False(MercatorGeometry.SegmentsIntersect(GeoPoint.FromDegrees(-5, -5), GeoPoint.FromDegrees(5, 5), GeoPoint.FromDegrees(6, 0), GeoPoint.FromDegrees(6, 10)));
+            var ring = Ring((0, 0), (0, 10), (10, 10), (10, 0));
+            var a = GeoPoint.FromDegrees(5, -5);
+            var b = GeoPoint.FromDegrees(5, 15);
+            var c = GeoPoint.FromDegrees(20, -5);
+            var d = GeoPoint.FromDegrees(20, 15);
+            var e = GeoPoint.FromDegrees(5, 5);
+            Assert.True(MercatorGeometry.IntersectsPolygon(in a, in b, ring));
+            Assert.False(MercatorGeometry.IntersectsPolygon(in c, in d, ring));
+            Assert.True(MercatorGeometry.IntersectsPolygon(in e, in e, ring));
+        }
+
+        private sealed class Cell : IPageSource, System.IEquatable<Cell>
+        {
+            public Cell(int id, GeoBox pages) { Id = id; Pages = pages; }
+            public int Id { get; }
+            public GeoBox Pages { get; }
+            public bool Equals(Cell other) => other != null && other.Id == Id;
+            public override bool Equals(object obj) => Equals(obj as Cell);
+            public override int GetHashCode() => Id;
+        }
+
+        // The tile index that the chart catalogue searches by area: once enough cells are added
+        // for its nodes to split, a query still returns every cell whose box meets the area, each
+        // once, and no other; a cell straddling a split stays findable from either side.
+        [Fact]
+        public void TileIndexSearchFindsExactlyTheCellsMeetingTheArea()
+        {
+            var index = new TileIndex<Cell>(GeoBox.Full());
+            var cells = new List<Cell>();
+            int id = 0;
+            for (int lat = -60; lat < 60; lat += 7)
+            {
+                for (int lon = -170; lon < 170; lon += 11)
+                {
+                    cells.Add(new Cell(id++, new GeoBox(lat + 2, lat, lon + 3, lon, Severity2.None)));
+                }
+            }
+            cells.Add(new Cell(id++, new GeoBox(1, -1, 1, -1, Severity2.None)));
+            foreach (var cell in cells)
+            {
+                index.Insert(cell);
+            }
+            foreach (var area in new[] { new GeoBox(10, -10, 10, -10, Severity2.None), new GeoBox(50, 30, -100, -140, Severity2.None), new GeoBox(0.5, 0.2, 0.5, 0.2, Severity2.None) })
+            {
+                var found = index.Query(area).Select(c => c.Id).ToList();
+                var expected = cells.Where(c => c.Pages.Intersects(area)).Select(c => c.Id).OrderBy(i => i).ToList();
+                Assert.NotEmpty(expected);
+                Assert.Equal(expected, found.OrderBy(i => i).ToList());
+            }
         }
     }
 }
