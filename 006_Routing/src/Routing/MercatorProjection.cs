@@ -73,7 +73,10 @@ namespace Routing {
         }
 
         public ScaledPoint Project ( TileIndex2 tile ) {
-            return new ScaledPoint ( GetY ( tile ), tile.Longitude.Degrees, (Phase2) Constants.GetInt ( 7730 ) );
+            // The tile keeps its conformal latitude in x and its longitude in y (see
+            // TileIndex2.FromRawCoordinate, which Unproject uses); y is the value TileIndex2 calls
+            // LatitudeDegrees.
+            return new ScaledPoint ( GetY ( tile ), tile.LatitudeDegrees, (Phase2) Constants.GetInt ( 7730 ) );
         }
 
         private class SphericalProjection : Projection {
