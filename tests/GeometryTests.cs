@@ -126,5 +126,23 @@ namespace Routing.Tests
                 Assert.Equal(expected, found.OrderBy(i => i).ToList());
             }
         }
+            // Job 26: the weather download for a route asks for the 9-degree tiles (grown by their
+        // border) that the boxes around the leg's samples meet, each once, and for the north ice
+        // area only when the route reaches it.
+        [Fact]
+        public void DownloadPlanAsksForTheTilesTheRouteMeets()
+        {
+            var route = new Route5 { Name = "R", Waypoints = new List<Waypoint4>() };
+            route.Waypoints.Add(new Waypoint4 { Id = 1, Lat = 40.5, Lon = -31.5, Leg = new Leg3 { GreatCircle = false } });
+            route.Waypoints.Add(new Waypoint4 { Id = 2, Lat = 40.5, Lon = -31.0, Leg = new Leg3 { GreatCircle = false } });
+            var plan = DownloadPlan.FromRoute(route);
+            Assert.Equal(new[] { ResourceStrings.GetString(2941) + "Tile_r4_c16" }, plan.Downloads);
+
+            route.Waypoints.Add(new Waypoint4 { Id = 3, Lat = 60.5, Lon = -31.0, Leg = new Leg3 { GreatCircle = false } });
+            var north = DownloadPlan.FromRoute(route).Downloads;
+            Assert.Contains(ResourceStrings.GetString(3519), north);
+            Assert.Contains(ResourceStrings.GetString(2941) + "Tile_r2_c16", north);
+            Assert.Equal(north.Distinct().Count(), north.Count);
+        }
     }
 }
