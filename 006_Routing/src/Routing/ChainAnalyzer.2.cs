@@ -23,14 +23,14 @@ namespace Routing
             hasUpdates = false;
             RecordFieldReader accessData = new RecordFieldReader(supportedFormats);
 
-            var firstFileName = accessData.FileNames.FirstOrDefault();
+            var firstFileName = accessData.ValidationErrors.FirstOrDefault();
             if (!string.IsNullOrEmpty(firstFileName))
             {
-                config.ReportMessage(ResourceStrings.GetString(351530), firstFileName);
+                config.Report(ResourceStrings.GetString(351530), firstFileName);
             }
-            if (accessData.Format == Format)
+            if (accessData.ExchangePurpose == ProductUpdateNumber)
             {
-                throw new Exception(ResourceStrings.GetString(351549) + accessData.Format + ResourceStrings.GetString(14363) + Format);
+                throw new Exception(ResourceStrings.GetString(351549) + accessData.ExchangePurpose + ResourceStrings.GetString(14363) + ProductUpdateNumber);
             }
 
             if (TryCancelRecord(config, accessData, supportedFormats))
@@ -40,18 +40,18 @@ namespace Routing
                 return null;
             }
 
-            // Findings with the OSError check are dropped before this package is checked, so they
+            // Findings with the record reader's check number are dropped before this package is checked, so they
             // do not carry over into its results.
-            Issues = Issues.Where(item => item.CheckNumber != CheckCode.OSError).ToList();
+            Issues = Issues.Where(item => item.CheckNumber != ResourceStrings.GetString(98223)).ToList();
 
 
 
             CheckRecordHeader(accessData);
 
             // A version mismatch is only recorded as a finding; reading goes on.
-            if (accessData.Version.Number != Reference.Version.Number)
+            if (accessData.EditionNumber != ProductEdition)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(351648), ResourceStrings.GetString(351667) + accessData.Version));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(351648), ResourceStrings.GetString(351667) + accessData.EditionNumber));
             }
 
             // The reader is kept in sources before the sections are read, so it stays registered
@@ -61,8 +61,8 @@ namespace Routing
             List<Package> dataTables = ReadSectionChain(supportedFormats).ToList();
 
             
-            CheckDuplicateNames(dataTables, accessData.Offset);
-            CompareAgainstBaseline(dataTables, accessData.Offset);
+            CheckDuplicateNames(dataTables, accessData.UpdateNumber);
+            CompareAgainstBaseline(dataTables, accessData.UpdateNumber);
 
             // The byte total is the sum over all sections read, added to whatever the reader had
             // already counted.
@@ -73,25 +73,25 @@ namespace Routing
 
             // Only packages with at least one row value get related keys, and an existing relation
             // list for the same key is overwritten instead of merged.
-            foreach (var dataset in recordByObject.Where(x => x.Value.GetRowValue().Any()))
+            foreach (var dataset in recordByObject.Where(x => ReadAlternateIssues(x.Value).Any()))
             {
-                var groups = ReadAlternateIssues(dataset.Value).Select(x => x.GetRowValue()).ToList();
+                var groups = ReadAlternateIssues(dataset.Value).Select(x => x.Content).ToList();
                 if (groups.Any())
                 {
                     if (Relations.ContainsKey(dataset.Key))
                     {
-                        Relations[dataset.Key] = groups.Select(x => x.GetKey()).ToList();
+                        Relations[dataset.Key] = groups.Select(x => x.Key).ToList();
                     }
                     else
                     {
-                        Relations.Add(dataset.Key, groups.Select(x => x.GetKey()).ToList());
+                        Relations.Add(dataset.Key, groups.Select(x => x.Key).ToList());
                     }
                 }
             }
 
             // The offset is stored before ProcessAll runs, so that processing sees the offset of
             // this package.
-            currentOffset = accessData.Offset;
+            currentOffset = accessData.UpdateNumber;
 
 
             // Counting, count checks, sorting and bounds checks run after processing, because they
@@ -103,14 +103,14 @@ namespace Routing
             SortRecords();
             CompareBounds();
 
-            CacheObjectRecords(accessData.Offset);
+            CacheObjectRecords(accessData.UpdateNumber);
 
 
             // Findings from the format reader are copied last, so they follow the ones gathered
             // during analysis.
-            foreach (var message in supportedFormats.Findings)
+            foreach (var message in supportedFormats.CheckResults)
             {
-                Findings.Add(new ValidationFinding(message.CheckNumber, message.Message));
+                CheckResults.Add(new ValidationFinding(message.CheckNumber, message.Message));
             }
 
             return result;
@@ -180,12 +180,12 @@ namespace Routing
         /// <returns>All UCD entries in <paramref name="table"/>.</returns>
         internal IEnumerable<ColumnKey> GetFilteredNodes(SortOrder3 table)
         {
-            return PendingEntries.Where(c => c.Order == table).Select(c => c.Key);
+            return PendingEntries.Where(c => CreateRecordReader(c.Name).Group == table).Select(c => c.Name);
         }
 
         internal IEnumerable<ColumnKey> GetLinkedNodes()
         {
-            return PendingEntries.Select(a => a.Key);
+            return PendingEntries.Select(a => a.Name);
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace Routing
         /// </summary>
         static uint ReadEntryCode(Package package)
         {
-            return package.Entries.Find(ResourceStrings.GetString(98579)).GetItem(0).AsUInt();
+            return package.Entries.Find(ResourceStrings.GetString(98579)).GetItem(0).AsUnsigned();
         }
 
         /// <summary>
@@ -273,12 +273,12 @@ namespace Routing
         /// </summary>
         static string UpsertRow(ValueRecord pointDefinition, TaggedValueList values)
         {
-            uint newCode = values[0].AsUInt();
+            uint newCode = values[0].AsUnsigned();
             string newName = values[1].AsString();
             DicomTag newEntry = new DicomTag(newCode, newName);
             for (int i = 0; i < pointDefinition.Sections.Count; i++)
             {
-                if (pointDefinition.Sections[i][0].AsUInt() == newCode)
+                if (pointDefinition.Sections[i][0].AsUnsigned() == newCode)
                 {
                     string oldName = pointDefinition.Sections[i][1].AsString();
                     DicomTag oldEntry = new DicomTag(newCode, oldName);
@@ -306,7 +306,7 @@ namespace Routing
             bool found = false;
             for (int i = 0; i < pointDefinition.Sections.Count; i++)
             {
-                if (pointDefinition.Sections[i][0].AsUInt() == oldCode)
+                if (pointDefinition.Sections[i][0].AsUnsigned() == oldCode)
                 {
                     pointDefinition.Sections.RemoveAt(i);
                     found = true;
@@ -315,7 +315,7 @@ namespace Routing
             }
             if (!found)
             {
-                config.ReportMessage(
+                config.Report(
                     ResourceStrings.GetString(352087),
                     entry,
                     ResourceStrings.GetString(352106));
@@ -341,7 +341,7 @@ namespace Routing
         /// </summary>
         void ScanCodeUnit(Feature feature)
         {
-            if (DiagnosticCode.IsReservedRange(feature.Definition.Code))
+            if (DiagnosticCode.IsReservedRange(feature.ObjectClass.Code))
             {
                 // The flag is set even when a finding is added, so later features still see that
                 // this range was reached.
@@ -354,7 +354,7 @@ namespace Routing
                         feature));
                 }
             }
-            if (DiagnosticCode.IsCoreRange(feature.Definition.Code))
+            if (DiagnosticCode.IsCoreRange(feature.ObjectClass.Code))
             {
                 isComplete = true;
                 if (isValid)
@@ -366,7 +366,7 @@ namespace Routing
                 }
             }
             // An extended code raises no finding itself, since it is the last range allowed.
-            if (DiagnosticCode.IsExtendedRange(feature.Definition.Code))
+            if (DiagnosticCode.IsExtendedRange(feature.ObjectClass.Code))
             {
                 isValid = true;
             }

@@ -10,7 +10,7 @@ namespace Routing
         {
             // A point record takes precedence over a sounding record; when both are present, only
             // the point record is used.
-            var pointRecord = package.Entries.GetRecord(ResourceStrings.GetString(155442));
+            var pointRecord = package.Entries.Find(ResourceStrings.GetString(155442));
             if (pointRecord != null)
             {
                 // Items 1 and 0 are passed in that order, and the unsigned item 10 of the base
@@ -18,11 +18,11 @@ namespace Routing
                 return PointFactory.CreatePoint(
                     pointRecord.GetItem(1).AsInt(),
                     pointRecord.GetItem(0).AsInt(),
-                    Context.BasePackage.Entries.GetRecord(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned()
+                    FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned()
                 );
             }
 
-            var soundingRecord = package.Entries.GetRecord(ResourceStrings.GetString(155451));
+            var soundingRecord = package.Entries.Find(ResourceStrings.GetString(155451));
             if (soundingRecord != null)
             {
                 // The sounding point additionally takes item 2 of the sounding record and item 11
@@ -30,9 +30,9 @@ namespace Routing
                 return PointFactory.CreateSoundingPoint(
                     soundingRecord.GetItem(1).AsInt(),
                     soundingRecord.GetItem(0).AsInt(),
-                    Context.BasePackage.Entries.GetRecord(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned(),
+                    FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned(),
                     soundingRecord.GetItem(2).AsInt(),
-                    Context.BasePackage.Entries.GetRecord(ResourceStrings.GetString(150056)).GetItem(11).AsUnsigned()
+                    FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(11).AsUnsigned()
                 );
             }
 
@@ -45,7 +45,7 @@ namespace Routing
         {
             var reports = new List<RecordReport>();
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(155364)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(155364)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -69,7 +69,7 @@ namespace Routing
         {
             var reports = new List<RecordReport>();
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(151998)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(151998)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -92,7 +92,7 @@ namespace Routing
         {
             var groups = new List<ElementGroup>();
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(151989)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(151989)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -117,7 +117,7 @@ namespace Routing
         {
             var values = new List<DicomTag>();
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(155355)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(155355)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -139,7 +139,7 @@ namespace Routing
         {
             var values = new List<DicomTag>();
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(151962)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(151962)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -149,7 +149,7 @@ namespace Routing
                 }
             }
 
-            foreach (var record in package.Entries.GetRecords(ResourceStrings.GetString(151971)))
+            foreach (var record in package.Entries.FindAll(ResourceStrings.GetString(151971)))
             {
                 foreach (var row in record.Sections)
                 {
@@ -191,8 +191,8 @@ namespace Routing
         private void CheckSequence(Guard guard, Package package, ColumnKey key, bool useFirstSheet, bool isPrimary)
         {
             var sheetName = useFirstSheet ? ResourceStrings.GetString(98570) : ResourceStrings.GetString(98579);
-            var localRecord = package.Entries.GetRecord(sheetName);
-            var referenceRecord = LookupResource(guard, package).Entries.GetRecord(sheetName);
+            var localRecord = package.Entries.Find(sheetName);
+            var referenceRecord = LookupResource(guard, package).Entries.Find(sheetName);
 
             var localItem = localRecord.GetItem(ResourceStrings.GetString(152034));
             var referenceValue = referenceRecord.GetItem(ResourceStrings.GetString(152034)).AsUnsigned();
@@ -238,94 +238,94 @@ namespace Routing
         /// </summary>
         private void ValidateHeader()
         {
-            var actualParameter1 = header.Parameter1;
-            if (actualParameter1 != Parameter1)
+            var actualParameter1 = header.MetaRecordCount;
+            if (actualParameter1 != DeletedRecordCount)
             {
                 // The message puts the header's actual value first, then the expected value after
                 // the shared separator text.
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353552) +
-                    header.Parameter1 +
+                    header.MetaRecordCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter1));
+                    DeletedRecordCount));
             }
 
-            var actualParameter2 = header.Parameter2;
-            if (actualParameter2 != Parameter2)
+            var actualParameter2 = header.CartographicRecordCount;
+            if (actualParameter2 != recordCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353630) +
-                    header.Parameter2 +
+                    header.CartographicRecordCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter2));
+                    recordCount));
             }
 
-            var actualParameter3 = header.Parameter3;
-            if (actualParameter3 != Parameter3)
+            var actualParameter3 = header.GeoRecordCount;
+            if (actualParameter3 != ReplacementCommentToExistingCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353695) +
-                    header.Parameter3 +
+                    header.GeoRecordCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter3));
+                    ReplacementCommentToExistingCount));
             }
 
-            var actualParameter4 = header.Parameter4;
-            if (actualParameter4 != Parameter4)
+            var actualParameter4 = header.CollectionRecordCount;
+            if (actualParameter4 != NewRecordCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353746) +
-                    header.Parameter4 +
+                    header.CollectionRecordCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter4));
+                    NewRecordCount));
             }
 
-            var actualParameter5 = header.Parameter5;
-            if (actualParameter5 != Parameter5)
+            var actualParameter5 = header.IsolatedNodeCount;
+            if (actualParameter5 != ReplacementCommentToDeleteCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353799) +
-                    header.Parameter5 +
+                    header.IsolatedNodeCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter5));
+                    ReplacementCommentToDeleteCount));
             }
 
-            var actualParameter6 = header.Parameter6;
-            if (actualParameter6 != Parameter6)
+            var actualParameter6 = header.ConnectedNodeCount;
+            if (actualParameter6 != CommentToExistingCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353852) +
-                    header.Parameter6 +
+                    header.ConnectedNodeCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter6));
+                    CommentToExistingCount));
             }
 
-            var actualParameter7 = header.Parameter7;
-            if (actualParameter7 != Parameter7)
+            var actualParameter7 = header.EdgeCount;
+            if (actualParameter7 != CommentToDeleteCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353905) +
-                    header.Parameter7 +
+                    header.EdgeCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter7));
+                    CommentToDeleteCount));
             }
 
-            var actualParameter8 = header.Parameter8;
-            if (actualParameter8 != Parameter8)
+            var actualParameter8 = header.FaceCount;
+            if (actualParameter8 != UpdateFileCount)
             {
                 Issues.Add(new ValidationFinding(
                     ResourceStrings.GetString(353533),
                     ResourceStrings.GetString(353976) +
-                    header.Parameter8 +
+                    header.FaceCount +
                     ResourceStrings.GetString(353621) +
-                    Parameter8));
+                    UpdateFileCount));
             }
         }
     }

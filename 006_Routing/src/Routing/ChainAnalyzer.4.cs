@@ -18,53 +18,53 @@ namespace Routing
             Issues = Issues.Where(HasOtherCheckNumber).ToList();
 
             // The reserved counts must be zero; any other declared value is reported.
-            if (a.ReservedCountA != 0u)
+            if (a.CartographicRecordCount != 0u)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354045) + a.ReservedCountA + ResourceStrings.GetString(353621) + ReservedCountA));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354045) + a.CartographicRecordCount + ResourceStrings.GetString(353621) + ReplacementCount));
             }
             // Each declared count is compared with the number of records matching the kind
             // predicate. For example, a header declaring 5 with 4 such records present gives one
             // finding showing both numbers.
             var kind1Count = b.Count(IsUpdateKind1);
-            if (a.Kind1Count != kind1Count)
+            if (a.MetaRecordCount != kind1Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354128) + a.Kind1Count + ResourceStrings.GetString(353621) + kind1Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354128) + a.MetaRecordCount + ResourceStrings.GetString(353621) + kind1Count));
             }
             var kind2Count = b.Count(IsUpdateKind2);
-            if (a.Kind2Count != kind2Count)
+            if (a.GeoRecordCount != kind2Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354207) + a.Kind2Count + ResourceStrings.GetString(353621) + kind2Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354207) + a.GeoRecordCount + ResourceStrings.GetString(353621) + kind2Count));
             }
             var kind3Count = b.Count(IsUpdateKind3);
-            if (a.Kind3Count != kind3Count)
+            if (a.CollectionRecordCount != kind3Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354272) + a.Kind3Count + ResourceStrings.GetString(353621) + kind3Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354272) + a.CollectionRecordCount + ResourceStrings.GetString(353621) + kind3Count));
             }
             var kind4Count = b.Count(IsUpdateKind4);
-            if (a.Kind4Count != kind4Count)
+            if (a.IsolatedNodeCount != kind4Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354339) + a.Kind4Count + ResourceStrings.GetString(353621) + kind4Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354339) + a.IsolatedNodeCount + ResourceStrings.GetString(353621) + kind4Count));
             }
-            if (a.ReservedCountB != 0u)
+            if (a.FaceCount != 0u)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354406) + a.ReservedCountB + ResourceStrings.GetString(353621) + ReservedCountB));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354406) + a.FaceCount + ResourceStrings.GetString(353621) + UpdateFileCount));
             }
             var kind5Count = b.Count(IsUpdateKind5);
-            if (a.Kind5Count != kind5Count)
+            if (a.ConnectedNodeCount != kind5Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354473) + a.Kind5Count + ResourceStrings.GetString(353621) + kind5Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354473) + a.ConnectedNodeCount + ResourceStrings.GetString(353621) + kind5Count));
             }
             var kind6Count = b.Count(IsUpdateKind6);
-            if (a.Kind6Count != kind6Count)
+            if (a.EdgeCount != kind6Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354558) + a.Kind6Count + ResourceStrings.GetString(353621) + kind6Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354558) + a.EdgeCount + ResourceStrings.GetString(353621) + kind6Count));
             }
 
             // An empty set is reported on its own. This is in addition to any count mismatches
             // found above.
             if (!b.Any())
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(354641), string.Format(ResourceStrings.GetString(354656), a.SetNumber)));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(354641), string.Format(ResourceStrings.GetString(354656), a.UpdateNumber)));
             }
         }
 
@@ -242,7 +242,7 @@ namespace Routing
 
             // A package without this row, or a null package, yields Unknown. Otherwise item 2 of
             // the row is taken as the int value of the enum.
-            var row = a.Entries.GetRecordRow(ResourceStrings.GetString(98570));
+            var row = a.Entries.Find(ResourceStrings.GetString(98570));
 
             if (row == null)
                 return SampleStatus.Unknown;
@@ -259,10 +259,10 @@ namespace Routing
             if (a == null)
                 return PointKind.Second;
 
-            if (a.Entries.GetRecordRow(ResourceStrings.GetString(155442)) != null)
+            if (a.Entries.Find(ResourceStrings.GetString(155442)) != null)
                 return PointKind.None;
 
-            if (a.Entries.GetRecordRow(ResourceStrings.GetString(155451)) != null)
+            if (a.Entries.Find(ResourceStrings.GetString(155451)) != null)
                 return PointKind.First;
 
             return PointKind.Second;

@@ -76,9 +76,9 @@ namespace Routing {
             Feature feature = new Feature(this, matcher.Key);
             this.ScanCodeUnit(feature);
             ChartPeriod updateRecordType = ChainAnalyzer.GetUpdateType(feature);
-            Category2 category = feature.Category;
-            uint code = feature.Definition.Code;
-            string label = feature.Definition.Label;
+            Category2 category = feature.LongName;
+            uint code = feature.ObjectClass.Code;
+            string label = feature.ObjectClass.Name;
             // Record details must be gathered before this removal, because Feature and
             // ScanCodeUnit may read from recordByObject.
             bool flag = this.recordByObject.Remove(matcher.Key);
@@ -130,13 +130,13 @@ namespace Routing {
         /// </summary>
         private static ChartPeriod GetUpdateType(Feature feature) {
             ChartPeriod result = ChartPeriod.Decade;
-            if (DiagnosticCode.IsReservedRange(feature.Definition.Code)) {
+            if (DiagnosticCode.IsReservedRange(feature.ObjectClass.Code)) {
                 result = ChartPeriod.Weekly;
             }
-            if (DiagnosticCode.IsExtendedRange(feature.Definition.Code)) {
+            if (DiagnosticCode.IsExtendedRange(feature.ObjectClass.Code)) {
                 result = ChartPeriod.Daily;
             }
-            if (DiagnosticCode.IsCoreRange(feature.Definition.Code)) {
+            if (DiagnosticCode.IsCoreRange(feature.ObjectClass.Code)) {
                 result = ChartPeriod.Hourly;
             }
             return result;
@@ -267,18 +267,18 @@ namespace Routing {
             return depth + 1;
         }
         private ValueRecord GetRecordRow(ColumnKey key, string fieldName) {
-            return this.recordByObject[key].Entries.GetRecordRow(fieldName);
+            return this.recordByObject[key].Entries.Find(fieldName);
         }
         /// <summary>
         /// The primary name row is preferred and the alternate row is the fallback. A package with
         /// neither row throws.
         /// </summary>
         private ValueRecord GetNameRow(Package package) {
-            ValueRecord record = package.Entries.GetRecordRow(ResourceStrings.GetString(98570));
+            ValueRecord record = package.Entries.Find(ResourceStrings.GetString(98570));
             if (record != null) {
                 return record;
             }
-            record = package.Entries.GetRecordRow(ResourceStrings.GetString(98579));
+            record = package.Entries.Find(ResourceStrings.GetString(98579));
             if (record != null) {
                 return record;
             }
@@ -288,13 +288,13 @@ namespace Routing {
             List<Category2> list = new List<Category2>();
             // Each row yields one category per section, built from the first value of that
             // section. Duplicates are kept as they appear.
-            using (List<ValueRecord>.Enumerator enumerator = this.GetSection(key).Entries.GetRecordRows(ResourceStrings.GetString(151989)).GetEnumerator()) {
+            using (List<ValueRecord>.Enumerator enumerator = this.GetSection(key).Entries.FindAll(ResourceStrings.GetString(151989)).GetEnumerator()) {
                 while (enumerator.MoveNext()) {
                     ValueRecord current = enumerator.Current;
                     using (List<TaggedValueList>.Enumerator enumerator2 = current.Sections.GetEnumerator()) {
                         while (enumerator2.MoveNext()) {
                             TaggedValueList current2 = enumerator2.Current;
-                            list.Add(new Category2(current2[0].GetRawValue()));
+                            list.Add(new Category2(current2[0].AsBytes()));
                         }
                     }
                 }
@@ -302,30 +302,30 @@ namespace Routing {
             return list;
         }
         private Category2 ToRecordKey(Package package) {
-            ValueRecord record = package.Entries.GetRecordRow(ResourceStrings.GetString(151980));
+            ValueRecord record = package.Entries.Find(ResourceStrings.GetString(151980));
             // The category is built from the first three items of its row. If the row is missing,
             // GetRecordRow returns null and this call fails.
-            return new Category2(record.GetItem(0).ToUInt32(), record.GetItem(1).ToUInt32(), record.GetItem(2).ToUInt32());
+            return new Category2(record.GetItem(0).AsUnsigned(), record.GetItem(1).AsUnsigned(), record.GetItem(2).AsUnsigned());
         }
         private ColumnKey ToRecordId(ValueRecord record) {
-            uint value = record.GetItem(0).ToUInt32();
-            uint location = record.GetItem(1).ToUInt32();
+            uint value = record.GetItem(0).AsUnsigned();
+            uint location = record.GetItem(1).AsUnsigned();
             return new ColumnKey(value, location);
         }
         private ColumnKey ToRecordId(Package package) {
             return this.ToRecordId(this.GetNameRow(package));
         }
         private uint GetRecordTypeCode(ColumnKey key) {
-            return this.recordByObject[key].Entries.GetRecordRow(ResourceStrings.GetString(98570)).GetItem(4).ToUInt32();
+            return this.recordByObject[key].Entries.Find(ResourceStrings.GetString(98570)).GetItem(4).AsUnsigned();
         }
         /// <summary>
         /// Unlike GetRecordTypeCode, this reads item 4 from the package itself and returns null
         /// when the row is absent.
         /// </summary>
         private uint? GetOptionalTtl(Package package) {
-            ValueRecord record = package.Entries.GetRecordRow(ResourceStrings.GetString(98570));
+            ValueRecord record = package.Entries.Find(ResourceStrings.GetString(98570));
             if (record != null) {
-                return new uint?(record.GetItem(4).ToUInt32());
+                return new uint?(record.GetItem(4).AsUnsigned());
             }
             return null;
         }
@@ -356,7 +356,7 @@ namespace Routing {
             return result;
         }
         private SpeedBand GetRecordKind(ValueRecord record) {
-            return (SpeedBand)((int)record.GetItem(ResourceStrings.GetString(152043)).ToUInt32());
+            return (SpeedBand)((int)record.GetItem(ResourceStrings.GetString(152043)).AsUnsigned());
         }
         /// <summary>
         /// All collections are recreated, which drops any state held from before.

@@ -17,16 +17,16 @@ namespace Routing
 		/// </summary>
 		private void ReadSimpleGeometry(Guard guard, ref ReportEntry entry, string tag, Package package, int index, int count)
 		{
-			List<ValueRecord> records = package.Entries.GetAll(tag);
+			List<ValueRecord> records = package.Entries.FindAll(tag);
 			// The declared count must equal the summed item counts of every record with this tag,
 			// not the number of records.
 			if (count != records.Sum(record => CachedDelegates.Instance.CountItems(record)))
-				guard.ReportError(ResourceStrings.GetString(356073), ResourceStrings.GetString(357101) + ToRecordId(package));
+				guard.Report(ResourceStrings.GetString(356073), ResourceStrings.GetString(357101) + ToRecordId(package));
 
 			var editor = new FieldRangeEditor(LookupResource(guard, package), tag);
 			// Captured before the insert, because the insert changes the editor's state. It is
 			// used later to pick the error text and to decide whether relations are extended.
-			bool isEmpty = editor.IsEmpty;
+			bool isEmpty = !editor.HasParticipatingDataFields;
 			FieldRangeEditor.InsertStatus status = editor.InsertFields(index, records, ref entry);
 			if (status != FieldRangeEditor.InsertStatus.Success)
 			{
@@ -35,7 +35,7 @@ namespace Routing
 				if (status == FieldRangeEditor.InsertStatus.IndexOutOfRange)
 				{
 					string reason = isEmpty ? ResourceStrings.GetString(357873) : ResourceStrings.GetString(357541);
-					guard.ReportError(ResourceStrings.GetString(355652),
+					guard.Report(ResourceStrings.GetString(355652),
 						string.Format(ResourceStrings.GetString(358105), reason, ToRecordId(package)));
 					return;
 				}
@@ -47,11 +47,11 @@ namespace Routing
 				entry.Coordinates = ReadCoordinates(package).ToList();
 
 			if (tag == ResourceStrings.GetString(151989))
-				entry.Features = ReadElementGroups(package).SelectMany(CachedDelegates.Instance.SelectGroupItems).ToList();
+				entry.Features = ReadElementGroups(package).SelectMany(CachedDelegates.Instance.SelectFeatures).ToList();
 
 			if (tag == ResourceStrings.GetString(151998))
 			{
-				entry.Vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectRowValueKey).ToList();
+				entry.Vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectContent).ToList();
 				// Relations are only extended when the target already had content. Indexing the
 				// dictionary throws if the record id has no key there.
 				if (!isEmpty)
@@ -59,7 +59,7 @@ namespace Routing
 			}
 
 			if (tag == ResourceStrings.GetString(155364))
-				entry.Vectors = ReadIssues(package).Select(CachedDelegates.Instance.SelectRowSource).ToList();
+				entry.Vectors = ReadIssues(package).Select(CachedDelegates.Instance.SelectContent).ToList();
 		}
 
 		private bool IsDeleteCharacter(string value)
@@ -74,12 +74,12 @@ namespace Routing
 		/// </summary>
 		private List<string> ValidateChildren(Guard guard, Package package, string tag)
 		{
-			ValueRecord source = package.Entries.GetFirst(tag);
+			ValueRecord source = package.Entries.Find(tag);
 			if (source == null)
 				return new List<string>();
 
 			Package resource = LookupResource(guard, package);
-			ValueRecord target = resource.Entries.GetFirst(tag);
+			ValueRecord target = resource.Entries.Find(tag);
 			if (target == null)
 			{
 				resource.Entries.Add(source);
@@ -111,13 +111,13 @@ namespace Routing
 			// passed the order check.
 			CheckSequence(guard, package, key, true, true);
 			var feature = new Feature(this, ToRecordId(LookupResource(guard, package)));
-			var category = new Category2(package.Entries.GetFirst(ResourceStrings.GetString(151980)));
+			var category = new Category2(package.Entries.Find(ResourceStrings.GetString(151980)));
 			// A class mismatch between the stored feature and the update records a finding and
 			// skips the whole merge.
-			if (feature.Category != category)
+			if (feature.LongName != category)
 			{
 				Issues.Add(new ValidationFinding(ResourceStrings.GetString(358396),
-					string.Concat(ResourceStrings.GetString(358415), feature.Category, ResourceStrings.GetString(358440), category)));
+					string.Concat(ResourceStrings.GetString(358415), feature.LongName, ResourceStrings.GetString(358440), category)));
 				return;
 			}
 
@@ -154,18 +154,18 @@ namespace Routing
 			string instructionName, string indexName, string countName)
 		{
 			// A duplicated control field is reported, but only the first occurrence is used.
-			if (package.Entries.CountOf(controlTag) > 1)
-				guard.ReportError(ResourceStrings.GetString(358729), ToRecordId(package), ResourceStrings.GetString(358748));
+			if (package.Entries.CountNamed(controlTag) > 1)
+				guard.Report(ResourceStrings.GetString(358729), ToRecordId(package), ResourceStrings.GetString(358748));
 
-			ValueRecord control = package.Entries.GetFirst(controlTag);
+			ValueRecord control = package.Entries.Find(controlTag);
 			if (control == null)
 				return;
 
-			uint instruction = control.GetItem(instructionName).ToUInt32();
+			uint instruction = control.GetItem(instructionName).AsUnsigned();
 			// Checked casts throw on values above int.MaxValue instead of wrapping to a negative
 			// index or count.
-			int index = checked((int)control.GetItem(indexName).ToUInt32());
-			int count = checked((int)control.GetItem(countName).ToUInt32());
+			int index = checked((int)control.GetItem(indexName).AsUnsigned());
+			int count = checked((int)control.GetItem(countName).AsUnsigned());
 
 			if (instruction == 1u)
 			{
@@ -196,22 +196,22 @@ namespace Routing
 		/// </summary>
 		private void ReadCompositeGeometry(Guard guard, ref ReportEntry entry, string tag, Package package, int index, int count)
 		{
-			List<ValueRecord> records = package.Entries.GetAll(tag);
+			List<ValueRecord> records = package.Entries.FindAll(tag);
 			// Here the check uses the entry count per record, not the item count used for
 			// insertion.
 			if (count != records.Sum(record => CachedDelegates.Instance.CountEntries(record)))
-				guard.ReportError(ResourceStrings.GetString(356073), ResourceStrings.GetString(358998) + ToRecordId(package));
+				guard.Report(ResourceStrings.GetString(356073), ResourceStrings.GetString(358998) + ToRecordId(package));
 
 			var editor = new FieldRangeEditor(LookupResource(guard, package), tag);
-			bool isEmpty = editor.IsEmpty;
+			bool isEmpty = !editor.HasParticipatingDataFields;
 			FieldRangeEditor.LookupStatus status = editor.ReplaceElements(index, records, ref entry);
 			switch (status)
 			{
 				case FieldRangeEditor.LookupStatus.IndexOutOfRange:
-					guard.ReportError(ResourceStrings.GetString(355652), ResourceStrings.GetString(359440) + ToRecordId(package));
+					guard.Report(ResourceStrings.GetString(355652), ResourceStrings.GetString(359440) + ToRecordId(package));
 					return;
 				case FieldRangeEditor.LookupStatus.Empty:
-					guard.ReportError(ResourceStrings.GetString(356073), ResourceStrings.GetString(359884) + ToRecordId(package));
+					guard.Report(ResourceStrings.GetString(356073), ResourceStrings.GetString(359884) + ToRecordId(package));
 					return;
 				case FieldRangeEditor.LookupStatus.Single:
 					Issues.Add(new ValidationFinding(ResourceStrings.GetString(360290), ResourceStrings.GetString(360309) + ToRecordId(package)));
@@ -229,13 +229,13 @@ namespace Routing
 				entry.Coordinates = ReadCoordinates(package).ToList();
 
 			if (tag == ResourceStrings.GetString(151989))
-				entry.Features = ReadElementGroups(package).SelectMany(CachedDelegates.Instance.SelectGroupItemsAlt).ToList();
+				entry.Features = ReadElementGroups(package).SelectMany(CachedDelegates.Instance.SelectFeatures).ToList();
 
 			if (tag == ResourceStrings.GetString(151998))
-				entry.Vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectRowEntry).ToList();
+				entry.Vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectContent).ToList();
 
 			if (tag == ResourceStrings.GetString(155364))
-				entry.Vectors = ReadIssues(package).Select(CachedDelegates.Instance.SelectRowItem).ToList();
+				entry.Vectors = ReadIssues(package).Select(CachedDelegates.Instance.SelectContent).ToList();
 		}
 	}
 }

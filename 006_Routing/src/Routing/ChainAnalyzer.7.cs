@@ -45,7 +45,7 @@ namespace Routing
                 {
                     // Repeated values in these fields are reported through the guard but do not
                     // stop validation of the record.
-                    guard.c7044b55c6cc360f09c05ecb7eed42396(
+                    guard.Report(
                         ResourceStrings.GetString(351530),
                         recordName,
                         recordName + (ResourceStrings.GetString(14363)) + string.Join((ResourceStrings.GetString(5823)), fieldsWithQuestionableValues.ToArray()));
@@ -77,11 +77,11 @@ namespace Routing
                 ScanCodeUnit(shipRecord);
 
                 var recordNavalName = shipRecord
-                    .cec234bb7470d491868606b707c9c442e
-                    .c12c3d48f8f4e04cfe69bdb8939c4ae89;
+                    .ObjectClass
+                    .Name;
 
                 SampleStatus primitive = shipRecord.
-                                    c67e0b5c16282c1e4084e9c7dce4c1267;
+                                    Primitive;
                 // A status outside these four cases leaves the default message built above.
                 switch (primitive)
                 {
@@ -113,7 +113,7 @@ namespace Routing
                 if (fieldsWithQuestionableValues.Any())
                 {
                     // This overload gets no record name, unlike the footer branch above.
-                    guard.c7044b55c6cc360f09c05ecb7eed42396(
+                    guard.Report(
                         (ResourceStrings.GetString(351530)),
                         recordName + (ResourceStrings.GetString(14363))
                             + string.Join((ResourceStrings.GetString(5823)), fieldsWithQuestionableValues.ToArray()));
@@ -180,12 +180,12 @@ namespace Routing
             // When this field is present, geometry dispatch wins. The inner messages are reset,
             // and the linked field is never merged into the parent.
             ValueRecord legsLength = obbebexRecord.Entries
-                .c1d50e40b25214117621f37946e785285(
+                .Find(
                     ResourceStrings.GetString(361143)
                     );
 
             ValueRecord linkedField = obbebexRecord.Entries
-                .c1d50e40b25214117621f37946e785285(
+                .Find(
                     fieldName
                     );
 
@@ -206,7 +206,7 @@ namespace Routing
                 // Precondition: InnerMessages is already non-null here, because
                 // ValidateSimpleRecord creates it before calling ValidateRecordPairs.
                 Package parentRecord = LookupResource(guard, obbebexRecord);
-                ValueRecord existingField = parentRecord.Entries.c1d50e40b25214117621f37946e785285(fieldName);
+                ValueRecord existingField = parentRecord.Entries.Find(fieldName);
                 // The linked field is copied to the parent only if the parent lacks it or its copy
                 // has no sections. A populated parent field is never overwritten, and that case
                 // throws.
@@ -237,11 +237,11 @@ namespace Routing
         {
             // Records carrying either of these two fields are rejected outright rather than
             // skipped.
-            if (obbebexRecord.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(156034)) != null)
+            if (obbebexRecord.Entries.Find(ResourceStrings.GetString(156034)) != null)
             {
                 throw new NotImplementedException(ResourceStrings.GetString(361759));
             }
-            if (obbebexRecord.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(156043)) != null)
+            if (obbebexRecord.Entries.Find(ResourceStrings.GetString(156043)) != null)
             {
                 throw new NotImplementedException(ResourceStrings.GetString(361828));
             }
@@ -249,15 +249,15 @@ namespace Routing
             // A linked field is processed when either the record or its parent has it. This lets
             // ProcessLinkedRecord handle a field present only on the parent, where linkedField is
             // null and nothing is merged.
-            if (obbebexRecord.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(155442)) != null
-                || parentCircuitDefinition.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(155442)) != null
+            if (obbebexRecord.Entries.Find(ResourceStrings.GetString(155442)) != null
+                || parentCircuitDefinition.Entries.Find(ResourceStrings.GetString(155442)) != null
                 )
             {
                 ProcessLinkedRecord(
                     guard, obbebexRecord, ResourceStrings.GetString(155442), ref validation);
             }
-            if (obbebexRecord.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(155451)) != null
-                || parentCircuitDefinition.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(155451)) != null
+            if (obbebexRecord.Entries.Find(ResourceStrings.GetString(155451)) != null
+                || parentCircuitDefinition.Entries.Find(ResourceStrings.GetString(155451)) != null
                 )
             {
                 ProcessLinkedRecord(
@@ -269,22 +269,22 @@ namespace Routing
         {
             // A zero value marks a cancellation. The checks below only warn; the method still
             // returns true.
-            if (cancellationContext.ce63ff3e6becf80c5136157638d73ee09 == (0))
+            if (cancellationContext.EditionNumber == (0))
             {
                 IsCancelled = true;
                 if (cancellationContext.
-                    cff29b62f7fb80d2ab35fa84374a21b29.
+                    Record.
                     Entries.Count > 2)
                 {
-                    guard.c7044b55c6cc360f09c05ecb7eed42396(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
+                    guard.Report(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
                 }
                 if (cancellationContext.
-                    cff29b62f7fb80d2ab35fa84374a21b29.
+                    Record.
                     Entries.
-                    Any(f => FieldNames.cb9687ea8dd5db0ef6ca0677d1872e798.
-                        Any( c => f.c5498177b48f25eea40e2916cfd059043(c))))
+                    Any(f => FieldNames.RecordIdentifiers.
+                        Any( c => f.Name.Equals(c))))
                 {
-                    guard.c7044b55c6cc360f09c05ecb7eed42396(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
+                    guard.Report(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
                 }
                 // ReadSectionChain drains the reader to its end, so after this call no further
                 // records can be read from writer.
@@ -292,7 +292,7 @@ namespace Routing
                     ReadSectionChain(writer).Any()
                     )
                 {
-                    guard.c7044b55c6cc360f09c05ecb7eed42396(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
+                    guard.Report(ResourceStrings.GetString(361897), ResourceStrings.GetString(361916));
                 }
                 return true;
             }
@@ -371,7 +371,7 @@ namespace Routing
                     // A type-110 record counts as an insert only when it carries this field.
                     // Otherwise it is an update.
                     case 110:
-                        if (record.Entries.c1d50e40b25214117621f37946e785285(ResourceStrings.GetString(155451)) != null)
+                        if (record.Entries.Find(ResourceStrings.GetString(155451)) != null)
                         {
                             insertList.Add(recordName);
                         }
@@ -406,15 +406,15 @@ namespace Routing
             // The incoming record must be exactly one step after the current value. A gap or a
             // repeat is rejected.
             if (cancellationContext.
-                                         cbea3124dd0cde3af7fe3ecf083cce9eb != cbea3124dd0cde3af7fe3ecf083cce9eb + (1))
+                                         UpdateNumber != UpdateNumber + (1))
             {
                 throw new Exception(ResourceStrings.GetString(362020));
             }
-            if (cancellationContext.ce63ff3e6becf80c5136157638d73ee09 != ce63ff3e6becf80c5136157638d73ee09)
+            if (cancellationContext.EditionNumber != ProductEdition)
             {
                 throw new Exception(ResourceStrings.GetString(362206));
             }
-            if (cancellationContext.c6e62663d7f7eb9e1fbb6a2ca4af3f385 != Orientation.Vertical)
+            if (cancellationContext.ExchangePurpose != Orientation.Vertical)
             {
                 throw new Exception(ResourceStrings.GetString(362372));
             }

@@ -42,7 +42,7 @@ namespace Routing
 			// Every exchange set other than 4.2.1 becomes one finding, with the names joined by
 			// commas, for example "4.2,5.0". "4.2" is reported here as well, even though it has
 			// its own check below.
-			var unCheckedExchangeSets = recordReader.ExchangeSets.Except(new string[] { "4.2.1" });
+			var unCheckedExchangeSets = recordReader.PercentSignTags.Except(new string[] { "4.2.1" });
 			// Any() would stop at the first item. Count() walks the whole sequence, and because it
 			// is deferred it is walked again by ToArray.
 			if (unCheckedExchangeSets.Count() > 0)
@@ -50,19 +50,19 @@ namespace Routing
 
 			// A 4.2.1 exchange set needs a maintenance companion of exchange set 2 or higher. A
 			// value of 0 or 1 counts as missing.
-			if (recordReader.ExchangeSets.Contains("4.2.1"))
-			{ if (header.MaintenanceExchangeSet <= 1)
-					Issues.Add(new ValidationFinding("MISSING COMPANION", "Exchange set 4.2.1 with Maintenance File Exchange set 2 or newer. (Found: " + header.MaintenanceExchangeSet)); }
+			if (recordReader.PercentSignTags.Contains("4.2.1"))
+			{ if (header.NationalAttributeLexicalLevel <= 1)
+					Issues.Add(new ValidationFinding("MISSING COMPANION", "Exchange set 4.2.1 with Maintenance File Exchange set 2 or newer. (Found: " + header.NationalAttributeLexicalLevel)); }
 
 			// Same rule for 4.2, except the legacy maintenance field is checked instead.
-			if (recordReader.ExchangeSets.Contains("4.2") && header.LegacyMaintenanceExchangeSet <= 1)
-				Issues.Add(new ValidationFinding("MISSING COMPANION", "Exchange set 4.2 with Maintenance File Exchange set 2 or newer. (Found: " + header.LegacyMaintenanceExchangeSet));
+			if (recordReader.PercentSignTags.Contains("4.2") && header.AttributeLexicalLevel <= 1)
+				Issues.Add(new ValidationFinding("MISSING COMPANION", "Exchange set 4.2 with Maintenance File Exchange set 2 or newer. (Found: " + header.AttributeLexicalLevel));
 
 			// Only the first conversion factor is passed on. A null or empty entry leaves the
 			// CTOF2DEC parameter unset.
-			var sExCTOF1Pt2 = header.ConversionFactors.FirstOrDefault();
+			var sExCTOF1Pt2 = header.ValidationMessages.FirstOrDefault();
 			if (!string.IsNullOrEmpty(sExCTOF1Pt2))
-			{ reader.SetParameter("CTOF2DEC", sExCTOF1Pt2); }
+			{ reader.Report("CTOF2DEC", sExCTOF1Pt2); }
 			// Reads until ReadNextRecord returns null, so an empty stream adds no records but
 			// still runs the summary steps below. BytesRead on the header is the sum over all
 			// records read.
@@ -106,7 +106,7 @@ namespace Routing
 		/// </summary>
 		/// <remarks>When this file is the result of applying multiple maintenance updates, this value is
 		/// the maintenance number of the last file applied.</remarks>
-		public uint MaintenanceNumber => CurrentRecord.MaintenanceNumber;
+		public uint MaintenanceNumber => (uint)CurrentRecord.UpdateNumber;
 
 
 		/// <summary>
@@ -127,12 +127,12 @@ namespace Routing
 		/// <summary>
 		/// Gets the product code.
 		/// </summary>
-		public string ProductCode => CurrentRecord.ProductCode;
+		public string ProductCode => CurrentRecord.ProductSpecificationDescription;
 
 		/// <summary>
 		/// Gets the product specification.
 		/// </summary>
-		public DataFile ProductSpecification => CurrentRecord.ProductSpecification;
+		public DataFile ProductSpecification => CurrentRecord.DescriptiveRecord;
 
 		/// <summary>
 		/// Gets the DO.
@@ -143,7 +143,7 @@ namespace Routing
 			{
 				// Throws or returns whatever GetRecordRow gives if the "DO" row is absent. Callers
 				// should expect the header to have it.
-				return ToRecordId(FileRecord.DataObjectRecord.Entries.GetRecordRow("DO"));
+				return ToRecordId(FileRecord.SecondaryPackage.Entries.Find("DO"));
 			}
 		}
 
@@ -154,29 +154,29 @@ namespace Routing
 		{
 			get
 			{
-				return ToRecordId(FileRecord.DatasetRecord.Entries.GetRecordRow("DSID"));
+				return ToRecordId(FileRecord.Record.Entries.Find("DSID"));
 			}
 		}
 
 		/// <summary>
 		/// Gets the name of the product.
 		/// </summary>
-		public string ProductName => CurrentRecord.ProductName;
+		public string ProductName => CurrentRecord.DataSetName;
 
 		/// <summary>
 		/// Gets the product edition.
 		/// </summary>
-		public int ProductEdition => CurrentRecord.ProductEdition;
+		public int ProductEdition => CurrentRecord.EditionNumber;
 
 		/// <summary>
 		/// Gets the product update number.
 		/// </summary>
-		public Orientation ProductUpdateNumber => CurrentRecord.ProductUpdateNumber;
+		public Orientation ProductUpdateNumber => CurrentRecord.ExchangePurpose;
 
 		/// <summary>
 		/// Gets the type of the product.
 		/// </summary>
-		public CodeValue ProductType => CurrentRecord.ProductType;
+		public RenderOptions ProductType => CurrentRecord.IntendedUsage;
 
 		/// <summary>
 		/// Gets or sets a value indicating whether this <see cref="ChainAnalyzer"/> is cancelled.
@@ -191,12 +191,12 @@ namespace Routing
 		/// <summary>
 		/// Gets the create date time.
 		/// </summary>
-		public DateTime? CreateDateTime => CurrentRecord.CreateDateTime;
+		public DateTime? CreateDateTime => CurrentRecord.IssueDate;
 
 		/// <summary>
 		/// Gets the S57 edition.
 		/// </summary>
-		public double S57Edition => CurrentRecord.S57Edition;
+		public double S57Edition => CurrentRecord.StandardEdition;
 
 		/// <summary>
 		/// Gets the record.
@@ -221,7 +221,7 @@ namespace Routing
 		/// <summary>
 		/// Gets the CSD version.
 		/// </summary>
-		public string CsdVersion => FileRecord.CsdVersion;
+		public string CsdVersion => FileRecord.Comment;
 		private List<ValidationFinding> Issues = new List<ValidationFinding>();
 
 
@@ -268,7 +268,7 @@ namespace Routing
 		/// <summary>
 		/// Gets the update date in local time.
 		/// </summary>
-		public DateTime? UpdateDate => FileRecord.UpdateDate;
+		public DateTime? UpdateDate => FileRecord.UpdateApplicationDate;
 
 		/// <summary>
 		/// Gets the update number.

@@ -16,70 +16,70 @@ namespace Routing {
         }
 
         public uint Number {
-            get { return inner.Number; }
+            get { return inner.MaintenanceNumber; }
         }
 
         public uint Edition {
-            get { return inner.Metadata.Edition; }
+            get { return (uint)inner.CurrentRecord.EditionNumber; }
         }
 
         public DescriptiveRecord Description {
-            get { return inner.Description; }
+            get { return inner.FileRecord; }
         }
 
         public string Name {
-            get { return inner.Name; }
+            get { return inner.ProductCode; }
         }
 
         public uint IdentifierValue {
             // Most identification properties read named fields from the same identification
             // record, looked up fresh on each access. CategoryCode and SubCategoryCode are the
             // exceptions and read fields by position (10 and 11).
-            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150065)).AsUInt(); }
+            get { return inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150065)).AsUnsigned(); }
         }
 
         public uint CategoryCode {
-            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(10).AsUInt(); }
+            get { return inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned(); }
         }
 
         public BinaryState State {
-            get { return new BinaryState(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150074)).AsUInt()); }
+            get { return new BinaryState(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150074)).AsUnsigned()); }
         }
 
         public ColumnKey FirstKey {
-            get { return inner.FirstKey; }
+            get { return inner.DataObject; }
         }
 
         public ColumnKey LastKey {
-            get { return inner.LastKey; }
+            get { return inner.Dsid; }
         }
 
         public string Title {
-            get { return inner.Title; }
+            get { return inner.ProductName; }
         }
 
         public CheckStatus PrimaryCheck {
-            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150083)).AsUInt()); }
+            get { return new CheckStatus(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150083)).AsUnsigned()); }
         }
 
         public int Count {
-            get { return inner.Count; }
+            get { return inner.ProductEdition; }
         }
 
         public Orientation Orientation {
-            get { return inner.Orientation; }
+            get { return inner.ProductUpdateNumber; }
         }
 
         public CheckStatus SecondaryCheck {
-            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150092)).AsUInt()); }
+            get { return new CheckStatus(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150092)).AsUnsigned()); }
         }
 
         public uint UpdateCode {
-            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150101)).AsUInt(); }
+            get { return inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150101)).AsUnsigned(); }
         }
 
         public RenderOptions RenderOptions {
-            get { return inner.RenderOptions; }
+            get { return inner.ProductType; }
         }
 
         public bool IsCancelled {
@@ -87,75 +87,75 @@ namespace Routing {
         }
 
         public System.Nullable<DateTime> IssueDate {
-            get { return inner.IssueDate; }
+            get { return inner.CreateDateTime; }
         }
 
         public string SourceText {
-            get { return inner.Metadata.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150110)).AsString(); }
+            get { return inner.CurrentRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150110)).AsString(); }
         }
 
         /// <summary>
         /// Null when the analyzer has no readers.
         /// </summary>
         public RecordFieldReader LastReader {
-            get { return inner.Readers.LastOrDefault(); }
+            get { return inner.MaintenanceHistory.LastOrDefault(); }
         }
 
         public uint Revision {
-            get { return inner.Metadata.Revision; }
+            get { return (uint)inner.CurrentRecord.UpdateNumber; }
         }
 
         public CheckStatus TertiaryCheck {
-            get { return new CheckStatus(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150119)).AsUInt()); }
+            get { return new CheckStatus(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150119)).AsUnsigned()); }
         }
 
         public Agency Agency {
-            get { return inner.Agency; }
+            get { return inner.ProducingAgency; }
         }
 
         public string Comment {
-            get { return inner.Comment; }
+            get { return inner.CsdVersion; }
         }
         
         public int Extent1 {
-            get { return inner.Extent1; }
+            get { return inner.UpdateFileCount; }
         }
 
         public int Extent2 {
-            get { return inner.Extent2; }
+            get { return inner.NewRecordCount; }
         }
 
         public int Extent3 {
-            get { return inner.Extent3; }
+            get { return inner.CommentToExistingCount; }
         }
 
         public int Extent4 {
-            get { return inner.Extent4; }
+            get { return inner.CommentToDeleteCount; }
         }
 
         public int Extent5 {
-            get { return inner.Extent5; }
+            get { return inner.ReplacementCount; }
         }
 
         public int Extent6 {
-            get { return inner.Extent6; }
+            get { return inner.ReplacementCommentToExistingCount; }
         }
 
         public int Extent7 {
-            get { return inner.Extent7; }
+            get { return inner.ReplacementCommentToDeleteCount; }
         }
 
         public int Extent8 {
-            get { return inner.Extent8; }
+            get { return inner.DeletedRecordCount; }
         }
 
         public SlotInfo PrimarySlot
         {
-            get { return new SlotInfo(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150128)).AsUInt()); }
+            get { return new SlotInfo(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150128)).AsUnsigned()); }
         }
 
         public uint SubCategoryCode {
-            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(11).AsUInt(); }
+            get { return inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(11).AsUnsigned(); }
         }
 
         public System.Nullable<DateTime> UpdateDate
@@ -164,16 +164,16 @@ namespace Routing {
         }
 
         public string Label {
-            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150137)).AsString(); }
+            get { return inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150137)).AsString(); }
         }
         
         public int Scale {
-            get { return inner.Scale; }
+            get { return inner.UpdateNumber; }
         }
 
         public IList<ValidationFinding> Findings
         {
-            get { return inner.Findings; }
+            get { return inner.CheckResults; }
         }
 
         public IReadOnlyList<PointRoute> CoverageAreas
@@ -185,37 +185,37 @@ namespace Routing {
 
         public IReadOnlyDictionary<int, IReadOnlyList<PointRoute>> CoverageAreasByLevel
         {
-            get { return inner.CoverageAreasByLevel; }
+            get { return inner.PointAreasByKey; }
         }
 
         public SlotInfo SecondarySlot {
-            get { return new SlotInfo(inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150146)).AsUInt()); }
+            get { return new SlotInfo(inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150146)).AsUnsigned()); }
         }
 
         public double ScaleFactor {
-            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150155)).AsDouble(); }
+            get { return inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150155)).AsDouble(); }
         }
 
         public uint KindCode {
-            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150164)).AsUInt(); }
+            get { return inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150164)).AsUnsigned(); }
         }
 
         public string KindName {
-            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150173)).AsString(); }
+            get { return inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150173)).AsString(); }
         }
 
         public string KindVariant {
-            get { return inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(98588)).GetField(ResourceStrings.GetString(150182)).AsString(); }
+            get { return inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(150182)).AsString(); }
         }
 
         public ChannelKind ChannelKind {
             // The raw unsigned field is cast through int into the enum. A value with no matching
             // member still produces an enum value and is not rejected.
-            get { return (ChannelKind)(int)inner.Description.Parameters.Entries.GetRecord(ResourceStrings.GetString(150191)).GetField(ResourceStrings.GetString(150200)).AsUInt(); }
+            get { return (ChannelKind)(int)inner.FileRecord.Record.Entries.Find(ResourceStrings.GetString(150191)).GetItem(ResourceStrings.GetString(150200)).AsUnsigned(); }
         }
 
         public string Identifier {
-            get { return inner.Description.Identification.Entries.GetRecord(ResourceStrings.GetString(150056)).GetField(ResourceStrings.GetString(150011)).AsString(); }
+            get { return inner.FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(ResourceStrings.GetString(150011)).AsString(); }
         }
 
         public GradeLevel GradeLevel
@@ -263,7 +263,7 @@ namespace Routing {
         }
 
         public IEnumerable<Feature> GetEntries(uint a, SampleStatus b) {
-            return GetEntries(a).Where(a0 => (a0.Role == b));
+            return GetEntries(a).Where(a0 => (a0.Primitive == b));
         }
         
         public IEnumerable<Feature> GetEntries(uint a, string b) {
@@ -289,7 +289,7 @@ namespace Routing {
             // This is materialised with ToArray, unlike the other overloads, so the result is a
             // snapshot taken at call time. Features with any role other than these three are
             // dropped.
-            return GetEntries().Where(a => a.Role == SampleStatus.High || a.Role == SampleStatus.Medium || a.Role == SampleStatus.Low).ToArray();
+            return GetEntries().Where(a => a.Primitive == SampleStatus.High || a.Primitive == SampleStatus.Medium || a.Primitive == SampleStatus.Low).ToArray();
         }
 
         public IEnumerable<Feature> GetAllEntries() {
@@ -338,7 +338,7 @@ namespace Routing {
         /// would.
         /// </summary>
         public System.Tuple<ColumnKey, DiagnosticCode, int> LookupTuple(Category2 a) {
-            Dictionary<Category2, System.Tuple<ColumnKey, DiagnosticCode, int>> b = inner.CategoryLookup;
+            Dictionary<Category2, System.Tuple<ColumnKey, DiagnosticCode, int>> b = inner.UpiLookup;
             if (b.ContainsKey(a)) {
                 return b[a];
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Routing
 {
@@ -23,7 +24,8 @@ namespace Routing
         protected abstract List<ValueRecord> Groups { get; }
 
         /// <summary>
-        /// Groups read when the record has none of the first kind, or null.
+        /// The second kind of repeating field groups, read after the first, or null when the
+        /// record has no second kind.
         /// </summary>
         protected abstract List<ValueRecord> FallbackGroups { get; }
 
@@ -59,6 +61,61 @@ namespace Routing
                     ? Package.Entries.Find(ResourceStrings.GetString(98570))
                     : Package.Entries.Find(ResourceStrings.GetString(98579));
             }
+        }
+
+        /// <summary>
+        /// Whether the analyzer holds a record under this key.
+        /// </summary>
+        public bool Exists
+        {
+            get { return analyzer.ContainsSection(key); }
+        }
+
+        public bool HasObjectClass
+        {
+            get { return Identification != null; }
+        }
+
+        public uint RecordVersion
+        {
+            get { return Identification.GetItem(ResourceStrings.GetString(152034)).AsUnsigned(); }
+        }
+
+        /// <summary>
+        /// Read the way ChainAnalyzer.GetRecordKind reads it.
+        /// </summary>
+        public SpeedBand UpdateInstruction
+        {
+            get { return (SpeedBand)((int)Identification.GetItem(ResourceStrings.GetString(152043)).AsUnsigned()); }
+        }
+
+        /// <summary>
+        /// The code and value rows of the record's groups, the first kind before the second, in
+        /// stored order.
+        /// </summary>
+        public IEnumerable<DicomTag> GetEntries()
+        {
+            List<ValueRecord> groups = Groups;
+            if (FallbackGroups != null)
+            {
+                groups = groups.Concat(FallbackGroups).ToList();
+            }
+            foreach (ValueRecord group in groups)
+            {
+                foreach (TaggedValueList row in group.Sections)
+                {
+                    yield return new DicomTag(row[0].AsUnsigned(), row[1].AsString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The first entry with the code; false, with a null entry, when there is none.
+        /// </summary>
+        public bool TryGetEntry(uint code, out DicomTag entry)
+        {
+            entry = GetEntries().FirstOrDefault(candidate => candidate.Code == code);
+            return entry != null;
         }
     }
 }

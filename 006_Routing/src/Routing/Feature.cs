@@ -259,7 +259,7 @@ namespace Routing
 					// Records run through in stored order and stop at the first Warning-usage
 					// record, so only the leading outer records are returned; GetGroupRecords
 					// returns the Warning ones instead.
-					if (report.Usage == ResultStatus2.Warning)
+					if (report.Status == ResultStatus2.Warning)
 					{
 						break;
 					}
@@ -287,7 +287,7 @@ namespace Routing
 				{
 					TaggedValueList current = enumerator.Current;
 					RecordReport report = CreateRecordReport(current);
-					if (report.Usage == ResultStatus2.Warning)
+					if (report.Status == ResultStatus2.Warning)
 					{
 						list.Add(report);
 					}
@@ -339,7 +339,7 @@ namespace Routing
 			{
 				throw new Exception(ResourceStrings.GetString(152307) + ToString());
 			}
-			return list[0].Shape.ToPoint();
+			return list[0].Content.ToPoint();
 		}
 
 		public List<SoundingPoint2> GetSingleRecordValues()
@@ -353,7 +353,7 @@ namespace Routing
 			{
 				throw new Exception(ResourceStrings.GetString(152307) + ToString());
 			}
-			return list[0].Shape.GetArcPoints();
+			return list[0].Content.GetArcPoints();
 		}
 
 		public PointPath CollectCoordinates()
@@ -372,17 +372,17 @@ namespace Routing
 					RecordReport report = current;
 					// Types 110 and 120 add one node point and 130 adds an edge outline; a record
 					// of any other type adds nothing.
-					if (report.Shape.Key.RecordType == 110u || report.Shape.Key.RecordType == 120u)
+					if (report.Content.Key.RecordType == 110u || report.Content.Key.RecordType == 120u)
 					{
-						path.Add(report.Shape.ToPoint());
+						path.Add(report.Content.ToPoint());
 					}
-					if (report.Shape.Key.RecordType == 130u)
+					if (report.Content.Key.RecordType == 130u)
 					{
 						// Mode2 orientation means the edge's outline is stored opposite to the
 						// feature's direction, so its points are reversed before appending.
-						if (report.Orientation == ChannelMode.Mode2)
+						if (report.Mode == ChannelMode.Mode2)
 						{
-							List<GeoPoint3> points = report.Shape.GetOutlinePoints();
+							List<GeoPoint3> points = report.Content.GetOutlinePoints();
 							points.Reverse();
 							// AppendDistinct is used for edges, while nodes use Add; the edge call
 							// keeps shared endpoints of consecutive edges from being repeated.
@@ -390,7 +390,7 @@ namespace Routing
 						}
 						else
 						{
-							path.AppendDistinct(report.Shape.GetOutlinePoints());
+							path.AppendDistinct(report.Content.GetOutlinePoints());
 						}
 					}
 				}
@@ -400,20 +400,20 @@ namespace Routing
 
 		private void AppendRecordPoints(RecordReport report, PointRoute route)
 		{
-			if (report.Shape.Key.RecordType == 110u || report.Shape.Key.RecordType == 120u)
+			if (report.Content.Key.RecordType == 110u || report.Content.Key.RecordType == 120u)
 			{
-				route.Add(report.Shape.ToPoint());
+				route.Add(report.Content.ToPoint());
 			}
-			if (report.Shape.Key.RecordType == 130u)
+			if (report.Content.Key.RecordType == 130u)
 			{
-				if (report.Orientation == ChannelMode.Mode2)
+				if (report.Mode == ChannelMode.Mode2)
 				{
-					List<GeoPoint3> list = report.Shape.GetOutlinePoints();
+					List<GeoPoint3> list = report.Content.GetOutlinePoints();
 					list.Reverse();
 					route.AppendDistinct(list);
 					return;
 				}
-				route.AppendDistinct(report.Shape.GetOutlinePoints());
+				route.AppendDistinct(report.Content.GetOutlinePoints());
 			}
 		}
 
@@ -421,32 +421,32 @@ namespace Routing
 		{
 			// Record types 110 and 120 are single nodes, so a span both starts and ends at the
 			// node itself.
-			if (report.Shape.Key.RecordType == 110u || report.Shape.Key.RecordType == 120u)
+			if (report.Content.Key.RecordType == 110u || report.Content.Key.RecordType == 120u)
 			{
 				return new Feature.Span2
 				{
-					Start = report.Shape.Key,
-					End = report.Shape.Key
+					Start = report.Content.Key,
+					End = report.Content.Key
 				};
 			}
 			// Last and First throw on an empty list, so any record that is neither 110 nor 120
 			// must have at least one segment.
-			List<RecordReport> list = report.Shape.GetSegments();
+			List<RecordReport> list = report.Content.GetSegments();
 			// For Mode2 orientation the edge is walked backwards, so its first and last segments
 			// swap roles; this must match the reversal done when points are appended, or ring
 			// closure detection fails.
-			if (report.Orientation == ChannelMode.Mode2)
+			if (report.Mode == ChannelMode.Mode2)
 			{
 				return new Feature.Span2
 				{
-					Start = list.Last<RecordReport>().Shape.Key,
-					End = list.First<RecordReport>().Shape.Key
+					Start = list.Last<RecordReport>().Content.Key,
+					End = list.First<RecordReport>().Content.Key
 				};
 			}
 			return new Feature.Span2
 			{
-				Start = list.First<RecordReport>().Shape.Key,
-				End = list.Last<RecordReport>().Shape.Key
+				Start = list.First<RecordReport>().Content.Key,
+				End = list.Last<RecordReport>().Content.Key
 			};
 		}
 
@@ -468,7 +468,7 @@ namespace Routing
 					// Records that are not Warning usage go to the outer route in the order
 					// GetAllRecords returns them, so their stored order must already trace the
 					// outer boundary.
-					if (current.Usage != ResultStatus2.Warning)
+					if (current.Status != ResultStatus2.Warning)
 					{
 						AppendRecordPoints(current, route);
 					}
@@ -480,7 +480,7 @@ namespace Routing
 						if (innerRoute == null)
 						{
 							innerRoute = new PointRoute();
-							route.InnerRoutes.Add(innerRoute);
+							route.Rings.Add(innerRoute);
 							startKey = span.Start;
 						}
 						AppendRecordPoints(current, innerRoute);
@@ -550,25 +550,25 @@ namespace Routing
 			StringBuilder stringBuilder = new StringBuilder();
 			if (detailed)
 			{
-				stringBuilder.AppendLine(Package.Header.Dump());
-				stringBuilder.AppendLine(Package.Header.Leader.Dump());
-				stringBuilder.AppendLine(Package.Fields.Dump());
+				stringBuilder.AppendLine(Package.Header.Describe());
+				stringBuilder.AppendLine(Package.Header.DescribeVerbose());
+				stringBuilder.AppendLine(Package.Fields.ToReport());
 			}
 			string value = detailed ? ResourceStrings.GetString(152635) : ResourceStrings.GetString(152622);
 			string value2 = detailed ? ResourceStrings.GetString(152717) : ResourceStrings.GetString(152704);
-			stringBuilder.AppendLine(value + StatusCodes2.GetLabel(Key.RecordType) + ResourceStrings.GetString(21530) + Key.RecordId.ToString(ResourceStrings.GetString(152790)) + ResourceStrings.GetString(152797) + GetPrimitiveText() + ResourceStrings.GetString(152838) + (int)Group + ResourceStrings.GetString(152853) + RecordVersion + ResourceStrings.GetString(21530) + UpdateInstruction);
+			stringBuilder.AppendLine(value + StatusCodes2.GetLabel(Key.RecordType) + ResourceStrings.GetString(21530) + Key.Id.ToString(ResourceStrings.GetString(152790)) + ResourceStrings.GetString(152797) + GetPrimitiveText() + ResourceStrings.GetString(152838) + (int)Group + ResourceStrings.GetString(152853) + RecordVersion + ResourceStrings.GetString(21530) + UpdateInstruction);
 			DiagnosticCode objectClass = ObjectClass;
-			stringBuilder.AppendLine(ResourceStrings.GetString(152872) + objectClass.Code + ResourceStrings.GetString(21530) + objectClass.Acronym + ResourceStrings.GetString(21530) + objectClass.Description);
+			stringBuilder.AppendLine(ResourceStrings.GetString(152872) + objectClass.Code + ResourceStrings.GetString(21530) + objectClass.Acronym + ResourceStrings.GetString(21530) + objectClass.Name);
 			// The long-name field must be present here; its absence throws before any of the text
 			// is appended.
 			Agency agency = Agency.FromCode(Package.Entries.Find(ResourceStrings.GetString(151980)).GetItem(ResourceStrings.GetString(152052)).AsUnsigned());
-			stringBuilder.AppendLine(value2 + FormatFeatureId(this) + ResourceStrings.GetString(21530) + agency.Acronym + ResourceStrings.GetString(21530) + agency.Name + ResourceStrings.GetString(21530) + GetAgencyName(agency));
+			stringBuilder.AppendLine(value2 + FormatFeatureId(this) + ResourceStrings.GetString(21530) + agency.AgencyCode + ResourceStrings.GetString(21530) + agency.AgencyName + ResourceStrings.GetString(21530) + GetAgencyName(agency));
 			foreach (DicomTag current in GetEntries())
 			{
 				StringBuilder value3;
 				// Fixed entries never take a caller label, and codes with no label fall back to
 				// the entry's own text.
-				if (current.IsFixed || !labels.ContainsKey(current.Code))
+				if (current.IsSecondaryCode || !labels.ContainsKey(current.Code))
 				{
 					value3 = current.ToDumpText(detailed, null);
 				}
@@ -583,7 +583,7 @@ namespace Routing
 				while (enumerator2.MoveNext())
 				{
 					ElementGroup current2 = enumerator2.Current;
-					stringBuilder.Append(current2.ToText(detailed));
+					stringBuilder.Append(current2.BuildReport(detailed));
 				}
 			}
 			using (List<RecordReport>.Enumerator enumerator3 = GetAllRecords().GetEnumerator())
@@ -635,7 +635,7 @@ namespace Routing
 			{
 				return ResourceStrings.GetString(147329);
 			}
-			return agency.Country;
+			return agency.CountryName;
 		}
 
 		internal Feature(ChainAnalyzer analyzer, ColumnKey key) : base(analyzer, key)

@@ -17,7 +17,7 @@ namespace Routing
         {
             // Non-strict modes drop the message and detail on purpose, so callers must not depend
             // on Report to log anything.
-            if (this.config == ChainAnalyzer.Config.Strict)
+            if (this.config == ChainAnalyzer.Config.Alternate)
             {
                 throw new RecordException2(message, detail);
             }
@@ -25,7 +25,7 @@ namespace Routing
 
         public void Report(string message, ColumnKey key, string detail = "")
         {
-            if (this.config == ChainAnalyzer.Config.Strict)
+            if (this.config == ChainAnalyzer.Config.Alternate)
             {
                 throw new RecordException2(message, key, detail);
             }

@@ -86,8 +86,8 @@ namespace Routing
             if (full)
             {
                 info.AppendLine(ResourceStrings.GetString(156667));
-                string label = StatusCodes2.GetLabel(Content.Record.RecordType);
-                number = Content.Record.Number;
+                string label = StatusCodes2.GetLabel(Content.Key.RecordType);
+                number = Content.Key.Id;
                 // The record number goes through the same format string as in the short form, so
                 // both forms render it identically.
                 info.AppendLine(ResourceStrings.GetString(156764) + label + ResourceStrings.GetString(21530) + number.ToString(ResourceStrings.GetString(152790)));
@@ -101,9 +101,9 @@ namespace Routing
                 // this array and keeping the pairs in order.
                 string[] parts = new string[10];
                 parts[0] = ResourceStrings.GetString(156872);
-                parts[1] = StatusCodes2.GetLabel(Content.Record.RecordType);
+                parts[1] = StatusCodes2.GetLabel(Content.Key.RecordType);
                 parts[2] = ResourceStrings.GetString(21530);
-                number = Content.Record.Number;
+                number = Content.Key.Id;
                 parts[3] = number.ToString(ResourceStrings.GetString(152790));
                 parts[4] = ResourceStrings.GetString(52866);
                 parts[5] = parsingMode(Mode);

@@ -12,7 +12,7 @@ namespace Routing
         private ReportEntry BuildStatusResult(Guard guard, Package package, bool detailed)
         {
             string message = "";
-            ValueRecord row = package.Entries.GetRow(ResourceStrings.GetString(98570));
+            ValueRecord row = package.Entries.Find(ResourceStrings.GetString(98570));
             ColumnKey recordId = ToRecordId(row);
             Category2 recordKey = ToRecordKey(package);
             RegisterRecord(guard, package, recordId);
@@ -20,8 +20,8 @@ namespace Routing
 
             Feature feature = new Feature(this, recordId);
             ScanCodeUnit(feature);
-            string description = feature.Type.Description;
-            SampleStatus status = feature.Status;
+            string description = feature.ObjectClass.Name;
+            SampleStatus status = feature.Primitive;
 
             // Each status puts the record in exactly one of the four outcome lists. A status
             // outside these four cases leaves the message empty and adds the record to no list.
@@ -49,23 +49,23 @@ namespace Routing
             {
                 // The producer comparison runs only in detailed mode, so quick checks never raise
                 // the agency-mismatch finding.
-                if (feature.Category.ProducingAgency.Id != Context.Producer.Id)
+                if (feature.LongName.ProducingAgency.Code != ProducingAgency.Code)
                 {
-                    Issues.Add(new ValidationFinding(ResourceStrings.GetString(351648), ResourceStrings.GetString(352663) + feature.Category.ProducingAgency));
+                    Issues.Add(new ValidationFinding(ResourceStrings.GetString(351648), ResourceStrings.GetString(352663) + feature.LongName.ProducingAgency));
                 }
             }
 
             // Records are grouped by category and by type code for later lookups. The first record
             // of a group creates its list, and later records append to it.
-            if (namesByClass.ContainsKey(feature.Category))
-                namesByClass[feature.Category].Add(recordId);
+            if (namesByClass.ContainsKey(feature.LongName))
+                namesByClass[feature.LongName].Add(recordId);
             else
-                namesByClass.Add(feature.Category, new List<ColumnKey> { recordId });
+                namesByClass.Add(feature.LongName, new List<ColumnKey> { recordId });
 
-            if (nodesByCode.ContainsKey(feature.Type.Code))
-                nodesByCode[feature.Type.Code].Add(recordId);
+            if (nodesByCode.ContainsKey(feature.ObjectClass.Code))
+                nodesByCode[feature.ObjectClass.Code].Add(recordId);
             else
-                nodesByCode.Add(feature.Type.Code, new List<ColumnKey> { recordId });
+                nodesByCode.Add(feature.ObjectClass.Code, new List<ColumnKey> { recordId });
 
             List<ShapeRecord> vectors = new List<ShapeRecord>();
             List<Feature> features = new List<Feature>();
@@ -73,14 +73,14 @@ namespace Routing
             {
                 // Vectors and features are read only in detailed mode. Otherwise the entry carries
                 // empty lists rather than null.
-                vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectRowKey).ToList();
-                foreach (IEnumerable<Feature> group in ReadElementGroups(package).Select(CachedDelegates.Instance.SelectItems))
+                vectors = ReadAlternateIssues(package).Select(CachedDelegates.Instance.SelectContent).ToList();
+                foreach (IEnumerable<Feature> group in ReadElementGroups(package).Select(CachedDelegates.Instance.SelectFeatures))
                 {
                     features.AddRange(group);
                 }
             }
 
-            string keyText = recordKey.ToDisplayString();
+            string keyText = recordKey.ToLongString();
             string title = ResourceStrings.GetString(352710) + keyText;
             IEnumerable<string> values = ReadNameValuesFromBothSheets(package).Select(CachedDelegates.Instance.FormatLocalized);
             // The title built from the record key always comes first, followed by the localized
@@ -122,7 +122,7 @@ namespace Routing
                 IEnumerable<string> duplicates = package.FindDuplicates(new[] { ResourceStrings.GetString(98579) });
                 if (duplicates.Any())
                 {
-                    guard.AddIssue(ResourceStrings.GetString(351530), ToRecordId(package), ToRecordId(package) + ResourceStrings.GetString(14363) + string.Join(ResourceStrings.GetString(5823), duplicates.ToArray()));
+                    guard.Report(ResourceStrings.GetString(351530), ToRecordId(package), ToRecordId(package) + ResourceStrings.GetString(14363) + string.Join(ResourceStrings.GetString(5823), duplicates.ToArray()));
                 }
                 return BuildTypedResult(guard, package, detailed);
             }
@@ -132,7 +132,7 @@ namespace Routing
                 IEnumerable<string> duplicates = package.FindDuplicates(new[] { ResourceStrings.GetString(98570), ResourceStrings.GetString(151980) });
                 if (duplicates.Any())
                 {
-                    guard.AddIssue(ResourceStrings.GetString(351530), ToRecordId(package), ToRecordId(package) + ResourceStrings.GetString(14363) + string.Join(ResourceStrings.GetString(5823), duplicates.ToArray()));
+                    guard.Report(ResourceStrings.GetString(351530), ToRecordId(package), ToRecordId(package) + ResourceStrings.GetString(14363) + string.Join(ResourceStrings.GetString(5823), duplicates.ToArray()));
                 }
                 return BuildStatusResult(guard, package, detailed);
             }
@@ -160,7 +160,7 @@ namespace Routing
                 // into a guard issue. Any other ArgumentException is rethrown unchanged.
                 if (ex.Message == ResourceStrings.GetString(352829))
                 {
-                    guard.AddIssue(ResourceStrings.GetString(352928), key, ResourceStrings.GetString(352947));
+                    guard.Report(ResourceStrings.GetString(352928), key, ResourceStrings.GetString(352947));
                 }
                 else
                 {
@@ -174,7 +174,7 @@ namespace Routing
         /// </summary>
         private ReportEntry BuildTypedResult(Guard guard, Package package, bool detailed)
         {
-            ValueRecord row = package.Entries.GetRow(ResourceStrings.GetString(98579));
+            ValueRecord row = package.Entries.Find(ResourceStrings.GetString(98579));
             ColumnKey key = ToRecordId(row);
             RegisterRecord(guard, package, key);
             ProcessedRecords.Add(key);
@@ -217,7 +217,7 @@ namespace Routing
                         RecordName = key,
                         Message = ResourceStrings.GetString(353012) + key,
                         Coordinates = new List<GeoPoint3> { BuildShape(package) },
-                        InnerMessages = ReadNameValues(package).Select(CachedDelegates.Instance.ToStringValue).ToList(),
+                        InnerMessages = ReadNameValues(package).Select(CachedDelegates.Instance.ToText).ToList(),
                         UpdateRecordType = ChartPeriod.Quarterly
                     };
                 }
@@ -233,17 +233,17 @@ namespace Routing
                     // ArgumentOutOfRangeException.
                     List<RecordReport> issues = ReadIssues(package);
                     List<string> messages = new List<string>();
-                    messages.AddRange(ReadNameValues(package).Select(CachedDelegates.Instance.ToDisplayText));
-                    messages.Add(ResourceStrings.GetString(353021) + issues[0].Entry);
-                    messages.Add(ResourceStrings.GetString(353044) + issues[1].Entry);
+                    messages.AddRange(ReadNameValues(package).Select(CachedDelegates.Instance.ToText));
+                    messages.Add(ResourceStrings.GetString(353021) + issues[0].Content);
+                    messages.Add(ResourceStrings.GetString(353044) + issues[1].Content);
                     return new ReportEntry
                     {
                         RecordName = key,
                         Message = ResourceStrings.GetString(353012) + key,
                         Coordinates = ReadCoordinates(package).ToList(),
                         InnerMessages = messages,
-                        PrimaryName = issues[0].Entry.Key,
-                        SecondaryName = issues[1].Entry.Key,
+                        PrimaryName = issues[0].Content.Key,
+                        SecondaryName = issues[1].Content.Key,
                         UpdateRecordType = ChartPeriod.Monthly
                     };
                 }
@@ -261,7 +261,7 @@ namespace Routing
         {
             // The first value is read as the numeric code and the second as its text. A deletion
             // is decided only by the text.
-            uint code = values[0].AsUInt();
+            uint code = values[0].AsUnsigned();
             string text = values[1].AsString();
             removed = false;
             if (IsDeleteCharacter(text))
@@ -321,7 +321,7 @@ namespace Routing
         /// </summary>
         private IEnumerable<GeoPoint3> ReadCoordinates(Package package)
         {
-            List<ValueRecord> rows = package.Entries.GetRows(ResourceStrings.GetString(155442));
+            List<ValueRecord> rows = package.Entries.FindAll(ResourceStrings.GetString(155442));
             List<GeoPoint3> points = new List<GeoPoint3>();
             foreach (ValueRecord row in rows)
             {
@@ -330,7 +330,7 @@ namespace Routing
                     // Each section is stored as latitude first and longitude second, and the
                     // factory takes them in the other order. The scale is taken from item 10 of
                     // the header package's row.
-                    points.Add(PointFactory.CreatePoint(section[1].AsInt(), section[0].AsInt(), Context.HeaderPackage.Entries.GetRow(ResourceStrings.GetString(150056)).GetItem(10).AsUInt()));
+                    points.Add(PointFactory.CreatePoint(section[1].AsInt(), section[0].AsInt(), FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned()));
                 }
             }
             return points;
@@ -341,7 +341,7 @@ namespace Routing
         /// </summary>
         public List<SoundingPoint2> ReadNamedCoordinates(Package package)
         {
-            List<ValueRecord> rows = package.Entries.GetRows(ResourceStrings.GetString(155451));
+            List<ValueRecord> rows = package.Entries.FindAll(ResourceStrings.GetString(155451));
             // An empty set of named-coordinate rows is treated as an error, not as an empty
             // result.
             if (!rows.Any())
@@ -359,9 +359,9 @@ namespace Routing
                     points.Add(PointFactory.CreateSoundingPoint(
                         section[1].AsInt(),
                         section[0].AsInt(),
-                        Context.HeaderPackage.Entries.GetRow(ResourceStrings.GetString(150056)).GetItem(10).AsUInt(),
+                        FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(10).AsUnsigned(),
                         section[2].AsInt(),
-                        Context.HeaderPackage.Entries.GetRow(ResourceStrings.GetString(150056)).GetItem(11).AsUInt()));
+                        FileRecord.SecondaryPackage.Entries.Find(ResourceStrings.GetString(150056)).GetItem(11).AsUnsigned()));
                 }
             }
             return points;

@@ -12,6 +12,6 @@ namespace Routing {
       : base(a.inner) {
         }
 
-        public double Amount => inner.Amount;
+        public double Amount => inner.S57Edition;
     }
 }

@@ -39,25 +39,25 @@ namespace Routing
             _ZStorageMultiple = 10u;
 
             var useNewArbitraryPoints =
-                Repository.Settings.UseNewArbitraryPoints;
+                Repository.FileRecord.HasSecondaryPackage;
             if (useNewArbitraryPoints)
             {
-                var surveySetting = Repository.Settings.Store.Index.Find(
+                var surveySetting = Repository.FileRecord.SecondaryPackage.Entries.Find(
                     ResourceStrings.GetString(150056));
                 // If the setting record is absent, the default multiples set above are kept.
                 if (surveySetting != null)
                 {
                     // Items 10 and 11 of the setting replace both multiples together, so
                     // horizontal and depth scaling always come from the same source.
-                    _StorageMultiple = surveySetting.GetItem(10).ValueAsUInt32();
-                    _ZStorageMultiple = surveySetting.GetItem(11).ValueAsUInt32();
+                    _StorageMultiple = surveySetting.GetItem(10).AsUnsigned();
+                    _ZStorageMultiple = surveySetting.GetItem(11).AsUnsigned();
                 }
             }
         }
 
         protected override List<ValueRecord> Groups
         {
-            get { return Source.Index.FindAll(ResourceStrings.GetString(155355)); }
+            get { return Source.Entries.FindAll(ResourceStrings.GetString(155355)); }
         }
 
         protected override List<ValueRecord> FallbackGroups
@@ -80,21 +80,21 @@ namespace Routing
                 return segments;
             }
 
-            foreach (var group in Source.Index.FindAll(ResourceStrings.GetString(155364)))
+            foreach (var group in Source.Entries.FindAll(ResourceStrings.GetString(155364)))
             {
                 foreach (var section in group.Sections)
                 {
                     // Column 0 holds the key of the referenced shape; columns 1 to 4 are cast
                     // straight to enum values, so a stored number outside an enum is kept as is
                     // without any check.
-                    var segmentKey = new ColumnKey(section[0].ValueAsString());
+                    var segmentKey = new ColumnKey(section[0].AsBytes());
 
                     segments.Add(
                         new RecordReport(
-                            (ChannelMode)(int)section[1].ValueAsUInt32(),
-                            (ResultStatus2)(int)section[2].ValueAsUInt32(),
-                            (Direction2)(int)section[3].ValueAsUInt32(),
-                            (SampleFlag)(int)section[4].ValueAsUInt32(),
+                            (ChannelMode)(int)section[1].AsUnsigned(),
+                            (ResultStatus2)(int)section[2].AsUnsigned(),
+                            (Direction2)(int)section[3].AsUnsigned(),
+                            (SampleFlag)(int)section[4].AsUnsigned(),
                             new ShapeRecord(
                                 Repository,
                                 segmentKey)));
@@ -117,25 +117,25 @@ namespace Routing
 
             // A plain position is tried before one with depth, so if a record holds both, the
             // depth is ignored.
-            var pointGroup = Source.Index.Find(ResourceStrings.GetString(155442));
+            var pointGroup = Source.Entries.Find(ResourceStrings.GetString(155442));
             if (pointGroup != null)
             {
                 // Item 1 is passed before item 0, so the stored column order is the reverse of the
                 // factory's parameter order.
                 return Repository.PointFactory.CreatePoint(
-                    pointGroup.GetItem(1).ValueAsDouble(),
-                    pointGroup.GetItem(0).ValueAsDouble(),
+                    pointGroup.GetItem(1).AsInt(),
+                    pointGroup.GetItem(0).AsInt(),
                     _StorageMultiple);
             }
 
-            var pointZGroup = Source.Index.Find(ResourceStrings.GetString(155451));
+            var pointZGroup = Source.Entries.Find(ResourceStrings.GetString(155451));
             if (pointZGroup != null)
             {
-                return Repository.PointFactory.CreatePointZ(
-                    pointZGroup.GetItem(1).ValueAsDouble(),
-                    pointZGroup.GetItem(0).ValueAsDouble(),
+                return Repository.PointFactory.CreateSoundingPoint(
+                    pointZGroup.GetItem(1).AsInt(),
+                    pointZGroup.GetItem(0).AsInt(),
                     _StorageMultiple,
-                    pointZGroup.GetItem(2).ValueAsDouble(),
+                    pointZGroup.GetItem(2).AsInt(),
                     _ZStorageMultiple);
             }
 
@@ -154,7 +154,7 @@ namespace Routing
                 throw new Exception(ResourceStrings.GetString(155513) + ToString());
             }
 
-            var groups = Source.Index.FindAll(ResourceStrings.GetString(155451));
+            var groups = Source.Entries.FindAll(ResourceStrings.GetString(155451));
             // A sounding with no depth groups counts as broken and throws, while an empty group
             // still yields an empty list.
             if (!groups.Any())
@@ -170,11 +170,11 @@ namespace Routing
                     // Section columns are swapped in the same way as in ToPoint: column 1 comes
                     // first, then column 0, then the depth in column 2.
                     points.Add(
-                        Repository.PointFactory.CreatePointZ(
-                            section[1].ValueAsDouble(),
-                            section[0].ValueAsDouble(),
+                        Repository.PointFactory.CreateSoundingPoint(
+                            section[1].AsInt(),
+                            section[0].AsInt(),
                             _StorageMultiple,
-                            section[2].ValueAsDouble(),
+                            section[2].AsInt(),
                             _ZStorageMultiple));
                 }
             }
@@ -193,7 +193,7 @@ namespace Routing
                 throw new Exception(ResourceStrings.GetString(155806) + ToString());
             }
 
-            var groups = Source.Index.FindAll(ResourceStrings.GetString(155442));
+            var groups = Source.Entries.FindAll(ResourceStrings.GetString(155442));
 
             var points = new List<GeoPoint3>();
             foreach (var group in groups)
@@ -202,8 +202,8 @@ namespace Routing
                 {
                     points.Add(
                         Repository.PointFactory.CreatePoint(
-                            section[1].ValueAsDouble(),
-                            section[0].ValueAsDouble(),
+                            section[1].AsInt(),
+                            section[0].AsInt(),
                             _StorageMultiple));
                 }
             }
@@ -229,7 +229,7 @@ namespace Routing
 
             foreach (var segment in segments)
             {
-                var shape = segment.Shape;
+                var shape = segment.Content;
                 if (segment.Direction == Direction2.Forward)
                 {
                     points.Add(shape.ToPoint());
@@ -271,17 +271,17 @@ namespace Routing
 
                 // True as soon as any one of the three groups is present; the groups are not
                 // checked for content.
-                if (Source.Index.Find(ResourceStrings.GetString(156034)) != null)
+                if (Source.Entries.Find(ResourceStrings.GetString(156034)) != null)
                 {
                     return true;
                 }
 
-                if (Source.Index.Find(ResourceStrings.GetString(156043)) != null)
+                if (Source.Entries.Find(ResourceStrings.GetString(156043)) != null)
                 {
                     return true;
                 }
 
-                if (Source.Index.Find(ResourceStrings.GetString(156052)) != null)
+                if (Source.Entries.Find(ResourceStrings.GetString(156052)) != null)
                 {
                     return true;
                 }
@@ -300,11 +300,11 @@ namespace Routing
 
                 // Only this main group must be present; the segment and position groups may be
                 // absent but must not be unknown.
-                errors.AddRange(Source.ValidateGroupsPresent(new[]
+                errors.AddRange(Source.MissingNames(new[]
                 {
                     ResourceStrings.GetString(98579)
                 }));
-                errors.AddRange(Source.ValidateGroupsKnown(new[]
+                errors.AddRange(Source.ExcludeNames(new[]
                 {
                     ResourceStrings.GetString(98579),
                     ResourceStrings.GetString(155355),
@@ -313,14 +313,14 @@ namespace Routing
                     ResourceStrings.GetString(155451)
                 }));
 
-                errors.AddRange(Source.ValidateFieldsPresent(ResourceStrings.GetString(98579), new[]
+                errors.AddRange(Source.ValidateEntries(ResourceStrings.GetString(98579), new[]
                 {
                     ResourceStrings.GetString(149948),
                     ResourceStrings.GetString(149957),
                     ResourceStrings.GetString(152034),
                     ResourceStrings.GetString(152043)
                 }));
-                errors.AddRange(Source.ValidateFieldsKnown(ResourceStrings.GetString(98579), new[]
+                errors.AddRange(Source.ListUnused(ResourceStrings.GetString(98579), new[]
                 {
                     ResourceStrings.GetString(149948),
                     ResourceStrings.GetString(149957),
@@ -329,24 +329,24 @@ namespace Routing
                 }));
                 // Only two of the four main fields have their values checked as well as their
                 // presence.
-                errors.AddRange(Source.ValidateFieldValues(ResourceStrings.GetString(98579), new[]
+                errors.AddRange(Source.FindUnset(ResourceStrings.GetString(98579), new[]
                 {
                     ResourceStrings.GetString(149948),
                     ResourceStrings.GetString(152043)
                 }));
 
-                errors.AddRange(Source.ValidateFieldsPresent(ResourceStrings.GetString(155355), new[]
+                errors.AddRange(Source.ValidateEntries(ResourceStrings.GetString(155355), new[]
                 {
                     ResourceStrings.GetString(152079),
                     ResourceStrings.GetString(152088)
                 }));
-                errors.AddRange(Source.ValidateFieldsKnown(ResourceStrings.GetString(155355), new[]
+                errors.AddRange(Source.ListUnused(ResourceStrings.GetString(155355), new[]
                 {
                     ResourceStrings.GetString(152079),
                     ResourceStrings.GetString(152088)
                 }));
 
-                errors.AddRange(Source.ValidateFieldsPresent(ResourceStrings.GetString(155364), new[]
+                errors.AddRange(Source.ValidateEntries(ResourceStrings.GetString(155364), new[]
                 {
                     ResourceStrings.GetString(152115),
                     ResourceStrings.GetString(152124),
@@ -354,7 +354,7 @@ namespace Routing
                     ResourceStrings.GetString(156061),
                     ResourceStrings.GetString(152142)
                 }));
-                errors.AddRange(Source.ValidateFieldsKnown(ResourceStrings.GetString(155364), new[]
+                errors.AddRange(Source.ListUnused(ResourceStrings.GetString(155364), new[]
                 {
                     ResourceStrings.GetString(152115),
                     ResourceStrings.GetString(152124),
@@ -362,17 +362,17 @@ namespace Routing
                     ResourceStrings.GetString(156061),
                     ResourceStrings.GetString(152142)
                 }));
-                errors.AddRange(Source.ValidateFieldValues(ResourceStrings.GetString(155364), new[]
+                errors.AddRange(Source.FindUnset(ResourceStrings.GetString(155364), new[]
                 {
                     ResourceStrings.GetString(156061)
                 }));
 
-                errors.AddRange(Source.ValidateFieldsPresent(ResourceStrings.GetString(155442), new[]
+                errors.AddRange(Source.ValidateEntries(ResourceStrings.GetString(155442), new[]
                 {
                     ResourceStrings.GetString(156070),
                     ResourceStrings.GetString(156079)
                 }));
-                errors.AddRange(Source.ValidateFieldsKnown(ResourceStrings.GetString(155442), new[]
+                errors.AddRange(Source.ListUnused(ResourceStrings.GetString(155442), new[]
                 {
                     ResourceStrings.GetString(156070),
                     ResourceStrings.GetString(156079)
@@ -380,13 +380,13 @@ namespace Routing
 
                 // The group with depth needs the two position fields plus a third, matching the
                 // three columns read in GetArcPoints.
-                errors.AddRange(Source.ValidateFieldsPresent(ResourceStrings.GetString(155451), new[]
+                errors.AddRange(Source.ValidateEntries(ResourceStrings.GetString(155451), new[]
                 {
                     ResourceStrings.GetString(156070),
                     ResourceStrings.GetString(156079),
                     ResourceStrings.GetString(156088)
                 }));
-                errors.AddRange(Source.ValidateFieldsKnown(ResourceStrings.GetString(155451), new[]
+                errors.AddRange(Source.ListUnused(ResourceStrings.GetString(155451), new[]
                 {
                     ResourceStrings.GetString(156070),
                     ResourceStrings.GetString(156079),
@@ -405,11 +405,11 @@ namespace Routing
             // followed by a blank line.
             if (verbose)
             {
-                output.AppendLine(Source.Header.Dump());
+                output.AppendLine(Source.Header.Describe());
                 output.AppendLine();
-                output.AppendLine(Source.Header.Extension.Dump());
+                output.AppendLine(Source.Header.DescribeVerbose());
                 output.AppendLine();
-                output.AppendLine(Source.Footer.Dump());
+                output.AppendLine(Source.Fields.ToReport());
                 output.AppendLine();
             }
 
@@ -426,9 +426,9 @@ namespace Routing
                 + ResourceStrings.GetString(21530)
                 + Key.Id.ToString(ResourceStrings.GetString(152790))
                 + ResourceStrings.GetString(156449)
-                + DisplayName
+                + RecordVersion
                 + ResourceStrings.GetString(21530)
-                + Description
+                + UpdateInstruction
                 + Environment.NewLine);
 
             foreach (var entry in GetEntries())
@@ -443,7 +443,7 @@ namespace Routing
                         + ResourceStrings.GetString(21617)
                         + entry.Name
                         + ResourceStrings.GetString(156468)
-                        + entry.Key
+                        + entry.Acronym
                         + ResourceStrings.GetString(156505)
                         + Environment.NewLine);
                 }
@@ -457,7 +457,7 @@ namespace Routing
                         + ResourceStrings.GetString(148486)
                         + entry.Value
                         + ResourceStrings.GetString(32846)
-                        + entry.Key
+                        + entry.Acronym
                         + ResourceStrings.GetString(148495)
                         + entry.FormatValue(CultureInfo.InvariantCulture)
                         + ResourceStrings.GetString(32851)
@@ -469,15 +469,15 @@ namespace Routing
             {
                 output.Append(
                     segmentPrefix
-                    + StatusCodes2.GetLabel(segment.Shape.Key.RecordType)
+                    + StatusCodes2.GetLabel(segment.Content.Key.RecordType)
                     + ResourceStrings.GetString(21530)
-                    + segment.Shape.Key.Id.ToString(ResourceStrings.GetString(152790))
+                    + segment.Content.Key.Id.ToString(ResourceStrings.GetString(152790))
                     + ResourceStrings.GetString(21530)
                     + segment.Direction
                     + Environment.NewLine);
             }
 
-            foreach (var group in Source.Index.FindAll(ResourceStrings.GetString(155442)))
+            foreach (var group in Source.Entries.FindAll(ResourceStrings.GetString(155442)))
             {
                 foreach (var section in group.Sections)
                 {
@@ -485,16 +485,16 @@ namespace Routing
                     // swapped order passed to the point factory.
                     output.Append(
                         pointPrefix
-                        + section[0].ValueAsDouble()
+                        + section[0].AsInt()
                         + ResourceStrings.GetString(21530)
-                        + section[1].ValueAsDouble());
+                        + section[1].AsInt());
 
                     // Only verbose output adds the scaled map point after the raw numbers.
                     if (verbose)
                     {
                         var point = Repository.PointFactory.CreatePoint(
-                            section[1].ValueAsDouble(),
-                            section[0].ValueAsDouble(),
+                            section[1].AsInt(),
+                            section[0].AsInt(),
                             _StorageMultiple);
                         output.Append(
                             ResourceStrings.GetString(21617)
@@ -506,25 +506,25 @@ namespace Routing
                 }
             }
 
-            foreach (var group in Source.Index.FindAll(ResourceStrings.GetString(155451)))
+            foreach (var group in Source.Entries.FindAll(ResourceStrings.GetString(155451)))
             {
                 foreach (var section in group.Sections)
                 {
                     output.Append(
                         pointZPrefix
-                        + section[0].ValueAsDouble()
+                        + section[0].AsInt()
                         + ResourceStrings.GetString(21530)
-                        + section[1].ValueAsDouble()
+                        + section[1].AsInt()
                         + ResourceStrings.GetString(21530)
-                        + section[2].ValueAsDouble());
+                        + section[2].AsInt());
 
                     if (verbose)
                     {
-                        var point = Repository.PointFactory.CreatePointZ(
-                            section[1].ValueAsDouble(),
-                            section[0].ValueAsDouble(),
+                        var point = Repository.PointFactory.CreateSoundingPoint(
+                            section[1].AsInt(),
+                            section[0].AsInt(),
                             _StorageMultiple,
-                            section[2].ValueAsDouble(),
+                            section[2].AsInt(),
                             _ZStorageMultiple);
                         output.Append(
                             ResourceStrings.GetString(21617)
