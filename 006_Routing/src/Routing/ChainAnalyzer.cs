@@ -58,8 +58,8 @@ namespace Routing
 			if (recordReader.PercentSignTags.Contains("4.2") && header.AttributeLexicalLevel <= 1)
 				Issues.Add(new ValidationFinding("MISSING COMPANION", "Exchange set 4.2 with Maintenance File Exchange set 2 or newer. (Found: " + header.AttributeLexicalLevel));
 
-			// Only the first conversion factor is passed on. A null or empty entry leaves the
-			// CTOF2DEC parameter unset.
+			// Only the first validation message of the header is reported, under CTOF2DEC. A null
+			// or empty message reports nothing.
 			var sExCTOF1Pt2 = header.ValidationMessages.FirstOrDefault();
 			if (!string.IsNullOrEmpty(sExCTOF1Pt2))
 			{ reader.Report("CTOF2DEC", sExCTOF1Pt2); }
