@@ -353,7 +353,7 @@ namespace Routing
                 // If the access check throws, nothing is submitted and the exception text is
                 // shown.
                 await statusViewModel.CheckAccessAsync(ResourceStrings.GetString(459553));
-                await LicenseReportService.SubmitExtendedReportAsync(changeTracker.Ref, ChartsForPurchase, orderElements, licenseManager, licenseManager.ChartReconciliation.GetCatalog(), OnPurchaseCompleted);
+                await LicenseReportService.SubmitExtendedReportAsync(changeTracker.Ref, ChartsForPurchase, orderElements, licenseManager, licenseManager.ChartReconciliation.GetPrimaryPublication(), OnPurchaseCompleted);
                 PurchaseResultText = ResourceStrings.GetString(456431) + licenseManager.Distributor.Name + ResourceStrings.GetString(459725);
                 // Sending is disabled only after a successful submit, so the user can retry after
                 // a failure.
@@ -387,12 +387,12 @@ namespace Routing
             AprFileLink = System.IO.Path.Combine(AppPaths2.DataFolder, ResourceStrings.GetString(6736));
             try
             {
-                string payload = LicenseReportService.BuildExtendedReportPayload(changeTracker.Ref, ChartsForPurchase, orderElements, licenseManager, licenseManager.ChartReconciliation.GetCatalog());
+                string payload = LicenseReportService.BuildExtendedReportPayload(changeTracker.Ref, ChartsForPurchase, orderElements, licenseManager, licenseManager.ChartReconciliation.GetPrimaryPublication());
                 // CreateDirectory does nothing if the folder already exists, so repeated exports
                 // overwrite the file.
                 System.IO.DirectoryInfo directory = System.IO.Directory.CreateDirectory(AprFileLink);
                 System.IO.File.WriteAllText(System.IO.Path.Combine(AprFileLink, ResourceStrings.GetString(6757)), payload);
-                PurchaseResultText = ResourceStrings.GetString(6796) + licenseManager.Distributor.Email;
+                PurchaseResultText = ResourceStrings.GetString(6796) + licenseManager.Distributor.SalesEmail;
                 LicenseReportService.SaveReportToFile(payload, ResourceStrings.GetString(39341));
             }
             catch (System.Exception ex)
@@ -470,10 +470,10 @@ namespace Routing
         /// </summary>
         public bool HasEntry(string cellName)
         {
-            Catalog catalog = licenseManager.ChartReconciliation.GetCatalog();
-            ResolvedPriceList priceList = new ResolvedPriceList(new string[] { cellName }, (int)PricingConfig.PriceListId, catalog);
+            Catalog catalog = licenseManager.ChartReconciliation.GetPrimaryPublication();
+            ResolvedPriceList priceList = new ResolvedPriceList(new[] { new ItemReference(cellName, (int)PricingConfig.LicencePeriod) }, catalog);
             ResolvedItem product = System.Linq.Enumerable.First(priceList.Groups);
-            System.Collections.Generic.IEnumerable<ChartLicenceOption> matching = System.Linq.Enumerable.Where<ChartLicenceOption>(ChartsForPurchase, chart => chart.Name.Equals(product.ProductName, System.StringComparison.InvariantCultureIgnoreCase));
+            System.Collections.Generic.IEnumerable<ChartLicenceOption> matching = System.Linq.Enumerable.Where<ChartLicenceOption>(ChartsForPurchase, chart => chart.Name.Equals(product.Code, System.StringComparison.InvariantCultureIgnoreCase));
             return System.Linq.Enumerable.Any<ChartLicenceOption>(System.Linq.Enumerable.Where<ChartLicenceOption>(matching, chart => chart.Included));
         }
 
@@ -498,17 +498,17 @@ namespace Routing
         {
             try
             {
-                var catalog = licenseManager.ChartReconciliation.GetCatalog();
+                var catalog = licenseManager.ChartReconciliation.GetPrimaryPublication();
                 if (catalog == null)
                 {
                     return;
                 }
 
-                ResolvedPriceList priceList = new ResolvedPriceList(new string[] { cellName }, (int)PricingConfig.PriceListId, catalog);
+                ResolvedPriceList priceList = new ResolvedPriceList(new[] { new ItemReference(cellName, (int)PricingConfig.LicencePeriod) }, catalog);
                 ResolvedItem product = System.Linq.Enumerable.First(priceList.Groups);
                 // The product name is matched ignoring case, unlike the exact match in
                 // SaveChildren.
-                ChartLicenceOption existing = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(ChartsForPurchase, chart => chart.Name.Equals(product.ProductName, System.StringComparison.InvariantCultureIgnoreCase)));
+                ChartLicenceOption existing = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(ChartsForPurchase, chart => chart.Name.Equals(product.Code, System.StringComparison.InvariantCultureIgnoreCase)));
                 if (existing != null)
                 {
                     existing.Included = included;
@@ -516,7 +516,7 @@ namespace Routing
                 else
                 {
                     var period = (OBBEBEX.Model.LicencePeriodOption)product.Revision;
-                    var expiry = licenseManager.ChartReconciliation.LicenceExpiries.GetExpiry(cellName);
+                    var expiry = licenseManager.ChartReconciliation.Permits.GetExpiryDate(cellName);
                     var bounds = catalog.FindPage(cellName).Extent.Bounds;
                     var providerId = catalog.Provider.Guid.ToString();
                     var chartToPurch = new ChartLicenceOption(product, providerId, period, expiry, bounds);
@@ -571,7 +571,7 @@ namespace Routing
                 strCantIncludeSuggestedToPurchaseBecause.Add(ResourceStrings.GetString(49731));
             }
 
-            if (licenseManager.ChartReconciliation.HasBathymetricOverlapFailure())
+            if (licenseManager.ChartReconciliation.HasLocalOutlines())
             {
                 strCantIncludeSuggestedToPurchaseBecause.Add(ResourceStrings.GetString(49816));
             }
@@ -668,9 +668,9 @@ namespace Routing
         {
             if (orderRequest != null && orderRequest.OrderIds.Length == 1)
             {
-                if (!StringExtensions.IsBlank(LicenceService.OrderStatusUrl))
+                if (!StringExtensions.IsBlank(LicenceService.ServiceUrl))
                 {
-                    System.Uri uri = new System.Uri(LicenceService.OrderStatusUrl);
+                    System.Uri uri = new System.Uri(LicenceService.ServiceUrl);
                     string orderId = orderRequest.OrderIds[0];
                     string token = string.Empty;
                     // If fetching the token fails, the failure is logged and the link is still

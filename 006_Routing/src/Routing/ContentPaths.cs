@@ -52,5 +52,20 @@ namespace Routing
         /// The status log of the last install or download pass.
         /// </summary>
         public string StatusFile { get { return Path.Combine( Root, "Status.xml" ); } }
+        /// <summary>
+        /// Where an update pass downloads and unpacks files before they are checked and moved
+        /// under Root.
+        /// </summary>
+        public string DownloadFolder { get { return Path.Combine( Root, "Download" ); } }
+        /// <summary>
+        /// The weekly update manifest; an update folder is copied over Root, so its manifest
+        /// lands here.
+        /// </summary>
+        public string UpdatesXmlFile { get { return Path.Combine( Root, "cweek.txt" ); } }
+        /// <summary>
+        /// The package list installed by the last update pass (one of the archive files moved
+        /// to the top of Root).
+        /// </summary>
+        public string InstalledManifestFile { get { return Path.Combine( Root, ResourceStrings.GetString( 64304 ) ); } }
     }
 }

@@ -43,7 +43,7 @@ namespace Routing
             try
             {
                 InstalledChartEntry.RefreshExpiryThreshold();
-                var ss = _catalog.InstalledSchema;
+                var ss = _catalog.Permits;
 
                 if (System.IO.File.Exists(_jetcdPath.MscdPath))
                 {
@@ -52,7 +52,7 @@ namespace Routing
                     // Otherwise ChartCatalog would read an empty file.
                     if ((fi.Exists == false || (fi.Exists == true && fi.Length == 0)))
                     {
-                        await ChartDownloadService.ExtractAsync(_jetcdPath.Root);
+                        await ChartDownloadService.RefreshCellDirectoryAsync(_jetcdPath.Root);
                     }
 
                     ChartCatalog mscd = new ChartCatalog(_jetcdPath.HoldingsPath);
@@ -175,10 +175,10 @@ namespace Routing
                     CellName = b.Name,
                     Description = b.Title,
                     Scale = (int)(b.Scale ?? 0),
-                    Edition = b.Versions.Last().VersionNumber.Major,
-                    Update = b.Versions.Last().VersionNumber.Minor,
-                    Issued = b.Versions.Last().IssueDate,
-                    BaseIssued = b.Versions.Last(p => p.IsBase).IssueDate,
+                    Edition = b.Items.Last().VersionNumber.Major,
+                    Update = b.Items.Last().VersionNumber.Minor,
+                    Issued = b.Items.Last().IssueDate,
+                    BaseIssued = b.Items.Last(p => p.IsBase).IssueDate,
                     Withdrawn = SeriesExtensions.IsLatestWithdrawn(b),
                 }
                 );
@@ -187,8 +187,8 @@ namespace Routing
             else
             {
                 a.Description = b.Title;
-                a.IsUpdated = a.IsUpToDate(b.Versions.Last());
-                a.Latest = b.Versions.Last().VersionNumber.ToString();
+                a.IsUpdated = a.IsUpToDate(b.Items.Last());
+                a.Latest = b.Items.Last().VersionNumber.ToString();
                 // The week is shown only when the held version equals the latest one. Otherwise it
                 // is cleared, so a stale week is not left behind.
                 if (a.Held == a.Latest)
@@ -201,7 +201,7 @@ namespace Routing
                 }
             }
 
-            a.Replacements = c.Replacements.Lookup(b.Name);
+            a.Replacements = c.Replacements.GetValues(b.Name);
         }
 
         public void SaveHoldingReport()

@@ -673,19 +673,19 @@ namespace Routing
         private string DescribeInstalledComponents(InstallationChecker checker)
         {
             List<string> components = new List<string>();
-            if (checker.IncludesObbebex)
+            if (checker.HasPublications)
             {
                 components.Add(ResourceStrings.GetString(5749));
             }
-            if (checker.IncludesPrirorioUd)
+            if (checker.HasUpdatesFolder)
             {
                 components.Add(ResourceStrings.GetString(5768));
             }
-            if (checker.IncludesPrirorioSd)
+            if (checker.HasCatalogue)
             {
                 components.Add(ResourceStrings.GetString(5783));
             }
-            if (checker.IncludesEarlyIntervene)
+            if (checker.HasPermitsFile)
             {
                 components.Add(ResourceStrings.GetString(5808));
             }

@@ -43,7 +43,7 @@ namespace Routing
                 progress.Report(status);
                 UpdateManifest manifest = new UpdateManifest(this.paths);
                 string edition = ResourceStrings.GetString(463748);
-                bool hasManifest = System.IO.File.Exists(this.paths.ManifestFile);
+                bool hasManifest = System.IO.File.Exists(this.paths.UpdatesXmlFile);
                 if (hasManifest)
                 {
                     // Non-short-circuit AND, so both checks always run. The week string is
@@ -55,11 +55,11 @@ namespace Routing
                 this.Changed = await UpdateClient.DownloadArchiveAsync(edition, source, this.paths.DownloadFolder, uri, cancellationToken);
                 // Nothing new arrived and the manifest does not demand an update, so the pass ends
                 // here; the finally block still closes the log.
-                if (!this.Changed && !manifest.RequiresUpdate)
+                if (!this.Changed && !manifest.NeedsUpdate)
                     return;
-                ContentManifest current = new ContentManifest(this.paths, manifest);
-                ContentManifest installed = new ContentManifest(this.paths.InstalledManifestFile);
-                DownloadPlan2 plan = new DownloadPlan2(current, installed);
+                FileSnapshot current = new FileSnapshot(this.paths, manifest);
+                FileSnapshot installed = new FileSnapshot(this.paths.InstalledManifestFile);
+                DownloadPlan2 plan = new DownloadPlan2(installed, current);
                 // A first install, with no manifest yet, always copies the three archive files,
                 // whatever the plan says.
                 if (!hasManifest || plan.CopyUpdates)
@@ -81,13 +81,13 @@ namespace Routing
                     progress.Report(status);
                     // A title must resolve inside both the download and the install folder, so a
                     // title containing ".." cannot write outside either folder.
-                    if (IsInsideFolder(this.paths.DownloadFolder, record.Title) && IsInsideFolder(this.paths.InstallFolder, record.Title))
+                    if (IsInsideFolder(this.paths.DownloadFolder, record.Title) && IsInsideFolder(this.paths.Root, record.Title))
                     {
                         await UpdateClient.DownloadFileAsync(record.Title, source, this.paths.DownloadFolder, uri, cancellationToken);
                         // A file is installed only when its checksum matches the value in
                         // Location. A mismatched file is left in the download folder and not
                         // counted as a change.
-                        if (ContentManifest.ComputeChecksum(System.IO.Path.Combine(this.paths.DownloadFolder, record.Title)).Equals(record.Location))
+                        if (new System.IO.FileInfo(System.IO.Path.Combine(this.paths.DownloadFolder, record.Title)).GetFileHash(false).Equals(record.Location))
                         {
                             this.Install(record);
                             this.Changed = true;
@@ -123,7 +123,7 @@ namespace Routing
         private void Install(PackageRecord record)
         {
             string str1 = System.IO.Path.Combine(this.paths.DownloadFolder, record.Title);
-            string str2 = System.IO.Path.Combine(this.paths.InstallFolder, record.Title);
+            string str2 = System.IO.Path.Combine(this.paths.Root, record.Title);
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(str2));
             System.IO.File.Copy(str1, str2, true);
             // Copy with overwrite, then delete, acts as a move that can replace an existing file.
@@ -133,7 +133,7 @@ namespace Routing
         private void Install(string file)
         {
             // Only the file name is kept, so the file lands at the top of the install folder.
-            string str = System.IO.Path.Combine(this.paths.InstallFolder, System.IO.Path.GetFileName(file));
+            string str = System.IO.Path.Combine(this.paths.Root, System.IO.Path.GetFileName(file));
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(str));
             System.IO.File.Copy(file, str, true);
             System.IO.File.Delete(file);

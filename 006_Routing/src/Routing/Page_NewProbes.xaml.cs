@@ -159,7 +159,7 @@ namespace Routing
 				{
 						try
 						{
-								Mercury.QueueAndNotify((object)new XmlMessage(ResourceStrings.GetString(48448)).AddField(ResourceStrings.GetString(48429), status));
+								Mercury.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(48448)).AddField(ResourceStrings.GetString(48429), status));
 						}
 						catch (Exception)
 						{

@@ -162,6 +162,31 @@ namespace Routing
             get { return Path.Combine(this.Root, "install.lock"); }
         }
 
+        /// <summary>
+        /// Time-stamped holdings backups, written when a support archive includes data.
+        /// </summary>
+        public string BackupDirectory
+        {
+            get { return Path.Combine(this.Root, "Backup"); }
+        }
+
+        /// <summary>
+        /// The cell directory the chart system keeps for the installed charts; the holdings
+        /// list is read only when it exists.
+        /// </summary>
+        public string MscdPath
+        {
+            get { return Path.Combine(this.ENCFolder, "MSCD.xml"); }
+        }
+
+        /// <summary>
+        /// The installed-chart list the chart system writes when it refreshes the cell directory.
+        /// </summary>
+        public string HoldingsPath
+        {
+            get { return Path.Combine(this.Root, "Holdings.xml"); }
+        }
+
         #endregion
 
         #region Methods

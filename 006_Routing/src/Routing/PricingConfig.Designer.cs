@@ -142,6 +142,17 @@ namespace Routing
         }
 
         /// <summary>
+        /// Extra text that closes the chart order report (ChartPurchaseViewModel.ExportChartFile).
+        /// </summary>
+        public static string ReportTemplatePath
+        {
+            get
+            {
+                return AppConfiguration.Read(AppConfiguration.CalculationSettings, "ReportTemplatePath", string.Empty);
+            }
+        }
+
+        /// <summary>
         /// Whether routing through the route options is enabled (RouteManager).
         /// </summary>
         public static bool IsEnabled

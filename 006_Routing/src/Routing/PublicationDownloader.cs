@@ -64,8 +64,8 @@ namespace Routing
                         progressState.CurrentProgress = baseProgress + kilobytesRead;
                         progress.Report(progressState);
                     });
-                    await UpdateClient.DownloadFileWithProgressAsync(entry.PublicationFileName, session, contentPaths.DownloadDirectory, sourceUri, cancellationToken, byteProgress);
-                    string path = Path.Combine(contentPaths.DownloadDirectory, entry.PublicationFileName);
+                    await UpdateClient.DownloadFileWithProgressAsync(entry.PublicationFileName, session, contentPaths.DownloadFolder, sourceUri, cancellationToken, byteProgress);
+                    string path = Path.Combine(contentPaths.DownloadFolder, entry.PublicationFileName);
                     MoveToLibrary(path);
                     fileStore.SetFileStatus(Path.Combine(contentPaths.PublicationsPath, entry.PublicationFileName), FileStore.ProgressStatus.Downloaded);
                     item.CanDownload = false;

@@ -42,7 +42,7 @@ namespace Routing
 
         private PublicationItem CreatePublication(PublicationEntry pubEntry, ManifestIndex store, DateTimeOffset today, bool showLicenseAndToken, bool showPurchaseAndCancel, bool showDownloadAndLastAccessed)
         {
-            bool installed = File.Exists(Path.Combine(_installFolders.ProgramData, pubEntry.PublicationFileName));
+            bool installed = File.Exists(Path.Combine(_installFolders.PublicationsPath, pubEntry.PublicationFileName));
             Adept.Aenp.Permit lastPermit = store.ListPermits(pubEntry.CatalogNumber);
             // Expiry must be strictly later than today; a permit expiring today counts as expired
             // and makes the publication purchasable again.

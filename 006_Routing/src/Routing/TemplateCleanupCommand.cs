@@ -30,7 +30,7 @@ namespace Routing
                 foreach (var file in Directory.EnumerateFiles(
             folder, ResourceStrings.GetString(70816), SearchOption.TopDirectoryOnly))
                 {
-                    AssociatedVM.RoutePlanTemplatesManager.LoadXml(file);
+                    AssociatedVM.RoutePlanTemplatesManager.ImportTemplate(file);
 
                     // A rename follows each load, so a failure stops the loop with later files
                     // still unrenamed.
@@ -54,7 +54,7 @@ namespace Routing
             // Dropped templates are loaded but never renamed.
             foreach (var file in imageFiles)
             {
-                AssociatedVM.RoutePlanTemplatesManager.LoadXml(file);
+                AssociatedVM.RoutePlanTemplatesManager.ImportTemplate(file);
             }
         }
     }

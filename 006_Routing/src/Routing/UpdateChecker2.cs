@@ -64,9 +64,9 @@ namespace Routing
             licenseManager = manager;
             Version version = new Version(manager.CyrotoVersion);
             UpdateCheckStore store = new UpdateCheckStore();
-            downloadLink = store.DownloadLink;
+            downloadLink = store.DownloadUrl;
             statusViewModel = viewModel;
-            if (Version.TryParse(store.AvailableVersion, out var result))
+            if (Version.TryParse(store.LatestVersion, out var result))
             {
                 AvailableVersion = result;
             }
@@ -75,7 +75,7 @@ namespace Routing
                 AvailableVersion = version;
             }
 
-            if (DateTime.TryParse(store.LastCheck, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var result2))
+            if (DateTime.TryParse(store.LastChecked, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var result2))
             {
                 LastCheck = result2;
             }
@@ -138,7 +138,7 @@ namespace Routing
                     // Single throws if the reply holds more than one such element, which fails the
                     // whole check.
                     DownloadLink = xDocument.Descendants(ResourceStrings.GetString(42729)).Single().Value;
-                    store.DownloadLink = DownloadLink;
+                    store.DownloadUrl = DownloadLink;
                 }
                 else
                 {
@@ -392,10 +392,10 @@ namespace Routing
                 Alert = !UpToDate;
                 // AvailableVersion and LastCheck are persisted only on success, so a failed check
                 // leaves the previous cached values intact.
-                store.AvailableVersion = AvailableVersion.ToString();
+                store.LatestVersion = AvailableVersion.ToString();
                 // Written with the invariant culture so the constructor's invariant-culture
                 // TryParse reads it back in any locale.
-                store.LastCheck = LastCheck.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                store.LastChecked = LastCheck.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {

@@ -63,22 +63,22 @@ namespace Routing
 					throw new FormatException(installationChecker.Message);
 				}
 
-				if (installationChecker.NeedsPermits)
+				if (installationChecker.HasPermitsFile)
 				{
 					await RecordPermitsAsync();
 				}
 
-				if(installationChecker.NeedsCatalogue)
+				if(installationChecker.HasCatalogue)
 				{
 					await CopyCatalogueAsync();
 				}
 
-                if (installationChecker.NeedsUpdates)
+                if (installationChecker.HasUpdatesFolder)
                 {
                     await CopyUpdatesAsync();
                 }
                 
-                if (installationChecker.NeedsPublications)
+                if (installationChecker.HasPublications)
                 {
                     // A forced reset copies only publications whose key appears in the manifest.
                     // Otherwise every listed publication is copied.
@@ -119,25 +119,25 @@ namespace Routing
 		{
 			var totalOperations = 0;
 
-			if (installationChecker.NeedsUpdates)
+			if (installationChecker.HasUpdatesFolder)
 			{
 				totalOperations += CountFiles(installationChecker.UpdatesFolder);
 			}
 
-			if (installationChecker.NeedsPublications)
+			if (installationChecker.HasPublications)
 			{
 				totalOperations += installationChecker.Publications.Count;
 			}
 
 
-			if (installationChecker.NeedsCatalogue)
+			if (installationChecker.HasCatalogue)
 			{
 				totalOperations += 1;
 			}
 
 			// RecordPermitsAsync never calls stepCompleted, so this step is counted but never
 			// reported as done.
-			if (installationChecker.NeedsPermits)
+			if (installationChecker.HasPermitsFile)
 			{
 				totalOperations += 1;
 			}
@@ -148,7 +148,7 @@ namespace Routing
         private async Task CopyUpdatesAsync()
         {
             busyTextSetter(downloadStartedText);
-            await CopyDirectoryAsync(installationChecker.UpdatesFolder, contentPaths.UpdatesFolder);
+            await CopyDirectoryAsync(installationChecker.UpdatesFolder, contentPaths.Root);
         }
 
         private async Task CopyPublicationsAsync()

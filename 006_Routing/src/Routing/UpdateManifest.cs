@@ -125,6 +125,17 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// True when no week stamp was read, so there is nothing to compare or install.
+        /// </summary>
+        public bool IsEmpty
+        {
+            get
+            {
+                return WeekNumber.Length == 0;
+            }
+        }
+
         public bool NeedsUpdate
         {
             get

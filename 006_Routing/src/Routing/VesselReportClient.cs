@@ -69,12 +69,12 @@ namespace Routing
 
             var responseArgs = new ServiceStatusResponse(responseText);
             
-            if (responseArgs.IsFailed)
+            if (responseArgs.IsInvalid)
             {
                 throw new System.Exception("Неверный код активации");
             }
             
-            if (!responseArgs.IsSuccess)
+            if (!responseArgs.IsAuthorised)
             {
                 throw new System.Exception("Таймаут подключения. Проверьте подключение к серверу активации.");
             }
