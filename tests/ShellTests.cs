@@ -165,5 +165,101 @@ namespace Routing.Tests
             using PdfDocument read = PdfReader.Open(output, PdfDocumentOpenMode.Import);
             Assert.Equal(1, read.PageCount);
         }
+    
+
+        // Job 43: the support zip holds the data folder's own files and lists the ones it looked
+        // for and did not find; it is written under the help-desk folder.
+        [Fact]
+        public void SupportZipHoldsTheDataFilesAndListsTheMissingOnes()
+        {
+            File.WriteAllText(Path.Combine(folder, ResourceStrings.GetString(45622)), "settings");
+
+            string zip = UpdatePathExtensions.CreateArchive(folder, Path.Combine(folder, "senc"), false, false, false, false);
+
+            Assert.StartsWith(Path.Combine(folder, ResourceStrings.GetString(46221)), zip);
+            using ZipArchive archive = ZipFile.OpenRead(zip);
+            Assert.Contains(archive.Entries, e => e.FullName.EndsWith(ResourceStrings.GetString(45622)));
+            using var listing = new StreamReader(archive.GetEntry(ResourceStrings.GetString(46465)).Open());
+            string text = listing.ReadToEnd();
+            Assert.Contains(ResourceStrings.GetString(45647), text);
+            Assert.DoesNotContain(ResourceStrings.GetString(45622), text);
+        }
+
+        // Jobs 32/33: a folder brought on disk is checked and its catalogue and publications are
+        // copied into the data folder, one progress step each; a folder with two permit files is
+        // refused before anything is copied.
+        [Fact]
+        public void ImportFolderInstallsItsCatalogueAndPublications()
+        {
+            string source = Path.Combine(folder, "usb");
+            Directory.CreateDirectory(Path.Combine(source, "Publications"));
+            File.WriteAllText(Path.Combine(source, "Catalogue.xml"), "<Catalogue/>");
+            File.WriteAllText(Path.Combine(source, "Publications", "NP100_1.pdf"), "book");
+            var paths = new ContentPaths(Path.Combine(folder, "data"));
+
+            var checker = new InstallationChecker(source, paths);
+            int steps = 0;
+            var installer = new UpdateInstaller(checker, paths, new FileBackedStore(paths.Root), string.Empty, _ => { }, () => steps++, new System.Threading.CancellationTokenSource());
+            installer.InstallAsync(false).GetAwaiter().GetResult();
+
+            Assert.Equal("<Catalogue/>", File.ReadAllText(paths.CatalogueFile));
+            Assert.True(File.Exists(Path.Combine(paths.PublicationsPath, "NP100_1.pdf")));
+            Assert.Equal(installer.CountPendingSteps(), steps);
+
+            Directory.CreateDirectory(Path.Combine(source, "a"));
+            Directory.CreateDirectory(Path.Combine(source, "b"));
+            File.WriteAllText(Path.Combine(source, "a", "Permits.xml"), "<p/>");
+            File.WriteAllText(Path.Combine(source, "b", "Permits.xml"), "<p/>");
+            checker = new InstallationChecker(source, new ContentPaths(Path.Combine(folder, "other")));
+            Assert.False(checker.CanInstall);
+            installer = new UpdateInstaller(checker, paths, new FileBackedStore(paths.Root), string.Empty, _ => { }, () => { }, new System.Threading.CancellationTokenSource());
+            Assert.Throws<FormatException>(() => installer.InstallAsync(false).GetAwaiter().GetResult());
+            Assert.False(Directory.Exists(Path.Combine(folder, "other")));
+        }
+
+        // Job 23: the publication order sent to the licence service names the licence, the user
+        // permit and each publication in the basket, as Base64 of the order XML.
+        [Fact]
+        public void PublicationOrderPayloadNamesTheLicenceAndEachBook()
+        {
+            // The manager's constructor starts WPF dispatching, which does not run here; the
+            // payload reads only its licence and version.
+            var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
+            manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
+            manager.NunoVersion = "3.1";
+            var order = Guid.NewGuid();
+            var books = new System.Collections.Generic.List<PublicationItem>
+            {
+                new PublicationItem { Number = "NP100", Publication = "Tides" },
+                new PublicationItem { Number = "NP200", Publication = "Lights" },
+            };
+
+            string payload = LicenseReportService.BuildReportPayload(order, books, manager);
+
+            var root = System.Xml.Linq.XElement.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+            Assert.Equal(manager.CurrentLicence.LicenceKey, (string)root.Attribute("licenseID"));
+            Assert.Equal("PERMIT-1", (string)root.Attribute("userPermit"));
+            Assert.Equal(order.ToString(), (string)root.Attribute("uniqueID"));
+            Assert.Equal(new[] { "NP100", "NP200" }, root.Elements().Select(e => (string)e.Attribute("filesNumber")));
+            Assert.Equal(new[] { "Tides", "Lights" }, root.Elements().Select(e => (string)e.Attribute("publication")));
+        }
+
+        // Job 54: the holdings report lists the installed charts and the permit-only ones and is
+        // written as a PDF that a reader opens.
+        [Fact]
+        public void HoldingsReportIsWrittenAsPdf()
+        {
+            var entries = new[]
+            {
+                OBBEBEX.Charts.InstalledChartEntry.Installed(new CellRecord { CellName = "GB100001", Description = "Dover", Scale = 50000, Edition = 3, Update = 1 }),
+                OBBEBEX.Charts.InstalledChartEntry.OnlyHavePermit("GB100002", DateTimeOffset.UtcNow.AddDays(90)),
+            };
+            string output = Path.Combine(folder, "holdings.pdf");
+
+            new InstalledChartPdfBuilder(new PublicationCatalog(Path.Combine(folder, "senc")), entries).SaveToFile(output);
+
+            using PdfDocument read = PdfReader.Open(output, PdfDocumentOpenMode.Import);
+            Assert.True(read.PageCount >= 1);
+        }
     }
 }
