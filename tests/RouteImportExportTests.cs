@@ -185,6 +185,7 @@ namespace Routing.Tests
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.Rx4, (Func<string, IEnumerable<double>>)(p => XmlPositions(p, "waypoint", "plannedLatitude", "plannedLongitude")) };
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.SamChartpilotXml, (Func<string, IEnumerable<double>>)(p => XmlPositions(p, "routePosition", "latitude", "longitude")) };
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.ChartworldEglobeRte, (Func<string, IEnumerable<double>>)(p => XmlPositions(p, "Position", "lat", "lon")) };
+            yield return new object[] { Zalvedor.RouteFormats.FileFormat.SperryVisionmasterRoute, (Func<string, IEnumerable<double>>)(p => XmlPositions(p, R(107342), R(37018), R(37035))) };
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.SperryVp, (Func<string, IEnumerable<double>>)(p => PrefixedLines(p, R(113612), R(113621))) };
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.RaytheonNscRoute, (Func<string, IEnumerable<double>>)(p => BinaryPositions(p, 3)) };
             yield return new object[] { Zalvedor.RouteFormats.FileFormat.SamChartpilotSam, (Func<string, IEnumerable<double>>)(p =>
@@ -311,7 +312,8 @@ namespace Routing.Tests
             Assert.Equal("Trip", trip.Single().Name);
             Assert.Equal(TimeSpan.FromHours(1), trip[0].Waypoints[1].Eta - trip[0].Waypoints[0].Eta);
 
-            // NAV: one route per last_wp value, the file's ETA on the first waypoint only.
+            // NAV: one route per last_wp value, the file's ETA on the first waypoint only; a "gc" leg
+            // is a great-circle leg.
             const string point = "<waypoint><last_wp>{0}</last_wp><name>{1}</name><lat>0.1</lat><lon>0.2</lon><leg>gc</leg></waypoint>";
             var nav = "<nav><steps><eta>2026-03-01T08:00:00Z</eta></steps>" + string.Format(point, "L1", "A") + string.Format(point, "L2", "B") +
                 string.Format(point, "L1", "C") + string.Format(point, "L2", "D") + "</nav>";
@@ -320,6 +322,7 @@ namespace Routing.Tests
                 parts = new XmlRouteParser().ParseRecords(stream);
             Assert.Equal(new[] { "L1: A C", "L2: B D" }, parts.Select(r => r.Name + ": " + string.Join(" ", r.Waypoints.Select(w => w.Name))));
             Assert.Equal(new DateTime?[] { new DateTime(2026, 3, 1, 8, 0, 0), null, null, null }, parts.SelectMany(r => r.Waypoints).Select(w => w.Eta));
+            Assert.All(parts.SelectMany(r => r.Waypoints), w => Assert.True(w.Leg.GreatCircle));
         }
 
         [Fact]

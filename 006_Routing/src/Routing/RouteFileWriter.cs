@@ -3,7 +3,7 @@ namespace Routing
     internal class RouteFileWriter
     {
         /// <summary>
-        /// Several formats share one resource key and so one extension; the two Rtz members share a
+        /// Several formats share one resource key and so one extension; the four Rtz members share a
         /// key, as do the three radar route members, so the extension alone cannot tell these
         /// apart.
         /// </summary>
@@ -35,6 +35,8 @@ namespace Routing
                           {Zalvedor.RouteFormats.FileFormat.JrcRta, ResourceStrings.GetString(103900)},
                           {Zalvedor.RouteFormats.FileFormat.Rtx, ResourceStrings.GetString(103909)},
                           {Zalvedor.RouteFormats.FileFormat.Rtz, ResourceStrings.GetString(103842)},
+                          {Zalvedor.RouteFormats.FileFormat.RTZ11, ResourceStrings.GetString(103842)},
+                          {Zalvedor.RouteFormats.FileFormat.RTZ12, ResourceStrings.GetString(103842)},
                           {Zalvedor.RouteFormats.FileFormat.Rtzp, ResourceStrings.GetString(103918)},
                           {Zalvedor.RouteFormats.FileFormat.KongsbergRut, ResourceStrings.GetString(103929)},
                           {Zalvedor.RouteFormats.FileFormat.KongsbergRux, ResourceStrings.GetString(103938)},
@@ -94,7 +96,7 @@ namespace Routing
 
         /// <summary>
         /// Returns a new writer for each call. The two Jrc formats share a writer, and RtzExporter
-        /// receives the format because it serves both Rtz members.
+        /// receives the format because it serves every Rtz member.
         /// </summary>
         private static ILogWriter CreateWriter(
             Zalvedor.RouteFormats.FileFormat format)
@@ -124,6 +126,8 @@ namespace Routing
                 return new XmlVoyageExporter();
             case Zalvedor.RouteFormats.FileFormat.MarisRtz:
             case Zalvedor.RouteFormats.FileFormat.Rtz:
+            case Zalvedor.RouteFormats.FileFormat.RTZ11:
+            case Zalvedor.RouteFormats.FileFormat.RTZ12:
                 return new RtzExporter(format);
             case Zalvedor.RouteFormats.FileFormat.Rtzp:
                 return new RtzZipExporter();

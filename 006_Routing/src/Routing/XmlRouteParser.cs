@@ -90,7 +90,7 @@ namespace Routing
 				Lon = lon.InDegrees,
 				Leg = new Leg3()
 				{
-					GreatCircle = !(gcString.Equals("gc", StringComparison.InvariantCultureIgnoreCase))
+					GreatCircle = gcString.Equals("gc", StringComparison.InvariantCultureIgnoreCase)
 				}
 			};
 
