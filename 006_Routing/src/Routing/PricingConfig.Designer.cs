@@ -142,6 +142,17 @@ namespace Routing
         }
 
         /// <summary>
+        /// Extra text that closes the chart order report (ChartPurchaseViewModel.ExportChartFile).
+        /// </summary>
+        public static string ReportTemplatePath
+        {
+            get
+            {
+                return AppConfiguration.Read(AppConfiguration.CalculationSettings, "ReportTemplatePath", string.Empty);
+            }
+        }
+
+        /// <summary>
         /// The route plan header's schema name and version: the values RouteViewModel2 hands its
         /// RouteHeader.
         /// </summary>
