@@ -692,7 +692,7 @@ namespace Routing
 
         private void OnDownloadRequested(OBBEBEX.ChartTask task)
         {
-            eventDispatcher.QueueChartTask(new OBBEBEX.ChartTask(chartCatalog.ChartsToUpdate,
+            eventDispatcher.QueueChartTask(new OBBEBEX.ChartTask(chartCatalog.Filter,
                 currentRoute));
         }
 
@@ -1098,11 +1098,11 @@ namespace Routing
 
                         token.ThrowIfCancellationRequested();
 
-                        ChartsOnRoute.List = chartCatalog.InstalledCharts;
+                        ChartsOnRoute.List = chartCatalog.Entries;
 
                         token.ThrowIfCancellationRequested();
 
-                        UpdateAllChartsTileVM?.RefreshStatus(chartCatalog.UpdateStatus);
+                        UpdateAllChartsTileVM?.RefreshStatus(chartCatalog.Report);
                     }
                     else
                     {
@@ -1196,10 +1196,10 @@ namespace Routing
         {
             try
             {
-                OBBEBEX.Enums.Expiry? expiry = licenseManager?.Licence?.Expiry;
+                OBBEBEX.Enums.Expiry? expiry = licenseManager?.Licence?.LicenceExpiry;
 
                 // A missing licence or expiry is read as the enum's default value.
-                if (expiry.GetValueOrDefault() != OBBEBEX.Enums.Expiry.Expired)
+                if (expiry.GetValueOrDefault() != OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     routeData = routeXml;
 
@@ -2129,7 +2129,7 @@ namespace Routing
 
         private bool CanDownloadWeather()
         {
-            if (!licenseManager.Licence.WeatherDownloads)
+            if (!licenseManager.Licence.IsWeatherAvailable)
             {
                 return false;
             }
@@ -2333,7 +2333,7 @@ namespace Routing
         /// </summary>
         private IEnumerable<string> GetPublicationNumbers()
         {
-            var index = new PublicationIndex(licenseManager.AENPFolders.IndexPath);
+            var index = new PublicationIndex(licenseManager.AENPFolders.CatalogueFile);
 
             return index.Entries.Where(delegate(PublicationEntry entry)
             {

@@ -347,7 +347,7 @@ namespace Routing
         private bool IsKnownPort(string code)
         {
             // Any match in the catalog's port list counts as known.
-            return _catalog.Ports.Any(x => x.Code == code);
+            return _catalog.Stops.Any(x => x.Code == code);
         }
 
         #endregion

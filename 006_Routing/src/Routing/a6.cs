@@ -127,7 +127,7 @@ namespace Routing
         internal void Refresh(System.Collections.Generic.List<Waypoint4> waypoints, bool reset, System.Threading.CancellationToken cancellationToken)
         {
             lock (_syncRoot) {
-                if (!_catalog.Store.HasProduct(ProductGuids.ThirdTypeId)) {
+                if (!_catalog.Store.Exists(ProductGuids.ThirdTypeId)) {
                     _wants = new LegDictionary();
                     return;
                 }
@@ -135,7 +135,7 @@ namespace Routing
                     _wants = new LegDictionary();
                 }
                 UpdateLegs(waypoints, cancellationToken);
-                _entries = EnumerableExtensions.DistinctBy(_wants.Values.SelectMany(report => report.Charts), chart => chart.Name).OrderBy(chart => chart.Name).Select(CreateEntry).ToList();
+                _entries = EnumerableExtensions.DistinctBy(_wants.Values.SelectMany(report => report.AllCells), chart => chart.Name).OrderBy(chart => chart.Name).Select(CreateEntry).ToList();
                 _filter = EntryFilter.Intersection(_wants.Keys.ToArray<RouteLeg>());
                 _report = UpdateReport.Merge(_wants.Values);
             }
@@ -204,7 +204,7 @@ namespace Routing
             cancellationToken.ThrowIfCancellationRequested();
             GeoPoint start = GeoPoint.FromDegrees(pair.Item1.Lat, pair.Item1.Lon);
             GeoPoint end = GeoPoint.FromDegrees(pair.Item2.Lat, pair.Item2.Lon);
-            OptionState legType = pair.Item1.Leg.GreatCircle ? OptionState.GreatCircle : OptionState.RhumbLine;
+            OptionState legType = pair.Item1.Leg.GreatCircle ? OptionState.Enabled : OptionState.Disabled;
             return new RouteLeg(pair.Item1.Id, pair.Item2.Id, start, end, legType, corridorWidth);
         }
 
@@ -215,21 +215,21 @@ namespace Routing
                 Description = chart.Title
             };
             record.Scale = chart.Scale.HasValue ? (int)chart.Scale.Value : 0;
-            IRateRecord latest = chart.Versions.Last();
+            IRateRecord latest = chart.Items.Last();
             record.Edition = latest.VersionNumber.Major;
             record.Update = latest.VersionNumber.Minor;
             record.Issued = latest.IssueDate.HasValue ? new System.Nullable<System.DateTimeOffset>(latest.IssueDate.Value) : null;
-            IRateRecord baseVersion = chart.Versions.Last(version => version.IsBase);
+            IRateRecord baseVersion = chart.Items.Last(version => version.IsBase);
             record.BaseIssued = baseVersion.IssueDate.HasValue ? new System.Nullable<System.DateTimeOffset>(baseVersion.IssueDate.Value) : null;
             OBBEBEX.Charts.InstalledChartEntry installedChartEntry = OBBEBEX.Charts.InstalledChartEntry.Available(record);
-            VersionSet heldVersions = this._catalog.Inventory.Holding.GetVersions(record.CellName);
-            if (heldVersions.Current.IsSet) {
-                installedChartEntry.Held = heldVersions.Current.ToString();
+            VersionSet heldVersions = this._catalog.Holdings.Holding.GetPackage(record.CellName);
+            if (heldVersions.LatestVersion.IsNonZero) {
+                installedChartEntry.Held = heldVersions.LatestVersion.ToString();
             }
-            if (_catalog.PermitRegistry.Matches(chart)) {
-                installedChartEntry.Expiry = this._catalog.PermitRegistry.Permits.First(permit => permit.Key == chart.Name).Expiry;
+            if (_catalog.Permits.Matches(chart)) {
+                installedChartEntry.Expiry = this._catalog.Permits.Permits.First(permit => permit.Key == chart.Name).Expiry;
             }
-            installedChartEntry.UpdatedToWeek = ((installedChartEntry.Held == installedChartEntry.Latest) ? this._catalog.Store.GetLatestUpdate(ProductGuids.ThirdTypeId).WeekNumber.ToString() : "");
+            installedChartEntry.UpdatedToWeek = ((installedChartEntry.Held == installedChartEntry.Latest) ? this._catalog.Store.GetDocument(ProductGuids.ThirdTypeId).WeekNumber.ToString() : "");
             return installedChartEntry;
         }
 
