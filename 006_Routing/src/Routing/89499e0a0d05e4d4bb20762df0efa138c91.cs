@@ -403,6 +403,12 @@ namespace Routing
             }
         }
 
+        /// <summary>
+        /// Whether the report has already been through the general error handling. Nothing in
+        /// this program hands a report back from there, so a report made here has not.
+        /// </summary>
+        public bool BeenThroughGeneralEx { get; }
+
         public bool IsConnectionError
         {
             get
