@@ -336,7 +336,7 @@ namespace Routing
 
         private float AddOnOutlinePermitReconciliation(LicenseManager request, Page installedPage, float lastPositionY)
         {
-            var detail = request.ChartReconciliation.GetDetails();
+            var detail = request.ChartReconciliation.GetPublications();
 
             // When there are no schedule details, a single notice line is drawn instead of the
             // schedule lists.
