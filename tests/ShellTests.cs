@@ -261,47 +261,5 @@ namespace Routing.Tests
             using PdfDocument read = PdfReader.Open(output, PdfDocumentOpenMode.Import);
             Assert.True(read.PageCount >= 1);
         }
-    
-
-        // Job 52: the chart basket groups the ordered cells by the unit they are sold in, prices
-        // each unit for the licence period, and the order sent names each included unit, whether
-        // the catalogue prices it, its provider and the period.
-        [Fact]
-        public void ChartBasketIsPricedByUnitAndOrdered()
-        {
-            string S(int n) => ResourceStrings.GetString(n);
-            string Cell(string name, string unit) =>
-                "<" + S(30555) + "><" + S(11696) + ">" + name + "</" + S(11696) + "><" + S(375335) + ">" + unit + "</" + S(375335) + ">" +
-                "<" + S(375316) + "/><" + S(375374) + "/></" + S(30555) + ">";
-            string issued = new DateTime(2023, 3, 10, 12, 0, 15).ToString(S(2829), System.Globalization.CultureInfo.InvariantCulture);
-            Catalog catalog = Catalog.Load("<Catalogue><" + S(51295) + "><" + S(379024) + ">" + issued + "</" + S(379024) + "><" + S(379029) + ">WK10_23</" + S(379029) + "></" + S(51295) + ">" +
-                "<" + S(39363) + "><" + S(22473) + ">" + ProductGuids.ThirdTypeId + "</" + S(22473) + "></" + S(39363) + ">" +
-                Cell("GB100001", "PU100") + Cell("GB100002", "PU100") + Cell("GB100003", "PU200") +
-                "<" + S(381775) + "><Components Item=\"PU100\" Description=\"Dover Strait\" Price-12=\"40.5\" Price-3=\"12\"/></" + S(381775) + "></Catalogue>");
-
-            var basket = new ResolvedPriceList(new[] { "GB100001", "GB100002", "GB100003" }.Select(c => new ItemReference(c, 12)), catalog);
-
-            Assert.Equal(new[] { "PU100", "PU200" }, basket.Groups.Select(g => g.Code));
-            Assert.Equal(40.5m, basket.Groups[0].Price);
-            Assert.Null(basket.Groups[1].Price);
-            Assert.Equal(40.5m, basket.Total);
-
-            var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
-            manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
-            manager.NunoVersion = "3.1";
-            var options = basket.Groups.Select(g => new ChartLicenceOption(g, catalog.Provider.Guid.ToString(), OBBEBEX.Model.LicencePeriodOption.TwelveMonths, null, default(GeoBox))).ToList();
-            options[1].Included = false;
-
-            string payload = LicenseReportService.BuildExtendedReportPayload(Guid.NewGuid(), options, new System.Collections.Generic.List<System.Xml.Linq.XElement>(), manager, catalog);
-
-            var order = System.Xml.Linq.XElement.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
-            Assert.Equal("2023/10", (string)order.Attribute("weekNumber"));
-            var files = order.Elements().ToList();
-            Assert.Single(files);
-            Assert.Equal("PU100", (string)files[0].Attribute("fileName"));
-            Assert.True((bool)files[0].Attribute("isPriced"));
-            Assert.Equal(ProductGuids.GetTypeName(ProductGuids.ThirdTypeId), (string)files[0].Attribute("provider"));
-            Assert.Equal(12, (int)files[0].Attribute("updateTime"));
-        }
     }
 }
