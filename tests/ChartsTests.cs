@@ -162,5 +162,119 @@ namespace Routing.Tests
 
             Assert.Throws<FormatException>(() => new ChartCatalog(HoldingsFile(3)));
         }
+
+        static string NewFolder()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+            System.IO.Directory.CreateDirectory(path);
+            return path;
+        }
+
+        static XElement E(int name, params object[] content)
+        {
+            return new XElement(ResourceStrings.GetString(name), content);
+        }
+
+        // A catalogue cell as the store reads it (element names from the reader's own hidden-string
+        // calls), with one base version offered as a plain package of the given size.
+        static XElement CatalogueCell(string name, string unit, bool suppressed = false, long packageSize = 0)
+        {
+            return E(30555, E(11696, name), E(27593, "Cell " + name), E(30564, 50000), E(375335, unit), E(375344, suppressed), E(375316),
+                E(375374, E(107901, E(375391, 1), E(375406, 0), E(375423, true),
+                    E(375511, E(11696, DataPackageManager.VersionPackageFormat), E(3871, packageSize)))));
+        }
+
+        // The primary catalogue saved in the SENC's document store, as the catalogue sync does.
+        static PublicationCatalog SaveCatalogue(string senc, params object[] content)
+        {
+            var catalog = new PublicationCatalog(senc);
+            var document = new XmlDocument();
+            document.LoadXml(new XElement("Catalogue", E(39363, E(22473, ProductGuids.ThirdTypeId), E(11696, "Primary"), E(375547, false)), content).ToString());
+            catalog.Store.Save(ProductGuids.ThirdTypeId, document);
+            return catalog;
+        }
+
+        static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        // The manager's constructor starts WPF dispatching and reads the registry, which do not run
+        // here; the jobs below read only its catalogue and licence.
+        static LicenseManager Manager(PublicationCatalog catalog)
+        {
+            var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
+            SetField(manager, "chartReconciliation", catalog);
+            manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
+            manager.NunoVersion = "3.1";
+            return manager;
+        }
+
+        // Job 47/53: the catalogue overview lists the primary catalogue's cells with their permit
+        // expiry, flags the permits that run out within a month, shows cells with no permit without
+        // an expiry, and leaves out suppressed cells and cells of units no longer for sale.
+        [Fact]
+        public void ReconciliationReportsExpiringAndMissingPermits()
+        {
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(),
+                CatalogueCell("GB100001", "U1"), CatalogueCell("GB100002", "U1"), CatalogueCell("GB100003", "U1"),
+                CatalogueCell("GB100004", "U1", suppressed: true), CatalogueCell("GB100005", "U2"),
+                E(381775, new XElement("Components", new XAttribute("Item", "U1")), new XElement("Components", new XAttribute("Item", "U2"), new XAttribute("ForSale", false))));
+            // Permit files date their expiry in a hidden format; the registry is given its permits
+            // as its parser would leave them.
+            DateTime soon = DateTime.UtcNow.AddDays(10), later = DateTime.UtcNow.AddYears(1);
+            catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = "GB100001", Expiry = soon });
+            catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = "GB100002", Expiry = later });
+            catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = "GB100004", Expiry = soon });
+
+            // The two-argument constructor also hooks the scheduler, whose WPF timers don't load
+            // here; the view model is given its manager as that constructor would.
+            var overview = new CatalogueReconciliationViewModel();
+            SetField(overview, "m_globals", Manager(catalog));
+            overview.LoadCatalogue();
+
+            Assert.False(overview.NoCatalogue);
+            Assert.Equal(new[] { "GB100001", "GB100002", "GB100003" }, overview.List.Select(e => e.CellName));
+            Assert.Equal(new[] { true, false, false }, overview.List.Select(e => e.IsExpiring));
+            Assert.Equal(new DateTimeOffset?[] { soon, later, null }, overview.List.Select(e => e.Expiry));
+        }
+
+        // Job 52: charts ordered from the list join the basket as their priced units, the licence
+        // period's price is taken from the catalogue, and the order payload names only the charts
+        // still included. Prices are shown only where the licence allows it, which this one doesn't.
+        [Fact]
+        public void PurchaseBasketPricesUnitsAndOrderNamesIncludedCharts()
+        {
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(),
+                E(51295, E(379024, new DateTime(2024, 5, 1, 10, 20, 30).ToString(ResourceStrings.GetString(2829), System.Globalization.CultureInfo.InvariantCulture))),
+                CatalogueCell("GB100001", "P1001"), CatalogueCell("GB100002", "P1001"), CatalogueCell("GB200001", "P2001"),
+                E(381775, new XElement("Components", new XAttribute("Item", "P1001"), new XAttribute("Price-3", "9.00"), new XAttribute("Price-12", "25.50")),
+                    new XElement("Components", new XAttribute("Item", "P2001"), new XAttribute("Price-12", "40.00"))));
+            LicenseManager manager = Manager(catalog);
+            var messenger = WindowMessenger.Empty;
+            bool? tabShown = null;
+            var basket = new ChartPurchaseViewModel(manager, messenger, null, null, shown => tabShown = shown);
+            // Outlines go to the host through user32, which isn't here (its failure is logged through
+            // WPF); the basket runs as with outlines switched off before this order.
+            SetField(basket, "showChartOutlines", false);
+
+            basket.SetFlag("GB100001", true);
+            basket.SetFlag("GB100002", true);
+            basket.SetFlag("GB200001", true);
+            basket.SetFlag("GB200001", false);
+
+            Assert.True(tabShown);
+            Assert.Equal(new[] { "P1001", "P2001" }, basket.ChartsForPurchase.Select(c => c.Name));
+            Assert.Equal(new[] { true, false }, basket.ChartsForPurchase.Select(c => c.Included));
+            Assert.Equal(25.50m, basket.ChartsForPurchase[0].Rrp);
+            Assert.Equal(string.Empty, basket.FormattedOrderPrice);
+
+            string payload = LicenseReportService.BuildExtendedReportPayload(Guid.NewGuid(), basket.ChartsForPurchase, new List<XElement>(), manager, catalog.GetPrimaryPublication());
+
+            var order = XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+            Assert.Equal("PERMIT-1", (string)order.Attribute("userPermit"));
+            XElement line = Assert.Single(order.Elements("NunoFile"));
+            Assert.Equal(("P1001", true, 12), ((string)line.Attribute("fileName"), (bool)line.Attribute("isPriced"), (int)line.Attribute("updateTime")));
+        }
     }
 }
