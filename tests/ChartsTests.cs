@@ -239,6 +239,153 @@ namespace Routing.Tests
             Assert.Equal(new DateTimeOffset?[] { soon, later, null }, overview.List.Select(e => e.Expiry));
         }
 
+        static string NewFile(string folder, params string[] path)
+        {
+            string file = System.IO.Path.Combine(folder, System.IO.Path.Combine(path));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "x");
+            return file;
+        }
+
+        // Job 50: dropped files are sorted into the import's steps: the exchange set folder named by
+        // its CATALOG.031 (its cell files go with it), loose cell files, cell and special permits,
+        // and the email update's manifest, whose sequence must follow the last one imported.
+        // (Dropped folders and archives are searched with a hidden file pattern, and the exchange
+        // set header is read with hidden codes, so CellImporter is not reached here.)
+        [Fact]
+        public async Task DroppedFilesAreSortedIntoImportSteps()
+        {
+            string folder = NewFolder();
+            string catalogue = NewFile(folder, "ENC_ROOT", "CATALOG.031");
+            string setCell = NewFile(folder, "ENC_ROOT", "GB", "GB100001", "1", "GB100001.000");
+            string looseCell = NewFile(folder, "loose", "GB200001.000");
+            string permits = NewFile(folder, "PERMIT.TXT");
+            string special = NewFile(folder, "vessel.pmt");
+            string manifest = System.IO.Path.Combine(folder, "version.xml");
+            System.IO.File.WriteAllText(manifest, "<version sequence='8'><ExpectedToFullyUpdate>false</ExpectedToFullyUpdate></version>");
+
+            using (var package = new SubmissionPackage(new[] { catalogue, setCell, looseCell, permits, special, manifest }))
+            {
+                Assert.True(await package.ScanAsync());
+
+                Assert.Equal(new[] { System.IO.Path.GetDirectoryName(catalogue) }, package.Transmittals);
+                Assert.Equal(new[] { looseCell }, package.LooseFiles);
+                Assert.Equal(new[] { permits }, package.PermitFiles);
+                Assert.Equal(new[] { special }, package.SpecialPermitFiles);
+                Assert.Equal(8, package.Manifest.Sequence);
+                Assert.False(SequenceRules.HasNewerSequence(package, 7));
+                Assert.False(SequenceRules.IsUpToDate(package, 7));
+                Assert.True(SequenceRules.HasNewerSequence(package, 6));
+                Assert.True(SequenceRules.IsUpToDate(package, 8));
+            }
+        }
+
+        // Job 51: the exchange set keeps each cell from its latest base on; an older edition is
+        // refused, edition 0 of a held cell is its withdrawal, and a cell whose updates have a gap is
+        // not complete. (Writing CATALOG.031 names its fields with hidden strings, so BuildAsync
+        // stops there on the placeholders.)
+        [Fact]
+        public void ExchangeSetKeepsEachCellFromItsLatestBase()
+        {
+            string folder = NewFolder();
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), CatalogueCell("GB100001", "P1001"), CatalogueCell("GB100002", "P1001"));
+            var builder = new ExchangeSetBuilder(catalog.GetPrimaryPublication(), null, System.IO.Path.Combine(folder, "out"));
+            Func<string, int, int, bool> add = (name, edition, update) =>
+                builder.AddEditionFromPath(new CellInfo(folder, name + ".00" + update) { EditionNumber = edition, UpdateNumber = update });
+
+            Assert.True(add("GB100001", 2, 0));
+            Assert.True(add("GB100001", 3, 0));
+            Assert.True(add("GB100001", 3, 1));
+            Assert.False(add("GB100001", 2, 2));
+            Assert.True(add("GB100001", 0, 2));
+            Assert.True(add("GB100002", 1, 0));
+            Assert.True(add("GB100002", 1, 2));
+
+            CellUpdateTracker first = builder.cells.Single(c => c.CellName == "GB100001");
+            Assert.Equal(new[] { new MajorMinorVersion(3, 0), new MajorMinorVersion(3, 1), new MajorMinorVersion(3, 2) }, first.Versions.Select(v => v.Version));
+            Assert.True(first.Versions.Last().IsWithdrawal);
+            Assert.True(first.IsDiscoverable);
+            Assert.False(builder.cells.Single(c => c.CellName == "GB100002").IsDiscoverable);
+        }
+
+        // A local chart server on 127.0.0.1: every request is answered with the given package and
+        // its MD5 (the one the client checks), whatever path and method the hidden strings name.
+        static System.Net.HttpListener ServePackage(byte[] package, byte[] md5, out string address)
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            address = "http://127.0.0.1:" + port + "/";
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = await listener.GetContextAsync(); }
+                    catch (Exception) { return; }
+                    context.Response.Headers.Add("Content-MD5", Convert.ToBase64String(md5));
+                    context.Response.ContentLength64 = package.Length;
+                    await context.Response.OutputStream.WriteAsync(package);
+                    context.Response.Close();
+                }
+            });
+            return listener;
+        }
+
+        static byte[] ZipOf(string name, byte[] content)
+        {
+            var buffer = new System.IO.MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(buffer, System.IO.Compression.ZipArchiveMode.Create, true))
+            using (var entry = zip.CreateEntry(name).Open())
+                entry.Write(content);
+            return buffer.ToArray();
+        }
+
+        // Job 48: a cell's package is fetched from the chart server named by the service-address
+        // setting, checked against the server's MD5, unpacked and handed to the download folder;
+        // the cached package is removed. A package whose MD5 doesn't match is refused and nothing is
+        // installed. (The encrypted format's decryptor needs CellArchive, still pending.)
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task CellPackageIsDownloadedCheckedAndInstalled(bool corrupt)
+        {
+            byte[] cell = Encoding.ASCII.GetBytes("cell data");
+            byte[] package = ZipOf("GB100001.000", cell);
+            byte[] md5 = System.Security.Cryptography.MD5.HashData(corrupt ? cell : package);
+            string senc = NewFolder();
+            PublicationCatalog catalog = SaveCatalogue(senc, CatalogueCell("GB100001", "P1001", packageSize: package.Length));
+            IRateRecord version = catalog.GetPrimaryPublication().FindPage("GB100001").Items.Single();
+            using (ServePackage(package, md5, out string address))
+            {
+                // The address setting is read from the registry on Windows; here it is set where that
+                // read leaves it.
+                typeof(LicenceService).GetProperty(nameof(LicenceService.AdeptLicensingWebService)).SetValue(null, address);
+                var client = new StorageClient(LicenceService.UcsServiceAddress, new LicenseFetcher(Manager(catalog)));
+                var paths = new PathResolver(senc);
+                var downloader = new UpdateDownloader(client, new DirectoryInstaller(paths), paths.TempDownloadFolder);
+
+                Task download = downloader.DownloadAllAsync(new[] { new PackageItem(version, DataPackageManager.VersionPackageFormat) }, System.Threading.CancellationToken.None, null, null);
+
+                string installed = System.IO.Path.Combine(paths.TempDownloadFolder, "GB100001", "GB100001.000");
+                if (corrupt)
+                {
+                    await Assert.ThrowsAnyAsync<Exception>(() => download);
+                    Assert.False(System.IO.File.Exists(installed));
+                }
+                else
+                {
+                    await download;
+                    Assert.Equal(cell, System.IO.File.ReadAllBytes(installed));
+                }
+                Assert.Empty(System.IO.Directory.EnumerateFiles(paths.TempDownloadFolder, "*" + DataPackageManager.VersionPackageFormat, System.IO.SearchOption.AllDirectories));
+            }
+        }
+
         // Job 52: charts ordered from the list join the basket as their priced units, the licence
         // period's price is taken from the catalogue, and the order payload names only the charts
         // still included. Prices are shown only where the licence allows it, which this one doesn't.
