@@ -187,9 +187,14 @@ namespace Routing.Tests
         // The primary catalogue saved in the SENC's document store, as the catalogue sync does.
         static PublicationCatalog SaveCatalogue(string senc, params object[] content)
         {
+            return SaveCatalogue(senc, false, content);
+        }
+
+        static PublicationCatalog SaveCatalogue(string senc, bool encrypted, params object[] content)
+        {
             var catalog = new PublicationCatalog(senc);
             var document = new XmlDocument();
-            document.LoadXml(new XElement("Catalogue", E(39363, E(22473, ProductGuids.ThirdTypeId), E(11696, "Primary"), E(375547, false)), content).ToString());
+            document.LoadXml(new XElement("Catalogue", E(39363, E(22473, ProductGuids.ThirdTypeId), E(11696, "Primary"), E(375547, encrypted)), content).ToString());
             catalog.Store.Save(ProductGuids.ThirdTypeId, document);
             return catalog;
         }
@@ -384,6 +389,26 @@ namespace Routing.Tests
                 }
                 Assert.Empty(System.IO.Directory.EnumerateFiles(paths.TempDownloadFolder, "*" + DataPackageManager.VersionPackageFormat, System.IO.SearchOption.AllDirectories));
             }
+        }
+
+        // Job 47/48: reconciling the encrypted catalogue with holdings and permits plans the
+        // downloads: a permitted cell that isn't held needs its base version, a selected cell with
+        // no permit is reported as a missing licence, and suppressed cells are left out. (Holdings
+        // are listed with a hidden file pattern, so this SENC holds none.)
+        [Fact]
+        public void ReconciliationPlansPermittedCellsAndReportsMissingLicences()
+        {
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), true,
+                CatalogueCell("GB100001", "P1001"), CatalogueCell("GB100002", "P1001"), CatalogueCell("GB100003", "P1001", suppressed: true));
+            foreach (string cell in new[] { "GB100001", "GB100003" })
+                catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = cell, ProviderGuidText = "C", Expiry = DateTime.UtcNow.AddYears(1) });
+
+            UpdateReport report = catalog.SelectPublications(OBBEBEX.ChartTask.CreateUpdateAll().GetChartSelection());
+
+            IRateRecord download = Assert.Single(report.UpdatedVersions);
+            Assert.Equal(("GB100001", new MajorMinorVersion(1, 0), true), (download.Cell.Name, download.VersionNumber, download.IsBase));
+            Assert.Equal(new[] { "GB100002" }, report.MissingLicenses.Select(c => c.Name));
+            Assert.Empty(report.UpToDateCells);
         }
 
         // Job 52: charts ordered from the list join the basket as their priced units, the licence
