@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
@@ -315,7 +316,7 @@ namespace Routing.Tests
 
         // A local chart server on 127.0.0.1: every request is answered with the given package and
         // its MD5 (the one the client checks), whatever path and method the hidden strings name.
-        static System.Net.HttpListener ServePackage(byte[] package, byte[] md5, out string address)
+        static System.Net.HttpListener ServePackage(byte[] package, byte[] md5, out string address, int[] requests = null)
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
@@ -332,6 +333,8 @@ namespace Routing.Tests
                     System.Net.HttpListenerContext context;
                     try { context = await listener.GetContextAsync(); }
                     catch (Exception) { return; }
+                    if (requests != null)
+                        Interlocked.Increment(ref requests[0]);
                     context.Response.Headers.Add("Content-MD5", Convert.ToBase64String(md5));
                     context.Response.ContentLength64 = package.Length;
                     await context.Response.OutputStream.WriteAsync(package);
@@ -350,6 +353,20 @@ namespace Routing.Tests
             return buffer.ToArray();
         }
 
+        // Downloads GB100001's plain package as the chart update does: the storage client is made
+        // for the service-address setting (read from the registry on Windows, set here where that
+        // read leaves it); the licence token can't be had here, and these requests go without one.
+        static Task Download(string senc, long packageSize, string address)
+        {
+            PublicationCatalog catalog = SaveCatalogue(senc, CatalogueCell("GB100001", "P1001", packageSize: packageSize));
+            IRateRecord version = catalog.GetPrimaryPublication().FindPage("GB100001").Items.Single();
+            typeof(LicenceService).GetProperty(nameof(LicenceService.AdeptLicensingWebService)).SetValue(null, address);
+            var client = new StorageClient(LicenceService.UcsServiceAddress, new LicenseFetcher(Manager(catalog)));
+            var paths = new PathResolver(senc);
+            var downloader = new UpdateDownloader(client, new DirectoryInstaller(paths), paths.TempDownloadFolder);
+            return downloader.DownloadAllAsync(new[] { new PackageItem(version, DataPackageManager.VersionPackageFormat) }, CancellationToken.None, null, null);
+        }
+
         // Job 48: a cell's package is fetched from the chart server named by the service-address
         // setting, checked against the server's MD5, unpacked and handed to the download folder;
         // the cached package is removed. A package whose MD5 doesn't match is refused and nothing is
@@ -363,18 +380,10 @@ namespace Routing.Tests
             byte[] package = ZipOf("GB100001.000", cell);
             byte[] md5 = System.Security.Cryptography.MD5.HashData(corrupt ? cell : package);
             string senc = NewFolder();
-            PublicationCatalog catalog = SaveCatalogue(senc, CatalogueCell("GB100001", "P1001", packageSize: package.Length));
-            IRateRecord version = catalog.GetPrimaryPublication().FindPage("GB100001").Items.Single();
+            var paths = new PathResolver(senc);
             using (ServePackage(package, md5, out string address))
             {
-                // The address setting is read from the registry on Windows; here it is set where that
-                // read leaves it.
-                typeof(LicenceService).GetProperty(nameof(LicenceService.AdeptLicensingWebService)).SetValue(null, address);
-                var client = new StorageClient(LicenceService.UcsServiceAddress, new LicenseFetcher(Manager(catalog)));
-                var paths = new PathResolver(senc);
-                var downloader = new UpdateDownloader(client, new DirectoryInstaller(paths), paths.TempDownloadFolder);
-
-                Task download = downloader.DownloadAllAsync(new[] { new PackageItem(version, DataPackageManager.VersionPackageFormat) }, System.Threading.CancellationToken.None, null, null);
+                Task download = Download(senc, package.Length, address);
 
                 string installed = System.IO.Path.Combine(paths.TempDownloadFolder, "GB100001", "GB100001.000");
                 if (corrupt)
@@ -389,6 +398,29 @@ namespace Routing.Tests
                 }
                 Assert.Empty(System.IO.Directory.EnumerateFiles(paths.TempDownloadFolder, "*" + DataPackageManager.VersionPackageFormat, System.IO.SearchOption.AllDirectories));
             }
+        }
+
+        // A complete package already in the download cache (from an interrupted run) is checked
+        // against the server's MD5 and installed without being fetched again.
+        [Fact]
+        public async Task CachedPackageIsNotFetchedAgain()
+        {
+            byte[] cell = Encoding.ASCII.GetBytes("cell data");
+            byte[] package = ZipOf("GB100001.000", cell);
+            string senc = NewFolder();
+            var paths = new PathResolver(senc);
+            string cached = System.IO.Path.Combine(paths.TempDownloadFolder, @"SkyScan\HydroSweepDb", "GB100001-" + new MajorMinorVersion(1, 0) + "." + DataPackageManager.VersionPackageFormat);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(cached));
+            System.IO.File.WriteAllBytes(cached, package);
+            var requests = new int[1];
+            using (ServePackage(package, System.Security.Cryptography.MD5.HashData(package), out string address, requests))
+            {
+                await Download(senc, package.Length, address);
+            }
+
+            Assert.Equal(1, requests[0]);
+            Assert.Equal(cell, System.IO.File.ReadAllBytes(System.IO.Path.Combine(paths.TempDownloadFolder, "GB100001", "GB100001.000")));
+            Assert.False(System.IO.File.Exists(cached));
         }
 
         // Job 47/48: reconciling the encrypted catalogue with holdings and permits plans the
