@@ -480,5 +480,34 @@ namespace Routing.Tests
             XElement line = Assert.Single(order.Elements("NunoFile"));
             Assert.Equal(("P1001", true, 12), ((string)line.Attribute("fileName"), (bool)line.Attribute("isPriced"), (int)line.Attribute("updateTime")));
         }
+
+        // Job 52 from a chart task: the reconciliation's missing licences and the permits running
+        // out within a month become the suggested order, which is merged into the basket with the
+        // task; the order payload carries the task as its metadata.
+        [Fact]
+        public void TaskOrderSuggestsMissingAndExpiringLicences()
+        {
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), true,
+                CatalogueCell("GB100001", "P1001"), CatalogueCell("GB100002", "P2001"), CatalogueCell("GB100003", "P3001"),
+                E(51295, E(379024, new DateTime(2024, 5, 1, 10, 20, 30).ToString(ResourceStrings.GetString(2829), System.Globalization.CultureInfo.InvariantCulture))),
+                E(381775, new[] { "P1001", "P2001", "P3001" }.Select(unit => new XElement("Components", new XAttribute("Item", unit), new XAttribute("Price-12", "10.00")))));
+            DateTime soon = DateTime.UtcNow.AddDays(10);
+            catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = "GB100002", ProviderGuidText = "C", Expiry = soon });
+            catalog.Permits.Permits.Add(new PermitRegistry.Permit2 { Key = "GB100003", ProviderGuidText = "C", Expiry = soon.AddYears(1) });
+            var task = new OBBEBEX.ChartTask(EntryFilter.ForAll(), "Dover to Calais");
+            UpdateReport report = catalog.SelectPublications(task.GetChartSelection());
+
+            var suggested = new LicenceSummaryBuilder(report, catalog.Permits, PricingConfig.LicencePeriod, task.GetMissingLicenceMode(), catalog.GetPrimaryPublication()).Summaries;
+            LicenseManager manager = Manager(catalog);
+            var basket = new ChartPurchaseViewModel(manager, WindowMessenger.Empty, null, null, shown => { });
+            SetField(basket, "showChartOutlines", false);
+            basket.SaveChildren(task.Purpose, suggested);
+
+            Assert.Equal(new[] { ("P1001", ""), ("P2001", soon.ToString("dd'/'MM'/'yy")) }, basket.ChartsForPurchase.Select(c => (c.Name, c.ExpiryString)).OrderBy(c => c.Name));
+            var order = XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(
+                LicenseReportService.BuildExtendedReportPayload(Guid.NewGuid(), basket.ChartsForPurchase, new List<XElement> { task.Purpose }, manager, catalog.GetPrimaryPublication()))));
+            Assert.Equal(new[] { "P1001", "P2001" }, order.Elements("NunoFile").Select(f => (string)f.Attribute("fileName")).Order());
+            Assert.Equal("Dover to Calais", (string)order.Element("NunoMetadata").Element("ChartTask").Attribute("Name"));
+        }
     }
 }
