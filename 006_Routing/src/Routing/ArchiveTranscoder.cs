@@ -18,8 +18,7 @@ namespace Routing
       this.output = output;
     }
 
-    // A 'C' record's bytes are deflated, as the archive body is (CellArchive.LoadRecords inflates
-    // it the same way); both streams stay open.
+    // A 'C' record is deflated like the archive body that CellArchive.LoadRecords inflates; both streams stay open.
     public void Close()
     {
       if (this.input == null)

@@ -11,8 +11,7 @@ namespace Routing
   /// </summary>
   internal class HashEntry : EntryBase
   {
-    // A segment's first byte is its length: the reader takes SegmentLengths[b] bytes after a byte b
-    // below 17, and stops at the next record's type letter (every letter is 17 or more).
+    // A segment's first byte is its own length (0-16): RecordReader3 stops at the next record's type letter, all 17 or more.
     internal static readonly int[] SegmentLengths = new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 };
 
     private string text;
@@ -30,8 +29,7 @@ namespace Routing
       }
     }
 
-    // The digest text sits beside the cell file under the cell file's full name plus ".sha1": the
-    // 's' record's 40 hex characters are the length of a SHA-1 digest.
+    // The cell file's name plus ".sha1": the 's' record's 40 hex characters are a SHA-1 digest's length.
     internal static string EncodeChecksum(string cellFileName)
     {
       return cellFileName + ".sha1";
