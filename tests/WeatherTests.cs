@@ -44,5 +44,57 @@ namespace Routing.Tests
             Assert.Equal(61.5, latitude, 6);
             Assert.Equal(-4, longitude, 6);
         }
+    
+
+        // Job 27: a forecast file is fetched from the weather service (its address is the licence
+        // service setting, pointed here at a local server) into the weather folder, a failed answer
+        // is retried, and a file already in the folder is not fetched again.
+        [Fact]
+        public void ForecastFileIsDownloadedOnceIntoTheWeatherFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "grib-" + Guid.NewGuid().ToString("N"));
+            int requests = 0;
+            var listener = new System.Net.HttpListener();
+            int port = 0;
+            for (int candidate = 47000; port == 0; candidate++)
+            {
+                try { listener.Prefixes.Add("http://127.0.0.1:" + candidate + "/"); listener.Start(); port = candidate; }
+                catch (System.Net.HttpListenerException) { listener = new System.Net.HttpListener(); }
+            }
+            var server = System.Threading.Tasks.Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (System.Net.HttpListenerException) { return; }
+                    // The first request fails, so the download has to try again.
+                    context.Response.StatusCode = ++requests == 1 ? 503 : 200;
+                    byte[] body = System.Text.Encoding.ASCII.GetBytes("ice chart");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                // Done by the licence manager at start: the folders are named after the application.
+                AppPaths2.SetApplicationName("RoutingTests");
+                AppPaths.GribFolder = folder;
+                typeof(LicenceService).GetProperty(nameof(LicenceService.AdeptLicensingWebService)).SetValue(null, "http://127.0.0.1:" + port + "/");
+                var cache = new WeatherFileCache(DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow);
+                string url = "http://127.0.0.1:" + port + "/" + ResourceStrings.GetString(3075) + "/" + ResourceStrings.GetString(3283) + "north";
+
+                Assert.True(cache.DownloadFileAsync(url, System.Threading.CancellationToken.None, "token").GetAwaiter().GetResult());
+                string file = Path.Combine(folder, ResourceStrings.GetString(3075), ResourceStrings.GetString(3283) + "north");
+                Assert.Equal("ice chart", File.ReadAllText(file));
+                Assert.False(cache.DownloadFileAsync(url, System.Threading.CancellationToken.None, "token").GetAwaiter().GetResult());
+                Assert.Equal(2, requests);
+            }
+            finally
+            {
+                listener.Stop();
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
     }
 }
