@@ -261,5 +261,36 @@ namespace Routing.Tests
             using PdfDocument read = PdfReader.Open(output, PdfDocumentOpenMode.Import);
             Assert.True(read.PageCount >= 1);
         }
+    
+
+        // Job 37: a licence file whose key the licensing component does not accept is refused and
+        // the licence in use stays; a deactivation record for this machine and the licence's user
+        // clears the licence.
+        [Fact]
+        public void LicenceFileIsRefusedUnlessItsKeyActivatesAndDeactivationClearsTheLicence()
+        {
+            string S(int n) => ResourceStrings.GetString(n);
+            string File64(string xml)
+            {
+                string path = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".key");
+                File.WriteAllText(path, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml)));
+                return path;
+            }
+            // The manager's constructor starts WPF dispatching, which does not run here; the import
+            // reads and sets only its licence.
+            var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
+            manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
+            Licence inUse = manager.CurrentLicence;
+            var import = new LicenseImportViewModel(null, manager);
+
+            string licenceFile = File64("<" + S(37619) + "><" + S(37713) + ">ok</" + S(37713) + "><" + S(37740) + ">" + S(37524) + "</" + S(37740) + "><" + S(37753) + ">KEY-2</" + S(37753) + "></" + S(37619) + ">");
+            Exception refused = Assert.ThrowsAny<Exception>(() => import.ImportLicenseFile(licenceFile));
+            Assert.Equal(OBBEBEX.Exceptions.MemorizedMemberResource.AVCSAKYIsInvalid, refused.Message);
+            Assert.Same(inUse, manager.CurrentLicence);
+
+            import.ImportLicenseFile(File64("<" + S(37873) + "><" + S(37898) + ">" + Environment.MachineName + "</" + S(37898) + "><" + S(37921) + ">PERMIT-1</" + S(37921) + "></" + S(37873) + ">"));
+            Assert.NotSame(inUse, manager.CurrentLicence);
+            Assert.False(manager.CurrentLicence.IsActivated);
+        }
     }
 }
