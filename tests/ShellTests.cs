@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Routing.Tests
 {
+    [Collection("Application folders")]
     public class ShellTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
@@ -291,6 +292,51 @@ namespace Routing.Tests
             import.ImportLicenseFile(File64("<" + S(37873) + "><" + S(37898) + ">" + Environment.MachineName + "</" + S(37898) + "><" + S(37921) + ">PERMIT-1</" + S(37921) + "></" + S(37873) + ">"));
             Assert.NotSame(inUse, manager.CurrentLicence);
             Assert.False(manager.CurrentLicence.IsActivated);
+        }
+    
+
+        // Job 42: the workspace folders are backed up into one archive, which is checked against
+        // this installation and restored beside the live workspace (its folders renamed with the
+        // backup suffix), leaving the live files as they are.
+        [Fact]
+        public void WorkspaceIsBackedUpAndRestoredBesideIt()
+        {
+            ProductProfile distributor = ProductProfile.CreateBaseProfile();
+            string workspace = Path.Combine(folder, distributor.ApplicationName);
+            // The manager's constructor starts WPF dispatching, which does not run here; its folders
+            // are set as the constructor sets them, under the application's data folder.
+            var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
+            manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
+            manager.NunoVersion = "3.1";
+            manager.Distributor = distributor;
+            void Set(string field, object value) => typeof(LicenseManager).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(manager, value);
+            Set("installedProductKey", "PRODUCT");
+            Set("senc", Path.Combine(workspace, "Senc"));
+            Set("aenpFolders", ContentPaths.FromDirectory(workspace));
+            foreach (string field in new[] { "weatherFolder", "navAreaFolder", "routePlanTemplatesFolder", "weatherRouteOptFolder" })
+                Set(field, Path.Combine(workspace, field));
+            // The application's data folder, where the loggers write, is the test's folder.
+            AppPaths2.SetApplicationName(workspace);
+            Directory.CreateDirectory(AppPaths2.LogFolder);
+            Directory.CreateDirectory(Path.Combine(workspace, "Senc", "ENC"));
+            File.WriteAllText(Path.Combine(workspace, "Senc", "ENC", "GB100001.000"), "cell");
+            Directory.CreateDirectory(Path.Combine(workspace, "routePlanTemplatesFolder"));
+            File.WriteAllText(Path.Combine(workspace, "routePlanTemplatesFolder", "Coastal.qcpackage"), "template");
+            string archive = Path.Combine(folder, "backup.zip");
+            var progress = new Progress<ProgressState>();
+
+            new ArchiveExporter(manager).ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+            var importer = new ArchiveImporter(manager);
+            Assert.Empty(importer.LoadOverlay(archive).Errors);
+            importer.ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+
+            string restored = workspace + "_CentralisedWorkspaceBackup";
+            Assert.Equal("cell", File.ReadAllText(Path.Combine(restored, "Senc", "ENC", "GB100001.000")));
+            Assert.Equal("template", File.ReadAllText(Path.Combine(restored, "routePlanTemplatesFolder", "Coastal.qcpackage")));
+            Assert.Equal("cell", File.ReadAllText(Path.Combine(workspace, "Senc", "ENC", "GB100001.000")));
+
+            Set("installedProductKey", "OTHER");
+            Assert.NotEmpty(importer.LoadOverlay(archive).Errors);
         }
     }
 }

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Routing.Tests
 {
+    [Collection("Application folders")]
     public class WeatherTests
     {
         /// <summary>
