@@ -5,19 +5,9 @@ namespace Routing
   /// </summary>
   internal class DataEntry : EntryBase
   {
-    private byte[] bytes;
-
     public DataEntry(byte[] bytes)
+      : base(bytes)
     {
-      this.bytes = bytes;
-    }
-
-    public byte[] Bytes
-    {
-      get
-      {
-        return this.bytes;
-      }
     }
 
     internal override void Accept(EntryVisitor visitor)

@@ -17,6 +17,7 @@ namespace Routing
     private string text;
 
     public HashEntry(byte[] bytes)
+      : base(bytes)
     {
       this.text = Encoding.ASCII.GetString(HashEntry.JoinSegments(bytes));
     }

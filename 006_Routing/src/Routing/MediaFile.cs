@@ -6,12 +6,11 @@ namespace Routing
   internal class MediaFile : EntryBase
   {
     private string fileName;
-    private byte[] bytes;
 
     public MediaFile(string fileName, byte[] bytes)
+      : base(bytes)
     {
       this.fileName = fileName;
-      this.bytes = bytes;
     }
 
     public string FileName
@@ -19,14 +18,6 @@ namespace Routing
       get
       {
         return this.fileName;
-      }
-    }
-
-    public byte[] Bytes
-    {
-      get
-      {
-        return this.bytes;
       }
     }
 

@@ -5,19 +5,9 @@ namespace Routing
   /// </summary>
   internal class PreviewEntry : EntryBase
   {
-    private byte[] bytes;
-
     public PreviewEntry(byte[] bytes)
+      : base(bytes)
     {
-      this.bytes = bytes;
-    }
-
-    public byte[] Bytes
-    {
-      get
-      {
-        return this.bytes;
-      }
     }
 
     internal override void Accept(EntryVisitor visitor)

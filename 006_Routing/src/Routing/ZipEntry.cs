@@ -5,21 +5,12 @@ namespace Routing
   /// </summary>
   internal class ZipEntry : EntryBase
   {
-    private byte[] bytes;
     private Severity zipKind;
 
     public ZipEntry(byte[] bytes, Severity zipKind)
+      : base(bytes)
     {
-      this.bytes = bytes;
       this.zipKind = zipKind;
-    }
-
-    public byte[] Bytes
-    {
-      get
-      {
-        return this.bytes;
-      }
     }
 
     public Severity ZipKind
