@@ -212,7 +212,7 @@ namespace Routing.Tests
             var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
             SetField(manager, "chartReconciliation", catalog);
             manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
-            manager.NunoVersion = "3.1";
+            manager.CyrotoVersion = "3.1";
             return manager;
         }
 

@@ -227,7 +227,7 @@ namespace Routing.Tests
             // payload reads only its licence and version.
             var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
             manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
-            manager.NunoVersion = "3.1";
+            manager.CyrotoVersion = "3.1";
             var order = Guid.NewGuid();
             var books = new System.Collections.Generic.List<PublicationItem>
             {
@@ -307,7 +307,7 @@ namespace Routing.Tests
             // are set as the constructor sets them, under the application's data folder.
             var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
             manager.CurrentLicence = new Licence("KEY-1") { UserPermit = "PERMIT-1" };
-            manager.NunoVersion = "3.1";
+            manager.CyrotoVersion = "3.1";
             manager.Distributor = distributor;
             void Set(string field, object value) => typeof(LicenseManager).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(manager, value);
             Set("installedProductKey", "PRODUCT");

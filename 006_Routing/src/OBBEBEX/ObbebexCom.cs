@@ -119,8 +119,8 @@ namespace OBBEBEX
       StorageClient.LogLevel = AppSettings2.LogLevel;
 
       Knowledge = new LicenseManager(installedProductKey, sencDirectory);
-      Knowledge.NunoVersion = nunoVersion;
-      Knowledge.NunoBuildDate = buildDate;
+      Knowledge.CyrotoVersion = nunoVersion;
+      Knowledge.CyrotoBuildDate = buildDate;
       Knowledge.Copyright = copyright;
 
       // A failure applying permits is logged and swallowed so initialisation continues with the
@@ -213,7 +213,7 @@ namespace OBBEBEX
       UpdateChecker.UpdatesFolder = AppSettings2.BaseDriveUpdateFolder;
       // Internet checks run only when auto-update is allowed and the installed product does not
       // suppress holdings.
-      UpdateChecker.AllowInternetChecking = AppSettings2.AllowAutoUpdate && !Knowledge.InstalledProduct.SuppressAvcsHoldings;
+      UpdateChecker.AllowInternetChecking = AppSettings2.AllowAutoUpdate && !Knowledge.CurrentLicence.SuppressAvcsHoldings;
       UpdateChecker.StartTimers();
       // Each call adds another handler, so calling this more than once marks licence changes
       // repeatedly.

@@ -426,7 +426,7 @@ namespace Routing
                 var s = licenseManager;
                 // Assigning the licence is expected to raise LicenceChanged, which
                 // OnLicenceChanged forwards to the view.
-                s.Licence = await reportClient.SendReportAsync(Email, Password);
+                s.CurrentLicence = await reportClient.SendReportAsync(Email, Password);
             }
             catch (WebException e)
             {

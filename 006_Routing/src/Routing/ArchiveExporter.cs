@@ -159,7 +159,7 @@ namespace Routing
 
         private string BuildDefaultFileName(DateTimeOffset timestamp)
         {
-            var binNumber = licenseManager.BinNumber;
+            var binNumber = licenseManager.CurrentLicence.UserPermit;
             var archiveName = "Archived Workspace";
             var startTime = timestamp.UtcDateTime;
             // Produces a name such as "<bin>Archived Workspace_2024-03-05_14-07-09.000.UTC.zip".

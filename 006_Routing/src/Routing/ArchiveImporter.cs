@@ -84,16 +84,16 @@ namespace Routing
                 }
 
                 // The comparison uses the user permit, while the message shows the BIN number.
-                if (licenseManager.LicenseInfo.UserPermit != manifest.UserPermit)
+                if (licenseManager.CurrentLicence.UserPermit != manifest.UserPermit)
                 {
-                    var error = "Archive BIN check failed. Possibly from another distribution. App BIN: " + licenseManager.BinNumber + ".";
+                    var error = "Archive BIN check failed. Possibly from another distribution. App BIN: " + licenseManager.CurrentLicence.UserPermit + ".";
                     logger.LogMessage("ERROR: " + error);
                     result.Errors.Add(error);
                 }
 
                 // Only a newer archive is refused; archives from older or equal versions pass. The
-                // Version constructor throws on a malformed NunoVersion.
-                if (new Version(licenseManager.NunoVersion) < manifest.ApplicationVersion)
+                // Version constructor throws on a malformed CyrotoVersion.
+                if (new Version(licenseManager.CyrotoVersion) < manifest.ApplicationVersion)
                 {
                     var error = string.Format("Application version check failed. Archive version {0} is too greater than the application.", manifest.ApplicationVersion);
                     logger.LogMessage("ERROR: " + error);

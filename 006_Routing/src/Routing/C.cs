@@ -65,7 +65,7 @@ chartPanel.Highlighter=new ChartListController(messenger,grid,
 gridView,cellSelector);
 this.CatalogueChart.entryPanel.Highlighter=new ChartListController(handlers.session,this.CatalogueChart.rootGrid,this.CatalogueChart.entryPanel.BuysGrid,ChartsPage.
 CellSelectors.RelevantCellSelector??(ChartsPage.CellSelectors.RelevantCellSelector=new Func<object,string[]>(ChartsPage.CellSelectors.Instance.RelevantCellNames)));theEventHub.RegisterChartTaskHandler(new Action<ChartTask>(this.OnChartTaskRequested));}
-private void SelectDefaultTab(LicenseManager theLicenseManager){if(theLicenseManager.Licence.SuppressAvcsHoldings)
+private void SelectDefaultTab(LicenseManager theLicenseManager){if(theLicenseManager.CurrentLicence.SuppressAvcsHoldings)
 {this.RoutesTab.IsSelected=true;
 return;
 }

@@ -68,7 +68,7 @@ namespace Routing
             tiles.Add(PermitsTileVM.Updater);
             // When AVCS holdings are suppressed, MakeExchangeSetVM, UpdateAllChartsTileVM and
             // GetChartsForVM all stay null.
-            if (!Knowledge.XMLSettings.SuppressAvcsHoldings)
+            if (!Knowledge.CurrentLicence.SuppressAvcsHoldings)
             {
                 MakeExchangeSetVM = new ExportViewModel(Knowledge, BusySharer);
             }
@@ -78,7 +78,7 @@ namespace Routing
             ChartsListVM = new HoldingsViewModel(messenger, Knowledge, Knowledge.ChartReconciliation);
             EncCatalogueVM = new CatalogueReconciliationViewModel(Knowledge, messenger);
 
-            if (!Knowledge.XMLSettings.SuppressAvcsHoldings)
+            if (!Knowledge.CurrentLicence.SuppressAvcsHoldings)
             {
                 UpdateAllChartsTileVM = new UpdateStatus2(Knowledge, tiles, downloadRequestHandler, BusySharer, _status, AppSettings2.InteruptAvcsDownloadOnError);
             }
@@ -86,7 +86,7 @@ namespace Routing
             // The licence manager keeps a reference to this order view model.
             knowledge.ChartOrdering = OrderVM;
 
-            if (!Knowledge.XMLSettings.SuppressAvcsHoldings)
+            if (!Knowledge.CurrentLicence.SuppressAvcsHoldings)
             {
                 // Needs UpdateAllChartsTileVM and OrderVM, so it is built after both.
                 GetChartsForVM = new ChartUpdateViewModel(Knowledge, Mercury, NotifyUpdated, tiles, BusySharer, _status, OrderVM, UpdateAllChartsTileVM);
@@ -119,7 +119,7 @@ namespace Routing
             {
                 // Subscribes on every call, so calling StartUpdates more than once adds the
                 // handler again and the text is sent once per subscription.
-                Knowledge.BeforeFiringChartStoreHasChanged += InformAnythingOfUpdates;
+                Knowledge.Completed += InformAnythingOfUpdates;
                 Knowledge.ChartReconciliation.ReinitializeRepository();
 
                 // Set before the list refresh starts on a worker thread.
@@ -238,7 +238,7 @@ namespace Routing
             get
             {
                 if (!Knowledge.AvcsDataSourceEnabled) return false;
-                if (Knowledge.XMLSettings.SuppressAvcsHoldings) return false;
+                if (Knowledge.CurrentLicence.SuppressAvcsHoldings) return false;
                 return true;
             }
         }
@@ -247,7 +247,7 @@ namespace Routing
         {
             get {
                 if (!Knowledge.AvcsDataSourceEnabled) return false;
-                if (Knowledge.XMLSettings.SuppressAvcsHoldings) return false;
+                if (Knowledge.CurrentLicence.SuppressAvcsHoldings) return false;
                 return true;
             }
         }

@@ -36,7 +36,7 @@ namespace Routing
 
             AddMapRoute(ref document, plan, map);
 
-            if (request.reportDetails.AENP)
+            if (request.CurrentLicence.AENP)
                 AddAENPTextIntro(document, routeModel, request);
 
             AddInstalledCharts(ref document, installedChartEntries, request);
@@ -210,8 +210,8 @@ namespace Routing
             // by AddPageBreak, so the page order matches the drawing order.
             document.Pages.Add(requestPage);
 
-            var userPermit = ClientIdentity.BuildLicenceKey(request.reportDetails.UserPermit);
-            var certificate = LicenseManagerViewModel.ExportActivationFile(false, new PermitReport2(request.AENPFolders, request.reportDetails.AENPPermits, request.Distributor, PricingConfig.SiteName, PricingConfig.SiteMark));
+            var userPermit = ClientIdentity.BuildLicenceKey(request.CurrentLicence.UserPermit);
+            var certificate = LicenseManagerViewModel.ExportActivationFile(false, new PermitReport2(request.AENPFolders, request.CurrentLicence.AENPPermits, request.Distributor, PricingConfig.SiteName, PricingConfig.SiteMark));
             // The activation file is appended after the request pages and before the installed
             // charts.
             var permitCertificate = document.Append(certificate);
@@ -237,7 +237,7 @@ namespace Routing
 
         private static float populateEntitlementLines(LicenseManager request, Page permitsPage, float lastPositionY, string chartTitle, string chartEditionTitle)
         {
-            Permit permit = request.reportDetails.AENPPermits.RetrievePermit(chartEditionTitle);
+            Permit permit = request.CurrentLicence.AENPPermits.RetrievePermit(chartEditionTitle);
             // A permit counts as valid only if it exists and its expiry, compared in UTC, is still
             // in the future. A missing permit and an expired one both show the no-entitlement
             // text.

@@ -62,7 +62,7 @@ namespace Routing {
             try {
                 // Without activation the entry is put in its error state and nothing is read or
                 // saved. The finally block still clears Busy.
-                if (!Knowledge.Activation.IsActivated) {
+                if (!Knowledge.CurrentLicence.IsActivated) {
                     AssociatedVM.SetErrorState();
                     return;
                 }

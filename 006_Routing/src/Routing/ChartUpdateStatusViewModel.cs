@@ -184,7 +184,7 @@ namespace Routing
         /// </summary>
         private void initiateUpdateCheckResult()
         {
-            if (Knowledge.DataModel.SuppressAvcsHoldings)
+            if (Knowledge.CurrentLicence.SuppressAvcsHoldings)
             {
                 this.ToolTip = ResourceStrings.GetString(59582);
                 this.ShowRefresh = false;
@@ -208,7 +208,7 @@ namespace Routing
         /// </summary>
         internal void RefreshStatus(UpdateReport report)
         {
-            if (!Knowledge.DataModel.IsActivated)
+            if (!Knowledge.CurrentLicence.IsActivated)
             {
                 SetDefaultFieldText();
                 return;
@@ -235,7 +235,7 @@ namespace Routing
                 return;
             }
 
-            PackageDecryptor decryptor = NavAreaUtilities.CreateEncryptionContext(Knowledge.DataModel.UserPermit, permits);
+            PackageDecryptor decryptor = NavAreaUtilities.CreateEncryptionContext(Knowledge.CurrentLicence.UserPermit, permits);
 
             // The plan is sized from this decrypted list, while the branch below tests
             // report.CellsRequiringUpdate.
@@ -251,7 +251,7 @@ namespace Routing
 
                 // The size is blanked when holdings are suppressed, even though cells still need
                 // updating.
-                if (Knowledge.DataModel.SuppressAvcsHoldings)
+                if (Knowledge.CurrentLicence.SuppressAvcsHoldings)
                     DownloadSize = string.Empty;
                 else
                     DownloadSize = NavAreaUtilities.FormatFileSize(downloadBytes);

@@ -481,7 +481,7 @@ namespace Routing
             {
                 PermitTransferProgress.ProgressChanged += DownloadProgressChangedHandler;
                 CurrentProgressMessage = ResourceStrings.GetString(57508);
-                await ChartDownloadService.InstallDownloadedCellsAsync(Context.Senc, Context.User.AKY, PermitTransferProgress, CancellationTokenSource.Token);
+                await ChartDownloadService.InstallDownloadedCellsAsync(Context.Senc, Context.CurrentLicence.AKY, PermitTransferProgress, CancellationTokenSource.Token);
                 CurrentProgressMessage = ResourceStrings.GetString(461476);
                 FolderCleaner.CleanFolders(Context.ChartReconciliation.Store, Context.Senc, LicenceProvider);
                 CurrentProgressMessage = string.Empty;
@@ -1014,11 +1014,11 @@ namespace Routing
         {
             if (_packageDecryptor == null)
             {
-                _packageDecryptor = NavAreaUtilities.CreateEncryptionContext(Context.User.UserPermit, LicenceProvider);
+                _packageDecryptor = NavAreaUtilities.CreateEncryptionContext(Context.CurrentLicence.UserPermit, LicenceProvider);
             }
             else
             {
-                NavAreaUtilities.SetEncryptionVector(_packageDecryptor, Context.User.UserPermit, LicenceProvider);
+                NavAreaUtilities.SetEncryptionVector(_packageDecryptor, Context.CurrentLicence.UserPermit, LicenceProvider);
             }
             return _packageDecryptor;
         }

@@ -933,7 +933,7 @@ namespace Routing
 		}
 		private bool IsOtherUserPermit(Permit2 permit)
 		{
-			return permit.UserPermit != _licenseManager.ActivePermit.UserPermit;
+			return permit.UserPermit != _licenseManager.CurrentLicence.UserPermit;
 		}
 		/// <summary>
 		/// Only acts while automatic export is on; the timer is paused while an export is busy and

@@ -63,7 +63,7 @@ namespace Routing
                     // catalogue, so repeated refreshes do not stack duplicate subscriptions.
                     if (suppressAvcsHoldingManagement == false)
                     {
-                        UpdateChecker.StatusChanged += InstalledChanges;
+                        UpdateChecker.UpdateStatusChanged += InstalledChanges;
                         suppressAvcsHoldingManagement = true;
                     }
                 }
@@ -297,7 +297,7 @@ namespace Routing
 
         public RelayCommand2 CreateHoldingReportCommand { get; set; }
 
-        public bool SuppressAvcsHoldingManagement { get { return _obbebex.Settings.SuppressAvcsHoldings; } }
+        public bool SuppressAvcsHoldingManagement { get { return _obbebex.CurrentLicence.SuppressAvcsHoldings; } }
         #endregion ICommand
     }
 }

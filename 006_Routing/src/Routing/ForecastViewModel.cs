@@ -74,7 +74,7 @@ namespace Routing
         /// </summary>
         public bool CanDownloadForView =>
             !BusynessSharer.IsBusy(ComponentKind.Option2, ComponentKind.Option3) &&
-            this.model.Expiry.IsWeatherAvailable;
+            this.model.CurrentLicence.IsWeatherAvailable;
 
         private void CheckForMessages(Licence licence)
         {
@@ -113,7 +113,7 @@ namespace Routing
 
                 // Without a weather component nothing is fetched, yet HaveAvailableInformation still ends
                 // up true and the previous times stay in place.
-                if (this.model.Expiry.IsWeatherAvailable)
+                if (this.model.CurrentLicence.IsWeatherAvailable)
                 {
                     UpdateStatus brk = await StatusFetcher.FetchStatusAsync(LicenceService.StatusResponseLocation, ct);
 
@@ -364,7 +364,7 @@ namespace Routing
             this.ResetErrorInformation();
             // An out-of-date licence stops the download before the instance lock is taken or the
             // network is touched.
-            if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
+            if (this.model.CurrentLicence.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
             {
                 this.ErrorDetail = Strings.DownloadExpired;
                 this.ErrorContext = Strings.MessageViewModel562;
@@ -431,7 +431,7 @@ namespace Routing
 
                     // NumberOfDownloadSteps comes from this list's length, so the progress bar
                     // runs from 0 to the number of entries, e.g. 0 of 720 up to 720 of 720.
-                    List<string> temp = con.BuildWeatherEntries(Web, this.model.Expiry);
+                    List<string> temp = con.BuildWeatherEntries(Web, this.model.CurrentLicence);
 
                     this.DownloadMessage += string.Format(Strings.DownloadRequired,WeatherFileCache.FormatByteSize(con.EstimateDownloadCost(temp)));
 
@@ -711,11 +711,11 @@ namespace Routing
                 // The conversion happens first, but an expired licence overrides the time. When
                 // the licence is valid but this forecast is not allowed, the text shows DoNotUse
                 // instead of the time.
-                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.CurrentLicence.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }
-                else if (!(this.model.Expiry.WeatherGeneral))
+                else if (!(this.model.CurrentLicence.WeatherGeneral))
                 {
                     s = Strings.DoNotUse;
                 }
@@ -733,11 +733,11 @@ namespace Routing
                 DateTime d = this.IceAndLowPredTime;
                 d = d.ToLocalTime();
                 string s = d.ToString(Strings.TimeFormat, CultureInfo.CurrentCulture);
-                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.CurrentLicence.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }
-                else if (!(this.model.Expiry.WeatherIceAndLow))
+                else if (!(this.model.CurrentLicence.WeatherIceAndLow))
                 {
                     s = Strings.DoNotUse;
                 }
@@ -755,11 +755,11 @@ namespace Routing
                 DateTime d = this.SeaIceSurveyTime;
                 d = d.ToLocalTime();
                 string s = d.ToString(Strings.TimeFormat, CultureInfo.CurrentCulture);
-                if (this.model.Expiry.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
+                if (this.model.CurrentLicence.LicenceExpiry == OBBEBEX.Enums.Expiry.OutOfDate)
                 {
                     return Strings.MessagesExpired;
                 }
-                else if (!(this.model.Expiry.WeatherSeaIce))
+                else if (!(this.model.CurrentLicence.WeatherSeaIce))
                 {
                     s = Strings.DoNotUse;
                 }

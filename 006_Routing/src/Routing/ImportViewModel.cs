@@ -71,7 +71,7 @@ namespace Routing
             this.completed = completed;
             UpdateFeatureAvailable();
 
-            this.dataAccess.LicenceDetailsChanged += dataAccess_LicenceDetailsChanged;
+            this.dataAccess.LicenceChanged += dataAccess_LicenceDetailsChanged;
 
             CancelCommand = new RelayCommand2(Cancel, CanCancel);
             ImportCommand = new RelayCommand2(Import, CanImport);
@@ -83,7 +83,7 @@ namespace Routing
         {
             // The feature needs an activated licence that is not out of date; it is recalculated
             // whenever the licence details change.
-            FeatureAvailable = dataAccess.LicenceDetails.IsActivated && dataAccess.LicenceDetails.LicenceExpiry != Expiry.OutOfDate;
+            FeatureAvailable = dataAccess.CurrentLicence.IsActivated && dataAccess.CurrentLicence.LicenceExpiry != Expiry.OutOfDate;
         }
         #endregion
 
@@ -559,7 +559,7 @@ namespace Routing
 
             // After the zips are imported, the permit matching this licence's user permit is
             // installed from the store; if no such file exists, only a message is logged.
-            string userPermit = permitStore.GetPermitPath(ProductGuids.ThirdTypeId, dataAccess.LicenceDetails.UserPermit);
+            string userPermit = permitStore.GetPermitPath(ProductGuids.ThirdTypeId, dataAccess.CurrentLicence.UserPermit);
             await Task.Run(() =>
             {
                 if (File.Exists(userPermit))
@@ -606,7 +606,7 @@ namespace Routing
                 ((UcsCom.IInstallTransmittal)transmittal).InstallPermits(
                     file,
                     dataAccess.Senc,
-                    dataAccess.LicenceDetails.AKY,
+                    dataAccess.CurrentLicence.AKY,
                     "OTHER"
                     );
                 Marshal.ReleaseComObject(transmittal);
@@ -849,7 +849,7 @@ namespace Routing
             Catalog reconcilitation,
             PathResolver parametersForFile)
         {
-            CellExporter exporter = new CellExporter(parametersForFile, dataAccess.LicenceDetails.AKY, registry, holding);
+            CellExporter exporter = new CellExporter(parametersForFile, dataAccess.CurrentLicence.AKY, registry, holding);
             CellImporter importer = new CellImporter(exchangeSet, reconcilitation, progress, cancellationTokenSource.Token, log, exporter);
             try
             {

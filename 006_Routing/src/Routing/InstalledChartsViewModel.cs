@@ -41,7 +41,7 @@ namespace Routing
 			set { SetProperty(ref _workingHard, value, "WorkingHard"); }
 		}
 
-		public bool SuppressAvcsHoldingManagement => _licenseManager.Preferences.SuppressAvcsHoldings;
+		public bool SuppressAvcsHoldingManagement => _licenseManager.CurrentLicence.SuppressAvcsHoldings;
 
 		public void Refresh()
 		{

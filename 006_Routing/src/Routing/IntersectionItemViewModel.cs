@@ -263,7 +263,7 @@ namespace Routing
         return false;
       string permitId = strArray[1];
       // A missing permit collection is treated the same as a missing permit.
-      Permit permit = this.licenseManager.CurrentLicense.AENPPermits?.GetPermit(permitId);
+      Permit permit = this.licenseManager.CurrentLicence.AENPPermits?.GetPermit(permitId);
       if (permit == null)
         return false;
       // Expiry is compared with UTC now; a permit expiring exactly now still counts as valid.

@@ -24,7 +24,7 @@ namespace Routing
             string text = Licence.BuildActivationRequest(this.licenseManager.CyrotoBuildDate);
             // The service address, the activation request and the hard drive licence key fill the
             // format placeholders in that order.
-            string requestUri = string.Format(ResourceStrings.GetString(458623), LicenceService.AdeptLicensingWebService, text, licenseManager.HardDrive.LicenceKey);
+            string requestUri = string.Format(ResourceStrings.GetString(458623), LicenceService.AdeptLicensingWebService, text, licenseManager.CurrentLicence.LicenceKey);
             using (System.Net.Http.HttpResponseMessage httpResponseMessage = await httpClient.GetAsync(requestUri))
             {
                 // Any non-success HTTP status throws HttpRequestException here, so callers never

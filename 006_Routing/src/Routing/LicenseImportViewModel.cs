@@ -124,9 +124,9 @@ namespace Routing
             var base64package = new DeactivationRecord(result);
             // A deactivation record for this machine and the current permit clears the licence and
             // skips every later check.
-            if (base64package.Matches(Environment.MachineName, Knowledge.TransientData.UserPermit))
+            if (base64package.Matches(Environment.MachineName, Knowledge.CurrentLicence.UserPermit))
             {
-                Knowledge.TransientData = new Licence(string.Empty);
+                Knowledge.CurrentLicence = new Licence(string.Empty);
                 return;
             }
 
@@ -156,7 +156,7 @@ namespace Routing
 
             // The licence and vessel titles are saved before the permits are written, so a permit
             // failure leaves them in place.
-            Knowledge.TransientData = body;
+            Knowledge.CurrentLicence = body;
             RouteSettingsPage.SaveTitles(aenpfull.VesselName, aenpfull.ImoNumber);
             bool u = false;
             if (!string.IsNullOrWhiteSpace(aenpfull.AenpPermits))
@@ -182,7 +182,7 @@ namespace Routing
 
             // Subscribers are notified only when the permits were applied; the non-short-circuit &
             // still evaluates the key comparison.
-            if (Licence.AreSameKey(Knowledge.TransientData, body) & u) Knowledge.NotifyLicenceChanged();
+            if (Licence.AreSameKey(Knowledge.CurrentLicence, body) & u) Knowledge.NotifyLicenceChanged();
         }
         #endregion
     }

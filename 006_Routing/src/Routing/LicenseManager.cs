@@ -619,67 +619,6 @@ namespace Routing
 
         // Each of these is another name that callers use for a member above.
 
-        public Licence Licence { get { return CurrentLicence; } set { CurrentLicence = value; } }
-
-        public Licence TransientData { get { return CurrentLicence; } set { CurrentLicence = value; } }
-
-        public Licence Current { get { return CurrentLicence; } }
-
-        public Licence CurrentLicense { get { return CurrentLicence; } }
-
-        public Licence Settings { get { return CurrentLicence; } }
-
-        public Licence XMLSettings { get { return CurrentLicence; } }
-
-        public Licence Preferences { get { return CurrentLicence; } }
-
-        public Licence Expiry { get { return CurrentLicence; } }
-
-        public Licence Activation { get { return CurrentLicence; } }
-
-        public Licence Credentials { get { return CurrentLicence; } }
-
-        public Licence User { get { return CurrentLicence; } }
-
-        public Licence UserProfile { get { return CurrentLicence; } }
-
-        public Licence HardDrive { get { return CurrentLicence; } }
-
-        public Licence DataModel { get { return CurrentLicence; } }
-
-        public Licence ChartConfig { get { return CurrentLicence; } }
-
-        public Licence LicenseInfo { get { return CurrentLicence; } }
-
-        public Licence LicenceDetails { get { return CurrentLicence; } }
-
-        public Licence CurrentUserPermit { get { return CurrentLicence; } }
-
-        public Licence ActivePermit { get { return CurrentLicence; } }
-
-        public Licence InstalledProduct { get { return CurrentLicence; } }
-
-        internal Licence reportDetails { get { return CurrentLicence; } }
-
-        /// <summary>
-        /// The archive check compares user permits, so the user permit is the number shown.
-        /// </summary>
-        public string BinNumber { get { return CurrentLicence.UserPermit; } }
-
-        public bool IsLicensed { get { return IsActivated; } }
-
-        public bool IsAvailable { get { return IsActivated; } }
-
-        public string NunoVersion { get { return CyrotoVersion; } set { CyrotoVersion = value; } }
-
-        public DateTime NunoBuildDate { get { return CyrotoBuildDate; } set { CyrotoBuildDate = value; } }
-
-        public string WhiteLabelName { get { return ApplicationName; } }
-
-        public string ProviderName { get { return Distributor.Name; } }
-
-        public string SupportEmail { get { return ActivationEmailAddress; } }
-
         public string DataFolder { get { return AppPaths2.DataFolder; } }
 
         public string DataPath { get { return AppPaths2.DataFolder; } }
@@ -690,12 +629,6 @@ namespace Routing
         /// True once the primary chart catalogue is held.
         /// </summary>
         internal bool AvcsDataSourceEnabled { get { return ChartReconciliation.Store.Exists(ProductGuids.ThirdTypeId); } }
-
-        public event LicenceChangedHandler ProductActivationChanged { add { LicenceChanged += value; } remove { LicenceChanged -= value; } }
-
-        public event LicenceChangedHandler LicenceDetailsChanged { add { LicenceChanged += value; } remove { LicenceChanged -= value; } }
-
-        public event CompletedHandler BeforeFiringChartStoreHasChanged { add { Completed += value; } remove { Completed -= value; } }
 
         public void Refresh()
         {

@@ -926,7 +926,7 @@ namespace Routing
                     request.Xml.Save(requestPath);
                     this.ActivationResultText = ResourceStrings.GetString(451870);
                     this.ActivationFileLink = this.Folders.Root;
-                    string activationRequest = Licence.BuildActivationRequest(this.Knowledge.NunoBuildDate);
+                    string activationRequest = Licence.BuildActivationRequest(this.Knowledge.CyrotoBuildDate);
                     string storedKey = this.Knowledge.CurrentLicence.LicenceKey;
                     // With holdings suppressed, no online login or holdings sync happens. The
                     // request file written above remains the only output.

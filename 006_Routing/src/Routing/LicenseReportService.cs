@@ -14,8 +14,8 @@ namespace Routing
     {
         public static async Task SubmitReportAsync(Guid uid, List<PublicationItem> versionFiles, LicenseManager nunoInfo, Action<OrderRequest> nunoResponse)
         {
-            string buildDate = Licence.BuildActivationRequest(nunoInfo.NunoBuildDate);
-            string userPermit = nunoInfo.CurrentUserPermit.LicenceKey;
+            string buildDate = Licence.BuildActivationRequest(nunoInfo.CyrotoBuildDate);
+            string userPermit = nunoInfo.CurrentLicence.LicenceKey;
 
             string postString = BuildReportPayload(uid, versionFiles, nunoInfo);
 
@@ -27,8 +27,8 @@ namespace Routing
 
         public static async Task SubmitExtendedReportAsync(Guid uid, IEnumerable<ChartLicenceOption> nunoFiles, List<XElement> metadata, LicenseManager nunoInfo, Catalog catalog, Action<OrderRequest> nunoResponse)
         {
-            string buildDate = Licence.BuildActivationRequest(nunoInfo.NunoBuildDate);
-            string userPermit = nunoInfo.CurrentUserPermit.LicenceKey;
+            string buildDate = Licence.BuildActivationRequest(nunoInfo.CyrotoBuildDate);
+            string userPermit = nunoInfo.CurrentLicence.LicenceKey;
 
             string postString = BuildExtendedReportPayload(uid, nunoFiles, metadata, nunoInfo, catalog);
 
@@ -40,9 +40,9 @@ namespace Routing
         {
             XElement root = new XElement("CompileInformation",
                 new XAttribute("version", 1),
-                new XAttribute("nunoVersion", nunoInfo.NunoVersion),
-                new XAttribute("licenseID", nunoInfo.CurrentUserPermit.LicenceKey),
-                new XAttribute("userPermit", nunoInfo.CurrentUserPermit.UserPermit),
+                new XAttribute("nunoVersion", nunoInfo.CyrotoVersion),
+                new XAttribute("licenseID", nunoInfo.CurrentLicence.LicenceKey),
+                new XAttribute("userPermit", nunoInfo.CurrentLicence.UserPermit),
                 new XAttribute("uniqueID", uid.ToString()));
 
 
@@ -66,9 +66,9 @@ namespace Routing
         {
             XElement root = new XElement("CompileInformation",
                 new XAttribute("version", 1),
-                new XAttribute("nunoVersion", nunoInfo.NunoVersion),
-                new XAttribute("licenseID", nunoInfo.CurrentUserPermit.LicenceKey),
-                new XAttribute("userPermit", nunoInfo.CurrentUserPermit.UserPermit),
+                new XAttribute("nunoVersion", nunoInfo.CyrotoVersion),
+                new XAttribute("licenseID", nunoInfo.CurrentLicence.LicenceKey),
+                new XAttribute("userPermit", nunoInfo.CurrentLicence.UserPermit),
                 new XAttribute("uniqueID", uid.ToString()),
                 new XAttribute("weekNumber", catalog.WeekNumber.ToString()),
                 new XAttribute("updateDate", catalog.UpdateDate),

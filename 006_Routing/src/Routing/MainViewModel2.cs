@@ -224,8 +224,8 @@ namespace Routing
                 }
 
                 if (
-                    this.Knowledge.Settings.SuppressAvcsHoldings &&
-                    this.Knowledge.Settings.SuppressAenpHoldings
+                    this.Knowledge.CurrentLicence.SuppressAvcsHoldings &&
+                    this.Knowledge.CurrentLicence.SuppressAenpHoldings
                 )
                 {
                     return false;
@@ -257,7 +257,7 @@ namespace Routing
         {
             get
             {
-                string permit = this.Knowledge.Settings.UserPermit;
+                string permit = this.Knowledge.CurrentLicence.UserPermit;
 
                 if (string.IsNullOrWhiteSpace(permit))
                 {

@@ -187,7 +187,7 @@ namespace Routing {
 
     internal class LiveProductInfo : ILicenseInfo {
         public LiveProductInfo(LicenseManager chartConfiguration, FileCollection loadedFiles) {
-            UserPermit = chartConfiguration.ChartConfig.UserPermit;
+            UserPermit = chartConfiguration.CurrentLicence.UserPermit;
             ApplicationVersion = chartConfiguration.CyrotoVersion;
             InstalledProductKey = chartConfiguration.InstalledProductKey;
             FileCount = loadedFiles.Count;

@@ -44,8 +44,8 @@ namespace Routing
             _impl = new NavAreaUpdater(knowledge);
 
 
-            _knowledge.ProductActivationChanged += ProductActivationChanged;
-            SetupFeatureAvailability(_knowledge.Current);
+            _knowledge.LicenceChanged += ProductActivationChanged;
+            SetupFeatureAvailability(_knowledge.CurrentLicence);
 
             ClickNavAreaItemCommand = new Telerik.Windows.Controls.DelegateCommand(OnClickNavAreaItem);
             RefreshCommand = new Telerik.Windows.Controls.DelegateCommand(OnRefresh, CanUpdate);
@@ -209,7 +209,7 @@ namespace Routing
 
             // The licence is re-read on each refresh because it may have changed since
             // construction.
-            SetupFeatureAvailability(_knowledge.Current);
+            SetupFeatureAvailability(_knowledge.CurrentLicence);
 
             if (FeatureAvailable)
             {
@@ -263,7 +263,7 @@ namespace Routing
         private void ProductActivationChanged(Licence pa)
         {
             // The passed licence is ignored; the current licence is read from the manager instead.
-            SetupFeatureAvailability(_knowledge.Current);
+            SetupFeatureAvailability(_knowledge.CurrentLicence);
         }
 
         private void OnClickNavAreaItem(object item)

@@ -31,7 +31,7 @@ namespace Routing {
             {
                 PermitReport report =
                 store.LoadPermit(permitId,
-                                 licenseManager.UserProfile.UserPermit);
+                                 licenseManager.CurrentLicence.UserPermit);
                 InstallPermitText(report.BuildText());
             }
 

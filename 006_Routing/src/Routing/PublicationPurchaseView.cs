@@ -229,7 +229,7 @@ namespace Routing
 
         private void OpenPublication(string number)
         {
-            var result = ViewerLauncher.LaunchViewer(ViewModel.Knowledge.AENPFolders, ViewModel.Knowledge.Licence.AENPPermits?.GetPermit(number), number);
+            var result = ViewerLauncher.LaunchViewer(ViewModel.Knowledge.AENPFolders, ViewModel.Knowledge.CurrentLicence.AENPPermits?.GetPermit(number), number);
             // A non-zero viewer exit code is reported through Error and the crash log, and no
             // exception is thrown.
             if (result.ExitCode != 0)

@@ -483,7 +483,7 @@ namespace Routing
 			Knowledge = knowledge;
 			busynessSharer = busyTracker;
 			Folders = Knowledge.AENPFolders;
-			if (Knowledge.Settings.SuppressAenpHoldings)
+			if (Knowledge.CurrentLicence.SuppressAenpHoldings)
 			{
 				// Turns off both buying and downloading for the life of this instance. Because
 				// these are readonly fields, a change to the setting needs a new view model.
@@ -533,7 +533,7 @@ namespace Routing
 		{
 			// Passing null as the numbers argument lists every permit holding. The overload below
 			// takes a subset and does not refresh the command states.
-			PublicationList publicationList = new PublicationList(Knowledge.Settings.AENPPermits, Folders, DateTimeOffset.UtcNow, null, Knowledge.Settings.DisplayPrices, canPurchase, canDownload);
+			PublicationList publicationList = new PublicationList(Knowledge.CurrentLicence.AENPPermits, Folders, DateTimeOffset.UtcNow, null, Knowledge.CurrentLicence.DisplayPrices, canPurchase, canDownload);
 			Publications = publicationList.Publications;
 			RefreshDownloadState();
 			RefreshPurchaseState();
@@ -541,7 +541,7 @@ namespace Routing
 
 		public void ReloadPublications(IEnumerable<string> numbers)
 		{
-			PublicationList publicationList = new PublicationList(Knowledge.Settings.AENPPermits, Folders, DateTimeOffset.UtcNow, numbers, Knowledge.Settings.DisplayPrices, canPurchase, canDownload);
+			PublicationList publicationList = new PublicationList(Knowledge.CurrentLicence.AENPPermits, Folders, DateTimeOffset.UtcNow, numbers, Knowledge.CurrentLicence.DisplayPrices, canPurchase, canDownload);
 			Publications = publicationList.Publications;
 		}
 

@@ -80,7 +80,7 @@ namespace Routing
             RouteSettingsPage b)
         {
             HideDefaultENCLicensingPeriod = a
-                .Licence.SuppressAvcsHoldings;
+                .CurrentLicence.SuppressAvcsHoldings;
             routingPoints = new
                 ObservableChildCollection<ItemViewModel>();
             vessel = b;
@@ -102,7 +102,7 @@ namespace Routing
                 b.EventHub);
             // This is set from the licence at construction, and OnLicenceChanged keeps it in step
             // when the licence changes later.
-            WROEnabled = a.Licence.WeatherRouteOptimization;
+            WROEnabled = a.CurrentLicence.WeatherRouteOptimization;
             ConfirmResetDefaults = new RelayCommand2(
                 ConfirmReset);
             CancelResetDefaults = new RelayCommand2(()

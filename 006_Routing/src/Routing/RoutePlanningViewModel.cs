@@ -261,9 +261,9 @@ namespace Routing
 
             // Licence-dependent state is initialised once here. After that, OnLicenceChanged keeps
             // it current.
-            UpdatePassagePlanningLicence(this.licenseManager.Licence);
+            UpdatePassagePlanningLicence(this.licenseManager.CurrentLicence);
 
-            CanAutoRoute = this.licenseManager.Licence.AutoRouting;
+            CanAutoRoute = this.licenseManager.CurrentLicence.AutoRouting;
             layerFilter.FilterChanged += OnFilterChanged;
             this.licenseManager.LicenceChanged += OnLicenceChanged;
 
@@ -297,7 +297,7 @@ namespace Routing
                 // after charts refresh.
                 if (currentRoute != null)
                 {
-                    UpdateOptimizeTab(this.licenseManager.Licence.WeatherRouteOptimization);
+                    UpdateOptimizeTab(this.licenseManager.CurrentLicence.WeatherRouteOptimization);
                 }
             });
 
@@ -328,14 +328,14 @@ namespace Routing
 
             // The update-all tile is created only when holdings are not suppressed. Code that uses
             // UpdateAllChartsTileVM must allow for null.
-            if (!this.licenseManager.Licence.SuppressAvcsHoldings)
+            if (!this.licenseManager.CurrentLicence.SuppressAvcsHoldings)
             {
                 UpdateAllChartsTileVM = new ChartUpdateStatusViewModel(licenseManager, updaters,
                     OnDownloadRequested, busyTracker, InternetConnection, delegate { RefreshChartsOnRoute(false); },
                     AppSettings2.UpdateAllOption);
             }
 
-            UpdateChecker.StatusChanged += OnUpdateStatusChanged;
+            UpdateChecker.UpdateStatusChanged += OnUpdateStatusChanged;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -439,7 +439,7 @@ namespace Routing
 
             ErrorMessage = string.Empty;
 
-            if (!licenseManager.Licence.AutoRouting)
+            if (!licenseManager.CurrentLicence.AutoRouting)
             {
                 ShowAutoRoutingNotLicensed();
                 return;
@@ -571,7 +571,7 @@ namespace Routing
         {
             try
             {
-                if (!licenseManager.Licence.AutoRouting)
+                if (!licenseManager.CurrentLicence.AutoRouting)
                 {
                     ShowAutoRoutingNotLicensed();
                     return false;
@@ -611,7 +611,7 @@ namespace Routing
         {
             try
             {
-                if (!licenseManager.Licence.AutoRouting)
+                if (!licenseManager.CurrentLicence.AutoRouting)
                 {
                     ShowAutoRoutingNotLicensed();
                     return;
@@ -952,7 +952,7 @@ namespace Routing
 
                 // The optimisation state is rebuilt on every load, so the from-waypoint list
                 // reflects the current waypoints and the current time.
-                UpdateOptimizeTab(licenseManager.Licence.WeatherRouteOptimization);
+                UpdateOptimizeTab(licenseManager.CurrentLicence.WeatherRouteOptimization);
                 return previousId == -1 ? RouteLoadResult.NewRoute : idChanged ? RouteLoadResult.ChangedRoute : RouteLoadResult.SameRoute;
             }
             catch (Exception e)
@@ -1134,7 +1134,7 @@ namespace Routing
         {
             ErrorMessage = string.Empty;
             var result = ViewerLauncher.LaunchViewer(licenseManager.AENPFolders,
-                licenseManager.Licence.AENPPermits?.GetPermit(catalogueNumber), catalogueNumber);
+                licenseManager.CurrentLicence.AENPPermits?.GetPermit(catalogueNumber), catalogueNumber);
 
             if (result.ExitCode != 0)
             {
@@ -1196,7 +1196,7 @@ namespace Routing
         {
             try
             {
-                OBBEBEX.Enums.Expiry? expiry = licenseManager?.Licence?.LicenceExpiry;
+                OBBEBEX.Enums.Expiry? expiry = licenseManager?.CurrentLicence?.LicenceExpiry;
 
                 // A missing licence or expiry is read as the enum's default value.
                 if (expiry.GetValueOrDefault() != OBBEBEX.Enums.Expiry.OutOfDate)
@@ -1204,7 +1204,7 @@ namespace Routing
                     routeData = routeXml;
 
                     routeInfo = new RouteInfo(routeXml,
-                        layerFilter, licenseManager?.Licence?.Environmental ?? false);
+                        layerFilter, licenseManager?.CurrentLicence?.Environmental ?? false);
                 }
                 else
                 {
@@ -1222,7 +1222,7 @@ namespace Routing
                 Length2 totalDistance = Length2.Zero;
                 TimeSpan totalTime = TimeSpan.Zero;
 
-                if (licenseManager?.Licence?.Environmental ?? false)
+                if (licenseManager?.CurrentLicence?.Environmental ?? false)
                 {
                     ZoneSummaries = ZoneCrossing.ParseZoneCrossings(routeXml, out totalDistance, out totalTime);
                 }
@@ -1866,7 +1866,7 @@ namespace Routing
 
         public bool ZoneDistanceExpanderVisible
         {
-            get { return licenseManager?.Licence?.Environmental ?? false; }
+            get { return licenseManager?.CurrentLicence?.Environmental ?? false; }
         }
 
         public bool ZoneDistanceExpanderEnabled
@@ -2129,7 +2129,7 @@ namespace Routing
 
         private bool CanDownloadWeather()
         {
-            if (!licenseManager.Licence.IsWeatherAvailable)
+            if (!licenseManager.CurrentLicence.IsWeatherAvailable)
             {
                 return false;
             }
@@ -2259,7 +2259,7 @@ namespace Routing
 
         public bool AENPEnabled
         {
-            get { return licenseManager.Licence.AENP; }
+            get { return licenseManager.CurrentLicence.AENP; }
         }
 
         public bool ShowPrirorioTab
@@ -2413,7 +2413,7 @@ namespace Routing
             StartedRoute = false;
             Title = ResourceStrings.GetString(29717);
 
-            if (licenseManager.Licence.AutoRouting)
+            if (licenseManager.CurrentLicence.AutoRouting)
             {
                 GenerateAutoRouteCommand.RaiseCanExecuteChanged();
                 ClearRoute(true);
@@ -2465,13 +2465,13 @@ namespace Routing
 
         public string WeatherSupportSubject
         {
-            get { return licenseManager.WhiteLabelName + ResourceStrings.GetString(29989); }
+            get { return licenseManager.ApplicationName + ResourceStrings.GetString(29989); }
             set { }
         }
 
         public string WhiteLabelName
         {
-            get { return licenseManager.WhiteLabelName; }
+            get { return licenseManager.ApplicationName; }
             set { }
         }
 

@@ -146,7 +146,7 @@ namespace Routing
             _sencDirectory = settings.Senc;
             DarkMode = darkMode;
             Messenger = messenger;
-            SupportEmailAddress = settings.SupportEmail;
+            SupportEmailAddress = settings.ActivationEmailAddress;
             ApplicationName = settings.ApplicationName;
             MakeSupportZipCommand = new RelayCommand2(MakeSupport, CanMakeSupport);
         }

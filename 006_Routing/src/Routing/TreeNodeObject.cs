@@ -48,7 +48,7 @@ namespace Routing {
         /// </summary>
         public CatalogueEntryBase(Guid chartTypeGuid, LicenseManager configuration, EventDispatcher config) {
             ProviderGuid = chartTypeGuid;
-            _providerName = configuration.ProviderName;
+            _providerName = configuration.Distributor.Name;
             _configuration = configuration;
             UpdateConfidence = UpdateConfidence.Warning;
 
@@ -92,7 +92,7 @@ namespace Routing {
                 // number: 12".
                 ToolTip = sb.ToString() + " - Week number: " + WeekNumber;
 
-                if (_configuration.ChartConfig.SuppressAvcsHoldings) {
+                if (_configuration.CurrentLicence.SuppressAvcsHoldings) {
                     UpdateConfidence = UpdateConfidence.Warning;
                 }
             } else {

@@ -108,7 +108,7 @@ namespace Routing {
 
         public void Apply() {
             // The download is skipped entirely when holdings are suppressed in settings.
-            if(!Knowledge.Settings.SuppressAvcsHoldings) {
+            if(!Knowledge.CurrentLicence.SuppressAvcsHoldings) {
                 StartDownload(ChartTask.CreateDefault());
             }
         }
@@ -194,7 +194,7 @@ namespace Routing {
 			// Checks run in a fixed order, and the first failure picks the status: activation,
 			// permits, active service, authentication, then association. Each Show method raises
 			// Refreshed itself except ShowNoneAvailable.
-			if(!Knowledge.Settings.IsActivated) {
+			if(!Knowledge.CurrentLicence.IsActivated) {
 				ShowNoneAvailable();
 				return;
 			}
@@ -229,7 +229,7 @@ namespace Routing {
 				return;
 			}
 			var report = Knowledge.ChartReconciliation.SelectPublications(ChartTask.CreateDefault().GetChartSelection());
-			var decryptor = NavAreaUtilities.CreateEncryptionContext(Knowledge.Settings.UserPermit, permits);
+			var decryptor = NavAreaUtilities.CreateEncryptionContext(Knowledge.CurrentLicence.UserPermit, permits);
 			var plan = report.CreatePlan(decryptor, false);
 			// The tracker is replaced only after a full report is built, so the early exits above
 			// leave the earlier snapshot in place and the next check compares against it.

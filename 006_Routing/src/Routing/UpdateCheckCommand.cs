@@ -90,7 +90,7 @@ namespace Routing
         /// </summary>
         public async Task<bool> UpdateAsync()
         {
-            if (!Knowledge.IsAvailable)
+            if (!Knowledge.IsActivated)
             {
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
                 return false;
@@ -100,7 +100,7 @@ namespace Routing
                 AssociatedVM.Busy = true;
                 // Busy is raised before the fetcher is built, so a failure here still reaches the
                 // finally block that clears it.
-                PermitFetcher fetcher = new PermitFetcher(Knowledge.Senc, Knowledge.Credentials.AKY);
+                PermitFetcher fetcher = new PermitFetcher(Knowledge.Senc, Knowledge.CurrentLicence.AKY);
                 bool installed = await fetcher.InstallPermitAsync(Knowledge, ProductGuids.ThirdTypeId);
                 // Reconciliation runs only when something new was installed.
                 if (installed)

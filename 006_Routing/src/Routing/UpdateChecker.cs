@@ -13,8 +13,6 @@ namespace Routing
   {
     public static event UpdateStatusHandler UpdateStatusChanged;
 
-    public static event UpdateStatusHandler StatusChanged { add { UpdateStatusChanged += value; } remove { UpdateStatusChanged -= value; } }
-
     private static DispatcherTimer diskTimer;
     private static DispatcherTimer internetTimer;
     private static Dispatcher dispatcher = null;

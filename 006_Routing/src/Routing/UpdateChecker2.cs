@@ -95,7 +95,7 @@ namespace Routing
 
         public async Task<Version> FetchLatestVersionAsync()
         {
-            if (licenseManager.IsLicensed)
+            if (licenseManager.IsActivated)
             {
                 await statusViewModel.CheckAccessAsync(ResourceStrings.GetString(453187));
             }
@@ -105,14 +105,14 @@ namespace Routing
             using (HttpClient httpClient = new HttpClient())
             {
                 string adeptLicensingWebService = LicenceService.AdeptLicensingWebService;
-                if (!licenseManager.IsLicensed)
+                if (!licenseManager.IsActivated)
                 {
                     DownloadLink = string.Empty;
                     Message = string.Empty;
                     return null;
                 }
 
-                string licenceKey = licenseManager.Licence.LicenceKey;
+                string licenceKey = licenseManager.CurrentLicence.LicenceKey;
                 string text = Licence.BuildActivationRequest(licenseManager.CyrotoBuildDate);
                 string text2 = string.Format(ResourceStrings.GetString(453357), adeptLicensingWebService, text, licenceKey, CurrentVersion);
                 string content = await httpClient.GetStringAsync(text2);

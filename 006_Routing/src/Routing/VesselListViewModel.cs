@@ -67,7 +67,7 @@ namespace Routing
             this.FollowCurrentTime = true;
             this.messenger = messenger;
             this.statusViewModel = statusViewModel;
-            string licenceKey = licenseManager.Licence.LicenceKey;
+            string licenceKey = licenseManager.CurrentLicence.LicenceKey;
             this.Offline = AppConfiguration.GetBool(AppConfiguration.Current, ResourceStrings.GetString(43830), false);
             this.feedMonitor = new VesselFeedMonitor (licenseManager.GaldaNiaFolder, this.Offline, new System.Uri(LicenceService.AdeptLicensingWebService), licenceKey, () =>
             {
