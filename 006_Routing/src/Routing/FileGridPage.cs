@@ -9,12 +9,8 @@ using Telerik.Windows.Controls.GridView;
 
 namespace Routing
 {
-	public class FileGridPage : UserControl, global::System.Windows.Markup.IComponentConnector
+	public partial class FileGridPage : UserControl, global::System.Windows.Markup.IComponentConnector
 	{
-		internal global::System.Windows.Shapes.Path IconPath;
-
-		internal global::Telerik.Windows.Controls.RadGridView FileGrid;
-
 		internal NavAreaViewModel ViewModel
 		{
 			get
@@ -28,38 +24,6 @@ namespace Routing
 			Resources = ResourceLoader.GetSharedResources();
 			GeneralExtensions.SetPanningMode(FileGrid, System.Windows.Controls.PanningMode.Both);
 			InitializeComponent();
-		}
-
-		[System.Diagnostics.DebuggerNonUserCode]
-		[System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			System.Windows.Application.LoadComponent(this, new System.Uri(ResourceStrings.GetString(18356), UriKind.Relative));
-		}
-
-		[global::System.Diagnostics.DebuggerNonUserCode]
-		[global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-		void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			default:
-				_contentLoaded = true;
-				break;
-			case 1:
-				IconPath = (global::System.Windows.Shapes.Path)target;
-				break;
-			case 2:
-				FileGrid = (global::Telerik.Windows.Controls.RadGridView)target;
-				((global::System.Windows.Controls.Control)FileGrid).MouseDoubleClick += RadGridView_MouseDoubleClick;
-				break;
-			}
 		}
 
 		private void RadGridView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -90,7 +54,5 @@ namespace Routing
 			}
 			return null;
 		}
-
-		private bool _contentLoaded;
 	}
 }

@@ -126,13 +126,9 @@ namespace Routing
     }
 
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class ImportView : System.Windows.Controls.UserControl,
+    public partial class ImportView : System.Windows.Controls.UserControl,
                                                      System.Windows.Markup.IComponentConnector
     {
-        internal System.Windows.Shapes.Path pathIcon;
-        internal PublicationPurchaseView spinner;
-        private bool contentLoaded;
-
         public ImportView()
         {
             this.Resources = ResourceLoader.SharedResources;
@@ -186,53 +182,5 @@ namespace Routing
             object sender,
             System.Windows.Navigation.RequestNavigateEventArgs e)
             => this.ViewModel.OpenActivationFile();
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (this.contentLoaded)
-                return;
-            this.contentLoaded = true;
-            System.Windows.Application.LoadComponent((object)this,
-                new System.Uri(ResourceStrings.GetString(17529),
-                    System.UriKind.Relative));
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateEventDelegate(System.Type delegateType, string handler)
-            => System.Delegate.CreateDelegate(delegateType, (object)this, handler);
-
-        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((System.Windows.Controls.Button)target).Click += new System.Windows.RoutedEventHandler(this.RefreshClick);
-                    break;
-                case 2:
-                    this.pathIcon = (System.Windows.Shapes.Path)target;
-                    break;
-                case 3:
-                    ((System.Windows.Controls.Button)target).Click += new System.Windows.RoutedEventHandler(this.ShowCertificate_Click);
-                    break;
-                case 4:
-                    ((System.Windows.Documents.Hyperlink)target).RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler(this.Hyperlink_RequestNavigate);
-                    break;
-                case 5:
-                    this.spinner = (PublicationPurchaseView)target;
-                    break;
-                case 6:
-                    ((System.Windows.Controls.Button)target).Click += new System.Windows.RoutedEventHandler(this.OnClickBrowse);
-                    break;
-                default:
-                    this.contentLoaded = true;
-                    break;
-            }
-        }
     }
 }

@@ -42,6 +42,11 @@ namespace Routing
       // same instance.
       var v = new MainViewModel(knowledge, busynessSharer, mercury, Panel.ViewModel, obbebexClassRegister);
       DataContext = v;
+      WeatherView.ViewModel = v.WeatherViewModel;
+      GaldaNiaView.ViewModel = v.GaldaNiaViewModel;
+      PrirorioUpdateView.ViewModel = v.PrirorioUpdateViewModel;
+      NavAreasView.DataContext = v.NavAreasViewModel;
+      AenpView.DataContext = v.AENPViewModel;
 
       // Time changes are delayed by half a second before the galdania view is refreshed.
       _galdaNiaTimeUpdater = new DelayedAction(TimeSpan.FromSeconds(0.5), UpdateGaldaNiaCallback);
