@@ -89,39 +89,13 @@ namespace Routing
         }
     }
 
-    public class GridPageView : System.Windows.Controls.UserControl,
+    public partial class GridPageView : System.Windows.Controls.UserControl,
                                                      System.Windows.Markup.IComponentConnector
     {
-        internal Telerik.Windows.Controls.RadGridView gridView;
-        private bool contentLoaded;
-
         public GridPageView()
         {
             this.Resources = ResourceLoader.SharedResources;
             this.InitializeComponent();
-        }
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (this.contentLoaded)
-                return;
-            this.contentLoaded = true;
-            System.Windows.Application.LoadComponent((object)this,
-                new System.Uri(ResourceStrings.GetString(17409),
-                    System.UriKind.Relative));
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId == 1)
-                this.gridView = (Telerik.Windows.Controls.RadGridView)target;
-            else
-                this.contentLoaded = true;
         }
     }
 

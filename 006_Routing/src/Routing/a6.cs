@@ -66,37 +66,12 @@ namespace Routing
         }
     }
 
-    public class ItemsPanel : 
+    public partial class ItemsPanel : 
         System.Windows.Controls.UserControl, 
         System.Windows.Markup.IComponentConnector {
-        internal System.Windows.Controls.ItemsControl ItemsHost;
-        private bool _contentLoaded;
-
         public ItemsPanel() {
             this.Resources = ResourceLoader.PanelResources;
             InitializeComponent();
-        }
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(ResourceStrings.GetString(35930), System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            if ((connectionId == 1)) {
-                this.ItemsHost = ((System.Windows.Controls.ItemsControl)(target));
-                return;
-            }
-            _contentLoaded = true;
         }
     }
 
