@@ -8,13 +8,8 @@ using System.Windows.Controls;
 
 namespace Routing
 {
-	public class MainView : UserControl, IComponentConnector
+	public partial class MainView : UserControl, IComponentConnector
 	{
-		/// <summary>
-		/// Keeps InitializeComponent from loading the markup twice.
-		/// </summary>
-		bool contentLoaded;
-
     /// <summary>Instantiates a new instance of the MainView class.</summary>
     public MainView()
     {
@@ -22,22 +17,6 @@ namespace Routing
       // loading.
       Resources = ResourceLoader.SharedResources;
       InitializeComponent();
-    }
-    [DebuggerNonUserCode, GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (contentLoaded) return;
-      contentLoaded = true;
-      Uri resourceLocator = new Uri(ResourceStrings.GetString(60807), UriKind.Relative);
-
-      System.Windows.Application.LoadComponent(this, resourceLocator);
-    }
-
-    [DebuggerNonUserCode, GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0"), EditorBrowsableAttribute(EditorBrowsableState.Never)]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      // No named elements or events are wired here; it only marks the content as loaded.
-      contentLoaded = true;
     }
   }
 }

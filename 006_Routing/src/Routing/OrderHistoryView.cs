@@ -2,15 +2,11 @@
 
 namespace Routing {
     /// <summary>
-    /// Read-only grid of past orders; the code-behind only loads the XAML and exposes the data
-    /// context.
+    /// Vessel model for weather routing (VesselViewModel) with its speed-limit rows; the code-behind
+    /// only loads the XAML and exposes the data context.
     /// </summary>
-    public class OrderHistoryView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector {
+    public partial class OrderHistoryView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector {
         
-        internal global::Telerik.Windows.Controls.RadGridView OrdersGrid;
-        
-        private bool _contentLoaded;
-
         public OrderHistoryView() {
             // Shared resources are assigned before the XAML loads, so resource lookups during
             // loading can resolve against them.
@@ -23,34 +19,6 @@ namespace Routing {
         /// </summary>
         private VesselViewModel ViewModel {
             get { return this.DataContext as VesselViewModel; }
-        }
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (this._contentLoaded) {
-                return;
-            }
-            this._contentLoaded = true;
-            global::System.Uri resourceLocater = new global::System.Uri("/OBBEBEX;component/commerce/calculator/views/fulladvancedcalculatorcollectionview.xaml", global::System.UriKind.Relative);
-
-            global::System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.OrdersGrid = ((global::Telerik.Windows.Controls.RadGridView)(target));
-            return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
