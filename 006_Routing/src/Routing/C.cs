@@ -2,19 +2,7 @@ namespace Routing{using System;using System.Windows;using System.Windows.Control
 /// Page hosting the chart, catalogue and route tabs.
 /// </summary>
 [System.Runtime.InteropServices.ComVisibleAttribute(false)]
-public class ChartsPage:Page,System.Windows.Markup.IComponentConnector{
-internal SupportMessageView SettingsView;
-internal ReasonsView CatalogueView;
-internal Telerik.Windows.Controls.RadTabItem ChartsTab;
-internal RetryView TaskView;
-internal Telerik.Windows.Controls.RadTabItem CataloguesTab;
-internal ChartCatalogView CatalogueChart;
-internal Telerik.Windows.Controls.RadTabItem RoutesTab;
-internal ImportView2 FilterPanel;
-internal ExportView RouteFilter;
-internal ChartListPanel ChartHost;
-internal ChartListView ChartPanel;
-private bool _contentLoaded;
+public partial class ChartsPage:Page,System.Windows.Markup.IComponentConnector{
 internal ChartsPage(){this.Resources=ResourceLoader.SharedResources;
 InitializeComponent();}
 /// <summary>
@@ -44,7 +32,11 @@ this.CatalogueView.ViewModel,
 theEventHub,
 theRegistry,
 new Action(handlers.OnFallbackRequested),
-new Action<bool>(handlers.OnVisibilityChanged));this.ChartHost.ChartOrdering=ViewModel.OrderVM;
+new Action<bool>(handlers.OnVisibilityChanged));this.TaskView.ViewModel=ViewModel.GetChartsForVM;
+this.FilterPanel.ViewModel=ViewModel.InstallFromDiskVM;
+this.CatalogueChart.entryPanel.ViewModel=ViewModel.OrderVM;
+this.ChartPanel.DataContext=ViewModel.EncCatalogueVM;
+this.ChartHost.ViewModel=ViewModel.ChartsListVM;this.ChartHost.ChartOrdering=ViewModel.OrderVM;
 this.ChartHost.EventHub=theEventHub;
 this.ChartHost.BusynessSharer=theBusyness;
 this.ChartHost.Highlighter=new ChartListController(handlers.session,
@@ -81,13 +73,7 @@ internal ChartDownloadsViewModel ViewModel{get{return this.DataContext as ChartD
 internal bool BusyUpdating{get{if(!(this.DataContext is ChartDownloadsViewModel model)){return false;}return model.BusyUpdating;}}
 
 internal void ReloadDetails()
-{this.TaskView.ViewModel?.CancelUpdate();}private void OnDrop(object sender,DragEventArgs e){UpdateChecker.OnFileDrop(sender,e);}private void OnDragEnter(object sender,DragEventArgs e){UpdateChecker.OnDragOver(sender,e);}[System.CodeDom.Compiler.
-GeneratedCodeAttribute("PresentationBuildTasks","4.0.0.0")]
-[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-public void InitializeComponent(){if(_contentLoaded){return;
-}_contentLoaded=true;
-System.Uri resourceLocater=new System.Uri(ResourceStrings.GetString(37451),System.UriKind.Relative);
-Application.LoadComponent(this,resourceLocater);}
+{this.TaskView.ViewModel?.CancelUpdate();}private void OnDrop(object sender,DragEventArgs e){UpdateChecker.OnFileDrop(sender,e);}private void OnDragEnter(object sender,DragEventArgs e){UpdateChecker.OnDragOver(sender,e);}
 private class ChartPageHandlers{public ChartsPage page;public WindowMessenger session;public LicenseManager context;internal void OnChartQueryRequested(ErrorReport o,string name){page.SettingsView.ViewModel.ApplyError(o,name);
 }
 
@@ -103,41 +89,6 @@ page.CataloguesTab.Visibility=Visibility.Visible;
 page.CataloguesTab.IsSelected=true;}else{
 page.SelectDefaultTab(context);
 page.CataloguesTab.Visibility=Visibility.Collapsed;}}}
-[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-[System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks","4.0.0.0")]
-[System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-void System.Windows.Markup.IComponentConnector.Connect(int connectionId,object target){switch(connectionId)
-{case 1:((ChartsPage)(target)).Drop+=
-new System.Windows.DragEventHandler(this.OnDrop);
-
-
-
-((ChartsPage)(target)).DragEnter+=
-new System.Windows.DragEventHandler(this.OnDragEnter);
-
-
-
-return;case 2:this.SettingsView=((SupportMessageView)(target));
-return;case 3:this.CatalogueView=((ReasonsView)(target));
-return;case 4:this.ChartsTab=((Telerik.Windows.Controls.RadTabItem)(target));
-return;case 5:this.TaskView=((RetryView)(target));
-return;case 6:this.CataloguesTab=((Telerik.Windows.Controls.RadTabItem)(target));
-return;case 7:this.CatalogueChart=((ChartCatalogView)(target));
-return;case 8:this.RoutesTab=((Telerik.Windows.Controls.RadTabItem)(target));
-return;case 9:this.FilterPanel=((ImportView2)(target));
-return;case 10:this.RouteFilter=((ExportView)(target));
-return;case 11:this.ChartHost=((ChartListPanel)(target));
-return;case 12:this.ChartPanel=((ChartListView)(target));
-return;}
-
-this._contentLoaded=true;}
-
-
-
-[System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks","4.0.0.0")]
-[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal Delegate CreateEventHandler(Type delegateType,string handler){return System.Delegate.CreateDelegate(delegateType,this,handler);}
-
 [System.Serializable]
 private sealed class CellSelectors{public static Func<object,string[]>EntryCellSelector;
 public static Func<object,string[]>EncCellSelector;

@@ -249,10 +249,9 @@ namespace Routing
                 ((System.Collections.ObjectModel.ObservableCollection<object>)((Telerik.Windows.Controls.DataControl)this.ChartList).SelectedItems).Clear();
                 return;
             }
-            // Items are cast to CellRecord here, while the other methods cast selections to
-            // InstalledChartEntry. Matching ignores case, and only the first matching row is
-            // selected, which replaces any existing selection.
-            foreach (CellRecord cell in ((Telerik.Windows.Controls.DataControl)this.ChartList).Items)
+            // Rows are InstalledChartEntry, as in the other methods. Matching ignores case, and
+            // only the first matching row is selected, which replaces any existing selection.
+            foreach (OBBEBEX.Charts.InstalledChartEntry cell in ((Telerik.Windows.Controls.DataControl)this.ChartList).Items)
             {
                 if (cell.CellName.Equals(cellName, System.StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -10,16 +10,8 @@ namespace Routing {
     /// down.
     /// </summary>
     [global::System.Runtime.InteropServices.ComVisible(false)]
-    public class PurchaseView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector {
+    public partial class PurchaseView : global::System.Windows.Controls.UserControl, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector {
         
-        internal global::System.Windows.Controls.Grid RootGrid;
-        
-        internal global::Telerik.Windows.Controls.RadGridView BuysGrid;
-        
-        internal global::System.Windows.Controls.Button ClearOrderButton;
-        
-        private bool _contentLoaded;
-
         public PurchaseView() {
             this.Resources = ResourceLoader.Dictionary;
             this.InitializeComponent();
@@ -271,103 +263,6 @@ namespace Routing {
             }
             catch (global::System.Exception ex) {
                 CrashLogger.LogReport(ErrorReport.FromException("Remove grid items has failed.", ex));
-            }
-        }
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (this._contentLoaded) {
-                return;
-            }
-            this._contentLoaded = true;
-            global::System.Uri resourceLocater = new global::System.Uri("/OBBEBEX;component/commerce/calculator/views/advancedcalculatorview.xaml", global::System.UriKind.Relative);
-
-            global::System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            // Connection ids match elements in the XAML markup; the ids missing here (2 to 4) are
-            // style and template members wired in the IStyleConnector switch below.
-            switch (connectionId)
-            {
-            case 1:
-            this.RootGrid = ((global::System.Windows.Controls.Grid)(target));
-            return;
-            case 5:
-            this.BuysGrid = ((global::Telerik.Windows.Controls.RadGridView)(target));
-
-            this.BuysGrid.MouseDoubleClick += new global::System.Windows.Input.MouseButtonEventHandler(this.ListOfBuys_MouseDoubleClick);
-
-            this.BuysGrid.Deleting += new global::System.EventHandler<global::Telerik.Windows.Controls.GridViewDeletingEventArgs>(this.ListOfBuys_Deleting);
-            return;
-            case 6:
-
-            ((global::System.Windows.Controls.MenuItem)(target)).Click += new global::System.Windows.RoutedEventHandler(this.CopyListClick);
-            return;
-            case 7:
-
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.PurchaseRequestButtonClick);
-            return;
-            case 8:
-
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.SaveAprClick);
-            return;
-            case 9:
-
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.CopyButtonClick);
-            return;
-            case 10:
-
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.ExportAdcBasket);
-            return;
-            case 11:
-            this.ClearOrderButton = ((global::System.Windows.Controls.Button)(target));
-
-            this.ClearOrderButton.Click += new global::System.Windows.RoutedEventHandler(this.ClickClearOrder);
-            return;
-            case 12:
-
-            ((global::System.Windows.Documents.Hyperlink)(target)).RequestNavigate += new global::System.Windows.Navigation.RequestNavigateEventHandler(this.Hyperlink_RequestNavigate);
-            return;
-            case 13:
-
-            ((global::System.Windows.Documents.Hyperlink)(target)).RequestNavigate += new global::System.Windows.Navigation.RequestNavigateEventHandler(this.OrderStatusLink_RequestNavigate);
-            return;
-            }
-            this._contentLoaded = true;
-        }
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        void global::System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) {
-            // These ids belong to elements inside styles or templates, so handlers go on every
-            // generated cell and button instead of one named field.
-            switch (connectionId)
-            {
-            // Mouse enter and leave handlers go on the cell style, so hovering any cell drives the
-            // chart highlighter.
-            case 2:
-            
-            ((global::System.Windows.Style)(target)).Setters.Add(new global::System.Windows.EventSetter(global::System.Windows.UIElement.MouseEnterEvent, new global::System.Windows.Input.MouseEventHandler(this.GridViewCell_MouseEnter)));
-            
-            ((global::System.Windows.Style)(target)).Setters.Add(new global::System.Windows.EventSetter(global::System.Windows.UIElement.MouseLeaveEvent, new global::System.Windows.Input.MouseEventHandler(this.GridViewCell_MouseLeave)));
-            break;
-            case 3:
-            
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.OnClickRemove);
-            break;
-            case 4:
-            
-            ((global::System.Windows.Controls.Button)(target)).Click += new global::System.Windows.RoutedEventHandler(this.OnClickAdd);
-            break;
             }
         }
     }
