@@ -97,5 +97,45 @@ namespace Routing.Tests
                     Directory.Delete(folder, true);
             }
         }
+
+        // Job 27: before a forecast download the licence service is asked whether the licence is
+        // valid; its 302 is the portal redirect, reported with its location rather than followed
+        // (the client is made as StatusViewModel makes it).
+        [Fact]
+        public void LicenceServiceRedirectIsReportedWithItsLocation()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (System.Net.HttpListenerException) { return; }
+                    // The check is sent to the portal; the portal page itself answers 200.
+                    if (context.Request.QueryString["command"] == "validate")
+                        context.Response.Redirect(address + "portal");
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                typeof(LicenceService).GetProperty(nameof(LicenceService.AdeptLicensingWebService)).SetValue(null, address);
+
+                var check = LicenseCheck.CheckLicenseAsync(new System.Net.Http.HttpClient()).GetAwaiter().GetResult();
+
+                Assert.Equal(LicenseCheck.LicenseStatus.Redirected, check.Result);
+                Assert.Equal(address + "portal", check.Redirect);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

@@ -3,7 +3,7 @@
 // in a window of its own and calls the pane members named on the command line, printing every
 // message that GetNextMessage hands over. The windows run only on Windows.
 //
-//   HostExample <data folder> [command ...]
+//   HostExample <data folder> <product key> [command ...]
 //   commands: import <route file> | export <route file> <route xml file> <file type>
 //             | autoroute <from port> <to port> | drop <csv of files> | ports
 using System;
@@ -22,9 +22,9 @@ static class Program
     [STAThread]
     static int Main(string[] args)
     {
-        if (args.Length == 0)
+        if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: HostExample <data folder> [import FILE | export FILE XMLFILE TYPE | autoroute FROM TO | drop CSV | ports] ...");
+            Console.Error.WriteLine("usage: HostExample <data folder> <product key> [import FILE | export FILE XMLFILE TYPE | autoroute FROM TO | drop CSV | ports] ...");
             return 1;
         }
         string dataFolder = Path.GetFullPath(args[0]);
@@ -37,7 +37,7 @@ static class Program
         HwndSource.FromHwnd(hostHandle).AddHook(OnHostMessage);
 
         plugin = new ObbebexCom();
-        plugin.Initialise(hostHandle, MessageId, string.Empty, @"HKEY_CURRENT_USER\Software\HostExample\",
+        plugin.Initialise(hostHandle, MessageId, args[1], @"HKEY_CURRENT_USER\Software\HostExample\",
             "1.0", DateTime.UtcNow.Date, dataFolder, "Host example");
         plugin.StartScheduler();
 
@@ -67,7 +67,7 @@ static class Program
 
     static void RunCommands(string[] args, IPlanningPaneCom planning)
     {
-        for (int i = 1; i < args.Length; i++)
+        for (int i = 2; i < args.Length; i++)
         {
             switch (args[i])
             {

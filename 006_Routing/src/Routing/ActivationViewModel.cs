@@ -87,7 +87,7 @@ namespace Routing
                 // shown an empty or missing folder.
                 if (File.Exists(ActivationFilename))
                 {
-                    Process.Start(Path.GetDirectoryName(ActivationFilename));
+                    Process.Start(new ProcessStartInfo(Path.GetDirectoryName(ActivationFilename)) { UseShellExecute = true });
                 }
                 else
                 {

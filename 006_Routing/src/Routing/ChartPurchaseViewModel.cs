@@ -455,7 +455,7 @@ namespace Routing
         {
             try
             {
-                var process = System.Diagnostics.Process.Start(AprFileLink);
+                var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(AprFileLink) { UseShellExecute = true });
             }
             catch (System.Exception ex)
             {

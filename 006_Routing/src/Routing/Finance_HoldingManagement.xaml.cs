@@ -223,7 +223,7 @@ namespace Routing
                     {
                         var unlocked = new InstalledChartPdfBuilder(_catalog, List);
                         unlocked.SaveToFile(s.FileName);
-                        var p = Process.Start(s.FileName);
+                        var p = Process.Start(new ProcessStartInfo(s.FileName) { UseShellExecute = true });
                     }
                 }
             }

@@ -43,7 +43,8 @@ namespace Routing
 
                 var url = string.Format("{0}?command=validate", LicenceService.AdeptLicensingWebService);
 
-                using (var response = await httpClient.GetAsync(url))
+                using (var client = new HttpClient(handler))
+                using (var response = await client.GetAsync(url))
                 {
                     // 204 No Content means the licence is valid.
                     if (response.StatusCode == HttpStatusCode.NoContent)

@@ -299,7 +299,7 @@ namespace Routing
         {
             try
             {
-                Process.Start(this.ActivationFileLink);
+                Process.Start(new ProcessStartInfo(this.ActivationFileLink) { UseShellExecute = true });
             }
             catch (Exception exception)
             {
@@ -326,7 +326,7 @@ namespace Routing
             saver.Save(path);
             if (open)
             {
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             return path;
         }

@@ -323,7 +323,7 @@ namespace Routing
         private void OrderStatusLink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
             // The status link is opened with the shell's default handler for the URI.
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
     }
 }

@@ -561,7 +561,7 @@ namespace Routing
 				// A second copy of the same payload is saved. If this copy fails, the catch
 				// replaces the result text with an error, even though the XML file was already
 				// written.
-				LicenseReportService.SaveReportToFile(text, "ComplianceData/PurchaseRequests");
+				LicenseReportService.SaveReportToFile(text, "_PurchaseRequests");
 			}
 			catch (Exception ex)
 			{
@@ -725,7 +725,7 @@ namespace Routing
 		{
 			try
 			{
-				Process.Start(AprFileLink);
+				Process.Start(new ProcessStartInfo(AprFileLink) { UseShellExecute = true });
 			}
 			catch (Exception ex)
 			{

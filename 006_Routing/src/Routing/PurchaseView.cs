@@ -223,7 +223,7 @@ namespace Routing {
 
         private void OrderStatusLink_RequestNavigate(object sender, global::System.Windows.Navigation.RequestNavigateEventArgs e) {
             // The link's own URI is passed to the shell, which opens it with the default handler.
-            var process  = global::System.Diagnostics.Process.Start(e.Uri.ToString());
+            var process  = global::System.Diagnostics.Process.Start(new global::System.Diagnostics.ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
 
         /// <summary>

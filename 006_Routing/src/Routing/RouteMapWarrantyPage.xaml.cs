@@ -49,7 +49,7 @@ namespace Routing
           absoluteUri = absoluteUri + ResourceStrings.GetString(35462) + HttpUtility.HtmlEncode(this.WhiteLabel.Replace(ResourceStrings.GetString(21530), string.Empty));
         // Any failure to start the handler is logged as a warning rather than thrown, so a broken
         // link cannot crash the view.
-        Process.Start(new ProcessStartInfo(absoluteUri));
+        Process.Start(new ProcessStartInfo(absoluteUri) { UseShellExecute = true });
       }
       catch (Exception ex)
       {
@@ -71,7 +71,7 @@ namespace Routing
           absoluteUri = absoluteUri + ResourceStrings.GetString(35504) + this.EmailSubject;
         // Failures are logged as a warning, as for the website link, and the click is otherwise
         // ignored.
-        Process.Start(new ProcessStartInfo(absoluteUri));
+        Process.Start(new ProcessStartInfo(absoluteUri) { UseShellExecute = true });
       }
       catch (Exception ex)
       {

@@ -268,6 +268,7 @@ namespace Routing
             this.licenseManager.LicenceChanged += OnLicenceChanged;
 
             SelectedDistanceUnit = ModeProvider.GetMode();
+            SelectedSpeedUnit = ModeProvider.GetStyle();
             SelectedDepthUnit = ModeProvider.GetDefaultMode();
             FullWaypointView = true;
 
@@ -1314,7 +1315,7 @@ namespace Routing
                         }
 
                         report.Save(dialog.FileName);
-                        Process.Start(dialog.FileName);
+                        Process.Start(new ProcessStartInfo(dialog.FileName) { UseShellExecute = true });
                     }
                 }
             }

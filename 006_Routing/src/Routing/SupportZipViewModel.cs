@@ -217,7 +217,7 @@ namespace Routing
                               });
 
                 // open an email addressed to Support
-                Process pb = Process.Start(
+                Process pb = Process.Start(new ProcessStartInfo(
 
                               "mailto:" + SupportEmailAddress
                               + "?subject=" + ApplicationName
@@ -225,7 +225,7 @@ namespace Routing
                               + "Attention: zip file "
                                       + SupportZipFilename
                                       +" is in the directory that opened.  Drag it to this email."
-                );
+                ) { UseShellExecute = true });
 
             }
             catch (Win32Exception e)

@@ -187,7 +187,7 @@ namespace Routing
                 string text = await licenseManager.FetchWebLoginTokenAsync();
                 // The login token is appended as a final path segment of the link; a null token
                 // appends an empty segment.
-                Process.Start(new ProcessStartInfo(UriExtensions.CombineSegments(new Uri(DownloadLink), new string[] { text ?? string.Empty }).AbsoluteUri));
+                Process.Start(new ProcessStartInfo(UriExtensions.CombineSegments(new Uri(DownloadLink), new string[] { text ?? string.Empty }).AbsoluteUri) { UseShellExecute = true });
             }
         }
 

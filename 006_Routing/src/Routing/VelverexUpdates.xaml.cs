@@ -364,7 +364,7 @@ namespace Routing
                     picture?.Dispose();
                 }
 
-                Process process = Process.Start(filepath);
+                Process process = Process.Start(new ProcessStartInfo(filepath) { UseShellExecute = true });
 
                 filepath = null;
             }

@@ -43,7 +43,7 @@ namespace Routing
         {
             // Opens the link's absolute URI with the shell's default handler. Setting Handled
             // stops further navigation handling.
-            var proc = Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            var proc = Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }
