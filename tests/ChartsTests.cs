@@ -11,6 +11,8 @@ using Zalvedor.Ucsx.Security;
 
 namespace Routing.Tests
 {
+    // Shares LicenceService's service-address setting with WeatherTests, so the two don't run at once.
+    [Collection("Application folders")]
     public class ChartsTests
     {
         const string HardwareId = "12345ABCDE";
