@@ -69,10 +69,18 @@ namespace Telerik.Windows.Controls
         public Visibility NewValue { get; }
     }
 
-    /// <summary>Items control whose selection is the SelectedItems collection.</summary>
+    /// <summary>Items control whose selection is the SelectedItems collection; SelectedItem, bindable two-way,
+    /// follows its first item.</summary>
     public class DataControl : ItemsControl
     {
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            "SelectedItem", typeof(object), typeof(DataControl),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((DataControl)d).Select(e.NewValue)));
+
         private readonly ObservableCollection<object> selectedItems = new ObservableCollection<object>();
+
+        private bool selecting;
 
         public DataControl()
         {
@@ -87,18 +95,32 @@ namespace Telerik.Windows.Controls
 
         public object SelectedItem
         {
-            get { return selectedItems.Count > 0 ? selectedItems[0] : null; }
-            set
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        private void Select(object value)
+        {
+            if (selecting)
             {
-                if (selectedItems.Count == 1 && Equals(selectedItems[0], value))
+                return;
+            }
+            selecting = true;
+            try
+            {
+                if (!(selectedItems.Count == 1 && Equals(selectedItems[0], value)))
                 {
-                    return;
+                    selectedItems.Clear();
+                    if (value != null)
+                    {
+                        selectedItems.Add(value);
+                    }
                 }
-                selectedItems.Clear();
-                if (value != null)
-                {
-                    selectedItems.Add(value);
-                }
+                SetCurrentValue(SelectedItemProperty, value);
+            }
+            finally
+            {
+                selecting = false;
             }
         }
 
@@ -112,6 +134,12 @@ namespace Telerik.Windows.Controls
             {
                 row.RefreshSelection();
             }
+            if (!selecting)
+            {
+                selecting = true;
+                SetCurrentValue(SelectedItemProperty, selectedItems.Count > 0 ? selectedItems[0] : null);
+                selecting = false;
+            }
             SelectionChanged?.Invoke(this, new SelectionChangeEventArgs(removed, added));
         }
 
@@ -121,7 +149,7 @@ namespace Telerik.Windows.Controls
                 && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
             if (!extend)
             {
-                SelectedItem = item;
+                Select(item);
             }
             else if (selectedItems.Contains(item))
             {
