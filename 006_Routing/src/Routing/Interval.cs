@@ -116,10 +116,6 @@ namespace Routing
             }
         }
 
-        /// <summary>
-        /// The value is cached after the first read. A result that is not valid is measured again
-        /// on each call.
-        /// </summary>
         // The names other callers use for a leg's length, end bearings, points and validity
         // (IsEmpty holds whether both ends are valid).
         public Length3 Distance() => Separation();
@@ -142,6 +138,10 @@ namespace Routing
 
         public bool IsValid => IsEmpty;
 
+        /// <summary>
+        /// The value is cached after the first read. A result that is not valid is measured again
+        /// on each call.
+        /// </summary>
         public Length3 Separation()
         {
             if (!separationCache.IsValid)

@@ -784,9 +784,6 @@ namespace Routing
         }
 
         /// <summary>
-        /// Two areas that both reach the same pole are taken to overlap without further checks.
-        /// </summary>
-        /// <summary>
         /// Whether the other polygon lies wholly inside this one, as RouteCollection.ContainsSegment
         /// asks: every vertex inside and no edges crossing.
         /// </summary>
@@ -795,6 +792,9 @@ namespace Routing
             return a.Vertices.All(v => Contains(v)) && !HasCrossingEdges(this, a);
         }
 
+        /// <summary>
+        /// Two areas that both reach the same pole are taken to overlap without further checks.
+        /// </summary>
         public bool Overlaps(SphericalPolygon a)
         {
             if (Bounds.North == 90.0D && a.Bounds.North == 90.0D)
