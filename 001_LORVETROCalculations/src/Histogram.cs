@@ -33,6 +33,7 @@ namespace LORVETRO.Calculations
         /// </summary>
         protected void Populate()
         {
+            maxCount = -1;
             if(Values.Length==0)
                 return;
             
@@ -50,9 +51,9 @@ namespace LORVETRO.Calculations
                 startValue -= 0.5 * BinSize;
                 Bins = new Bin[1];
                 Bins[0] = new Bin(startValue, endValue){Count = Values.Length};
-                Mean = startValue;
+                Mean = Bins[0].MiddleValue;
                 StandardDeviation = 0;
-                Median = startValue;
+                Median = Bins[0].MiddleValue;
                 Mode = Bins[0];
                 Mode.IsMode = true;
                 return;
@@ -171,7 +172,7 @@ namespace LORVETRO.Calculations
             {
                 return binSize;
             }
-            // Setting a size reruns Populate on the same values; the cached MaxCount is not reset.
+            // Setting a size reruns Populate on the same values; the cached MaxCount is reset.
             set
             {
                 binSize = value;
@@ -201,8 +202,7 @@ namespace LORVETRO.Calculations
                 if (Bins == null || Bins.Length == 0)
                     return -1;
 
-                // Computed on first use and cached, so it reflects the bins present at that
-                // moment.
+                // Computed on first use and cached until the bins are populated again.
                 if (maxCount < 0)
                 {
                     foreach (var bin in Bins)
