@@ -64,5 +64,17 @@ namespace Routing.Tests
             Assert.Equal(3, regression.Regressor[1], 10);
             Assert.Equal(13, regression.GetLinearRegressionY(new[] { 2.0, 3 }), 10);
         }
+
+        [Fact]
+        public void LinearRegressionOfPointsOnOneXGivesTheirSpreadAndAVerticalAxis()
+        {
+            var regression = new LinearRegression("vertical");
+            regression.AddPoint(1, 0);
+            regression.AddPoint(1, 2);
+
+            Assert.Equal(1, regression.Stdev, 10);
+            Assert.Equal(0, regression.EigenVector1.X, 10);
+            Assert.Equal(1, regression.EigenVector1.Y, 10);
+        }
     }
 }

@@ -154,7 +154,7 @@ namespace LORVETRO.Calculations
                 slope = 0;
                 intercept = sumY / sumWeight;
                 r = 0;
-                stdev = Math.Sqrt(determinantSquared / sumWeight);
+                stdev = Math.Sqrt(determinantSquared / (sumWeight * sumWeight));
             }
             
             isCalculated = true;
@@ -260,9 +260,9 @@ namespace LORVETRO.Calculations
             {
                 if (D > 0)
                 {
-                    // (VarX − λ2, Cov) is the eigenvector for λ1, because the matrix minus λ2 maps
-                    // everything onto λ1's direction.
-                    var ev1 = new Vector(VarX - Lambda2, CovXY);
+                    // (VarX − λ2, Cov) and (Cov, VarY − λ2) are eigenvectors for λ1, because the matrix
+                    // minus λ2 maps everything onto λ1's direction; the non-zero column is taken.
+                    var ev1 = VarX >= VarY ? new Vector(VarX - Lambda2, CovXY) : new Vector(CovXY, VarY - Lambda2);
                     ev1 /= ev1.Length;
                     return ev1;
                 }
