@@ -76,5 +76,22 @@ namespace Routing.Tests
             Assert.Equal(0, regression.EigenVector1.X, 10);
             Assert.Equal(1, regression.EigenVector1.Y, 10);
         }
+
+        [Fact]
+        public void MultipleLinearRegressionWeighsPointsAndGivesASmallPForAStrongFit()
+        {
+            // Weighted least squares: (1·1·1 + 3·1·3) / (1 + 3) = 2.5.
+            var weighted = new MultipleLinearRegression("weighted", 1);
+            weighted.AddPoint(new[] { 1.0 }, 1, 1);
+            weighted.AddPoint(new[] { 1.0 }, 3, 3);
+            Assert.Equal(2.5, weighted.Regressor[0], 10);
+
+            // y close to 2x, so the fit is significant.
+            var strong = new MultipleLinearRegression("strong", 1);
+            var noise = new[] { 0.1, -0.1, 0.05, -0.05, 0.1, -0.1 };
+            for (var i = 0; i < noise.Length; i++)
+                strong.AddPoint(new[] { i + 1.0 }, 2 * (i + 1) + noise[i]);
+            Assert.True(strong.P < 0.001);
+        }
     }
 }

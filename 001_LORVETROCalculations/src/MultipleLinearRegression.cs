@@ -132,12 +132,16 @@ namespace LORVETRO.Calculations
 
             try
             {
-                // A single point gives a regressor that holds only its first X, not a fitted
-                // value.
+                var sumW = Points.Sum(point => point.W);
+                meanX = Enumerable.Range(0, (int)K).Select(i => Points.Sum(point => point.W * point.X[i]) / sumW).ToArray();
+                meanY = Points.Sum(point => point.W * point.Y) / sumW;
+
+                // A single point gives the minimum-norm coefficients that reproduce its Y.
                 if (Points.Count == 1)
                 {
-                    regressor = new double[K];
-                    regressor[0] = Points[0].X[0];
+                    var x0 = Points[0].X;
+                    var sumSq = x0.Sum(v => v * v);
+                    regressor = x0.Select(v => v * Points[0].Y / sumSq).ToArray();
                     stdev = 0.0;
                     r2 = 1.0;
                 }
@@ -155,10 +159,10 @@ namespace LORVETRO.Calculations
 
                     if (isWeighted)
                     {
-                        var weightVec = Points.Select(p => p.W).ToArray();
+                        var weightVec = Points.Select(p => Math.Sqrt(p.W)).ToArray();
                         var weightMat = vecNcol.DenseOfDiagonalArray(weightVec);
 
-                        // Solves W·X·β = W·y, which scales the rows by w rather than √w.
+                        // Solves W·X·β = W·y with W holding √w, so squared residuals are weighted by w.
                         var xMatProd = weightMat.Multiply(residVec);
                         var xMatLeftConst = weightMat.Multiply(xMatrix.Transpose());
                         regressor = xMatLeftConst
@@ -185,8 +189,8 @@ namespace LORVETRO.Calculations
                 regressorVector = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(regressor);
 
                 var chisq = Points.Sum(point => point.W * Math.Pow(GetLinearRegressionYInternal(point.X) - point.Y, 2));
-                // n is the total weight, not the point count, so weights scale the degrees of
-                // freedom used for F.
+                // n is the total weight, not the point count; the degrees of freedom used for F
+                // come from the point count.
                 n = Points.Sum(point => point.W);
                 stdev = Math.Sqrt(chisq / n);
 
@@ -203,23 +207,23 @@ namespace LORVETRO.Calculations
                     r = Correlation.Pearson(model, exPerimental);
                 }
 
-                r2 = r * r;
+                r2 = Points.Count == 1 ? 1.0 : r * r;
                 if (r2 >= 1.0)
                     r2 = 1.0;
 
                 // Too few degrees of freedom or a perfect fit would divide by zero, so F and P
                 // fall back to 1.
-                if (n - K - 1 <= 0.0 || Math.Abs(r2 - 1.0) < Double.Epsilon)
+                if (Points.Count - K - 1 <= 0.0 || Math.Abs(r2 - 1.0) < Double.Epsilon)
                 {
                     f = 1.0;
                     p = 1.0;
                     return;
                 }
 
-                f = r2 * (n - K - 1) / (1 - r2) / K;
-                var dist = new FisherSnedecor(K, n - K - 1);
-                // This is the lower-tail CDF of F, so larger F gives P nearer 1.
-                p = dist.CumulativeDistribution(f);
+                f = r2 * (Points.Count - K - 1) / (1 - r2) / K;
+                var dist = new FisherSnedecor(K, Points.Count - K - 1);
+                // This is the upper-tail probability of F, so larger F gives P nearer 0.
+                p = 1.0 - dist.CumulativeDistribution(f);
             }
             finally
             {
@@ -341,7 +345,7 @@ namespace LORVETRO.Calculations
         private string ParamListString()
         {
             var output = new StringBuilder();
-            for (uint i = 0; i < K; i++)
+            for (uint i = 0; regressor != null && i < K; i++)
             {
                 var a = regressor[i];
                 output.Append(i == 0 ? a.ToString("G4") : ((a > 0 ? " + " : " - ") + Math.Abs(a).ToString("G4")));
