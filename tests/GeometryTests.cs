@@ -62,6 +62,15 @@ namespace Routing.Tests
             Assert.False(MercatorGeometry.IsInsideRing(in outside, ring));
         }
 
+        // Degree text as the bathymetry coordinate takes it: degrees, minutes, seconds and side.
+        [Fact]
+        public void CoordinateIsParsedFromDegreeText()
+        {
+            new Coordinate("52\u00b030'N", "4*15'36\"W").GetDegrees(out var latitude, out var longitude);
+            Assert.Equal(52.5, latitude, 10);
+            Assert.Equal(-4.26, longitude, 10);
+        }
+
         // Segment and polygon crossings: a leg through a zone crosses it, one that passes beside
         // it, or runs parallel to an edge, does not; a leg with one end inside counts as touching
         // the ring for the chart-cell test.

@@ -44,7 +44,7 @@ namespace LORVETRO.NorreDor.Bathymetry
         /// Format1Regex is not referenced by any method in this class.
         /// </summary>
         static private readonly Regex Format1Regex = new Regex(@"(?<angle>(((""|\s+)?((?<degs>[\d\.]+)[°|\*])[\s]?)((?<mins>[\d\.]+)[']\s?)?((?<secs>[\d\.]+)[""])?)|(?<angle>[\d\.]+)(°|\*|\s))\s?(?<dir>[NSEW])");
-        static private readonly Regex Format2Regex = new Regex(@"^(((?<mins>\d+)')?((?<secs>[\d\.]+)(,|[""]))?)\s*(?<dir>[NSEWA])?$");
+        static private readonly Regex Format2Regex = new Regex(@"^((?<deg>\d+)\*\s*((?<mins>\d+)')?\s*((?<secs>[\d\.]+)(,|[""]))?)\s*(?<dir>[NSEWA])?$");
 
         /// <summary>
         /// Takes degrees, unlike the (double, double) constructor, which takes radians as given.
@@ -170,6 +170,8 @@ namespace LORVETRO.NorreDor.Bathymetry
             var mins = double.Parse(m.Groups["mins"].Value, new CultureInfo("nl-NL", false));
             // Worked example: 52 degrees and 30 minutes gives 52 + 30/60 = 52.5.
             var ret = deg + mins / 60;
+            if (m.Groups["secs"].Success)
+                ret += double.Parse(m.Groups["secs"].Value, CultureInfo.InvariantCulture) / 3600;
             // South and west negate the value; any other direction, or none, leaves it positive.
             if (m.Groups["dir"].Success)
             {
