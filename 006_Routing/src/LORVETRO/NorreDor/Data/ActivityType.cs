@@ -32,7 +32,7 @@ namespace LORVETRO.NorreDor.Data
 
         /// <summary>
         /// Equality uses Name only, so two types with the same name are equal whatever their ID or
-        /// Vessel. GetHashCode is not overridden to match.
+        /// Vessel. GetHashCode also uses Name only, to match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -44,6 +44,11 @@ namespace LORVETRO.NorreDor.Data
             }
 
             return item.Name == Name; 
+        }
+
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
         }
     }
 }
