@@ -38,14 +38,13 @@ namespace LORVETRO.NorreDor.Data
     {
         public int Compare(SeaReport x, SeaReport y)
         {
-            // Returns -1 for nulls or missing start times, whichever argument is bad, so
-            // Compare(a, b) and Compare(b, a) can both be -1. Sort results are then unpredictable.
-            if (x == null || y == null || !x.ReportStartLocalTime.HasValue || !y.ReportStartLocalTime.HasValue)
+            // Null reports sort first, then reports with no start time, then by start time.
+            if (x == null || y == null)
             {
-                return -1;
+                return x == null ? (y == null ? 0 : -1) : 1;
             }
 
-            return x.ReportStartLocalTime.Value.CompareTo(y.ReportStartLocalTime.Value);
+            return Nullable.Compare(x.ReportStartLocalTime, y.ReportStartLocalTime);
         }
     }
 	#endregion
