@@ -61,12 +61,12 @@ namespace LORVETRO.NorreDor.Data
         }
 
         /// <summary>
-        /// Built from the wrapped objects' own hashes, while Equals compares names, so equal
-        /// proxies can give different hashes.
+        /// Constant, because Equals matches on either the engine name or the consumer name, so no
+        /// hash built from one name stays consistent with it.
         /// </summary>
         public override int GetHashCode()
         {
-            return (this.AuxiliaryEngine?.GetHashCode() ?? 0) * 397 ^ (this.FuelConsumer?.GetHashCode() ?? 0);
+            return 0;
         }
     }
 }
