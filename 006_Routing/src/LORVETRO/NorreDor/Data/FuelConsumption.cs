@@ -313,6 +313,7 @@ namespace LORVETRO.NorreDor.Data
             CO2MDOLs = 0.0;
             CO2MGO = 0.0;
             CO2Bio = 0.0;
+            CO2Total = 0.0;
 
             // NOx
             NOxHFO = 0.0;
@@ -321,6 +322,7 @@ namespace LORVETRO.NorreDor.Data
             NOxMDOLs = 0.0;
             NOxMGO = 0.0;
             NOxBio = 0.0;
+            NOxTotal = 0.0;
 
             // SOx
             SOxHFO = 0.0;
@@ -329,6 +331,7 @@ namespace LORVETRO.NorreDor.Data
             SOxMDOLs = 0.0;
             SOxMGO = 0.0;
             SOxBio = 0.0;
+            SOxTotal = 0.0;
         }
 
         /// <summary>
@@ -387,6 +390,7 @@ namespace LORVETRO.NorreDor.Data
                 CO2MDOLs = consumption.CO2MDOLs;
                 CO2MGO = consumption.CO2MGO;
                 CO2Bio = consumption.CO2Bio;
+                CO2Total = consumption.CO2Total;
 
                 // NOx
                 NOxHFO = consumption.NOxHFO;
@@ -395,6 +399,7 @@ namespace LORVETRO.NorreDor.Data
                 NOxMDOLs = consumption.NOxMDOLs;
                 NOxMGO = consumption.NOxMGO;
                 NOxBio = consumption.NOxBio;
+                NOxTotal = consumption.NOxTotal;
 
                 // SOx
                 SOxHFO = consumption.SOxHFO;
@@ -403,6 +408,7 @@ namespace LORVETRO.NorreDor.Data
                 SOxMDOLs = consumption.SOxMDOLs;
                 SOxMGO = consumption.SOxMGO;
                 SOxBio = consumption.SOxBio;
+                SOxTotal = consumption.SOxTotal;
             }
         }
 
