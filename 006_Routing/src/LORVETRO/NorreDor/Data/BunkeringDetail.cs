@@ -17,12 +17,17 @@ namespace LORVETRO.NorreDor.Data
 
         /// <summary>
         /// Equality uses the fuel Type only, so two bunkerings of the same fuel at different times
-        /// are equal. GetHashCode is not overridden to match.
+        /// are equal. GetHashCode also uses the Type only, to match.
         /// </summary>
         public override bool Equals(object obj)
         {
             var detailRow = obj as BunkeringDetail;
             return detailRow != null && detailRow.Type == Type;
+        }
+
+        public override int GetHashCode()
+        {
+            return Type == null ? 0 : Type.GetHashCode();
         }
 
         public BunkeringDetail Assign(BunkeringDetail detail)

@@ -28,5 +28,11 @@ public class FuelDetail : FuelDetailBase
          }
          return false;
       }
+
+      public override int GetHashCode()
+      {
+         object type = Type;
+         return type == null ? 0 : type.GetHashCode();
+      }
    }
 }
