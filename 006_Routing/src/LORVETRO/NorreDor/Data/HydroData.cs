@@ -25,6 +25,7 @@ namespace LORVETRO.NorreDor.Data
 		/// Back-reference to the owning hull; Hull.HydroData holds these rows, one per draught
 		/// entry.
 		/// </summary>
+		[XmlIgnore]
 		public virtual Hull Hull { get; set; }
 	}
 }
