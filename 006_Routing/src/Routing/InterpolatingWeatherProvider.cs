@@ -116,7 +116,7 @@ namespace Routing
 				dataMax.Add( indMax );
 			}
 
-			var interpolator = new LORVETRO.NorreDor.Data.Interpolator( coefficients.Version, 4, new bool[1] );
+			var interpolator = new LORVETRO.NorreDor.Data.Interpolator( coefficients.Version, 4, new bool[coefficients.Version] );
 
 			try
 			{

@@ -64,8 +64,15 @@ namespace LORVETRO.NorreDor.Data
 
             for (var i = 0; i < ValuesInPoint; i++)
             {
-                // Straight linear blend per value, vector values included: a direction going from
-                // 350 to 10 passes through 180 rather than 0.
+                // Linear blend per value; vector values (angles in radians) take the shorter way
+                // round the circle, so a direction going from 350 to 10 passes through 0.
+                if (areVectorValues[i] && startPoint.Values[i].HasValue && endPoint.Values[i].HasValue)
+                {
+                    var angle = (startPoint.Values[i].Value + Math.IEEERemainder(endPoint.Values[i].Value - startPoint.Values[i].Value, 2 * Math.PI) * part) % (2 * Math.PI);
+                    result.Values[i] = angle < 0 ? angle + 2 * Math.PI : angle;
+                    continue;
+                }
+
                 result.Values[i] = startPoint.Values[i].HasValue && endPoint.Values[i].HasValue ?
                     startPoint.Values[i] + (endPoint.Values[i] - startPoint.Values[i]) * part :
                     null;
