@@ -74,7 +74,7 @@ namespace LORVETRO.NorreDor.Data
 				}
 
 				// Example: degrees 12 with minutes 30 gives 12.5 degrees before conversion.
-				var d = Minute != null ? DegreesToRadians(value + (Minutes / 60)) : DegreesToRadians(value);
+				var d = Minute != null && value % 1 == 0 ? DegreesToRadians(value + (Minutes / 60)) : DegreesToRadians(value);
 				Radians = d * RadSign();
 			}
 		}
