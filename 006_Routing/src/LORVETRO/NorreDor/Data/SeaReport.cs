@@ -849,15 +849,15 @@ namespace LORVETRO.NorreDor.Data
         }
 
         /// <summary>
-        /// Returns the voyage report with the latest start time, other than this one, whether it
-        /// starts before or after this report. Null when the voyage holds no other report. Reports
+        /// Returns the voyage report with the latest start time among those, other than this one,
+        /// that start before this report. Null when the voyage holds no such report. Reports
         /// whose start time is null are never picked over a report that has one, because a
         /// comparison with null is false.
         /// </summary>
         public SeaReport GetPreviousReport()
         {
             SeaReport previousReport = null;
-            foreach (SeaReport seaReport in this.Voyage.SeaReports.Where(r => r != this))
+            foreach (SeaReport seaReport in this.Voyage.SeaReports.Where(r => r != this && r.ReportStartTime.UniversalTime < this.ReportStartUniversalTime))
             {
                 // The first candidate seeds the search; comparing it with itself then does
                 // nothing.
