@@ -21,7 +21,7 @@ namespace LORVETRO.NorreDor.Data
             OutputStatId = sa.OutputStatId;
             // Copies into a new collection, so editing the clone's input list leaves the source
             // list unchanged.
-            InputStatIds = new Collection<StatId>(sa.InputStatIds);
+            InputStatIds = new Collection<StatId>(sa.InputStatIds.ToList());
         }
 
         [XmlElement("Id")]
