@@ -78,10 +78,10 @@ namespace LORVETRO.NorreDor.Data
 
         public TimeZoneExt(TimeZoneInfo timeZone)
         {
-            // Matches only on the current offset, which may include daylight saving, against the
+            // Matches only on the base offset, without daylight saving, against the
             // standard offset. The first zone in sorted order wins, and no match leaves the zone
             // null.
-            TimeZoneInformation = Zones.FirstOrDefault(z => z.UtcOffsetStandard.Ticks == timeZone.GetUtcOffset(DateTime.Now).Ticks);
+            TimeZoneInformation = Zones.FirstOrDefault(z => z.UtcOffsetStandard.Ticks == timeZone.BaseUtcOffset.Ticks);
 
             isDaylightTime = timeZoneInformation?.IsDaylightTime == true;
         }
@@ -104,7 +104,7 @@ namespace LORVETRO.NorreDor.Data
 
         public double? Offset
         {
-            get => timeZoneInformation.UtcOffsetStandard.TotalHours;
+            get => timeZoneInformation?.UtcOffsetStandard.TotalHours;
             // The exact match means only a whole-value offset, such as 5.5 for +05:30, selects a
             // zone. If none matches, the setter receives null and keeps the current zone.
             set => TimeZoneInformation = Zones.FirstOrDefault(z => value != null && Math.Abs(z.UtcOffsetStandard.TotalHours - value.Value) < double.Epsilon);
