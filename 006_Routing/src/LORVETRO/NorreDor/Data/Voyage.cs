@@ -197,7 +197,7 @@ namespace LORVETRO.NorreDor.Data
             }
             else
             {
-                TotalFuelConsumption = this.SeaReports.Aggregate(new FuelConsumption(),
+                TotalFuelConsumption = (this.SeaReports ?? Enumerable.Empty<SeaReport>()).Aggregate(new FuelConsumption(),
                     (consumption, report) => consumption + report.FuelConsumption);
             }
             // Missing sulphur contents are passed as 0.
@@ -290,7 +290,7 @@ namespace LORVETRO.NorreDor.Data
                 // EEOI is CO2 divided by payload times distance, e.g. 30 t CO2 over 10000 t
                 // payload and 500 nm gives 30 / 5,000,000 = 0.000006.
                 double doe = Payload.GetValueOrDefault() * distance;
-                return CO2 == null ? (double?)null : CO2.Value / doe;
+                return CO2 == null || doe == 0 ? (double?)null : CO2.Value / doe;
             }
         }
 
@@ -405,7 +405,7 @@ namespace LORVETRO.NorreDor.Data
                     SeaReports.Clear();
                 }
                 // The report instances are shared, not copied.
-                foreach (var report in voyage.SeaReports)
+                foreach (var report in voyage.SeaReports ?? Enumerable.Empty<SeaReport>())
                 {
                     SeaReports.Add(report);
                 }
@@ -434,7 +434,7 @@ namespace LORVETRO.NorreDor.Data
                 }
             }
             // The list is new, but the items are the source's and are re-pointed to this voyage.
-            BunkeringDetails = new ObservableCollection<BunkeringDetail>(voyage.BunkeringDetails);
+            BunkeringDetails = new ObservableCollection<BunkeringDetail>(voyage.BunkeringDetails ?? Enumerable.Empty<BunkeringDetail>());
             foreach (var detail in BunkeringDetails)
             {
                 detail.Voyage = this;
