@@ -21,6 +21,7 @@ namespace LORVETRO.NorreDor.Data
 		[XmlElement("Id")]
 		public int ID { get; set; }
 		public double Direction { get; set; }
+		[XmlIgnore]
 		public WaveModel WaveModel { get; set; }
 		public virtual Collection<WaveModelResponse> WaveModelResponses { get; set; }
 
