@@ -56,7 +56,7 @@ namespace LORVETRO.NorreDor.Data
 			{
 				// Atan alone covers only half the circle, so the quadrant is fixed below from the
 				// signs; a V near zero is taken as a quarter turn to avoid dividing by it.
-				double tempRes = Math.Abs(this.windVComponent.Value) > double.Epsilon ? Math.Atan(this.windUComponent.Value / this.windVComponent.Value) : Math.PI / 2;
+				double tempRes = Math.Abs(this.windVComponent.Value) > double.Epsilon ? Math.Atan(this.windUComponent.Value / this.windVComponent.Value) : (this.windUComponent.Value < 0 ? -Math.PI / 2 : Math.PI / 2);
 
 				// Adding pi for V >= 0 and 2*pi for U >= 0 with V < 0 keeps the result in [0,
 				// 2*pi). Example: U = 3, V = 4 gives Atan(0.75) + pi, about 3.785 rad, with speed
