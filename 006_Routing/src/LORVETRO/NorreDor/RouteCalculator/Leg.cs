@@ -259,11 +259,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
 		{
 			// First we create equally spaced evaluation points.
 			double distance = this.CalculateDistance();
-			// Zero or fewer points skips the rebuild, and the depth and leg-type pass below still
-			// runs on whatever list already exists.
-			int numberPoints = this.CountEvaluationPoints(distance);
+			// The list is always rebuilt, even when one or no interior points are needed.
+			int numberPoints = Math.Max(this.CountEvaluationPoints(distance), 0);
 
-			if (numberPoints > 0)
 			{
 				// SplitEx is asked for numberPoints + 1 intervals. The result covers both
 				// endpoints, which is why index 0 and the last index take the waypoint names.
@@ -497,9 +495,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
 				{
 					// If this is the first evaluation point or a schedule time
 					// has been triggered we must evaluate the weather data again.
-					position = this.evaluationPoints[0].Position.Clone() as CoordinateExt;
+					position = this.evaluationPoints[index].Position.Clone() as CoordinateExt;
 
-					waterDepth = this.evaluationPoints[0].WaterDepth;
+					waterDepth = this.evaluationPoints[index].WaterDepth;
 
 					weather = this.Facade.WeatherData.GetWeatherData(previoustLocalTime, position);
 				}
@@ -1134,10 +1132,12 @@ namespace LORVETRO.NorreDor.RouteCalculator
 			this.evaluationPoints[n - 1].WeatherData = previousWeather.Clone() as WeatherSnapshot;
 
 			// Truncated status is combined over every point of the leg
+			this.IsMinPowerTruncated = false;
+			this.IsMaxPowerTruncated = false;
 			for (int index2 = 0; index2 < n; index2++)
 			{
-				this.IsMinPowerTruncated = this.IsMinPowerTruncated && this.EvaluationPoints[index2].IsMinPowerTruncated;
-				this.IsMaxPowerTruncated = this.IsMaxPowerTruncated && this.EvaluationPoints[index2].IsMaxPowerTruncated;
+				this.IsMinPowerTruncated = this.IsMinPowerTruncated || this.EvaluationPoints[index2].IsMinPowerTruncated;
+				this.IsMaxPowerTruncated = this.IsMaxPowerTruncated || this.EvaluationPoints[index2].IsMaxPowerTruncated;
 			}
 
 			this.Waypoint2.Time = previoustLocalTime;
@@ -1421,7 +1421,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 			}
 
 			// Integer division truncates, so a leg with many control points can end up at zero
-			// points. In that case EvaluatePoints leaves the existing list unchanged.
+			// points. In that case EvaluatePoints builds only the end points.
 			numberEvaluationPointsForRoute /= (this.ControlPoints.Count + 1);
 
             return numberEvaluationPointsForRoute;
