@@ -34,11 +34,10 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                 LatLon tpWp2 = new LatLon(Waypoint2.Position.Latitude, Waypoint2.Position.Longitude);
 
                 double distanceBetweenWaypoints = Geo.Distance(tpWp1, tpWp2);
-                int evalPoisBefore = CountEvaluationPoints(distanceBetweenWaypoints);
+                int evalPoisBefore = Math.Max(CountEvaluationPoints(distanceBetweenWaypoints), 0);
 
-                // When one or no points are needed the list is not cleared, so the earlier
-                // evaluation points stay.
-                if (evalPoisBefore > 1) {
+                // The list is always rebuilt, even when one or no interior points are needed.
+                {
                     GeoPair[] tpPois = Geo.SplitEx(new LatLon(tpWp1.GetLat(), tpWp1.GetLon()), new LatLon(tpWp2.GetLat(), tpWp2.GetLon()), evalPoisBefore + 1);
                     EvaluationPoints.Clear();
 
