@@ -693,10 +693,10 @@ namespace LORVETRO.NorreDor.RouteCalculator
         public void EvaluateRoute()
         {
             evaluationMode = Level.High;
-            // The evaluation result is discarded, and the state is set to Valid even when the
-            // evaluation fails without throwing.
+            // The state is set to Valid only when the evaluation succeeds.
             var result = PerformEvaluation();
-            EvaluationState = PeriodCode.Valid;
+            if (result.IsValid)
+                EvaluationState = PeriodCode.Valid;
         }
 
         /// <summary>
@@ -2456,6 +2456,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                     EvaluationState = PeriodCode.TargetArrivalTimeTooEarly;
                     var time = timeDeparture;
                     time = time.AddSeconds(evaluationAtHighestPower);
+                    PropulsionSchedule = propulsionScheduleBackUp;
                     EvaluationStateMessage = string.Format("Target arrival time: {0} precedes the arrival time with the minimum power setting {1}.",
                         targetTimeArrival, time);
                     return false;
@@ -2476,6 +2477,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                     EvaluationState = PeriodCode.TargetArrivalTimeTooLate;
                     var time = timeDeparture;
                     time = time.AddSeconds(evaluationAtLowestPower);
+                    PropulsionSchedule = propulsionScheduleBackUp;
                     EvaluationStateMessage = string.Format("Target arrival time: {0} postpones the arrival time with the maximum power setting {1}.",
                         targetTimeArrival, time);
                     return false;
@@ -2493,6 +2495,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             {
                 EvaluationState = PeriodCode.InvalidOverloadedExceptionCaught;
                 EvaluationStateMessage = "Exception thrown when calculating boundaries: " + exception.Message;
+                PropulsionSchedule = propulsionScheduleBackUp;
                 return false;
             }
 
@@ -2682,7 +2685,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 // Parent is reassigned so that each leg reads the schedule currently attached to
                 // this route, which may have been replaced during a dual-power search.
                 leg.Parent = this;
-                time = leg.ComputeArrivalTime(time, ObtainedElapsedTime, value, mode);
+                time = leg.ComputeArrivalTime(time, totalTime, value, mode);
                 totalTime = (time - timeDeparture).TotalSeconds;
             }
             return totalTime;
