@@ -79,9 +79,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
       [System.Diagnostics.DebuggerHidden]
       get
       {
-        // This getter recomputes the objective from the route and ignores the stored cost, so it
-        // does not return double.MaxValue for an infeasible route.
-        return route.GetOptimizationObjective();
+        // This getter recomputes the objective from the route, except when the stored cost is
+        // double.MaxValue, which marks an infeasible route and is returned as is.
+        return cost == double.MaxValue ? cost : route.GetOptimizationObjective();
       }
     }
 
