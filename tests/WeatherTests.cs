@@ -44,6 +44,12 @@ namespace Routing.Tests
             area.GetCoordinate(1).GetDegrees(out var latitude, out var longitude);
             Assert.Equal(61.5, latitude, 6);
             Assert.Equal(-4, longitude, 6);
+
+            // Spaces around and between the listed values only separate them.
+            var spaced = Forecast.Replace("Z 2026", "Z  2026").Replace("Z</validTimeList>", "Z </validTimeList>").Replace("<latitudeList>60", "<latitudeList> 60");
+            forecast = (WeatherForecast)new XmlSerializer(typeof(WeatherForecast)).Deserialize(new StringReader(spaced));
+            Assert.Equal(2, forecast.Content.GridData.ValidTimeList.Count);
+            Assert.Equal(3, Assert.Single(forecast.Content.CriticalAreas).LatitudeList.Count);
         }
     
 

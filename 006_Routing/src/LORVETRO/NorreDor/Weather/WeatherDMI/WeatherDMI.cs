@@ -409,28 +409,12 @@ namespace Routing
         }
 
         /// <summary>
-        /// Splits only on the ' ' character. Tabs and newlines stay inside a word. Each space ends
-        /// a word, so two spaces in a row produce an empty word. Empty input yields no words.
+        /// Splits on any whitespace character and skips empty words, so leading, trailing or
+        /// repeated whitespace yields no empty word. Empty input yields no words.
         /// </summary>
         protected static IEnumerable<string> SplitWords(string choppable)
         {
-            using (System.IO.StringReader sr = new System.IO.StringReader(choppable))
-            {
-                int ch = sr.Read();
-                while (ch != -1)
-                {
-                    StringBuilder sb = new StringBuilder();
-                    while (ch != ' ' && ch != -1)
-                    {
-                        sb.Append((char)ch);
-                        ch = sr.Read();
-                    }
-                    yield return sb.ToString();
-                    // Skips the space that ended the word. At the end of the input this returns -1
-                    // again and the loop stops.
-                    ch = sr.Read();
-                }
-            }
+            return choppable.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
     }
@@ -462,6 +446,16 @@ namespace Routing
     public class XmlFloatList : XmlItemList<float>
     {
         public XmlFloatList() : base() { }
+
+        /// <summary>
+        /// Override for serializing float items with '.' as the decimal separator
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        protected override string FormatItem(float value)
+        {
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
 
         /// <summary>
         /// Override for parsing XML strings containing floats
@@ -502,9 +496,9 @@ namespace Routing
         public override void ReadXml(XmlReader reader)
         {
             string innerXml = reader.ReadInnerXml();
-            // Splitting with an empty separator array splits on any whitespace character, unlike
-            // SplitWords.
-            string[] nodes = innerXml.Split(new char[0]);
+            // Splitting with an empty separator array splits on any whitespace character, as
+            // SplitWords does.
+            string[] nodes = innerXml.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
             // Replaces the whole list rather than appending to it. AdjustToUniversal converts
             // times that carry an offset to UTC.
             Items = nodes.Select(node => DateTime.Parse(node, null, System.Globalization.DateTimeStyles.AdjustToUniversal)).ToList();
