@@ -35,7 +35,7 @@ namespace LORVETRO.NorreDor.Weather
         {
 			Type = Priority4.Lowest;
 			Severity = StepState.Finished;
-			InnerException = null;
+			InnerException = innerException;
 			AdditionalMessage = String.Empty;
         }
 
