@@ -501,7 +501,7 @@ namespace Routing
             }
             else
             {
-                return LessThan(GetAcuteAngle(), other.GetAcuteAngle());
+                return GreaterThan(GetAcuteAngle(), other.GetAcuteAngle());
             }
         }
 
