@@ -216,13 +216,13 @@ namespace Routing {
         public int CompareTo(Angle2 other) => value.CompareTo(other.value);
 
         /// <summary>
-        /// Which comparison is used depends on whether either angle lacks a value. Both sides are
-        /// normalized before they are compared.
+        /// The same less-than comparison is used whether or not either angle lacks a value. Both
+        /// sides are normalized before they are compared.
         /// </summary>
         public bool IsLessThanAngle(Angle2 a) =>
             (!a.HasValue || !HasValue) ?
             (Normalized() < a.Normalized()) :
-            (Normalized() > a.Normalized());
+            (Normalized() < a.Normalized());
 
         public bool IsBetween(Angle2 a, Angle2 b) {
             // The difference is already wrapped by the subtraction operator before it is
