@@ -275,15 +275,15 @@ namespace Routing
             }
             if (format == StringHeap.ReadString(19))
             {
-                var minutes = Math.Abs(value * Numbers.GetDouble(136) % Numbers.GetDouble(144));
-                var whole = (int)value;
+                var minutes = Math.Abs(Degrees * Numbers.GetDouble(136) % Numbers.GetDouble(144));
+                var whole = (int)Degrees;
                 return string.Format(provider, StringHeap.ReadString(76), whole, minutes);
             }
             if (format == StringHeap.ReadString(22))
             {
-                double seconds = Math.Abs(value - (int)(radians * Numbers.GetDouble(152)) / Numbers.GetDouble(160)) * Numbers.GetDouble(168);
-                double minutes = (int)Math.Abs(value * Numbers.GetDouble(176) % Numbers.GetDouble(184));
-                int whole = (int)value;
+                double seconds = Math.Abs(Degrees - (int)(Degrees * Numbers.GetDouble(152)) / Numbers.GetDouble(160)) * Numbers.GetDouble(168);
+                double minutes = (int)Math.Abs(Degrees * Numbers.GetDouble(176) % Numbers.GetDouble(184));
+                int whole = (int)Degrees;
                 return string.Format(provider, StringHeap.ReadString(113), whole, minutes, seconds);
             }
             if (format == StringHeap.ReadString(25))
