@@ -78,7 +78,7 @@ namespace Routing
             }
             set
             {
-                AppConfiguration.WriteInt32(AppConfiguration.MainSettings, ResourceStrings.GetString(40622), 10);
+                AppConfiguration.WriteInt32(AppConfiguration.MainSettings, ResourceStrings.GetString(40622), value);
             }
         }
 
@@ -90,7 +90,7 @@ namespace Routing
             }
             set
             {
-                AppConfiguration.WriteInt32(AppConfiguration.MainSettings, ResourceStrings.GetString(40679), 10);
+                AppConfiguration.WriteInt32(AppConfiguration.MainSettings, ResourceStrings.GetString(40679), value);
             }
         }
 
