@@ -295,6 +295,13 @@ namespace Routing.Tests
         }
     
 
+        private sealed class CancelAfterFirstFile : IProgress<ProgressState>
+        {
+            private readonly System.Threading.CancellationTokenSource cancel;
+            public CancelAfterFirstFile(System.Threading.CancellationTokenSource cancel) { this.cancel = cancel; }
+            public void Report(ProgressState state) { if (state.CurrentProgress > 0) cancel.Cancel(); }
+        }
+
         // Job 42: the workspace folders are backed up into one archive, which is checked against
         // this installation and restored beside the live workspace (its folders renamed with the
         // backup suffix), leaving the live files as they are.
@@ -328,6 +335,10 @@ namespace Routing.Tests
             new ArchiveExporter(manager).ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
             var importer = new ArchiveImporter(manager);
             Assert.Empty(importer.LoadOverlay(archive).Errors);
+            // A restore cancelled after its first file takes that file away again.
+            var cancel = new System.Threading.CancellationTokenSource();
+            Assert.ThrowsAny<OperationCanceledException>(() => importer.ImportAsync(archive, new CancelAfterFirstFile(cancel), cancel.Token).GetAwaiter().GetResult());
+            Assert.False(File.Exists(Path.Combine(workspace + "_CentralisedWorkspaceBackup", "Senc", "ENC", "GB100001.000")));
             importer.ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
 
             string restored = workspace + "_CentralisedWorkspaceBackup";

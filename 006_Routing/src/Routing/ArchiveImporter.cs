@@ -210,12 +210,13 @@ namespace Routing
             }
             catch (OperationCanceledException)
             {
-                // On cancel, only the overlays backup folder is removed; other restored folders
-                // remain.
-                string backupFolder = AppPaths2.OverlaysFolder + "_CentralisedWorkspaceBackup";
-                if (Directory.Exists(backupFolder))
+                // On cancel, the backup restore folders are removed.
+                foreach (var backupFolder in GetRestoreFolders().Where(f => f.Contains("_CentralisedWorkspaceBackup")))
                 {
-                    Directory.Delete(backupFolder, true);
+                    if (Directory.Exists(backupFolder))
+                    {
+                        Directory.Delete(backupFolder, true);
+                    }
                 }
 
                 logger.LogStart();
