@@ -180,9 +180,10 @@ namespace Routing {
         }
 
         private Segment CreateSegment() {
-            // The modulo makes the last leg's end the start of leg 0 rather than the stored chain
-            // end. With 4 legs, index 3 takes the start of curves[0].
-            return new Segment(firstIndex, firstCurves[firstIndex], firstCurves[(firstIndex + Constants.GetInt(7278)) % firstCurves.Count].Start, secondIndex, secondCurves[secondIndex], secondCurves[(secondIndex + Constants.GetInt(7282)) % secondCurves.Count].Start);
+            // A leg ends at the next leg's start. The last leg ends at the stored chain end.
+            var firstNext = firstIndex + Constants.GetInt(7278);
+            var secondNext = secondIndex + Constants.GetInt(7282);
+            return new Segment(firstIndex, firstCurves[firstIndex], firstNext < firstCurves.Count ? firstCurves[firstNext].Start : firstEnd, secondIndex, secondCurves[secondIndex], secondNext < secondCurves.Count ? secondCurves[secondNext].Start : secondEnd);
         }
 
         private Phase ChoosePhase(System.Collections.Generic.List<SmoothCurve> first, System.Collections.Generic.List<SmoothCurve> second) {
@@ -218,12 +219,12 @@ namespace Routing {
             }
 
             /// <summary>
-            /// Two placements count as equal if either the curves match or the end points are
+            /// Two placements count as equal only if the curves match and the end points are
             /// within distance. This equality decides what IndexOf returns in Next.
             /// </summary>
             public bool Equals(Placement other) {
-                if ((curve.IsSameAs(other.curve, Length3.NaN))) return true;
-                if ((end.IsWithinDistance(other.end, Length3.NaN)))
+                if ((curve.IsSameAs(other.curve, Length3.NaN))
+                    && !end.IsWithinDistance(other.end, Length3.NaN))
                     return true;
                 return false;
             }
