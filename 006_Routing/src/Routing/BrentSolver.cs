@@ -161,8 +161,13 @@ namespace Routing {
                                     }
 
                                     // The new c comes from the interpolation step, which starts
-                                    // from the old c even though one end has just moved to c.
+                                    // from the old c even though one end has just moved to c, so a
+                                    // c outside the new bracket falls back to the midpoint.
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     continue;
                                 }
@@ -255,6 +260,10 @@ namespace Routing {
                                     }
 
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     continue;
                                 }

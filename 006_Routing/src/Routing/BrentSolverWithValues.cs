@@ -167,6 +167,10 @@ namespace Routing {
 
                                     // tmp is an offset from the old c, not an absolute position.
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     continue;
                                 }
@@ -265,6 +269,10 @@ namespace Routing {
                                     }
 
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     continue;
                                 }
@@ -455,6 +463,10 @@ namespace Routing {
                                     }
 
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     // The counter must advance before continue, because the
                                     // increment at the loop end is skipped.
@@ -559,6 +571,10 @@ namespace Routing {
                                     }
 
                                     c = c + tmp;
+                                    if (c <= a || c >= b)
+                                    {
+                                        c = 0.5 * (a + b);
+                                    }
 
                                     // As above, the counter advances before continue.
                                     i++;
