@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -52,9 +53,9 @@ namespace Routing
 		{
 			get
 			{
-				// The comparison is literal, so the asterisk is not a wildcard and only a file
-				// named exactly "v*.txt" is excluded.
-				if (string.Compare(Path.GetFileName(this.FilePath), "v*.txt", true, CultureInfo.InvariantCulture) == 0)
+				// Files matching "v*.txt" (name starting with "v", ending in ".txt") are excluded.
+				string name = Path.GetFileName(this.FilePath);
+				if (name != null && name.StartsWith("v", StringComparison.OrdinalIgnoreCase) && name.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
 				{
 					return false;
 				}
@@ -66,8 +67,9 @@ namespace Routing
 		{
 			get
 			{
-				// Literal match against "v*.000.txt"; the asterisk does not match other names.
-				return GeneralExtensions.EqualsIgnoreCase(Path.GetFileName(this.FilePath), "v*.000.txt");
+				// Matches "v*.000.txt": a name starting with "v" and ending in ".000.txt".
+				string name = Path.GetFileName(this.FilePath);
+				return name != null && name.StartsWith("v", StringComparison.OrdinalIgnoreCase) && name.EndsWith(".000.txt", StringComparison.OrdinalIgnoreCase);
 			}
 		}
 
