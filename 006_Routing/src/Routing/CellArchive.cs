@@ -49,7 +49,7 @@ namespace Routing
       ulong primaryKey,
       ulong secondaryKey,
       string path)
-      : this(primaryKey, secondaryKey, new FileStream(path, FileMode.Open, FileAccess.Read))
+      : this(primaryKey, secondaryKey, new MemoryStream(File.ReadAllBytes(path)))
     {
     }
 
