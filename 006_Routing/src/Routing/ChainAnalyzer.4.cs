@@ -318,9 +318,9 @@ namespace Routing
                 return new Bounds
                 {
                     MinX = features.Min(f => ReadPrimaryValue(f)),
-                    MinY = features.Max(f => ReadSecondaryValue(f)),
+                    MinY = features.Min(f => ReadSecondaryValue(f)),
                     MaxY = features.Max(f => ReadTertiaryValue(f)),
-                    MaxX = features.Min(f => ReadQuaternaryValue(f))
+                    MaxX = features.Max(f => ReadQuaternaryValue(f))
                 };
             }
             catch (Exception)
