@@ -237,9 +237,9 @@ namespace Routing {
         /// </summary>
         private int ComputeDependencyDepth(ref bool cycleFound, Dictionary<ColumnKey, bool> visited, Dictionary<Category2, int> indexByCategory, ColumnKey key) {
             bool seen;
-            // A key seen before ends the walk with cycleFound set. Because visited is never
-            // cleared, a dependency shared by two branches also sets the flag, not only a true
-            // cycle.
+            // A key already on the current path ends the walk with cycleFound set. Keys leave
+            // visited once their walk finishes, so a dependency shared by two branches is not
+            // taken for a cycle.
             if (visited.TryGetValue(key, out seen)) {
                 cycleFound = true;
                 return 0;
@@ -247,6 +247,7 @@ namespace Routing {
             visited.Add(key, true);
             List<Category2> list = this.GetDependencies(key);
             if (list.Count == 0) {
+                visited.Remove(key);
                 return 0;
             }
             int depth = 0;
@@ -264,6 +265,7 @@ namespace Routing {
             }
             // The +1 applies even when every dependency was skipped, so a record whose
             // dependencies all lie outside the index still reports depth 1.
+            visited.Remove(key);
             return depth + 1;
         }
         private ValueRecord GetRecordRow(ColumnKey key, string fieldName) {
