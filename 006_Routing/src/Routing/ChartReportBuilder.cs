@@ -87,10 +87,10 @@ namespace Routing
 
             var columnWidth = replacePage.Dimensions.Body.Width / 4;
 
-            // The table is given the full body height even though it starts below the heading. It
-            // has no overflow handling, so rows beyond one page are not carried onto a further
-            // page.
-            var table = new Table2( 0, lastPositionY, replacePage.Dimensions.Body.Width, replacePage.Dimensions.Body.Height)
+            // The table is clipped to the space left below the heading. Rows that don't fit are
+            // carried onto further pages as overflow rows.
+            var bottomOfPage = replacePage.Dimensions.Body.Height;
+            var table = new Table2( 0, lastPositionY, replacePage.Dimensions.Body.Width, 0)
             {
                 Border = { LineStyle = LineStyle.Solid, Width = 1 },
                 CellDefault = { Border = { LineStyle = LineStyle.Solid, Width = 0.5f } }
@@ -123,7 +123,18 @@ namespace Routing
                 var updateCell = row.Cells.Add(replacementChartEntry.UpdatedToDescription);
             }
 
+            table.Height = Math.Min(table.GetRequiredHeight(), bottomOfPage - lastPositionY);
             replacePage.Elements.Add(table);
+
+            for (var overflow = table.GetOverflowRows(); overflow != null; overflow = overflow.GetOverflowRows())
+            {
+                document.Pages.Add(replacePage);
+                replacePage = new Page();
+                overflow.Height = Math.Min(overflow.GetRequiredHeight(), bottomOfPage);
+                overflow.Y = 0;
+                replacePage.Elements.Add(overflow);
+            }
+
             document.Pages.Add(replacePage);
         }
 
