@@ -121,6 +121,7 @@ namespace Routing {
             PathResolver pathResolver = new PathResolver(Knowledge.Senc);
             SessionLogger logger = new SessionLogger(pathResolver.LogFolder, ResourceStrings.GetString(45247));
             logger.Log(ResourceStrings.GetString(45278));
+            bool failed = false;
             try {
                 AssociatedVM.Busy = true;
                 PackageReader reader = new PackageReader();
@@ -137,6 +138,7 @@ namespace Routing {
                     }
                 }
             } catch (System.Exception obj) {
+                failed = true;
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
                 logger.LogException(obj);
                 throw;
@@ -145,7 +147,9 @@ namespace Routing {
                 // catalogue.
                 AssociatedVM.ApplyCatalogue(store);
                 AssociatedVM.Busy = false;
-                AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Warning;
+                if (!failed) {
+                    AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Warning;
+                }
                 logger.Flush();
             }
         }
@@ -156,6 +160,7 @@ namespace Routing {
                 return;
             }
             DocumentStore store = Knowledge.ChartReconciliation.Store;
+            bool failed = false;
             try {
                 AssociatedVM.Busy = true;
                 PackageReader reader = new PackageReader();
@@ -168,11 +173,14 @@ namespace Routing {
                     System.IO.File.Move(current, System.IO.Path.ChangeExtension(current, ResourceStrings.GetString(459299)));
                 }
             } catch (System.Exception) {
+                failed = true;
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
                 throw;
             } finally {
                 AssociatedVM.ApplyCatalogue(store);
-                AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Warning;
+                if (!failed) {
+                    AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Warning;
+                }
                 AssociatedVM.Busy = false;
             }
         }
