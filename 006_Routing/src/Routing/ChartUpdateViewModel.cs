@@ -311,7 +311,7 @@ namespace Routing
 
             // Download only when a plan was made and it has at least one entry. An empty plan ends
             // the loop.
-            if (!planned || !UsablePermits.Any())
+            if (!planned || _cancelled || !UsablePermits.Any())
             {
                 return;
             }
@@ -386,7 +386,7 @@ namespace Routing
                         // The download step catches its own cancellation exceptions, so the token
                         // has to be checked here. After a cancel, no import, validation or
                         // completion callback runs.
-                        if (!CancellationTokenSource.IsCancellationRequested)
+                        if (!CancellationTokenSource.IsCancellationRequested && string.IsNullOrEmpty(Error))
                         {
                             await ImportChartAsync();
                             await ValidateSencFileAsync();
@@ -662,6 +662,7 @@ namespace Routing
             {
                 if (SetProperty(ref _canDoBuyCommand, value, "CheckBusy"))
                 {
+                    OnPropertyChanged("CanCancel");
                     UpdateAllCommand.RaiseCanExecuteChanged();
                     UpdateCatsAndPermitsCommand.RaiseCanExecuteChanged();
                 }
@@ -727,7 +728,7 @@ namespace Routing
         public bool Cancelling
         {
             get { return _cancelling; }
-            set { SetProperty(ref _cancelling, value, "Cancelling"); }
+            set { if (SetProperty(ref _cancelling, value, "Cancelling")) OnPropertyChanged("CanCancel"); }
         }
 
         public bool ShowProgressAndCancel
@@ -778,7 +779,7 @@ namespace Routing
             set {
                 if (SetProperty(ref _updateBusy, value, "UpdateBusy"))
                 {
-                    OnPropertyChanged("This should trigger something");
+                    OnPropertyChanged("CanCancel");
                     Busyness.UpdateEntry(ComponentKind.Option0, ResourceStrings.GetString(56920), this, value);
                 }
             }
