@@ -36,7 +36,7 @@ namespace Routing {
         }
 
         public static bool MatchesCode(String a) {
-            return a != null && codePattern.IsMatch(a);
+            return a != null && secondaryCodePattern.IsMatch(a);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Routing {
         }
 
         /// <summary>
-        /// Both checks use the same pattern, so this returns the same result as IsCode.
+        /// Returns true when either the primary or the secondary pattern matches.
         /// </summary>
         public static bool IsAnyCode(String a) {
             return IsCode(a) || MatchesCode(a);
