@@ -40,7 +40,7 @@ namespace Routing
         /// <summary>最大値を表すのに必要なビット数を計算</summary>
         internal static int BitLength(int maximum_value) { return Math.Max(0, (int)Math.Log(maximum_value, 2)) + 1; }
         /// <summary>最大値を表すのに必要なビット数を計算</summary>
-        internal static int BitLength(long maximum_value) { return (int)Math.Log(maximum_value, 2) + 1; }
+        internal static int BitLength(long maximum_value) { return Math.Max(0, (int)Math.Log(maximum_value, 2)) + 1; }
 
         abstract protected int ReadCount(int count);
 
