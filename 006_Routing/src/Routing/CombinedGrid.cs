@@ -137,8 +137,8 @@ namespace Routing
 		/// </summary>
 		public bool IsGlobal
 		{
-			// Global when either source grid is global.
-			get { return magnitudeGrid.IsGlobal || directionGrid.IsGlobal; }
+			// Follows the magnitude grid, which supplies all geometry.
+			get { return magnitudeGrid.IsGlobal; }
 		}
 		#region private static bool IsValid(double? value)
 		/// <summary>
