@@ -97,6 +97,12 @@ namespace Routing.Tests
             // = 2; over heading, the two 90-degree steps beside heading 0: 2 * 0.5 * 90 * 2 = 180.
             Assert.Equal(180.0, CumulativeTables.CalculateWaveLoad(2 * Math.PI, 180.0, false, false, loadCase), 9);
             Assert.Equal(0.0, CumulativeTables.CalculateWaveLoad(0.0, 180.0, false, false, loadCase));
+
+            // A ship at rest in following seas: the table's encounter frequencies are the wave
+            // frequencies, and the added resistance is a number.
+            var following = new CumulativeTables.AngleGroup { Angle = 150, Raw = new[] { 0.8, 0.6 }
+                .Select(omega => new CumulativeTables.RaoSample { OmegaE = omega, Omega0 = omega, SigmaAw = 1 }).ToList() };
+            Assert.True(tables.ComputeSingle(following, 180, 30, 0, 2, 8) > 0);
         }
     }
 }

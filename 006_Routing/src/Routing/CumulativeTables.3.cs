@@ -52,12 +52,13 @@ namespace Routing
 			}
 			WaveResponseDataPoints.Last().Direction = DirectionSorted;
 			WaveResponseDataPoints.Last().SortDirections();
+			var addedCase = WaveResponseDataPoints.Last();
 			// Load cases are re-sorted after every addition, so Last() above refers to the case
 			// just added only up to this point.
 			WaveResponseDataPoints.Sort(new DataPointComparer());
 
 			//Sub list sort order
-			foreach (DirectionalResponse rw in WaveResponseDataPoints.Last().Direction)
+			foreach (DirectionalResponse rw in addedCase.Direction)
 			{
 				Array.Sort(rw.Response, new OmegaComparer());
 			}
@@ -259,7 +260,7 @@ namespace Routing
 			{
 				foreach (var raw in SwordFish)
 				{
-					if (group.Angle >= 89.9 && group.Angle <= 90.1)
+					if ((group.Angle >= 89.9 && group.Angle <= 90.1) || speed == 0)
 					{
 						raw.Omega0 = raw.OmegaE;
 					}
