@@ -58,7 +58,7 @@ namespace Routing {
             if(ratio < 0.55)
                 return row[1];
             if(ratio <= 0.8)
-                return Interpolation.Interpolate( 0.8, 0.55, ratio, row[1], row[2]);
+                return Interpolation.Interpolate( 0.55, 0.8, ratio, row[1], row[2]);
             else
                 return row[2];
         }
