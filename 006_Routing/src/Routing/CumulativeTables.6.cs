@@ -57,9 +57,10 @@ namespace Routing
                         // Mean period T = 2π·sqrt(M0/M2); e.g. M0 = 4, M2 = 1 gives T ≈ 12.57. A
                         // zero M2 component makes that component of T infinite through SafeDivide.
                         var T = MotionVector.Scale(twoPi, MotionVector.Divide(M0, M2).Sqrt);
-						// q = ln(hours / T). Where the duration is shorter than T, q is negative
+						// q = ln(seconds / T), with the duration converted from hours to seconds.
+						// Where the duration is shorter than T, q is negative
 						// and the later square roots give NaN for that component.
-						var q = MotionVector.Subtract(Math.Log(hours), T.Apply(Math.Log));
+						var q = MotionVector.Subtract(Math.Log(hours * 3600.0), T.Apply(Math.Log));
 
 						// MPM = RMS·sqrt(2q); e.g. RMS = 1, q = ln 100 ≈ 4.605 gives MPM ≈ 3.03.
 						mpm = MotionVector.Scale(MotionVector.Scale(Math.Sqrt(2), RMS), q.Sqrt);
