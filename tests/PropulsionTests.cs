@@ -98,6 +98,14 @@ namespace Routing.Tests
             Assert.Equal(180.0, CumulativeTables.CalculateWaveLoad(2 * Math.PI, 180.0, false, false, loadCase), 9);
             Assert.Equal(0.0, CumulativeTables.CalculateWaveLoad(0.0, 180.0, false, false, loadCase));
 
+            // In deep water the load is read from a grid built over the one speed; at a whole
+            // period and a grid heading it matches the direct sum.
+            var deep = new CumulativeTables(true);
+            deep.AddWavePoints(10, 0, 5, 8, 8, 10, 40, 40, 5, new[] { Heading(90), Heading(0) });
+            var direct = tables.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20);
+            Assert.NotEqual(0.0, direct);
+            Assert.Equal(direct, deep.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20), 9);
+
             // A ship at rest in following seas: the table's encounter frequencies are the wave
             // frequencies, and the added resistance is a number.
             var following = new CumulativeTables.AngleGroup { Angle = 150, Raw = new[] { 0.8, 0.6 }

@@ -225,9 +225,9 @@ namespace Routing
                 double minValue = loadCases.Min(new Func<VesselLoadCase, double>(DelegateCache.Instance.ReadSpeedValue));
                 // Snaps the lowest speed value down to the 0.1 step so that bin 0 falls on a step
                 // boundary. A minimum of 0.34 and a maximum of 1.87 give omegaStart 0.3 and
-                // frequencyCount ceil(15.7) = 16.
+                // frequencyCount floor(15.7) + 2 = 17.
                 omegaStart = Math.Floor(minValue / frequencyStep) * frequencyStep;
-                frequencyCount = (int)Math.Ceiling((maxValue - omegaStart) / frequencyStep);
+                frequencyCount = (int)Math.Floor((maxValue - omegaStart) / frequencyStep) + 2;
 
                 gridCache = ((
                     new System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double,
