@@ -69,6 +69,13 @@ namespace Routing
             if (obj is FrameworkElement)
             {
                 ((FrameworkElement)obj).KeyUp += this.DelayedBinding_KeyUp;
+                // The value-change subscription lives only while the element is in a loaded tree.
+                ((FrameworkElement)obj).Unloaded += (s, e) => dpd.RemoveValueChanged(obj, this.propertyValueChanged);
+                ((FrameworkElement)obj).Loaded += (s, e) =>
+                {
+                    dpd.RemoveValueChanged(obj, this.propertyValueChanged);
+                    dpd.AddValueChanged(obj, this.propertyValueChanged);
+                };
             }
 
             this._timer = new DispatcherTimer();
