@@ -188,6 +188,9 @@ namespace Routing
                 catch (FormatException)
                 {
                 }
+                catch (OverflowException)
+                {
+                }
             }
             if (Type == LoadCase.Option2)
             {
@@ -206,6 +209,9 @@ namespace Routing
                     return Value;
                 }
                 catch (FormatException)
+                {
+                }
+                catch (OverflowException)
                 {
                 }
             }
