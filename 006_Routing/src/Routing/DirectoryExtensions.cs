@@ -33,6 +33,7 @@ namespace Routing
                     while (file.Exists)
                     {
                         Thread.SpinWait(100);
+                        file.Refresh();
                     }
 
                 }
