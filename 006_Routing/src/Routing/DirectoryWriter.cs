@@ -201,11 +201,11 @@ namespace Routing
             this.mode = option;
             if (this.mode == ByteOption.Second)
             {
-                // Switching to Second while at Length moves straight to Size. Checking that mode's
+                // Switching to Second while at Length moves straight to Flags. Checking that mode's
                 // layout would find no Length entry there.
                 if (this.currentKind == DirectoryWriter.RecordKind.Length)
                 {
-                    this.currentKind = DirectoryWriter.RecordKind.Size;
+                    this.currentKind = DirectoryWriter.RecordKind.Flags;
                 }
             }
         }
