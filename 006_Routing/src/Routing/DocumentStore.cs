@@ -113,11 +113,12 @@ namespace Routing
 						System.Threading.Thread.SpinWait(50);
 					}
 				}
-
-				// Evict after the write so a later GetDocument parses the new file instead of
-				// returning the stale cached copy.
-				_Documents.Remove(id);
 			}
+
+			// Evict after the write so a later GetDocument parses the new file instead of
+			// returning the stale cached copy. This runs outside the lock: the cache holds its
+			// own lock while LoadDocument waits for this one.
+			_Documents.Remove(id);
 		}
 
 		/// <summary>
@@ -153,9 +154,9 @@ namespace Routing
 						System.Threading.Thread.SpinWait(50);
 					}
 				}
-
-				_Documents.Remove(id);
 			}
+
+			_Documents.Remove(id);
 		}
 
 		private void MoveCurrentFile(Guid id)
@@ -198,6 +199,8 @@ namespace Routing
 					await Task.Delay(100);
 				}
 			}
+
+			_Documents.Remove(id);
 		}
 
 		public DateTime? GetUpdateDate(Guid id)
