@@ -143,7 +143,7 @@ namespace Routing
             {
                 var a = secondsOrNull;
                 var b = other.secondsOrNull;
-                return a.GetValueOrDefault() == b.GetValueOrDefault() && a.HasValue == b.HasValue;
+                return a.GetValueOrDefault().Equals(b.GetValueOrDefault()) && a.HasValue == b.HasValue;
             }
             // An Empty value equals only another Empty value. If exactly one side has a value, the
             // result is false.
