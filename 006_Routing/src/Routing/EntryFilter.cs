@@ -105,9 +105,9 @@ namespace Routing
         public static EntryFilter Union(
             params EntryFilter[] filters)
         {
-            // AllPermitGroup is given all supplied filters. An empty argument list gives a group
+            // AnyPermitGroup is given all supplied filters. An empty argument list gives a group
             // with no filters.
-            return new AllPermitGroup(filters);
+            return new AnyPermitGroup(filters);
         }
 
         /// <summary>
