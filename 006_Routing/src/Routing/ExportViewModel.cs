@@ -83,6 +83,10 @@ namespace Routing
 				ExportPath = AppConfiguration.GetValue(AppConfiguration.Current, ResourceStrings.GetString(54690), string.Empty);
 				AutomaticAvcsPath = AppConfiguration.GetValue(AppConfiguration.Current, ResourceStrings.GetString(54967), string.Empty);
 				_automaticAvcsExport = AppConfiguration.GetValue(AppConfiguration.Current, ResourceStrings.GetString(54928), false);
+				if (_automaticAvcsExport)
+				{
+					StartAutoExportTimer();
+				}
 				LoadExportHistory();
 			}
 			catch (Exception exception)
@@ -1046,9 +1050,9 @@ namespace Routing
 		{
 			try
 			{
-				// Busy changes raised by this instance are ignored, since they come from its own
-				// exports.
-				if (sender == this)
+				// Busy-start changes raised by this instance are ignored, since they come from its
+				// own exports; its busy-end changes are handled so the timer and command recover.
+				if (sender == this && busy)
 				{
 					return;
 				}
