@@ -52,6 +52,9 @@ namespace Routing.Tests
             Assert.Equal(new DateTime(2026, 1, 1, 10, 0, 0), route.Waypoints[0].Eta);
             // 1852 m and 3704 m: the last waypoint's distance is not counted.
             Assert.Equal(3.0, route.GetTotalDistance().ValueIn(Length2.LengthUnit.NauticalMiles), 6);
+            // With no ETA at the end the legs are summed: 1852 m + 3704 m at 12 m/s take 463 s.
+            route.Waypoints[1].Leg.Speed = route.Waypoints[0].Leg.Speed;
+            Assert.Equal(463, route.GetDuration().TotalSeconds, 6);
         }
 
         [Fact]

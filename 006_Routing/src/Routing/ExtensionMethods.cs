@@ -102,9 +102,9 @@ namespace Routing
                 {
                     if (waypoint.Leg.Speed.HasValue && (waypoint.Leg.Speed.Value > 0))
                     {
-                        // Distance divided by speed is taken as seconds, e.g. 12 and 6 give 2
-                        // seconds.
-                        totalDuration += TimeSpan.FromSeconds(waypoint.Leg.Distance.NauticalMiles / waypoint.Leg.Speed.Value);
+                        // Nautical miles divided by knots is taken as hours, e.g. 12 and 6 give 2
+                        // hours.
+                        totalDuration += TimeSpan.FromHours(waypoint.Leg.Distance.NauticalMiles / waypoint.Leg.Speed.ValueIn(Angle3.AngleUnit.Minutes));
                     }
                     else
                     {
