@@ -207,6 +207,10 @@ namespace Routing
                     partialFile = new FileInfo(partialPath);
                     string digestPath = Path.ChangeExtension(partialFile.FullName, ResourceStrings.GetString(464771));
                     digestFile = new FileInfo(digestPath);
+                    if (partialFile.Exists)
+                    {
+                        FileSystemHelper.DeleteFileWithRetry(partialFile.FullName, int.MaxValue);
+                    }
                 }
                 string md5 = HttpResponseExtensions.GetResponseMd5(response);
                 // The server reports a different checksum than the one saved, so the partial bytes
@@ -242,8 +246,9 @@ namespace Routing
                 }
                 response.EnsureSuccessStatusCode();
                 // OpenWrite does not truncate; together with the seek to the end in
-                // CopyContentAsync, new bytes are appended after any resumed part.
-                using (FileStream output = File.OpenWrite(partialFile.FullName))
+                // CopyContentAsync, new bytes are appended after any resumed part. A full body
+                // replaces the file.
+                using (FileStream output = (response.StatusCode == HttpStatusCode.PartialContent) ? File.OpenWrite(partialFile.FullName) : File.Create(partialFile.FullName))
                 {
                     await CopyContentAsync(response, output, cancellationToken, progress).ConfigureAwait(continueOnCapturedContext: false);
                 }
@@ -262,6 +267,10 @@ namespace Routing
             if (response.Content.Headers.TryGetValues(ResourceStrings.GetString(4495), out IEnumerable<string> values))
             {
                 string text = values.First();
+                if (ContentDispositionHeaderValue.TryParse(text, out ContentDispositionHeaderValue disposition) && !string.IsNullOrEmpty(disposition.FileName))
+                {
+                    return Path.GetFileName(disposition.FileName.Trim('"'));
+                }
                 // Everything after the first '=' is taken, and Path.GetFileName drops any
                 // directory part from it.
                 return Path.GetFileName(text.Substring(text.IndexOf('=') + 1));
