@@ -124,7 +124,7 @@ namespace Routing
         public static bool IsAllowedExtension(string path)
         {
             string file_upperInvariant = Path.GetFileNameWithoutExtension(path).ToUpperInvariant();
-            string filename_upperInvariant = Path.GetExtension(path).ToUpperInvariant();
+            string filename_upperInvariant = Path.GetExtension(path).TrimStart('.').ToUpperInvariant();
             bool white_list = (file_upperInvariant == "OBBEBEX");
             return allowedExtensions.Contains(filename_upperInvariant) && !white_list;
         }
