@@ -49,7 +49,7 @@ namespace Routing
 
             // Picks the exponent so the fraction lies below one; for 100, log16 is about 1.66, so
             // the exponent is 2 and the fraction is 100/256.
-            int exponent = (int)Math.Log(value, 16) + 1;
+            int exponent = (int)Math.Floor(Math.Log(value, 16)) + 1;
 
             // Scales the fraction to 24 bits: 100/256 times 16777216 gives 6553600.
             byte[] value_bytes = BitConverter.GetBytes(
