@@ -35,7 +35,7 @@ namespace Routing
             string DecimalPadded = Decimal.ToString().PadLeft(
                 6,
                 '0');
-            return string.Format(ResourceStrings.GetString(82289), NoDecimal, DecimalPadded);
+            return string.Format(ResourceStrings.GetString(82289), (this.FixedPoint < 0 ? "-" : "") + Math.Abs(NoDecimal), DecimalPadded);
         }
 
         public static MicroSpan FromSeconds(Angle4 angle)
@@ -109,7 +109,7 @@ namespace Routing
             string DecimalPadded = Decimal.ToString().PadLeft(
                 3,
                 '0');
-            return string.Format(ResourceStrings.GetString(82289), NoDecimal, DecimalPadded);
+            return string.Format(ResourceStrings.GetString(82289), (this.FixedPoint < 0 ? "-" : "") + Math.Abs(NoDecimal), DecimalPadded);
         }
 
         public static MilliSpan FromSeconds(Angle4 angle)
