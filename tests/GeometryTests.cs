@@ -135,6 +135,17 @@ namespace Routing.Tests
                 Assert.Equal(expected, found.OrderBy(i => i).ToList());
             }
         }
+        // A box shrunk past zero size (the chart-cell margins) keeps one row and one meridian at
+        // its old middle, rather than turning empty or wrapping round the world.
+        [Fact]
+        public void BoxShrunkPastZeroSizeKeepsItsMiddle()
+        {
+            var box = new GeoBox(1001, 0, 1001, 0).Translate(-600, -600);
+            Assert.False(box.IsEmpty);
+            Assert.Equal(box.South, box.North);
+            Assert.Equal(box.West, box.East);
+        }
+
             // Job 26: the weather download for a route asks for the 9-degree tiles (grown by their
         // border) that the boxes around the leg's samples meet, each once, and for the north ice
         // area only when the route reaches it.

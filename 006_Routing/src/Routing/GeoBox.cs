@@ -619,7 +619,7 @@ namespace Routing
                     // box.
                     var half = (kHi - kLo) / 2;
                     kLo += half; // midpoint
-                    kHi -= half;
+                    kHi = kLo;
                 }
             }
 
@@ -632,13 +632,13 @@ namespace Routing
                 if (newWidth < CoordinateEncoding.FullLongitudeRange)
                 {
                     // If shrinking would give a negative width, both ends move to the middle of
-                    // the original range. Here the shift is -Width/2, which is applied with a sign
-                    // to each side below.
+                    // the original range. Here the shift is -Width/2, which is applied to the east
+                    // side below, and the west side is set equal to it.
                     var shift = newWidth < 0 ? -Width / 2 : longitudeAmount; // The width is too small, move to the middle of the original range.
                     iLo += shift;
                     if (iLo > CoordinateEncoding.MaxLongitude) iLo -= CoordinateEncoding.FullLongitudeRange;
                     if (iLo < -CoordinateEncoding.MaxLongitude) iLo += CoordinateEncoding.FullLongitudeRange;
-                    iHi -= shift;
+                    iHi = newWidth < 0 ? iLo : iHi - shift;
                     if (iHi > CoordinateEncoding.MaxLongitude) iHi -= CoordinateEncoding.FullLongitudeRange;
                     if (iHi < -CoordinateEncoding.MaxLongitude)
                     {
@@ -797,9 +797,11 @@ namespace Routing
         {
             unchecked
             {
-                // The hash uses raw fields, so boxes that differ only by the sign at ±MaxLongitude
-                // compare equal but may hash differently.
-                return ((north.GetHashCode() * 397 + south.GetHashCode()) * 397 + east.GetHashCode()) * 397 + west.GetHashCode();
+                // The sign at ±MaxLongitude is dropped, so boxes that Equals treats as the same
+                // meridian hash alike.
+                int e = System.Math.Abs(east) == CoordinateEncoding.MaxLongitude ? CoordinateEncoding.MaxLongitude : east;
+                int w = System.Math.Abs(west) == CoordinateEncoding.MaxLongitude ? CoordinateEncoding.MaxLongitude : west;
+                return ((north.GetHashCode() * 397 + south.GetHashCode()) * 397 + e.GetHashCode()) * 397 + w.GetHashCode();
             }
         }
 
