@@ -428,7 +428,7 @@ namespace Routing
                 double sinLat = Math.Sin(latitude);
                 double ratio = Numbers.GetDouble(2603) - Numbers.GetDouble(2611) * sinLat * sinLat;
                 double ratioCubed = ratio * Math.Sqrt(ratio);
-                double meridianFactor = ratioCubed / (FirstEccentricitySquared * SecondEccentricitySquared);
+                double meridianFactor = ratioCubed / (EquatorialRadius * (1.0 - FirstEccentricitySquared));
                 // This is a Newton-style step. The arc error is multiplied by the local meridian
                 // factor, which follows from the latitude's sine through the eccentricity term, to
                 // give a latitude correction.
