@@ -108,7 +108,7 @@ namespace Routing
             {
                 // An invalid or zero distance counts as far for any two unequal points, since
                 // equal ones returned above.
-                return Equals(a);
+                return true;
             }
 
             // One nautical mile is one arc minute, so the distance becomes encoded degrees by
