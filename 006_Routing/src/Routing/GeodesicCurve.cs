@@ -92,15 +92,15 @@ namespace Routing
                 candidates[Constants.GetInt(6286)] = Constants.GetDouble(6290) * distance;
 
                 // The step threshold is the larger of a fixed floor and a fraction of the current
-                // distance, and very close points use a fixed value instead. Once the step passes
-                // this threshold the loop ends with clast as the result.
+                // distance, and very close points use a fixed value instead. Once the step falls
+                // below this threshold the loop ends with clast as the result.
                 Length3 delta = Length3.Max(candidates);
                 if (distance < Length3.FromMeters(Constants.GetDouble(6298)))
                 {
                     delta = Length3.FromMeters(Constants.GetDouble(6306));
                 }
 
-                if (step.Abs() > delta)
+                if (step.Abs() < delta)
                 {
                     _end = clast;
                     return;
@@ -193,7 +193,7 @@ namespace Routing
             get
             {
                 if (_start.IsValid)
-                    return _end.IsValid;
+                    return !_end.IsValid;
                 return Constants.GetInt(4502) != 0;
             }
         }
