@@ -520,7 +520,7 @@ namespace Routing
                 double denominator = leftTerm - rightTerm;
                 if (numerator != 0.0)
                 {
-                    probe = middle + 0.5 * numerator / denominator;
+                    probe = middle - 0.5 * numerator / denominator;
                 }
                 else
                 {
