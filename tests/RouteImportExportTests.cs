@@ -249,6 +249,10 @@ namespace Routing.Tests
                 new[] { "P1", "P2" }, new[] { 45, -30, 0.0, 45 } };
             yield return new object[] { new XDocumentImporter(), TripXml,
                 new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
+            // The last entry of these two ends at the end of the file, with no blank line after it.
+            yield return new object[] { new GpsTrackReader(),
+                "[Fuel] \"P1\"\n[-ID] 450000 -0300000\n\n[Fuel] \"P2\"\n[-ID] 013000 0020000\n",
+                new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
         }
 
         [Theory]

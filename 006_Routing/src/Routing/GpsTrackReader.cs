@@ -37,6 +37,7 @@ namespace Routing
                     if (split[0] == outerValue) continue;
                     yield return Tuple.Create(outerValue, split.Length == 2 ? split[1] : null);
                 }
+                yield return null;
             }
         }
 
@@ -51,8 +52,7 @@ namespace Routing
 
             foreach(var tuple in readCSVFile(streamIn))
             {
-                // A blank line ends an entry, so an entry not followed by a blank line before end
-                // of file is never yielded.
+                // A blank line ends an entry, as does the end of the file.
                 if (tuple == null)
                 {
                     if (foundEntry)
