@@ -127,12 +127,12 @@ namespace Routing
             double x1 = maxLatitude - minLatitude;
             double x2 = maxLongitude - minLongitude;
             // Cell count includes both end points. Example: minimum latitude 10, maximum 12 and
-            // step 0.5 give 1 + 2 / 0.5 = 5 rows. The (int) cast truncates, so a span that is not
-            // a whole multiple of the step loses the partial cell.
-            double x3 = 1 + x1 / latitudeStep;
+            // step 0.5 give 1 + 2 / 0.5 = 5 rows. The quotient is rounded to the nearest whole
+            // number of steps, as spans are expected to be whole multiples of the step.
+            double x3 = 1 + Math.Round(x1 / latitudeStep);
             // Item1 is the column count along longitude and Item2 the row count along latitude.
             // The constructor and CreateGrid rely on this order.
-            return new Tuple<int, int>((int)(1 + x2 / longitudeStep), (int)x3);
+            return new Tuple<int, int>((int)(1 + Math.Round(x2 / longitudeStep)), (int)x3);
         }
 
         public static double[,] CreateGrid(int a, int b)
@@ -270,12 +270,12 @@ namespace Routing
                 {
                     for (int s = 0; s < e.Shape.LatLonGrid.LengthX; s++)
                     {
-                        // Column and row offsets come from truncating the distance to the overall
+                        // Column and row offsets come from rounding the distance to the overall
                         // minimum divided by this record's own cell size. This lines up only
                         // because all records share one cell size and start on whole-cell
                         // multiples from the minimum corner.
-                        int t = s + (int)o;
-                        int u = r + (int)p;
+                        int t = s + (int)Math.Round(o);
+                        int u = r + (int)Math.Round(p);
 
                         // The merged grid and the record grid are both indexed [column, row], i.e.
                         // [longitude, latitude]. Where records overlap, the one later in the array
