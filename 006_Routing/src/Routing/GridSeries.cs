@@ -492,9 +492,13 @@ namespace Routing
                         // Compute the new mean.
                         if (count > 0)
                         {
-                            // When no neighbour is usable, count stays 0 and the cell is written
-                            // as 0. The no-data marker is not kept in that case.
+                            // When no neighbour is usable, count stays 0 and the cell keeps
+                            // the no-data marker.
                             value /= count;
+                        }
+                        else
+                        {
+                            value = NoDataValue;
                         }
 
                         // Update the value to the point.
@@ -612,7 +616,7 @@ namespace Routing
             {
                 this.StartLatitude = latitudeMaximum;
                 this.EndLatitude = latitudeMinimum;
-                this.LatitudeStep = latitudeStep * -1;
+                this.LatitudeStep = System.Math.Abs(latitudeStep);
             }
             else
             {
@@ -626,7 +630,7 @@ namespace Routing
             {
                 this.StartLongitude = longitudeMaximum;
                 this.EndLongitude = longitudeMinimum;
-                this.LongitudeStep = longitudeStep * -1;
+                this.LongitudeStep = System.Math.Abs(longitudeStep);
             }
             else
             {
