@@ -193,5 +193,25 @@ namespace Routing.Tests
             var error = await Assert.ThrowsAsync<Exception>(() => optimiser.OptimizeAsync(request));
             Assert.StartsWith(ResourceStrings.GetString(76962), error.Message);
         }
+
+        // The depth the evaluation reads near the east edge of the bathymetry tile: when the 4x4
+        // window around the position reaches past the last column, the depth is unknown (NaN),
+        // not mixed from the land cells at the start of the next row.
+        [Fact]
+        public void BathymetryWindowPastTheEastEdgeGivesNoDepth()
+        {
+            var tile = new MemoryStream();
+            var writer = new BinaryWriter(tile);
+            Array.ForEach(new[] { 40.0, -10.0, 70.0, 30.0, 1.0, 1.0 }, writer.Write);
+            writer.Write(31);
+            writer.Write(41);
+            Enumerable.Range(0, 31 * 41).ToList().ForEach(i => writer.Write(i % 41 == 0 ? 5f : -4000f));
+            tile.Position = 0;
+            var bathymetry = new GridStore();
+            Assert.True(bathymetry.Load(tile));
+
+            Assert.Equal(-4000f, bathymetry.InterpolateAt(Coordinate.FromDegrees(55, 20)), 1);
+            Assert.True(float.IsNaN(bathymetry.InterpolateAt(Coordinate.FromDegrees(55, 29.2))));
+        }
     }
 }

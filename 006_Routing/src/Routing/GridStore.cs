@@ -174,7 +174,8 @@ namespace Routing
                         // Same row-major index as the file layout.
                         int position = (latPos - rowNumber) * currentBathymetry.LongitudePoints + (lonPos + elementNumber);
 
-                        if (position < currentBathymetry.Data.Length && position >= 0)
+                        if (position < currentBathymetry.Data.Length && position >= 0 &&
+                            lonPos + elementNumber >= 0 && lonPos + elementNumber < currentBathymetry.LongitudePoints)
                         {
                             float value = currentBathymetry.Data[position];
 
