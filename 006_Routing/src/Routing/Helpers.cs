@@ -245,7 +245,8 @@ namespace Routing
         /// <summary>
         /// The comparer used to compare version segments.
         /// </summary>
-        private SequenceComparer<object> invariantComparer = new SequenceComparer<object>();
+        private SequenceComparer<object> invariantComparer = new SequenceComparer<object>(Comparer<object>.Create((a, b) =>
+            (a is double) == (b is double) ? Comparer<object>.Default.Compare(a, b) : ((a is double) ? -1 : 1)));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NaturalStringComparer"/> class and ignores the version prefix (i.e. the character <i>v</i>).
