@@ -22,8 +22,8 @@ namespace Routing
 
         public HttpApiClient(string baseAddress, TextSource tokenHolder) : base(tokenHolder)
         {
-            // Trailing slashes are removed from the base address.
-            this.baseAddress = new Uri(baseAddress.Trim('/'));
+            // The base address always ends with a single slash, so relative paths keep its last segment.
+            this.baseAddress = new Uri(baseAddress.Trim('/') + "/");
             httpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(2), BaseAddress = this.baseAddress };
         }
 
@@ -57,9 +57,9 @@ namespace Routing
             }
             uriBuilder.Path = pathBuilder.ToString();
             // The literal '&' and the '&' before each pair both appear, so any extra parameters
-            // give "api-version=2&&a=1". Keys and values are inserted without escaping.
+            // give "api-version=2&&a=1". Values are escaped before they are inserted.
             uriBuilder.Query = string.Format(CultureInfo.InvariantCulture, "api-version={0}&{1}",
-                httpRequest.ApiVersion, string.Join("", from pair in httpRequest.QueryStringParameters select string.Format(CultureInfo.InvariantCulture, "&{0}={1}", pair.Key, pair.Value)));
+                httpRequest.ApiVersion, string.Join("", from pair in httpRequest.QueryStringParameters select string.Format(CultureInfo.InvariantCulture, "&{0}={1}", pair.Key, Uri.EscapeDataString(pair.Value ?? string.Empty))));
 
             //Create and populate message
             var url = uriBuilder.Uri.PathAndQuery.TrimStart('/');
@@ -175,6 +175,8 @@ namespace Routing
                 }
                 catch (Exception ex)
                 {
+                    response?.Dispose();
+                    response = null;
                     // Attempts run with retryCount 0 to 4, so there are at most five sends. The
                     // last failure, or any failure after cancellation, is rethrown with its
                     // original stack trace.
