@@ -212,7 +212,7 @@ namespace Routing
                 cancellationToken.ThrowIfCancellationRequested();
             }
 
-            destination.Position = 0;
+            if (destination.CanSeek) destination.Position = 0;
             // After an upload an empty buffer is stored. This marks the body as consumed, so
             // FetchAsync will not read the response again.
             this.bufferedContent = new System.IO.MemoryStream();
