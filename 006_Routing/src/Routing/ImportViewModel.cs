@@ -291,7 +291,7 @@ namespace Routing
         private void LogEventToString(SessionLogger log, string text, params string[] additionalLogs)
         {
             string message = text + Environment.NewLine;
-            string info = string.Format(message, additionalLogs);
+            string info = additionalLogs.Length > 0 ? string.Format(message, additionalLogs) : message;
             log?.Log(info);
             LogText += info;
             HasLog = true;
@@ -610,6 +610,7 @@ namespace Routing
                     "OTHER"
                     );
                 Marshal.ReleaseComObject(transmittal);
+                transmittal = null;
                 // The reconciliation cache is rebuilt after each successful permit install so that
                 // the new permits are seen.
                 dataAccess.ChartReconciliation.ReinitializeCache();
@@ -627,7 +628,8 @@ namespace Routing
             }
             finally
             {
-                Marshal.ReleaseComObject(transmittal);
+                if (transmittal != null)
+                    Marshal.ReleaseComObject(transmittal);
             }
         }
 
