@@ -54,7 +54,7 @@ namespace Routing
                     {
                         // next attribute
                         var fields = input.Split(new char[] { '=' }, 2);
-                        if (fields.Length == 2)
+                        if (fields.Length == 2 && name != null)
                         {
                             header.Add(Tuple.Create(fields[0], fields[1]));
                         }
