@@ -216,6 +216,8 @@ namespace Routing.Tests
             installer = new UpdateInstaller(checker, paths, new FileBackedStore(paths.Root), string.Empty, _ => { }, () => { }, new System.Threading.CancellationTokenSource());
             Assert.Throws<FormatException>(() => installer.InstallAsync(false).GetAwaiter().GetResult());
             Assert.False(Directory.Exists(Path.Combine(folder, "other")));
+            // Two dropped folders with one permit file each are refused as well.
+            Assert.False(new InstallationChecker(new[] { Path.Combine(source, "a"), Path.Combine(source, "b") }, paths).CanInstall);
         }
 
         // Job 23: the publication order sent to the licence service names the licence, the user

@@ -73,7 +73,7 @@ namespace Routing
             var permitsFiles = System.IO.Directory.GetFiles(path, "Permits.xml",
                 System.IO.SearchOption.AllDirectories);
 
-            if(permitsFiles.Length > 1)
+            if(permitsFiles.Length > 1 || (permitsFiles.Length == 1 && HasPermitsFile))
             {
                 SetFailure("Multiple permits business directories cannot be installed in one operation.");
                 return false;
@@ -130,6 +130,8 @@ namespace Routing
                         // Publications subfolder when both have some.
                         FindPublications(path);
                     }
+                    else
+                        return;
                     continue;
                 }
 
