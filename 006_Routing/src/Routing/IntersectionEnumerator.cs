@@ -240,9 +240,9 @@ namespace Routing
 
         private IntersectionPair CreatePair()
         {
-            // The modulo wraps the last index back to 0. For example, with 5 regions, index 4
-            // takes the start of region 0 as its end coordinate.
-            return new IntersectionPair(firstIndex, firstRegions[firstIndex], firstRegions[(firstIndex + 1) % firstRegions.Count].Start, secondIndex, secondRegions[secondIndex], secondRegions[(secondIndex + 1) % secondRegions.Count].Start);
+            // The last region has no successor, so its segment ends at the route's end coordinate.
+            // For example, with 5 regions, index 4 takes the route's end as its end coordinate.
+            return new IntersectionPair(firstIndex, firstRegions[firstIndex], (firstIndex == firstRegions.Count - 1) ? firstEnd : firstRegions[firstIndex + 1].Start, secondIndex, secondRegions[secondIndex], (secondIndex == secondRegions.Count - 1) ? secondEnd : secondRegions[secondIndex + 1].Start);
         }
 
         private Strategy ChooseStrategy(List<GeoRegion> first, List<GeoRegion> second)
