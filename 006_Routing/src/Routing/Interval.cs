@@ -117,7 +117,7 @@ namespace Routing
         }
 
         // The names other callers use for a leg's length, end bearings, points and validity
-        // (IsEmpty holds whether both ends are valid).
+        // (IsValid holds whether both ends are valid, the negation of IsEmpty).
         public Length3 Distance() => Separation();
 
         protected LatLngRect Bounds => BoundingRect;
@@ -136,7 +136,7 @@ namespace Routing
 
         public GeoCoordinate MidPoint() => Mid();
 
-        public bool IsValid => IsEmpty;
+        public bool IsValid => !IsEmpty;
 
         /// <summary>
         /// The value is cached after the first read. A result that is not valid is measured again
@@ -425,8 +425,8 @@ namespace Routing
                 return Constants.GetInt(3750) != 0;
             }
 
-            GeoCoordinate startImage = other.Mirror(Start);
-            return new RhumbLine(Start, startImage).Separation() > Tolerance;
+            GeoCoordinate endImage = other.Mirror(End);
+            return new RhumbLine(End, endImage).Separation() > Tolerance;
         }
 
         /// <summary>
@@ -662,7 +662,7 @@ namespace Routing
             GeoCoordinate west = ToPoint(Angle5.FromRadians(rect.West));
             GeoCoordinate east = ToPoint(Angle5.FromRadians(rect.East));
             bool westFarther = Span(Start, west).Separation() > Span(Start, east).Separation();
-            return Span(westFarther ? west : east, westFarther ? east : west);
+            return Span(westFarther ? east : west, westFarther ? west : east);
         }
 
         /// <summary>
@@ -1013,7 +1013,7 @@ namespace Routing
         {
             if (!swapped)
             {
-                if (Separation() > tolerance)
+                if (Separation() <= tolerance)
                 {
                     if (known || Encloses(other, depth, otherDepth))
                     {
@@ -1037,7 +1037,7 @@ namespace Routing
         {
             if (!swapped)
             {
-                if (Separation() > tolerance)
+                if (Separation() <= tolerance)
                 {
                     return Start;
                 }
