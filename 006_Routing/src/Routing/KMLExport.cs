@@ -183,7 +183,7 @@ namespace Routing
 				// by commas, so the order of the first two must not be swapped.
 				xnWriter.WriteString(MakeXMLString(lonInDegrees.ToString(CultureInfo.InvariantCulture)) + "," +
 					MakeXMLString(latInDegrees.ToString(CultureInfo.InvariantCulture)) + "," +
-					p.Altitude.ToString() + "\r\n");
+					MakeXMLString(p.Altitude.ToString()) + "\r\n");
 
 				xnWriter.WriteString("\r\n");
 			}
@@ -358,10 +358,10 @@ namespace Routing
 			var lonInDegrees = 57.29577951308232 * Coordinate.Longitude;
 
 			// Longitude precedes latitude in the coordinate triple; the altitude goes through
-			// ToString() with the current culture, unlike the two angles.
+			// ToString() with the current culture, and any comma in it is turned into a dot.
 			xnWriter.WriteString(MakeXMLString(lonInDegrees.ToString(CultureInfo.InvariantCulture)) + "," +
 				MakeXMLString(latInDegrees.ToString(CultureInfo.InvariantCulture)) + "," +
-				Coordinate.Altitude.ToString() + "\r\n");
+				MakeXMLString(Coordinate.Altitude.ToString()) + "\r\n");
 
 			xnWriter.WriteEndElement();
             xnWriter.WriteString("\r\n");
