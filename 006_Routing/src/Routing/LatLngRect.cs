@@ -87,9 +87,9 @@ namespace Routing
 			this._south = center.Latitude;
 			this._east = center.Longitude + Numbers.ReadInt32(1569);
 			this._west = center.Longitude;
-			if (radius > Length3.FromMeters(Numbers.ReadDouble(1573)))
+			if (radius < Length3.FromMeters(Numbers.ReadDouble(1573)))
 				return;
-			if (radius < Length3.FromMeters(Numbers.ReadDouble(1581)))
+			if (radius > Length3.FromMeters(Numbers.ReadDouble(1581)))
 			{
 				this = CreateFull();
 				return;
@@ -803,7 +803,7 @@ namespace Routing
 				{
 					int middle = (south - north) / Numbers.ReadInt32(1457);
 					north += middle;
-					south -= middle;
+					south = north;
 				}
 			}
 			long east = East;
@@ -816,8 +816,8 @@ namespace Routing
 				long width = (long)Numbers.ReadInt32(1461) * (long)longitudeMargin + LongitudeSize;
 				if (width < CoordinateConverter.FullCircle)
 				{
-					// When the total width would be negative, the edges are moved by half the
-					// current size in opposite directions. This keeps the box from inverting.
+					// When the total width would be negative, both edges move to the middle of
+					// the current range. This keeps the box from inverting.
 					long shift = width < Numbers.ReadInt32(1465) ? -LongitudeSize / Numbers.ReadInt32(1469) : longitudeMargin;
 					east += shift;
 					if (east > CoordinateConverter.MaxLongitude)
@@ -828,7 +828,7 @@ namespace Routing
 					{
 						east += CoordinateConverter.FullCircle;
 					}
-					west -= shift;
+					west = width < Numbers.ReadInt32(1465) ? east : west - shift;
 					if (west > CoordinateConverter.MaxLongitude)
 					{
 						west -= CoordinateConverter.FullCircle;
@@ -1017,7 +1017,13 @@ namespace Routing
 
 		public override int GetHashCode()
 		{
-			return ((_north.GetHashCode() * Numbers.ReadInt32(1529) + South.GetHashCode()) * Numbers.ReadInt32(1533) + _east.GetHashCode()) * Numbers.ReadInt32(1537) + West.GetHashCode();
+			if (IsEmpty)
+			{
+				return 0;
+			}
+			int east = Math.Abs(East) == CoordinateConverter.MaxLongitude ? CoordinateConverter.MaxLongitude : East;
+			int west = Math.Abs(West) == CoordinateConverter.MaxLongitude ? CoordinateConverter.MaxLongitude : West;
+			return ((_north.GetHashCode() * Numbers.ReadInt32(1529) + South.GetHashCode()) * Numbers.ReadInt32(1533) + east.GetHashCode()) * Numbers.ReadInt32(1537) + west.GetHashCode();
 		}
 
 		public static bool IsEqual(LatLngRect left, LatLngRect right)
