@@ -320,7 +320,7 @@ namespace Routing {
                     format = UnitSymbols[11];
                 }
             }
-            string symbols = string.Join(",", UnitSymbols);
+            string symbols = string.Join("|", UnitSymbols.Select(s => System.Text.RegularExpressions.Regex.Escape(s)));
             var match = System.Text.RegularExpressions.Regex.Match(format, "^((?<unit>"+symbols+")(?<format>[NGF](?<digits>\\d)?)?[*/])?[NGF](?<digits>\\d)?$");
             var symbol = "";
             var numberFormat = "N4";
