@@ -35,9 +35,13 @@ namespace Routing
 		{
 			/* Local Variables */
 			var list = points.ToList();
-			// Every point gets one flag, false until marked kept; an empty input fails on the
-			// first flag write below, since there is no point to mark.
+			// Every point gets one flag, false until marked kept; an empty input returns at
+			// once, since there is no point to mark.
 			Int32 count = list.Count;
+			if (count == 0)
+			{
+				return;
+			}
 			var kept = new BitArray(count);
 			Int32 start = EmbeddedData.ReadInt32(148);
 			// The end index is offset from the count, so it follows the list length; a single
@@ -132,7 +136,7 @@ namespace Routing
 		public static void ClassifyPoints<A>(IEnumerable<A> points, Double threshold, Action<A> keep, Action<A> drop = null)
 		{
 			// This overload fixes the metric to SquaredSegmentDistance, so the threshold is
-			// compared against that scaled measure and not a plain distance.
+			// compared against a squared distance and not a plain distance.
 			LineSimplifier.ClassifyPoints(points, new DistanceMetric<A>(Metrics.SquaredSegmentDistance<A>), threshold, keep, drop);
 		}
 
@@ -245,7 +249,7 @@ namespace Routing
 		public static partial class Metrics
 		{
 			/// <summary>
-			/// The same measure for elements that are value sets: the cross-product magnitude of
+			/// The same measure for elements that are value sets: the squared cross product of
 			/// q - p0 and p1 - p0 over the squared segment length, in two or three dimensions.
 			/// </summary>
 			public static Double SquaredSegmentDistance<A>(A q, A p0, A p1)
@@ -259,7 +263,7 @@ namespace Routing
 				if (n == 0d)
 					return vx * vx + vy * vy + vz * vz;
 				Double cx = vy * uz - vz * uy, cy = vz * ux - vx * uz, cz = vx * uy - vy * ux;
-				return Math.Sqrt(cx * cx + cy * cy + cz * cz) / n;
+				return (cx * cx + cy * cy + cz * cz) / n;
 			}
 
 			/// <summary>
@@ -281,13 +285,12 @@ namespace Routing
 			}
 
 			/// <summary>
-			/// Measures a point against the line that crosses over two other points, scaled by the squared length
-			/// of the segment between them.
+			/// Calculates the squared distance of a point from the line that crosses over two other points.
 			/// </summary>
 			/// <param name="q">The point to measure.</param>
 			/// <param name="p0">The point that defines one end of the line.</param>
 			/// <param name="p1">The point that defines the other end of the line.</param>
-			/// <returns>The measure of the point 'q', or its squared distance from 'p0' when 'p0' and 'p1' coincide.</returns>
+			/// <returns>The squared distance of the point 'q' from the line, or from 'p0' when 'p0' and 'p1' coincide.</returns>
 			public static Double SquaredSegmentDistance
 				((Double X, Double Y) q, (Double X, Double Y) p0, (Double X, Double Y) p1)
 			{
@@ -304,14 +307,11 @@ namespace Routing
 					j = q.Y - p0.Y;
 					return (s * s) + (j * j);
 				}
-				// The cross-product magnitude is divided by the squared length, not the length, so
-				// the result scales as distance over length. Example: q (0,1), p0 (0,0), p1 (2,0)
-				// gives 2 / 4 = 0.5, while the true distance is 1.
-				return Math.Abs
-				(
-					(q.X * (p1.Y - p0.Y)) -
-					(q.Y * (p1.X - p0.X)) + p1.X * p0.Y - p1.Y * p0.X
-				) / n;
+				// The squared cross product is divided by the squared length, giving the squared
+				// distance to the line. Example: q (0,1), p0 (0,0), p1 (2,0) gives 4 / 4 = 1.
+				var c = (q.X * (p1.Y - p0.Y)) -
+					(q.Y * (p1.X - p0.X)) + p1.X * p0.Y - p1.Y * p0.X;
+				return (c * c) / n;
 			}
 		}
 
