@@ -149,9 +149,9 @@ namespace Routing
                 {
                     return;
                 }
-                // The raised name "ShowPRIRORIOUpdate" does not match the property name ShowPrirorioUpdate,
-                // so bindings to the property path are not refreshed by it.
-                SetProperty(ref _showPrirorioUpdate, value, "ShowPRIRORIOUpdate");
+                // The raised name "ShowPrirorioUpdate" matches the property name ShowPrirorioUpdate,
+                // so bindings to the property path are refreshed by it.
+                SetProperty(ref _showPrirorioUpdate, value, "ShowPrirorioUpdate");
                 OnPropertyChanged("MeteorologicalPanelVisibility");
             }
         }
