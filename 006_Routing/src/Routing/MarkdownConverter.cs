@@ -143,10 +143,9 @@ namespace Routing
 				string remainingText = line;
 				if (indentations.Count > 0)
 				{
-					// Groups[1] holds only the last repeated capture, which is four characters
-					// long. Any leading indentation therefore gives a LeftIndent of 48, and none
-					// gives 0.
-					Block.LeftIndent = 12 * indentations[0].Groups[1].Length;
+					// Each repeated capture of Groups[1] is one indentation level of 24 units,
+					// and no indentation gives 0.
+					Block.LeftIndent = 12 * 2 * indentations[0].Groups[1].Captures.Count;
 					remainingText = indentations[0].Groups[2].Value;
 				}
 
@@ -226,8 +225,8 @@ namespace Routing
 
 			// Bold is matched first. Only the gaps between bold matches are searched for italics,
 			// and whatever is left goes to the fallback.
-			return Process<Inline>(text, BoldRegex, match => CreateBold(match, 2),
-				part => Process<Inline>(part, ItalicInlineRegex, match => CreateItalic(match, 2), fallback));
+			return Process<Inline>(text, BoldRegex, match => CreateBold(match, 1),
+				part => Process<Inline>(part, ItalicInlineRegex, match => CreateItalic(match, 1), fallback));
 		}
 
 		private static Inline CreateItalic(Match match, int matchGroup)
@@ -276,10 +275,10 @@ namespace Routing
 				hyperlink.AnnotationID = cHyperlink;
 				hyperlink.HyperlinkInfo = new HyperlinkInfo()
 				{
-					NavigateUri = match.Groups[3].Value
+					NavigateUri = match.Groups[2].Value
 				};
 
-				string styleName = match.Groups[2].Value;
+				string styleName = match.Groups[1].Value;
 				// The style entry is looked up by exact, case-sensitive name against the link
 				// text.
 				var documentStyle = cDocumentStyles.FirstOrDefault(y => y.Name.Equals(styleName));
@@ -300,8 +299,8 @@ namespace Routing
 				}
 
 				Span span;
-				// Group 2 is used both as the shown link text and as the style lookup key.
-				span = new Span(match.Groups[2].Value);
+				// Group 1 is used both as the shown link text and as the style lookup key.
+				span = new Span(match.Groups[1].Value);
 				span.StyleName = componentStyle;
 
 				yield return span;
