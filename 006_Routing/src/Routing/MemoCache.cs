@@ -17,19 +17,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// The first lookup runs without the lock; the second, inside the lock, stops two threads
+        /// The lookup and the load both run inside the lock, which stops two threads
         /// that both missed from running the factory twice for the same key.
         /// </summary>
         public TValue GetValue(TKey a)
         {
-            if (!values.TryGetValue(a, out TValue b))
+            TValue b;
+            lock (syncRoot)
             {
-                lock (syncRoot)
+                if (!values.TryGetValue(a, out b))
                 {
-                    if (!values.TryGetValue(a, out b))
-                    {
-                        b = Load(a);
-                    }
+                    b = Load(a);
                 }
             }
 
@@ -56,15 +54,21 @@ namespace Routing
             }
         }
         /// <summary>
-        /// Remove and Clear do not take the lock, unlike SetValue and Load.
+        /// Remove and Clear take the lock, like SetValue and Load.
         /// </summary>
         public void Remove(TKey a)
         {
-            bool removed = values.Remove(a);
+            lock (syncRoot)
+            {
+                bool removed = values.Remove(a);
+            }
         }
         public void Clear()
         {
-            values.Clear();
+            lock (syncRoot)
+            {
+                values.Clear();
+            }
         }
 
         /// <summary>
