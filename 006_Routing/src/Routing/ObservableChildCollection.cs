@@ -36,9 +36,9 @@ namespace Routing
 			{
 				base.OnCollectionChanged(e);
 			}
-			// Only Add and Remove update subscriptions; Replace and Reset leave item handlers as
-			// they are.
-			if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+			// Add and Replace subscribe new items, Remove and Replace unsubscribe old items; Reset
+			// leaves item handlers as they are (ClearItems unsubscribes before clearing).
+			if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
 			{
 				System.Collections.IEnumerator enumerator = e.NewItems.GetEnumerator();
 				try
@@ -50,8 +50,11 @@ namespace Routing
 							(enumerator.Current as INotifyPropertyChanged).PropertyChanged += OnChildPropertyChanged;
 						}
 					}
-					// Add and Remove are exclusive actions, so the method can end here.
-					return;
+					// Add and Remove are exclusive actions, so the method can end here unless this is a Replace.
+					if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+					{
+						return;
+					}
 				}
 				finally
 				{
@@ -62,7 +65,7 @@ namespace Routing
 					}
 				}
 			}
-			if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
+			if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove || e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
 			{
 				System.Collections.IEnumerator enumerator2 = e.OldItems.GetEnumerator();
 				try
@@ -92,6 +95,19 @@ namespace Routing
 			RaiseChildPropertyChanged(sender, e.PropertyName);
 		}
 
+		protected override void ClearItems()
+		{
+			foreach (T item in Items)
+			{
+				INotifyPropertyChanged notifier = item as INotifyPropertyChanged;
+				if (notifier != null)
+				{
+					notifier.PropertyChanged -= OnChildPropertyChanged;
+				}
+			}
+			base.ClearItems();
+		}
+
 		/// <summary>
 		/// Adds all items and then raises a single Reset instead of one Add event per item.
 		/// </summary>
@@ -101,18 +117,23 @@ namespace Routing
 			{
 				throw new ArgumentNullException(ResourceStrings.GetString(48420));
 			}
-			// If enumerating items throws, the flag stays true and later collection notifications
-			// stay suppressed.
+			// The flag is cleared even if enumerating items throws.
 			suppressNotification = true;
-			using (System.Collections.Generic.IEnumerator<T> enumerator = items.GetEnumerator())
+			try
 			{
-				while (enumerator.MoveNext())
+				using (System.Collections.Generic.IEnumerator<T> enumerator = items.GetEnumerator())
 				{
-					T item = enumerator.Current;
-					base.Add(item);
+					while (enumerator.MoveNext())
+					{
+						T item = enumerator.Current;
+						base.Add(item);
+					}
 				}
 			}
-			suppressNotification = false;
+			finally
+			{
+				suppressNotification = false;
+			}
 			// Raised after the flag is cleared so listeners receive this Reset.
 			OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
 		}
