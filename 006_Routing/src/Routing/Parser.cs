@@ -245,9 +245,9 @@ namespace Routing
                     if (content.Contains("="))
                     {
                         var v = content.Split(new char[] { '=' });
-                        // Only a single '=' counts as a key lookup; a selector like a=b=c stays
-                        // plain XPath.
-                        if (v.Length == 2)
+                        // Only a single plain '=' (not part of !=, <= or >=) counts as a key lookup;
+                        // a selector like a=b=c stays plain XPath.
+                        if (v.Length == 2 && v[0].TrimEnd('!', '<', '>') == v[0])
                         {
                             this.IsKey = true;
                             this.KeySelector = v[0].Trim();
