@@ -1759,21 +1759,18 @@ namespace Routing
         }
 
         /// <summary>
-        /// Pans by a pixel offset, and only when both components are nonzero. The point under the
+        /// Pans by a pixel offset, and only when either component is nonzero. The point under the
         /// shifted view center becomes the new center, and Refresh then clamps it to the chart.
         /// </summary>
         public bool Apply(IntVector offset, bool coarse)
         {
-            if (offset.X != 0)
+            if (offset.X != 0 || offset.Y != 0)
             {
-                if (offset.Y != 0)
-                {
-                    var shiftedCenter = new FloatPoint((float)(viewCenter.X + offset.X), (float)(viewCenter.Y + offset.Y));
-                    TryReadReverse(out HexCoordinate newCenter, in shiftedCenter);
-                    center = newCenter;
-                    Refresh();
-                    return Constants.GetInt(10816) != 0;
-                }
+                var shiftedCenter = new FloatPoint((float)(viewCenter.X + offset.X), (float)(viewCenter.Y + offset.Y));
+                TryReadReverse(out HexCoordinate newCenter, in shiftedCenter);
+                center = newCenter;
+                Refresh();
+                return Constants.GetInt(10816) != 0;
             }
 
             return Constants.GetInt(10820) != 0;
