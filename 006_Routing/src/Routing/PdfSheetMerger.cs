@@ -37,6 +37,7 @@ namespace Routing {
     /// </summary>
     public MergeDocument MergeRecords(IPackageResolver a, IEnumerable<IPackageResolver> b) {
       _Document = new MergeDocument();
+      _Page = null;
       _RunningHeight = 0;
       _PreppingForOverflow = false;
 
