@@ -26,7 +26,7 @@ namespace Routing
 
         /// <summary>
         /// Returns true only when some permit was added or removed. In that case the downloaded
-        /// list replaces the stored one.
+        /// list replaces the stored one, once every needed permit has arrived.
         /// </summary>
         public async Task<bool> SyncVesselAsync(PermitStore store, Guid vesselId)
         {
@@ -172,7 +172,9 @@ namespace Routing
 
                 Directory.CreateDirectory(folder);
                 Directory.CreateDirectory(permitFile.DirectoryName);
-                using (FileStream fileStream = File.OpenWrite(permitPath))
+                // UploadAsync writes from the end of the file, so the remaining bytes follow the
+                // partial ones; a full body (the server ignored the range) replaces them.
+                using (FileStream fileStream = (download.StatusCode == HttpStatusCode.PartialContent) ? File.OpenWrite(permitPath) : File.Create(permitPath))
                 {
                     await download.UploadAsync(fileStream, CancellationToken.None, new Progress<TransferProgress>()).ConfigureAwait(continueOnCapturedContext: false);
                 }
@@ -243,8 +245,8 @@ namespace Routing
 
         /// <summary>
         /// A permit is downloaded only when it is unknown or its UpdateDate is newer. Equal dates
-        /// are skipped. The incoming list is saved only if something changed, so a list is never
-        /// recorded for permits that failed to arrive.
+        /// are skipped. The incoming list is saved only if something changed and every needed
+        /// permit arrived, so a list is never recorded for permits that failed to arrive.
         /// </summary>
         private async Task<bool> ExtractPermitsAsync(PermitStore store, Guid vesselId, Stream entryStream)
         {
@@ -256,6 +258,7 @@ namespace Routing
             }
 
             bool changed = false;
+            bool missing = false;
             foreach (Permit2 permit in incoming.Permits)
             {
                 // This match is ordinal and case-sensitive, unlike the comparison in
@@ -266,11 +269,13 @@ namespace Routing
                     continue;
                 }
 
-                changed |= await DownloadPermitAsync(store, vesselId, permit);
+                bool arrived = await DownloadPermitAsync(store, vesselId, permit);
+                changed |= arrived;
+                missing |= !arrived;
             }
 
             changed |= await RemoveDroppedPermitsAsync(store, vesselId, incoming, existing);
-            if (changed)
+            if (changed && !missing)
             {
                 store.SavePermitList(vesselId, incoming);
             }
