@@ -17,7 +17,7 @@ namespace Routing
         {
             string[] options = (format ?? string.Empty).Split(';');
             if (options.Length != 2 || !(arg is int))
-                return arg.ToString();
+                return arg == null ? string.Empty : arg.ToString();
 
             int argAsInt = (int)arg;
             // Only exactly 1 takes the first option, so 0 and negatives are plural.
