@@ -54,9 +54,9 @@ namespace Routing
 		{
 			TriangulationState state = new TriangulationState();
 			state.Count2 = points.Count;
-			// The point count is reduced when the first and last points are not near each other;
+			// The point count is reduced when the first and last points are near each other;
 			// the loop below wraps its index back to the start for the closing edge.
-			if (state.Count2 > Constants.GetInt(1542) && !AreNear(points[Constants.GetInt(1546)], points[state.Count2 - Constants.GetInt(1550)], Forward))
+			if (state.Count2 > Constants.GetInt(1542) && AreNear(points[Constants.GetInt(1546)], points[state.Count2 - Constants.GetInt(1550)], Forward))
 				state.Count2 -= Constants.GetInt(1554);
 
 			// Only corner indices inside the range of points are kept, so out-of-range entries are
@@ -209,7 +209,7 @@ namespace Routing
 				return Constants.GetInt(1714) != 0;
 			// The interval is bisected until its separation falls below Origin; either half
 			// overlapping is enough.
-			if (interval.Separation() < Origin)
+			if (interval.Separation() >= Origin)
 			{
 				if (!ContainsRecursive(interval.LeftChild()))
 					return ContainsRecursive(interval.RightChild());
