@@ -58,7 +58,7 @@ namespace Routing
 				Length3 deltaC = lineC.Distance() - meanDistance;
 				// The allowed spread of the deviations depends on the round. Early, middle and
 				// late rounds each have their own bound.
-				if (deltaA + deltaB + deltaC > new Length3(i < Constants.GetInt(2314) ? Constants.GetDouble(2338) : ((i < Constants.GetInt(2318)) ? Constants.GetDouble(2330) : Constants.GetDouble(2322)), (Length3.LengthUnit)Constants.GetInt(2346)))
+				if (deltaA.Abs() + deltaB.Abs() + deltaC.Abs() > new Length3(i < Constants.GetInt(2314) ? Constants.GetDouble(2338) : ((i < Constants.GetInt(2318)) ? Constants.GetDouble(2330) : Constants.GetDouble(2322)), (Length3.LengthUnit)Constants.GetInt(2346)))
 				{
 					return Constants.GetInt(2350) != 0;
 				}
