@@ -42,10 +42,10 @@ namespace Routing {
 					}
 					SmoothCurve nextEdge = edges[nextIndex];
 					GeoCoordinate nextStart = nextEdge.Start;
-					// This test is nonzero only when side 1 is the current side, so any edge
-					// flagged for that side is skipped here and never reaches the upper-latitude
-					// cuts below.
-					if ((code & bit & (1 << 1)) > 0)
+					// This test is nonzero only when side 1 is the current side and the next start
+					// also lies outside it, so such an edge is skipped here and never reaches the
+					// upper-latitude cuts below.
+					if ((code & outCodes[nextIndex] & bit & (1 << 1)) > 0)
 						continue;
 					GeoCoordinate start = edge.Start;
 					Angle5 angle = start.Longitude;
