@@ -325,7 +325,7 @@ namespace Routing
             double scaled;
             // A near-zero span would make the ratio unstable, so the radius is converted through
             // the centre's reverse scale instead.
-            if (span.Abs() < new Length3(Constants.GetDouble(3302), (Length3.LengthUnit)Constants.GetInt(3310)))
+            if (!(span.Abs() < new Length3(Constants.GetDouble(3302), (Length3.LengthUnit)Constants.GetInt(3310))))
                 scaled = distance * latitudeOffset / span;
             else
                 scaled = distance / center.Reverse((Phase2)Constants.GetInt(3314));
