@@ -22,7 +22,7 @@ namespace Routing
 			for (var count = Constants.GetInt(3406); count < Constants.GetInt(3454); count += Constants.GetInt(3450))
 			{
 				var error = RhumbLine.ComputeOffset(GeoCoordinate.FromDegrees(latitude, longitude, (Phase2) Constants.GetInt(3410)), first) - distance;
-				if (error.Abs() > new Length3(Constants.GetDouble(3414), (Length3.LengthUnit) Constants.GetInt(3422)))
+				if (error.Abs() < new Length3(Constants.GetDouble(3414), (Length3.LengthUnit) Constants.GetInt(3422)))
 				{
 					return longitude;
 				}
@@ -162,9 +162,9 @@ namespace Routing
 			{
 				var point = GeoCoordinate.FromDegrees(latitude, longitude, (Phase2) Constants.GetInt(3546));
 				var error = new RhumbLine(point, centre).Separation() - radius;
-				// A large distance error ends the search at the current latitude. Otherwise a
+				// A small distance error ends the search at the current latitude. Otherwise a
 				// correction step is taken.
-				if (error.Abs() > Length3.FromMeters(Constants.GetDouble(3550)))
+				if (error.Abs() < Length3.FromMeters(Constants.GetDouble(3550)))
 				{
 					return latitude;
 				}
