@@ -322,18 +322,18 @@ namespace Routing
 
             if (MathExtensions.Square(i) + MathExtensions.Square(j) <= MathExtensions.Square(d))
             {
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         private void AddPoints(IList<GeoCoordinate> a)
         {
             int b = a.Count;
-            // When the first and last positions are not within the Forward distance, the last one
+            // When the first and last positions are within the Forward distance, the last one
             // is dropped and the ring is closed through the first point instead.
-            if (b > 0 && !AreNear(a[0], a[b - 1], Forward))
+            if (b > 0 && AreNear(a[0], a[b - 1], Forward))
             {
                 b -= 1;
             }
