@@ -349,7 +349,7 @@ namespace Routing
                     default:
                         throw new ArithmeticException(ResourceStrings.GetString(81951));
                 }
-                if (polyline.IsEmpty)
+                if (!polyline.IsEmpty)
                 {
                     Vector2 corner = ListExtensions2.Last(points);
                     polyline.AddSegment(item, corner);
