@@ -82,15 +82,22 @@ namespace Routing
     }
 
     /// <summary>
-    /// RPM is restricted first and its result feeds the power check. RestrictPower reads only Power
-    /// from its input, and RestrictRpm leaves Power at zero, so the returned point never carries
-    /// the caller's power or the adjusted RPM.
+    /// RPM and power are each checked against the caller's point and merged into one result. RPM
+    /// and power that are not moved keep the caller's values, and a power restriction sets the
+    /// restriction type.
     /// </summary>
     public OperatingPoint2 ApplyRestrictions(
       OperatingPoint2 operatingPoint)
     {
       OperatingPoint2 rpmResult = this.RestrictRpm(operatingPoint);
-      OperatingPoint2 powerResult = this.RestrictPower(rpmResult);
+      OperatingPoint2 powerResult = this.RestrictPower(operatingPoint);
+      powerResult.Rpm = rpmResult.IsRestricted ? rpmResult.Rpm : operatingPoint.Rpm;
+      if (!powerResult.IsRestricted)
+      {
+        powerResult.Power = operatingPoint.Power;
+        powerResult.RestrictionType = rpmResult.RestrictionType;
+        powerResult.IsRestricted = rpmResult.IsRestricted;
+      }
       return powerResult;
     }
 
