@@ -7,6 +7,7 @@ namespace Routing
     {
         private int maximumProgress;
         private int currentProgress;
+        private readonly object padLock = new object();
 
         internal ProgressCounter(int maximumProgress)
         {
@@ -19,7 +20,6 @@ namespace Routing
         
         internal void Increment()
         {
-            object padLock = new object();
             lock (padLock)
             {
                 this.CurrentProgress++;
