@@ -55,13 +55,13 @@ namespace Routing
                     Progress<TransferProgress2> byteProgress = new Progress<TransferProgress2>(delegate (TransferProgress2 transfer)
                     {
                         // A zero running total starts a new base from the current progress. Later
-                        // reports add the running total in kilobytes to that base.
+                        // reports add the running total in megabytes to that base.
                         if (transfer.TotalBytesRead == 0L)
                         {
-                            baseProgress = progressState.CurrentProgress + (int)(transfer.BytesRead / 1024);
+                            baseProgress = progressState.CurrentProgress + (int)(transfer.BytesRead / (1024L * 1024L));
                         }
-                        int kilobytesRead = (int)(transfer.TotalBytesRead / 1024);
-                        progressState.CurrentProgress = baseProgress + kilobytesRead;
+                        int megabytesRead = (int)(transfer.TotalBytesRead / (1024L * 1024L));
+                        progressState.CurrentProgress = baseProgress + megabytesRead;
                         progress.Report(progressState);
                     });
                     await UpdateClient.DownloadFileWithProgressAsync(entry.PublicationFileName, session, contentPaths.DownloadFolder, sourceUri, cancellationToken, byteProgress);
