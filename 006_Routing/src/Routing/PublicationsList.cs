@@ -93,9 +93,9 @@ namespace Routing
                 return "Cancelled";
             }
 
-            // Dividing by 1024 squared turns the value to gigabytes, not megabytes: 2,097,152
-            // gives 2.0.
-            double sizeMB = publicationEntry.ProductDownloadSizeKB / (1024.0 * 1024.0);
+            // Dividing by 1024 turns kilobytes to megabytes: 2,097,152
+            // gives 2048.0.
+            double sizeMB = publicationEntry.ProductDownloadSizeKB / 1024.0;
             // The leading space is part of the displayed text.
             return " " + sizeMB.ToString("##0.0", CultureInfo.CurrentCulture) + @"MB";
         }
