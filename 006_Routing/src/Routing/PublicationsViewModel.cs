@@ -298,9 +298,8 @@ namespace Routing
 												 select i.Installed;
 					decimal num = default(decimal);
 					// Takes the text between the last "(" and the following ")" (or the end of the
-					// string) as a size. For example, "Downloaded (12.5)" adds 12.5. A string with
-					// no parentheses still matches an empty value, which then fails to parse.
-					Regex regex = new Regex("(?<=(.*)\\()(.*?)(?=(\\))(.*)|(.*)$)");
+					// string) as a size. For example, "Downloaded (12.5)" adds 12.5.
+					Regex regex = new Regex("(?<=(.*)\\()(.*?)(?=(\\))(.*)|$)");
 					foreach (string item in source)
 					{
 						if (regex.IsMatch(item))
@@ -338,7 +337,7 @@ namespace Routing
 					// of the string. For example, "Buy ($25.00)" gives 25.00. Because commas are
 					// kept but parsing is invariant, "$1,200.00" parses as 1200.00, while "$12,5"
 					// is read as 125.
-					Regex regex = new Regex("(?<=(.*)\\$)((\\d|\\.|,)*?)(?=(\\))(.*)|(.*)$)");
+					Regex regex = new Regex("(?<=(.*)\\$)((\\d|\\.|,)*?)(?=(\\))(.*)|$)");
 					foreach (string item in source)
 					{
 						if (regex.IsMatch(item))
