@@ -41,6 +41,8 @@ namespace Routing
                 return true;
             }
 
+            ClearInvalid();
+
             bool isValid = true;
             bool isFirst = true;
 
