@@ -55,6 +55,8 @@ namespace Routing.Tests
             // With no ETA at the end the legs are summed: 1852 m + 3704 m at 12 m/s take 463 s.
             route.Waypoints[1].Leg.Speed = route.Waypoints[0].Leg.Speed;
             Assert.Equal(463, route.GetDuration().TotalSeconds, 6);
+            // The stored line-break marker comes back as a real line break.
+            Assert.Equal("first\r\nsecond", RouteXmlReader.ParseRoute(HostRouteXml.Replace("first", @"first\n\nsecond")).Comment);
         }
 
         [Fact]

@@ -42,11 +42,11 @@ namespace Routing
             // Extract route basics
             route.Id         = (int) ele_r.Attribute("ID");
             route.Name       = ele_r.Attribute("Name").Value;
-            // The first Replace turns the stored "\n\n" marker into a real line break, and the
-            // second turns every line break back into the marker. The comment therefore always
-            // ends up in marker form, whichever form it was saved in.
-            route.Comment    = ele_r.Attribute("Comment").Value.Replace(@"\n\n", "\r\n")
-                                                                  .Replace("\r\n", @"\n\n");
+            // The first Replace turns every line break into the stored "\n\n" marker, and the
+            // second turns every marker into a real line break. The comment therefore always
+            // ends up with real line breaks, whichever form it was saved in.
+            route.Comment    = ele_r.Attribute("Comment").Value.Replace("\r\n", @"\n\n")
+                                                                  .Replace(@"\n\n", "\r\n");
             route.AutoRoute  = Convert.ToBoolean(int.Parse(ele_r.Attribute("AutoRoute").Value));
 
             // Read distance tables date if possible
