@@ -123,7 +123,7 @@ namespace Routing
                 Marshal.StructureToPtr(
                     obj,
                     ptr,
-                    true);
+                    false);
                 Marshal.Copy(
                     ptr,
                     output,
