@@ -252,6 +252,9 @@ namespace Routing.Tests
             yield return new object[] { new XDocumentImporter(), TripXml,
                 new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
             // The last entry of these two ends at the end of the file, with no blank line after it.
+            yield return new object[] { new RecordParser(),
+                "Chart system\n" + R(107145) + ": \"P1\"\n" + R(37018) + ": 45\n" + R(37035) + ": -30\n\n" + R(107145) + ": \"P2\"\n" + R(37018) + ": 1.5\n" + R(37035) + ": 2\n",
+                new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
             yield return new object[] { new GpsTrackReader(),
                 "[Fuel] \"P1\"\n[-ID] 450000 -0300000\n\n[Fuel] \"P2\"\n[-ID] 013000 0020000\n",
                 new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };

@@ -31,8 +31,8 @@ namespace Routing
             {
                 if (line == null)
                 {
-                    // A waypoint is produced only when a blank line closes an open section. Blank
-                    // lines outside a section are ignored.
+                    // A waypoint is produced when a blank line or the end of the file closes an
+                    // open section. Blank lines outside a section are ignored.
                     if (inSection)
                     {
                         Coordinate3 position = Coordinate3.FromAngles(latitude, longitude, Severity2.None);
@@ -159,6 +159,7 @@ namespace Routing
                 }
                 yield return Tuple.Create(parts[0], parts.Length == 2 ? parts[1].Trim() : null);
             }
+            yield return null;
         }
 
         public bool Exists(string path)
