@@ -277,9 +277,14 @@ namespace Routing {
         
         private RecordLeader ReadLeader() {
             byte[] array = new byte[24];
-            // Read may return fewer bytes than asked even before the end of stream; any short read
-            // is treated as end of data.
-            if ((this.reader.Read(array, 0, 24) < 24)) {
+            // Read may return fewer bytes than asked even before the end of stream, so reading
+            // repeats until the leader is full or the stream ends; a short leader is end of data.
+            int total = 0;
+            int n;
+            while (((total < 24) && ((n = this.reader.Read(array, total, (24 - total))) > 0))) {
+                total = (total + n);
+            }
+            if ((total < 24)) {
                 return null;
             }
             return new RecordLeader(array);
