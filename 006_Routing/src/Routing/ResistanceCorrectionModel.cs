@@ -115,6 +115,14 @@ namespace Routing
             _calculationsHelper = a;
             _MTODictionary = new Dictionary<double, Dictionary<double, Dictionary<double, PropulsionCoefficients>>>();
             _MTODictionaryExtended = new Dictionary<double, Dictionary<double, Dictionary<double, PropulsionCoefficients>>>();
+            _Vmax = double.MinValue;
+            _Vmin = double.MaxValue;
+            _Tmax = double.MinValue;
+            _Tmin = double.MaxValue;
+            _TEXTmax = double.MinValue;
+            _TEXTmin = double.MaxValue;
+            _TRIMmax = double.MinValue;
+            _TRIMmin = double.MaxValue;
 
             foreach (PropulsionCoefficients md in Points)
             {
