@@ -123,6 +123,7 @@ namespace Routing
             set
             {
                 roughnessKs = value;
+                lastRoughnessDraft = double.NegativeInfinity;
             }
         }
 
