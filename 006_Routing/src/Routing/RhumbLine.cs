@@ -95,9 +95,9 @@ namespace Routing
                 Length3 FT = Length3.Max(krib);
                 if (delta < Length3.FromMeters(Constants.GetDouble(7018)))
                     FT = Length3.FromMeters(Constants.GetDouble(7026));
-                // Once the projected step is larger than the tolerance, the current probe is taken
+                // Once the projected step is smaller than the tolerance, the current probe is taken
                 // as the end of this leg.
-                if (eprime.Abs() > FT)
+                if (eprime.Abs() < FT)
                 {
                     this.end = inv;
                     return;
@@ -172,7 +172,7 @@ namespace Routing
         /// </summary>
         public override bool
             IsEmpty => this.start.IsValid
-                ? this.end.IsValid
+                ? !this.end.IsValid
                 : Constants.GetInt(6490) != 0;
 
         /// <summary>
