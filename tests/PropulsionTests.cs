@@ -44,6 +44,12 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void RiddersSolverFindsARootAtTheLowerEndOfTheBracket()
+        {
+            Assert.Equal(1.0, Solver("Ridders", x => x * x - 1.0).Solve(1.0, 3.0, false), 3);
+        }
+
+        [Fact]
         public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
         {
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.

@@ -48,9 +48,9 @@ namespace Routing
 					double s = Math.Sqrt(fMid*fMid - fLow*fHigh);
 					if (s == 0.0)
 					{
-						// s is zero only when fMid and fLow*fHigh are both zero; root is still the
-						// sentinel on the first pass.
-						return root;
+						// s is zero only when fMid and fLow*fHigh are both zero; the midpoint is
+						// then a root.
+						return xMid;
 					}
 
 					// Ridders' exponential update: moves from the midpoint by the half-width,
@@ -63,6 +63,10 @@ namespace Routing
 
 					root = xNew;
 					double fNew = F(root);
+					if (fNew == 0.0)
+					{
+						return root;
+					}
 					// The new bracket is kept as the pair of points whose function values differ
 					// in sign, the tightest pair being tried first.
 					if (CopySign(fMid, fNew) != fMid)
