@@ -165,7 +165,7 @@ namespace Routing
                 ctv = this.spatialIndex.Fetch(ref box).ToList<NodeEntry>();
                 currentEpsilon = currentEpsilon + new Length3(0.5f, Length3.LengthUnit.NauticalMile);
             } 
-            while (ctv.Count<NodeEntry>() < count);
+            while (ctv.Count<NodeEntry>() < count && ctv.Count<NodeEntry>() < this.nodes.Count);
             List<Tuple<Length3, StationNode>> list = new List<Tuple<Length3, StationNode>>();
             foreach (NodeEntry current in ctv)
             {
