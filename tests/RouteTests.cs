@@ -40,6 +40,12 @@ namespace Routing.Tests
 
             Assert.True(withCorridor.Matches(area));
             Assert.False(bareTrack.Matches(area));
+
+            // The same area as stored, with an inner segment after its outline, reads back whole.
+            var stored = RouteCollection.FromXml(XElement.Parse("<Polygons><Polygon><Polyline>50.1,0.9 50.1,1.1 50.3,1.1 50.3,0.9</Polyline>"
+                + "<Polyline>50.15,0.95 50.15,1.05 50.25,1.0</Polyline></Polygon></Polygons>"));
+            Assert.Equal(3, stored.Routes.Single().InnerSegments.Single().Count);
+            Assert.True(withCorridor.Matches(new DataSeries { Extent = stored }));
         }
     }
 }

@@ -106,8 +106,8 @@ public class Route3
     }
     public static Route3 Parse(XElement element)
     {
-        // Exactly one Polyline element is required, otherwise Single throws. Inner segments
-        // written by ToXml are therefore not read back.
-        return FromStrings(new string[1] { element.Elements("Polyline").Single().Value });
+        // Every Polyline element is read in order. The first is the outline and any others are
+        // inner segments, matching what ToXml writes.
+        return FromStrings(element.Elements("Polyline").Select((XElement polyline) => polyline.Value).ToList());
     }
 }
