@@ -101,7 +101,7 @@ namespace Routing
                     // Shortens the leg by one offset per pass while the start is near the pole and
                     // the end is not, until the end comes within range or the leg drops below the
                     // offset plus a margin.
-                    while (!line.End.IsWithinDistance(pole, offset) && line.Distance() < offset + Length3.FromMeters(Constants.GetDouble(80)))
+                    while (!line.End.IsWithinDistance(pole, offset) && line.Distance() > offset + Length3.FromMeters(Constants.GetDouble(80)))
                     {
                         line = new RhumbLine(line.Start, line.InitialBearing, line.Distance() - offset);
                     }
