@@ -237,7 +237,7 @@ namespace Routing
             var current = start.GetResult();
             for (var i = 0; i < count; i++)
             {
-                current = new GreatCircleArc(current, bearing, step).End;
+                current = new GreatCircleArc(start.GetResult(), bearing, Length2.Multiply(step, i + 1d)).End;
                 yield return new GeoPoint(current);
             }
 
