@@ -314,14 +314,14 @@ namespace Routing
             {
                 return EmbeddedData2.ReadInt32(1642);
             }
-            // The target square comes from truncated node coordinates, the same way the start
+            // The target square comes from node coordinates rounded down, the same way the start
             // square is computed.
-            int toLatitude = (int)edge.To.LatGeodetic;
-            int toLongitude = (int)edge.To.Longitude;
+            int toLatitude = (int)Math.Floor(edge.To.LatGeodetic);
+            int toLongitude = (int)Math.Floor(edge.To.Longitude);
             TileKey start = new TileKey
             {
-                Latitude = (int)edge.From.LatGeodetic,
-                Longitude = (int)edge.From.Longitude
+                Latitude = (int)Math.Floor(edge.From.LatGeodetic),
+                Longitude = (int)Math.Floor(edge.From.Longitude)
             };
             AddEdgeEnds(edge, this.cells[start.Latitude - EmbeddedData2.ReadInt32(1646), start.Longitude - EmbeddedData2.ReadInt32(1650)].Bridges);
             TileKey tile = start;
