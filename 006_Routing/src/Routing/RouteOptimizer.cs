@@ -795,10 +795,10 @@ namespace Routing
 			{
 				var currentLegType = legTypes[i];
 
-				// The Eta casts throw InvalidOperationException if any control point has no ETA,
-				// including points whose time is not fixed.
-				var nextTime = ((DateTime)controlPoints[i + 1].Eta);
-				var prevTime = ((DateTime)controlPoints[i].Eta);
+				// The ETAs stay nullable here; the time difference is only read for Level6 legs,
+				// whose end points always have a fixed ETA.
+				var nextTime = controlPoints[i + 1].Eta;
+				var prevTime = controlPoints[i].Eta;
 
 				var timeDiff = nextTime - prevTime;
 
@@ -807,7 +807,7 @@ namespace Routing
 					route.AddLeg(
 						waypoints[i], waypoints[i + 1],
 						currentLegType,
-						timeDiff.TotalSeconds
+						timeDiff.Value.TotalSeconds
 					);
 				}
 				else
