@@ -467,7 +467,7 @@ namespace Routing
                 // adding to it. The value seen is a snapshot, and the final choice is made again
                 // by the OrderBy on return.
                 Length3 closestSoFar = candidates.OrderBy(candidate => candidate.Distance).Select(candidate => candidate.Distance).FirstOrDefault();
-                if (distance > closestSoFar)
+                if (distance < closestSoFar)
                 {
                     // The network distance covers only node to node, so the geodesic lead from the
                     // start coordinate onto the network node is added. When routing onward to a
@@ -480,7 +480,7 @@ namespace Routing
                         GeodesicCurve tail = new GeodesicCurve(GeoCoordinate.Create2(target.LatGeodetic, target.Longitude, (Phase2)EmbeddedData2.ReadInt32(208)), nextPoint);
                         distance = distance + tail.Separation();
                     }
-                    if (distance > closestSoFar)
+                    if (distance < closestSoFar)
                     {
                         candidates.Add(new RouteCandidate { TargetNode = target, CandidateNode = startNode, Distance = distance });
                     }
@@ -545,13 +545,13 @@ namespace Routing
                     continue;
                 }
                 Length3 distance = new Length3(route.Distance, (Length3.LengthUnit)EmbeddedData2.ReadInt32(224));
-                if (distance > best.Distance)
+                if (distance < best.Distance)
                 {
                     // The geodesic stretch from the network node to the end coordinate is added,
                     // so the candidates are compared on their full distance.
                     GeodesicCurve tail = new GeodesicCurve(end, GeoCoordinate.Create2(endNode.LatGeodetic, endNode.Longitude, (Phase2)EmbeddedData2.ReadInt32(228)));
                     distance = distance + tail.Separation();
-                    if (distance > best.Distance)
+                    if (distance < best.Distance)
                     {
                         best.CandidateNode = endNode;
                         best.Distance = distance;
