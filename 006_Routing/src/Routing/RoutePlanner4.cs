@@ -1350,8 +1350,8 @@ namespace Routing
 
     public bool Apply(IntVector a, bool b)
     {
-      // A zero component in either axis means no move is made.
-      if (a.X == 0 || a.Y == 0)
+      // A zero offset in both axes means no move is made.
+      if (a.X == 0 && a.Y == 0)
       {
         return Constants.GetInt(9372) != 0;
       }
