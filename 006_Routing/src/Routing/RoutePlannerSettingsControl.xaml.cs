@@ -35,6 +35,7 @@ namespace Routing
             // This assumes the sender is a ListBox whose selected item is an ItemViewModel. A
             // double-click with nothing selected leaves selectedItem null.
             var selectedItem = (ItemViewModel)((ListBox)sender).SelectedItem;
+            if (selectedItem == null) return;
             selectedItem.Open = !selectedItem.Open;
         }
 
