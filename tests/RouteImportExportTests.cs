@@ -316,6 +316,10 @@ namespace Routing.Tests
             var seg = RouteFileLoader.LoadRoutes(Path("eta.seg")).Single();
             Assert.Equal("Channel", seg.Name);
             Assert.Equal(new DateTime?[] { new DateTime(2026, 3, 2, 14, 30, 0), new DateTime(2026, 3, 3, 9, 15, 0) }, seg.Waypoints.Select(w => w.Eta));
+            // An empty cell inside a row keeps the later cells in their own columns.
+            File.WriteAllText(Path("gap.seg"), "VER,RIF,4.7b2\nHEDGR,NAME,LAT,LIGHT,TOADATE,TOATIME\nSTATE,WP,0\u00b00.0N,0\u00b00.0E,01/01/2026,09:15\n" +
+                "TABLE,NAME,LAT,LIGHT,TOADATE,TOATIME\nLEG,P1,45\u00b00.0N,30\u00b00.0W,,14:30\n");
+            Assert.Equal(new DateTime(2026, 1, 1, 14, 30, 0), RouteFileLoader.LoadRoutes(Path("gap.seg")).Single().Waypoints.Single().Eta);
 
             // Offsets count from the route start, not from the previous waypoint.
             List<Route5> trip;

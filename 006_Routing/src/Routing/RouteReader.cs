@@ -331,14 +331,14 @@ namespace Routing
             /// </returns>
             private string[] GetFields(string line)
             {
-                List<string> fieldsfromfile = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                List<string> fieldsfromfile = line.Split(new char[] { ',' })
                     .Select(f => f.Trim()).ToList();
 
-                // Split drops empty entries, so a trailing comma would otherwise leave no last
-                // field. Adding one empty field lets a blank final column still reach ParseValue
-                // and fall back to the STATE default.
-                if (line.EndsWith(","))
-                    fieldsfromfile.Add("");
+                // Split keeps empty entries, so every blank column, including a trailing one,
+                // still reaches ParseValue in its own position and can fall back to the STATE
+                // default. A line with no non-empty field produces no fields.
+                if (fieldsfromfile.All(string.IsNullOrEmpty))
+                    return new string[0];
 
                 return fieldsfromfile.ToArray();
             }
