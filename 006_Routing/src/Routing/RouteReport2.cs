@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -59,11 +60,11 @@ namespace Routing
 			StringBuilder stringBuilder4 = stringBuilder.AppendFormat("			<color>{0}{1}0000</color>", this.Nodes.First<StationNode>().Id, this.Nodes.Last<StationNode>().Id);
 			StringBuilder stringBuilder5 = stringBuilder.AppendLine("			<width>3</width>");
 			// Each coordinate is written longitude first, then latitude, with altitude 0. The
-			// numbers are formatted with the current culture, so a comma decimal separator can end
-			// up in the output.
+			// numbers are formatted with the invariant culture, so a point is always the decimal
+			// separator in the output.
 			foreach (StationNode node in this.Nodes)
 			{
-				StringBuilder stringBuilder6 = stringBuilder.AppendLine(string.Format("			<gx:coord>{0} {1} 0</gx:coord>", node.Longitude, node.LatGeodetic));
+				StringBuilder stringBuilder6 = stringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "			<gx:coord>{0} {1} 0</gx:coord>", node.Longitude, node.LatGeodetic));
 			}
 			StringBuilder stringBuilder7 = stringBuilder.AppendLine("		</LineStyle>");
 			StringBuilder stringBuilder8 = stringBuilder.AppendLine("	</Style>");
