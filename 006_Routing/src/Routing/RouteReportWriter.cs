@@ -693,9 +693,8 @@ namespace Routing
 
                     text += double.IsNaN(point.TimeElapsed) ? string.Format("                       ") : "" + string.Format("{0:f6}", point.TimeElapsed) + ' ';
 
-                    // This reads Latitude before the null check on Position below, so that check
-                    // guards only the longitude and heading.
-                    if (double.IsNaN(point.Position.Latitude))
+                    // A missing Position prints blanks in the latitude column.
+                    if (point.Position == null || double.IsNaN(point.Position.Latitude))
                     {
                         text += string.Format("        ");
                     }
@@ -1177,8 +1176,8 @@ namespace Routing
 
                     text.Append(point.IsVoluntarySpeedTruncated ? string.Format("(ES)  ") : string.Format("     "));
 
-                    // Position is read without a null check here, unlike the iteration listing.
-                    var headingDegrees = point.Position.Heading / 0.017453292519943295;
+                    // A point without a Position gets a blank heading, as in the iteration listing.
+                    var headingDegrees = point.Position != null ? point.Position.Heading / 0.017453292519943295 : double.NaN;
                     text.Append(double.IsNaN(headingDegrees) ? string.Format("    ") : "" + string.Format("{0:f2}", headingDegrees) + ' ');
 
                     var iSpeed = point.InstantaneousSpeed / 0.5144;
