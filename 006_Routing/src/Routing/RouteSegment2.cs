@@ -41,7 +41,7 @@ internal class RouteSegment2
 
 	/// <summary>
 	/// A port segment prints the port name; other segments print the position of NodeIn, a
-	/// separator, then the position of NodeOut.
+	/// separator, then the position of NodeOut, using the source point for whichever node is unset.
 	/// </summary>
 	public override string ToString()
 	{
@@ -49,12 +49,12 @@ internal class RouteSegment2
 		{
 			return Port.Name;
 		}
-		// Reads both NodeIn and NodeOut, yet each node constructor sets only one of them, so this
-		// path throws unless the port is set.
-		GeoCoordinate coordinate = GeoCoordinate.Create2(NodeIn.LatGeodetic, NodeIn.Longitude, (Phase2)EmbeddedData2.ReadInt32(1046));
+		// Each node constructor sets only one of NodeIn and NodeOut; the source point stands in
+		// for the one that is unset.
+		GeoCoordinate coordinate = NodeIn != null ? GeoCoordinate.Create2(NodeIn.LatGeodetic, NodeIn.Longitude, (Phase2)EmbeddedData2.ReadInt32(1046)) : NodeSourcePoint;
 		string text = coordinate.FormatWith(EmbeddedStringTable.ReadString(2921));
 		string separator = EmbeddedStringTable.ReadString(2928);
-		coordinate = GeoCoordinate.Create2(NodeOut.LatGeodetic, NodeOut.Longitude, (Phase2)EmbeddedData2.ReadInt32(1050));
+		coordinate = NodeOut != null ? GeoCoordinate.Create2(NodeOut.LatGeodetic, NodeOut.Longitude, (Phase2)EmbeddedData2.ReadInt32(1050)) : NodeSourcePoint;
 		return text + separator + coordinate.FormatWith(EmbeddedStringTable.ReadString(2921));
 	}
 }
