@@ -87,12 +87,12 @@ namespace Routing
             // One degree of arc is 60 nautical miles and one nautical mile is 1852 m, so a 2° span
             // gives 2 × 60 × 1852 = 222240 m.
             double heightMeters = latitudeSpan * 60.0 * 1852.0;
-            // The span derived from latitude is divided by the Width of Area, and the longitude
-            // span by its Height. The two divisors are read exactly as written.
-            double temp = this.Area.Width;
+            // The span derived from latitude is divided by the Height of Area, and the longitude
+            // span by its Width.
+            double temp = this.Area.Height;
             double heightScale = heightMeters / (temp * this.Selected.Meters);
             double widthMeters = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0;
-            double temp2 = this.Area.Height;
+            double temp2 = this.Area.Width;
             double widthScale = widthMeters / (temp2 * this.Selected.Meters);
             // The cast truncates toward zero before rounding up to the next scale step.
             int scale = (int)Math.Max(heightScale, widthScale);
