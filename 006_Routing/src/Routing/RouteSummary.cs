@@ -176,14 +176,14 @@ namespace Routing
                     return "";
                 }
                 // A date range is shown only when the last date is later than the first, for
-                // example a first ETA on the 3rd and a last on the 5th. Otherwise only the first
-                // date is formatted, which assumes FirstDate has a value.
-                if (this.LastDate != null &&
+                // example a first ETA on the 3rd and a last on the 5th. Otherwise a single date is
+                // formatted: the first date when known, else the last date.
+                if (this.LastDate != null && this.FirstDate != null &&
                     this.LastDate.Value.Date > this.FirstDate.Value.Date)
                 {
                     return string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(33620), this.FirstDate.Value, this.LastDate.Value);
                 }
-                return this.FirstDate.Value.ToString(ResourceStrings.GetString(28834), System.Globalization.CultureInfo.CurrentCulture);
+                return (this.FirstDate ?? this.LastDate).Value.ToString(ResourceStrings.GetString(28834), System.Globalization.CultureInfo.CurrentCulture);
             }
         }
     }
