@@ -267,7 +267,7 @@ namespace Routing
 
 		/// <summary>
 		/// Items between a ScheduleRow pair are folded into one RouteSummary. The ScheduleRow
-		/// markers are dropped. Items after an unmatched opening marker are never yielded.
+		/// markers are dropped. Items after an unmatched opening marker are folded the same way.
 		/// </summary>
 		private IEnumerable<IWriterOptions> GroupIndentedItems(IEnumerable<IWriterOptions> targetItems, Length2.LengthUnit distanceUnit, Angle3.AngleUnit speedUnit)
 		{
@@ -297,6 +297,10 @@ namespace Routing
 					stalingItems = new List<IWriterOptions>();
 				}
 				inGroup = false;
+			}
+			if (stalingItems.Any())
+			{
+				yield return new RouteSummary(stalingItems, distanceUnit, speedUnit);
 			}
 		}
 
