@@ -24,8 +24,9 @@ namespace Routing
             string text = Path.Combine(dirPath, name + ".xml");
             rtzExporter.Write(route, text);
             string sourceDirectoryName = dirPath;
-            // CreateFromDirectory throws if the ".rtzp" file already exists, and the temporary
-            // folder is then left on disk.
+            // CreateFromDirectory throws if the ".rtzp" file already exists, so any earlier
+            // archive at that path is replaced.
+            File.Delete(sourceDirectoryName + ".rtzp");
             ZipFile.CreateFromDirectory(sourceDirectoryName, sourceDirectoryName + ".rtzp");
             File.Delete(text);
             // Directory.Delete without recursion throws if the folder holds anything other than
