@@ -152,7 +152,7 @@ namespace Routing
 				// point.
 				if (!ReferenceEquals(w, settings.Waypoints.Last()))
 				{
-					var legType = w.Leg.GreatCircle ? ResourceStrings.GetString(109705) : ResourceStrings.GetString(109694);
+					var legType = w.Leg?.GreatCircle == true ? ResourceStrings.GetString(109705) : ResourceStrings.GetString(109694);
 					var speed = w.Leg?.Speed.ValueIn(Angle3.AngleUnit.Minutes).ToString(ResourceStrings.GetString(49277), CultureInfo.InvariantCulture)
 						?? ResourceStrings.GetString(73036);
 					sb.AppendLine(ResourceStrings.GetString(109730) + legType + ResourceStrings.GetString(109763) + speed);
@@ -320,9 +320,13 @@ namespace Routing
 				writer.Write(settings.Waypoints.Count);
 				writer.Seek(8, SeekOrigin.Current);
 				var routeName = new byte[64];
-				// The name is cut at 64 characters, not bytes. GetBytes throws if the encoded
-				// characters do not fit the buffer, and a null Name throws here.
-				Encoding.UTF8.GetBytes(settings.Name, 0, Math.Min(64, settings.Name.Length), routeName, 0);
+				// The name is cut at 64 characters, then shortened until the encoded characters fit
+				// the buffer. A null Name is written as an empty name.
+				var name = settings.Name ?? "";
+				var nameLength = Math.Min(64, name.Length);
+				while (Encoding.UTF8.GetByteCount(name.ToCharArray(), 0, nameLength) > 64)
+					nameLength--;
+				Encoding.UTF8.GetBytes(name, 0, nameLength, routeName, 0);
 				writer.Write(routeName);
 				writer.Seek(48, SeekOrigin.Current);
 				var index = 0;
@@ -331,9 +335,11 @@ namespace Routing
 					writer.Write(index);
 					writer.Write(0);
 					var waypointName = new byte[32];
-					// The same character-count cut applies to waypoint names, with a 32-byte
-					// buffer.
-					Encoding.UTF8.GetBytes(w.Name, 0, Math.Min(32, w.Name.Length), waypointName, 0);
+					// The same cut applies to waypoint names, with a 32-byte buffer.
+					var waypointNameLength = Math.Min(32, w.Name.Length);
+					while (Encoding.UTF8.GetByteCount(w.Name.ToCharArray(), 0, waypointNameLength) > 32)
+						waypointNameLength--;
+					Encoding.UTF8.GetBytes(w.Name, 0, waypointNameLength, waypointName, 0);
 					writer.Write(waypointName);
 					writer.Write(w.Lat);
 					writer.Write(w.Lon);
