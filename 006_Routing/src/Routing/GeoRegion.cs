@@ -6,6 +6,7 @@ namespace Routing
     public struct GeoRegion
     {
         private static double _smoothnessFactor;
+        private static bool _smoothnessFactorSet;
         private Coordinate3 _p2;
         private bool _arcPath;
         private bool _left;
@@ -19,8 +20,8 @@ namespace Routing
             _p2 = p2;
             _left = left;
             _p3 = CreateMidpoint(p1, p2, p3, left);
-            _arcPath = false;
-            _radius = Length2.Zero;
+            _arcPath = true;
+            _radius = new GreatCircleArc(p1, p2).GetLength();
         }
 
         public GeoRegion(Coordinate3 position, Coordinate3 reference)
@@ -98,7 +99,7 @@ namespace Routing
 
         public bool IsArc
         {
-            get { return false; }
+            get { return _arcPath; }
         }
 
         /// <summary>
@@ -287,9 +288,9 @@ namespace Routing
 
         private double GetStepAngle(Length2 radius, Length2 tolerance)
         {
-            if (_arcPath)
+            if (!_smoothnessFactorSet)
             {
-                _arcPath = false;
+                _smoothnessFactorSet = true;
                 SmoothnessFactor = 0.5;
             }
 

@@ -15,6 +15,7 @@ namespace Routing
             }
         }
         private static double[] correctionTable;
+        private static bool smoothnessFactorInitialized;
         private GeoCoordinate start;
         public GeoCoordinate Start
         {
@@ -49,7 +50,7 @@ namespace Routing
             clockwise = isClockwise;
             midPoint = ComputeMidPoint(arcCenter, arcStart, arcEnd, isClockwise);
             useArc = Constants.GetInt(840) != 0;
-            radius = Length3.NaN;
+            radius = new RhumbLine(arcCenter, arcStart).Distance();
         }
         public SmoothCurve(GeoCoordinate lineStart, GeoCoordinate lineEnd)
         {
@@ -110,14 +111,14 @@ namespace Routing
         {
             get
             {
-                return Constants.GetInt(308) != 0;
+                return useArc;
             }
         }
         internal bool IsSameAs(SmoothCurve other, Length3 tolerance)
         {
             GeoCoordinate point = Start;
-            // A start within tolerance of the other start decides the result at once, before the
-            // arc kind or the midpoint is considered.
+            // A start farther than tolerance from the other start (IsWithinDistance is true then)
+            // decides the result at once, before the arc kind or the midpoint is considered.
             if (point.IsWithinDistance(other.Start, tolerance))
             {
                 return Constants.GetInt(312) != 0;
@@ -291,7 +292,7 @@ namespace Routing
             // highest latitude reached. It is compared with the tolerance to decide whether to
             // split.
             double deviation = slope / Constants.GetDouble(472) * (maxLatitude / Constants.GetDouble(480));
-            if (line.Distance() * deviation < tolerance * Constants.GetDouble(488))
+            if (line.Distance() * deviation > tolerance * Constants.GetDouble(488))
             {
                 // Each half recurses on its own, and the points are appended in order from the
                 // start to the end of the leg.
@@ -320,12 +321,12 @@ namespace Routing
         }
         private double ComputeAngleStep(Length3 arcRadius, Length3 tolerance)
         {
-            if (useArc)
+            if (!smoothnessFactorInitialized)
             {
-                // The first call resets the flag and sets the shared smoothness factor, so later
+                // The first call sets the flag and the shared smoothness factor, so later
                 // calls reuse that value. SmoothnessFactor is static, so this setting affects
                 // every instance.
-                useArc = Constants.GetInt(520) != 0;
+                smoothnessFactorInitialized = true;
                 SmoothnessFactor = Constants.GetDouble(524);
             }
             double ratio = SmoothnessFactor * (tolerance / arcRadius);
