@@ -55,6 +55,10 @@ namespace Routing.Tests
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.
             var solver = new BrentSolverWithValues(x => x * x, 100, 1e-9);
             Assert.Equal(3.0, solver.SolveForTarget(0.0, 1.0, 9.0, true), 6);
+
+            // A target out of reach throws, and the solver then works on its own function again.
+            Assert.Throws<RootSolverException>(() => solver.SolveForTarget(0.0, 1.0, -1.0, false));
+            Assert.Equal(3.0, solver.SolveForTarget(0.0, 1.0, 9.0, true), 6);
         }
 
         [Fact]

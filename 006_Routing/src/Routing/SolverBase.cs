@@ -200,7 +200,8 @@ namespace Routing
 			XGuess = xGuess;
 			XMin = xMin;
 			XMax = xMax;
-			// Only the subclass's initial guess is stored; DoSolve is not run on this path.
+			// GetInitialGuess is the subclass's search seeded from XGuess (BrentSolverWithValues,
+			// which every caller uses); solvers without such a search return the guess itself.
 			XValue = GetInitialGuess();
 			return XValue;
 		}
@@ -211,10 +212,16 @@ namespace Routing
 			// Solving F(x) - target = 0 finds where F reaches target; the original F is restored
 			// after.
 			F = UnivariateFunctions.Subtract(OldF, UnivariateFunctions.Constant(target));
-			XValue = Solve(xMin, xMax, expand);
-			// F is restored only if Solve returns; an exception leaves F as the shifted function.
-			F = OldF;
-			OldF = null;
+			try
+			{
+				XValue = Solve(xMin, xMax, expand);
+			}
+			finally
+			{
+				// F is restored whether Solve returns or throws.
+				F = OldF;
+				OldF = null;
+			}
 			if (!double.IsNaN(XValue))
 			{
 				YValue += target;
@@ -226,9 +233,15 @@ namespace Routing
 		{
 			OldF = F;
 			F = UnivariateFunctions.Subtract(OldF, UnivariateFunctions.Constant(target));
-			XValue = SolveWithGuess(xGuess, xMin, xMax, expand);
-			F = OldF;
-			OldF = null;
+			try
+			{
+				XValue = SolveWithGuess(xGuess, xMin, xMax, expand);
+			}
+			finally
+			{
+				F = OldF;
+				OldF = null;
+			}
 			if (!double.IsNaN(XValue))
 			{
 				YValue += target;
