@@ -22,7 +22,7 @@ namespace Routing {
 		/// </summary>
 		/// <param name="initDefaultSpeedLimits">Set default speedLimits to defaultSpeedLimits</param>
 		public SpeedLimitGrid(bool initDefaultSpeedLimits) {
-			profiles = CreateDefaultProfiles();
+			profiles = initDefaultSpeedLimits ? CreateDefaultProfiles() : new List<Routing.SpeedLimitProfile>();
 		}
 		
 		/// <summary>
