@@ -311,7 +311,7 @@ namespace Routing
                 return (true);
             }
 
-            return Length2.IsLessThan(new GreatCircleArc(this.Start, a.Antipode(this.Start)).GetLength(), CoarseTolerance);
+            return Length2.IsLessThan(new GreatCircleArc(this.End, a.Antipode(this.End)).GetLength(), CoarseTolerance);
         }
 
         private void PrepareForContainment(SphericalEdge a, out SphericalEdge b, out SphericalEdge c)
