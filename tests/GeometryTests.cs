@@ -146,6 +146,21 @@ namespace Routing.Tests
             Assert.Equal(box.West, box.East);
         }
 
+        // A zone whose east side is an arc through three vertices holds the points of the arc's
+        // bulge, also on the parallel through the arc's centre, and not those beyond it.
+        [Fact]
+        public void ArcZoneHoldsThePointsOfItsBulge()
+        {
+            var zone = new SphericalPolygon(new List<Coordinate3>
+            {
+                Coordinate3.FromAngles(0, 0), Coordinate3.FromAngles(0, 1), Coordinate3.FromAngles(0.5, 1.2),
+                Coordinate3.FromAngles(1, 1), Coordinate3.FromAngles(1, 0)
+            }, new List<int> { 2 });
+            Assert.Equal(SphericalPolygon.PointLocation.Inside, zone.LocatePoint(Coordinate3.FromAngles(0.2, 1.1)));
+            Assert.Equal(SphericalPolygon.PointLocation.Inside, zone.LocatePoint(Coordinate3.FromAngles(0.497, 1.1)));
+            Assert.Equal(SphericalPolygon.PointLocation.Outside, zone.LocatePoint(Coordinate3.FromAngles(0.3, 1.19)));
+        }
+
             // Job 26: the weather download for a route asks for the 9-degree tiles (grown by their
         // border) that the boxes around the leg's samples meet, each once, and for the north ice
         // area only when the route reaches it.

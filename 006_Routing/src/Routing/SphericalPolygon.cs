@@ -341,7 +341,7 @@ namespace Routing
                         if (FindArcCenter(out center, out clockwise, start, middle, end))
                         {
                             edges.Add(new GeoRegion(center, start, end, clockwise));
-                            bounds = bounds.Union(new GeoPoint(end).Pages);
+                            bounds = bounds.Union(edges[edges.Count - 1].BuildPath(end));
                         }
                         else
                         {
@@ -689,8 +689,7 @@ namespace Routing
                 Coordinate3 midpoint = a.MidpointOf(b[index - 1], b[index]);
                 PointLocation location = LocatePoint(midpoint);
 
-                // When the quarter point resolves clearly, no entry is added, so the list can be
-                // shorter than the number of gaps.
+                // When the quarter point resolves clearly, its state is used for the gap.
                 if (IsDefinite(location))
                 {
                     Coordinate3 quarter = a.ConnectTo(b[index - 1], midpoint).Midpoint();
@@ -723,6 +722,10 @@ namespace Routing
 
                             result.Add(Angle.GreaterThanOrEqual(new GreatCircleArc(sharedStart, sharedEnd).Bearing, Angle.FromDegrees(180D)));
                         }
+                    }
+                    else
+                    {
+                        result.Add(LocatePoint(quarter) == PointLocation.Inside);
                     }
                 }
                 else
@@ -952,7 +955,7 @@ namespace Routing
                 Length2 thirdError = Length2.Subtract(toThird.GetLength(), radius);
 
                 Length2 tolerance = new Length2(iteration < 4 ? 0.01D : iteration < 7 ? 0.1D : 1D, Length2.LengthUnit.Meters);
-                if (Length2.IsLessThan(Length2.Add(Length2.Add(firstError, secondError), thirdError), tolerance)) return true;
+                if (Length2.IsLessThan(Length2.Add(Length2.Add(firstError.Abs(), secondError.Abs()), thirdError.Abs()), tolerance)) return true;
 
                 first = new GreatCircleArc(first, toFirst.FinalBearing, firstError).End;
                 second = new GreatCircleArc(second, toSecond.FinalBearing, secondError).End;
