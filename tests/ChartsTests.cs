@@ -423,6 +423,16 @@ namespace Routing.Tests
             Assert.Equal(1, requests[0]);
             Assert.Equal(cell, System.IO.File.ReadAllBytes(System.IO.Path.Combine(paths.TempDownloadFolder, "GB100001", "GB100001.000")));
             Assert.False(System.IO.File.Exists(cached));
+
+            // A partly cached package is completed; a server that ignores the range request sends
+            // the whole package, which replaces the cached part.
+            string partSenc = NewFolder();
+            string partCached = System.IO.Path.Combine(partSenc, System.IO.Path.GetRelativePath(senc, cached));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(partCached));
+            System.IO.File.WriteAllBytes(partCached, package.Take(package.Length / 2).ToArray());
+            using (ServePackage(package, System.Security.Cryptography.MD5.HashData(package), out string partAddress))
+                await Download(partSenc, package.Length, partAddress);
+            Assert.Equal(cell, System.IO.File.ReadAllBytes(System.IO.Path.Combine(new PathResolver(partSenc).TempDownloadFolder, "GB100001", "GB100001.000")));
         }
 
         // Job 47/48: reconciling the encrypted catalogue with holdings and permits plans the

@@ -217,9 +217,10 @@ namespace Routing
 					if (existingSize < descriptor.StreamSize) {
 						Directory.CreateDirectory (cacheDirectory);
 
-						// File.OpenWrite does not truncate and starts at position zero, so the
-						// writes go over the front of any existing file.
-						using (FileStream blobCacheFile = File.OpenWrite (filePath)) {
+						// File.OpenWrite does not truncate and UploadAsync writes from the end, so the
+						// requested tail follows the bytes already held; a full body (the server
+						// ignored the range) replaces them.
+						using (FileStream blobCacheFile = (response2.StatusCode == HttpStatusCode.PartialContent) ? File.OpenWrite (filePath) : File.Create (filePath)) {
 							await response2.UploadAsync (blobCacheFile, cancellationToken, progress).ConfigureAwait (false);
 						}
 					}
