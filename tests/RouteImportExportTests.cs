@@ -342,6 +342,20 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void StreamedRouteGivesEveryWaypointTheFileDefaults()
+        {
+            // The defaults element's cross-track distance, in metres, reaches both waypoints.
+            var content = "<" + R(69896) + " xmlns='" + R(104675) + "'><" + R(112708) + "><" + R(104579) + "><" + R(104586) + ">100</" + R(104586) + "></" + R(104579) + "></" + R(112708) + ">" +
+                "<" + R(70860) + " " + R(164) + "='P1'><" + R(104607) + " " + R(104624) + "='45' " + R(104641) + "='-30'/></" + R(70860) + ">" +
+                "<" + R(70860) + " " + R(164) + "='P2'><" + R(104607) + " " + R(104624) + "='1.5' " + R(104641) + "='2'/></" + R(70860) + "></" + R(69896) + ">";
+            List<Route5> routes;
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content)))
+                routes = new StreamingXmlImporter().ParseRecords(stream);
+
+            Assert.All(routes.Single().Waypoints, w => Assert.Equal(100, w.Leg.PlannedPortCrossTrack.Meters, 6));
+        }
+
+        [Fact]
         public void WriterRejectsAPathWhoseExtensionDoesNotFitTheFormat()
         {
             var route = MakeRoute();

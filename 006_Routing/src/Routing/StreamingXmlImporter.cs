@@ -85,7 +85,7 @@ namespace Routing
             double distance = 0d;
             // A missing, unparsable, zero or negative distance leaves the cross-track setting
             // unchanged; the value is read as meters.
-            if (RouteParsing.TryParseValue<double>(element.Element(ns + ResourceStrings.GetString(104579))?.Element(ResourceStrings.GetString(104586))?.Value, RouteParsing.WithInvariantCulture<double>(double.Parse), ref distance) && distance > 0d)
+            if (RouteParsing.TryParseValue<double>(element.Element(ns + ResourceStrings.GetString(104579))?.Element(ns + ResourceStrings.GetString(104586))?.Value, RouteParsing.WithInvariantCulture<double>(double.Parse), ref distance) && distance > 0d)
                 builder.ApplyDefaultXte(Length2.Multiply(distance, Length2.Meter));
 
             // Each TryParseValue writes through ref only on success, so absent attributes keep the
