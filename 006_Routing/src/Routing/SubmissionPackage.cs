@@ -55,9 +55,13 @@ namespace Routing
             {
                 if (IsNumberedArchivePart(inputPaths[i]))
                 {
-                    // Unlike the single-path constructor, parts are mapped to the base archive
-                    // whether or not it exists.
-                    inputPaths[i] = GetArchiveBasePath(inputPaths[i]);
+                    // Like the single-path constructor, parts are mapped to the base archive
+                    // only when it exists.
+                    string basePath = GetArchiveBasePath(inputPaths[i]);
+                    if (File.Exists(basePath))
+                    {
+                        inputPaths[i] = basePath;
+                    }
                 }
             }
 
@@ -325,9 +329,10 @@ namespace Routing
         }
         private bool IsParentOf(string child, string father)
         {
-            // This is a plain, case-sensitive prefix test, so "C:\a\bc" also counts as under
-            // "C:\a\b".
-            return child.IndexOf(father) == 0;
+            // This is a case-sensitive test on whole folder names, so "C:\a\bc" does not count
+            // as under "C:\a\b".
+            return child.Equals(father, StringComparison.Ordinal)
+                || child.StartsWith(father.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal);
         }
 
         private void EnsureTempPath()
