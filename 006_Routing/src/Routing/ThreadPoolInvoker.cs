@@ -15,7 +15,13 @@ namespace Routing
 			InvocationState invocation = (InvocationState)state;
 			// DynamicInvoke is late bound; an exception thrown here happens on a pool thread and
 			// is not seen by the caller.
-			invocation.TargetDelegate.DynamicInvoke(invocation.TargetArguments);
+			try
+			{
+				invocation.TargetDelegate.DynamicInvoke(invocation.TargetArguments);
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		/// <summary>
