@@ -62,6 +62,15 @@ namespace Routing.Tests
             Assert.False(MercatorGeometry.IsInsideRing(in outside, ring));
         }
 
+        // Degree text as the bathymetry coordinate takes it: degrees, minutes, seconds and side.
+        [Fact]
+        public void CoordinateIsParsedFromDegreeText()
+        {
+            new Coordinate("52\u00b030'N", "4*15'36\"W").GetDegrees(out var latitude, out var longitude);
+            Assert.Equal(52.5, latitude, 10);
+            Assert.Equal(-4.26, longitude, 10);
+        }
+
         // Segment and polygon crossings: a leg through a zone crosses it, one that passes beside
         // it, or runs parallel to an edge, does not; a leg with one end inside counts as touching
         // the ring for the chart-cell test.
@@ -126,6 +135,32 @@ namespace Routing.Tests
                 Assert.Equal(expected, found.OrderBy(i => i).ToList());
             }
         }
+        // A box shrunk past zero size (the chart-cell margins) keeps one row and one meridian at
+        // its old middle, rather than turning empty or wrapping round the world.
+        [Fact]
+        public void BoxShrunkPastZeroSizeKeepsItsMiddle()
+        {
+            var box = new GeoBox(1001, 0, 1001, 0).Translate(-600, -600);
+            Assert.False(box.IsEmpty);
+            Assert.Equal(box.South, box.North);
+            Assert.Equal(box.West, box.East);
+        }
+
+        // A zone whose east side is an arc through three vertices holds the points of the arc's
+        // bulge, also on the parallel through the arc's centre, and not those beyond it.
+        [Fact]
+        public void ArcZoneHoldsThePointsOfItsBulge()
+        {
+            var zone = new SphericalPolygon(new List<Coordinate3>
+            {
+                Coordinate3.FromAngles(0, 0), Coordinate3.FromAngles(0, 1), Coordinate3.FromAngles(0.5, 1.2),
+                Coordinate3.FromAngles(1, 1), Coordinate3.FromAngles(1, 0)
+            }, new List<int> { 2 });
+            Assert.Equal(SphericalPolygon.PointLocation.Inside, zone.LocatePoint(Coordinate3.FromAngles(0.2, 1.1)));
+            Assert.Equal(SphericalPolygon.PointLocation.Inside, zone.LocatePoint(Coordinate3.FromAngles(0.497, 1.1)));
+            Assert.Equal(SphericalPolygon.PointLocation.Outside, zone.LocatePoint(Coordinate3.FromAngles(0.3, 1.19)));
+        }
+
             // Job 26: the weather download for a route asks for the 9-degree tiles (grown by their
         // border) that the boxes around the leg's samples meet, each once, and for the north ice
         // area only when the route reaches it.

@@ -44,10 +44,20 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void RiddersSolverFindsARootAtTheLowerEndOfTheBracket()
+        {
+            Assert.Equal(1.0, Solver("Ridders", x => x * x - 1.0).Solve(1.0, 3.0, false), 3);
+        }
+
+        [Fact]
         public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
         {
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.
             var solver = new BrentSolverWithValues(x => x * x, 100, 1e-9);
+            Assert.Equal(3.0, solver.SolveForTarget(0.0, 1.0, 9.0, true), 6);
+
+            // A target out of reach throws, and the solver then works on its own function again.
+            Assert.Throws<RootSolverException>(() => solver.SolveForTarget(0.0, 1.0, -1.0, false));
             Assert.Equal(3.0, solver.SolveForTarget(0.0, 1.0, 9.0, true), 6);
         }
 
@@ -97,6 +107,20 @@ namespace Routing.Tests
             // = 2; over heading, the two 90-degree steps beside heading 0: 2 * 0.5 * 90 * 2 = 180.
             Assert.Equal(180.0, CumulativeTables.CalculateWaveLoad(2 * Math.PI, 180.0, false, false, loadCase), 9);
             Assert.Equal(0.0, CumulativeTables.CalculateWaveLoad(0.0, 180.0, false, false, loadCase));
+
+            // In deep water the load is read from a grid built over the one speed; at a whole
+            // period and a grid heading it matches the direct sum.
+            var deep = new CumulativeTables(true);
+            deep.AddWavePoints(10, 0, 5, 8, 8, 10, 40, 40, 5, new[] { Heading(90), Heading(0) });
+            var direct = tables.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20);
+            Assert.NotEqual(0.0, direct);
+            Assert.Equal(direct, deep.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20), 9);
+
+            // A ship at rest in following seas: the table's encounter frequencies are the wave
+            // frequencies, and the added resistance is a number.
+            var following = new CumulativeTables.AngleGroup { Angle = 150, Raw = new[] { 0.8, 0.6 }
+                .Select(omega => new CumulativeTables.RaoSample { OmegaE = omega, Omega0 = omega, SigmaAw = 1 }).ToList() };
+            Assert.True(tables.ComputeSingle(following, 180, 30, 0, 2, 8) > 0);
         }
     }
 }

@@ -52,6 +52,11 @@ namespace Routing.Tests
             Assert.Equal(new DateTime(2026, 1, 1, 10, 0, 0), route.Waypoints[0].Eta);
             // 1852 m and 3704 m: the last waypoint's distance is not counted.
             Assert.Equal(3.0, route.GetTotalDistance().ValueIn(Length2.LengthUnit.NauticalMiles), 6);
+            // With no ETA at the end the legs are summed: 1852 m + 3704 m at 12 m/s take 463 s.
+            route.Waypoints[1].Leg.Speed = route.Waypoints[0].Leg.Speed;
+            Assert.Equal(463, route.GetDuration().TotalSeconds, 6);
+            // The stored line-break marker comes back as a real line break.
+            Assert.Equal("first\r\nsecond", RouteXmlReader.ParseRoute(HostRouteXml.Replace("first", @"first\n\nsecond")).Comment);
         }
 
         [Fact]
@@ -246,6 +251,13 @@ namespace Routing.Tests
                 new[] { "P1", "P2" }, new[] { 45, -30, 0.0, 45 } };
             yield return new object[] { new XDocumentImporter(), TripXml,
                 new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
+            // The last entry of these two ends at the end of the file, with no blank line after it.
+            yield return new object[] { new RecordParser(),
+                "Chart system\n" + R(107145) + ": \"P1\"\n" + R(37018) + ": 45\n" + R(37035) + ": -30\n\n" + R(107145) + ": \"P2\"\n" + R(37018) + ": 1.5\n" + R(37035) + ": 2\n",
+                new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
+            yield return new object[] { new GpsTrackReader(),
+                "[Fuel] \"P1\"\n[-ID] 450000 -0300000\n\n[Fuel] \"P2\"\n[-ID] 013000 0020000\n",
+                new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
         }
 
         [Theory]
@@ -304,6 +316,10 @@ namespace Routing.Tests
             var seg = RouteFileLoader.LoadRoutes(Path("eta.seg")).Single();
             Assert.Equal("Channel", seg.Name);
             Assert.Equal(new DateTime?[] { new DateTime(2026, 3, 2, 14, 30, 0), new DateTime(2026, 3, 3, 9, 15, 0) }, seg.Waypoints.Select(w => w.Eta));
+            // An empty cell inside a row keeps the later cells in their own columns.
+            File.WriteAllText(Path("gap.seg"), "VER,RIF,4.7b2\nHEDGR,NAME,LAT,LIGHT,TOADATE,TOATIME\nSTATE,WP,0\u00b00.0N,0\u00b00.0E,01/01/2026,09:15\n" +
+                "TABLE,NAME,LAT,LIGHT,TOADATE,TOATIME\nLEG,P1,45\u00b00.0N,30\u00b00.0W,,14:30\n");
+            Assert.Equal(new DateTime(2026, 1, 1, 14, 30, 0), RouteFileLoader.LoadRoutes(Path("gap.seg")).Single().Waypoints.Single().Eta);
 
             // Offsets count from the route start, not from the previous waypoint.
             List<Route5> trip;
@@ -323,6 +339,20 @@ namespace Routing.Tests
             Assert.Equal(new[] { "L1: A C", "L2: B D" }, parts.Select(r => r.Name + ": " + string.Join(" ", r.Waypoints.Select(w => w.Name))));
             Assert.Equal(new DateTime?[] { new DateTime(2026, 3, 1, 8, 0, 0), null, null, null }, parts.SelectMany(r => r.Waypoints).Select(w => w.Eta));
             Assert.All(parts.SelectMany(r => r.Waypoints), w => Assert.True(w.Leg.GreatCircle));
+        }
+
+        [Fact]
+        public void StreamedRouteGivesEveryWaypointTheFileDefaults()
+        {
+            // The defaults element's cross-track distance, in metres, reaches both waypoints.
+            var content = "<" + R(69896) + " xmlns='" + R(104675) + "'><" + R(112708) + "><" + R(104579) + "><" + R(104586) + ">100</" + R(104586) + "></" + R(104579) + "></" + R(112708) + ">" +
+                "<" + R(70860) + " " + R(164) + "='P1'><" + R(104607) + " " + R(104624) + "='45' " + R(104641) + "='-30'/></" + R(70860) + ">" +
+                "<" + R(70860) + " " + R(164) + "='P2'><" + R(104607) + " " + R(104624) + "='1.5' " + R(104641) + "='2'/></" + R(70860) + "></" + R(69896) + ">";
+            List<Route5> routes;
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content)))
+                routes = new StreamingXmlImporter().ParseRecords(stream);
+
+            Assert.All(routes.Single().Waypoints, w => Assert.Equal(100, w.Leg.PlannedPortCrossTrack.Meters, 6));
         }
 
         [Fact]
