@@ -135,9 +135,9 @@ namespace Routing
         }
         public override int GetHashCode()
         {
-            // GetHashCode hashes the raw y, so a point with y of minus PoleUnits and its match
-            // with plus PoleUnits may hash differently even though AreEqual counts them equal.
-            return x * 47 ^ y;
+            // GetHashCode treats a y of minus PoleUnits as plus PoleUnits, matching AreEqual.
+            int hy = y == -CoordinateConverter.PoleUnits ? CoordinateConverter.PoleUnits : y;
+            return x * 47 ^ hy;
         }
         public static bool AreEqual(TileIndex2 a, TileIndex2 b)
         {
