@@ -117,7 +117,7 @@ namespace Routing {
         }
 
         public override int GetHashCode() {
-            return latitudeUnits * 397 ^ longitudeUnits;
+            return latitudeUnits * 397 ^ (longitudeUnits == -CoordinateEncoding.HalfCircle ? CoordinateEncoding.HalfCircle : longitudeUnits);
         }
 
         /// <summary>
