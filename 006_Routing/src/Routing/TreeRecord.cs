@@ -106,6 +106,10 @@ namespace Routing
         /// </summary>
         private string FormatTree(TreeNode curLevel, int tabLevel)
         {
+            if (curLevel == null)
+            {
+                return "";
+            }
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.Append("");
 
@@ -179,6 +183,7 @@ namespace Routing
 
             // The search does not stop at the first hit. When a label repeats, the last node
             // visited sets the depth.
+            depthIndex = 0;
             foreach (TreeNode sublevel in rootNode.Children)
             {
                 SearchDepth(labelCode, sublevel, 1);
