@@ -144,6 +144,10 @@ namespace Routing
                             // entry.Name is only the file-name part of the entry, so folders
                             // inside the archive are flattened into destRoot and same-named
                             // entries overwrite one another.
+                            if (string.IsNullOrEmpty(entry.Name))
+                            {
+                                continue;
+                            }
                             var entryPath = Path.GetFullPath(Path.Combine(destRoot, entry.Name));
                             // Any entry that resolves outside destRoot aborts the whole
                             // extraction, and files already written stay on disk.
