@@ -207,6 +207,15 @@ namespace Routing.Tests
             Assert.True(File.Exists(Path.Combine(paths.PublicationsPath, "NP100_1.pdf")));
             Assert.Equal(installer.CountPendingSteps(), steps);
 
+            // A folder with one permit file: recording the permits is its one progress step.
+            string permits = Path.Combine(folder, "permits");
+            Directory.CreateDirectory(permits);
+            File.WriteAllText(Path.Combine(permits, "Permits.xml"), "<p/>");
+            steps = 0;
+            installer = new UpdateInstaller(new InstallationChecker(permits, paths), paths, new FileBackedStore(paths.Root), string.Empty, _ => { }, () => steps++, new System.Threading.CancellationTokenSource());
+            installer.InstallAsync(false).GetAwaiter().GetResult();
+            Assert.Equal(1, steps);
+
             Directory.CreateDirectory(Path.Combine(source, "a"));
             Directory.CreateDirectory(Path.Combine(source, "b"));
             File.WriteAllText(Path.Combine(source, "a", "Permits.xml"), "<p/>");

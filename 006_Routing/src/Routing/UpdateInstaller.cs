@@ -135,8 +135,7 @@ namespace Routing
 				totalOperations += 1;
 			}
 
-			// RecordPermitsAsync never calls stepCompleted, so this step is counted but never
-			// reported as done.
+			// RecordPermitsAsync calls stepCompleted once, so this step counts as one.
 			if (installationChecker.HasPermitsFile)
 			{
 				totalOperations += 1;
@@ -219,6 +218,7 @@ namespace Routing
                 DateTime.UtcNow, this.installationChecker.PermitsFile);
             fileStore.Record(installationChecker.PermitsFile,
                 FileStore.ProgressStatus.Completed);
+            stepCompleted();
         }
 
         private async Task CopyDirectoryAsync(string sourceFolder, string destinationFolder)
