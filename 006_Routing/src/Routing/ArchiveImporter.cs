@@ -153,7 +153,7 @@ namespace Routing
                 var restoreFolders = GetRestoreFolders();
 
                 // Open zip file
-                using (FileStream zipToOpen = new FileStream(path, FileMode.Open))
+                using (FileStream zipToOpen = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Read))
                 {
                     // The total includes the manifest and any skipped overlay entries, so the
@@ -257,7 +257,7 @@ namespace Routing
 
         private ProductReport ReadManifest(string path)
         {
-            using (FileStream zipToOpen = new FileStream(path, FileMode.Open))
+            using (FileStream zipToOpen = new FileStream(path, FileMode.Open, FileAccess.Read))
             using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Read))
             {
                 return ProductReport.ReadFromArchive(archive);

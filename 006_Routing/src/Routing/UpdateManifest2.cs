@@ -247,7 +247,7 @@ namespace Routing
         {
             // FileMode.Open throws when the file does not exist; the stream is closed even when
             // parsing fails.
-            using (FileStream stream = new FileStream(file, FileMode.Open))
+            using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
                 return UpdateManifest2.LoadFromStream(stream);
             }
