@@ -608,9 +608,13 @@ namespace Routing
                     if (format == ResourceStrings.GetString(382627))
                     {
                         // This gives whole degrees and decimal minutes. For example, 12.5 gives 12
-                        // and 30.0.
+                        // and 30.0. The minutes carry the sign when the degrees are zero.
                         double minutes = Math.Abs(degrees * 60 % 60);
                         int wholeDegrees = (int)degrees;
+                        if (wholeDegrees == 0 && degrees < 0)
+                        {
+                            minutes = -minutes;
+                        }
                         return string.Format(provider, ResourceStrings.GetString(382666), wholeDegrees, minutes);
                     }
                     else
@@ -624,6 +628,17 @@ namespace Routing
                             double seconds = Math.Abs(degrees - (int)(degrees * 60d) / 60d) * 3600;
                             double minutes = (int)Math.Abs(degrees * 60 % 60);
                             int wholeDegrees = (int)degrees;
+                            if (wholeDegrees == 0 && degrees < 0)
+                            {
+                                if (minutes != 0)
+                                {
+                                    minutes = -minutes;
+                                }
+                                else
+                                {
+                                    seconds = -seconds;
+                                }
+                            }
                             return string.Format(provider, ResourceStrings.GetString(382703), wholeDegrees, minutes, seconds);
                         }
                         else

@@ -401,10 +401,15 @@ namespace Routing
                     {
                         // Degrees are truncated toward zero and minutes are made positive. For
                         // example, 12.5 gives 750 % 60 = 30, which formats as 12 and 30. An input
-                        // of -12.5 gives -12 and 30, so the sign appears only on the degrees.
+                        // of -12.5 gives -12 and 30, so the sign appears only on the degrees, or on
+                        // the minutes when the degrees are zero.
                         var num2 = Math.Abs(num * 60.0 % 60.0);
 
                         var num3 = (int)num;
+                        if (num3 == 0 && num < 0.0)
+                        {
+                            num2 = -num2;
+                        }
                         return string.Format(provider, ResourceStrings.GetString(382666), num3, num2);
                     }
                 case "DMS":
@@ -417,6 +422,17 @@ namespace Routing
                         double num5 = (int)Math.Abs(num * 60.0 % 60.0);
 
                         var num6 = (int)num;
+                        if (num6 == 0 && num < 0.0)
+                        {
+                            if (num5 != 0.0)
+                            {
+                                num5 = -num5;
+                            }
+                            else
+                            {
+                                num4 = -num4;
+                            }
+                        }
                         return string.Format(provider, ResourceStrings.GetString(382703), num6, num5, num4);
                     }
                 case "D+":
