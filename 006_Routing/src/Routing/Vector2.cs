@@ -91,12 +91,12 @@ namespace Routing
             AsVector.ToPolar(in unmanaged._y, out var v2_end_x, out var v2_end_y);
 
             //compare the two `start` points
-            var min_x = Math.Max(start_x, v2_x);
-            var min_y = Math.Max(start_y, v2_y);
+            var min_x = Math.Min(start_x, v2_x);
+            var min_y = Math.Min(start_y, v2_y);
 
             //compare the two `end` points
-            var max_x = Math.Min(end_x, v2_end_x);
-            var max_y = Math.Min(end_y, v2_end_y);
+            var max_x = Math.Max(end_x, v2_end_x);
+            var max_y = Math.Max(end_y, v2_end_y);
 
             return new Envelope<D>(AsVector.FromCoordinates(min_x, min_y), AsVector.FromCoordinates(max_x, max_y));
         }
