@@ -13,6 +13,7 @@ namespace Routing
         private WindowMessenger messenger;
         private StatusViewModel statusViewModel;
         private System.Threading.CancellationTokenSource cancellationSource;
+        private readonly System.Threading.SemaphoreSlim fetchGate = new System.Threading.SemaphoreSlim(1, 1);
         private System.Timers.Timer offlineTimer;
         
         private RelayCommand2 refreshCommand;
@@ -334,6 +335,7 @@ namespace Routing
                     await System.Threading.Tasks.Task.Delay(100);
                 }
             }
+            await this.fetchGate.WaitAsync();
             try
             {
                 this.Busy = true;
@@ -373,6 +375,7 @@ namespace Routing
                 // loop above, so it must run on every exit path, cancellation included.
                 this.cancellationSource = null;
                 this.Busy = false;
+                this.fetchGate.Release();
             }
         }
         private async System.Threading.Tasks.Task RunRefreshAsync()
