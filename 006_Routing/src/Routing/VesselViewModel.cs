@@ -40,7 +40,7 @@ namespace Routing
             EventDispatcher eventDispatcher)
         {
             // Any failure while loading or saving is shown in ValidationMessage and logged,
-            // instead of stopping the screen from opening. _vesselModel may then still be null.
+            // instead of stopping the screen from opening. An empty specification is used if none was loaded.
             try
             {
                 _eventDispatcher = eventDispatcher;
@@ -74,6 +74,9 @@ namespace Routing
             catch (Exception ex)
             {
                 ValidationMessage = ex.Message;
+
+                if (_vesselModel == null)
+                    _vesselModel = new VesselSpecification();
 
                 CrashLogger.WriteToFile("Problem with constructing vessel details" ,ex);
             }
