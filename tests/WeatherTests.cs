@@ -95,6 +95,11 @@ namespace Routing.Tests
                 Assert.Equal("ice chart", File.ReadAllText(file));
                 Assert.False(cache.DownloadFileAsync(url, System.Threading.CancellationToken.None, "token").GetAwaiter().GetResult());
                 Assert.Equal(2, requests);
+                // A forecast archive that can't be unpacked is not kept as if it were cached: the
+                // next call fetches it again.
+                string general = "http://127.0.0.1:" + port + "/" + ResourceStrings.GetString(2558) + "/" + ResourceStrings.GetString(3375) + "north";
+                for (int i = 0; i < 2; i++)
+                    Assert.ThrowsAny<Exception>(() => cache.DownloadFileAsync(general, System.Threading.CancellationToken.None, "token").GetAwaiter().GetResult());
             }
             finally
             {

@@ -353,6 +353,7 @@ namespace Routing
                         continue;
                     }
 
+                    DeletePath(localPath);
                     throw;
                 }
             }
@@ -381,6 +382,11 @@ namespace Routing
         /// </summary>
         private static void PruneDirectory(string directory, string searchPattern, DateTime cutoff, string suffix = "")
         {
+            if (!Directory.Exists(directory))
+            {
+                return;
+            }
+
             // After sorting newest first and skipping the newest, SkipWhile drops the run still
             // inside the cutoff, and everything after it is older.
             var value = (from path in Directory.EnumerateFileSystemEntries(directory, searchPattern)
