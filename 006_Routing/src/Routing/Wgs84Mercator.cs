@@ -60,9 +60,9 @@ namespace Routing {
         /// <returns>Celestial latitude in degrees.</returns>
         public static double GeodeticToGeocentricLatitude(double a)
         {
-            // This divides by b/a once, so |result| ≥ |input| away from 0 and ±90. At exactly ±90,
+            // This multiplies by (b/a)², so |result| ≤ |input| away from 0 and ±90. At exactly ±90,
             // Tan is huge but finite, and the result stays close to ±90.
-            return ToDegrees(Atan(Tan(ToRadians(a)) / AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio * AxisRatio));
         }
 
         /// <summary>
@@ -72,9 +72,9 @@ namespace Routing {
         /// <returns>Celestial latitude in degrees.</returns>
         public static double GeodeticToGeocentricLatitudeApprox(double a)
         {
-            // The divisor is a literal rather than AxisRatio, so the two methods give different
-            // values for the same input.
-            return ToDegrees(Atan(Tan(ToRadians(a)) / 0.9933056199957391));
+            // The factor is a literal rather than AxisRatio, so the two methods may differ slightly
+            // for the same input.
+            return ToDegrees(Atan(Tan(ToRadians(a)) * 0.9933056199957391));
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace Routing {
         /// <returns>Geodetic lattitude in degrees.</returns>
         public static double GeocentricToGeodeticLatitude(double a)
         {
-            // Multiplying by b/a undoes GeodeticToGeocentricLatitude exactly (up to rounding) for
+            // Dividing by (b/a)² undoes GeodeticToGeocentricLatitude exactly (up to rounding) for
             // |a| < 90.
-            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Routing {
         /// <returns>Geocentric latitude in degrees.</returns>
         public static double ToGeocentricLatitude(double a)
         {
-            return ToDegrees(Atan(Tan(ToRadians(a)) / AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio * AxisRatio));
         }
 
         /// <summary>
@@ -198,8 +198,8 @@ namespace Routing {
         /// <returns>Geodetic latitude in degrees.</returns>
         public static double GeocentricToGeodeticLatitudeSquared(double a)
         {
-            // This multiplies by (b/a)², not b/a, so it does not invert ToGeocentricLatitude.
-            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio * AxisRatio));
+            // This divides by (b/a)², so it inverts ToGeocentricLatitude.
+            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Routing {
         /// <returns>Geodetic latitude in degrees.</returns>
         public static double GeocentricToGeodeticLatitudeSimple(double a)
         {
-            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
         }
 
         #endregion
