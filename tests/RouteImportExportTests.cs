@@ -251,6 +251,9 @@ namespace Routing.Tests
                 new[] { "P1", "P2" }, new[] { 45, -30, 0.0, 45 } };
             yield return new object[] { new XDocumentImporter(), TripXml,
                 new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
+            // The leg type is optional.
+            yield return new object[] { new XDocumentImporter(), TripXml.Replace("<" + R(104878) + ">x</" + R(104878) + ">", ""),
+                new[] { "P1", "P2" }, new[] { 45, -30, 1.5, 2.0 } };
             // The last entry of these two ends at the end of the file, with no blank line after it.
             yield return new object[] { new RecordParser(),
                 "Chart system\n" + R(107145) + ": \"P1\"\n" + R(37018) + ": 45\n" + R(37035) + ": -30\n\n" + R(107145) + ": \"P2\"\n" + R(37018) + ": 1.5\n" + R(37035) + ": 2\n",

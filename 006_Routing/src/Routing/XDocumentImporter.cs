@@ -87,8 +87,7 @@ namespace Routing
             string name = node.Attribute(ResourceStrings.GetString(11696)).Value;
             double latitude = (double)node.Element(ResourceStrings.GetString(37018));
             double longitude = (double)node.Element(ResourceStrings.GetString(37035));
-            // Leg type may be absent here, but GetLegKind calls Contains on it, so a missing
-            // element throws.
+            // Leg type may be absent here; a missing element gives a geodesic leg.
             string legType = (string)node.Element(ResourceStrings.GetString(104878));
 
             return new WayPoint2(name, string.Empty, Coordinate3.FromAngles(latitude, longitude, Severity2.None), GetLegKind(legType));
@@ -97,7 +96,7 @@ namespace Routing
         private RouteLeg2.LegKind GetLegKind(string from)
         {
             // A substring match, so any leg type text containing the rhumb marker counts as rhumb.
-            if (from.Contains(ResourceStrings.GetString(74469)))
+            if (from != null && from.Contains(ResourceStrings.GetString(74469)))
             {
                 return RouteLeg2.LegKind.Rhumb;
             }
