@@ -114,6 +114,10 @@ namespace Routing
             {
                 if (sourceGroups.Keys.Concat(targetGroups.Keys).Distinct().Count() == 1)
                 {
+                    foreach (DiffEdit edit in CompareAttributes(path, source, target))
+                    {
+                        yield return edit;
+                    }
                     foreach (DiffEdit edit in MatchChildren(path, sourceChildren, targetChildren, target))
                     {
                         yield return edit;
@@ -147,6 +151,12 @@ namespace Routing
                     }
                     List<XmlElement> remainingTargets = targetGroups[step.NodeName];
                     XmlElement targetChild = target.SelectSingleNode(step.ToString()) as XmlElement;
+                    if (targetChild == null)
+                    {
+                        inserts.Add(new InsertEdit(path.CreateFactory()));
+                        path.Pop();
+                        continue;
+                    }
                     foreach (DiffEdit edit in CompareElements(path, source.SelectSingleNode(step.ToString()) as XmlElement, targetChild))
                     {
                         childEdits.Add(edit);
@@ -378,9 +388,9 @@ namespace Routing
             XmlElement first = sourceElements[0];
 
             // Candidates come only from the first source element: each attribute as "@name" and
-            // each child element as "name/". Lists are tried in that order, and the first one
+            // each child element as "name". Lists are tried in that order, and the first one
             // unique on both sides wins.
-            IEnumerable<string> candidates = first.Attributes.OfType<XmlAttribute>().Select(attribute => "@" + attribute.Name).Concat(first.ChildNodes.OfType<XmlElement>().Select(child => child.Name + "/"));
+            IEnumerable<string> candidates = first.Attributes.OfType<XmlAttribute>().Select(attribute => "@" + attribute.Name).Concat(first.ChildNodes.OfType<XmlElement>().Select(child => child.Name));
             foreach (string key in candidates)
             {
                 if (this.IsUniqueKey(sourceElements, key))
