@@ -31,6 +31,7 @@ namespace Routing
             header.Add(new XElement(ResourceStrings.GetString(105264), new XAttribute(ResourceStrings.GetString(164), ResourceStrings.GetString(114480)), new XAttribute(ResourceStrings.GetString(112958), 0)));
             header.Add(new XElement(ResourceStrings.GetString(105264), new XAttribute(ResourceStrings.GetString(164), ResourceStrings.GetString(114533)), new XAttribute(ResourceStrings.GetString(112958), 0)));
 
+            root.Add(header);
             root.Add(new XElement(ResourceStrings.GetString(114580)));
             root.Add(new XElement(ResourceStrings.GetString(114597)));
 
