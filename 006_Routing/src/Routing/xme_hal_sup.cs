@@ -64,7 +64,7 @@ namespace Routing
 		{
 			get
 			{
-				return this.children.Any( filter => filter.MatchesAll );
+				return this.children.All( filter => filter.MatchesAll );
 			}
 		}
 
