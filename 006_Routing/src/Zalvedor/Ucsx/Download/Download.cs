@@ -282,7 +282,7 @@ namespace Routing
 
         public string GetSummary()
         {
-            return string.Format("Successful Downloads {0}, Failed Downloads {1}", downloadedCount, listedCount);
+            return string.Format("Successful Downloads {0}, Failed Downloads {1}", downloadedCount, listedCount - downloadedCount);
         }
     }
 
