@@ -472,9 +472,19 @@ namespace PRIRORIO.Updating
 
 		public void Dispose()
 		{
-			// This calls Object.Finalize through reflection and then suppresses finalization. Any
-			// cleanup must therefore sit in a Finalize override of this partial class, and Dispose
-			// runs that cleanup at most once through the finalizer path.
+			// Every sink still advised is unadvised and the connection point released here; the
+			// Object.Finalize call through reflection and SuppressFinalize follow.
+			lock (this)
+			{
+				if (this.m_ConnectionPoint != null)
+				{
+					foreach (_IUpdateEvents_SinkHelper sink in this.m_aEventSinkHelpers)
+						this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+					this.m_ConnectionPoint = null;
+					this.m_aEventSinkHelpers = null;
+				}
+			}
 			typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 			System.GC.SuppressFinalize(this);
 		}
@@ -698,6 +708,17 @@ namespace PRIRORIO.Updating
 
 		public void Dispose()
 		{
+			lock (this)
+			{
+				if (this.m_ConnectionPoint != null)
+				{
+					foreach (_IApplyDataUpdatesEvents_SinkHelper sink in this.m_aEventSinkHelpers)
+						this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+					this.m_ConnectionPoint = null;
+					this.m_aEventSinkHelpers = null;
+				}
+			}
 			typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 			System.GC.SuppressFinalize(this);
 		}

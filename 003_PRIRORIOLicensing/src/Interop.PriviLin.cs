@@ -139,6 +139,15 @@ namespace PRIRORIO.Licensing {
         }
         
         public void Dispose() {
+            lock (this) {
+                if (this.m_ConnectionPoint != null) {
+                    foreach (_IKeyManagerEvents_SinkHelper sink in this.m_aEventSinkHelpers)
+                        this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }

@@ -298,6 +298,17 @@ namespace PRIRORIO.ADRS1345
 
         public void Dispose()
         {
+            lock (this)
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_IApplicationEvents_SinkHelper sink in this.m_aEventSinkHelpers)
+                        this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             GC.SuppressFinalize(this);
         }

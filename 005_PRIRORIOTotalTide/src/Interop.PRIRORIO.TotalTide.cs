@@ -357,9 +357,20 @@ namespace PRIRORIO.TotalTide
 
         public void Dispose()
         {
-            // This looks up object.Finalize and invokes it on this instance, so the most derived
-            // finalizer runs now. SuppressFinalize then stops the GC from running it a second
-            // time.
+            // Every sink still advised is unadvised and the connection point released first. Then
+            // object.Finalize is invoked on this instance and SuppressFinalize stops the GC from
+            // running it a second time.
+            lock (this)
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_IApplication2Events_SinkHelper sink in this.m_aEventSinkHelpers)
+                        this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }

@@ -467,6 +467,17 @@ namespace PRIRORIO.Lights {
 
         public void Dispose()
         {
+            lock (this)
+            {
+                if (this.m_ConnectionPoint != null)
+                {
+                    foreach (_IApplicationEvents_SinkHelper sink in this.m_aEventSinkHelpers)
+                        this.m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+                    Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                    this.m_ConnectionPoint = null;
+                    this.m_aEventSinkHelpers = null;
+                }
+            }
             GC.SuppressFinalize(this);
         }
     }
