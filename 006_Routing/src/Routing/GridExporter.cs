@@ -22,35 +22,35 @@ namespace Routing
         private TimeSpan[] timeStamps;
         private bool debug;
 
-        public GridExporter(ForecastFile[] a, Boolean b)
+        public GridExporter(ForecastFile[] forecastFiles, Boolean debugOutput)
         {
-            debug = b;  // debug - write original data
+            debug = debugOutput;  // debug - write original data
 
             // All records from every file are pooled here. First() throws on an empty set, so at
             // least one record is required.
-            VolumeImage[] c = a.SelectMany(f => f.Records).ToArray();
-            VolumeImage d = c.First();
-            latitudeStep = GetLatitudeStep(d);
-            longitudeStep = GetLongitudeStep(d);
+            VolumeImage[] records = forecastFiles.SelectMany(f => f.Records).ToArray();
+            VolumeImage firstRecord = records.First();
+            latitudeStep = GetLatitudeStep(firstRecord);
+            longitudeStep = GetLongitudeStep(firstRecord);
             // Exact double comparison is used, so every record must report the same latitude and
             // longitude cell size as the first one. Otherwise the whole export is rejected.
-            CheckUniformSteps(latitudeStep, longitudeStep, c);
-            FindBounds(c);
-            Tuple<int, int> e = GetGridSize();
-            numColumns = e.Item1;
-            numRows = e.Item2;
-            timeReference = d.ReferenceTime;
+            CheckUniformSteps(latitudeStep, longitudeStep, records);
+            FindBounds(records);
+            Tuple<int, int> gridSize = GetGridSize();
+            numColumns = gridSize.Item1;
+            numRows = gridSize.Item2;
+            timeReference = firstRecord.ReferenceTime;
 
             // time stamp bins
-            timeStamps = GetTimeStamps(c);
+            timeStamps = GetTimeStamps(records);
 
             // output XML
 
             // value part outputs
             XElement GridData = new XElement("GridData");
-            foreach (Measurement g in GetMeasurements())
+            foreach (Measurement measurement in GetMeasurements())
             {
-                GridData.Add(CreateGridDataValue(a, g, timeStamps));
+                GridData.Add(CreateGridDataValue(forecastFiles, measurement, timeStamps));
             }
 
             // main body
@@ -69,21 +69,21 @@ namespace Routing
 
         public XElement GridDataElement { get => gridDataElement; set => gridDataElement = value; }
 
-        private static double GetLatitudeStep(VolumeImage a)
+        private static double GetLatitudeStep(VolumeImage record)
         {
-            return a.Shape.LatLonGrid.LatitudeStep.UnitValue;
+            return record.Shape.LatLonGrid.LatitudeStep.UnitValue;
         }
 
-        private static double GetLongitudeStep(VolumeImage a)
+        private static double GetLongitudeStep(VolumeImage record)
         {
-            return a.Shape.LatLonGrid.LongitudeStep.UnitValue;
+            return record.Shape.LatLonGrid.LongitudeStep.UnitValue;
         }
 
-        private static void CheckUniformSteps(double a, double b, VolumeImage[] c)
+        private static void CheckUniformSteps(double latitudeStep, double longitudeStep, VolumeImage[] records)
         {
-            foreach (VolumeImage e in c)
+            foreach (VolumeImage record in records)
             {
-                if (a != GetLatitudeStep(e) || b != GetLongitudeStep(e))
+                if (latitudeStep != GetLatitudeStep(record) || longitudeStep != GetLongitudeStep(record))
                 {
                     throw new InvalidDataException("Non-unique location reference points");
                 }
@@ -95,30 +95,30 @@ namespace Routing
         /// indexing in MergeGrids. Seeding from the first record keeps NaN out of the
         /// Math.Max/Math.Min chain.
         /// </summary>
-        private void FindBounds(VolumeImage[] a)
+        private void FindBounds(VolumeImage[] records)
         {
-            VolumeImage b = a.First();
+            VolumeImage firstRecord = records.First();
 
             // These are also initialised with the first record's corner data,
             // but important as this becomes the new data origin
 
             // top right
-            maxLatitude = b.Shape.LatLonGrid.MaxLatitude.UnitValue;
-            maxLongitude = b.Shape.LatLonGrid.MaxLongitude.UnitValue;
+            maxLatitude = firstRecord.Shape.LatLonGrid.MaxLatitude.UnitValue;
+            maxLongitude = firstRecord.Shape.LatLonGrid.MaxLongitude.UnitValue;
 
             // bottom left
-            minLatitude = b.Shape.LatLonGrid.MinLatitude.UnitValue;
-            minLongitude = b.Shape.LatLonGrid.MinLongitude.UnitValue;
+            minLatitude = firstRecord.Shape.LatLonGrid.MinLatitude.UnitValue;
+            minLongitude = firstRecord.Shape.LatLonGrid.MinLongitude.UnitValue;
 
-            foreach (VolumeImage d in a)
+            foreach (VolumeImage record in records)
             {
                 // top right
-                maxLatitude = Math.Max(maxLatitude, d.Shape.LatLonGrid.MaxLatitude.UnitValue);
-                maxLongitude = Math.Max(maxLongitude, d.Shape.LatLonGrid.MaxLongitude.UnitValue);
+                maxLatitude = Math.Max(maxLatitude, record.Shape.LatLonGrid.MaxLatitude.UnitValue);
+                maxLongitude = Math.Max(maxLongitude, record.Shape.LatLonGrid.MaxLongitude.UnitValue);
 
                 // bottom left
-                minLatitude = Math.Min(minLatitude, d.Shape.LatLonGrid.MinLatitude.UnitValue);
-                minLongitude = Math.Min(minLongitude, d.Shape.LatLonGrid.MinLongitude.UnitValue);
+                minLatitude = Math.Min(minLatitude, record.Shape.LatLonGrid.MinLatitude.UnitValue);
+                minLongitude = Math.Min(minLongitude, record.Shape.LatLonGrid.MinLongitude.UnitValue);
             }
         }
 
@@ -135,28 +135,28 @@ namespace Routing
             return new Tuple<int, int>((int)(1 + Math.Round(x2 / longitudeStep)), (int)x3);
         }
 
-        public static double[,] CreateGrid(int a, int b)
+        public static double[,] CreateGrid(int columnCount, int rowCount)
         {
-            double[,] c = new double[a, b];
-            for (int x = 0; x < a; x++)
+            double[,] grid = new double[columnCount, rowCount];
+            for (int x = 0; x < columnCount; x++)
             {
-                for (int y = 0; y < b; y++)
+                for (int y = 0; y < rowCount; y++)
                 {
                     // NaN marks cells no record covers. FormatGrid writes the measurement's Index
                     // for these cells instead of a scaled value.
-                    c[x, y] = Double.NaN;
+                    grid[x, y] = Double.NaN;
                 }
             }
-            return c;
+            return grid;
         }
 
-        private static TimeSpan[] GetTimeStamps(VolumeImage[] a)
+        private static TimeSpan[] GetTimeStamps(VolumeImage[] records)
         {
             // Distinct requires IEquatable<T> to be implemented
 
             // Offsets are not mergeable - they are relative to the strata start time
 
-            return a.Select(r => r.Interval).OrderBy(t => t).Distinct().ToArray();
+            return records.Select(r => r.Interval).OrderBy(t => t).Distinct().ToArray();
         }
 
         private string GetTimeStampsText()
@@ -183,131 +183,127 @@ namespace Routing
             };
         }
 
-        private static string FormatTime(DateTime a)
+        private static string FormatTime(DateTime time)
         {
             // ToUniversalTime treats an Unspecified kind as local time, so the literal Z is only
             // correct for the result after conversion.
-            var zzzz = a.ToUniversalTime();
-            return zzzz.ToString("yyyy-MM-ddTHH:mm:ss.ffffffZ", CultureInfo.InvariantCulture);
+            var utc = time.ToUniversalTime();
+            return utc.ToString("yyyy-MM-ddTHH:mm:ss.ffffffZ", CultureInfo.InvariantCulture);
         }
 
-        private VolumeImage[] FindRecords(ForecastFile[] a, FlagCode b, TimeSpan c)
+        private VolumeImage[] FindRecords(ForecastFile[] forecastFiles, FlagCode code, TimeSpan offset)
         {
             // Records are matched by both the file offset and the measurement code. An offset with
             // no matching record produces no gridRow, so the number of rows can be lower than the
             // number of time stamps.
-            return a.Where(f => f.Offset == c).SelectMany(f => f.Records).Where(r => r.Code == b).ToArray();
+            return forecastFiles.Where(f => f.Offset == offset).SelectMany(f => f.Records).Where(r => r.Code == code).ToArray();
         }
 
         // GridDataValue is delimited by pipe
-        XElement CreateGridDataValue(ForecastFile[] a, Measurement b, TimeSpan[] c)
+        XElement CreateGridDataValue(ForecastFile[] forecastFiles, Measurement measurement, TimeSpan[] offsets)
         {
-            XElement d = new XElement("gridDataValue",
-                new XAttribute("dataElementId", b.GetSymbol()),
-                new XAttribute("gridDataValueId", b.GetDescription()),
-                new XAttribute("minimum", b.Index),
-                new XAttribute("minimumPhysical", b.Low),
-                new XAttribute("resolution", b.High));
+            XElement valueElement = new XElement("gridDataValue",
+                new XAttribute("dataElementId", measurement.GetSymbol()),
+                new XAttribute("gridDataValueId", measurement.GetDescription()),
+                new XAttribute("minimum", measurement.Index),
+                new XAttribute("minimumPhysical", measurement.Low),
+                new XAttribute("resolution", measurement.High));
 
             // find the straum for this time
-            foreach (TimeSpan e in c)
+            foreach (TimeSpan offset in offsets)
             {
-                VolumeImage[] f = FindRecords(a, b.Kind, e);
-                Boolean g = f.Any();
+                VolumeImage[] records = FindRecords(forecastFiles, measurement.Kind, offset);
+                Boolean hasRecords = records.Any();
 
                 // Time steps with no data are skipped entirely rather than written as an
                 // all-missing block.
-                if (g)
+                if (hasRecords)
                 {
-                    double[,] h = MergeGrids(f);
+                    double[,] grid = MergeGrids(records);
 
                     // Option to debug the preprocessed data block
                     if (debug)
                     {
-                        d.Add(new XElement("gridRow",
-                            new XComment(String.Format("Text grid values for '{0}' - '{1}' prior to processing", b.GetDescription(), e)),
-                            FormatGrid(h, b)));
+                        valueElement.Add(new XElement("gridRow",
+                            new XComment(String.Format("Text grid values for '{0}' - '{1}' prior to processing", measurement.GetDescription(), offset)),
+                            FormatGrid(grid, measurement)));
                     }
                     else
                     {
-                        d.Add(new XElement("gridRow",
-                            FormatGrid(h, b)));
+                        valueElement.Add(new XElement("gridRow",
+                            FormatGrid(grid, measurement)));
                     }
                 }
             }
 
-            return d;
+            return valueElement;
         }
 
-        private double[,] MergeGrids(VolumeImage[] a)
+        private double[,] MergeGrids(VolumeImage[] records)
         {
             //..Find the index of the data - Populate by row
-            double[,] b = CreateGrid(numColumns, numRows);
+            double[,] grid = CreateGrid(numColumns, numRows);
 
-            foreach (VolumeImage e in a)
+            foreach (VolumeImage record in records)
             {
-                ChunkData i = e.Shape.LatLonGrid;
-                MilliSpan j = i.MinLatitude;
+                ChunkData area = record.Shape.LatLonGrid;
                 // start pos of this grid
-                double y = j.UnitValue;
-                j = i.MinLongitude;
-                double at = j.UnitValue;
+                double startLatitude = area.MinLatitude.UnitValue;
+                double startLongitude = area.MinLongitude.UnitValue;
                 // cell size of this grid
-                CompactMilliSpan l = i.LatitudeStep;
-                double m = l.UnitValue;
-                l = i.LongitudeStep;
-                double n = l.UnitValue;
+                double cellLatitude = area.LatitudeStep.UnitValue;
+                double cellLongitude = area.LongitudeStep.UnitValue;
 
                 // get the index of this strata
-                double o = (at - minLongitude) / (n);
-                double p = (y - minLatitude) / (m);
+                double columnOffset = (startLongitude - minLongitude) / (cellLongitude);
+                double rowOffset = (startLatitude - minLatitude) / (cellLatitude);
 
                 // get the grid in the sub grid
-                double[,] q = e.ToGrid();
+                double[,] recordGrid = record.ToGrid();
 
-                // put it into b, translating the index
-                for (int r = 0; r < e.Shape.LatLonGrid.LengthY; r++)
+                // put it into grid, translating the index
+                for (int r = 0; r < record.Shape.LatLonGrid.LengthY; r++)
                 {
-                    for (int s = 0; s < e.Shape.LatLonGrid.LengthX; s++)
+                    for (int s = 0; s < record.Shape.LatLonGrid.LengthX; s++)
                     {
                         // Column and row offsets come from rounding the distance to the overall
                         // minimum divided by this record's own cell size. This lines up only
                         // because all records share one cell size and start on whole-cell
                         // multiples from the minimum corner.
-                        int t = s + (int)Math.Round(o);
-                        int u = r + (int)Math.Round(p);
+                        int column = s + (int)Math.Round(columnOffset);
+                        int row = r + (int)Math.Round(rowOffset);
 
                         // The merged grid and the record grid are both indexed [column, row], i.e.
                         // [longitude, latitude]. Where records overlap, the one later in the array
                         // overwrites earlier values.
-                        b[t, u] = q[s, r];
+                        grid[column, row] = recordGrid[s, r];
                     }
                 }
             }
-            return b;
+            return grid;
         }
 
-        private string FormatGrid(double[,] a, Measurement b)
+        private string FormatGrid(double[,] grid, Measurement measurement)
         {
-            StringBuilder c = new StringBuilder();
-            String d = b.Index.ToString();
+            StringBuilder text = new StringBuilder();
+            String missingText = measurement.Index.ToString();
             // In debug mode every cell is padded to width 3, and each row ends on its own line to
             // keep the layout readable. Otherwise the output is one continuous pipe-separated
             // string.
             if (debug) // add width formatting to all values
             {
-                d = d.PadLeft(3);
-                c.AppendLine();
+                missingText = missingText.PadLeft(3);
+                text.AppendLine();
             }
 
-            for (int e = 0; e < numRows; e++)
+            for (int row = 0; row < numRows; row++)
             {
                 for (int i = 0; i < numColumns; i++)
                 {
-                    double j = a[i, e];
-                    if (Double.IsNaN(j))
+                    double value = grid[i, row];
+                    if (Double.IsNaN(value))
                     {
-                        c.Append(d);
+                        text.Append(missingText);
                     }
                     else
                     {
@@ -315,32 +311,32 @@ namespace Routing
                         // banker's rounding, so an exact .5 goes to the even integer. Example with
                         // Low 0 and High 0.1: a raw value of 2.34 with Factor 1 gives 23.4, which
                         // rounds to 23.
-                        double l = Math.Round((b.Factor * j - b.Low) / b.High);
+                        double scaled = Math.Round((measurement.Factor * value - measurement.Low) / measurement.High);
                         if (debug)  // this is debug - value is needed here
                         {
-                            c.Append(l.ToString(CultureInfo.InvariantCulture).PadLeft(3));
+                            text.Append(scaled.ToString(CultureInfo.InvariantCulture).PadLeft(3));
                         }
                         else
                         {
                             // The (int) cast is safe here because the value was already rounded.
-                            c.Append((int)l);
+                            text.Append((int)scaled);
                         }
                     }
-                    c.Append("|");
+                    text.Append("|");
                 }
                 if (debug)
                 {
-                    c.Append(Environment.NewLine);
+                    text.Append(Environment.NewLine);
                 }
             }
             // Trim drops the leading and trailing newlines from debug mode. Every cell, including
             // the last one, keeps its trailing pipe.
-            return c.ToString().Trim();
+            return text.ToString().Trim();
         }
 
-        private string FormatOffset(TimeSpan a)
+        private string FormatOffset(TimeSpan offset)
         {
-            return FormatTime(timeReference + a);
+            return FormatTime(timeReference + offset);
         }
     }
 }
