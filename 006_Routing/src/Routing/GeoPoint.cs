@@ -8,42 +8,42 @@ namespace Routing
         private readonly int encodedLatitude;
         private readonly int encodedLongitude;
 
-        public GeoPoint(Coordinate3 a)
+        public GeoPoint(Coordinate3 coordinate)
         {
             encodedLatitude =
-                (int) (a.Latitude.Degrees *
+                (int) (coordinate.Latitude.Degrees *
                        CoordinateEncoding.Factor);
             encodedLongitude =
-                (int) (a.Longitude.Degrees *
+                (int) (coordinate.Longitude.Degrees *
                        CoordinateEncoding.Factor);
         }
 
-        public GeoPoint(double a, double b, Severity2 c)
+        public GeoPoint(double latitude, double longitude, Severity2 unit)
         {
-            encodedLatitude = CoordinateEncoding.EncodeLatitude(a, c);
-            encodedLongitude = CoordinateEncoding.EncodeLongitude(b, c);
+            encodedLatitude = CoordinateEncoding.EncodeLatitude(latitude, unit);
+            encodedLongitude = CoordinateEncoding.EncodeLongitude(longitude, unit);
         }
 
-        public GeoPoint(int a, int b)
+        public GeoPoint(int latitude, int longitude)
         {
-            encodedLatitude = a;
-            encodedLongitude = b;
+            encodedLatitude = latitude;
+            encodedLongitude = longitude;
         }
 
-        public static GeoPoint Parse(string a)
+        public static GeoPoint Parse(string text)
         {
             // Expects "lat,lon" with invariant-culture numbers; fewer than two parts throws.
-            var d = a.Split(',');
+            var parts = text.Split(',');
 
-            var b = double.Parse(d[0], CultureInfo.InvariantCulture);
-            var c = double.Parse(d[1], CultureInfo.InvariantCulture);
+            var latitude = double.Parse(parts[0], CultureInfo.InvariantCulture);
+            var longitude = double.Parse(parts[1], CultureInfo.InvariantCulture);
 
-            return FromDegrees(b, c);
+            return FromDegrees(latitude, longitude);
         }
 
-        public static GeoPoint FromDegrees(double a, double b)
+        public static GeoPoint FromDegrees(double latitude, double longitude)
         {
-            return new GeoPoint(a, b, Severity2.None);
+            return new GeoPoint(latitude, longitude, Severity2.None);
         }
 
         public Coordinate3 GetResult()
@@ -52,10 +52,10 @@ namespace Routing
             // Coordinate3.
             if (encodedLatitude != int.MinValue)
             {
-                var e = (double) encodedLatitude / CoordinateEncoding.Factor;
-                var a = (double) encodedLongitude / CoordinateEncoding.Factor;
+                var latitude = (double) encodedLatitude / CoordinateEncoding.Factor;
+                var longitude = (double) encodedLongitude / CoordinateEncoding.Factor;
 
-                return Coordinate3.FromAngles(e, a, Severity2.None);
+                return Coordinate3.FromAngles(latitude, longitude, Severity2.None);
             }
 
             return new Coordinate3();
@@ -96,15 +96,15 @@ namespace Routing
         /// Reports whether the two points are more than the given distance apart, using a
         /// flat-earth approximation; identical points are never far apart.
         /// </summary>
-        public bool IsFarFrom(GeoPoint a, Length2 b)
+        public bool IsFarFrom(GeoPoint other, Length2 distance)
         {
-            if (Equals(a))
+            if (Equals(other))
             {
                 return false;
             }
 
-            if (!b.IsValid
-                || Length2.IsEqual(b, Length2.Zero))
+            if (!distance.IsValid
+                || Length2.IsEqual(distance, Length2.Zero))
             {
                 // An invalid or zero distance counts as far for any two unequal points, since
                 // equal ones returned above.
@@ -113,62 +113,62 @@ namespace Routing
 
             // One nautical mile is one arc minute, so the distance becomes encoded degrees by
             // dividing by 60; for example 120 NM gives 2 degrees times Factor.
-            var c = (int) (CoordinateEncoding.Factor *
-                           b.ValueIn(Length2.LengthUnit.NauticalMiles) *
+            var limit = (int) (CoordinateEncoding.Factor *
+                           distance.ValueIn(Length2.LengthUnit.NauticalMiles) *
                            1.0d / 60.0d);
 
-            var d = encodedLatitude - a.encodedLatitude;
+            var latitudeDifference = encodedLatitude - other.encodedLatitude;
 
-            if (d > c || d < -c)
+            if (latitudeDifference > limit || latitudeDifference < -limit)
             {
                 return true;
             }
 
             // Held in a long so the difference of two ints cannot overflow before it is wrapped.
-            var e = (long) encodedLongitude - a.encodedLongitude;
+            var longitudeDifference = (long) encodedLongitude - other.encodedLongitude;
 
             // Wraps the longitude difference into one half turn each way, so points on either side
             // of the date line come out close together.
-            if (e > CoordinateEncoding.HalfTurn)
+            if (longitudeDifference > CoordinateEncoding.HalfTurn)
             {
-                e -= CoordinateEncoding.FullTurn;
+                longitudeDifference -= CoordinateEncoding.FullTurn;
             }
-            else if (e < -CoordinateEncoding.HalfTurn)
+            else if (longitudeDifference < -CoordinateEncoding.HalfTurn)
             {
-                e += CoordinateEncoding.FullTurn;
+                longitudeDifference += CoordinateEncoding.FullTurn;
             }
 
-            var i = Math.Max(Math.Abs(encodedLatitude), Math.Abs(a.encodedLatitude));
+            var largerLatitude = Math.Max(Math.Abs(encodedLatitude), Math.Abs(other.encodedLatitude));
 
             // Below 60 degrees latitude the cosine is at least one half, so a longitude gap more
             // than twice the limit is far without any trigonometry.
-            if (i < 60 * CoordinateEncoding.Factor)
+            if (largerLatitude < 60 * CoordinateEncoding.Factor)
             {
-                var j = (int) e / 2;
+                var halfLongitudeDifference = (int) longitudeDifference / 2;
 
-                if (j > c || j < -c)
+                if (halfLongitudeDifference > limit || halfLongitudeDifference < -limit)
                 {
                     return true;
                 }
             }
 
-            var l = MathExtensions2.Square(d);
-            var m = MathExtensions2.Square(e);
-            var n = MathExtensions2.Square(c);
+            var latitudeSquare = MathExtensions2.Square(latitudeDifference);
+            var longitudeSquare = MathExtensions2.Square(longitudeDifference);
+            var limitSquare = MathExtensions2.Square(limit);
 
             // Cosine is at most one, so if the unscaled sum is within the limit the scaled one is
             // as well.
-            if (l + m <= n)
+            if (latitudeSquare + longitudeSquare <= limitSquare)
             {
                 return false;
             }
 
             // Uses the larger absolute latitude, which gives the smaller cosine and a shorter
             // east-west distance.
-            var o = Math.Cos(MathExtensions2.ToRadians((double) i /
+            var cosine = Math.Cos(MathExtensions2.ToRadians((double) largerLatitude /
                                                        CoordinateEncoding.Factor));
 
-            return l + MathExtensions2.Square(o) * m > n;
+            return latitudeSquare + MathExtensions2.Square(cosine) * longitudeSquare > limitSquare;
         }
 
         public GeoBox Pages
@@ -203,14 +203,14 @@ namespace Routing
         public static bool Matches(GeoPoint a, GeoPoint b)
         {
             // East and west at the date line count as the same longitude.
-            var c = a.encodedLongitude == -CoordinateEncoding.HalfTurn
+            var longitudeA = a.encodedLongitude == -CoordinateEncoding.HalfTurn
                 ? CoordinateEncoding.HalfTurn
                 : a.encodedLongitude;
-            var d = b.encodedLongitude == -CoordinateEncoding.HalfTurn
+            var longitudeB = b.encodedLongitude == -CoordinateEncoding.HalfTurn
                 ? CoordinateEncoding.HalfTurn
                 : b.encodedLongitude;
 
-            return a.encodedLatitude == b.encodedLatitude && c == d;
+            return a.encodedLatitude == b.encodedLatitude && longitudeA == longitudeB;
         }
 
         public static bool Differs(GeoPoint a, GeoPoint b)
