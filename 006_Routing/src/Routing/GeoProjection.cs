@@ -21,26 +21,26 @@ namespace Routing
         public const Double ConformalSeriesTerm2 = 2.6390466054977716E-06;
         public const Double ConformalSeriesTerm3 = 3.4180461082234063E-09;
 
-        public static Double LatitudeDivideSmall(Double a)
+        public static Double LatitudeDivideSmall(Double latitude)
         {
             // Atan of a scaled tangent stays within the principal range, so the result keeps the
             // input's sign and quadrant for latitudes strictly between the poles.
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))/Numbers.GetDouble(2067)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))/Numbers.GetDouble(2067)));
         }
-        public static Double LatitudeDivideLarge(Double a)
+        public static Double LatitudeDivideLarge(Double latitude)
         {
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))/Numbers.GetDouble(2075)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))/Numbers.GetDouble(2075)));
         }
-        public static Double LatitudeMultiplyFirst(Double a)
+        public static Double LatitudeMultiplyFirst(Double latitude)
         {
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))*Numbers.GetDouble(2083)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))*Numbers.GetDouble(2083)));
         }
-        public static Double GeodeticFromConformal(Double a)
+        public static Double GeodeticFromConformal(Double conformalLatitude)
         {
             // Conversion is odd-symmetric, so the work is done on the magnitude and the sign is
             // restored at the end; this keeps the series and iteration in one hemisphere.
-            Boolean negate = a < Numbers.GetDouble(2091);
-            Double latitude = MathExtensions.ScaleDown(negate ? -a : a);
+            Boolean negate = conformalLatitude < Numbers.GetDouble(2091);
+            Double latitude = MathExtensions.ScaleDown(negate ? -conformalLatitude : conformalLatitude);
             Double tanhLatitude = (Math.Atan(Math.Exp(latitude))-Numbers.GetDouble(2099))*Numbers.GetDouble(2107);
             Double absTanhLatitude = Math.Abs(tanhLatitude);
             
@@ -77,27 +77,27 @@ namespace Routing
             }
             return MathExtensions.ScaleUp(negate ? -tanhLatitude : tanhLatitude);
         }
-        public static Double IsometricLatitude(Double a)
+        public static Double IsometricLatitude(Double geodeticLatitude)
         {
             // Uses the magnitude so the log-tan term stays on one branch; the sign is reapplied on
             // return.
-            Double latitude = MathExtensions.ScaleDown(a < Numbers.GetDouble(2263) ? -a : a);
+            Double latitude = MathExtensions.ScaleDown(geodeticLatitude < Numbers.GetDouble(2263) ? -geodeticLatitude : geodeticLatitude);
             Double sinTanhLatitude = Math.Sin(latitude);
             Double e = Numbers.GetDouble(2271) * sinTanhLatitude * sinTanhLatitude;
             Double fi = Math.Log(Math.Tan(Numbers.GetDouble(2279) + latitude/Numbers.GetDouble(2287))) - Numbers.GetDouble(2295) * sinTanhLatitude * (Numbers.GetDouble(2303) + e * (Numbers.GetDouble(2311) + e / Numbers.GetDouble(2319)));
-            return MathExtensions.ScaleUp(a < Numbers.GetDouble(2263) ? -fi : fi);
+            return MathExtensions.ScaleUp(geodeticLatitude < Numbers.GetDouble(2263) ? -fi : fi);
         }
-        public static Double LatitudeDivideOther(Double a)
+        public static Double LatitudeDivideOther(Double latitude)
         {
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))/Numbers.GetDouble(2327)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))/Numbers.GetDouble(2327)));
         }
-        public static Double LatitudeMultiplyTwice(Double a)
+        public static Double LatitudeMultiplyTwice(Double latitude)
         {
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))*Numbers.GetDouble(2335)*Numbers.GetDouble(2343)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))*Numbers.GetDouble(2335)*Numbers.GetDouble(2343)));
         }
-        public static Double LatitudeMultiplyOther(Double a)
+        public static Double LatitudeMultiplyOther(Double latitude)
         {
-            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(a))*Numbers.GetDouble(2351)));
+            return MathExtensions.ScaleUp(Math.Atan(Math.Tan(MathExtensions.ScaleDown(latitude))*Numbers.GetDouble(2351)));
         }
     }
 }
