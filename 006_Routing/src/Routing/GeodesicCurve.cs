@@ -13,45 +13,45 @@ namespace Routing
         private GeoCoordinate _end;
         private GeoCoordinate _start;
 
-        public GeodesicCurve(GeoCoordinate a, GeoCoordinate b)
+        public GeodesicCurve(GeoCoordinate start, GeoCoordinate end)
         {
-            _start = a;
-            _end = b;
+            _start = start;
+            _end = end;
         }
 
-        public GeodesicCurve(GeoCoordinate a, Angle2 b,
-            Length3 c)
+        public GeodesicCurve(GeoCoordinate start, Angle2 bearing,
+            Length3 distance)
         {
-            _start = a;
-            _end = SolveDirect(_start, b, c);
+            _start = start;
+            _end = SolveDirect(_start, bearing, distance);
         }
 
         /// <summary>
-        /// Finds where curve b comes closest to _start and stores that point as _end. The search
-        /// starts at b's end points and moves along b by the along-track share of the distance to
-        /// _start, given by the cosine of the angle between b's direction and the direction to
-        /// _start.
+        /// Finds where curve comes closest to _start and stores that point as _end. The search
+        /// starts at curve's end points and moves along curve by the along-track share of the
+        /// distance to _start, given by the cosine of the angle between curve's direction and the
+        /// direction to _start.
         /// </summary>
-        public GeodesicCurve(GeoCoordinate a, Interval b)
+        public GeodesicCurve(GeoCoordinate start, Interval curve)
         {
-            _start = a;
+            _start = start;
 
             // A curve whose separation equals Length3.NaN is treated as a single point, so its
             // start is the answer.
-            if (b.Separation() == Length3.NaN)
+            if (curve.Separation() == Length3.NaN)
             {
-                _end = b.Start;
+                _end = curve.Start;
                 return;
             }
 
-            Length3 c = Length3.FromMeters(Constants.GetDouble(6198));
+            Length3 stepFloor = Length3.FromMeters(Constants.GetDouble(6198));
 
-            GeoCoordinate clast = b.Start;
-            GeoCoordinate cbest = b.End;
+            GeoCoordinate clast = curve.Start;
+            GeoCoordinate cbest = curve.End;
             double proximity = Constants.GetDouble(6206);
             while (true)
             {
-                Angle2 invBearing = b.Delta(clast, cbest);
+                Angle2 invBearing = curve.Delta(clast, cbest);
                 Angle2 startBearing = Delta(clast, _start);
                 Angle2 deltaBearing = Angle2.Subtract(
                     invBearing, startBearing);
@@ -88,7 +88,7 @@ namespace Routing
                 }
 
                 Length3[] candidates = new Length3[Constants.GetInt(6278)];
-                candidates[Constants.GetInt(6282)] = c;
+                candidates[Constants.GetInt(6282)] = stepFloor;
                 candidates[Constants.GetInt(6286)] = Constants.GetDouble(6290) * distance;
 
                 // The step threshold is the larger of a fixed floor and a fraction of the current
@@ -164,22 +164,22 @@ namespace Routing
                 }
 
                 GeoCoordinate cstart = clast;
-                clast = b.Advance(cstart, invBearing, step);
+                clast = curve.Advance(cstart, invBearing, step);
                 // Advance can give an invalid coordinate, for instance past a pole. The step is
-                // shrunk repeatedly until the point is valid. This loop ends only once b.Advance
+                // shrunk repeatedly until the point is valid. This loop ends only once curve.Advance
                 // returns a valid coordinate.
                 while (!clast.IsValid)
                 {
                     step = step * Constants.GetDouble(6430);
                     destinationProximity = destinationProximity * Constants.GetDouble(6438);
-                    clast = b.Advance(cstart, invBearing, step);
+                    clast = curve.Advance(cstart, invBearing, step);
                 }
 
-                cbest = b.Advance(cstart, invBearing, destinationProximity);
+                cbest = curve.Advance(cstart, invBearing, destinationProximity);
                 while (!cbest.IsValid)
                 {
                     destinationProximity = destinationProximity * Constants.GetDouble(6446);
-                    cbest = b.Advance(cstart, invBearing, destinationProximity);
+                    cbest = curve.Advance(cstart, invBearing, destinationProximity);
                 }
             }
         }
@@ -466,17 +466,17 @@ namespace Routing
         /// <summary>
         /// Determines the starting azimuth for a geodesic line given its end points.
         /// </summary>
-        public sealed override Angle2 Delta(GeoCoordinate a, GeoCoordinate b)
+        public sealed override Angle2 Delta(GeoCoordinate from, GeoCoordinate to)
         {
-            return ComputeStartBearing(a, b);
+            return ComputeStartBearing(from, to);
         }
 
         /// <summary>
         /// Given a starting location, a forward azimuth and range solves for the ending location.
         /// </summary>
-        public sealed override GeoCoordinate Advance(GeoCoordinate a, Angle2 b, Length3 c)
+        public sealed override GeoCoordinate Advance(GeoCoordinate origin, Angle2 bearing, Length3 distance)
         {
-            return SolveDirect(a, b, c);
+            return SolveDirect(origin, bearing, distance);
         }
         #endregion
 
@@ -632,17 +632,17 @@ namespace Routing
             return GeoCoordinate.FromVector(xm, ym, zm);
         }
 
-        internal override GeoCoordinate Step(GeoCoordinate a, GeoCoordinate b)
+        internal override GeoCoordinate Step(GeoCoordinate from, GeoCoordinate to)
         {
-            return Midpoint(a, b);
+            return Midpoint(from, to);
         }
 
         /// <summary>
         /// Returns a geodesic curve between the given end points.
         /// </summary>
-        public override Interval Span(GeoCoordinate a, GeoCoordinate b)
+        public override Interval Span(GeoCoordinate from, GeoCoordinate to)
         {
-            return new GeodesicCurve(a, b);
+            return new GeodesicCurve(from, to);
         }
 
         internal override int Depth
@@ -672,11 +672,11 @@ namespace Routing
             }
         }
 
-        protected override GeoCoordinate Mirror(GeoCoordinate a)
+        protected override GeoCoordinate Mirror(GeoCoordinate point)
         {
-            // The mirror point is the closest point of this curve to a, found with the search
+            // The mirror point is the closest point of this curve to point, found with the search
             // constructor.
-            return new GeodesicCurve(a, this).End;
+            return new GeodesicCurve(point, this).End;
         }
 
         protected override bool IsSingular()
@@ -685,18 +685,18 @@ namespace Routing
         }
 
         /// <summary>
-        /// Finds the point where the curve crosses longitude a. End points within PointTolerance
+        /// Finds the point where the curve crosses the given longitude. End points within PointTolerance
         /// are returned directly. Otherwise it bisects along the curve: r is the trial distance
         /// from Start and p is the correction, which is divided on every pass.
         /// </summary>
-        protected override GeoCoordinate ToPoint(Angle5 a)
+        protected override GeoCoordinate ToPoint(Angle5 longitude)
         {
             GeoCoordinate f = Start;
 
-            if (Angle5.GreaterThan(Interval.Quotient(f.Longitude, a), PointTolerance))
+            if (Angle5.GreaterThan(Interval.Quotient(f.Longitude, longitude), PointTolerance))
                 return Start;
             f = End;
-            if (Angle5.GreaterThan(Interval.Quotient(f.Longitude, a), PointTolerance))
+            if (Angle5.GreaterThan(Interval.Quotient(f.Longitude, longitude), PointTolerance))
                 return End;
 
             int i = Constants.GetInt(5306);
@@ -712,7 +712,7 @@ namespace Routing
             do
             {
                 cC = Advance(Start, Minimum, r);
-                bool bLat = Angle5.GreaterThan(Interval.Average(cC.Longitude, a), Angle5.Zero);
+                bool bLat = Angle5.GreaterThan(Interval.Average(cC.Longitude, longitude), Angle5.Zero);
                 r = r + (double)((bLat == believeIt) ? Constants.GetInt(5338) : Constants.GetInt(5334)) * p;
                 p = p / Constants.GetDouble(5342);
 
@@ -722,7 +722,7 @@ namespace Routing
                 // even if it is not within tolerance.
                 if (i > Constants.GetInt(5354))
                     break;
-                believeItAgain = Angle5.LessThan(Interval.Quotient(cC.Longitude, a), PointTolerance);
+                believeItAgain = Angle5.LessThan(Interval.Quotient(cC.Longitude, longitude), PointTolerance);
             } while (believeItAgain);
             return cC;
         }
@@ -742,17 +742,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Solves the direct problem on the ellipsoid: walks distance c from a along initial
-        /// bearing b and returns the reached point. A length equal to Length3.NaN returns a
+        /// Solves the direct problem on the ellipsoid: walks range from origin along initial
+        /// bearing and returns the reached point. A length equal to Length3.NaN returns origin
         /// unchanged, so callers can pass it as "no movement".
         /// </summary>
-        private static GeoCoordinate SolveDirect(GeoCoordinate a, Angle2 b,
-                                                   Length3 c)
+        private static GeoCoordinate SolveDirect(GeoCoordinate origin, Angle2 bearing,
+                                                   Length3 range)
         {
-            if (c == Length3.NaN)
-                return a;
+            if (range == Length3.NaN)
+                return origin;
 
-            double distance = c.GetMeters();
+            double distance = range.GetMeters();
             Angle2 reversedBearing;
             double azimuth;
             // A negative distance is turned into a positive one along the reversed bearing, so the
@@ -760,15 +760,15 @@ namespace Routing
             if (distance < Constants.GetDouble(5362))
             {
                 distance = -distance;
-                reversedBearing = Angle2.Add(b, new Angle2(Constants.GetDouble(5370), (Phase2)Constants.GetInt(5378)));
+                reversedBearing = Angle2.Add(bearing, new Angle2(Constants.GetDouble(5370), (Phase2)Constants.GetInt(5378)));
                 azimuth = reversedBearing.InUnit((Phase2)Constants.GetInt(5382));
             }
             else
             {
-                azimuth = b.InUnit((Phase2)Constants.GetInt(5386));
+                azimuth = bearing.InUnit((Phase2)Constants.GetInt(5386));
             }
 
-            Coordinate2 A = a.ToVector3();
+            Coordinate2 A = origin.ToVector3();
             double x1, y1, z1;
             A.Convert(out x1, out y1, out z1, (Phase)Constants.GetInt(5390), (Coordinate2.ConversionMode)Constants.GetInt(5394));
             double longitude1 = System.Math.Atan2(y1, x1);
@@ -839,7 +839,7 @@ namespace Routing
 
         private static double Square(double a)
         {
-            return (double)(a * a);
+            return a * a;
         }
 
         private class InverseSolution
