@@ -8,18 +8,18 @@ namespace Routing
 {
 	internal class RouteFileReader : IDocumentReader
 	{
-		public bool Exists(string a)
+		public bool Exists(string path)
 		{
-			if (PathExtensions.GetLowerExtension(a) != ResourceStrings.GetString(39047))
+			if (PathExtensions.GetLowerExtension(path) != ResourceStrings.GetString(39047))
 			{
 				return false;
 			}
 			return true;
 		}
 
-		private static IEnumerable<RouteFileReader.RawRecord> ReadRecords(Stream a)
+		private static IEnumerable<RouteFileReader.RawRecord> ReadRecords(Stream stream)
 		{
-			using (StreamReader reader = new StreamReader(a))
+			using (StreamReader reader = new StreamReader(stream))
 			{
 				string text;
 				while ((text = reader.ReadLine()) != null)
@@ -31,10 +31,10 @@ namespace Routing
 
 						// Assumes at least three characters per line; a shorter non-empty line
 						// makes Substring throw ArgumentOutOfRangeException.
-						string c = text.Substring(text.Length - 3);
+						string tail = text.Substring(text.Length - 3);
 						// A trailing checksum is exactly '*' plus two characters; it is stripped
 						// before splitting so it never lands in the last field.
-						if (c[0] == '*')
+						if (tail[0] == '*')
 						{
 							text = text.Substring(0, text.Length - 3);
 						}
@@ -45,52 +45,52 @@ namespace Routing
 						{
 							Name = array[0].TrimStart('$'),
 							Values = array.Skip(1).ToArray<string>(),
-							Tag = c.TrimStart('*')
+							Tag = tail.TrimStart('*')
 						};
 					}
 				}
 			}
 		}//end of method
 
-		private static IEnumerable<WayPoint2> ReadWayPoints(Stream a)
+		private static IEnumerable<WayPoint2> ReadWayPoints(Stream stream)
 		{
 			List<List<string>> tables = new List<List<string>>();
 			RouteBuilder builder = new RouteBuilder();
 			foreach (RouteFileReader.RawRecord record in
-				RouteFileReader.ReadRecords(a))
+				RouteFileReader.ReadRecords(stream))
 			{
-				string[] c = record.Values;
+				string[] values = record.Values;
 				string name = record.Name;
 				if (name == ResourceStrings.GetString(466051))
 				{
-					int i = int.Parse(c[0], CultureInfo.InvariantCulture);
-					int j = int.Parse(c[1], CultureInfo.InvariantCulture) - 1;
+					int tableCount = int.Parse(values[0], CultureInfo.InvariantCulture);
+					int tableIndex = int.Parse(values[1], CultureInfo.InvariantCulture) - 1;
 					// The first field gives the total count of table slots; when it changes, all
 					// slots are rebuilt, dropping earlier contents.
-					if (i != tables.Count)
+					if (tableCount != tables.Count)
 					{
-						tables = new List<List<string>>(i);
-						for (int l = 0; l < i; l++)
+						tables = new List<List<string>>(tableCount);
+						for (int l = 0; l < tableCount; l++)
 						{
 							tables.Add(new List<string>());
 						}
 					}
 					// The second field is one-based, so "1" selects slot 0; an index outside the
 					// slot count throws.
-					List<string> list = tables[j];
+					List<string> list = tables[tableIndex];
 					list.Clear();
-					list.AddRange(c.Skip(2));
+					list.AddRange(values.Skip(2));
 				}
 				else if (name == ResourceStrings.GetString(466062))
 				{
 					// The first comparison adds nothing, because the second already requires the
 					// value to equal a different string.
-					if (c[0] != ResourceStrings.GetString(466082) && c[0] == ResourceStrings.GetString(466089))
+					if (values[0] != ResourceStrings.GetString(466082) && values[0] == ResourceStrings.GetString(466089))
 					{
-						builder.Name = c[1];
+						builder.Name = values[1];
 						RouteBuilder current = builder;
 						RouteLeg2.LegKind legType;
-						if (c.Last<string>() == ResourceStrings.GetString(74469))
+						if (values.Last<string>() == ResourceStrings.GetString(74469))
 						{
 							legType = RouteLeg2.LegKind.Rhumb;
 						}
@@ -110,8 +110,8 @@ namespace Routing
 				}
 				else if (name == ResourceStrings.GetString(466071))
 				{
-					builder.FromPoint = RouteFileReader.ParseAngle(c, 0);
-					builder.ToPoint = RouteFileReader.ParseAngle(c, 2);
+					builder.FromPoint = RouteFileReader.ParseAngle(values, 0);
+					builder.ToPoint = RouteFileReader.ParseAngle(values, 2);
 				}
 			}
 			// Emits one final waypoint from whatever the builder holds after the last record.
@@ -122,42 +122,42 @@ namespace Routing
 			}
 		}//end of method
 
-		private static WayPoint2 BuildWayPoint(RouteBuilder a)
+		private static WayPoint2 BuildWayPoint(RouteBuilder builder)
 		{
 			// A waypoint needs a name and both angles set; otherwise nothing is produced.
-			if (a.Name == null || (Angle4.Equal(a.FromPoint, Angle4.Unset) || Angle4.Equal(a.ToPoint, Angle4.Unset)))
+			if (builder.Name == null || (Angle4.Equal(builder.FromPoint, Angle4.Unset) || Angle4.Equal(builder.ToPoint, Angle4.Unset)))
 			{
 				return null;
 			}
-			return a.Build(true);
+			return builder.Build(true);
 		}//end of method
 
-		private static Angle4 ParseAngle(string[] a, int b)
+		private static Angle4 ParseAngle(string[] values, int index)
 		{
-			string c = a[b];
-			int i = RouteParsing.ParseHemisphere(a[b + 1]);
+			string field = values[index];
+			int hemisphere = RouteParsing.ParseHemisphere(values[index + 1]);
 			// The last six characters are minutes and the rest are degrees, e.g. "5230.500" gives
 			// 52 degrees plus 30.500 arcminutes.
-			string minutes = c.Substring(c.Length - 6);
-			string degrees = c.Substring(0, c.Length - 6);
-			double d = RouteParsing.ParseDouble(minutes);
-			double e = RouteParsing.ParseDouble(degrees);
+			string minutes = field.Substring(field.Length - 6);
+			string degrees = field.Substring(0, field.Length - 6);
+			double minutesValue = RouteParsing.ParseDouble(minutes);
+			double degreesValue = RouteParsing.ParseDouble(degrees);
 			// The hemisphere value sets the sign of the whole angle.
-			return Angle4.Multiply((double)i, Angle4.Add(Angle4.Multiply(e, Angle4.OneDegree), Angle4.Multiply(d, Angle4.OneArcminute)));
+			return Angle4.Multiply((double)hemisphere, Angle4.Add(Angle4.Multiply(degreesValue, Angle4.OneDegree), Angle4.Multiply(minutesValue, Angle4.OneArcminute)));
 		}//end of method
 
-		public List<RouteSchedule> ReadRoutes(Stream a)
+		public List<RouteSchedule> ReadRoutes(Stream stream)
 		{
-			Route4 b = new Route4(RouteFileReader.ReadWayPoints(a));
+			Route4 route = new Route4(RouteFileReader.ReadWayPoints(stream));
 			return new List<RouteSchedule>
 			{
-				new RouteSchedule(b, null)
+				new RouteSchedule(route, null)
 			};
 		}//end of method
 
-		public List<Route5> ParseRecords(Stream a)
+		public List<Route5> ParseRecords(Stream stream)
 		{
-			return (from schedule in this.ReadRoutes(a)
+			return (from schedule in this.ReadRoutes(stream)
 					select RouteMapper.MapRoute(schedule)).ToList<Route5>();
 		}//end of method
 
@@ -173,59 +173,59 @@ namespace Routing
 
 	internal class RouteMapper
 	{
-		internal static Route5 MapRoute(RouteSchedule a)
+		internal static Route5 MapRoute(RouteSchedule schedule)
 		{
-			Route5 b = new Route5
+			Route5 route = new Route5
 			{
-				Name = a.Route.Name
+				Name = schedule.Route.Name
 			};
-			List<WayPoint2> wayPoints = a.Route.WayPoints;
+			List<WayPoint2> wayPoints = schedule.Route.WayPoints;
 			int count = wayPoints.Count;
-			List<WayPoint> wayPointsInfo = a.WayPointsInfo;
+			List<WayPoint> wayPointsInfo = schedule.WayPointsInfo;
 			int num = wayPointsInfo.Count;
 			for (int i = 0; i < count; i++)
 			{
 				WayPoint2 wayPoint = wayPoints[i];
 				// The final waypoint has no outgoing leg.
-				RouteLeg2 leg = ((i != count - 1) ? a.Route.RouteLegs[i] : null);
+				RouteLeg2 leg = ((i != count - 1) ? schedule.Route.RouteLegs[i] : null);
 				// Waypoint info may hold fewer entries than the route; missing entries give null.
 				WayPoint info = ((i < num) ? wayPointsInfo[i] : null);
-				b.Waypoints.Add(RouteMapper.MapWayPoint(wayPoint, leg, info));
+				route.Waypoints.Add(RouteMapper.MapWayPoint(wayPoint, leg, info));
 			}
-			return b;
+			return route;
 		}//end of method
 
-		private static Waypoint4 MapWayPoint(WayPoint2 a, RouteLeg2 b, WayPoint c)
+		private static Waypoint4 MapWayPoint(WayPoint2 wayPoint, RouteLeg2 leg, WayPoint info)
 		{
-			Waypoint4 m = new Waypoint4
+			Waypoint4 result = new Waypoint4
 			{
-				Name = a.Name,
+				Name = wayPoint.Name,
 				Comment = string.Empty,
-				Lat = a.Position.Latitude.Degrees,
-				Lon = a.Position.Longitude.Degrees,
+				Lat = wayPoint.Position.Latitude.Degrees,
+				Lon = wayPoint.Position.Longitude.Degrees,
 				Leg = new Leg3
 				{
-					GreatCircle = ((b == null) ? false : (b.RouteLegType == RouteLeg2.LegKind.Rhumb)),
-					PlannedPortCrossTrack = a.PortXte,
-					PlannedStbdCrossTrack = a.StbXte,
-					PlannedSafeDepth = a.SafeDepth
+					GreatCircle = ((leg == null) ? false : (leg.RouteLegType == RouteLeg2.LegKind.Rhumb)),
+					PlannedPortCrossTrack = wayPoint.PortXte,
+					PlannedStbdCrossTrack = wayPoint.StbXte,
+					PlannedSafeDepth = wayPoint.SafeDepth
 				}
 			};
-			if (c != null)
+			if (info != null)
 			{
-				m.Eta = c.Timestamp;
-				if (m.Eta != null)
+				result.Eta = info.Timestamp;
+				if (result.Eta != null)
 				{
-					m.EtaFixed = true;
+					result.EtaFixed = true;
 				}
-				m.Leg.Speed = c.Kind;
+				result.Leg.Speed = info.Kind;
 				// A speed marks the leg as fixed only when it is valid and greater than zero.
-				if (m.Leg.Speed.IsValid && Angle3.GreaterThan(m.Leg.Speed, Angle3.Zero))
+				if (result.Leg.Speed.IsValid && Angle3.GreaterThan(result.Leg.Speed, Angle3.Zero))
 				{
-					m.Leg.SpeedFixed = true;
+					result.Leg.SpeedFixed = true;
 				}
 			}
-			return m;
+			return result;
 		}//end of method
 	}//end of class
 }
