@@ -19,21 +19,20 @@ namespace Routing
 		{
 		}
 
-		public ImportLogger(string a)
+		public ImportLogger(string folder)
 		{
-			string b = a;
 			// CreateDirectory also creates any missing parent folders.
-			if (!new DirectoryInfo(b).Exists)
+			if (!new DirectoryInfo(folder).Exists)
 			{
-				Directory.CreateDirectory(b);
+				Directory.CreateDirectory(folder);
 			}
 
 			// Colons are replaced because they are not allowed in Windows file names; the UTC
 			// timestamp keeps each run's file name distinct unless two loggers are made within the
 			// same formatted instant.
-			string c = DateTime.UtcNow.ToString(ResourceStrings.GetString(33521), CultureInfo.InvariantCulture).Replace(':', '-');
-			c += ResourceStrings.GetString(67515);
-			FilePath = Path.Combine(b, c);
+			string fileName = DateTime.UtcNow.ToString(ResourceStrings.GetString(33521), CultureInfo.InvariantCulture).Replace(':', '-');
+			fileName += ResourceStrings.GetString(67515);
+			FilePath = Path.Combine(folder, fileName);
 		}
 
 		public string FilePath
@@ -88,9 +87,8 @@ namespace Routing
 			}
 		}
 
-		private string DescribeOutcome(ImportOutcome a)
+		private string DescribeOutcome(ImportOutcome outcome)
 		{
-			ImportLogger.ImportOutcome outcome = a;
 			switch (outcome)
 			{
 			case ImportLogger.ImportOutcome.Pending:
@@ -111,21 +109,20 @@ namespace Routing
 			}
 		}
 
-		public void WriteHeader(ExchangeSetInfo2 a)
+		public void WriteHeader(ExchangeSetInfo2 info)
 		{
-			object obj = syncRoot;
-			lock (obj)
+			lock (syncRoot)
 			{
 				log.AppendLine(ResourceStrings.GetString(378581));
 				log.Append(ResourceStrings.GetString(39056));
 				log.AppendLine(DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
 				log.Append(ResourceStrings.GetString(378644));
-				log.AppendLine(ProductGuids.GetTypeName(a.Provider));
+				log.AppendLine(ProductGuids.GetTypeName(info.Provider));
 				log.Append(ResourceStrings.GetString(378667));
-				log.AppendLine(a.BaseOrUpdate);
+				log.AppendLine(info.BaseOrUpdate);
 				log.Append(ResourceStrings.GetString(378682));
-				log.AppendLine(a.Date.ToUniversalTime().ToShortDateString());
-				foreach (ExchangeSetInfo exchangeSetInfo in a.ExchangeSets)
+				log.AppendLine(info.Date.ToUniversalTime().ToShortDateString());
+				foreach (ExchangeSetInfo exchangeSetInfo in info.ExchangeSets)
 				{
 					log.Append(ResourceStrings.GetString(378719));
 					log.AppendLine(exchangeSetInfo.EncRootPath);
@@ -133,20 +130,20 @@ namespace Routing
 			}
 		}
 
-		public void LogCellResult(CellInfo a, ImportLogger.ImportOutcome b)
+		public void LogCellResult(CellInfo cell, ImportLogger.ImportOutcome outcome)
 		{
 			lock (syncRoot)
 			{
 				// Pending and Imported count as imports; every other outcome goes through
 				// LogCellOutcome and adds to IgnoreCount.
-				if (b == ImportLogger.ImportOutcome.Pending || b == ImportLogger.ImportOutcome.Imported)
+				if (outcome == ImportLogger.ImportOutcome.Pending || outcome == ImportLogger.ImportOutcome.Imported)
 				{
 					log.Append(ResourceStrings.GetString(378760));
-					log.Append(string.Format(ResourceStrings.GetString(378789), a.CellName, a.CellFileExtension, a.Version));
-					log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(b)));
+					log.Append(string.Format(ResourceStrings.GetString(378789), cell.CellName, cell.CellFileExtension, cell.Version));
+					log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(outcome)));
 					int num = TotalFilesImportedCount;
 					TotalFilesImportedCount = num + 1;
-					foreach (CellInfo.CellFileReference fileReference in a.FileReferences)
+					foreach (CellInfo.CellFileReference fileReference in cell.FileReferences)
 					{
 						log.Append(ResourceStrings.GetString(67309));
 						log.AppendLine(fileReference.FileName);
@@ -159,30 +156,29 @@ namespace Routing
 				}
 				// Already inside the lock; re-entering it from this thread is allowed because
 				// Monitor locks are reentrant.
-				LogCellOutcome(a.CellName, a.Version, b);
+				LogCellOutcome(cell.CellName, cell.Version, outcome);
 			}
 		}
 
-		public void LogNote(string a)
+		public void LogNote(string note)
 		{
-			object obj = syncRoot;
-			lock (obj)
+			lock (syncRoot)
 			{
 				log.Append(ResourceStrings.GetString(378826));
-				log.AppendLine(a);
+				log.AppendLine(note);
 			}
 		}
 
-		public void LogCellOutcome(string a, MajorMinorVersion b, ImportLogger.ImportOutcome c)
+		public void LogCellOutcome(string cellName, MajorMinorVersion version, ImportLogger.ImportOutcome outcome)
 		{
 			lock (syncRoot)
 			{
 				log.Append(ResourceStrings.GetString(378760));
-				log.Append(string.Format(ResourceStrings.GetString(23797), a, b));
-				log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(c)));
+				log.Append(string.Format(ResourceStrings.GetString(23797), cellName, version));
+				log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(outcome)));
 				// Repeats the import/ignore split from LogCellResult, but never adds to
 				// TotalFilesImportedCount.
-				if (c == ImportLogger.ImportOutcome.Pending || c == ImportLogger.ImportOutcome.Imported)
+				if (outcome == ImportLogger.ImportOutcome.Pending || outcome == ImportLogger.ImportOutcome.Imported)
 				{
 					int num = ImportCount;
 					ImportCount = num + 1;
@@ -197,8 +193,7 @@ namespace Routing
 
 		public void OnCompleted()
 		{
-			object obj = syncRoot;
-			lock (obj)
+			lock (syncRoot)
 			{
 				log.AppendLine();
 				log.Append(ResourceStrings.GetString(67337));
@@ -219,8 +214,7 @@ namespace Routing
 
 		public void OnStarted()
 		{
-			object obj = syncRoot;
-			lock (obj)
+			lock (syncRoot)
 			{
 				log.AppendLine();
 				log.Append(ResourceStrings.GetString(67447));
@@ -228,7 +222,7 @@ namespace Routing
 			}
 		}
 
-		public void OnError(Exception a)
+		public void OnError(Exception exception)
 		{
 			lock (syncRoot)
 			{
@@ -240,7 +234,7 @@ namespace Routing
 					log.Append(ResourceStrings.GetString(67484));
 					log.AppendLine(DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
 					log.Append(ResourceStrings.GetString(38960));
-					log.Append(ExceptionFormatter.BuildErrorReport(a, "", ""));
+					log.Append(ExceptionFormatter.BuildErrorReport(exception, "", ""));
 				}
 			}
 		}
