@@ -25,24 +25,22 @@ namespace Routing
         private readonly StringBuilder buffer = new StringBuilder();
 
 
-        public LogWriter(string a)
+        public LogWriter(string folder)
         {
-            var b = a;
             // The directory is created on first use, so the constructor needs create rights under
             // the given path.
-            if (!new DirectoryInfo(b).Exists)
+            if (!new DirectoryInfo(folder).Exists)
             {
-                DirectoryInfo i = Directory.CreateDirectory(b);
+                Directory.CreateDirectory(folder);
             }
 
-            var c = DateTime.UtcNow;
             // Colons are replaced because they are not allowed in Windows file names, so the UTC
             // timestamp can be used as the file name.
-            string d = c.ToString(ResourceStrings.GetString(33521), System.Globalization.CultureInfo.InvariantCulture).Replace(':', '-');
-            d += ResourceStrings.GetString(379857);
+            string fileName = DateTime.UtcNow.ToString(ResourceStrings.GetString(33521), System.Globalization.CultureInfo.InvariantCulture).Replace(':', '-');
+            fileName += ResourceStrings.GetString(379857);
             // The name carries the construction time in UTC, so each instance writes its own file
             // unless two share the same formatted timestamp.
-            FilePath = Path.Combine(b, d);
+            FilePath = Path.Combine(folder, fileName);
         }
 
 
@@ -60,46 +58,46 @@ namespace Routing
         }
 
 
-        public void WriteProviderHeader(Catalog a, string b)
+        public void WriteProviderHeader(Catalog catalog, string path)
         {
             lock (syncRoot)
             {
-                StringBuilder l = buffer.Append(ResourceStrings.GetString(39056));
-                StringBuilder m = buffer.AppendLine(DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                buffer.Append(ResourceStrings.GetString(39056));
+                buffer.AppendLine(DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 buffer.Append(ResourceStrings.GetString(379586));
-                StringBuilder s = buffer.AppendLine(b);
-                StringBuilder v = buffer.Append(ResourceStrings.GetString(379623));
-                StringBuilder bx = buffer.Append(a.Provider.Name + ResourceStrings.GetString(21530));
-                StringBuilder cp = buffer.AppendLine(a.UpdateDate.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
+                buffer.AppendLine(path);
+                buffer.Append(ResourceStrings.GetString(379623));
+                buffer.Append(catalog.Provider.Name + ResourceStrings.GetString(21530));
+                buffer.AppendLine(catalog.UpdateDate.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
-        public void WriteCellSection(CellInfo a)
+        public void WriteCellSection(CellInfo cell)
         {
             lock (syncRoot)
             {
-                StringBuilder l = buffer.Append(ResourceStrings.GetString(378760));
+                buffer.Append(ResourceStrings.GetString(378760));
                 // Each cell section counts as one entry and one cell, and each of its file
                 // references adds one more entry.
-                StringBuilder by = buffer.AppendLine(string.Format(ResourceStrings.GetString(23797), a.CellName, a.EditionNumber));
+                buffer.AppendLine(string.Format(ResourceStrings.GetString(23797), cell.CellName, cell.EditionNumber));
                 cellCount++;
                 entryCount++;
 
-                foreach (CellInfo.CellFileReference a2 in a.FileReferences)
+                foreach (CellInfo.CellFileReference fileReference in cell.FileReferences)
                 {
                     buffer.Append(ResourceStrings.GetString(67309));
-                    StringBuilder bz = buffer.AppendLine(a2.FileName);
+                    buffer.AppendLine(fileReference.FileName);
                     entryCount++;
                 }
             }
         }
 
-        public void AppendMessage(string a)
+        public void AppendMessage(string message)
         {
             lock (syncRoot)
             {
-                StringBuilder l = buffer.Append(ResourceStrings.GetString(379648));
-                StringBuilder b = buffer.AppendLine(a);
+                buffer.Append(ResourceStrings.GetString(379648));
+                buffer.AppendLine(message);
                 entryCount++;
             }
         }
@@ -109,7 +107,7 @@ namespace Routing
             lock (syncRoot)
             {
                 buffer.AppendLine();
-                StringBuilder l = buffer.Append(ResourceStrings.GetString(379671));
+                buffer.Append(ResourceStrings.GetString(379671));
                 buffer.Append(ResourceStrings.GetString(379706));
                 // The entry total covers cell sections, file references and messages, but not
                 // provider headers, formatted lines, plain text or errors.
@@ -117,7 +115,7 @@ namespace Routing
                 buffer.Append(ResourceStrings.GetString(378857));
                 buffer.Append(cellCount.ToString());
                 buffer.AppendLine(ResourceStrings.GetString(378882));
-                StringBuilder x = buffer.Append(ResourceStrings.GetString(39014));
+                buffer.Append(ResourceStrings.GetString(39014));
                 buffer.AppendLine(DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
                 // Writes the whole buffer, replacing any file at that path. The buffer is not
                 // cleared, so a second call writes everything again with a second totals block.
@@ -125,20 +123,20 @@ namespace Routing
             }
         }
 
-        public void AppendFormatLine(string a, string value)
+        public void AppendFormatLine(string name, string value)
         {
             lock (syncRoot)
             {
-                buffer.AppendFormat(ResourceStrings.GetString(379725), a, value);
-                StringBuilder c = buffer.AppendLine();
+                buffer.AppendFormat(ResourceStrings.GetString(379725), name, value);
+                buffer.AppendLine();
             }
         }
 
-        public void AppendText(string a)
+        public void AppendText(string text)
         {
             lock (syncRoot)
             {
-                StringBuilder l = buffer.AppendLine(a);
+                buffer.AppendLine(text);
             }
         }
 
@@ -147,24 +145,24 @@ namespace Routing
             lock (syncRoot)
             {
                 buffer.AppendLine();
-                StringBuilder l = buffer.AppendLine(ResourceStrings.GetString(379762));
-                StringBuilder bx = buffer.AppendLine(DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
+                buffer.AppendLine(ResourceStrings.GetString(379762));
+                buffer.AppendLine(DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
             }
         }
 
-        public void OnError(Exception a)
+        public void OnError(Exception exception)
         {
             lock (syncRoot)
             {
                 // The error lines are written under a CultureScope so that culture-dependent text,
                 // such as the exception message, follows its culture.
-                using (CultureScope a1 = new CultureScope())
+                using (CultureScope cultureScope = new CultureScope())
                 {
                     buffer.AppendLine();
-                    StringBuilder l = buffer.AppendLine(ResourceStrings.GetString(379799));
-                    StringBuilder m = buffer.AppendLine(DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    buffer.AppendLine(ResourceStrings.GetString(379799));
+                    buffer.AppendLine(DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     buffer.Append(ResourceStrings.GetString(38960));
-                    StringBuilder b = buffer.AppendLine(a.Message);
+                    buffer.AppendLine(exception.Message);
                 }
             }
         }
