@@ -10,7 +10,7 @@ namespace Routing
     /// </summary>
     internal class ItemSet : HashSet<IDataSeries>
     {
-        public ItemSet(IEnumerable<IDataSeries> a) : base(a, new ProviderNameComparer())
+        public ItemSet(IEnumerable<IDataSeries> items) : base(items, new ProviderNameComparer())
         {
         }
 
@@ -18,28 +18,28 @@ namespace Routing
         {
         }
 
-        public ItemSet Intersect(ItemSet a)
+        public ItemSet Intersect(ItemSet other)
         {
             var result = new ItemSet();
             foreach (IDataSeries item in this)
             {
-                if (a.Contains(item))
+                if (other.Contains(item))
                 {
-                    bool added = result.Add(item);
+                    result.Add(item);
                 }
             }
 
             return result;
         }
 
-        public ItemSet Except(ItemSet a)
+        public ItemSet Except(ItemSet other)
         {
             var result = new ItemSet();
             foreach (IDataSeries item in this)
             {
-                if (!a.Contains(item))
+                if (!other.Contains(item))
                 {
-                    bool added = result.Add(item);
+                    result.Add(item);
                 }
             }
 
@@ -50,22 +50,22 @@ namespace Routing
         /// Keeps the items of the first set that are also in every other set. With no sets the
         /// result is empty; with one set the result is a copy of it.
         /// </summary>
-        public static ItemSet CommonItems(params ItemSet[] a)
+        public static ItemSet CommonItems(params ItemSet[] sets)
         {
             var result = new ItemSet();
 
-            if (!a.Any())
+            if (!sets.Any())
             {
                 return result;
             }
 
-            ItemSet first = a.First();
-            ItemSet[] rest = a.Skip(1).ToArray();
+            ItemSet first = sets.First();
+            ItemSet[] rest = sets.Skip(1).ToArray();
             foreach (IDataSeries item in first)
             {
                 if (rest.All(set => set.Contains(item)))
                 {
-                    bool added = result.Add(item);
+                    result.Add(item);
                 }
             }
 
@@ -76,10 +76,10 @@ namespace Routing
         /// When several sets hold equal items, the copy from the earliest set is kept, because
         /// HashSet.Add does not replace an existing entry.
         /// </summary>
-        public static ItemSet Union(params ItemSet[] a)
+        public static ItemSet Union(params ItemSet[] sets)
         {
             var result = new ItemSet();
-            foreach (ItemSet set in a)
+            foreach (ItemSet set in sets)
             {
                 foreach (IDataSeries item in set)
                 {

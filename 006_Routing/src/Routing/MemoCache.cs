@@ -11,56 +11,56 @@ namespace Routing
         private Func<TKey, TValue> factory;
         private Dictionary<TKey, TValue> values = new Dictionary<TKey, TValue>();
         private object syncRoot = new object();
-        public MemoCache(Func<TKey, TValue> a)
+        public MemoCache(Func<TKey, TValue> valueFactory)
         {
-            factory = a;
+            factory = valueFactory;
         }
 
         /// <summary>
         /// The lookup and the load both run inside the lock, which stops two threads
         /// that both missed from running the factory twice for the same key.
         /// </summary>
-        public TValue GetValue(TKey a)
+        public TValue GetValue(TKey key)
         {
-            TValue b;
+            TValue value;
             lock (syncRoot)
             {
-                if (!values.TryGetValue(a, out b))
+                if (!values.TryGetValue(key, out value))
                 {
-                    b = Load(a);
+                    value = Load(key);
                 }
             }
 
-            return b;
+            return value;
         }
 
-        public void SetValue(TKey a, TValue b)
+        public void SetValue(TKey key, TValue value)
         {
             lock (syncRoot)
             {
-                values[a] = b;
+                values[key] = value;
             }
         }
-        public TValue this[TKey a]
+        public TValue this[TKey key]
         {
             get
             {
-                return GetValue(a);
+                return GetValue(key);
             }
 
             set
             {
-                this.SetValue(a, value);
+                this.SetValue(key, value);
             }
         }
         /// <summary>
         /// Remove and Clear take the lock, like SetValue and Load.
         /// </summary>
-        public void Remove(TKey a)
+        public void Remove(TKey key)
         {
             lock (syncRoot)
             {
-                bool removed = values.Remove(a);
+                values.Remove(key);
             }
         }
         public void Clear()
@@ -75,10 +75,10 @@ namespace Routing
         /// Call only while holding syncRoot. If the factory throws, nothing is stored, so the next
         /// lookup tries again.
         /// </summary>
-        private TValue Load(TKey a)
+        private TValue Load(TKey key)
         {
-            TValue value = factory(a);
-            values[a] = value;
+            TValue value = factory(key);
+            values[key] = value;
             return value;
         }
     }
