@@ -27,18 +27,18 @@ namespace Routing
 			return new ExchangeSetImportException(ResourceStrings.GetString(377822) + a.ToShortString() + ResourceStrings.GetString(377883) + b.ToShortString() + ResourceStrings.GetString(377936));
 		}
 
-		public virtual FileNotFoundException CreateFileNotFoundException(string a)
+		public virtual FileNotFoundException CreateFileNotFoundException(string path)
 		{
-			return new FileNotFoundException(ResourceStrings.GetString(378043) + a);
+			return new FileNotFoundException(ResourceStrings.GetString(378043) + path);
 		}
 
 		/// <summary>
 		/// Keeps the original exception as the inner exception, so its stack trace survives the
 		/// wrapping.
 		/// </summary>
-		public virtual ExchangeSetImportException CreateWrappedException(string a, Exception b)
+		public virtual ExchangeSetImportException CreateWrappedException(string path, Exception innerException)
 		{
-			return new ExchangeSetImportException(ResourceStrings.GetString(378108) + a, b);
+			return new ExchangeSetImportException(ResourceStrings.GetString(378108) + path, innerException);
 		}
 
 		public virtual ExchangeSetImportException CreateAbortException()

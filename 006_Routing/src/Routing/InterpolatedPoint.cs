@@ -3,16 +3,16 @@ using System.Xml.Linq;
 
 namespace Routing {
     class InterpolatedPoint {
-        public static InterpolatedPoint CreateInterpolated(double a, double b, DateTime c) {
-            return new InterpolatedPoint(a, b, c, PointKind.Interpolated);
+        public static InterpolatedPoint CreateInterpolated(double latitude, double longitude, DateTime time) {
+            return new InterpolatedPoint(latitude, longitude, time, PointKind.Interpolated);
         }
 
-        public static InterpolatedPoint CreateLeading(double a, double b, DateTime c) {
-            return new InterpolatedPoint(a, b, c, PointKind.Leading);
+        public static InterpolatedPoint CreateLeading(double latitude, double longitude, DateTime time) {
+            return new InterpolatedPoint(latitude, longitude, time, PointKind.Leading);
         }
 
-        public static InterpolatedPoint CreateTrailing(double a, double b, DateTime c) {
-            return new InterpolatedPoint(a, b, c, PointKind.Trailing);
+        public static InterpolatedPoint CreateTrailing(double latitude, double longitude, DateTime time) {
+            return new InterpolatedPoint(latitude, longitude, time, PointKind.Trailing);
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Routing {
 
         private class EmptyPoint: InterpolatedPoint {
             public EmptyPoint(): base(0, 0, default(DateTime), PointKind.Interpolated){}
-            public override XElement ToXml(string a) {
+            public override XElement ToXml(string name) {
                 return null;
             }
         }
@@ -37,11 +37,11 @@ namespace Routing {
         /// <summary>
         /// Private so every point is built through a factory that fixes its kind.
         /// </summary>
-        private InterpolatedPoint(double a, double b, DateTime c, PointKind d) {
-            Lat = a;
-            Lon = b;
-            Time = c;
-            kind = d;
+        private InterpolatedPoint(double latitude, double longitude, DateTime time, PointKind pointKind) {
+            Lat = latitude;
+            Lon = longitude;
+            Time = time;
+            kind = pointKind;
         }
         public double Lat { get; private set; }
         public double Lon { get; private set; }

@@ -9,12 +9,12 @@ namespace Routing
 	/// </summary>
 	internal class Leg2
 	{
-		internal Leg2(RoutingPort a, RoutingPort b, double c, List<RoutePoint> d)
+		internal Leg2(RoutingPort start, RoutingPort end, double legDistance, List<RoutePoint> routePoints)
 		{
-			FromPort = a;
-			ToPort = b;
-			Distance = c;
-			points = d;
+			FromPort = start;
+			ToPort = end;
+			Distance = legDistance;
+			points = routePoints;
 		}
 
 		public RoutingPort FromPort
@@ -88,9 +88,9 @@ namespace Routing
 			}
 		}
 
-		internal void SetPoints(List<RoutePoint> a)
+		internal void SetPoints(List<RoutePoint> routePoints)
 		{
-			points = a;
+			points = routePoints;
 		}
 
 		private List<RoutePoint> points;
