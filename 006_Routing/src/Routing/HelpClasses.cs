@@ -16,18 +16,18 @@ namespace Routing
         /// Copies Minimum, Maximum and Mean into the first, second and third components in that
         /// order.
         /// </summary>
-        public Vector3D(IExtremes<double> a)
+        public Vector3D(IExtremes<double> extremes)
         {
-            this._x = a.Minimum;
-            this._y = a.Maximum;
-            this._z = a.Mean;
+            this._x = extremes.Minimum;
+            this._y = extremes.Maximum;
+            this._z = extremes.Mean;
         }
 
-        public Vector3D(Double a, Double b, Double c)
+        public Vector3D(Double x, Double y, Double z)
         {
-            this._x = a;
-            this._y = b;
-            this._z = c;
+            this._x = x;
+            this._y = y;
+            this._z = z;
         }
 
         /// <summary>

@@ -10,30 +10,30 @@ namespace Routing
         /// Reads two characters per byte; an odd-length string throws, since the last Substring
         /// runs past the end.
         /// </summary>
-        public static byte[] ToHexBytes(this string a)
+        public static byte[] ToHexBytes(this string hex)
         {
-            var b = a.Length;
-            var c = new byte[b / 2];
-            for (var d = 0; d < b; d += 2)
+            var length = hex.Length;
+            var bytes = new byte[length / 2];
+            for (var i = 0; i < length; i += 2)
             {
-                c[d / 2] = Convert.ToByte(a.Substring(d, 2), 16);
+                bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
             }
 
-            return c;
+            return bytes;
         }
 
-        public static string ToHexString(this byte[] a)
+        public static string ToHexString(this byte[] bytes)
         {
-            var b = new StringBuilder(a.Length * 2);
+            var builder = new StringBuilder(bytes.Length * 2);
 
             // Each byte is formatted separately, so the output is twice the input length when the
             // format yields two digits.
-            foreach (var c in a)
+            foreach (var value in bytes)
             {
-                b.AppendFormat(CultureInfo.InvariantCulture, ResourceStrings.GetString(79432), c);
+                builder.AppendFormat(CultureInfo.InvariantCulture, ResourceStrings.GetString(79432), value);
             }
 
-            return b.ToString();
+            return builder.ToString();
         }
     }
 }

@@ -24,41 +24,41 @@ namespace Routing
 
         }
         /// <summary>
-        /// A new key starts at b, not at zero plus b through the indexer, because the indexer
+        /// A new key starts at count, not at zero plus count through the indexer, because the indexer
         /// getter throws for an absent key.
         /// </summary>
-        internal void Add(TKey a, int b = 1)
+        internal void Add(TKey key, int count = 1)
         {
             lock (syncRoot)
             {
-                if (Contains(a))
+                if (Contains(key))
                 {
-                    this[a] += (ulong)b;
+                    this[key] += (ulong)count;
                 }
                 else
                 {
-                    counts.Add(a, (ulong)b);
+                    counts.Add(key, (ulong)count);
                 }
             }
         }
 
-        internal Boolean Contains(TKey a)
+        internal Boolean Contains(TKey key)
         {
-            return counts.ContainsKey(a);
+            return counts.ContainsKey(key);
         }
 
         /// <summary>
         /// The getter throws KeyNotFoundException for a key never added; call Contains first.
         /// </summary>
-        internal UInt64 this[TKey a]
+        internal UInt64 this[TKey key]
         {
             get
             {
-                return counts[a];
+                return counts[key];
             }
             set
             {
-                counts[a] = value;
+                counts[key] = value;
             }
         }
         /// <summary>
