@@ -209,36 +209,36 @@ namespace Routing
 		/// <summary>
 		/// NaN fails both comparisons and is returned unchanged.
 		/// </summary>
-		public static double Clamp ( this double a, double min, double max ) {
-			if (a>max)
+		public static double Clamp ( this double value, double min, double max ) {
+			if (value>max)
 				return max;
-			if (a<min)
+			if (value<min)
 				return min;
-			return a;
+			return value;
 		}
 
-		public static int Clamp ( this int a, int min, int max ) {
-			if (a>max)
+		public static int Clamp ( this int value, int min, int max ) {
+			if (value>max)
 				return max;
-			if (a<min)
+			if (value<min)
 				return min;
-			return a;
+			return value;
 		}
 
-		public static float Clamp ( this float a, float min, float max ) {
-			if (a>max)
+		public static float Clamp ( this float value, float min, float max ) {
+			if (value>max)
 				return max;
-			if (a<min)
+			if (value<min)
 				return min;
-			return a;
+			return value;
 		}
 
-		public static long Clamp ( this long a, long min, long max ) {
-			if (a>max)
+		public static long Clamp ( this long value, long min, long max ) {
+			if (value>max)
 				return max;
-			if (a<min)
+			if (value<min)
 				return min;
-			return a;
+			return value;
 		}
 
         /// <summary>
@@ -323,11 +323,11 @@ namespace Routing
         }
 
         /// <summary>
-        /// When no precision is given, Severity2.None is used.
+        /// When no unit is given, Severity2.None is used.
         /// </summary>
-        public static Angle4 ToAngle(this double a, Severity2 precision = Severity2.None)
+        public static Angle4 ToAngle(this double value, Severity2 unit = Severity2.None)
         {
-            return new Angle4(a, precision);
+            return new Angle4(value, unit);
         }
     }
 }

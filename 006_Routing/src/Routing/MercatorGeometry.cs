@@ -195,46 +195,46 @@ namespace Routing
             return false;
         }
 
-        public static T Clamp<T>(this T a, T min, T max) where T : IComparable<T>
+        public static T Clamp<T>(this T value, T min, T max) where T : IComparable<T>
         {
-            if (a.CompareTo(min) < 0) return min;
-            if (a.CompareTo(max) > 0) return max;
-            return a;
+            if (value.CompareTo(min) < 0) return min;
+            if (value.CompareTo(max) > 0) return max;
+            return value;
         }
 
-        public static double ToRadians(double a)
+        public static double ToRadians(double degrees)
         {
-            return a * (Math.PI / 180);
+            return degrees * (Math.PI / 180);
         }
-        public static double ToDegrees(double a)
+        public static double ToDegrees(double radians)
         {
-            return a * (180 / Math.PI);
+            return radians * (180 / Math.PI);
         }
-        internal static double ProjectLatitude(double a)
+        internal static double ProjectLatitude(double latitude)
         {
             // Clamping keeps tan finite near the poles. MaxLatitude projects to about 180 degrees,
             // giving a square Mercator map.
-            a = Clamp(a, -MaxLatitude, MaxLatitude);
-            bool negative = a < 0;
-            a = negative ? -a : a;
+            latitude = Clamp(latitude, -MaxLatitude, MaxLatitude);
+            bool negative = latitude < 0;
+            latitude = negative ? -latitude : latitude;
 
-            double _a = ToRadians(a);
+            double radians = ToRadians(latitude);
             // Example: 45 degrees becomes ln(tan(67.5 degrees)) = 0.8814 rad, which is about 50.50
             // degrees.
-            double _b = Math.Log(Math.Tan(Math.PI / 4 + _a / 2));
+            double projected = Math.Log(Math.Tan(Math.PI / 4 + radians / 2));
 
-            return ToDegrees(negative ? -_b : _b);
+            return ToDegrees(negative ? -projected : projected);
         }
-        internal static double UnprojectLatitude(double a)
+        internal static double UnprojectLatitude(double projectedLatitude)
         {
-            bool negative = a < 0;
-            a = negative ? -a : a;
+            bool negative = projectedLatitude < 0;
+            projectedLatitude = negative ? -projectedLatitude : projectedLatitude;
 
-            double _a = ToRadians(a);
+            double radians = ToRadians(projectedLatitude);
             // Inverse of ProjectLatitude. For example, 50.50 degrees returns to about 45 degrees.
-            double _b = 2 * Math.Atan(Math.Exp(_a)) - Math.PI / 2;
+            double latitude = 2 * Math.Atan(Math.Exp(radians)) - Math.PI / 2;
 
-            return ToDegrees(negative ? -_b : _b);
+            return ToDegrees(negative ? -latitude : latitude);
         }
         public static bool SegmentsIntersect(GeoPoint a, GeoPoint b, GeoPoint c, GeoPoint d)
         {
