@@ -99,51 +99,49 @@ namespace Routing
             {
                 // Cramer's rule for a1·x + b1·y = c1 and a2·x + b2·y = c2.
                 var y = (a1 * c2 - a2 * c1) / det;
-                var result = HexCoordinate.FromCoordinates(FromMercatorY(y), Constants.GetDouble(7446));
-                return result;
+                return HexCoordinate.FromCoordinates(FromMercatorY(y), Constants.GetDouble(7446));
             }
             return null;
         }
 
-        internal static double ToMercatorY(double a)
+        internal static double ToMercatorY(double latitude)
         {
             // The input is clamped first, so values beyond the limits are treated as the limit
             // instead of reaching the tangent.
-            a = MathExtensions.Clamp(a, Constants.GetDouble(7454), Constants.GetDouble(7462));
+            latitude = MathExtensions.Clamp(latitude, Constants.GetDouble(7454), Constants.GetDouble(7462));
 
             // The formula is applied to the magnitude and the sign is put back afterwards, so the
             // result has the same sign as the input.
-            bool neg = a < Constants.GetDouble(7470);
+            bool neg = latitude < Constants.GetDouble(7470);
             double lat;
             if (neg)
             {
-                lat = -a;
+                lat = -latitude;
             }
             else
             {
-                lat = a;
+                lat = latitude;
             }
             var tmpA = MathExtensions.ScaleDown(lat);
             var tmpB = Math.Log(Math.Tan(Constants.GetDouble(7478) + tmpA / Constants.GetDouble(7486)));
-            var result = MathExtensions.ScaleUp(neg ? -tmpB : tmpB);
-            return result;
+            return MathExtensions.ScaleUp(neg ? -tmpB : tmpB);
         }
 
-        internal static double FromMercatorY(double a)
+        internal static double FromMercatorY(double y)
         {
-            bool neg = a < Constants.GetDouble(7494);
-            double b;
+            bool neg = y < Constants.GetDouble(7494);
+            double magnitude;
             if (neg)
             {
-                b = -a;
+                magnitude = -y;
             }
             else
             {
-                b = a;
+                magnitude = y;
             }
             // This mirrors the sign handling in ToMercatorY, so the two functions are used as a
             // pair.
-            double tmpA = MathExtensions.ScaleDown(b);
+            double tmpA = MathExtensions.ScaleDown(magnitude);
             var result = Constants.GetDouble(7502) * Math.Atan(Math.Exp(tmpA)) - Constants.GetDouble(7510);
             return MathExtensions.ScaleUp(neg ? -result : result);
         }
