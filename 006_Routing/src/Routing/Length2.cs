@@ -462,15 +462,15 @@ namespace Routing {
         /// <summary>
         /// Gets the smallest length from the parameter list of lengths
         /// </summary>
-        /// <param name="a">A</param>
+        /// <param name="lengths">The lengths.</param>
         /// <returns>The smallest length in the list.</returns>
-        public static Length2 Min(params Length2[] a) {
+        public static Length2 Min(params Length2[] lengths) {
             // Callers must pass at least one length; an empty argument list throws.
-            if (a.Length == 0) {
+            if (lengths.Length == 0) {
                 throw new Exception(ResourceStrings.GetString(383063));
             }
-            Length2 smallest = a.First();
-            foreach (Length2 v in a.Skip(1)) {
+            Length2 smallest = lengths.First();
+            foreach (Length2 v in lengths.Skip(1)) {
                 // Strict comparison, so on ties the earliest element is kept. Because empty sorts
                 // lowest, any empty argument is returned.
                 if (IsLessThan(v, smallest)) {
@@ -483,14 +483,14 @@ namespace Routing {
         /// <summary>
         /// Gets the largest length from the parameter list of lengths.
         /// </summary>
-        /// <param name="a">A</param>
+        /// <param name="lengths">The lengths.</param>
         /// <returns>The largest length in the list.</returns>
-        public static Length2 Max(params Length2[] a) {
-            if (a.Length == 0) {
+        public static Length2 Max(params Length2[] lengths) {
+            if (lengths.Length == 0) {
                 throw new Exception(ResourceStrings.GetString(383126));
             }
-            Length2 largest = a.First();
-            foreach (Length2 v in a.Skip(1)) {
+            Length2 largest = lengths.First();
+            foreach (Length2 v in lengths.Skip(1)) {
                 // Empty sorts lowest, so an empty result comes back only when every argument is
                 // empty.
                 if (IsGreaterThan(v, largest)) {
