@@ -216,7 +216,7 @@ namespace Routing
 		public bool IsBusy(ComponentKind classification)
 		{
 			// True if any entry, for any key, has this classification.
-			return entries.Where((KeyValuePair<object, BusyStatus> c) => c.Value.Classification == classification).Any<KeyValuePair<object, BusyStatus>>();
+			return entries.Where((KeyValuePair<object, BusyStatus> entry) => entry.Value.Classification == classification).Any<KeyValuePair<object, BusyStatus>>();
 		}
 
 		public bool IsBusy(ComponentKind first, ComponentKind second)

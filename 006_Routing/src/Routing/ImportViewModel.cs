@@ -870,11 +870,11 @@ namespace Routing
             UpdateFeatureAvailable();
         }
 
-        private void busynessSharer_BusyChanged(object e, ComponentKind change, bool workerStarted)
+        private void busynessSharer_BusyChanged(object sender, ComponentKind change, bool workerStarted)
         {
             // Busy changes raised by this view model are ignored; only other components' import or
             // Option3 work re-evaluates whether Import is allowed.
-            if (e == this)
+            if (sender == this)
                 return;
 
             if (change == ComponentKind.Option0 || change == ComponentKind.Option3)

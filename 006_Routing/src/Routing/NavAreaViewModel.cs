@@ -273,7 +273,7 @@ namespace Routing
             _impl.RunInstaller((string)item);
         }
 
-        private void SharedPropertyChanged(object sender, ComponentKind b, bool busy)
+        private void SharedPropertyChanged(object sender, ComponentKind classification, bool busy)
         {
             // Any component's busy change can flip CanUpdate, so the command is re-queried for
             // every change, not just those from this model.
