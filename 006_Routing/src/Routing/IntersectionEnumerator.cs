@@ -250,12 +250,12 @@ namespace Routing
             // The product is computed as a double so that large routes cannot overflow int. For
             // example, 400 by 300 regions gives 120000, which is over the limit, so a tile index
             // is used.
-            double num = (double)first.Count * (double)second.Count;
-            if (num <= 16.0)
+            double pairCount = (double)first.Count * (double)second.Count;
+            if (pairCount <= 16.0)
             {
                 return Strategy.Direct;
             }
-            if (num <= 100000.0)
+            if (pairCount <= 100000.0)
             {
                 return Strategy.Blocked;
             }
@@ -273,34 +273,34 @@ namespace Routing
             int count = regions.Count;
             // Spans hold about the square root of the region count. For example, 50 regions give
             // spans of 8 (7 plus 1), which makes six spans of 8 and a last span of 2.
-            int num = (int)Math.Sqrt(count) + 1;
+            int spanSize = (int)Math.Sqrt(count) + 1;
             spans = new List<RectSpan>();
             // Starting the counter at int.MaxValue forces a new span to open at i equal to 0.
-            // After that, a span closes once it holds num regions.
-            int num2 = int.MaxValue;
-            RectSpan item = new RectSpan(0);
+            // After that, a span closes once it holds spanSize regions.
+            int spanFill = int.MaxValue;
+            RectSpan span = new RectSpan(0);
             for (int i = 0; i < count; i++)
             {
-                if (num2 >= num)
+                if (spanFill >= spanSize)
                 {
                     if (i != 0)
                     {
-                        spans.Add(item);
+                        spans.Add(span);
                     }
-                    item = new RectSpan(i);
-                    num2 = 0;
+                    span = new RectSpan(i);
+                    spanFill = 0;
                 }
-                GeoBox rect = item.Rect;
+                GeoBox rect = span.Rect;
                 GeoRegion region = regions[i];
                 // The span box grows by the box of each segment it contains. End is kept one past
                 // the last region added, so Begin..End is half-open.
-                item.Rect = rect.Union(region.BuildPath((i == count - 1) ? end : regions[i + 1].Start));
-                item.End = i + 1;
-                num2++;
+                span.Rect = rect.Union(region.BuildPath((i == count - 1) ? end : regions[i + 1].Start));
+                span.End = i + 1;
+                spanFill++;
             }
             // The last span is added after the loop, because the loop only adds a span when the
             // next one opens.
-            spans.Add(item);
+            spans.Add(span);
         }
 
         private void BuildEdgeIndex(List<GeoRegion> regions, Coordinate3 end)

@@ -38,13 +38,13 @@ namespace Routing
 						{
 							text = text.Substring(0, text.Length - 3);
 						}
-						string[] array = text.Split(',');
+						string[] fields = text.Split(',');
 						// Records are yielded lazily, so the stream stays open until the caller
 						// finishes enumerating.
 						yield return new RouteFileReader.RawRecord
 						{
-							Name = array[0].TrimStart('$'),
-							Values = array.Skip(1).ToArray<string>(),
+							Name = fields[0].TrimStart('$'),
+							Values = fields.Skip(1).ToArray<string>(),
 							Tag = tail.TrimStart('*')
 						};
 					}
@@ -182,14 +182,14 @@ namespace Routing
 			List<WayPoint2> wayPoints = schedule.Route.WayPoints;
 			int count = wayPoints.Count;
 			List<WayPoint> wayPointsInfo = schedule.WayPointsInfo;
-			int num = wayPointsInfo.Count;
+			int infoCount = wayPointsInfo.Count;
 			for (int i = 0; i < count; i++)
 			{
 				WayPoint2 wayPoint = wayPoints[i];
 				// The final waypoint has no outgoing leg.
 				RouteLeg2 leg = ((i != count - 1) ? schedule.Route.RouteLegs[i] : null);
 				// Waypoint info may hold fewer entries than the route; missing entries give null.
-				WayPoint info = ((i < num) ? wayPointsInfo[i] : null);
+				WayPoint info = ((i < infoCount) ? wayPointsInfo[i] : null);
 				route.Waypoints.Add(RouteMapper.MapWayPoint(wayPoint, leg, info));
 			}
 			return route;
