@@ -294,11 +294,11 @@ double? result;
         private static double ToBase(double amount, AngleUnit unit) {
             switch(unit) {
                 case AngleUnit.Seconds:
-                    return new Length2(amount, Length2.LengthUnit.Kilometers).Meters / 3600.0;
+                    return new Length2(amount, Length2.LengthUnit.Kilometers).Meters / SecondsPerHour;
                 case AngleUnit.Minutes:
-                    return new Length2(amount, Length2.LengthUnit.NauticalMiles).Meters / 3600.0;
+                    return new Length2(amount, Length2.LengthUnit.NauticalMiles).Meters / SecondsPerHour;
                 case AngleUnit.Hours:
-                    return new Length2(amount, Length2.LengthUnit.Miles).Meters / 3600.0;
+                    return new Length2(amount, Length2.LengthUnit.Miles).Meters / SecondsPerHour;
                 case AngleUnit.Degrees:
                     return amount;
                 case AngleUnit.Radians:
@@ -317,11 +317,11 @@ double? result;
             Length2 length = Length2.FromNullable(amount);
             switch(unit) {
                 case AngleUnit.Seconds:
-                    return length.ValueIn(Length2.LengthUnit.Kilometers) * 3600.0;
+                    return length.ValueIn(Length2.LengthUnit.Kilometers) * SecondsPerHour;
                 case AngleUnit.Minutes:
-                    return length.ValueIn(Length2.LengthUnit.NauticalMiles) * 3600.0;
+                    return length.ValueIn(Length2.LengthUnit.NauticalMiles) * SecondsPerHour;
                 case AngleUnit.Hours:
-                    return length.ValueIn(Length2.LengthUnit.Miles) * 3600.0;
+                    return length.ValueIn(Length2.LengthUnit.Miles) * SecondsPerHour;
                 case AngleUnit.Degrees:
                     return length.ValueIn(Length2.LengthUnit.Meters);
                 case AngleUnit.Radians:
