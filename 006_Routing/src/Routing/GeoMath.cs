@@ -147,8 +147,7 @@ namespace Routing {
             var bearingB = GreatCircleInitialBearing(c0, c1);
             // The bearing difference goes into Math.Sin as it stands, so it is read as radians;
             // the summaries say the bearings are in degrees.
-            var result = Math.Asin(Math.Sin(ad / EarthRadius) * Math.Sin(bearingA - bearingB)) * EarthRadius;
-            return result;
+            return Math.Asin(Math.Sin(ad / EarthRadius) * Math.Sin(bearingA - bearingB)) * EarthRadius;
         }
 
         /// <summary>Returns the along track distance from the start of a great circle leg to the point nearest the given coordinate.</summary>
@@ -157,8 +156,7 @@ namespace Routing {
             var arnr = CrossTrackDistance(c011, c0, c1);
             // Spherical along-track formula acos(cos(d13/R)/cos(dxt/R))·R. The result is never
             // negative, so a point before the leg start gives a positive distance too.
-            var ana = Math.Acos(Math.Cos(ad / EarthRadius) / Math.Cos(arnr / EarthRadius)) * EarthRadius;
-            return ana;
+            return Math.Acos(Math.Cos(ad / EarthRadius) / Math.Cos(arnr / EarthRadius)) * EarthRadius;
         }
         #endregion Geometrics
 

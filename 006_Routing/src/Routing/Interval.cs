@@ -344,8 +344,7 @@ namespace Routing
                     return Enumerable.Empty<GeoCoordinate>();
                 }
 
-                IEnumerable<GeoCoordinate> points = first.FindIntersections(second, tolerance, Constants.GetInt(3714), Constants.GetInt(3718), Constants.GetInt(3722) != 0);
-                return points;
+                return first.FindIntersections(second, tolerance, Constants.GetInt(3714), Constants.GetInt(3718), Constants.GetInt(3722) != 0);
             }
 
             return Enumerable.Empty<GeoCoordinate>();

@@ -277,8 +277,7 @@ namespace Routing
 
                 // The solved point lies on both infinite lines, so it must also fall within both
                 // segments' extents.
-                bool intersects = IsWithinBounds(pt, (x1, y1), (x2, y2)) && IsWithinBounds(pt, (x3, y3), (x4, y4));
-                return intersects;
+                return IsWithinBounds(pt, (x1, y1), (x2, y2)) && IsWithinBounds(pt, (x3, y3), (x4, y4));
             }
         }
 
