@@ -5,40 +5,41 @@ namespace Routing
     // The span forms that the other HexConverter members hand on to.
     internal static partial class HexConverter
     {
-        public static string ToHexString(this ReadOnlySpan<byte> m)
+        public static string ToHexString(this ReadOnlySpan<byte> bytes)
         {
-            var o = new char[m.Length * 2];
-            m.WriteHex(o);
-            return new string(o);
+            var chars = new char[bytes.Length * 2];
+            bytes.WriteHex(chars);
+            return new string(chars);
         }
 
-        public static void WriteHex(this ReadOnlySpan<byte> z, Span<char> m)
+        public static void WriteHex(this ReadOnlySpan<byte> bytes, Span<char> destination)
         {
-            for (int i = 0; i < z.Length; i++)
+            for (int i = 0; i < bytes.Length; i++)
             {
-                m[2 * i] = (char)ToHexDigit(z[i] >> 4);
-                m[2 * i + 1] = (char)ToHexDigit(z[i] & 0xF);
+                destination[2 * i] = (char)ToHexDigit(bytes[i] >> 4);
+                destination[2 * i + 1] = (char)ToHexDigit(bytes[i] & 0xF);
             }
         }
 
-        public static void WriteHex(this ReadOnlySpan<byte> z, Span<byte> m)
+        public static void WriteHex(this ReadOnlySpan<byte> bytes, Span<byte> destination)
         {
-            for (int i = 0; i < z.Length; i++)
+            for (int i = 0; i < bytes.Length; i++)
             {
-                m[2 * i] = ToHexDigit(z[i] >> 4);
-                m[2 * i + 1] = ToHexDigit(z[i] & 0xF);
+                destination[2 * i] = ToHexDigit(bytes[i] >> 4);
+                destination[2 * i + 1] = ToHexDigit(bytes[i] & 0xF);
             }
         }
 
         /// <summary>
-        /// Writes the bytes of the hex text into o from index u on and returns how many it wrote.
+        /// Writes the bytes of the hex text into destination from index offset on and returns how
+        /// many it wrote.
         /// </summary>
-        public static int ToBytesInto(this ReadOnlySpan<char> m, Span<byte> o, int u = 0)
+        public static int ToBytesInto(this ReadOnlySpan<char> hex, Span<byte> destination, int offset = 0)
         {
-            int n = m.Length / 2;
-            for (int i = 0; i < n; i++)
-                o[u + i] = (byte)((HexDigitValue((byte)m[2 * i]) << 4) | HexDigitValue((byte)m[2 * i + 1]));
-            return n;
+            int count = hex.Length / 2;
+            for (int i = 0; i < count; i++)
+                destination[offset + i] = (byte)((HexDigitValue((byte)hex[2 * i]) << 4) | HexDigitValue((byte)hex[2 * i + 1]));
+            return count;
         }
     }
 }

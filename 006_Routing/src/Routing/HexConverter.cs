@@ -11,69 +11,69 @@ namespace Routing
         {
             // Parsing stops at the first non-digit byte, so trailing bytes are ignored. Only input
             // with no leading number throws.
-            if (!Utf8Parser.TryParse(s, out int m, out int consumed)) throw new System.FormatException();
-            return m;
+            if (!Utf8Parser.TryParse(s, out int value, out int consumed)) throw new System.FormatException();
+            return value;
         }
 
-        public static double ParseDouble(this ReadOnlySpan<char> s, double m = double.NaN)
+        public static double ParseDouble(this ReadOnlySpan<char> s, double defaultValue = double.NaN)
         {
             // Parses with the current culture, so decimal separators depend on the machine. Empty
-            // input returns m (NaN by default) instead of throwing.
+            // input returns defaultValue (NaN by default) instead of throwing.
             if (!s.IsEmpty) return double.Parse(s.ToString());
 
-            return m;
+            return defaultValue;
         }
 
-        public static int ParseInt(this ReadOnlySpan<char> s, int m = -1)
+        public static int ParseInt(this ReadOnlySpan<char> s, int defaultValue = -1)
         {
-            // Empty input yields m (-1 by default), so callers cannot tell it apart from a real
-            // -1.
+            // Empty input yields defaultValue (-1 by default), so callers cannot tell it apart from a
+            // real -1.
             if (!s.IsEmpty) return int.Parse(s.ToString());
 
-            return m;
+            return defaultValue;
         }
 
-        public static DateTime? ParseDateExact(this ReadOnlySpan<char> s, string m)
+        public static DateTime? ParseDateExact(this ReadOnlySpan<char> s, string format)
         {
-            // Empty input gives null; a non-empty value that does not match m exactly throws.
-            if (!s.IsEmpty) return DateTime.ParseExact(s.ToString(), m, CultureInfo.InvariantCulture);
+            // Empty input gives null; a non-empty value that does not match format exactly throws.
+            if (!s.IsEmpty) return DateTime.ParseExact(s.ToString(), format, CultureInfo.InvariantCulture);
 
             return null;
         }
 
-        public static ReadOnlySpan<T> TakeFirst<T>(this ref ReadOnlySpan<T> instance, int m)
+        public static ReadOnlySpan<T> TakeFirst<T>(this ref ReadOnlySpan<T> instance, int count)
         {
-            var s = instance.Slice(0, m);
-            // Advances the caller's span past the taken items. If m exceeds the length, Slice
+            var taken = instance.Slice(0, count);
+            // Advances the caller's span past the taken items. If count exceeds the length, Slice
             // throws and the span is left unchanged.
-            instance = instance.Slice(m);
+            instance = instance.Slice(count);
 
-            return s;
+            return taken;
         }
 
-        public static byte[] ToBytes(this string m)
-            => m.AsSpan().ToBytes();
+        public static byte[] ToBytes(this string hex)
+            => hex.AsSpan().ToBytes();
 
-        public static byte[] ToBytes(this ReadOnlySpan<char> o)
+        public static byte[] ToBytes(this ReadOnlySpan<char> hex)
         {
             // Integer division drops a trailing odd character: 5 hex chars give a 2-byte array,
             // and only 4 chars are converted.
-            var b = new byte[o.Length / 2];
-            var u = o.ToBytesInto(b);
+            var bytes = new byte[hex.Length / 2];
+            hex.ToBytesInto(bytes);
 
-            return b;
+            return bytes;
         }
 
-        public static int ToBytesInto(this string m, Span<byte> o)
-            => m.AsSpan().ToBytesInto(o);
+        public static int ToBytesInto(this string hex, Span<byte> destination)
+            => hex.AsSpan().ToBytesInto(destination);
 
 
-        static byte HexDigitValue(byte m)
+        static byte HexDigitValue(byte digit)
         {
-            if (m >= (byte)'0' && m <= (byte)'9') return (byte)(m - (byte)'0');
+            if (digit >= (byte)'0' && digit <= (byte)'9') return (byte)(digit - (byte)'0');
             // Letters map to 10 to 15, e.g. 'c' gives 10 + 2 = 12; both cases are accepted.
-            if (m >= (byte)'a' && m <= (byte)'f') return (byte)(10 + (m - (byte)'a'));
-            if (m >= (byte)'A' && m <= (byte)'F') return (byte)(10 + (m - (byte)'A'));
+            if (digit >= (byte)'a' && digit <= (byte)'f') return (byte)(10 + (digit - (byte)'a'));
+            if (digit >= (byte)'A' && digit <= (byte)'F') return (byte)(10 + (digit - (byte)'A'));
 
             throw new ArgumentException();
         }
@@ -81,9 +81,9 @@ namespace Routing
         /// <summary>
         /// Emits lowercase digits only; any value outside 0 to 15 throws.
         /// </summary>
-        static byte ToHexDigit(int m)
+        static byte ToHexDigit(int value)
         {
-            switch (m)
+            switch (value)
             {
                 case 0:
                     return (byte)'0';
@@ -122,19 +122,19 @@ namespace Routing
             }
         }
 
-        public static string ToHexString(this byte[] m)
-            => m.AsSpan().ToHexString();
+        public static string ToHexString(this byte[] bytes)
+            => bytes.AsSpan().ToHexString();
 
-        public static string ToHexString(this Span<byte> o)
-            => ((ReadOnlySpan<byte>)o).ToHexString();
+        public static string ToHexString(this Span<byte> bytes)
+            => ((ReadOnlySpan<byte>)bytes).ToHexString();
 
-        public static void WriteHex(this Span<byte> m, Span<char> o)
-            => ((ReadOnlySpan<byte>)m).WriteHex(o);
+        public static void WriteHex(this Span<byte> bytes, Span<char> destination)
+            => ((ReadOnlySpan<byte>)bytes).WriteHex(destination);
 
-        public static void WriteHex(this Span<byte> z, Span<byte> m)
-            => ((ReadOnlySpan<byte>)z).WriteHex(m);
+        public static void WriteHex(this Span<byte> bytes, Span<byte> destination)
+            => ((ReadOnlySpan<byte>)bytes).WriteHex(destination);
 
-        public static int ToBytesInto(this string m, Span<byte> o, int u = 0)
-            => m.AsSpan().ToBytesInto(o, u);
+        public static int ToBytesInto(this string hex, Span<byte> destination, int offset = 0)
+            => hex.AsSpan().ToBytesInto(destination, offset);
     }
 }

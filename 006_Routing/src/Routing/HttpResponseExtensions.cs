@@ -8,12 +8,12 @@ namespace Routing
    
         internal static class HttpResponseExtensions
         {
-            public static string GetHeaderMd5(this HttpResponseMessage m)
+            public static string GetHeaderMd5(this HttpResponseMessage response)
             {
                 IEnumerable<string> headerValues;
                 // Only the first header value is used. It must start with "hex:" and the Base64
                 // after it is turned into uppercase hex without dashes. A missing prefix throws.
-                if (m.Headers.TryGetValues("Ixrario-Customer", out headerValues))
+                if (response.Headers.TryGetValues("Ixrario-Customer", out headerValues))
                 {
                     var value = headerValues.First();
 
@@ -25,11 +25,11 @@ namespace Routing
                 return string.Empty;
             }
 
-            public static string GetContentHeaderMd5(this HttpResponseMessage m)
+            public static string GetContentHeaderMd5(this HttpResponseMessage response)
             {
                 IEnumerable<string> headerValues;
                 // This value carries no prefix. It is Base64 turned into uppercase hex.
-                if (m.Content.Headers.TryGetValues("Ixrario-Customer-Content", out headerValues))
+                if (response.Content.Headers.TryGetValues("Ixrario-Customer-Content", out headerValues))
                 {
                     return BitConverter.ToString(Convert.FromBase64String(headerValues.First())).Replace("-", "");
                 }
@@ -40,11 +40,11 @@ namespace Routing
             /// The response header takes precedence, and the content header is read only when the
             /// first is absent.
             /// </summary>
-            public static string GetResponseMd5(this HttpResponseMessage m)
+            public static string GetResponseMd5(this HttpResponseMessage response)
             {
-                var headerValue = GetHeaderMd5(m);
+                var headerValue = GetHeaderMd5(response);
                 if (string.IsNullOrEmpty(headerValue))
-                    headerValue = GetContentHeaderMd5(m);
+                    headerValue = GetContentHeaderMd5(response);
                 return headerValue;
             }
 
