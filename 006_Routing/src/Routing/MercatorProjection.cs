@@ -26,8 +26,8 @@ namespace Routing {
         public static readonly Projection Mercator = new MercatorProjection ();
         public static readonly Projection Identity = new IdentityProjection ();
 
-        public virtual double GetY ( HexCoordinate c ) {
-            return Forward ( c.Latitude );
+        public virtual double GetY ( HexCoordinate coordinate ) {
+            return Forward ( coordinate.Latitude );
         }
 
         /// <summary>
@@ -48,20 +48,20 @@ namespace Routing {
             return new IntRect ( southWest, northEast );
         }
 
-        public ScaledPoint Project ( GeoCoordinate c ) {
-            return Project ( new HexCoordinate ( c ) );
+        public ScaledPoint Project ( GeoCoordinate coordinate ) {
+            return Project ( new HexCoordinate ( coordinate ) );
         }
 
-        public ScaledPoint Project ( HexCoordinate c ) {
-            return new ScaledPoint ( GetY ( c ), c.Longitude, (Phase2) Constants.GetInt ( 7722 ) );
+        public ScaledPoint Project ( HexCoordinate coordinate ) {
+            return new ScaledPoint ( GetY ( coordinate ), coordinate.Longitude, (Phase2) Constants.GetInt ( 7722 ) );
         }
 
         public GeoCoordinate Unproject ( ScaledPoint point ) {
             return GeoCoordinate.Create2 ( Inverse ( point.Northing ), point.Easting, (Phase2) Constants.GetInt ( 7726 ) );
         }
 
-        public void Unproject ( ScaledPoint point, out HexCoordinate c ) {
-            c = HexCoordinate.FromCoordinates ( Inverse ( point.Northing ), point.Easting );
+        public void Unproject ( ScaledPoint point, out HexCoordinate coordinate ) {
+            coordinate = HexCoordinate.FromCoordinates ( Inverse ( point.Northing ), point.Easting );
         }
 
         /// <summary>
