@@ -924,16 +924,16 @@ namespace Routing
         {
             // The block is laid out [longitude, latitude], and every cell starts as NaN, not as
             // the no-data marker.
-            float[,] b = new float[longitudeCount, latitudeCount];
+            float[,] block = new float[longitudeCount, latitudeCount];
             for (int x = 0; x < longitudeCount; x++)
             {
                 for (int y = 0; y < latitudeCount; y++)
                 {
-                    b[x, y] = float.NaN;
+                    block[x, y] = float.NaN;
                 }
             }
 
-            return b;
+            return block;
         }
 
         /// <summary>

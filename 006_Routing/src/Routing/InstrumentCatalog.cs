@@ -217,17 +217,17 @@ namespace Routing
         {
             // A short code match wins over a name match, so an id that is one port's code and
             // another port's name resolves to the code match.
-            var b = this.Stops.FindByShortCode(id) ??
+            var port = this.Stops.FindByShortCode(id) ??
                     this.Stops.FindByName(id);
 
             // Neither lookup found the id, including a null id if the lookups allow one; the
             // caller gets an exception instead of a null port.
-            if (b == null)
+            if (port == null)
             {
                 throw new System.InvalidOperationException("Can't find container item for ID: " + id);
             }
 
-            return b;
+            return port;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace Routing
     /// </summary>
     class EdgeIndex
     {
-        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> NodeInfoHashCode = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
+        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> edgesByNode = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
 
         public EdgeIndex()
         {
@@ -18,26 +18,26 @@ namespace Routing
         /// ToDictionary throws on two steps with the same ToNode, whereas Add lets the later one
         /// win.
         /// </summary>
-        public EdgeIndex(IEnumerable<RouteEdge> tmp)
+        public EdgeIndex(IEnumerable<RouteEdge> edges)
         {
-            NodeInfoHashCode = tmp.ToDictionary(x => x.ToNode);
+            edgesByNode = edges.ToDictionary(x => x.ToNode);
         }
 
         public int Count
         {
-            get { return NodeInfoHashCode.Count; }
+            get { return edgesByNode.Count; }
         }
 
         public void Add(RouteEdge newValue)
         {
-            NodeInfoHashCode[newValue.ToNode] = newValue;
+            edgesByNode[newValue.ToNode] = newValue;
         }
 
         public RouteEdge Find(StationNode key)
         {
             // Returns null when the node has no entry.
             RouteEdge value = null;
-            NodeInfoHashCode.TryGetValue(key, out value);
+            edgesByNode.TryGetValue(key, out value);
             return value;
         }
     }
@@ -49,7 +49,7 @@ namespace Routing
     class SearchQueue
     {
         private readonly System.Collections.Generic.SortedDictionary<double, List<RouteEdge>> SortedNodeInfo = new System.Collections.Generic.SortedDictionary<double, List<RouteEdge>>();
-        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> tmp = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
+        private readonly System.Collections.Generic.Dictionary<StationNode, RouteEdge> edgesByNode = new System.Collections.Generic.Dictionary<StationNode, RouteEdge>();
 
         public SearchQueue()
         {
@@ -61,12 +61,12 @@ namespace Routing
             RouteEdge same = null;
             // The older step for this node is unlinked first, even when the new one costs more. An
             // emptied bucket is then dropped so First() never returns an empty list.
-            if (tmp.TryGetValue(node.ToNode, out same))
+            if (edgesByNode.TryGetValue(node.ToNode, out same))
             {
-                var d = GetKey(same);
-                SortedNodeInfo[d].Remove(same);
-                if (SortedNodeInfo[d].Count == 0)
-                    SortedNodeInfo.Remove(d);
+                var oldKey = GetKey(same);
+                SortedNodeInfo[oldKey].Remove(same);
+                if (SortedNodeInfo[oldKey].Count == 0)
+                    SortedNodeInfo.Remove(oldKey);
             }
 
             double key = GetKey(node);
@@ -76,7 +76,7 @@ namespace Routing
                 SortedNodeInfo[key] = nextLevel;
             }
             nextLevel.Add(node);
-            tmp[node.ToNode] = node;
+            edgesByNode[node.ToNode] = node;
         }
 
         public RouteEdge Dequeue()
@@ -88,14 +88,14 @@ namespace Routing
             if (ni.Value.Count == 0)
                 SortedNodeInfo.Remove(ni.Key);
             // Dropping the node from the lookup keeps Find and the buckets in step.
-            var removed = tmp.Remove(node.ToNode);
+            edgesByNode.Remove(node.ToNode);
             return node;
         }
 
         public RouteEdge Find(StationNode toNode)
         {
             RouteEdge node;
-            var got = tmp.TryGetValue(toNode, out node);
+            edgesByNode.TryGetValue(toNode, out node);
             return node;
         }
         private double GetKey(RouteEdge info)

@@ -118,11 +118,11 @@ namespace Routing {
         /// CreateEntry adds a new entry each time, so calling this twice leaves two entries with
         /// the same name.
         /// </summary>
-        public void WriteToArchive(ZipArchive z) {
+        public void WriteToArchive(ZipArchive archive) {
             XElement manifestXml = ConstructXmlDocument();
             // Disposing the stream flushes the entry; the archive itself stays open for the
             // caller.
-            using (Stream stream = z.CreateEntry(ManifestLabel).Open()) {
+            using (Stream stream = archive.CreateEntry(ManifestLabel).Open()) {
                 manifestXml.Save(stream);
             }
         }
@@ -131,13 +131,13 @@ namespace Routing {
         /// Returns null when there is no manifest entry. A manifest that is present but lacks an
         /// attribute throws instead.
         /// </summary>
-        public static ProductReport ReadFromArchive(ZipArchive z) {
-            ZipArchiveEntry e = z.GetEntry(ManifestLabel);
-            if (e == null) {
+        public static ProductReport ReadFromArchive(ZipArchive archive) {
+            ZipArchiveEntry entry = archive.GetEntry(ManifestLabel);
+            if (entry == null) {
                 return null;
             }
 
-            using (Stream stream = e.Open()) {
+            using (Stream stream = entry.Open()) {
                 return LoadFromXml(XElement.Load(stream));
             }
         }
