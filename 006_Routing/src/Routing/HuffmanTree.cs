@@ -38,9 +38,9 @@ namespace Routing
             {
                 // OrderBy is stable, so among equal weights the earlier node in the list is merged
                 // first, which keeps codes deterministic for a given input order.
-                var tmp = nodes.OrderBy(_ => _.Weight).ToList();
-                var c1 = tmp[0];
-                var c2 = tmp[1];
+                var sorted = nodes.OrderBy(_ => _.Weight).ToList();
+                var c1 = sorted[0];
+                var c2 = sorted[1];
 
                 nodes.Remove(c1);
                 nodes.Remove(c2);
@@ -85,11 +85,11 @@ namespace Routing
 
             // The tree walk runs outside the lock. Two threads may build the same code, but only
             // the first result is stored.
-            var tmp = Root.FindPath(symbol, new List<bool>());
+            var path = Root.FindPath(symbol, new List<bool>());
 
-            if (tmp != null)
+            if (path != null)
             {
-                result = new BitArray(tmp.ToArray());
+                result = new BitArray(path.ToArray());
                 lock (codeCache)
                     if (!codeCache.ContainsKey(symbol))
                         codeCache.Add(symbol, result);
@@ -125,8 +125,7 @@ namespace Routing
 
         public T Decode(IEnumerable<bool> bits)
         {
-            var tmp = Lookup(Root, bits.ToArray());
-            return tmp.Item2;
+            return Lookup(Root, bits.ToArray()).Item2;
         }
 
         /// <summary>
@@ -160,12 +159,12 @@ namespace Routing
                 bits.Add(reader.ReadBit());
                 // Each new bit re-walks the tree from the root, so a code of n bits costs about
                 // n²/2 steps.
-                var tmp = Lookup(Root, bits.ToArray());
-                if (tmp.Item1)
+                var match = Lookup(Root, bits.ToArray());
+                if (match.Item1)
                 {
                     // The terminator ends the sequence and is not returned.
-                    if (tmp.Item2.Equals(terminator)) yield break;
-                    yield return tmp.Item2;
+                    if (match.Item2.Equals(terminator)) yield break;
+                    yield return match.Item2;
                     bits.Clear();
                 }
             }
