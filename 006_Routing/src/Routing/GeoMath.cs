@@ -62,8 +62,8 @@ namespace Routing {
             var gc1 = new GeolibWrapper.LatLon(c1.Latitude, c1.Longitude);
             GeolibWrapper.GeoCalculator gre = new GeolibWrapper.GreatCirleCalculator();
             var result = 0.0;
-            var temp = 0.0;
-            gre.Bearing(ref result, ref temp, gc0, gc1);
+            var finalBearing = 0.0;
+            gre.Bearing(ref result, ref finalBearing, gc0, gc1);
             return result;
         }
 
@@ -121,8 +121,8 @@ namespace Routing {
             var gc1 = new GeolibWrapper.LatLon(c1.Latitude, c1.Longitude);
             GeolibWrapper.GeoCalculator gre = new GeolibWrapper.RhumbLineCalculator();
             var result = 0.0;
-            var temp = 0.0;
-            gre.Bearing(ref result, ref temp, gc0, gc1);
+            var finalBearing = 0.0;
+            gre.Bearing(ref result, ref finalBearing, gc0, gc1);
             return result;
         }
 
