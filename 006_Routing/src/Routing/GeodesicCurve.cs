@@ -429,16 +429,16 @@ namespace Routing
             // Fallback for long legs: a box around the midpoint, sized from a share of the
             // separation plus a fixed margin, supplies the north and south edges. West and east
             // still come from the end points.
-            GeoCoordinate Point1Point = Mid();
-            Length3 deltaLength =
+            GeoCoordinate midpoint = Mid();
+            Length3 radius =
                 (Separation() * Constants.GetDouble(5058)) +
                     new Length3(
                         Constants.GetDouble(5066),
                         (Length3.LengthUnit)Constants.GetInt(5074));
 
-            LatLngRect temp = new LatLngRect(new HexCoordinate(Point1Point), deltaLength);
+            LatLngRect aroundMidpoint = new LatLngRect(new HexCoordinate(midpoint), radius);
 
-            return new LatLngRect(temp.North, temp.South, p.West, p.East,
+            return new LatLngRect(aroundMidpoint.North, aroundMidpoint.South, p.West, p.East,
                 (Phase2)Constants.GetInt(5078));
         }
 
