@@ -10,7 +10,7 @@ using Zalvedor.Ucsx.Download;
 namespace Routing.Tests
 {
     /// <summary>
-    /// Job 48's decryption step: a downloaded chart package (header, version, encrypted flag,
+    /// The chart download's decryption: a downloaded chart package (header, version, encrypted flag,
     /// deflated records) opened by PackageDecryptor with the cell's keys, its cell file installed
     /// encrypted with the cell key and read back by ArchiveExtractor.
     /// </summary>

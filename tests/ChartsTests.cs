@@ -37,7 +37,7 @@ namespace Routing.Tests
             return new CatalogKeyProvider(report, HardwareId, 42UL);
         }
 
-        // Jobs 47/49: only permits issued for this hardware id and still in date open a cell.
+        // Only permits issued for this hardware id and still in date open a cell.
         [Fact]
         public void CellPermitsOpenOnlyTheirOwnCellsWhileInDate()
         {
@@ -71,7 +71,7 @@ namespace Routing.Tests
             }
         }
 
-        // Job 48: downloads ask for a bearer token; a failed fetch is reported as unavailable and
+        // Downloads ask for a bearer token; a failed fetch is reported as unavailable and
         // retried on the next request, a fetched token is reused.
         [Fact]
         public async Task TokenIsFetchedOnceAndRetriedAfterAFailure()
@@ -90,7 +90,7 @@ namespace Routing.Tests
             Assert.False(tokens.TokenUnavailable);
         }
 
-        // Job 49: a catalogue update names the cells it changes; the stored catalogue is merged
+        // A catalogue update names the cells it changes; the stored catalogue is merged
         // with it, replacing one cell and changing attributes of another, the rest untouched.
         [Fact]
         public void CatalogueUpdateIsMergedIntoTheStoredCatalogue()
@@ -146,7 +146,7 @@ namespace Routing.Tests
             return chart;
         }
 
-        // Job 47: the installed-chart list is read from the holdings catalogue; a catalogue of an
+        // The installed-chart list is read from the holdings catalogue; a catalogue of an
         // unknown version is refused.
         [Fact]
         public void HoldingsCatalogueListsInstalledChartsAndRefusesUnknownVersions()
@@ -208,7 +208,7 @@ namespace Routing.Tests
         }
 
         // The manager's constructor starts WPF dispatching and reads the registry, which do not run
-        // here; the jobs below read only its catalogue and licence.
+        // here; the tests below read only its catalogue and licence.
         static LicenseManager Manager(PublicationCatalog catalog)
         {
             var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
@@ -218,7 +218,7 @@ namespace Routing.Tests
             return manager;
         }
 
-        // Job 47/53: the catalogue overview lists the primary catalogue's cells with their permit
+        // The catalogue overview lists the primary catalogue's cells with their permit
         // expiry, flags the permits that run out within a month, shows cells with no permit without
         // an expiry, and leaves out suppressed cells and cells of units no longer for sale.
         [Fact]
@@ -255,7 +255,7 @@ namespace Routing.Tests
             return file;
         }
 
-        // Job 50: dropped files are sorted into the import's steps: the exchange set folder named by
+        // Dropped files are sorted into the import's steps: the exchange set folder named by
         // its CATALOG.031 (its cell files go with it), loose cell files, cell and special permits,
         // and the email update's manifest, whose sequence must follow the last one imported.
         // (Dropped folders and archives are searched with a hidden file pattern, and the exchange
@@ -288,7 +288,7 @@ namespace Routing.Tests
             }
         }
 
-        // Job 51: the exchange set keeps each cell from its latest base on; an older edition is
+        // The exchange set keeps each cell from its latest base on; an older edition is
         // refused, edition 0 of a held cell is its withdrawal, and a cell whose updates have a gap is
         // not complete. (Writing CATALOG.031 names its fields with hidden strings, so BuildAsync
         // stops there on the placeholders.)
@@ -369,7 +369,7 @@ namespace Routing.Tests
             return downloader.DownloadAllAsync(new[] { new PackageItem(version, DataPackageManager.VersionPackageFormat) }, CancellationToken.None, null, null);
         }
 
-        // Job 48: a cell's package is fetched from the chart server named by the service-address
+        // A cell's package is fetched from the chart server named by the service-address
         // setting, checked against the server's MD5, unpacked and handed to the download folder;
         // the cached package is removed. A package whose MD5 doesn't match is refused and nothing is
         // installed. (The encrypted format's decryptor needs CellArchive, still pending.)
@@ -435,7 +435,7 @@ namespace Routing.Tests
             Assert.Equal(cell, System.IO.File.ReadAllBytes(System.IO.Path.Combine(new PathResolver(partSenc).TempDownloadFolder, "GB100001", "GB100001.000")));
         }
 
-        // Job 47/48: reconciling the encrypted catalogue with holdings and permits plans the
+        // Reconciling the encrypted catalogue with holdings and permits plans the
         // downloads: a permitted cell that isn't held needs its base version, a selected cell with
         // no permit is reported as a missing licence, and suppressed cells are left out. (Holdings
         // are listed with a hidden file pattern, so this SENC holds none.)
@@ -455,7 +455,7 @@ namespace Routing.Tests
             Assert.Empty(report.UpToDateCells);
         }
 
-        // Job 52: charts ordered from the list join the basket as their priced units, the licence
+        // Charts ordered from the list join the basket as their priced units, the licence
         // period's price is taken from the catalogue, and the order payload names only the charts
         // still included. Prices are shown only where the licence allows it, which this one doesn't.
         [Fact]
@@ -493,7 +493,7 @@ namespace Routing.Tests
             Assert.Equal(("P1001", true, 12), ((string)line.Attribute("fileName"), (bool)line.Attribute("isPriced"), (int)line.Attribute("updateTime")));
         }
 
-        // Job 52 from a chart task: the reconciliation's missing licences and the permits running
+        // An order from a chart task: the reconciliation's missing licences and the permits running
         // out within a month become the suggested order, which is merged into the basket with the
         // task; the order payload carries the task as its metadata.
         [Fact]

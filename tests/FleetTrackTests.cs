@@ -7,7 +7,7 @@ namespace Routing.Tests
 {
     public class FleetTrackTests
     {
-        // Job 29: a vessel's position between two fixes lies on the great circle at the elapsed
+        // A vessel's position between two fixes lies on the great circle at the elapsed
         // fraction; past the last fix it runs on, and stops at the allowed gap.
         [Fact]
         public void PositionIsInterpolatedAndExtrapolatedAlongTheTrack()
@@ -27,7 +27,7 @@ namespace Routing.Tests
             Assert.NotEqual(leading.PositionKind, trailing.PositionKind);
         }
 
-        // Job 29's cache: fixes stored for a vessel are written to the week files and index, read
+        // The fleet track cache: fixes stored for a vessel are written to the week files and index, read
         // back by a new cache on the same folder, bracketed for a window and written as the host's
         // fix XML with the interpolated edge points.
         [Fact]

@@ -161,7 +161,7 @@ namespace Routing.Tests
             Assert.Equal(SphericalPolygon.PointLocation.Outside, zone.LocatePoint(Coordinate3.FromAngles(0.3, 1.19)));
         }
 
-            // Job 26: the weather download for a route asks for the 9-degree tiles (grown by their
+            // The weather download for a route asks for the 9-degree tiles (grown by their
         // border) that the boxes around the leg's samples meet, each once, and for the north ice
         // area only when the route reaches it.
         [Fact]

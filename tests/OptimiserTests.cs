@@ -11,7 +11,7 @@ using Xunit;
 namespace Routing.Tests
 {
     /// <summary>
-    /// Jobs 25/26: a three-waypoint route evaluated and optimised by the LORVETRO calculator in a
+    /// A three-waypoint route evaluated and optimised by the LORVETRO calculator in a
     /// weather file the test writes, and the optimiser's cancel and bad-weather paths.
     /// </summary>
     public class OptimiserTests

@@ -6,7 +6,7 @@ namespace Routing.Tests
 {
     public class PlanningTests
     {
-        // Job 17: the route plan template's fields are filled through RouteViewModel3, the context
+        // The route plan template's fields are filled through RouteViewModel3, the context
         // RoutePlanningViewModel hands the report builder. The header answers first, then the route,
         // then the waypoint; a key nobody knows comes back blank and not enabled.
         [Fact]

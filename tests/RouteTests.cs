@@ -28,7 +28,7 @@ namespace Routing.Tests
         [Fact]
         public void RouteLegMatchesAChartAreaItsCorridorCrossesAndTheBareTrackMisses()
         {
-            // Job 20: the charts along a route are chosen leg by leg; the area lies 6-18 NM north
+            // The charts along a route are chosen leg by leg; the area lies 6-18 NM north
             // of the track, inside a 20 NM corridor (10 NM each side).
             var area = new DataSeries { Extent = new RouteCollection(new[] { new Route3(new[] {
                 GeoPoint.FromDegrees(50.1, 0.9), GeoPoint.FromDegrees(50.1, 1.1), GeoPoint.FromDegrees(50.3, 1.1), GeoPoint.FromDegrees(50.3, 0.9) }) }) };

@@ -67,7 +67,7 @@ namespace Routing.Tests
             return path;
         }
 
-        // Job 40: a route plan template is imported into the template folder and selected; a
+        // A route plan template is imported into the template folder and selected; a
         // package without a waypoint form page is refused before anything is copied.
         [Fact]
         public void RouteTemplateIsImportedAndSelected()
@@ -85,7 +85,7 @@ namespace Routing.Tests
             Assert.Equal("Coastal", library.SelectedTemplate.Name);
         }
 
-        // Job 32: the download plan of a publication sync takes the packages new to the catalogue
+        // The download plan of a publication sync takes the packages new to the catalogue
         // (a package changed in place counts as new) and copies the updates only when the old list
         // is wholly kept.
         [Fact]
@@ -103,7 +103,7 @@ namespace Routing.Tests
             Assert.True(plan.CopyUpdates);
         }
 
-        // Job 37: a dropped deactivation record applies to this machine only when the machine and
+        // A dropped deactivation record applies to this machine only when the machine and
         // user it names match (both when it names both, ignoring case); another document never
         // matches, and a record naming neither is refused.
         [Fact]
@@ -123,7 +123,7 @@ namespace Routing.Tests
             Assert.Throws<FormatException>(() => new DeactivationRecord(Record(" ", null)));
         }
 
-        // Job 17: the route map sheets of the route report. Each waypoint form is filled (text
+        // The route map sheets of the route report. Each waypoint form is filled (text
         // longer than the field spills into a copy of the form), flattened and stacked onto pages
         // of a PDF that a reader opens, with no form left in it.
         [Fact]
@@ -143,7 +143,7 @@ namespace Routing.Tests
             Assert.Null(read.Internals.Catalog.Elements["/AcroForm"]);
         }
 
-        // Job 32: the permits certificate lists the catalogue's publications this machine holds a
+        // The permits certificate lists the catalogue's publications this machine holds a
         // valid permit for, puts the expired ones under limitations, and is written as a PDF.
         [Fact]
         public void PermitsCertificateListsHeldPublicationsAndIsWritten()
@@ -168,7 +168,7 @@ namespace Routing.Tests
         }
     
 
-        // Job 43: the support zip holds the data folder's own files and lists the ones it looked
+        // The support zip holds the data folder's own files and lists the ones it looked
         // for and did not find; it is written under the help-desk folder.
         [Fact]
         public void SupportZipHoldsTheDataFilesAndListsTheMissingOnes()
@@ -186,7 +186,7 @@ namespace Routing.Tests
             Assert.DoesNotContain(ResourceStrings.GetString(45622), text);
         }
 
-        // Jobs 32/33: a folder brought on disk is checked and its catalogue and publications are
+        // A folder brought on disk is checked and its catalogue and publications are
         // copied into the data folder, one progress step each; a folder with two permit files is
         // refused before anything is copied.
         [Fact]
@@ -229,7 +229,7 @@ namespace Routing.Tests
             Assert.False(new InstallationChecker(new[] { Path.Combine(source, "a"), Path.Combine(source, "b") }, paths).CanInstall);
         }
 
-        // Job 23: the publication order sent to the licence service names the licence, the user
+        // The publication order sent to the licence service names the licence, the user
         // permit and each publication in the basket, as Base64 of the order XML.
         [Fact]
         public void PublicationOrderPayloadNamesTheLicenceAndEachBook()
@@ -256,7 +256,7 @@ namespace Routing.Tests
             Assert.Equal(new[] { "Tides", "Lights" }, root.Elements().Select(e => (string)e.Attribute("publication")));
         }
 
-        // Job 54: the holdings report lists the installed charts and the permit-only ones and is
+        // The holdings report lists the installed charts and the permit-only ones and is
         // written as a PDF that a reader opens.
         [Fact]
         public void HoldingsReportIsWrittenAsPdf()
@@ -275,7 +275,7 @@ namespace Routing.Tests
         }
     
 
-        // Job 37: a licence file whose key the licensing component does not accept is refused and
+        // A licence file whose key the licensing component does not accept is refused and
         // the licence in use stays; a deactivation record for this machine and the licence's user
         // clears the licence.
         [Fact]
@@ -313,7 +313,7 @@ namespace Routing.Tests
             public void Report(ProgressState state) { if (state.CurrentProgress > 0) cancel.Cancel(); }
         }
 
-        // Job 42: the workspace folders are backed up into one archive, which is checked against
+        // The workspace folders are backed up into one archive, which is checked against
         // this installation and restored beside the live workspace (its folders renamed with the
         // backup suffix), leaving the live files as they are.
         [Fact]

@@ -18,8 +18,8 @@ namespace Routing.Tests
             }
         }
 
-        // Job 2: GetNextMessage hands the host the queued messages in the order they were queued,
-        // then empty text (the second is job 45's licence-change notice).
+        // GetNextMessage hands the host the queued messages in the order they were queued,
+        // then empty text (the second is the licence-change notice).
         [Fact]
         public void MessengerHandsOverQueuedMessagesInOrder()
         {
@@ -34,7 +34,7 @@ namespace Routing.Tests
             Assert.Equal(string.Empty, messenger.TakeNextMessage());
         }
 
-        // Job 1 (ApplyPermits) and 16: only the permits stored under this machine's key count, the
+        // ApplyPermits: only the permits stored under this machine's key count, the
         // one that expires last per publication; the registration state reads the other keys.
         [Fact]
         public void PermitIndexKeepsThisMachinesLatestPermits()
@@ -56,7 +56,7 @@ namespace Routing.Tests
         {
         }
 
-        // Job 1 and 26: the registry that Initialise fills hands out one instance per class and
+        // The registry that Initialise fills hands out one instance per class and
         // fails on a required class that nobody registered (the weather request before the
         // information pane exists).
         [Fact]
@@ -75,7 +75,7 @@ namespace Routing.Tests
             Assert.Same(replacement, registry.GetRequiredClass<Updater>());
         }
 
-        // Job 55: a chart task published before the charts page has registered its handler (the
+        // A chart task published before the charts page has registered its handler (the
         // planning pane asks first) waits and reaches the handler when it registers; a later task
         // goes straight through, after it.
         [Fact]

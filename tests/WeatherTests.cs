@@ -53,7 +53,7 @@ namespace Routing.Tests
         }
     
 
-        // Job 27: a forecast file is fetched from the weather service (its address is the licence
+        // A forecast file is fetched from the weather service (its address is the licence
         // service setting, pointed here at a local server) into the weather folder, a failed answer
         // is retried, and a file already in the folder is not fetched again.
         [Fact]
@@ -109,7 +109,7 @@ namespace Routing.Tests
             }
         }
 
-        // Job 27: before a forecast download the licence service is asked whether the licence is
+        // Before a forecast download the licence service is asked whether the licence is
         // valid; its 302 is the portal redirect, reported with its location rather than followed
         // (the client is made as StatusViewModel makes it).
         [Fact]
