@@ -13,17 +13,17 @@ using Routing;
             this.LegType = AccessLevel.Level7;
         }
 
-        public LegFixedNavigation(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegFixedNavigation(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level7;
         }
 
         public LegFixedNavigation(
-                Route a, Facade b, Waypoint c, Waypoint d, double e, double i) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+                Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2, double fixedElapsedTime, double fixedFuelConsumption) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level7;
-            this.fixedElapsedTime = e;
-            this.fixedFuelConsumption = i;
+            this.fixedElapsedTime = fixedElapsedTime;
+            this.fixedFuelConsumption = fixedFuelConsumption;
         }
 
         /// <summary>
@@ -68,32 +68,32 @@ using Routing;
         /// The first argument is the departure time and the second the route time elapsed before
         /// this leg; returns the departure time plus the fixed elapsed seconds.
         /// </summary>
-        public DateTime ComputeArrivalTime(DateTime a, double b) {
-            DateTime c = a;
-            c = c.AddSeconds(this.fixedElapsedTime);
-            double d = this.CalculateDistance();
+        public DateTime ComputeArrivalTime(DateTime startTime, double elapsedTimeOffset) {
+            DateTime arrivalTime = startTime;
+            arrivalTime = arrivalTime.AddSeconds(this.fixedElapsedTime);
+            double distance = this.CalculateDistance();
             // Evaluation fields are filled only when exactly two points exist, so call
             // EvaluatePoints first; otherwise only the waypoint times are set and the arrival time
             // is returned.
             if (this.EvaluationPoints.Count == 2) {
-                double e = 0;
+                double speed = 0;
                 // A zero elapsed time leaves the speed at zero instead of dividing by zero.
                 // Example: 36000 distance units over 3600 seconds gives a speed of 10 per second.
                 if (Math.Abs(this.fixedElapsedTime - 0)
                             > Double.Epsilon) {
-                    e = (d / this.fixedElapsedTime);
+                    speed = (distance / this.fixedElapsedTime);
                 }
-                WeatherSnapshot i =
+                WeatherSnapshot startWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                a,
+                                startTime,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
                                         Waypoint1.Position.Longitude
                                 )
                         );
-                WeatherSnapshot j =
+                WeatherSnapshot endWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                c,
+                                arrivalTime,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
                                         Waypoint2.Position.Longitude
@@ -103,17 +103,17 @@ using Routing;
                 // points are filled, so later propulsion queries see this route's value.
                 base.Facade.PropulsionCalculator.Draught = this.Parent.Draught;
                 base.EvaluationPoints[0].Name = Waypoint1.Name;
-                base.EvaluationPoints[0].Time = a;
+                base.EvaluationPoints[0].Time = startTime;
                 base.EvaluationPoints[0].LocalTimeElapsed = 0d;
-                base.EvaluationPoints[0].TimeElapsed = b;
+                base.EvaluationPoints[0].TimeElapsed = elapsedTimeOffset;
 
                 base.EvaluationPoints[0].Distance = 0.0;
                 base.EvaluationPoints[0].SegmentDistance = 0.0;
                 base.EvaluationPoints[0].RelativeDistance = 0.0;
                 base.EvaluationPoints[0].RelativeSegmentDistance = 0.0;
 
-                base.EvaluationPoints[0].InstantaneousSpeed = e;
-                base.EvaluationPoints[0].AverageSpeed = e;
+                base.EvaluationPoints[0].InstantaneousSpeed = speed;
+                base.EvaluationPoints[0].AverageSpeed = speed;
 
                 // Power, load, RPM and fuel derivative are NaN because a fixed leg has no
                 // propulsion model to derive them from.
@@ -140,25 +140,25 @@ using Routing;
                 // Weather snapshots are cloned so that each evaluation point holds its own copy,
                 // separate from the object the weather source returned.
                 base.EvaluationPoints[0].WeatherData =
-                        i.Clone() as WeatherSnapshot;
+                        startWeather.Clone() as WeatherSnapshot;
                 base.EvaluationPoints[0].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[0].PropulsionPlantID = -1;
                 base.EvaluationPoints[0].LegType =
                         AccessLevel.Level7;
 
                 base.EvaluationPoints[1].Name = Waypoint2.Name;
-                base.EvaluationPoints[1].Time = c;
+                base.EvaluationPoints[1].Time = arrivalTime;
                 base.EvaluationPoints[1].LocalTimeElapsed = this.fixedElapsedTime;
                 base.EvaluationPoints[1].TimeElapsed =
-                        b + this.fixedElapsedTime;
+                        elapsedTimeOffset + this.fixedElapsedTime;
 
-                base.EvaluationPoints[1].Distance = d;
-                base.EvaluationPoints[1].SegmentDistance = d;
+                base.EvaluationPoints[1].Distance = distance;
+                base.EvaluationPoints[1].SegmentDistance = distance;
                 base.EvaluationPoints[1].RelativeDistance = 1.0;
                 base.EvaluationPoints[1].RelativeSegmentDistance = 1.0;
 
-                base.EvaluationPoints[1].InstantaneousSpeed = e;
-                base.EvaluationPoints[1].AverageSpeed = e;
+                base.EvaluationPoints[1].InstantaneousSpeed = speed;
+                base.EvaluationPoints[1].AverageSpeed = speed;
 
                 base.EvaluationPoints[1].Power = Double.NaN;
                 base.EvaluationPoints[1].Load = Double.NaN;
@@ -176,7 +176,7 @@ using Routing;
                 base.EvaluationPoints[1].FuelConsumptionDerivative =
                         Double.NaN;
                 base.EvaluationPoints[1].WeatherData =
-                        j.Clone() as WeatherSnapshot;
+                        endWeather.Clone() as WeatherSnapshot;
                 base.EvaluationPoints[1].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[1].PropulsionPlantID = -1;
                 base.EvaluationPoints[1].LegType =
@@ -188,20 +188,20 @@ using Routing;
             this.IsMaxPowerTruncated = false;
             // Waypoint times are set even when the points were not filled, so the route timeline
             // still advances by the fixed elapsed time.
-            Waypoint1.Time = a;
-            Waypoint2.Time = c;
+            Waypoint1.Time = startTime;
+            Waypoint2.Time = arrivalTime;
 
-            return c;
+            return arrivalTime;
         }
 
         /// <summary>
         /// The extra speed and view arguments are ignored because time and fuel are fixed.
         /// </summary>
-        public override DateTime ComputeArrivalTime(DateTime a,
-                double b,
-                double c,
-                ViewMode d) {
-            return ComputeArrivalTime(a, b);
+        public override DateTime ComputeArrivalTime(DateTime startTime,
+                double elapsedTimeOffset,
+                double setting,
+                ViewMode rpmSettingScheme) {
+            return ComputeArrivalTime(startTime, elapsedTimeOffset);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ using Routing;
                             0
                     ), 0, 0, 0));
             // The end point holds the full leg distance with relative distance 1.
-            double a = this.CalculateDistance();
+            double distance = this.CalculateDistance();
             this.EvaluationPoints.Add(new EvaluationPoint(
                     Waypoint2.Name,
                     PackageState.Installing,
@@ -227,7 +227,7 @@ using Routing;
                             Waypoint2.Position.Latitude,
                             Waypoint2.Position.Longitude,
                             0
-                    ), a, 1, a));
+                    ), distance, 1, distance));
 
             // Water depth is looked up only at the two waypoints; nothing between them is sampled.
             this.EvaluationPoints[0].WaterDepth =
@@ -254,10 +254,10 @@ using Routing;
         /// <summary>
         /// The base state is copied first, then the fixed values.
         /// </summary>
-        public void CopyFrom(LegFixedNavigation a) {
-            base.CopyFrom(a);
-            this.fixedElapsedTime = a.fixedElapsedTime;
-            this.fixedFuelConsumption = a.fixedFuelConsumption;
+        public void CopyFrom(LegFixedNavigation from) {
+            base.CopyFrom(from);
+            this.fixedElapsedTime = from.fixedElapsedTime;
+            this.fixedFuelConsumption = from.fixedFuelConsumption;
         }
 
         /// <summary>
@@ -265,9 +265,9 @@ using Routing;
         /// CopyFrom runs.
         /// </summary>
         public override Object Clone() {
-            LegFixedNavigation a = new LegFixedNavigation();
-            a.CopyFrom(this);
-            return a;
+            LegFixedNavigation copy = new LegFixedNavigation();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -284,24 +284,24 @@ using Routing;
             this.LegType = AccessLevel.Level8;
         }
 
-        public LegFixedNavigationX(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegFixedNavigationX(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level8;
         }
 
         public LegFixedNavigationX(
-                Route a,
-                Facade b,
-                Waypoint c,
-                Waypoint d,
-                double e,
-                double i,
-                double j) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+                Route parent,
+                Facade facade,
+                Waypoint waypoint1,
+                Waypoint waypoint2,
+                double fixedElapsedTime,
+                double fixedDistance,
+                double fixedFuelConsumption) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level8;
-            this.fixedElapsedTime = e;
-            this.fixedDistance = i;
-            this.fixedFuelConsumption = j;
+            this.fixedElapsedTime = fixedElapsedTime;
+            this.fixedDistance = fixedDistance;
+            this.fixedFuelConsumption = fixedFuelConsumption;
         }
 
         public double FixedElapsedTime {
@@ -350,29 +350,29 @@ using Routing;
             return this.fixedFuelConsumption;
         }
 
-        public DateTime ComputeArrivalTime(DateTime a, double b) {
-            DateTime c = a;
-            c = c.AddSeconds(this.fixedElapsedTime);
+        public DateTime ComputeArrivalTime(DateTime startTime, double elapsedTimeOffset) {
+            DateTime arrivalTime = startTime;
+            arrivalTime = arrivalTime.AddSeconds(this.fixedElapsedTime);
             if (this.EvaluationPoints.Count == 2) {
-                double d = 0;
+                double speed = 0;
                 if (Math.Abs(this.fixedElapsedTime - 0)
                             > Double.Epsilon) {
                     // Speed is the fixed distance over the fixed time, and stays zero when the
                     // time is zero.
-                    d = (this.fixedDistance / this.fixedElapsedTime);
+                    speed = (this.fixedDistance / this.fixedElapsedTime);
                 }
-                WeatherSnapshot e =
+                WeatherSnapshot startWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                a,
+                                startTime,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
                                         Waypoint1.Position.Longitude
                                 )
 
                         );
-                WeatherSnapshot i =
+                WeatherSnapshot endWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                c, new LORVETRO.NorreDor.Bathymetry.Coordinate(
+                                arrivalTime, new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
                                         Waypoint2.Position.Longitude
                                 )
@@ -380,9 +380,9 @@ using Routing;
                         );
                 base.Facade.PropulsionCalculator.Draught = this.Parent.Draught;
                 base.EvaluationPoints[0].Name = Waypoint1.Name;
-                base.EvaluationPoints[0].Time = a;
+                base.EvaluationPoints[0].Time = startTime;
                 base.EvaluationPoints[0].LocalTimeElapsed = 0d;
-                base.EvaluationPoints[0].TimeElapsed = b;
+                base.EvaluationPoints[0].TimeElapsed = elapsedTimeOffset;
 
                 base.EvaluationPoints[0].Distance = 0.0;
                 base.EvaluationPoints[0].SegmentDistance = 0.0;
@@ -390,8 +390,8 @@ using Routing;
                 base.EvaluationPoints[0].RelativeSegmentDistance = 0.0;
 
                 base.EvaluationPoints[0].InstantaneousSpeed =
-                        d;
-                base.EvaluationPoints[0].AverageSpeed = d;
+                        speed;
+                base.EvaluationPoints[0].AverageSpeed = speed;
 
                 base.EvaluationPoints[0].Power = Double.NaN;
                 base.EvaluationPoints[0].Load = Double.NaN;
@@ -409,17 +409,17 @@ using Routing;
                 base.EvaluationPoints[0].FuelConsumptionDerivative =
                         Double.NaN;
                 base.EvaluationPoints[0].WeatherData =
-                        e.Clone() as WeatherSnapshot;
+                        startWeather.Clone() as WeatherSnapshot;
                 base.EvaluationPoints[0].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[0].PropulsionPlantID = -1;
                 base.EvaluationPoints[0].LegType =
                         AccessLevel.Level8;
 
                 base.EvaluationPoints[1].Name = Waypoint2.Name;
-                base.EvaluationPoints[1].Time = c;
+                base.EvaluationPoints[1].Time = arrivalTime;
                 base.EvaluationPoints[1].LocalTimeElapsed = this.fixedElapsedTime;
                 base.EvaluationPoints[1].TimeElapsed =
-                        b + this.fixedElapsedTime;
+                        elapsedTimeOffset + this.fixedElapsedTime;
 
                 base.EvaluationPoints[1].Distance = this.fixedDistance;
                 base.EvaluationPoints[1].SegmentDistance = this.fixedDistance;
@@ -427,8 +427,8 @@ using Routing;
                 base.EvaluationPoints[1].RelativeSegmentDistance = 1.0;
 
                 base.EvaluationPoints[1].InstantaneousSpeed =
-                        d;
-                base.EvaluationPoints[1].AverageSpeed = d;
+                        speed;
+                base.EvaluationPoints[1].AverageSpeed = speed;
 
                 base.EvaluationPoints[1].Power = Double.NaN;
                 base.EvaluationPoints[1].Load = Double.NaN;
@@ -446,7 +446,7 @@ using Routing;
                 base.EvaluationPoints[1].FuelConsumptionDerivative =
                         Double.NaN;
                 base.EvaluationPoints[1].WeatherData =
-                        i.Clone() as WeatherSnapshot;
+                        endWeather.Clone() as WeatherSnapshot;
                 base.EvaluationPoints[1].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[1].PropulsionPlantID = -1;
                 base.EvaluationPoints[1].LegType =
@@ -454,17 +454,17 @@ using Routing;
             }
             this.IsMinPowerTruncated = false;
             this.IsMaxPowerTruncated = false;
-            Waypoint1.Time = a;
-            Waypoint2.Time = c;
+            Waypoint1.Time = startTime;
+            Waypoint2.Time = arrivalTime;
 
-            return c;
+            return arrivalTime;
         }
 
-        public override DateTime ComputeArrivalTime(DateTime a,
-                double b,
-                double c,
-                ViewMode d) {
-            return ComputeArrivalTime(a, b);
+        public override DateTime ComputeArrivalTime(DateTime startTime,
+                double elapsedTimeOffset,
+                double setting,
+                ViewMode rpmSettingScheme) {
+            return ComputeArrivalTime(startTime, elapsedTimeOffset);
         }
 
         public override void EvaluatePoints() {
@@ -508,17 +508,17 @@ using Routing;
         }
 
         public void CopyFrom
-                    (LegFixedNavigationX a) {
-            base.CopyFrom(a);
-            this.fixedElapsedTime = a.fixedElapsedTime;
-            this.fixedDistance = a.fixedDistance;
-            this.fixedFuelConsumption = a.fixedFuelConsumption;
+                    (LegFixedNavigationX from) {
+            base.CopyFrom(from);
+            this.fixedElapsedTime = from.fixedElapsedTime;
+            this.fixedDistance = from.fixedDistance;
+            this.fixedFuelConsumption = from.fixedFuelConsumption;
         }
 
         public override Object Clone() {
-            LegFixedNavigationX a = new LegFixedNavigationX();
-            a.CopyFrom(this);
-            return a;
+            LegFixedNavigationX copy = new LegFixedNavigationX();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -528,15 +528,15 @@ using Routing;
             this.LegType = AccessLevel.Level2;
         }
 
-        public LegGreatCircle(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.GreatCirleCalculator()) {
+        public LegGreatCircle(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.GreatCirleCalculator()) {
             this.LegType = AccessLevel.Level2;
         }
 
         public override Object Clone() {
-            LegGreatCircle a = new LegGreatCircle();
-            a.CopyFrom(this);
-            return a;
+            LegGreatCircle copy = new LegGreatCircle();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -549,15 +549,15 @@ using Routing;
             this.LegType = AccessLevel.Level6;
         }
 
-        public LegNavigation(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegNavigation(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level6;
         }
 
-        public LegNavigation(Route a, Facade b, Waypoint c, Waypoint d, double e) 
-                : base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegNavigation(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2, double fixedElapsedTime) 
+                : base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level6;
-            this.fixedElapsedTime = e;
+            this.fixedElapsedTime = fixedElapsedTime;
         }
 
         public double FixedElapsedTime {
@@ -581,27 +581,27 @@ using Routing;
             return this.EvaluationPoints[1].AccumulatedFuelConsumption;
         }
 
-        public DateTime ComputeArrivalTime(DateTime a, double b) {
-            DateTime c = a;
-            c = c.AddSeconds(this.fixedElapsedTime);
-            double d = this.CalculateDistance();
+        public DateTime ComputeArrivalTime(DateTime startTime, double elapsedTimeOffset) {
+            DateTime arrivalTime = startTime;
+            arrivalTime = arrivalTime.AddSeconds(this.fixedElapsedTime);
+            double distance = this.CalculateDistance();
             if (this.EvaluationPoints.Count == 2) {
-                double e = 0;
+                double speed = 0;
                 if (Math.Abs(this.fixedElapsedTime - 0)
                             > Double.Epsilon) {
-                    e = (d / this.fixedElapsedTime);
+                    speed = (distance / this.fixedElapsedTime);
                 }
-                WeatherSnapshot i =
+                WeatherSnapshot startWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                a,
+                                startTime,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint1.Position.Latitude,
                                         Waypoint1.Position.Longitude
                                 )
                         );
-                WeatherSnapshot j =
+                WeatherSnapshot endWeather =
                         base.Facade.WeatherData.GetWeatherData(
-                                c,
+                                arrivalTime,
                                 new LORVETRO.NorreDor.Bathymetry.Coordinate(
                                         Waypoint2.Position.Latitude,
                                         Waypoint2.Position.Longitude
@@ -610,19 +610,19 @@ using Routing;
                 base.Facade.PropulsionCalculator.Draught = this.Parent.Draught;
                 // The fuel rate is asked for at a NaN input, so its result depends entirely on how
                 // the propulsion calculator handles NaN.
-                double k = Double.NaN;
+                double shaftPower = Double.NaN;
                 base.EvaluationPoints[0].Name = Waypoint1.Name;
-                base.EvaluationPoints[0].Time = a;
+                base.EvaluationPoints[0].Time = startTime;
                 base.EvaluationPoints[0].LocalTimeElapsed = 0d;
-                base.EvaluationPoints[0].TimeElapsed = b;
+                base.EvaluationPoints[0].TimeElapsed = elapsedTimeOffset;
 
                 base.EvaluationPoints[0].Distance = 0.0;
                 base.EvaluationPoints[0].SegmentDistance = 0.0;
                 base.EvaluationPoints[0].RelativeDistance = 0.0;
                 base.EvaluationPoints[0].RelativeSegmentDistance = 0.0;
 
-                base.EvaluationPoints[0].InstantaneousSpeed = e;
-                base.EvaluationPoints[0].AverageSpeed = e;
+                base.EvaluationPoints[0].InstantaneousSpeed = speed;
+                base.EvaluationPoints[0].AverageSpeed = speed;
 
                 base.EvaluationPoints[0].Power = Double.NaN;
                 base.EvaluationPoints[0].Load = Double.NaN;
@@ -635,7 +635,7 @@ using Routing;
                 // Segment fuel is the fuel rate times the fixed seconds, and the same value is
                 // written to both points.
                 base.EvaluationPoints[0].SegmentFuelConsumption =
-                        base.Facade.PropulsionCalculator.ComputeFuelRate(k) *
+                        base.Facade.PropulsionCalculator.ComputeFuelRate(shaftPower) *
                         this.fixedElapsedTime;
 #pragma warning restore CS0618 // Type or member is obsolete
                 base.EvaluationPoints[0].AccumulatedFuelConsumption = 0.0;
@@ -643,7 +643,7 @@ using Routing;
                         +Double.NaN;
 
                 base.EvaluationPoints[0].WeatherData =
-                        i.Clone() as WeatherSnapshot;
+                        startWeather.Clone() as WeatherSnapshot;
 
                 base.EvaluationPoints[0].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[0].PropulsionPlantID = -1;
@@ -651,18 +651,18 @@ using Routing;
                         AccessLevel.Level6;
 
                 base.EvaluationPoints[1].Name = Waypoint2.Name;
-                base.EvaluationPoints[1].Time = c;
+                base.EvaluationPoints[1].Time = arrivalTime;
                 base.EvaluationPoints[1].LocalTimeElapsed = this.fixedElapsedTime;
                 base.EvaluationPoints[1].TimeElapsed =
-                        b + this.fixedElapsedTime;
+                        elapsedTimeOffset + this.fixedElapsedTime;
 
-                base.EvaluationPoints[1].Distance = d;
-                base.EvaluationPoints[1].SegmentDistance = d;
+                base.EvaluationPoints[1].Distance = distance;
+                base.EvaluationPoints[1].SegmentDistance = distance;
                 base.EvaluationPoints[1].RelativeDistance = 1.0;
                 base.EvaluationPoints[1].RelativeSegmentDistance = 1.0;
 
-                base.EvaluationPoints[1].InstantaneousSpeed = e;
-                base.EvaluationPoints[1].AverageSpeed = e;
+                base.EvaluationPoints[1].InstantaneousSpeed = speed;
+                base.EvaluationPoints[1].AverageSpeed = speed;
 
                 base.EvaluationPoints[1].Power = Double.NaN;
                 base.EvaluationPoints[1].Load = Double.NaN;
@@ -673,7 +673,7 @@ using Routing;
                 base.EvaluationPoints[1].RPM = Double.NaN;
 #pragma warning disable CS0618 // Type or member is obsolete
                 base.EvaluationPoints[1].SegmentFuelConsumption =
-                        base.Facade.PropulsionCalculator.ComputeFuelRate(k) *
+                        base.Facade.PropulsionCalculator.ComputeFuelRate(shaftPower) *
                         this.fixedElapsedTime;
 #pragma warning restore CS0618 // Type or member is obsolete
                 // Accumulated fuel at the end equals the segment fuel computed just above, so it
@@ -683,7 +683,7 @@ using Routing;
                 base.EvaluationPoints[1].FuelConsumptionDerivative =
                         Double.NaN;
                 base.EvaluationPoints[1].WeatherData =
-                        j.Clone() as WeatherSnapshot;
+                        endWeather.Clone() as WeatherSnapshot;
                 base.EvaluationPoints[1].PropulsionState = SeaSeverity.Option0;
                 base.EvaluationPoints[1].PropulsionPlantID = -1;
                 base.EvaluationPoints[1].LegType =
@@ -691,19 +691,19 @@ using Routing;
             }
             this.IsMinPowerTruncated = false;
             this.IsMaxPowerTruncated = false;
-            Waypoint1.Time = a;
-            Waypoint2.Time = c;
+            Waypoint1.Time = startTime;
+            Waypoint2.Time = arrivalTime;
 
-            return c;
+            return arrivalTime;
         }
 
         public override DateTime ComputeArrivalTime (
-                DateTime a,
-                double b,
-                double c,
-                ViewMode d
+                DateTime startTime,
+                double elapsedTimeOffset,
+                double setting,
+                ViewMode rpmSettingScheme
         ) {
-            return ComputeArrivalTime(a, b);
+            return ComputeArrivalTime(startTime, elapsedTimeOffset);
         }
 
         public override void EvaluatePoints() {
@@ -716,7 +716,7 @@ using Routing;
                             Waypoint1.Position.Longitude,
                             0.0
                     ), 0, 0, 0));
-            double a = this.CalculateDistance();
+            double distance = this.CalculateDistance();
             this.EvaluationPoints.Add(new EvaluationPoint(
                     Waypoint2.Name,
                     PackageState.Installing,
@@ -724,7 +724,7 @@ using Routing;
                             Waypoint2.Position.Latitude,
                             Waypoint2.Position.Longitude,
                             0.0
-                    ), a, 1.0, a));
+                    ), distance, 1.0, distance));
 
             this.EvaluationPoints[0].WaterDepth =
                     base.Facade.BathymetryData.GetDepth(
@@ -746,15 +746,15 @@ using Routing;
                     AccessLevel.Level6;
         }
 
-        public void CopyFrom(LegNavigation a) {
-            base.CopyFrom(a);
-            this.fixedElapsedTime = a.fixedElapsedTime;
+        public void CopyFrom(LegNavigation from) {
+            base.CopyFrom(from);
+            this.fixedElapsedTime = from.fixedElapsedTime;
         }
 
         public override Object Clone() {
-            LegNavigation a = new LegNavigation();
-            a.CopyFrom(this);
-            return a;
+            LegNavigation copy = new LegNavigation();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -764,15 +764,15 @@ using Routing;
             this.LegType = AccessLevel.Level3;
         }
 
-        public LegOptimizedGC(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.GreatCirleCalculator()) {
+        public LegOptimizedGC(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.GreatCirleCalculator()) {
             this.LegType = AccessLevel.Level3;
         }
 
         public override Object Clone() {
-            LegOptimizedGC a = new LegOptimizedGC();
-            a.CopyFrom(this);
-            return a;
+            LegOptimizedGC copy = new LegOptimizedGC();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -782,15 +782,15 @@ using Routing;
             this.LegType = AccessLevel.Level4;
         }
 
-        public LegOptimizedRL(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegOptimizedRL(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level4;
         }
 
         public override Object Clone() {
-            LegOptimizedRL a = new LegOptimizedRL();
-            a.CopyFrom(this);
-            return a;
+            LegOptimizedRL copy = new LegOptimizedRL();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
     [Serializable]
@@ -800,15 +800,15 @@ using Routing;
             this.LegType = AccessLevel.Level1;
         }
 
-        public LegRhumbline(Route a, Facade b, Waypoint c, Waypoint d) : 
-                base(a, b, c, d, new GeolibWrapper.RhumbLineCalculator()) {
+        public LegRhumbline(Route parent, Facade facade, Waypoint waypoint1, Waypoint waypoint2) : 
+                base(parent, facade, waypoint1, waypoint2, new GeolibWrapper.RhumbLineCalculator()) {
             this.LegType = AccessLevel.Level1;
         }
 
         public override Object Clone() {
-            LegRhumbline a = new LegRhumbline();
-            a.CopyFrom(this);
-            return a;
+            LegRhumbline copy = new LegRhumbline();
+            copy.CopyFrom(this);
+            return copy;
         }
     }
 }
