@@ -382,44 +382,44 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// keeps the old ones as well. The cached minimum depth and its flag are copied with them,
         /// so the result stays consistent with the copied children.
         /// </summary>
-        public void CopyFrom(EvaluationPoint a)
+        public void CopyFrom(EvaluationPoint from)
         {
-            Type = a.Type;
-            PropulsionState = a.PropulsionState;
-            PropulsionPlantID = a.PropulsionPlantID;
-            Name = a.Name;
-            LegType = a.LegType;
-            Time = a.Time;
-            TimeElapsed = a.TimeElapsed;
-            LocalTimeElapsed = a.LocalTimeElapsed;
+            Type = from.Type;
+            PropulsionState = from.PropulsionState;
+            PropulsionPlantID = from.PropulsionPlantID;
+            Name = from.Name;
+            LegType = from.LegType;
+            Time = from.Time;
+            TimeElapsed = from.TimeElapsed;
+            LocalTimeElapsed = from.LocalTimeElapsed;
             // The position is cloned and the children are copied deeply, but WeatherData is shared
             // by reference with the source.
-            Position = a.Position?.Clone() as CoordinateExt;
-            InstantaneousSpeed = a.InstantaneousSpeed;
-            AverageSpeed = a.AverageSpeed;
-            IsMinSpeedTruncated = a.IsMinSpeedTruncated;
-            IsMaxSpeedTruncated = a.IsMaxSpeedTruncated;
-            SegmentDistance = a.SegmentDistance;
-            Distance = a.Distance;
-            RelativeDistance = a.RelativeDistance;
-            RelativeSegmentDistance = a.RelativeSegmentDistance;
-            Load = a.Load;
-            Power = a.Power;
-            IsMinPowerTruncated = a.IsMinPowerTruncated;
-            IsMaxPowerTruncated = a.IsMaxPowerTruncated;
-            RPM = a.RPM;
-            FuelConsumptionPerSecond = a.FuelConsumptionPerSecond;
-            SegmentFuelConsumption = a.SegmentFuelConsumption;
-            AccumulatedFuelConsumption = a.AccumulatedFuelConsumption;
-            FuelConsumptionDerivative = a.FuelConsumptionDerivative;
-            WeatherData = a.WeatherData;
-            WaterDepth = a.WaterDepth;
-            IsVoluntarySpeedTruncated = a.IsVoluntarySpeedTruncated;
+            Position = from.Position?.Clone() as CoordinateExt;
+            InstantaneousSpeed = from.InstantaneousSpeed;
+            AverageSpeed = from.AverageSpeed;
+            IsMinSpeedTruncated = from.IsMinSpeedTruncated;
+            IsMaxSpeedTruncated = from.IsMaxSpeedTruncated;
+            SegmentDistance = from.SegmentDistance;
+            Distance = from.Distance;
+            RelativeDistance = from.RelativeDistance;
+            RelativeSegmentDistance = from.RelativeSegmentDistance;
+            Load = from.Load;
+            Power = from.Power;
+            IsMinPowerTruncated = from.IsMinPowerTruncated;
+            IsMaxPowerTruncated = from.IsMaxPowerTruncated;
+            RPM = from.RPM;
+            FuelConsumptionPerSecond = from.FuelConsumptionPerSecond;
+            SegmentFuelConsumption = from.SegmentFuelConsumption;
+            AccumulatedFuelConsumption = from.AccumulatedFuelConsumption;
+            FuelConsumptionDerivative = from.FuelConsumptionDerivative;
+            WeatherData = from.WeatherData;
+            WaterDepth = from.WaterDepth;
+            IsVoluntarySpeedTruncated = from.IsVoluntarySpeedTruncated;
 
-            isMinWaterDepthCalculated = a.isMinWaterDepthCalculated;
-            minimumWaterDepth = a.minimumWaterDepth;
+            isMinWaterDepthCalculated = from.isMinWaterDepthCalculated;
+            minimumWaterDepth = from.minimumWaterDepth;
 
-            foreach (var item in a.Children)
+            foreach (var item in from.Children)
             {
                 // Each child is copied recursively, so the copy's children are separate objects
                 // from the source's.

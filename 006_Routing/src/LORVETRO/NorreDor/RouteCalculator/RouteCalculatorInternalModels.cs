@@ -30,11 +30,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
     /// <summary>
     /// A constructor that initialises all members.
     /// </summary>
-    /// <param name="r">Value that will be used to initialise rute member</param>
-    public State(Route r)
+    /// <param name="route">Value that will be used to initialise route member</param>
+    public State(Route route)
     {
       this.EvStatus = new Routing.ValidationResult2();
-      this.route = r;
+      this.route = route;
     }
 
     /// <summary>
@@ -134,13 +134,13 @@ namespace LORVETRO.NorreDor.RouteCalculator
     /// <summary>
     /// A memberwise copy method.
     /// </summary>
-    /// <param name="a">Memberwise copy</param>
-    public void CopyFrom(State a)
+    /// <param name="from">Memberwise copy</param>
+    public void CopyFrom(State from)
     {
       // The route is cloned but EvStatus is shared by reference between the two states.
-      route = a.route.Clone() as Route;
-      cost = a.cost;
-      this.EvStatus = a.EvStatus;
+      route = from.route.Clone() as Route;
+      cost = from.cost;
+      this.EvStatus = from.EvStatus;
     }
 
     /// <summary>
@@ -150,9 +150,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
     public object Clone()
     {
       // The parameterless constructor builds a route and a status that CopyFrom then replaces.
-      State a = new State();
-      a.CopyFrom(this);
-      return (a);
+      State copy = new State();
+      copy.CopyFrom(this);
+      return (copy);
     }
   }
 
@@ -226,18 +226,18 @@ namespace LORVETRO.NorreDor.RouteCalculator
     /// <summary>
     /// Public memberwise copy method.
     /// </summary>
-    /// <param name="a">Memberwise copy.</param>
-    public void CopyFrom(OptimizerStatistics a)
+    /// <param name="from">Memberwise copy.</param>
+    public void CopyFrom(OptimizerStatistics from)
     {
-      Temperature = a.Temperature;
-      AdjustmentRadius = a.AdjustmentRadius;
-      NumberTrials = a.NumberTrials;
-      NumberIllegalTrials = a.NumberIllegalTrials;
-      NumberTrialsWithoutImprovement = a.NumberTrialsWithoutImprovement;
-      NumberAcceptedTrials = a.NumberAcceptedTrials;
-      CostBefore = a.CostBefore;
-      CostAfter = a.CostAfter;
-      Finalised = a.Finalised;
+      Temperature = from.Temperature;
+      AdjustmentRadius = from.AdjustmentRadius;
+      NumberTrials = from.NumberTrials;
+      NumberIllegalTrials = from.NumberIllegalTrials;
+      NumberTrialsWithoutImprovement = from.NumberTrialsWithoutImprovement;
+      NumberAcceptedTrials = from.NumberAcceptedTrials;
+      CostBefore = from.CostBefore;
+      CostAfter = from.CostAfter;
+      Finalised = from.Finalised;
     }
     /// <summary>
     /// Public memberwise clone method.
@@ -245,9 +245,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
     /// <returns>Memberwise clone.</returns>
     public object Clone()
     {
-      OptimizerStatistics a = new OptimizerStatistics();
-      a.CopyFrom(this);
-      return (a);
+      OptimizerStatistics copy = new OptimizerStatistics();
+      copy.CopyFrom(this);
+      return (copy);
     }
   }
 
