@@ -244,8 +244,7 @@ namespace OBBEBEX
 
     internal async Task<bool> HandleRequestAsync(DownloadPlan request)
     {
-      bool accepted = await ClassRegister.GetRequiredClass<OtherInformationPaneCom>().DownloadWeather(request);
-      return accepted;
+      return await ClassRegister.GetRequiredClass<OtherInformationPaneCom>().DownloadWeather(request);
     }
 
     private void OnLicenceChanged(Licence licence)

@@ -17,10 +17,10 @@ namespace OBBEBEX
         Routing.MainPage2 _view;
         internal ObbebexCom ComHost;
 
-        internal const int ModeFour = 4;
-        internal const int ModeOne = 1;
-        internal const int ModeOneHundredTwentyEight = 128;
-        internal const int ModeTwo = 2;
+        internal const int DLGC_WANTALLKEYS = 4;
+        internal const int DLGC_WANTARROWS = 1;
+        internal const int DLGC_WANTCHARS = 128;
+        internal const int DLGC_WANTTAB = 2;
 
         internal ObbebexPaneCom(ObbebexCom obbebexCom, IntPtr parenthWnd,
             int x, int y, int w, int h, uint sGroupFlags, int themeId)
@@ -51,8 +51,7 @@ namespace OBBEBEX
             _source.AddHook(WndProc);
             _view = new Routing.MainPage2(this, ComHost.Knowledge, ComHost.BusynessSharer);
 
-            var root = _view as UIElement;
-            _source.RootVisual = root;
+            _source.RootVisual = _view;
         }
 
         internal Routing.WindowMessenger MercuryMessenger
@@ -93,7 +92,7 @@ namespace OBBEBEX
             if (msg == WM_GETDLGCODE)
             {
                 handled = true;
-                return new IntPtr(ModeOne | ModeTwo | ModeFour | ModeOneHundredTwentyEight);
+                return new IntPtr(DLGC_WANTARROWS | DLGC_WANTTAB | DLGC_WANTALLKEYS | DLGC_WANTCHARS);
             }
             return IntPtr.Zero;
         }
@@ -104,8 +103,7 @@ namespace OBBEBEX
         /// </summary>
         public void Initialise()
         {
-            var page = _view;
-            page?.BindViews();
+            _view?.BindViews();
         }
 
         /// <summary>

@@ -24,10 +24,10 @@ namespace OBBEBEX
     /// Nested constants
     /// </summary>
 
-    internal const int FlagFour = 4;
-    internal const int FlagOne = 1;
-    internal const int FlagOneTwentyEight = 128;
-    internal const int FlagTwo = 2;
+    internal const int DLGC_WANTALLKEYS = 4;
+    internal const int DLGC_WANTARROWS = 1;
+    internal const int DLGC_WANTCHARS = 128;
+    internal const int DLGC_WANTTAB = 2;
 
     #endregion // Fields
 
@@ -105,7 +105,7 @@ namespace OBBEBEX
       if (msg == 0x0087) // WM_GETDLGCODE
       {
         handled = true;
-        return new IntPtr(FlagOne | FlagTwo | FlagFour | FlagOneTwentyEight);
+        return new IntPtr(DLGC_WANTARROWS | DLGC_WANTTAB | DLGC_WANTALLKEYS | DLGC_WANTCHARS);
       }
       // Other messages are left unhandled and go on to normal processing.
       return System.IntPtr.Zero;
@@ -117,12 +117,12 @@ namespace OBBEBEX
     /// </summary>
     public async void DownloadWeatherForView(double north, double south, double east, double west)
     {
-      var result = await _page.FetchWeatherAsync(new Routing.DownloadPlan(new Routing.GeoBox(north, south, east, west, Routing.Severity2.None), "Weather"));
+      await _page.FetchWeatherAsync(new Routing.DownloadPlan(new Routing.GeoBox(north, south, east, west, Routing.Severity2.None), "Weather"));
     }
 
-    internal async Task<bool> DownloadWeather(Routing.DownloadPlan view)
+    internal async Task<bool> DownloadWeather(Routing.DownloadPlan request)
     {
-      return await _page.FetchWeatherAsync(view);
+      return await _page.FetchWeatherAsync(request);
     }
 
     #endregion // Not part of any interface

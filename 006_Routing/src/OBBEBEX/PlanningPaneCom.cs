@@ -17,19 +17,19 @@ namespace OBBEBEX
   {
     #region Private fields
 
-    internal const int DockedPaneMode = 4;
+    internal const int DLGC_WANTALLKEYS = 4;
 
     private HwndSource hwndSource;
 
     private PlanningPage planningPage;
 
-    internal const int PrimaryPaneMode = 1;
+    internal const int DLGC_WANTARROWS = 1;
 
     private ObbebexCom obbebexCom;
 
-    internal const int ScrollbarLimit = 128;
+    internal const int DLGC_WANTCHARS = 128;
 
-    internal const int RouteEditMode = 2;
+    internal const int DLGC_WANTTAB = 2;
 
     #endregion Private fields
 
@@ -45,8 +45,7 @@ namespace OBBEBEX
         hwndSource = new HwndSource(0, 1342177280, 0, x, y, width, height, ResourceStrings.GetString(2067), hwndParent);
         hwndSource.AddHook(HookProc);
         planningPage = new PlanningPage(this, this.obbebexCom.Knowledge, this.obbebexCom.BusynessSharer, this.obbebexCom.MercuryMessenger, saveValidation, Events);
-        UIElement rootVisual = planningPage;
-        hwndSource.RootVisual = rootVisual;
+        hwndSource.RootVisual = planningPage;
       }
       catch (Exception e)
       {
@@ -96,7 +95,7 @@ namespace OBBEBEX
       if (msg == 135)
       {
         handled = true;
-        return (IntPtr)135;
+        return (IntPtr)(DLGC_WANTARROWS | DLGC_WANTTAB | DLGC_WANTALLKEYS | DLGC_WANTCHARS);
       }
       return (IntPtr)0;
     }
