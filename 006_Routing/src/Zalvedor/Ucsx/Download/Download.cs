@@ -176,7 +176,7 @@ namespace Routing
             // CreateDirectory also creates any missing parent folders.
             if (!directoryInfo.Exists)
             {
-                DirectoryInfo created = Directory.CreateDirectory(directory);
+                Directory.CreateDirectory(directory);
             }
 
             DateTime now = DateTime.UtcNow;
@@ -215,7 +215,7 @@ namespace Routing
                     listedCount++;
                 }
 
-                System.Text.StringBuilder separator = log.AppendLine("\t------------------------");
+                log.AppendLine("\t------------------------");
                 log.AppendLine(items.ToString());
             }
         }
@@ -227,7 +227,7 @@ namespace Routing
                 // The chain header is written only before the first item of the session.
                 if (downloadedCount == 0)
                 {
-                    System.Text.StringBuilder header = log.AppendLine("\t## Starting Chain Download");
+                    log.AppendLine("\t## Starting Chain Download");
                 }
 
                 log.AppendLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "\t\t## Downloading Version {0} : {1} "
@@ -240,8 +240,8 @@ namespace Routing
         {
             lock (syncRoot)
             {
-                System.Text.StringBuilder blank = log.AppendLine();
-                System.Text.StringBuilder line = log.AppendLine("\t## Cancelled by User");
+                log.AppendLine();
+                log.AppendLine("\t## Cancelled by User");
             }
         }
 
@@ -253,12 +253,11 @@ namespace Routing
                 // written as given.
                 using (new CultureScope())
                 {
-                    System.Text.StringBuilder blank = log.AppendLine();
+                    log.AppendLine();
                     log.Append("## Error ");
-                    System.Text.StringBuilder builder = log;
-                    System.Text.StringBuilder timestamp = builder.AppendLine(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.ffffff", System.Globalization.CultureInfo.InvariantCulture));
-                    System.Text.StringBuilder indent = log.Append("\t");
-                    System.Text.StringBuilder message = log.AppendLine(exception.Message);
+                    log.AppendLine(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.ffffff", System.Globalization.CultureInfo.InvariantCulture));
+                    log.Append("\t");
+                    log.AppendLine(exception.Message);
                 }
             }
         }
@@ -267,12 +266,11 @@ namespace Routing
         {
             lock (syncRoot)
             {
-                System.Text.StringBuilder blank = log.AppendLine();
-                System.Text.StringBuilder heading = log.Append("## Completed ");
+                log.AppendLine();
+                log.Append("## Completed ");
                 log.AppendLine(GetSummary());
-                System.Text.StringBuilder indent = log.Append("\t");
-                System.Text.StringBuilder builder = log;
-                System.Text.StringBuilder timestamp = builder.AppendLine(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.ffffff", System.Globalization.CultureInfo.InvariantCulture));
+                log.Append("\t");
+                log.AppendLine(DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.ffffff", System.Globalization.CultureInfo.InvariantCulture));
 
                 // Overwrites the session file with everything logged so far. Calling it again
                 // rewrites the file and adds a second completion block.
@@ -407,11 +405,7 @@ namespace Routing
             FileInfo file = new FileInfo(path);
             // The cached stream is closed before deleting, because the file cannot be deleted
             // while this source holds it open.
-            Stream current = stream;
-            if (current != null)
-            {
-                current.Close();
-            }
+            stream?.Close();
 
             // Tries the delete up to ten times, with no pause between tries, because the file can
             // still be held open briefly after its stream is closed. A successful delete ends the
@@ -439,11 +433,7 @@ namespace Routing
 
         public void Dispose()
         {
-            Stream current = stream;
-            if (current != null)
-            {
-                current.Dispose();
-            }
+            stream?.Dispose();
         }
     }
 
@@ -503,11 +493,7 @@ namespace Routing
 
         public void Dispose()
         {
-            Stream current = PackageData;
-            if (current != null)
-            {
-                current.Dispose();
-            }
+            PackageData?.Dispose();
         }
     }
 }
