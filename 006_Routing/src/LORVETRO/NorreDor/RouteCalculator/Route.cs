@@ -1282,7 +1282,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             }
             try
             {
-                var islv = ElapsedTimeForLoad(IterationLoad);
+                ElapsedTimeForLoad(IterationLoad);
             }
             catch (Exception exception)
             {
@@ -1479,7 +1479,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             // below are read from these points.
             try
             {
-                var islv = ElapsedTimeForPower(IterationPower);
+                ElapsedTimeForPower(IterationPower);
             }
             catch (Exception exception)
             {
@@ -1850,7 +1850,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             } while (!exceptionThrown);
             try
             {
-                var islv = ElapsedTimeForSpeed(IterationSpeed);
+                ElapsedTimeForSpeed(IterationSpeed);
             }
             catch (Exception exception)
             {
@@ -2048,7 +2048,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             } while (!exceptionThrown);
             try
             {
-                var islv = ElapsedTimeForFcd(IterationFCD);
+                ElapsedTimeForFcd(IterationFCD);
             }
             catch (Exception exception)
             {
@@ -2506,10 +2506,10 @@ namespace LORVETRO.NorreDor.RouteCalculator
             // When several pairs bracket the target, the last one searched is kept.
             for (var index = 0; index < PropulsionSchedule.Events.Count - 1; index++)
             {
-                var p1 = propulsionScheduleBackUp.Clone() as EventSchedule;
-                PropulsionSchedule = p1;
-                var pss = p1.Events[index];
-                var pse = p1.Events[index + 1];
+                var scheduleCopy = propulsionScheduleBackUp.Clone() as EventSchedule;
+                PropulsionSchedule = scheduleCopy;
+                var pss = scheduleCopy.Events[index];
+                var pse = scheduleCopy.Events[index + 1];
 
                 var beginningTime = pss.Start;
                 var endingTime = beginningTime + pss.Duration;
@@ -2526,24 +2526,24 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 // The switch time is evaluated close to both ends of the allowed range. The 1 s
                 // offsets keep each event at a nonzero duration.
                 PropulsionScheduleStartingIterativeSearch(beginningTime + 1, endTime, pss, pse);
-                var islv = ComputeElapsedTime(ViewMode.Custom, 0);
+                var startElapsedTime = ComputeElapsedTime(ViewMode.Custom, 0);
                 PropulsionScheduleStartingIterativeSearch(endTime - 1, endTime, pss, pse);
-                var islv2 = ComputeElapsedTime(ViewMode.Custom, 0);
+                var endElapsedTime = ComputeElapsedTime(ViewMode.Custom, 0);
                 // If the target is not between the two end evaluations, no switch time inside this
                 // pair can reach it.
-                if (islv2 < targetElapsedTime && islv < targetElapsedTime)
+                if (endElapsedTime < targetElapsedTime && startElapsedTime < targetElapsedTime)
                 {
                     continue;
                 }
-                if (islv2 > targetElapsedTime && islv > targetElapsedTime)
+                if (endElapsedTime > targetElapsedTime && startElapsedTime > targetElapsedTime)
                 {
                     continue;
                 }
 
                 var i = 0;
-                var lower = new Tuple<double, double>(beginningTime + 1, islv);
+                var lower = new Tuple<double, double>(beginningTime + 1, startElapsedTime);
                 var current = new Tuple<double, double>(endingTime, result);
-                var upper = new Tuple<double, double>(endTime - 1, islv2);
+                var upper = new Tuple<double, double>(endTime - 1, endElapsedTime);
                 var min = LowestRange(lower, current);
                 var max = HighestRange(upper, current);
                 // The search stops after 100 steps or once the elapsed time is within 1 s of the
@@ -2560,7 +2560,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                     max = HighestRange(max, current);
                 }
 
-                successFullEvaluationPropulsionSchedule = p1;
+                successFullEvaluationPropulsionSchedule = scheduleCopy;
             }
 
             if (successFullEvaluationPropulsionSchedule == null)
