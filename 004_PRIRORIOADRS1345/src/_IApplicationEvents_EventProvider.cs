@@ -272,7 +272,7 @@ namespace PRIRORIO.ADRS1345
             ((IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref pCPGuid, out pCP);
             // The list and the connection point are created and cleared together. Remove methods
             // rely on a non-null list meaning the connection point is also set.
-            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new ArrayList();
         }
 

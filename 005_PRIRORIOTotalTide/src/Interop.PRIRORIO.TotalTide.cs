@@ -118,7 +118,7 @@ namespace PRIRORIO.TotalTide
                         5,
                         251});
             ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(this.m_wkConnectionPointContainer.Target)).FindConnectionPoint(ref _IApplication2Events_Guid, out pConnectionPoint);
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pConnectionPoint));
+            this.m_ConnectionPoint = pConnectionPoint;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 

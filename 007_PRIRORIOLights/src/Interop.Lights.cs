@@ -114,7 +114,7 @@ namespace PRIRORIO.Lights {
             Guid guid = new System.Guid("{7ED8FEF8-7A2E-48F6-9881-B182307D5624}");
 
             ((IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out connPoint);
-            this.m_ConnectionPoint = (IConnectionPoint)connPoint;
+            this.m_ConnectionPoint = connPoint;
             // The list is created together with the connection point, and the removers clear both
             // together. So either both are null or both are set.
             this.m_aEventSinkHelpers = new ArrayList();
