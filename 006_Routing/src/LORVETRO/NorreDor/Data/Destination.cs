@@ -33,7 +33,7 @@ namespace LORVETRO.NorreDor.Data
         public Destination Clone()
         {
             Destination newDestination = new Destination();
-            Destination obj = newDestination.Assign(this);
+            newDestination.Assign(this);
             return newDestination;
         }
 
