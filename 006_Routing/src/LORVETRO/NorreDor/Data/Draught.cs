@@ -46,8 +46,7 @@ namespace LORVETRO.NorreDor.Data
 
         public Draught Clone()
         {
-            Draught newDraught = new Draught(this);
-            return newDraught;
+            return new Draught(this);
         }
         
         public override string ToString()

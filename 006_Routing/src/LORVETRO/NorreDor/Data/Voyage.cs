@@ -66,8 +66,7 @@ namespace LORVETRO.NorreDor.Data
         {
             get
             {
-                var port = Arrival?.Port;
-                return port;
+                return Arrival?.Port;
             }
             set
             {
