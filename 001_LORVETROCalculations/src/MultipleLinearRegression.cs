@@ -195,16 +195,16 @@ namespace LORVETRO.Calculations
                 stdev = Math.Sqrt(chisq / n);
 
                 var model = Points.Select(point => GetLinearRegressionYInternal(point.X));
-                var exPerimental = Points.Select(point => point.Y);
+                var experimental = Points.Select(point => point.Y);
 
                 if (isWeighted)
                 {
                     var weight = Points.Select(point => point.W);
-                    r = Correlation.WeightedPearson(model, exPerimental, weight);
+                    r = Correlation.WeightedPearson(model, experimental, weight);
                 }
                 else
                 {
-                    r = Correlation.Pearson(model, exPerimental);
+                    r = Correlation.Pearson(model, experimental);
                 }
 
                 r2 = Points.Count == 1 ? 1.0 : r * r;

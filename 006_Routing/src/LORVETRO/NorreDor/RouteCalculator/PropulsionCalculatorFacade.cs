@@ -353,17 +353,17 @@ namespace LORVETRO.NorreDor.RouteCalculator
         public double MaxRatioLimit(bool absolute)
         {
             // The result is never below 5.0 in either mode.
-            double dforReturn = 5.0;
+            double limit = 5.0;
             if (!absolute)
                 // take into account all models
-                dforReturn = PMCollection.Select(a => a.Value.TrainPower).Concat(new[] { dforReturn }).Max();
+                limit = PMCollection.Select(a => a.Value.TrainPower).Concat(new[] { limit }).Max();
             else
             {
                 // take current model only
                 if (pm != null)
-                    dforReturn = Math.Max(dforReturn, pm.TrainPower);
+                    limit = Math.Max(limit, pm.TrainPower);
             }
-            return dforReturn;
+            return limit;
         }
 
         public OperatingPoint ComputePropulsion(double heading, double stw, double draught, WeatherSnapshot weather, DebuggerSettings debuggerSettings)
@@ -1165,10 +1165,10 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 // draught. It is restored after the loop.
                 Draught = pwo.Draft;
 
-                var thepwr = ComputePropulsion(pwo.Speed, pwo.PowerOut, pwo.Rpm, pwo.Weather, null);
+                var operatingPoint = ComputePropulsion(pwo.Speed, pwo.PowerOut, pwo.Rpm, pwo.Weather, null);
                 // Power receives the fuel rate, not the shaft power. The sums below therefore
                 // integrate fuel.
-                pwo.FuelFlow = ComputeFuelRate(thepwr.Power);
+                pwo.FuelFlow = ComputeFuelRate(operatingPoint.Power);
 
                 // calculate apparent wind
                 LORVETRO.NorreDor.Weather.WindData apparentWind = GeoMath.ResolveWindVector(pwo.PowerOut, pwo.Speed / degTorad, pwo.Weather.WindData);

@@ -248,9 +248,9 @@ namespace LORVETRO.NorreDor.Weather
 		/// </summary>
 		public object Clone()
 		{
-			WeatherDataFacade wwf = new WeatherDataFacade();
-			wwf.CopyFrom( this );
-			return wwf;
+			WeatherDataFacade copy = new WeatherDataFacade();
+			copy.CopyFrom( this );
+			return copy;
 		}
 
 		#endregion
