@@ -17,15 +17,15 @@ namespace Routing {
         /// <summary>
         /// Initializes a new instance of the <see cref="Angle2"/> struct.
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="e"></param>
-        public Angle2(double a, Phase2 e) : this(Angle5.ConvertFromUnit(e, a)) { }
+        /// <param name="amount"></param>
+        /// <param name="unit"></param>
+        public Angle2(double amount, Phase2 unit) : this(Angle5.ConvertFromUnit(unit, amount)) { }
 
         /// <summary>
         /// Every stored value passes through WrapToModulus with one fixed modulus, so all operators
         /// built on this constructor return wrapped angles without wrapping again themselves.
         /// </summary>
-        private Angle2(double a) => value = MathExtensions.WrapToModulus(a, Numbers.GetDouble(609));
+        private Angle2(double radians) => value = MathExtensions.WrapToModulus(radians, Numbers.GetDouble(609));
 
         #endregion
 
@@ -37,17 +37,17 @@ namespace Routing {
         public static readonly Angle2 Zero = default(Angle2);
         public static readonly Angle2 Full = new Angle2(Numbers.GetDouble(641));
 
-        public static Angle2 FromRadians(double a) {
-            return new Angle2(a);
+        public static Angle2 FromRadians(double radians) {
+            return new Angle2(radians);
         }
-        public static Angle2 FromDegrees(double a) {
-            return new Angle2(a, (Phase2)Numbers.GetInt32(333));
+        public static Angle2 FromDegrees(double degrees) {
+            return new Angle2(degrees, (Phase2)Numbers.GetInt32(333));
         }
-        public static Angle2 FromVector(double a, double b) {
-            return new Angle2(Math.Atan2(a, b), (Phase2)Numbers.GetInt32(337));
+        public static Angle2 FromVector(double y, double x) {
+            return new Angle2(Math.Atan2(y, x), (Phase2)Numbers.GetInt32(337));
         }
-        public static implicit operator Angle5(Angle2 a) =>
-            new Angle5(a.InRadians(), (Phase2)Numbers.GetInt32(341));
+        public static implicit operator Angle5(Angle2 angle) =>
+            new Angle5(angle.InRadians(), (Phase2)Numbers.GetInt32(341));
 
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Routing {
         // The operators under the method names their callers use.
         public static Angle2 Add(Angle2 a, Angle2 b) => a + b;
 
-        public static Angle5 ConvertToAngleValue(Angle2 a) => a;
+        public static Angle5 ConvertToAngleValue(Angle2 angle) => angle;
 
         public static Angle2 Subtract(Angle2 a, Angle2 b) => a - b;
 
@@ -147,10 +147,10 @@ namespace Routing {
         #region Functions
 
         /// <summary>
-        /// The operand order is reversed: this returns a minus this, not this minus a.
+        /// The operand order is reversed: this returns other minus this, not this minus other.
         /// </summary>
-        public Angle2 SubtractFrom(Angle2 a) => a - this;
-        public Angle2 AddTo(Angle2 a) => a + this;
+        public Angle2 SubtractFrom(Angle2 other) => other - this;
+        public Angle2 AddTo(Angle2 other) => other + this;
 
         /// <summary>
         /// Gets the Sine of this <see cref="Angle2"/>.
@@ -206,7 +206,7 @@ namespace Routing {
 
         public static bool operator !=(Angle2 a, Angle2 b) => (a.Equals(b) ? 1 : 0) == Numbers.GetInt32(485);
 
-        public bool IsEqualTo(Angle2 a) => Equals(a);
+        public bool IsEqualTo(Angle2 other) => Equals(other);
 
 
         /// <summary>
@@ -219,17 +219,17 @@ namespace Routing {
         /// The same less-than comparison is used whether or not either angle lacks a value. Both
         /// sides are normalized before they are compared.
         /// </summary>
-        public bool IsLessThanAngle(Angle2 a) =>
-            (!a.HasValue || !HasValue) ?
-            (Normalized() < a.Normalized()) :
-            (Normalized() < a.Normalized());
+        public bool IsLessThanAngle(Angle2 other) =>
+            (!other.HasValue || !HasValue) ?
+            (Normalized() < other.Normalized()) :
+            (Normalized() < other.Normalized());
 
-        public bool IsBetween(Angle2 a, Angle2 b) {
+        public bool IsBetween(Angle2 start, Angle2 width) {
             // The difference is already wrapped by the subtraction operator before it is
-            // normalized and compared with b.
-            var c = this - a;
-            if (!(b > c.Normalized()))
-                return (HasValue == a.HasValue ? 1 : 0) == Numbers.GetInt32(489);
+            // normalized and compared with width.
+            var offset = this - start;
+            if (!(width > offset.Normalized()))
+                return (HasValue == start.HasValue ? 1 : 0) == Numbers.GetInt32(489);
             return Numbers.GetInt32(493) != 0;
         }
 

@@ -18,15 +18,15 @@ namespace Routing
         /// Takes radians as they are, with no conversion. Arithmetic results come back through here
         /// so they are not converted a second time.
         /// </summary>
-        internal Angle5(double a)
+        internal Angle5(double value)
         {
-            radians = a;
+            radians = value;
         }
 
         /// <summary>
-        /// Converts a value given in unit b to radians before storing it.
+        /// Converts an amount given in unit to radians before storing it.
         /// </summary>
-        public Angle5(double a, Phase2 b) : this(ConvertFromUnit(b, a))
+        public Angle5(double amount, Phase2 unit) : this(ConvertFromUnit(unit, amount))
         {
         }
 
@@ -42,19 +42,19 @@ namespace Routing
         public static readonly Angle5 Zero = new Angle5(Numbers.GetDouble(264));
         public static readonly Angle5 NotANumber = new Angle5(Numbers.GetDouble(272));
 
-        public static Angle5 FromRadians(double a)
+        public static Angle5 FromRadians(double radians)
         {
-            return new Angle5(a);
+            return new Angle5(radians);
         }
 
-        public static Angle5 FromRadiansValue(double a)
+        public static Angle5 FromRadiansValue(double radians)
         {
-            return new Angle5(a, (Phase2)Numbers.GetInt32(0));
+            return new Angle5(radians, (Phase2)Numbers.GetInt32(0));
         }
 
-        public double ValueIn(Phase2 a)
+        public double ValueIn(Phase2 unit)
         {
-            return ConvertToUnit(a, radians);
+            return ConvertToUnit(unit, radians);
         }
 
         public bool IsNumber
@@ -73,14 +73,14 @@ namespace Routing
         /// </summary>
         public override int GetHashCode()
         {
-            var c = Degrees;
-            var c1 = c.GetHashCode();
-            return Numbers.GetInt32(8) * Numbers.GetInt32(12) + c1;
+            var degrees = Degrees;
+            var hash = degrees.GetHashCode();
+            return Numbers.GetInt32(8) * Numbers.GetInt32(12) + hash;
         }
 
-        public static Angle2 ToDegreesMinutesSeconds(Angle5 a)
+        public static Angle2 ToDegreesMinutesSeconds(Angle5 angle)
         {
-            return new Angle2(a.Degrees, (Phase2)Numbers.GetInt32(16));
+            return new Angle2(angle.Degrees, (Phase2)Numbers.GetInt32(16));
         }
 
         public Angle2 ToDms()
@@ -113,9 +113,9 @@ namespace Routing
             return new Angle5(a.radians - b.radians);
         }
 
-        public static Angle5 Negate(Angle5 a)
+        public static Angle5 Negate(Angle5 angle)
         {
-            return new Angle5(-a.radians);
+            return new Angle5(-angle.radians);
         }
 
         public double Cosine()
@@ -142,14 +142,14 @@ namespace Routing
             return new Angle5(Math.Abs(radians));
         }
 
-        public static double ConvertToUnit(Phase2 a, double b)
+        public static double ConvertToUnit(Phase2 unit, double radians)
         {
-            return UnitConversion.RadiansToUnit(b, a);
+            return UnitConversion.RadiansToUnit(radians, unit);
         }
 
-        public static double ConvertFromUnit(Phase2 a, double b)
+        public static double ConvertFromUnit(Phase2 unit, double amount)
         {
-            return UnitConversion.UnitToRadians(b, a);
+            return UnitConversion.UnitToRadians(amount, unit);
         }
 
         /// <summary>
@@ -177,9 +177,9 @@ namespace Routing
             }
             return Numbers.GetInt32(40) != 0;
         }
-        public bool IsEqualTo(Angle5 a)
+        public bool IsEqualTo(Angle5 other)
         {
-            return Equals(a);
+            return Equals(other);
         }
         public static bool Equal(Angle5 a, Angle5 b)
         {
@@ -198,31 +198,31 @@ namespace Routing
             return radians.CompareTo(other.radians);
         }
         /// <summary>
-        /// b is the tolerance. A NaN tolerance falls back to the exact Equals result. When this
-        /// angle or a is NaN, a fixed result is returned and no difference is computed. Otherwise
-        /// the absolute radian difference is compared against b.
+        /// A NaN tolerance falls back to the exact Equals result. When this
+        /// angle or other is NaN, a fixed result is returned and no difference is computed. Otherwise
+        /// the absolute radian difference is compared against tolerance.
         /// </summary>
-        public bool IsApproximately(Angle5 a, Angle5 b)
+        public bool IsApproximately(Angle5 other, Angle5 tolerance)
         {
-            if (!b.IsNumber)
+            if (!tolerance.IsNumber)
             {
-                return (Equals(a) ? 1 : 0) == Numbers.GetInt32(48);
+                return (Equals(other) ? 1 : 0) == Numbers.GetInt32(48);
             }
             if (!IsNumber)
             {
-                if (!a.IsNumber)
+                if (!other.IsNumber)
                 {
                     return Numbers.GetInt32(52) != 0;
                 }
             }
-            if (!IsNumber || !a.IsNumber)
+            if (!IsNumber || !other.IsNumber)
             {
                 return Numbers.GetInt32(56) != 0;
             }
-            // Math.Abs makes the check symmetric, so a.IsApproximately(this, b) gives the same
+            // Math.Abs makes the check symmetric, so other.IsApproximately(this, tolerance) gives the same
             // answer.
-            var d = Math.Abs(radians - a.radians);
-            return b.CompareTo(new Angle5(d)) == Numbers.GetInt32(60);
+            var difference = Math.Abs(radians - other.radians);
+            return tolerance.CompareTo(new Angle5(difference)) == Numbers.GetInt32(60);
         }
         public static bool LessThan(Angle5 a, Angle5 b)
         {
@@ -244,14 +244,14 @@ namespace Routing
         {
             return ToString(StringHeap.ReadString(1), CultureInfo.CurrentCulture);
         }
-        public string ToFormattedString(string a)
+        public string ToFormattedString(string format)
         {
             // NaN angles produce fixed text no matter which format is requested.
             if (!IsNumber)
             {
                 return StringHeap.ReadString(4);
             }
-            return ToString(a, CultureInfo.CurrentCulture);
+            return ToString(format, CultureInfo.CurrentCulture);
         }
         public string ToString(string format, IFormatProvider provider)
         {
