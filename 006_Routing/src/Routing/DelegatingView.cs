@@ -11,8 +11,8 @@ namespace Routing {
     internal class DelegatingView {
         protected internal readonly ChainAnalyzer inner;
 
-        public DelegatingView(ChainAnalyzer a) {
-            inner = a;
+        public DelegatingView(ChainAnalyzer analyzer) {
+            inner = analyzer;
         }
 
         public uint Number {
@@ -236,10 +236,10 @@ namespace Routing {
             get { return inner; }
         }
         
-        public void Dispatch(GeometryFactory a) {
+        public void Dispatch(GeometryFactory factory) {
             // Hands the factory on to the analyzer, so it affects every view sharing that
             // analyzer, not just this one.
-            inner.SetPointFactory(a);
+            inner.SetPointFactory(factory);
         }
 
         public IEnumerable<Feature> GetEntries()
@@ -247,42 +247,42 @@ namespace Routing {
             return GetEntries(inner.GetLinkedNodes());
         }
 
-        public IEnumerable<Feature> GetEntries(uint a) {
-            return GetEntries(inner.GetNodesByCode(a));
+        public IEnumerable<Feature> GetEntries(uint code) {
+            return GetEntries(inner.GetNodesByCode(code));
         }
 
-        public IEnumerable<Feature> GetEntries(IEnumerable<uint> a) {
-            return GetEntries(inner.GetNodesByCodes(a));
+        public IEnumerable<Feature> GetEntries(IEnumerable<uint> codes) {
+            return GetEntries(inner.GetNodesByCodes(codes));
         }
         
-        public IEnumerable<Feature> GetEntries(uint a, uint b, string c) {
-            // Keeps a feature when any of its entries matches both code b and value c exactly. The
+        public IEnumerable<Feature> GetEntries(uint nodeCode, uint entryCode, string value) {
+            // Keeps a feature when any of its entries matches both entryCode and value exactly. The
             // string comparison is ordinal and case-sensitive. The result is lazy and re-evaluated
             // on every enumeration.
-            return GetEntries(a).Where(a0 => a0.GetEntries().FirstOrDefault(code => (code.Code == b) && (code.Value == c)) != null);
+            return GetEntries(nodeCode).Where(feature => feature.GetEntries().FirstOrDefault(code => (code.Code == entryCode) && (code.Value == value)) != null);
         }
 
-        public IEnumerable<Feature> GetEntries(uint a, SampleStatus b) {
-            return GetEntries(a).Where(a0 => (a0.Primitive == b));
+        public IEnumerable<Feature> GetEntries(uint nodeCode, SampleStatus primitive) {
+            return GetEntries(nodeCode).Where(feature => (feature.Primitive == primitive));
         }
         
-        public IEnumerable<Feature> GetEntries(uint a, string b) {
+        public IEnumerable<Feature> GetEntries(uint entryCode, string value) {
             // Same test as the overload above, but it scans all linked features instead of only
-            // those with node code a. Here a is the entry code, not a node code.
-            return GetEntries().Where(a0 => a0.GetEntries().FirstOrDefault(code => (code.Code == a) && (code.Value == b)) != null);
+            // those with the given node code. Here entryCode is the entry code, not a node code.
+            return GetEntries().Where(feature => feature.GetEntries().FirstOrDefault(code => (code.Code == entryCode) && (code.Value == value)) != null);
         }
 
         public IEnumerable<Feature> GetEntries(SortOrder3 a) {
             return GetEntries(inner.GetFilteredNodes(a));
         }
         
-        public IEnumerable<Feature> GetEntries(SampleStatus a) {
-            return GetEntries(inner.GetNodesByRole(a));
+        public IEnumerable<Feature> GetEntries(SampleStatus role) {
+            return GetEntries(inner.GetNodesByRole(role));
         }
 
-        public IEnumerable<Feature> GetEntries(Category2 a)
+        public IEnumerable<Feature> GetEntries(Category2 category)
         {
-            return GetEntries(inner.GetNodesByCategory(a));
+            return GetEntries(inner.GetNodesByCategory(category));
         }
 
         public IEnumerable<Feature> GetPrefixedEntries() {
@@ -298,14 +298,14 @@ namespace Routing {
             return GetEntries(DiagnosticCode.ReservedCodes.SelectMany(a => GetCodeNodes(a)));
         }
 
-        public ShapeRecord CreateRecord(ColumnKey a)
+        public ShapeRecord CreateRecord(ColumnKey key)
         {
-            return new ShapeRecord(inner, a);
+            return new ShapeRecord(inner, key);
         }
 
-        public Feature CreateEntry(ColumnKey a)
+        public Feature CreateEntry(ColumnKey key)
         {
-            return new Feature(inner, a);
+            return new Feature(inner, key);
         }
 
         /// <summary>
@@ -313,20 +313,20 @@ namespace Routing {
         /// first, so a section with both fields yields a Feature. A footer field gives a
         /// ShapeRecord. A section with neither throws.
         /// </summary>
-        public EntryProviderBase CreateEntryFor(ColumnKey a) {
-            var b = inner.GetSection(a);
-            if (inner.HasHeaderField(b)) {
-                return CreateEntry(a);
+        public EntryProviderBase CreateEntryFor(ColumnKey key) {
+            var section = inner.GetSection(key);
+            if (inner.HasHeaderField(section)) {
+                return CreateEntry(key);
             }
-            if (inner.HasFooterField(b)) {
-                return CreateRecord(a);
+            if (inner.HasFooterField(section)) {
+                return CreateRecord(key);
             }
 
             throw new Exception(ResourceStrings.GetString(150209));
         }
 
-        public IEnumerable<ShapeRecord> GetRecords(uint a) {
-            return GetRecords(inner.GetNodesForPhase(a));
+        public IEnumerable<ShapeRecord> GetRecords(uint phase) {
+            return GetRecords(inner.GetNodesForPhase(phase));
         }
 
         public IEnumerable<ShapeRecord> GetRecords() {
@@ -337,24 +337,24 @@ namespace Routing {
         /// Returns null when the category is absent, rather than throwing as the dictionary indexer
         /// would.
         /// </summary>
-        public System.Tuple<ColumnKey, DiagnosticCode, int> LookupTuple(Category2 a) {
-            Dictionary<Category2, System.Tuple<ColumnKey, DiagnosticCode, int>> b = inner.UpiLookup;
-            if (b.ContainsKey(a)) {
-                return b[a];
+        public System.Tuple<ColumnKey, DiagnosticCode, int> LookupTuple(Category2 category) {
+            Dictionary<Category2, System.Tuple<ColumnKey, DiagnosticCode, int>> lookup = inner.UpiLookup;
+            if (lookup.ContainsKey(category)) {
+                return lookup[category];
             }
 
             return null;
         }
 
-        private IEnumerable<Feature> GetEntries(IEnumerable<ColumnKey> a)
+        private IEnumerable<Feature> GetEntries(IEnumerable<ColumnKey> keys)
         {
             // Each key yields a new Feature wrapper on every enumeration, so two enumerations give
             // distinct instances for the same key.
-            return a.Select(CreateEntry);
+            return keys.Select(CreateEntry);
         }
 
-        private IEnumerable<ShapeRecord> GetRecords(IEnumerable<ColumnKey> a) {
-            return a.Select(CreateRecord);
+        private IEnumerable<ShapeRecord> GetRecords(IEnumerable<ColumnKey> keys) {
+            return keys.Select(CreateRecord);
         }
 
         /// <summary>
@@ -405,11 +405,11 @@ namespace Routing {
                     // The comparison is made on the upper-invariant form, so the resource strings
                     // compared against must be stored in upper case or they will never match.
                     // KindVariant must not be null here, or ToUpperInvariant throws.
-                    var a = KindVariant.ToUpperInvariant();
-                    if (a == ResourceStrings.GetString(150345)) {
+                    var variant = KindVariant.ToUpperInvariant();
+                    if (variant == ResourceStrings.GetString(150345)) {
                         return TimeSlot.Slot7;
                     }
-                    if (a == ResourceStrings.GetString(150352)) {
+                    if (variant == ResourceStrings.GetString(150352)) {
                         return TimeSlot.Slot8;
                     }
                     if (a == ResourceStrings.GetString(150359)) {
@@ -418,46 +418,46 @@ namespace Routing {
                     if (a == ResourceStrings.GetString(150366)) {
                         return TimeSlot.Slot1;
                     }
-                    if (a == ResourceStrings.GetString(150373)) {
+                    if (variant == ResourceStrings.GetString(150373)) {
                         return TimeSlot.Slot10;
                     }
-                    if (a == ResourceStrings.GetString(150380)) {
+                    if (variant == ResourceStrings.GetString(150380)) {
                         return TimeSlot.Slot11;
                     }
-                    if (a == ResourceStrings.GetString(150387)) {
+                    if (variant == ResourceStrings.GetString(150387)) {
                         return TimeSlot.Slot3;
                     }
-                    if (a == ResourceStrings.GetString(150394)) {
+                    if (variant == ResourceStrings.GetString(150394)) {
                         return TimeSlot.Slot12;
                     }
-                    if (a == ResourceStrings.GetString(150401)) {
+                    if (variant == ResourceStrings.GetString(150401)) {
                         return TimeSlot.Slot13;
                     }
-                    if (a == ResourceStrings.GetString(150408)) {
+                    if (variant == ResourceStrings.GetString(150408)) {
                         return TimeSlot.Slot14;
                     }
-                    if (a == ResourceStrings.GetString(150415)) {
+                    if (variant == ResourceStrings.GetString(150415)) {
                         return TimeSlot.Slot15;
                     }
-                    if (a == ResourceStrings.GetString(150422)) {
+                    if (variant == ResourceStrings.GetString(150422)) {
                         return TimeSlot.Slot16;
                     }
-                    if (a == ResourceStrings.GetString(150429)) {
+                    if (variant == ResourceStrings.GetString(150429)) {
                         return TimeSlot.Slot17;
                     }
-                    if (a == ResourceStrings.GetString(150436)) {
+                    if (variant == ResourceStrings.GetString(150436)) {
                         return TimeSlot.Slot18;
                     }
-                    if (a == ResourceStrings.GetString(150443)) {
+                    if (variant == ResourceStrings.GetString(150443)) {
                         return TimeSlot.Slot19;
                     }
-                    if (a == ResourceStrings.GetString(150450)) {
+                    if (variant == ResourceStrings.GetString(150450)) {
                         return TimeSlot.Slot6;
                     }
-                    if (a == ResourceStrings.GetString(150457)) {
+                    if (variant == ResourceStrings.GetString(150457)) {
                         return TimeSlot.Slot20;
                     }
-                    if (a == ResourceStrings.GetString(150464)) {
+                    if (variant == ResourceStrings.GetString(150464)) {
                         return TimeSlot.Slot21;
                     }
                     // A code-57 set whose variant matches none of the listed strings is an error,
@@ -492,8 +492,8 @@ namespace Routing {
             }
         }
 
-        private IEnumerable<ColumnKey> GetCodeNodes(uint a) {
-            return inner.GetNodesByCode(a);
+        private IEnumerable<ColumnKey> GetCodeNodes(uint code) {
+            return inner.GetNodesByCode(code);
         }
     }
 }
