@@ -8,14 +8,14 @@ namespace Routing
     {
         private readonly Vector3D2 vector;
 
-        private Coordinate2(double a, double b, double c)
+        private Coordinate2(double x, double y, double z)
         {
             double num = GeoCoordinate.SemiMajorAxis;
             double num2 = GeoCoordinate.SemiMinorAxis;
             double num3 = GeoCoordinate.AxisRatio;
             // Ellipsoid quadratic form: 1 means the point lies on the surface, below 1 inside,
             // above 1 outside.
-            double num4 = ((a * a) + (b * b)) / (num * num) + (c * c) / (num2 * num2);
+            double num4 = ((x * x) + (y * y)) / (num * num) + (z * z) / (num2 * num2);
             // Points too close to the centre have no usable direction, so they collapse to the
             // zero vector instead of being scaled.
             if (num4 < Numbers.GetDouble(0x30d))
@@ -24,14 +24,14 @@ namespace Routing
             }
             else if (Math.Abs(num4 - Numbers.GetDouble(0x315)) < Numbers.GetDouble(0x31d))
             {
-                this.vector = new Vector3D2(a, b, c);
+                this.vector = new Vector3D2(x, y, z);
             }
             else
             {
                 // One common factor scales all three axes, so direction from the centre is kept
                 // and only the distance changes.
-                double num5 = num2 / Math.Sqrt((MathExtensions.Square(a * num3) + MathExtensions.Square(b * num3)) + MathExtensions.Square(c));
-                this.vector = new Vector3D2(a * num5, b * num5, c * num5);
+                double num5 = num2 / Math.Sqrt((MathExtensions.Square(x * num3) + MathExtensions.Square(y * num3)) + MathExtensions.Square(z));
+                this.vector = new Vector3D2(x * num5, y * num5, z * num5);
             }
         }
 
@@ -39,68 +39,68 @@ namespace Routing
         /// Input is taken as Cartesian and projected onto the ellipsoid along the ray from the
         /// centre.
         /// </summary>
-        public static Coordinate2 FromCartesian(double a, double b, double c)
+        public static Coordinate2 FromCartesian(double x, double y, double z)
         {
-            return new Coordinate2(a, b, c);
+            return new Coordinate2(x, y, z);
         }
 
-        public static Coordinate2 FromGeodetic(double a, double b, double c)
+        public static Coordinate2 FromGeodetic(double x, double y, double z)
         {
-            return CreateFromGeodetic(a, b, c);
+            return CreateFromGeodetic(x, y, z);
         }
 
-        public static Coordinate2 FromGeocentric(double a, double b, double c)
+        public static Coordinate2 FromGeocentric(double x, double y, double z)
         {
-            return CreateFromGeocentric(a, b, c);
+            return CreateFromGeocentric(x, y, z);
         }
 
         /// <summary>
         /// Each length is converted to meters, so callers may mix length units.
         /// </summary>
-        public static Coordinate2 FromTolerances(Length3 a, Length3 b, Length3 c)
+        public static Coordinate2 FromTolerances(Length3 x, Length3 y, Length3 z)
         {
-            return new Coordinate2(a.GetMeters(), b.GetMeters(), c.GetMeters());
+            return new Coordinate2(x.GetMeters(), y.GetMeters(), z.GetMeters());
         }
 
-        public Vector3D2 Convert(Phase a, ConversionMode b)
+        public Vector3D2 Convert(Phase phase, ConversionMode mode)
         {
             double num;
             double num2;
             double num3;
-            this.Convert(out num, out num2, out num3, a, b);
+            this.Convert(out num, out num2, out num3, phase, mode);
             return new Vector3D2(num, num2, num3);
         }
 
         /// <summary>
         /// Any phase outside the three handled cases reaches the throw below.
         /// </summary>
-        public void Convert(out double a, out double b, out double c, Phase d, ConversionMode e)
+        public void Convert(out double x, out double y, out double z, Phase phase, ConversionMode mode)
         {
             Vector3D2 cf = this.vector;
-            switch (d)
+            switch (phase)
             {
                 case Phase.Final:
                     // Direct returns the stored vector normalized to unit length; any other mode
                     // returns it unscaled.
-                    if (e != ConversionMode.Direct)
+                    if (mode != ConversionMode.Direct)
                     {
-                        a = cf.X;
-                        b = cf.Y;
-                        c = cf.Z;
+                        x = cf.X;
+                        y = cf.Y;
+                        z = cf.Z;
                         return;
                     }
                     Vector3D2 normal = cf.Normalize();
-                    a = normal.X;
-                    b = normal.Y;
-                    c = normal.Z;
+                    x = normal.X;
+                    y = normal.Y;
+                    z = normal.Z;
                     return;
 
                 case Phase.Middle:
-                    ConvertMiddle(this, out a, out b, out c, e);
+                    ConvertMiddle(this, out x, out y, out z, mode);
                     return;
 
                 case Phase.Initial:
-                    ConvertInitial(this, out a, out b, out c, e);
+                    ConvertInitial(this, out x, out y, out z, mode);
                     return;
             }
             throw new InvalidOperationException(StringHeap.ReadString(0xfa));
@@ -125,9 +125,9 @@ namespace Routing
             return (a.Equals(b) == (Numbers.GetInt32(0x299) != 0));
         }
 
-        public bool Equals2(Coordinate2 a)
+        public bool Equals2(Coordinate2 other)
         {
-            return this.Equals(a);
+            return this.Equals(other);
         }
 
         /// <summary>
@@ -159,66 +159,66 @@ namespace Routing
         /// <summary>
         /// The separation is compared in meters against the tolerance.
         /// </summary>
-        public bool NearlyEquals(Coordinate2 a, Length3 b)
+        public bool NearlyEquals(Coordinate2 other, Length3 tolerance)
         {
             // An invalid tolerance falls back to exact equality rather than a distance test.
-            if (!b.IsValid)
+            if (!tolerance.IsValid)
             {
-                return (this.Equals(a) == (Numbers.GetInt32(0x29d) != 0));
+                return (this.Equals(other) == (Numbers.GetInt32(0x29d) != 0));
             }
             // Both-invalid and one-invalid pairs are settled here, before the distance test, since
             // invalid points have no meaningful position.
-            if (!this.IsValid && !a.IsValid)
+            if (!this.IsValid && !other.IsValid)
             {
                 return (Numbers.GetInt32(0x2a1) != 0);
             }
-            if (!this.IsValid || !a.IsValid)
+            if (!this.IsValid || !other.IsValid)
             {
                 return (Numbers.GetInt32(0x2a5) != 0);
             }
             Vector3D2 cf = this.vector;
-            Vector3D2 cf2 = a.vector;
+            Vector3D2 cf2 = other.vector;
             double num = cf.X - cf2.X;
             double num2 = cf.Y - cf2.Y;
             double num3 = cf.Z - cf2.Z;
             // Straight-line Euclidean distance through the ellipsoid, not the surface distance; a
             // distance exactly equal to the tolerance falls on the same side as larger distances.
-            return ((!(Math.Sqrt((MathExtensions.Square(num) + MathExtensions.Square(num2)) + MathExtensions.Square(num3)) >= b.GetMeters()) ? 1 : 0) == Numbers.GetInt32(0x2a9));
+            return ((!(Math.Sqrt((MathExtensions.Square(num) + MathExtensions.Square(num2)) + MathExtensions.Square(num3)) >= tolerance.GetMeters()) ? 1 : 0) == Numbers.GetInt32(0x2a9));
         }
 
-        private static Coordinate2 CreateFromGeodetic(double a, double b, double c)
+        private static Coordinate2 CreateFromGeodetic(double x, double y, double z)
         {
             // Distance from the polar axis; near zero the longitude is undefined.
-            double num = Math.Sqrt(a * a + b * b);
+            double num = Math.Sqrt(x * x + y * y);
             if (num < Numbers.GetDouble(0x2ad))
             {
                 // On or near the axis the values go straight to the constructor, which projects
                 // them onto the surface.
-                return new Coordinate2(a, b, c);
+                return new Coordinate2(x, y, z);
             }
             // The axis ratio applies to the height term here; CreateFromGeocentric applies it to
             // the equatorial term, so each reverses the other's angle mapping.
-            double phi = Math.Atan2(c * GeoCoordinate.AxisRatio, num);
-            // Dividing by the axis distance turns a and b into cosine and sine of longitude, so
+            double phi = Math.Atan2(z * GeoCoordinate.AxisRatio, num);
+            // Dividing by the axis distance turns x and y into cosine and sine of longitude, so
             // the result is a direction the constructor scales onto the ellipsoid.
             double num4 = Math.Cos(phi) / num;
-            double num5 = num4 * a;
-            double num6 = num4 * b;
+            double num5 = num4 * x;
+            double num6 = num4 * y;
             double num7 = Math.Sin(phi);
             return new Coordinate2(num5, num6, num7);
         }
 
-        private static Coordinate2 CreateFromGeocentric(double a, double b, double c)
+        private static Coordinate2 CreateFromGeocentric(double x, double y, double z)
         {
-            double d = Math.Sqrt(a * a + b * b);
+            double d = Math.Sqrt(x * x + y * y);
             if (d < Numbers.GetDouble(0x2b5))
             {
-                return new Coordinate2(a, b, c);
+                return new Coordinate2(x, y, z);
             }
-            double theta = Math.Atan2(c, d * GeoCoordinate.AxisRatio);
+            double theta = Math.Atan2(z, d * GeoCoordinate.AxisRatio);
             double num5 = Math.Cos(theta) / d;
-            double num6 = num5 * a;
-            double num7 = num5 * b;
+            double num6 = num5 * x;
+            double num7 = num5 * y;
             double num8 = Math.Sin(theta);
             return new Coordinate2(num6, num7, num8);
         }
@@ -226,17 +226,17 @@ namespace Routing
         /// <summary>
         /// Mirrors ConvertInitial except where the axis ratio is applied in the angle step.
         /// </summary>
-        private static void ConvertMiddle(Coordinate2 a, out double b, out double c, out double d, ConversionMode e)
+        private static void ConvertMiddle(Coordinate2 point, out double x, out double y, out double z, ConversionMode mode)
         {
-            if (!a.IsValid)
+            if (!point.IsValid)
             {
-                b = Numbers.GetDouble(0x2bd);
-                c = Numbers.GetDouble(0x2c5);
-                d = Numbers.GetDouble(0x2cd);
+                x = Numbers.GetDouble(0x2bd);
+                y = Numbers.GetDouble(0x2c5);
+                z = Numbers.GetDouble(0x2cd);
             }
             else
             {
-                Vector3D2 a2 = a.Normalize();
+                Vector3D2 a2 = point.Normalize();
                 double num = a2.X;
                 double num2 = a2.Y;
                 double num3 = a2.Z;
@@ -246,37 +246,37 @@ namespace Routing
                 // vector and the checked mode the raw stored vector.
                 if (num4 < Numbers.GetDouble(0x2d5))
                 {
-                    if (e == ConversionMode.Direct)
+                    if (mode == ConversionMode.Direct)
                     {
-                        b = a2.X;
-                        c = a2.Y;
-                        d = a2.Z;
+                        x = a2.X;
+                        y = a2.Y;
+                        z = a2.Z;
                         return;
                     }
-                    if ((int)e == Numbers.GetInt32(0x2dd))
+                    if ((int)mode == Numbers.GetInt32(0x2dd))
                     {
-                        b = a.X;
-                        c = a.Y;
-                        d = a.Z;
+                        x = point.X;
+                        y = point.Y;
+                        z = point.Z;
                         return;
                     }
                 }
                 double theta = Math.Atan2(num3 * GeoCoordinate.AxisRatio, num4);
                 double num7 = Math.Cos(theta) / num4;
-                b = num7 * num;
-                c = num7 * num2;
+                x = num7 * num;
+                y = num7 * num2;
                 // At this point the result is a unit-length direction; only the checked mode
                 // rescales it onto the ellipsoid.
-                d = Math.Sin(theta);
-                if (e != ConversionMode.Direct)
+                z = Math.Sin(theta);
+                if (mode != ConversionMode.Direct)
                 {
-                    if ((int)e == Numbers.GetInt32(0x2e1))
+                    if ((int)mode == Numbers.GetInt32(0x2e1))
                     {
-                        double num8 = ((MathExtensions.Square(b * GeoCoordinate.AxisRatio) + MathExtensions.Square(c * GeoCoordinate.AxisRatio)) + MathExtensions.Square(d));
+                        double num8 = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
                         double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
-                        b *= num9;
-                        c *= num9;
-                        d *= num9;
+                        x *= num9;
+                        y *= num9;
+                        z *= num9;
                         return;
                     }
                     // A mode other than Direct that fails the check above ends here.
@@ -285,53 +285,53 @@ namespace Routing
             }
         }
 
-        private static void ConvertInitial(Coordinate2 a, out double b, out double c, out double d, ConversionMode e)
+        private static void ConvertInitial(Coordinate2 point, out double x, out double y, out double z, ConversionMode mode)
         {
-            if (!a.IsValid)
+            if (!point.IsValid)
             {
-                b = Numbers.GetDouble(0x2e5);
-                c = Numbers.GetDouble(0x2ed);
-                d = Numbers.GetDouble(0x2f5);
+                x = Numbers.GetDouble(0x2e5);
+                y = Numbers.GetDouble(0x2ed);
+                z = Numbers.GetDouble(0x2f5);
             }
             else
             {
-                Vector3D2 a2 = a.Normalize();
+                Vector3D2 a2 = point.Normalize();
                 double num = a2.X;
                 double num2 = a2.Y;
                 double num3 = a2.Z;
                 double num4 = Math.Sqrt(MathExtensions.Square(num) + MathExtensions.Square(num2));
                 if (num4 < Numbers.GetDouble(0x2fd))
                 {
-                    if (e == ConversionMode.Direct)
+                    if (mode == ConversionMode.Direct)
                     {
-                        b = a2.X;
-                        c = a2.Y;
-                        d = a2.Z;
+                        x = a2.X;
+                        y = a2.Y;
+                        z = a2.Z;
                         return;
                     }
-                    if ((int)e == Numbers.GetInt32(0x305))
+                    if ((int)mode == Numbers.GetInt32(0x305))
                     {
-                        b = a.X;
-                        c = a.Y;
-                        d = a.Z;
+                        x = point.X;
+                        y = point.Y;
+                        z = point.Z;
                         return;
                     }
                 }
                 // Reversed use of the axis ratio compared with ConvertMiddle.
                 double theta = Math.Atan2(num3, num4 * GeoCoordinate.AxisRatio);
                 double num7 = Math.Cos(theta) / num4;
-                b = num7 * num;
-                c = num7 * num2;
-                d = Math.Sin(theta);
-                if (e != ConversionMode.Direct)
+                x = num7 * num;
+                y = num7 * num2;
+                z = Math.Sin(theta);
+                if (mode != ConversionMode.Direct)
                 {
-                    if ((int)e == Numbers.GetInt32(0x309))
+                    if ((int)mode == Numbers.GetInt32(0x309))
                     {
-                        double num8 = ((MathExtensions.Square(b * GeoCoordinate.AxisRatio) + MathExtensions.Square(c * GeoCoordinate.AxisRatio)) + MathExtensions.Square(d));
+                        double num8 = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
                         double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
-                        b *= num9;
-                        c *= num9;
-                        d *= num9;
+                        x *= num9;
+                        y *= num9;
+                        z *= num9;
                         return;
                     }
                     throw new InvalidOperationException(StringHeap.ReadString(0x139));
@@ -339,9 +339,9 @@ namespace Routing
             }
         }
 
-        public string ToString2(string a)
+        public string ToString2(string format)
         {
-            return this.ToString(a, CultureInfo.CurrentCulture);
+            return this.ToString(format, CultureInfo.CurrentCulture);
         }
 
         public string ToString(string format, IFormatProvider provider)
