@@ -107,25 +107,19 @@ namespace Routing
 
         public static Duration Divide(Duration a, double b)
         {
-            var a1 = a.secondsOrNull;
-            var b1 = b;
             // Double division does not throw: 10 s / 0 gives positive infinity, and 0 s / 0 gives
             // NaN. An Empty operand stays Empty.
-            return new Duration(a1 / b1);
+            return new Duration(a.secondsOrNull / b);
         }
 
         public static Duration Multiply(Duration a, double b)
         {
-            var a1 = a.secondsOrNull;
-            var b1 = b;
-            return new Duration(a1 * b1);
+            return new Duration(a.secondsOrNull * b);
         }
 
         public static Duration Multiply(double a, Duration b)
         {
-            var a1 = a;
-            var b1 = b.secondsOrNull;
-            return new Duration(a1 * b1);
+            return new Duration(a * b.secondsOrNull);
         }
 
         public override int GetHashCode()
@@ -162,9 +156,9 @@ namespace Routing
             return false;
         }
 
-        public bool IsEqualTo(Duration a)
+        public bool IsEqualTo(Duration other)
         {
-            return Equals(a);
+            return Equals(other);
         }
 
         public static bool EqualTo(Duration a, Duration b)
@@ -191,19 +185,19 @@ namespace Routing
             return secondsOrNull.GetValueOrDefault().CompareTo(other.secondsOrNull.GetValueOrDefault());
         }
 
-        public bool IsWithin(Duration a, Duration b)
+        public bool IsWithin(Duration other, Duration tolerance)
         {
             // An Empty tolerance reduces this to exact equality.
-            if (!b.HasValue)
-                return Equals(a);
-            if (!HasValue && !a.HasValue)
+            if (!tolerance.HasValue)
+                return Equals(other);
+            if (!HasValue && !other.HasValue)
                 return true;
-            if (!HasValue || !a.HasValue)
+            if (!HasValue || !other.HasValue)
                 return false;
             // The test is strict. For 10 s against 12 s, the difference is 2 s, so a tolerance of
             // 2 s returns false and a tolerance of 2.5 s returns true.
-            var x = Math.Abs(secondsOrNull.GetValueOrDefault() - a.secondsOrNull.GetValueOrDefault());
-            return b.CompareTo(new Duration(x)) > 0;
+            var difference = Math.Abs(secondsOrNull.GetValueOrDefault() - other.secondsOrNull.GetValueOrDefault());
+            return tolerance.CompareTo(new Duration(difference)) > 0;
         }
 
         public static bool LessThan(Duration a, Duration b)
