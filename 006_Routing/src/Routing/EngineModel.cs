@@ -60,62 +60,62 @@ namespace Routing
         /// <summary>
         /// Sets the diesel engine MCR.
         /// </summary>
-        public void SetMcr(double a)
+        public void SetMcr(double rating)
         {
-            DieselEngineMCR = a;
+            DieselEngineMCR = rating;
         }
 
         /// <summary>
         /// Sets the diesel engine CSR.
         /// </summary>
-        public void SetCsr(double a)
+        public void SetCsr(double rating)
         {
-            DieselEngineCSR = a;
+            DieselEngineCSR = rating;
         }
 
         /// <summary>
         /// Sets the diesel engine min continous rating.
         /// </summary>
-        public void SetMinContinuousRating(double a)
+        public void SetMinContinuousRating(double rating)
         {
-            DieselEngineMinContinousRating = a;
+            DieselEngineMinContinousRating = rating;
         }
 
-        public void AddSfocPoint(int a, double b)
+        public void AddSfocPoint(int brakePower, double sfoc)
         {
             // Each list is created on first add, so null means no point was ever added and every
             // lookup must check for it.
             if (sfocPoints == null)
                 sfocPoints = new List<SfocPoint>();
-            sfocPoints.Add(new SfocPoint { BrakePower = a, SFOC = b });
+            sfocPoints.Add(new SfocPoint { BrakePower = brakePower, SFOC = sfoc });
             // The list is re-sorted on every add so the interpolation scans can assume ascending
             // brake power, whatever order points arrive in.
             sfocPoints.Sort(new SfocPointComparer());
             // The cubic interpolator gets its own copy of each point, so InterpolateSfoc and
             // GetSfocByPower read the same data through different curves.
-            sfocInterpolator.AddOffset(new Point(a, b));
+            sfocInterpolator.AddOffset(new Point(brakePower, sfoc));
         }
 
-        public void AddPowerRpmPoint(int a, double b)
+        public void AddPowerRpmPoint(int brakePower, double rpm)
         {
             if (powerRpmPoints == null)
                 powerRpmPoints = new List<PowerRpmPoint>();
-            powerRpmPoints.Add(new PowerRpmPoint { BrakePower = a, Rpm = b });
+            powerRpmPoints.Add(new PowerRpmPoint { BrakePower = brakePower, Rpm = rpm });
             powerRpmPoints.Sort(new PowerRpmPointComparer());
         }
 
-        public void AddIndexPoint(int a, double b)
+        public void AddIndexPoint(int brakePower, double index)
         {
             if (indexPoints == null)
                 indexPoints = new List<IndexPoint>();
-            indexPoints.Add(new IndexPoint { BrakePower = a, INDX = b });
+            indexPoints.Add(new IndexPoint { BrakePower = brakePower, INDX = index });
             indexPoints.Sort(new IndexPointComparer());
         }
 
         /// <summary>
         /// Gets an SFOC corresponding to an engine load
         /// </summary>
-        public double InterpolateSfoc(double a)
+        public double InterpolateSfoc(double load)
         {
             // With no points the cubic curve cannot be evaluated, so the fixed fallback is
             // returned.
@@ -123,13 +123,13 @@ namespace Routing
             {
                 return FallbackValue;
             }
-            return sfocInterpolator.Interpolate(a);
+            return sfocInterpolator.Interpolate(load);
         }
 
         /// <summary>
         /// Find SFOC
         /// </summary>
-        public double GetSfocByPower(double a)
+        public double GetSfocByPower(double power)
         {
             double result;
             if (sfocPoints == null || sfocPoints.Count.Equals(0))
@@ -146,10 +146,10 @@ namespace Routing
                 // The scan stops at the last index, so a power above the curve extrapolates along
                 // the last segment. A power below the first point uses the first segment. With
                 // points at 1000 and 2000 kW, 2500 kW extrapolates from the 1000-2000 pair.
-                for (i = 1; (sfocPoints[i].BrakePower <= a && i < sfocPoints.Count - 1); i++)
+                for (i = 1; (sfocPoints[i].BrakePower <= power && i < sfocPoints.Count - 1); i++)
                 {
                 }
-                result = LinearInterpolate(sfocPoints[i - 1].BrakePower, sfocPoints[i].BrakePower, a, sfocPoints[i - 1].SFOC, sfocPoints[i].SFOC);
+                result = LinearInterpolate(sfocPoints[i - 1].BrakePower, sfocPoints[i].BrakePower, power, sfocPoints[i - 1].SFOC, sfocPoints[i].SFOC);
             }
             return result;
         }
@@ -157,26 +157,26 @@ namespace Routing
         /// <summary>
         /// Gets the engine load for a given fuel consumption.
         /// </summary>
-        public double FindLoadForPower(double a)
+        public double FindLoadForPower(double consumption)
         {
             int i = 0;
             // The first guess assumes the fallback SFOC. Each pass then divides the target by the
             // SFOC at the current guess, until SFOC times the guess is within 0.1 % of the target.
-            double e = a / FallbackValue;
+            double load = consumption / FallbackValue;
             // The relative error divides by the target, so a target of zero gives NaN. The
             // comparison is then false and the zero guess is returned at once.
-            while (Math.Abs((InterpolateSfoc(e) * e - a) / a) > 0.001)
+            while (Math.Abs((InterpolateSfoc(load) * load - consumption) / consumption) > 0.001)
             {
-                e = a / InterpolateSfoc(e);
+                load = consumption / InterpolateSfoc(load);
                 // The iteration cap stops an SFOC curve that oscillates or diverges from looping
                 // forever.
                 if (i++ > 1000)
                     throw new PropulsionModuleException(ResourceStrings.GetString(386163));
             }
-            return e;
+            return load;
         }
 
-        public double GetPowerByRpm(double a)
+        public double GetPowerByRpm(double rpm)
         {
             double result;
             if (powerRpmPoints == null || powerRpmPoints.Count.Equals(0))
@@ -187,11 +187,11 @@ namespace Routing
             {
                 result = powerRpmPoints[0].BrakePower;
             }
-            else if (a < powerRpmPoints[0].Rpm)
+            else if (rpm < powerRpmPoints[0].Rpm)
             {
                 result = powerRpmPoints[0].BrakePower;
             }
-            else if (a >= powerRpmPoints.Last().Rpm)
+            else if (rpm >= powerRpmPoints.Last().Rpm)
             {
                 result = powerRpmPoints.Last().BrakePower;
             }
@@ -200,10 +200,10 @@ namespace Routing
                 int i;
                 // The range checks above guarantee some point has RPM above the input, so the scan
                 // stops inside the list and i is at least 1.
-                for (i = 0; powerRpmPoints[i].Rpm <= a; i++)
+                for (i = 0; powerRpmPoints[i].Rpm <= rpm; i++)
                 {
                 }
-                result = LinearInterpolate(powerRpmPoints[i - 1].Rpm, powerRpmPoints[i].Rpm, a, powerRpmPoints[i - 1].BrakePower, powerRpmPoints[i].BrakePower);
+                result = LinearInterpolate(powerRpmPoints[i - 1].Rpm, powerRpmPoints[i].Rpm, rpm, powerRpmPoints[i - 1].BrakePower, powerRpmPoints[i].BrakePower);
             }
             return result;
         }
@@ -212,7 +212,7 @@ namespace Routing
         /// With the default index of zero, the result is the first point's power whenever the curve
         /// starts above zero.
         /// </summary>
-        public double GetPowerByIndex(double a = 0d)
+        public double GetPowerByIndex(double index = 0d)
         {
             double result;
             if (indexPoints == null || indexPoints.Count.Equals(0))
@@ -223,11 +223,11 @@ namespace Routing
             {
                 result = indexPoints[0].BrakePower;
             }
-            else if (a < indexPoints[0].INDX)
+            else if (index < indexPoints[0].INDX)
             {
                 result = indexPoints[0].BrakePower;
             }
-            else if (a >= indexPoints.Last().INDX)
+            else if (index >= indexPoints.Last().INDX)
             {
                 result = indexPoints.Last().BrakePower;
             }
@@ -236,28 +236,28 @@ namespace Routing
                 int i;
                 // The bounds checks above keep this scan inside the list; i ends at the first
                 // point whose index exceeds the input.
-                for (i = 0; indexPoints[i].INDX <= a; i++)
+                for (i = 0; indexPoints[i].INDX <= index; i++)
                 {
                 }
-                result = LinearInterpolate(indexPoints[i - 1].INDX, indexPoints[i].INDX, a, indexPoints[i - 1].BrakePower, indexPoints[i].BrakePower);
+                result = LinearInterpolate(indexPoints[i - 1].INDX, indexPoints[i].INDX, index, indexPoints[i - 1].BrakePower, indexPoints[i].BrakePower);
             }
             return result;
         }
 
-        private static double LinearInterpolate(double a, double b, double c, double d, double e)
+        private static double LinearInterpolate(double x0, double x1, double x, double y0, double y1)
         {
             double result;
             // Two points at the same x would divide by zero, so their y values are averaged
             // instead.
-            if (!(Math.Abs(b - a) < double.Epsilon))
+            if (!(Math.Abs(x1 - x0) < double.Epsilon))
             {
                 // For x from 100 to 200 and y from 10 to 20, an input of 150 gives 10 + 0.5 * 10 =
                 // 15.
-                result = d + (c - a) / (b - a) * (e - d);
+                result = y0 + (x - x0) / (x1 - x0) * (y1 - y0);
             }
             else
             {
-                result = (d + e) / 2d;
+                result = (y0 + y1) / 2d;
             }
             return result;
         }
