@@ -48,14 +48,14 @@ namespace Routing
             }
         }
 
-        public ActivationViewModel(VesselReportClient a, LicenseManager b, StatusViewModel c)
+        public ActivationViewModel(VesselReportClient client, LicenseManager manager, StatusViewModel status)
         {
-            reportClient = a;
-            licenseManager = b;
+            reportClient = client;
+            licenseManager = manager;
             // This subscribes to the licence manager's event and is never unsubscribed, so the
             // manager keeps this view model alive.
             licenseManager.LicenceChanged += OnLicenceChanged;
-            statusViewModel = c;
+            statusViewModel = status;
             ActivationEmailAddress = licenseManager.ActivationEmailAddress;
             ToggleActivationMethod = new RelayCommand2(ToggleMethod);
         }
@@ -94,10 +94,10 @@ namespace Routing
                     ErrorMessage = ResourceStrings.GetString(9381);
                 }
             }
-            catch (Exception a)
+            catch (Exception e)
             {
-                ErrorMessage = a.Message;
-                LogError(a);
+                ErrorMessage = e.Message;
+                LogError(e);
             }
         }
 
@@ -484,38 +484,38 @@ namespace Routing
             }
         }
 
-        internal void LogError(Exception a)
+        internal void LogError(Exception exception)
         {
-            CrashLogger.WriteToFile(ErrorReport.FromException(ResourceStrings.GetString(9797), a));
+            CrashLogger.WriteToFile(ErrorReport.FromException(ResourceStrings.GetString(9797), exception));
         }
 
-        private string ValidateProperty(string a)
+        private string ValidateProperty(string propertyName)
         {
             // The argument must name a public property of this class, because GetProperty returns
             // null otherwise and GetValue then throws.
-            PropertyInfo b = GetType().GetProperty(a);
-            List<System.ComponentModel.DataAnnotations.ValidationResult> c = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
-            var d = b.GetValue(this, null);
+            PropertyInfo property = GetType().GetProperty(propertyName);
+            List<System.ComponentModel.DataAnnotations.ValidationResult> results = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
+            var value = property.GetValue(this, null);
             // Until the user has typed an email or password, every property reports no error, so a
             // fresh form shows no red fields. This also makes CanSaveActivationFile depend on that
             // flag.
             if (validationEnabled)
             {
-                if (Validator.TryValidateProperty(d, new ValidationContext(this, null, null) { MemberName = a }, c) == false)
+                if (Validator.TryValidateProperty(value, new ValidationContext(this, null, null) { MemberName = propertyName }, results) == false)
                 {
                     // Only the first failing attribute is reported. An empty email fails both
                     // Required and the pattern, and the message shown depends on which result
                     // comes first.
-                    return c.First().ErrorMessage;
+                    return results.First().ErrorMessage;
                 }
             }
 
             return string.Empty;
         }
 
-        private bool IsValid(string a)
+        private bool IsValid(string propertyName)
         {
-            return ValidateProperty(a).Length == 0;
+            return ValidateProperty(propertyName).Length == 0;
         }
 
         public string this[string property]
@@ -554,29 +554,29 @@ namespace Routing
             }
         }
 
-        private void OnPropertyChanged(string a)
+        private void OnPropertyChanged(string propertyName)
         {
             // Handlers are invoked on the caller's thread. Property setters must therefore run
             // where bound controls can be updated.
             if (propertyChanged != null)
             {
-                propertyChanged(this, new PropertyChangedEventArgs(a));
+                propertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
-        private bool SetProperty<T>(ref T a, T b, [CallerMemberName] string c = null)
+        private bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
-            if (!Equals(a, b))
+            if (!Equals(field, value))
             {
-                a = b;
-                OnPropertyChanged(c);
+                field = value;
+                OnPropertyChanged(propertyName);
                 return true;
             }
 
             return false;
         }
 
-        private void OnLicenceChanged(Licence a)
+        private void OnLicenceChanged(Licence licence)
         {
             OnPropertyChanged(ResourceStrings.GetString(9824));
         }
