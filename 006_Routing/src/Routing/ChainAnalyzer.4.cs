@@ -9,79 +9,78 @@ namespace Routing
         /// <summary>
         /// Compares the record counts declared in the header with the records actually present.
         /// </summary>
-        /// <param name="a">The header field reader.</param>
-        /// <param name="b">The records of the set.</param>
-        private void ValidateRecordCounts(RecordFieldReader a, List<ReportEntry> b)
+        /// <param name="header">The header field reader.</param>
+        /// <param name="records">The records of the set.</param>
+        private void ValidateRecordCounts(RecordFieldReader header, List<ReportEntry> records)
         {
             // Only findings for which HasOtherCheckNumber holds are kept, and the list is replaced
             // with a new one before this check adds its own findings.
             Issues = Issues.Where(HasOtherCheckNumber).ToList();
 
             // The reserved counts must be zero; any other declared value is reported.
-            if (a.CartographicRecordCount != 0u)
+            if (header.CartographicRecordCount != 0u)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354045) + a.CartographicRecordCount + ResourceStrings.GetString(353621) + ReplacementCount));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354045) + header.CartographicRecordCount + ResourceStrings.GetString(353621) + ReplacementCount));
             }
             // Each declared count is compared with the number of records matching the kind
             // predicate. For example, a header declaring 5 with 4 such records present gives one
             // finding showing both numbers.
-            var kind1Count = b.Count(IsUpdateKind1);
-            if (a.MetaRecordCount != kind1Count)
+            var kind1Count = records.Count(IsUpdateKind1);
+            if (header.MetaRecordCount != kind1Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354128) + a.MetaRecordCount + ResourceStrings.GetString(353621) + kind1Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354128) + header.MetaRecordCount + ResourceStrings.GetString(353621) + kind1Count));
             }
-            var kind2Count = b.Count(IsUpdateKind2);
-            if (a.GeoRecordCount != kind2Count)
+            var kind2Count = records.Count(IsUpdateKind2);
+            if (header.GeoRecordCount != kind2Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354207) + a.GeoRecordCount + ResourceStrings.GetString(353621) + kind2Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354207) + header.GeoRecordCount + ResourceStrings.GetString(353621) + kind2Count));
             }
-            var kind3Count = b.Count(IsUpdateKind3);
-            if (a.CollectionRecordCount != kind3Count)
+            var kind3Count = records.Count(IsUpdateKind3);
+            if (header.CollectionRecordCount != kind3Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354272) + a.CollectionRecordCount + ResourceStrings.GetString(353621) + kind3Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354272) + header.CollectionRecordCount + ResourceStrings.GetString(353621) + kind3Count));
             }
-            var kind4Count = b.Count(IsUpdateKind4);
-            if (a.IsolatedNodeCount != kind4Count)
+            var kind4Count = records.Count(IsUpdateKind4);
+            if (header.IsolatedNodeCount != kind4Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354339) + a.IsolatedNodeCount + ResourceStrings.GetString(353621) + kind4Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354339) + header.IsolatedNodeCount + ResourceStrings.GetString(353621) + kind4Count));
             }
-            if (a.FaceCount != 0u)
+            if (header.FaceCount != 0u)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354406) + a.FaceCount + ResourceStrings.GetString(353621) + UpdateFileCount));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354406) + header.FaceCount + ResourceStrings.GetString(353621) + UpdateFileCount));
             }
-            var kind5Count = b.Count(IsUpdateKind5);
-            if (a.ConnectedNodeCount != kind5Count)
+            var kind5Count = records.Count(IsUpdateKind5);
+            if (header.ConnectedNodeCount != kind5Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354473) + a.ConnectedNodeCount + ResourceStrings.GetString(353621) + kind5Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354473) + header.ConnectedNodeCount + ResourceStrings.GetString(353621) + kind5Count));
             }
-            var kind6Count = b.Count(IsUpdateKind6);
-            if (a.EdgeCount != kind6Count)
+            var kind6Count = records.Count(IsUpdateKind6);
+            if (header.EdgeCount != kind6Count)
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354558) + a.EdgeCount + ResourceStrings.GetString(353621) + kind6Count));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(353533), ResourceStrings.GetString(354558) + header.EdgeCount + ResourceStrings.GetString(353621) + kind6Count));
             }
 
             // An empty set is reported on its own. This is in addition to any count mismatches
             // found above.
-            if (!b.Any())
+            if (!records.Any())
             {
-                Issues.Add(new ValidationFinding(ResourceStrings.GetString(354641), string.Format(ResourceStrings.GetString(354656), a.UpdateNumber)));
+                Issues.Add(new ValidationFinding(ResourceStrings.GetString(354641), string.Format(ResourceStrings.GetString(354656), header.UpdateNumber)));
             }
         }
 
         /// <summary>
         /// Reports identifiers that occur with both record kinds.
         /// </summary>
-        /// <param name="a">The packages to check.</param>
-        /// <param name="b">The update number.</param>
-        private void CheckDuplicateNames(List<Package> a, int b)
+        /// <param name="packages">The packages to check.</param>
+        /// <param name="updateNumber">The update number.</param>
+        private void CheckDuplicateNames(List<Package> packages, int updateNumber)
         {
             // These are the ids seen so far for each kind. An id is reported only when it turns up
             // again under the other kind, so the finding comes at the later record.
             var firstKindIds = new SortedSet<string>();
             var secondKindIds = new SortedSet<string>();
-            foreach (var x in a)
+            foreach (var package in packages)
             {
-                var package = x;
                 var nameRow = GetNameRow(package);
                 var kind = GetRecordKind(nameRow);
                 var id = ToRecordId(package);
@@ -108,7 +107,7 @@ namespace Routing
                 }
                 if (isDuplicate)
                 {
-                    var error = string.Format(ResourceStrings.GetString(354715), b, idText);
+                    var error = string.Format(ResourceStrings.GetString(354715), updateNumber, idText);
 
                     // Only records with a header field get a type code, and only when a resource
                     // is found for them; otherwise the code stays null.
@@ -132,13 +131,13 @@ namespace Routing
             }
         }
 
-        private void ApplyCodeFlag(Package a)
+        private void ApplyCodeFlag(Package package)
         {
-            if (!HasHeaderField(a))
+            if (!HasHeaderField(package))
                 return;
 
             // Only records that have a header field and a code value can set the flag.
-            var code = GetOptionalTtl(a);
+            var code = GetOptionalTtl(package);
 
             if (!code.HasValue)
                 return;
@@ -161,16 +160,15 @@ namespace Routing
         /// <summary>
         /// Compares the records of an update with those seen in earlier updates.
         /// </summary>
-        /// <param name="a">The packages of the update.</param>
-        /// <param name="b">The update number.</param>
-        private void CompareAgainstBaseline(List<Package> a, int b)
+        /// <param name="packages">The packages of the update.</param>
+        /// <param name="updateNumber">The update number.</param>
+        private void CompareAgainstBaseline(List<Package> packages, int updateNumber)
         {
             // Option2 records register the first update in which an id appears. Option1 records
             // are checked against that entry. Because existing entries are never overwritten,
             // comparisons are always made against the earliest update that registered the id.
-            foreach (var x in a)
+            foreach (var package in packages)
             {
-                var package = x;
                 var nameRow = GetNameRow(package);
                 var kind = GetRecordKind(nameRow);
                 var id = ToRecordId(package);
@@ -187,7 +185,7 @@ namespace Routing
                                 var primitive = record.Primitive;
                                 if (GetPrimitiveKind(package) != primitive)
                                 {
-                                    var errMsg = string.Format(ResourceStrings.GetString(354882), id.ToString(), b, record.UpdateNumber);
+                                    var errMsg = string.Format(ResourceStrings.GetString(354882), id.ToString(), updateNumber, record.UpdateNumber);
                                     var objectClass = record.ObjectClass;
                                     GeoPoint3 point = null;
                                     Issues.Add(new ValidationFinding(ResourceStrings.GetString(355003), errMsg, id, record.LongName, point, objectClass));
@@ -203,8 +201,8 @@ namespace Routing
                             // changed.
                             if (currentKind != previousKind || currentKind == PointKind.Second)
                             {
-                                var updateNumber = holder.UpdateNumber;
-                                var errMsg = string.Format(ResourceStrings.GetString(354882), id.ToString(), b, updateNumber);
+                                var earlierUpdate = holder.UpdateNumber;
+                                var errMsg = string.Format(ResourceStrings.GetString(354882), id.ToString(), updateNumber, earlierUpdate);
                                 Issues.Add(new ValidationFinding(ResourceStrings.GetString(355003), errMsg, id));
                             }
                         }
@@ -220,13 +218,13 @@ namespace Routing
                                 var longName = resource != null ? ToRecordKey(resource) : null;
                                 var objectClass = resource != null ? new DiagnosticCode(GetRecordTypeCode(id)) : null;
                                 var primitive = GetPrimitiveKind(resource);
-                                this.objectRecords.Add(id, new ObjectRecord(longName, objectClass, b, primitive));
+                                this.objectRecords.Add(id, new ObjectRecord(longName, objectClass, updateNumber, primitive));
                             }
                         }
                         else if (!this.typeRecords.ContainsKey(id))
                         {
                             var pointKind = GetPointKind(resource);
-                            this.typeRecords.Add(id, new PointTypeHolder(b, pointKind));
+                            this.typeRecords.Add(id, new PointTypeHolder(updateNumber, pointKind));
                         }
                         break;
                     case SpeedBand.Option3:
@@ -235,14 +233,14 @@ namespace Routing
             }
         }
 
-        private SampleStatus GetPrimitiveKind(Package a)
+        private SampleStatus GetPrimitiveKind(Package package)
         {
-            if (a == null)
+            if (package == null)
                 return SampleStatus.Unknown;
 
             // A package without this row, or a null package, yields Unknown. Otherwise item 2 of
             // the row is taken as the int value of the enum.
-            var row = a.Entries.Find(ResourceStrings.GetString(98570));
+            var row = package.Entries.Find(ResourceStrings.GetString(98570));
 
             if (row == null)
                 return SampleStatus.Unknown;
@@ -254,24 +252,24 @@ namespace Routing
         /// A null package counts as Second. The row for 155442 is checked first, so a package
         /// having both rows yields None.
         /// </summary>
-        private static PointKind GetPointKind(Package a)
+        private static PointKind GetPointKind(Package package)
         {
-            if (a == null)
+            if (package == null)
                 return PointKind.Second;
 
-            if (a.Entries.Find(ResourceStrings.GetString(155442)) != null)
+            if (package.Entries.Find(ResourceStrings.GetString(155442)) != null)
                 return PointKind.None;
 
-            if (a.Entries.Find(ResourceStrings.GetString(155451)) != null)
+            if (package.Entries.Find(ResourceStrings.GetString(155451)) != null)
                 return PointKind.First;
 
             return PointKind.Second;
         }
 
-        private void VerifyCode(Package a)
+        private void VerifyCode(Package package)
         {
-            var id = ToRecordId(a);
-            var code = GetOptionalTtl(a);
+            var id = ToRecordId(package);
+            var code = GetOptionalTtl(package);
 
             if (!code.HasValue)
                 return;
@@ -356,14 +354,14 @@ namespace Routing
             }
         }
 
-        private void CacheObjectRecords(int a)
+        private void CacheObjectRecords(int updateNumber)
         {
             // Nothing is cached until hasUpdates is set. Dictionary.Add throws if the same key is
             // cached twice.
             if (!hasUpdates)
                 return;
 
-            areasByKey.Add(a, CollectObjectRecords());
+            areasByKey.Add(updateNumber, CollectObjectRecords());
         }
 
         /// <summary>
