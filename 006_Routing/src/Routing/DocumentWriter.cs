@@ -9,10 +9,10 @@ namespace Routing
 
 		private DataFile dataFile;
 
-		public DocumentWriter(Stream a, Encoding b) : base(a, b) {
+		public DocumentWriter(Stream stream, Encoding encoding) : base(stream, encoding) {
 		}
 
-		public void WriteDocument(DataFile a) {
+		public void WriteDocument(DataFile document) {
 			// Only one full document may be written per writer; updates then look up their field
 			// definitions in it.
 			if (dataFile != null) {
@@ -22,57 +22,57 @@ namespace Routing
 			// written.
 			using (var scope = new BufferScope(this, Encoding.UTF8)) {
 				var writer = scope.Writer;
-				var header = a.Header;
+				var header = document.Header;
 				writer.WriteHeader(header);
-				writer.WriteRows(header.EntryMap, a.Fields);
+				writer.WriteRows(header.EntryMap, document.Fields);
 				writer.WriteRecordSeparator();
-				WriteFieldDefinitions(writer, a);
+				WriteFieldDefinitions(writer, document);
 				// Written straight to this writer ahead of the buffered body: the buffer length
 				// plus 5 counts the five digits of this number, so the total is the record length.
 				WriteNumber(scope.Length + 5, 5);
 				scope.FlushAndClose();
 			}
-			dataFile = a;
+			dataFile = document;
 		}
 
-		private static void WriteFieldDefinitions(RecordWriter a, DataFile b) {
-			foreach (Record2 c in b.Fields) {
-				Record d = b.Records.FindByName(c.Label);
-				a.WriteNumber((int)d.Kind, 1);
-				a.WriteNumber((int)d.Flavor, 1);
-				a.WriteNumber(0, 2);
-				a.Write(d.OpenMarker);
-				a.Write(d.CloseMarker);
+		private static void WriteFieldDefinitions(RecordWriter writer, DataFile document) {
+			foreach (Record2 field in document.Fields) {
+				Record record = document.Records.FindByName(field.Label);
+				writer.WriteNumber((int)record.Kind, 1);
+				writer.WriteNumber((int)record.Flavor, 1);
+				writer.WriteNumber(0, 2);
+				writer.Write(record.OpenMarker);
+				writer.Write(record.CloseMarker);
 				// SpaceFill is only written when the field control width is greater than 6.
-				if (b.Header.FieldControlWidth > 6) {
-					a.Write(d.SpaceFill);
+				if (document.Header.FieldControlWidth > 6) {
+					writer.Write(record.SpaceFill);
 				}
-				if (d is TreeRecord) {
-					var treeRecord = (TreeRecord)d;
-					a.Write(treeRecord.RecordType);
-					a.WriteUnitSeparator();
-					a.Write(treeRecord.RecordContents);
+				if (record is TreeRecord) {
+					var treeRecord = (TreeRecord)record;
+					writer.Write(treeRecord.RecordType);
+					writer.WriteUnitSeparator();
+					writer.Write(treeRecord.RecordContents);
 				}
-				else if (d is FieldDefinition) {
-					var definition = (FieldDefinition)d;
-					a.Write(definition.get_VariableName());
-					a.WriteUnitSeparator();
+				else if (record is FieldDefinition) {
+					var definition = (FieldDefinition)record;
+					writer.Write(definition.get_VariableName());
+					writer.WriteUnitSeparator();
 					// For Quadrant.First definitions the names are left empty, but the separator
 					// after them is still written.
 					if (definition.Kind != Quadrant.First) {
-						a.WriteJoined(definition.entries.Select(entry => entry.Name));
+						writer.WriteJoined(definition.entries.Select(entry => entry.Name));
 					}
-					a.WriteUnitSeparator();
-					a.WriteGrouped(definition.entries.Select(entry => entry.FormatControls));
+					writer.WriteUnitSeparator();
+					writer.WriteGrouped(definition.entries.Select(entry => entry.FormatControls));
 				}
 				else {
 					throw new InvalidOperationException();
 				}
-				a.WriteRecordSeparator();
+				writer.WriteRecordSeparator();
 			}
 		}
 
-		public void WriteUpdate(Package a) {
+		public void WriteUpdate(Package package) {
 			// An update needs an earlier WriteDocument, because its fields are described by that
 			// document's definitions.
 			if (dataFile == null) {
@@ -80,13 +80,13 @@ namespace Routing
 			}
 			using (var scope = new BufferScope(this, Encoding.UTF8)) {
 				var writer = scope.Writer;
-				writer.WriteNumber(a.Header.RecordLength, 5);
-				writer.WriteTableStart(a.Header.BaseAddress, a.Header.EntryMap);
-				writer.WriteRows(a.Header.EntryMap, a.Fields);
+				writer.WriteNumber(package.Header.RecordLength, 5);
+				writer.WriteTableStart(package.Header.BaseAddress, package.Header.EntryMap);
+				writer.WriteRows(package.Header.EntryMap, package.Fields);
 				writer.WriteRecordSeparator();
 				// Fields and entries are paired by position and must carry matching labels; any
 				// entries past the shorter list are dropped by Zip.
-				foreach (var pair in a.Fields.Zip(a.Entries, (field, record) => Tuple.Create(field, record))) {
+				foreach (var pair in package.Fields.Zip(package.Entries, (field, record) => Tuple.Create(field, record))) {
 					var field = pair.Item1;
 					var record = pair.Item2;
 					if (field.Label != record.Name) {
@@ -99,33 +99,33 @@ namespace Routing
 			}
 		}
 
-		private static void WriteField(RecordWriter a, ValueRecord b, FieldDefinition c) {
-			switch (c.Kind) {
+		private static void WriteField(RecordWriter writer, ValueRecord record, FieldDefinition fieldDefinition) {
+			switch (fieldDefinition.Kind) {
 			case Quadrant.First:
-				WriteSimpleField(a, b, c);
+				WriteSimpleField(writer, record, fieldDefinition);
 				break;
 			case Quadrant.Second:
-				WriteRepeatingField(a, b, c);
+				WriteRepeatingField(writer, record, fieldDefinition);
 				break;
 			default:
-				throw new NotImplementedException(c.Kind.ToString());
+				throw new NotImplementedException(fieldDefinition.Kind.ToString());
 			}
 		}
 
-		private static void WriteRepeatingField(RecordWriter a, ValueRecord b, FieldDefinition c) {
-			foreach (var section in b.Sections) {
+		private static void WriteRepeatingField(RecordWriter writer, ValueRecord record, FieldDefinition fieldDefinition) {
+			foreach (var section in record.Sections) {
 				foreach (var taggedValue in section) {
 					// Each tag must match exactly one subfield definition, or Single throws.
-					var definition = c.entries.Single(entry => entry.Name == taggedValue.Tag);
-					a.WriteValue(taggedValue.IsValid ? taggedValue.GetValue() : null, definition);
+					var definition = fieldDefinition.entries.Single(entry => entry.Name == taggedValue.Tag);
+					writer.WriteValue(taggedValue.IsValid ? taggedValue.GetValue() : null, definition);
 				}
 			}
 		}
 
-		private static void WriteSimpleField(RecordWriter a, ValueRecord b, FieldDefinition c) {
-			FieldDefinition2 definition = c.entries.Single();
-			a.WriteValue(b.Value, definition);
-			a.WriteRecordSeparator();
+		private static void WriteSimpleField(RecordWriter writer, ValueRecord record, FieldDefinition fieldDefinition) {
+			FieldDefinition2 definition = fieldDefinition.entries.Single();
+			writer.WriteValue(record.Value, definition);
+			writer.WriteRecordSeparator();
 		}
 
 		private class BufferScope : IDisposable {
@@ -137,9 +137,9 @@ namespace Routing
 
 			private Encoding encoding;
 
-			public BufferScope(RecordWriter a, Encoding b) {
-				parent = a;
-				encoding = b;
+			public BufferScope(RecordWriter parentWriter, Encoding textEncoding) {
+				parent = parentWriter;
+				encoding = textEncoding;
 				Initialize();
 			}
 

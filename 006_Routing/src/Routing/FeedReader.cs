@@ -8,41 +8,41 @@ namespace Routing
 {
 	class FeedReader : IDocumentReader
 	{
-		public bool Exists(string a)
+		public bool Exists(string path)
 		{
-			return PathExtensions.GetLowerExtension(a) == ResourceStrings.GetString(103938);
+			return PathExtensions.GetLowerExtension(path) == ResourceStrings.GetString(103938);
 		}
 
-		public List<Route5> ParseRecords(Stream a)
+		public List<Route5> ParseRecords(Stream stream)
 		{
-			List<RouteSchedule> b = ReadDocument(a);
+			List<RouteSchedule> schedules = ReadDocument(stream);
 
-			return b.Select(c => RouteMapper.MapRoute(c)).ToList();
+			return schedules.Select(schedule => RouteMapper.MapRoute(schedule)).ToList();
 		}
 
-		internal List<RouteSchedule> ReadDocument(Stream a)
+		internal List<RouteSchedule> ReadDocument(Stream stream)
 		{
-			Route4 b = new Route4(ReadWayPoints(a));
+			Route4 route = new Route4(ReadWayPoints(stream));
 
 			return new List<RouteSchedule>
 			{
-				new RouteSchedule(b, null)
+				new RouteSchedule(route, null)
 			};
 		}
 
-		private IEnumerable<WayPoint2> ReadWayPoints(Stream a)
+		private IEnumerable<WayPoint2> ReadWayPoints(Stream stream)
 		{
-			XmlReaderSettings d = new XmlReaderSettings();
+			XmlReaderSettings settings = new XmlReaderSettings();
 			// DTDs are skipped rather than rejected, so a file with a doctype still loads.
-			d.DtdProcessing = DtdProcessing.Ignore;
+			settings.DtdProcessing = DtdProcessing.Ignore;
 
-			using(XmlReader b = XmlReader.Create(a, d))
+			using(XmlReader reader = XmlReader.Create(stream, settings))
 			{
-				b.MoveToContent();
+				reader.MoveToContent();
 
 				// The root element name is checked before any waypoint is read, so a wrong
 				// document fails at once.
-				if(b.Name != ResourceStrings.GetString(110471))
+				if(reader.Name != ResourceStrings.GetString(110471))
 				{
 					throw new InvalidDataException(ResourceStrings.GetString(465833));
 				}
@@ -52,37 +52,37 @@ namespace Routing
 					// XNode.ReadFrom consumes the whole element and leaves the reader on the next
 					// node, so the inner loop handles sibling waypoints back to back; calling
 					// Read() here as well would skip one.
-					while(b.NodeType == XmlNodeType.Element && b.Name == ResourceStrings.GetString(105540))
+					while(reader.NodeType == XmlNodeType.Element && reader.Name == ResourceStrings.GetString(105540))
 					{
-						yield return ReadWayPoint(b);
+						yield return ReadWayPoint(reader);
 					}
 				}
-				while(b.Read());
+				while(reader.Read());
 			}
 		}
 
-		private WayPoint2 ReadWayPoint(XmlReader a)
+		private WayPoint2 ReadWayPoint(XmlReader reader)
 		{
-			XElement b = (XElement)XNode.ReadFrom(a);
+			XElement element = (XElement)XNode.ReadFrom(reader);
 
-			string c = string.Empty;
+			string comment = string.Empty;
 
 			// A missing comment attribute becomes an empty string; name, latitude and longitude
 			// attributes are required.
-			XAttribute d = b.Attribute(ResourceStrings.GetString(105035));
+			XAttribute commentAttribute = element.Attribute(ResourceStrings.GetString(105035));
 
-			if(d != null)
+			if(commentAttribute != null)
 			{
-				c = (string)d;
+				comment = (string)commentAttribute;
 			}
 
 			return RouteBuilder.Create(
-				b.Attribute(ResourceStrings.GetString(22473)).Value,
-				c,
+				element.Attribute(ResourceStrings.GetString(22473)).Value,
+				comment,
 				(Coordinate3?)null,
-				Angle4.Multiply(RouteParsing.ParseDouble(b.Attribute(ResourceStrings.GetString(34722)).Value), Angle4.OneDegree),
-				Angle4.Multiply(RouteParsing.ParseDouble(b.Attribute(ResourceStrings.GetString(34729)).Value), Angle4.OneDegree),
-				b.Attribute(ResourceStrings.GetString(104878))?.Value == ResourceStrings.GetString(22139) ? RouteLeg2.LegKind.GreatCircle : RouteLeg2.LegKind.RhumbLine,
+				Angle4.Multiply(RouteParsing.ParseDouble(element.Attribute(ResourceStrings.GetString(34722)).Value), Angle4.OneDegree),
+				Angle4.Multiply(RouteParsing.ParseDouble(element.Attribute(ResourceStrings.GetString(34729)).Value), Angle4.OneDegree),
+				element.Attribute(ResourceStrings.GetString(104878))?.Value == ResourceStrings.GetString(22139) ? RouteLeg2.LegKind.GreatCircle : RouteLeg2.LegKind.RhumbLine,
 				(Length2?)null,
 				(Length2?)null,
 				(Length2?)null
