@@ -16,18 +16,18 @@ namespace Routing
         string suffix;
         byte[] terminator;
 
-        public FixedWidthRecord(Catalog a, SelectionState b)
+        public FixedWidthRecord(Catalog catalog, SelectionState selection)
         {
             // Every record ends with these three control bytes. They are ASCII, so the UTF-8
             // decode in ToString keeps them as they are.
             terminator = new byte[] { 0x0B, 0x0D, 0x0A };
-            providerCode = GetProviderCode(a);
-            updateDate = a.UpdateDate;
-            weekText = FormatWeek(a.WeekNumber);
+            providerCode = GetProviderCode(catalog);
+            updateDate = catalog.UpdateDate;
+            weekText = FormatWeek(catalog.WeekNumber);
 
             // Both selection labels are padded to 10 characters, so the fields after them start at
             // a fixed column.
-            if (b == SelectionState.Selected)
+            if (selection == SelectionState.Selected)
             {
                 selectionText = ResourceStrings.GetString(376754).PadRight(10, ' ');
             } else
@@ -43,16 +43,16 @@ namespace Routing
 
             // This check runs after typeCode has been set, so the fifth-type provider overrides
             // the default type code and also picks the other output file.
-            if (a.Provider.Guid == ProductGuids.FifthTypeId)
+            if (catalog.Provider.Guid == ProductGuids.FifthTypeId)
             {
                 typeCode = ResourceStrings.GetString(376863);
                 isFifthType = true;
             }
         }
 
-        static string FormatWeek(YearWeek a)
+        static string FormatWeek(YearWeek week)
         {
-            return a.ToShortString().PadRight(10, ' ');
+            return week.ToShortString().PadRight(10, ' ');
         }
 
         /// <summary>
@@ -60,9 +60,9 @@ namespace Routing
         /// two throw NotImplementedException, and any other name throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        static string GetProviderCode(Catalog a)
+        static string GetProviderCode(Catalog catalog)
         {
-            string name = a.Provider.Name ?? "";
+            string name = catalog.Provider.Name ?? "";
             if (name == ResourceStrings.GetString(373916))
             {
                 return ResourceStrings.GetString(143228);
@@ -89,25 +89,24 @@ namespace Routing
             return providerCode + weekText + updateDate.ToString(ResourceStrings.GetString(372047), System.Globalization.CultureInfo.InvariantCulture) + selectionText + typeCode + suffix + Encoding.UTF8.GetString(terminator);
         }
 
-        public void WriteToFile(String a)
+        public void WriteToFile(String path)
         {
             // StreamWriter writes UTF-8 and overwrites any file already at that path.
-            using (StreamWriter b = new StreamWriter(a))
+            using (StreamWriter writer = new StreamWriter(path))
             {
-                b.Write(ToString());
-                b.Close();
+                writer.Write(ToString());
+                writer.Close();
             }
         }
 
-        public String GetOutputPath(String a)
+        public String GetOutputPath(String directory)
         {
-            String b = a;
             if (!isFifthType)
             {
-                return Path.Combine(b, ResourceStrings.GetString(376415));
+                return Path.Combine(directory, ResourceStrings.GetString(376415));
             } else
             {
-                return Path.Combine(b, ResourceStrings.GetString(376394));
+                return Path.Combine(directory, ResourceStrings.GetString(376394));
             }
         }
     }
