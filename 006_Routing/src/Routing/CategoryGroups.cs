@@ -27,15 +27,15 @@ namespace Routing {
         /// <summary>
         /// Distinct drops the three slots shared by Core and Extended, giving 21 entries.
         /// </summary>
-        public static IEnumerable<TimeSlot> All => (from a in Core.Concat(Extended) select a).Distinct();
+        public static IEnumerable<TimeSlot> All => (from slot in Core.Concat(Extended) select slot).Distinct();
 
-        public static IEnumerable<TimeSlot> CoreOnly => from a in Core
-                                                        where !Extended.Contains(a)
-                                                        select a;
+        public static IEnumerable<TimeSlot> CoreOnly => from slot in Core
+                                                        where !Extended.Contains(slot)
+                                                        select slot;
 
-        public static IEnumerable<TimeSlot> ExtendedOnly => from a in Extended
-                                                            where !Core.Contains(a)
-                                                            select a;
+        public static IEnumerable<TimeSlot> ExtendedOnly => from slot in Extended
+                                                            where !Core.Contains(slot)
+                                                            select slot;
 
         /// <summary>
         /// The single default element adds Slot0, which GetCategory returns for text that is not a
@@ -43,16 +43,16 @@ namespace Routing {
         /// </summary>
         public static IEnumerable<TimeSlot> CoreOrEmpty => new TimeSlot[1].Concat(Core);
 
-        public static bool IsCore(this TimeSlot a) => Core.Contains(a);
+        public static bool IsCore(this TimeSlot slot) => Core.Contains(slot);
 
-        public static bool IsExtended(this TimeSlot a) => Extended.Contains(a);
+        public static bool IsExtended(this TimeSlot slot) => Extended.Contains(slot);
 
-        public static bool IsKnownCategory(this TimeSlot a) => All.Contains(a);
+        public static bool IsKnownCategory(this TimeSlot slot) => All.Contains(slot);
 
-        public static bool IsCoreOnly(this TimeSlot a) => CoreOnly.Contains(a);
+        public static bool IsCoreOnly(this TimeSlot slot) => CoreOnly.Contains(slot);
 
-        public static bool IsExtendedOnly(this TimeSlot a) => ExtendedOnly.Contains(a);
+        public static bool IsExtendedOnly(this TimeSlot slot) => ExtendedOnly.Contains(slot);
 
-        public static bool IsCoreOrEmpty(this TimeSlot a) => CoreOrEmpty.Contains(a);
+        public static bool IsCoreOrEmpty(this TimeSlot slot) => CoreOrEmpty.Contains(slot);
     }
 }

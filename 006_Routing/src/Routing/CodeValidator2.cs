@@ -6,23 +6,23 @@ namespace Routing {
         private static readonly Regex codePattern = new Regex(ResourceStrings.GetString(147606), RegexOptions.IgnoreCase);
         private static readonly Regex secondaryCodePattern = new Regex(ResourceStrings.GetString(147738), RegexOptions.IgnoreCase);
 
-        public static bool IsCode(String a) {
-            return a != null && codePattern.IsMatch(a);
+        public static bool IsCode(String text) {
+            return text != null && codePattern.IsMatch(text);
         }
 
-        public static TimeSlot GetCategory(String a) {
+        public static TimeSlot GetCategory(String text) {
             // Null input or text not matching the pattern yields Slot0 instead of throwing.
-            if (a == null)
+            if (text == null)
                 return TimeSlot.Slot0;
 
-            Match b = codePattern.Match(a);
-            if (!b.Success)
+            Match match = codePattern.Match(text);
+            if (!match.Success)
                 return TimeSlot.Slot0;
 
             // Only the first character of the named group decides the category, upper-cased so
             // lower-case matches map the same way.
-            char c = b.Groups[ResourceStrings.GetString(36225)].Value.ToUpperInvariant()[0];
-            switch (c) {
+            char initial = match.Groups[ResourceStrings.GetString(36225)].Value.ToUpperInvariant()[0];
+            switch (initial) {
                 case 'C': return TimeSlot.Slot1;
                 case 'E': return TimeSlot.Slot2;
                 case 'L': return TimeSlot.Slot3;
@@ -31,34 +31,34 @@ namespace Routing {
                 case 'S': return TimeSlot.Slot6;
                 // A match whose first group character is outside C, E, L, M, R, S throws rather
                 // than falling back to Slot0.
-                default: throw new Exception(String.Format(ResourceStrings.GetString(147427), c));
+                default: throw new Exception(String.Format(ResourceStrings.GetString(147427), initial));
             }
         }
 
-        public static bool MatchesCode(String a) {
-            return a != null && secondaryCodePattern.IsMatch(a);
+        public static bool MatchesCode(String text) {
+            return text != null && secondaryCodePattern.IsMatch(text);
         }
 
         /// <summary>
         /// Versions 1 to 3 are accepted; any other version throws ArgumentException.
         /// </summary>
-        public static bool IsValidForVersion(int a, String b) {
-            switch (a) {
+        public static bool IsValidForVersion(int version, String text) {
+            switch (version) {
                 case 1:
                 case 2:
-                    return IsCode(b);
+                    return IsCode(text);
                 case 3:
-                    return MatchesCode(b);
+                    return MatchesCode(text);
                 default:
-                    throw new ArgumentException(String.Format(ResourceStrings.GetString(147536), a), ResourceStrings.GetString(147585));
+                    throw new ArgumentException(String.Format(ResourceStrings.GetString(147536), version), ResourceStrings.GetString(147585));
             }
         }
 
         /// <summary>
         /// Returns true when either the primary or the secondary pattern matches.
         /// </summary>
-        public static bool IsAnyCode(String a) {
-            return IsCode(a) || MatchesCode(a);
+        public static bool IsAnyCode(String text) {
+            return IsCode(text) || MatchesCode(text);
         }
     }
 }
