@@ -7,7 +7,7 @@ namespace Routing
 {
     internal static class RouteXmlWriter2
     {
-        public static XElement ToXml(Route5 a)
+        public static XElement ToXml(Route5 route)
         {
             // Builds the route document; all element and attribute names come from
             // ResourceStrings, so reading code must use the same lookups.
@@ -17,11 +17,11 @@ namespace Routing
                     new XAttribute(ResourceStrings.GetString(69983), 1),
                     new XElement(
                         ResourceStrings.GetString(69896),
-                        new XAttribute(ResourceStrings.GetString(164), a.Name),
-                        new XAttribute(ResourceStrings.GetString(29653), a.Comment),
-                        new XAttribute(ResourceStrings.GetString(28343), Convert.ToInt32(a.AutoRoute)),
-                        PropertiesToXml(a.Properties),
-                        a.Waypoints.Select(
+                        new XAttribute(ResourceStrings.GetString(164), route.Name),
+                        new XAttribute(ResourceStrings.GetString(29653), route.Comment),
+                        new XAttribute(ResourceStrings.GetString(28343), Convert.ToInt32(route.AutoRoute)),
+                        PropertiesToXml(route.Properties),
+                        route.Waypoints.Select(
                             w =>
                             new XElement(
                                 ResourceStrings.GetString(70007),
@@ -58,38 +58,38 @@ namespace Routing
                                                 : null
                                         }
                                     : null)),
-                        a.Id > 0 ? new XAttribute(ResourceStrings.GetString(69907), a.Id) : null,
-                        (a.DistanceTablesDate.Year > 2010
-                             ? new[] { new XAttribute(ResourceStrings.GetString(69912), a.DistanceTablesDate.ToString(ResourceStrings.GetString(69955), System.Globalization.CultureInfo.InvariantCulture)) }
+                        route.Id > 0 ? new XAttribute(ResourceStrings.GetString(69907), route.Id) : null,
+                        (route.DistanceTablesDate.Year > 2010
+                             ? new[] { new XAttribute(ResourceStrings.GetString(69912), route.DistanceTablesDate.ToString(ResourceStrings.GetString(69955), System.Globalization.CultureInfo.InvariantCulture)) }
                              : null)));
         }
 
-        private static XElement PropertiesToXml(AttributeMap a)
+        private static XElement PropertiesToXml(AttributeMap properties)
         {
             // A missing map still yields an empty element, so the output always has a properties
             // child.
-            if (a == null)
+            if (properties == null)
             {
                 return new XElement(ResourceStrings.GetString(69996));
             }
 
-            return new XElement(ResourceStrings.GetString(69996), a.attributes.Select(kvp => new XAttribute(kvp.Key, kvp.Value)));
+            return new XElement(ResourceStrings.GetString(69996), properties.attributes.Select(kvp => new XAttribute(kvp.Key, kvp.Value)));
         }
     }
 
     internal static class RouteExtensions2
     {
-        public static TimeSpan GetDuration(this Route5 a)
+        public static TimeSpan GetDuration(this Route5 route)
         {
             var totalDuration = TimeSpan.Zero;
 
-            if (a.Waypoints.Any())
+            if (route.Waypoints.Any())
             {
                 // When both end waypoints have ETAs and neither is errored, the duration is simply
                 // last minus first.
-                var first = a.Waypoints.First().Eta;
-                var last = a.Waypoints.Last().Eta;
-                var fixedOrErrored = a.Waypoints.First().EtaErrored || a.Waypoints.Last().EtaErrored;
+                var first = route.Waypoints.First().Eta;
+                var last = route.Waypoints.Last().Eta;
+                var fixedOrErrored = route.Waypoints.First().EtaErrored || route.Waypoints.Last().EtaErrored;
 
                 if (first.HasValue && last.HasValue && (fixedOrErrored == false))
                 {
@@ -98,7 +98,7 @@ namespace Routing
 
                 // Otherwise durations are summed leg by leg; any leg lacking a positive speed
                 // makes the whole result zero rather than a partial total.
-                foreach (var waypoint in a.Waypoints.Where(w => w.Leg != null))
+                foreach (var waypoint in route.Waypoints.Where(w => w.Leg != null))
                 {
                     if (waypoint.Leg.Speed.HasValue && (waypoint.Leg.Speed.Value > 0))
                     {
@@ -116,19 +116,19 @@ namespace Routing
             return totalDuration;
         }
 
-        public static Length2 GetTotalDistance(this Route5 a)
+        public static Length2 GetTotalDistance(this Route5 route)
         {
             // The last waypoint's leg is excluded; every other waypoint must have a leg or this
             // throws. An empty route gives Take(-1), which yields nothing.
-            var legs = a.Waypoints.Take(a.Waypoints.Count - 1).Select(w => w.Leg.Distance);
+            var legs = route.Waypoints.Take(route.Waypoints.Count - 1).Select(w => w.Leg.Distance);
             // Legs without a distance are skipped rather than making the total unknown.
             return Length2.FromNullable(legs.Where(d => d.HasValue).Sum(d => d.Meters));
         }
 
-        public static bool AllEtasValid(this Route5 a)
+        public static bool AllEtasValid(this Route5 route)
         {
             // True for an empty route; otherwise every waypoint needs an ETA that is not errored.
-            return a.Waypoints.Where(w => (w.Eta.HasValue == false) || w.EtaErrored).Any() == false;
+            return route.Waypoints.Where(w => (w.Eta.HasValue == false) || w.EtaErrored).Any() == false;
         }
     }
 }
