@@ -10,41 +10,41 @@ namespace Routing
         /// All readers index the shared decoded block by byte offset; an offset within the last few
         /// bytes throws ArgumentException.
         /// </summary>
-        internal static int ReadInt32(int a) { return BitConverter.ToInt32(Data, a); }
-        internal static long ReadInt64(int a) { return BitConverter.ToInt64(Data, a); }
-        internal static float ReadSingle(int a) { return BitConverter.ToSingle(Data, a); }
-        internal static double ReadDouble(int a) { return BitConverter.ToDouble(Data, a); }
+        internal static int ReadInt32(int offset) { return BitConverter.ToInt32(Data, offset); }
+        internal static long ReadInt64(int offset) { return BitConverter.ToInt64(Data, offset); }
+        internal static float ReadSingle(int offset) { return BitConverter.ToSingle(Data, offset); }
+        internal static double ReadDouble(int offset) { return BitConverter.ToDouble(Data, offset); }
         /// <summary>
-        /// Reads a length prefix at b: a clear high bit means one byte (0 to 127), 10 means two
+        /// Reads a length prefix at offset: a clear high bit means one byte (0 to 127), 10 means two
         /// bytes with 14 bits, 11 means four bytes with 30 bits. Example: 0x81 0x02 gives 258.
         /// </summary>
-        internal static void CopyBlock(Array a, int b)
+        internal static void CopyBlock(Array target, int offset)
         {
             int size = 0;
-            if ((Data[b] & 0x80) == 0)
+            if ((Data[offset] & 0x80) == 0)
             {
-                size = Data[b];
-                b++;
+                size = Data[offset];
+                offset++;
             }
-            else if ((Data[b] & 0x40) == 0)
+            else if ((Data[offset] & 0x40) == 0)
             {
-                size = (Data[b] & ~0x80) << 8;
-                size |= Data[b + 1];
-                b += 2;
+                size = (Data[offset] & ~0x80) << 8;
+                size |= Data[offset + 1];
+                offset += 2;
             }
             else
             {
-                size = (Data[b] & ~0xc0) << 24;
-                size |= Data[b + 1] << 16;
-                size |= Data[b + 2] << 8;
-                size |= Data[b + 3];
-                b += 4;
+                size = (Data[offset] & ~0xc0) << 24;
+                size |= Data[offset + 1] << 16;
+                size |= Data[offset + 2] << 8;
+                size |= Data[offset + 3];
+                offset += 4;
             }
 
             // A zero length copies nothing and leaves the target untouched.
             if (size >= 1)
             {
-                Buffer.BlockCopy(Data, b, a, 0, size);
+                Buffer.BlockCopy(Data, offset, target, 0, size);
             }
         }
 

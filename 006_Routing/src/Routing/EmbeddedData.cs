@@ -42,83 +42,83 @@ namespace Routing
 		/// <summary>
 		/// Reads a 32-bit integer from the data.
 		/// </summary>
-		/// <param name="a">The offset of the value.</param>
+		/// <param name="offset">The offset of the value.</param>
 		/// <returns>The 32-bit integer.</returns>
-		internal static Int32 ReadInt32(Int32 a)
+		internal static Int32 ReadInt32(Int32 offset)
 		{
 			// The offset is a byte offset, with the machine's byte order; it must leave 4 bytes in
 			// range.
-			return BitConverter.ToInt32(Data, a);
+			return BitConverter.ToInt32(Data, offset);
 		}
 
 		/// <summary>
 		/// Reads a 64-bit integer from the data.
 		/// </summary>
-		/// <param name="a">The offset of the value.</param>
+		/// <param name="offset">The offset of the value.</param>
 		/// <returns>The 64-bit integer.</returns>
-		internal static Int64 ReadInt64(Int32 a)
+		internal static Int64 ReadInt64(Int32 offset)
 		{
-			return BitConverter.ToInt64(Data, a);
+			return BitConverter.ToInt64(Data, offset);
 		}
 
 		/// <summary>
 		/// Reads a Single from the data.
 		/// </summary>
-		/// <param name="a">The offset of the value.</param>
+		/// <param name="offset">The offset of the value.</param>
 		/// <returns>The Single.</returns>
-		internal static Single ReadSingle(Int32 a)
+		internal static Single ReadSingle(Int32 offset)
 		{
-			return BitConverter.ToSingle(Data, a);
+			return BitConverter.ToSingle(Data, offset);
 		}
 
 		/// <summary>
 		/// Reads a Double from the data.
 		/// </summary>
-		/// <param name="a">The offset of the value.</param>
+		/// <param name="offset">The offset of the value.</param>
 		/// <returns>The Double.</returns>
-		internal static Double ReadDouble(Int32 a)
+		internal static Double ReadDouble(Int32 offset)
 		{
-			return BitConverter.ToDouble(Data, a);
+			return BitConverter.ToDouble(Data, offset);
 		}
 
 		/// <summary>
 		/// Copies a length-prefixed block of the data into an array.
 		/// </summary>
-		/// <param name="a">The array that receives the block.</param>
-		/// <param name="b">The offset of the length prefix in the data.</param>
-		internal static void CopyLengthPrefixed(Array a, Int32 b)
+		/// <param name="target">The array that receives the block.</param>
+		/// <param name="offset">The offset of the length prefix in the data.</param>
+		internal static void CopyLengthPrefixed(Array target, Int32 offset)
 		{
-			Int32 o;
+			Int32 length;
 			// The length prefix uses 1, 2 or 4 bytes: a clear top bit means 7 bits, the pattern 10
 			// means 14 bits, the pattern 11 means 30 bits.
-			if ((Data[b] & 0x80) == 0)
+			if ((Data[offset] & 0x80) == 0)
 			{
-				o = Data[b];
-			    b += 1;
+				length = Data[offset];
+			    offset += 1;
 			}
-			else if ((Data[b] & 0x40) == 0)
+			else if ((Data[offset] & 0x40) == 0)
 			{
 				// Example: bytes 0x81 0x02 give (0x01 << 8) | 0x02 = 258.
-				o = (Data[b] & ~0x80) << 8;
-				o |= Data[b + 1];
-				b += 2;
+				length = (Data[offset] & ~0x80) << 8;
+				length |= Data[offset + 1];
+				offset += 2;
 			}
 			else
 			{
-				o = (Data[b] & ~0xC0) << 24;
-				o |= (Data[b + 1] << 16);
-				o |= (Data[b + 2] << 8);
-				o |= Data[b + 3];
-				b += 4;
+				length = (Data[offset] & ~0xC0) << 24;
+				length |= (Data[offset + 1] << 16);
+				length |= (Data[offset + 2] << 8);
+				length |= Data[offset + 3];
+				offset += 4;
 			}
 			// A zero length leaves the target array untouched.
-			if (o < 1)
+			if (length < 1)
 			{
 				return;
 			}
 			// The length counts bytes, not elements; the target must be a primitive-typed array
 			// with at least that many bytes.
-			Buffer.BlockCopy(Data, b, a, 0, o);
+			Buffer.BlockCopy(Data, offset, target, 0, length);
 		}
 	}
 }
