@@ -14,17 +14,17 @@ namespace Routing
         public EntryList()
         {
         }
-        public EntryList(IEnumerable<PackageItem> a)
+        public EntryList(IEnumerable<PackageItem> entries)
         {
-            items.AddRange(a);
+            items.AddRange(entries);
         }
         /// <summary>
-        /// Records whose cb0efd452b831c21a68c646618c51b4eb collection is empty are dropped; every
+        /// Records whose Entries collection is empty are dropped; every
         /// kept entry gets the same resource string as its key.
         /// </summary>
-        public EntryList(IEnumerable<IRateRecord> a)
+        public EntryList(IEnumerable<IRateRecord> records)
         {
-            items.AddRange(a.Where(record => record.Entries.Count != 0)
+            items.AddRange(records.Where(record => record.Entries.Count != 0)
                .Select(record => new PackageItem(record, ResourceStrings.GetString(373752)))
                );
         }
@@ -32,15 +32,15 @@ namespace Routing
         /// Same filtering as above, but each entry's key comes from the given formatter, one call
         /// per kept record.
         /// </summary>
-        public EntryList(IEnumerable<IRateRecord> a, IKeyFormatter b) : this()
+        public EntryList(IEnumerable<IRateRecord> records, IKeyFormatter formatter) : this()
         {
-            items.AddRange(a.Where(record => record.Entries.Count != 0)
-               .Select(record => new PackageItem(record, b.FormatKey(record)))
+            items.AddRange(records.Where(record => record.Entries.Count != 0)
+               .Select(record => new PackageItem(record, formatter.FormatKey(record)))
                );
         }
-        public void Add(PackageItem a)
+        public void Add(PackageItem item)
         {
-            items.Add(a);
+            items.Add(item);
         }
         public long SumSize => GeneralExtensions2.SumSize(this);
 
