@@ -16,17 +16,17 @@ InitializeComponent();}
 	internal ChartsPage(WindowMessenger theMercury,BusyTracker theBusyness,LicenseManager theLicenseManager,EventDispatcher theEventHub,ClassRegistry theRegistry)
 		: this(){ChartPageHandlers handlers;
 handlers=new ChartPageHandlers();
-handlers.session=theMercury;
-handlers.context=theLicenseManager;
+handlers.messenger=theMercury;
+handlers.licenseManager=theLicenseManager;
 handlers.page=this;
-this.SettingsView.ViewModel=new ValidatingViewModel(ErrorReport.Current,handlers.context,handlers.session);this.CatalogueView.ViewModel=new StatusViewModel();
+this.SettingsView.ViewModel=new ValidatingViewModel(ErrorReport.Current,handlers.licenseManager,handlers.messenger);this.CatalogueView.ViewModel=new StatusViewModel();
 CrashLogger.ReportLogged+=new CrashLogger.ReportHandler(handlers.OnChartQueryRequested);
-SelectDefaultTab(handlers.context);
+SelectDefaultTab(handlers.licenseManager);
 ViewModel=
 new ChartDownloadsViewModel(
-handlers.session,
+handlers.messenger,
 theBusyness,
-handlers.context,
+handlers.licenseManager,
 new UpdateStatus2.DownloadRequestHandler(this.OnChartTaskRequested),
 this.CatalogueView.ViewModel,
 theEventHub,
@@ -39,12 +39,12 @@ this.ChartPanel.DataContext=ViewModel.EncCatalogueVM;
 this.ChartHost.ViewModel=ViewModel.ChartsListVM;this.ChartHost.ChartOrdering=ViewModel.OrderVM;
 this.ChartHost.EventHub=theEventHub;
 this.ChartHost.BusynessSharer=theBusyness;
-this.ChartHost.Highlighter=new ChartListController(handlers.session,
+this.ChartHost.Highlighter=new ChartListController(handlers.messenger,
 this.ChartHost.RootGrid,this.ChartHost.ChartList,ChartsPage.
 CellSelectors.EntryCellSelector??(ChartsPage.CellSelectors.EntryCellSelector=new Func<object,string[]>(ChartsPage.CellSelectors.Instance.InstalledChartCellNames)));this.ChartPanel.ChartOrdering=ViewModel.OrderVM;
 ChartListView chartPanel
 =this.ChartPanel;
-WindowMessenger messenger=handlers.session;
+WindowMessenger messenger=handlers.messenger;
 Grid grid=this.ChartPanel.rootGrid;
 Telerik.Windows.Controls.RadGridView gridView=
 this.ChartPanel.chartList;
@@ -55,7 +55,7 @@ new Func<object,string[]>(ChartsPage.CellSelectors.Instance.EncCatalogueCellName
 ChartsPage.CellSelectors.EncCellSelector=cellSelector;}
 chartPanel.Highlighter=new ChartListController(messenger,grid,
 gridView,cellSelector);
-this.CatalogueChart.entryPanel.Highlighter=new ChartListController(handlers.session,this.CatalogueChart.rootGrid,this.CatalogueChart.entryPanel.BuysGrid,ChartsPage.
+this.CatalogueChart.entryPanel.Highlighter=new ChartListController(handlers.messenger,this.CatalogueChart.rootGrid,this.CatalogueChart.entryPanel.BuysGrid,ChartsPage.
 CellSelectors.RelevantCellSelector??(ChartsPage.CellSelectors.RelevantCellSelector=new Func<object,string[]>(ChartsPage.CellSelectors.Instance.RelevantCellNames)));theEventHub.RegisterChartTaskHandler(new Action<ChartTask>(this.OnChartTaskRequested));}
 private void SelectDefaultTab(LicenseManager theLicenseManager){if(theLicenseManager.CurrentLicence.SuppressAvcsHoldings)
 {this.RoutesTab.IsSelected=true;
@@ -74,20 +74,20 @@ internal bool BusyUpdating{get{if(!(this.DataContext is ChartDownloadsViewModel 
 
 internal void ReloadDetails()
 {this.TaskView.ViewModel?.CancelUpdate();}private void OnDrop(object sender,DragEventArgs e){UpdateChecker.OnFileDrop(sender,e);}private void OnDragEnter(object sender,DragEventArgs e){UpdateChecker.OnDragOver(sender,e);}
-private class ChartPageHandlers{public ChartsPage page;public WindowMessenger session;public LicenseManager context;internal void OnChartQueryRequested(ErrorReport o,string name){page.SettingsView.ViewModel.ApplyError(o,name);
+private class ChartPageHandlers{public ChartsPage page;public WindowMessenger messenger;public LicenseManager licenseManager;internal void OnChartQueryRequested(ErrorReport report,string name){page.SettingsView.ViewModel.ApplyError(report,name);
 }
 
 internal void OnFallbackRequested()
-{session.SendText(ResourceStrings.GetString(37373));
+{messenger.SendText(ResourceStrings.GetString(37373));
 page.RoutesTab.IsSelected=true;}
 
 internal void OnVisibilityChanged(bool visibility)
 {
 if(visibility)
-{session.SendText(ResourceStrings.GetString(37373));
+{messenger.SendText(ResourceStrings.GetString(37373));
 page.CataloguesTab.Visibility=Visibility.Visible;
 page.CataloguesTab.IsSelected=true;}else{
-page.SelectDefaultTab(context);
+page.SelectDefaultTab(licenseManager);
 page.CataloguesTab.Visibility=Visibility.Collapsed;}}}
 [System.Serializable]
 private sealed class CellSelectors{public static Func<object,string[]>EntryCellSelector;
