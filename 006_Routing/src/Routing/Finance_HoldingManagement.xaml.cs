@@ -20,13 +20,13 @@ namespace Routing
         bool suppressAvcsHoldingManagement = false;
         IEnumerable<InstalledChartEntry> _list = new List<InstalledChartEntry>();
 
-        public HoldingsViewModel(WindowMessenger m, LicenseManager s, PublicationCatalog c)
+        public HoldingsViewModel(WindowMessenger messenger, LicenseManager licenseManager, PublicationCatalog catalog)
         {
             CreateHoldingReportCommand = new RelayCommand2(SaveHoldingReport, CanCreateHoldingReportCommand_DoWork);
-            _catalog = c;
-            _jetcdPath = new PathResolver(s.Senc);
-            _messenger = m;
-            _obbebex = s;
+            _catalog = catalog;
+            _jetcdPath = new PathResolver(licenseManager.Senc);
+            _messenger = messenger;
+            _obbebex = licenseManager;
             // Starting busy keeps the report command disabled until the first refresh completes.
             WorkingHard = true;
         }
@@ -81,13 +81,13 @@ namespace Routing
             }
         }
 
-        void InstalledChanges(IAsyncItem a, UpdateChecker.UpdateEventKind b)
+        void InstalledChanges(IAsyncItem item, UpdateChecker.UpdateEventKind kind)
         {
             // Events that arrive during a load or a status pass are dropped. This includes the
             // window before the first refresh, because the constructor starts with WorkingHard
             // set.
             if (WorkingHard) { return; }
-            if (a is ChartSyncItem)
+            if (item is ChartSyncItem)
             {
                 using (new BusyCursor())
                 {
@@ -160,48 +160,48 @@ namespace Routing
             });
         }
 
-        private void UpdateChartEntry(ref InstalledChartEntry a, IDataSeries b, Catalog c)
+        private void UpdateChartEntry(ref InstalledChartEntry entry, IDataSeries series, Catalog catalog)
         {
-            if(b == null) { return; }
+            if(series == null) { return; }
             // A permit-only entry is rebuilt from the series data. The permit expiry is saved
             // first and restored afterwards, because the new entry would not carry it.
-            if (a.NotHeld)
+            if (entry.NotHeld)
             {
-                var ao = a.Expiry;
+                var expiry = entry.Expiry;
                 // The base issue date comes from the last base version. Last with a predicate
                 // throws if the series has none.
-                a = InstalledChartEntry.Available(new CellRecord()
+                entry = InstalledChartEntry.Available(new CellRecord()
                 {
-                    CellName = b.Name,
-                    Description = b.Title,
-                    Scale = (int)(b.Scale ?? 0),
-                    Edition = b.Items.Last().VersionNumber.Major,
-                    Update = b.Items.Last().VersionNumber.Minor,
-                    Issued = b.Items.Last().IssueDate,
-                    BaseIssued = b.Items.Last(p => p.IsBase).IssueDate,
-                    Withdrawn = SeriesExtensions.IsLatestWithdrawn(b),
+                    CellName = series.Name,
+                    Description = series.Title,
+                    Scale = (int)(series.Scale ?? 0),
+                    Edition = series.Items.Last().VersionNumber.Major,
+                    Update = series.Items.Last().VersionNumber.Minor,
+                    Issued = series.Items.Last().IssueDate,
+                    BaseIssued = series.Items.Last(p => p.IsBase).IssueDate,
+                    Withdrawn = SeriesExtensions.IsLatestWithdrawn(series),
                 }
                 );
-                a.Expiry = ao;
+                entry.Expiry = expiry;
             }
             else
             {
-                a.Description = b.Title;
-                a.IsUpdated = a.IsUpToDate(b.Items.Last());
-                a.Latest = b.Items.Last().VersionNumber.ToString();
+                entry.Description = series.Title;
+                entry.IsUpdated = entry.IsUpToDate(series.Items.Last());
+                entry.Latest = series.Items.Last().VersionNumber.ToString();
                 // The week is shown only when the held version equals the latest one. Otherwise it
                 // is cleared, so a stale week is not left behind.
-                if (a.Held == a.Latest)
+                if (entry.Held == entry.Latest)
                 {
-                    a.UpdatedToWeek = c.WeekNumber.ToString();
+                    entry.UpdatedToWeek = catalog.WeekNumber.ToString();
                 }
                 else
                 {
-                    a.UpdatedToWeek = string.Empty;
+                    entry.UpdatedToWeek = string.Empty;
                 }
             }
 
-            a.Replacements = c.Replacements.GetValues(b.Name);
+            entry.Replacements = catalog.Replacements.GetValues(series.Name);
         }
 
         public void SaveHoldingReport()
@@ -266,18 +266,18 @@ namespace Routing
             _messenger.SendText(ResourceStrings.GetString(31245));
         }
 
-        public void Install(string[] a)
+        public void Install(string[] cellNames)
         {
-            string s = string.Join(ResourceStrings.GetString(2283), a);
-            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31286)).AddField(ResourceStrings.GetString(31335), s));
+            string joined = string.Join(ResourceStrings.GetString(2283), cellNames);
+            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31286)).AddField(ResourceStrings.GetString(31335), joined));
         }
 
-        public void Uninstall(string[] a)
+        public void Uninstall(string[] cellNames)
         {
             try
             {
                 // An empty selection is a no-op. A null array throws and is logged by the catch.
-                if (!a.Any())
+                if (!cellNames.Any())
                 {
                     return;
                 }
