@@ -12,34 +12,34 @@ namespace Routing
         /// <summary>
         /// Zero-pads the array to eight bytes and reads it with machine byte order.
         /// </summary>
-        private static UInt64 ToKey(Byte[] a)
+        private static UInt64 ToKey(Byte[] bytes)
         {
-            Byte[] b = new Byte[8];
-            a.CopyTo(b, 0);
-            return BitConverter.ToUInt64(b, 0);
+            Byte[] padded = new Byte[8];
+            bytes.CopyTo(padded, 0);
+            return BitConverter.ToUInt64(padded, 0);
         }
         /// <summary>
         /// Ids are handed out as 0, 1, 2 and so on, in order of first sight; a repeated key returns
         /// its existing id.
         /// </summary>
-        public Int32 GetOrAddId(Byte[] a)
+        public Int32 GetOrAddId(Byte[] bytes)
         {
-            UInt64 b = ToKey(a);
-            if (ids.ContainsKey(b))
+            UInt64 key = ToKey(bytes);
+            if (ids.ContainsKey(key))
             {
-                return ids[b].Item1;
+                return ids[key].Item1;
             }
-            Int32 c = nextId++;
+            Int32 id = nextId++;
             // Keeps a reference to the first array seen for the key, not a copy.
-            ids.Add(b, Tuple.Create(c, a));
-            return c;
+            ids.Add(key, Tuple.Create(id, bytes));
+            return id;
         }
         /// <summary>
         /// Throws KeyNotFoundException for an array never passed to GetOrAddId.
         /// </summary>
-        public Int32 GetId(Byte[] a)
+        public Int32 GetId(Byte[] bytes)
         {
-            return ids[ToKey(a)].Item1;
+            return ids[ToKey(bytes)].Item1;
         }
         /// <summary>
         /// Equals the number of distinct keys registered so far.

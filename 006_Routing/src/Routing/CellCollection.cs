@@ -13,12 +13,12 @@ namespace Routing
         private readonly List<IDataSeries> cells;
         private readonly TileIndex<CellHandle> index = new TileIndex<CellHandle>(GeoBox.Full());
 
-        internal CellCollection(IEnumerable<IDataSeries> a)
+        internal CellCollection(IEnumerable<IDataSeries> source)
         {
-            cells = new List<IDataSeries>(a);
-            foreach (CellHandle c in cells.Select(cell => new CellHandle(cell)))
+            cells = new List<IDataSeries>(source);
+            foreach (CellHandle handle in cells.Select(cell => new CellHandle(cell)))
             {
-                index.Insert(c);
+                index.Insert(handle);
             }
         }
 
@@ -31,9 +31,9 @@ namespace Routing
         /// The index returns candidate cells; the Pages check on each candidate then removes those
         /// that do not actually overlap the area.
         /// </summary>
-        public IEnumerable<IDataSeries> CellsIntersecting(GeoBox a)
+        public IEnumerable<IDataSeries> CellsIntersecting(GeoBox area)
         {
-            return index.Query(a).Where(handle => handle.Pages.Intersects(a))
+            return index.Query(area).Where(handle => handle.Pages.Intersects(area))
                .Select(handle => handle.Cell);
         }
 
@@ -46,9 +46,9 @@ namespace Routing
         {
             private IDataSeries cell;
 
-            public CellHandle(IDataSeries a)
+            public CellHandle(IDataSeries series)
             {
-                Cell = a;
+                Cell = series;
             }
 
             public IDataSeries Cell

@@ -11,11 +11,11 @@ namespace Routing
 	/// </summary>
 	internal class CellSnapshot : IRateRecord
 	{
-		public CellSnapshot(Catalog a, CellInfo b)
+		public CellSnapshot(Catalog catalog, CellInfo info)
 		{
-			cellInfo = b;
+			cellInfo = info;
 			// The page is looked up once here, so later catalog changes are not reflected in Cell.
-			cell = a.FindPage(b.CellName);
+			cell = catalog.FindPage(info.CellName);
 		}
 
 		public IDataSeries Cell
@@ -106,14 +106,14 @@ namespace Routing
 			{
 			}
 
-			internal FileInfo CreateFileInfo(string a)
+			internal FileInfo CreateFileInfo(string path)
 			{
-				return new FileInfo(a);
+				return new FileInfo(path);
 			}
 
-			internal long GetLength(FileInfo a)
+			internal long GetLength(FileInfo file)
 			{
-				return a.Length;
+				return file.Length;
 			}
 
 			public static readonly Callbacks Instance = new Callbacks();
