@@ -37,25 +37,24 @@ namespace Routing
 						 new XAttribute(nameof(Success), Success)
 						 );
 
-		private static ExportLogEntry FromXml(XElement a)
+		private static ExportLogEntry FromXml(XElement element)
 		{
-			var p = new ExportLogEntry
+			return new ExportLogEntry
 			{
-				TimeStamp = (DateTimeOffset)a.Attribute(nameof(TimeStamp)),
-				Type = (string)a.Attribute(nameof(Type)),
-				Description = (string)a.Attribute(nameof(Description)),
-				Path = (string)a.Attribute(nameof(Path)),
-				Success = (bool)a.Attribute(nameof(Success)),
-				ExportLogPath = a.Attribute(nameof(ExportLogPath)) is XAttribute x ? x.Value : string.Empty
+				TimeStamp = (DateTimeOffset)element.Attribute(nameof(TimeStamp)),
+				Type = (string)element.Attribute(nameof(Type)),
+				Description = (string)element.Attribute(nameof(Description)),
+				Path = (string)element.Attribute(nameof(Path)),
+				Success = (bool)element.Attribute(nameof(Success)),
+				ExportLogPath = element.Attribute(nameof(ExportLogPath)) is XAttribute x ? x.Value : string.Empty
 			};
-			return p;
 		}
 
-		internal static void SaveLog(ObservableCollection<ExportLogEntry> a, Stream s)
+		internal static void SaveLog(ObservableCollection<ExportLogEntry> entries, Stream s)
 		{
 			// Newest first, and only the latest 100 entries are written, so older ones drop out on
 			// every save.
-			new XDocument(new XElement("ExportLog", a.OrderByDescending(x => x.TimeStamp).Take(100).Select(x => x.AsXml()))).Save(s);
+			new XDocument(new XElement("ExportLog", entries.OrderByDescending(x => x.TimeStamp).Take(100).Select(x => x.AsXml()))).Save(s);
 		}
 
 		internal static ObservableCollection<ExportLogEntry> LoadLog(Stream s)

@@ -9,12 +9,12 @@ namespace Routing {
         /// <summary>
         /// The integer selects one flag: 1 grid, 2 labels, 3 legend; other values throw.
         /// </summary>
-        public static bool HasFlag(this ChartFlags a, int b) {
-            switch (b) {
-                case 1: return (a & ChartFlags.ShowGrid) != 0;
-                case 2: return (a & ChartFlags.ShowLabels) != 0;
-                case 3: return (a & ChartFlags.ShowLegend) != 0;
-                default: throw new Exception(String.Format(ResourceStrings.GetString(147946), b));
+        public static bool HasFlag(this ChartFlags flags, int flagNumber) {
+            switch (flagNumber) {
+                case 1: return (flags & ChartFlags.ShowGrid) != 0;
+                case 2: return (flags & ChartFlags.ShowLabels) != 0;
+                case 3: return (flags & ChartFlags.ShowLegend) != 0;
+                default: throw new Exception(String.Format(ResourceStrings.GetString(147946), flagNumber));
             }
         }
     }
