@@ -16,12 +16,12 @@ namespace Routing
 
         public static long MaxLongitudeUnitsLong
         {
-            get { return 1800000000L; }
+            get { return MaxLongitudeUnitsValue; }
         }
 
         public static long MaxLatitudeUnitsLong
         {
-            get { return 900000000L; }
+            get { return MaxLatitudeUnitsValue; }
         }
 
         public static int MaxLongitudeUnits
@@ -72,36 +72,36 @@ namespace Routing
         // tiles overlap. No file gives its size; one degree is used.
         public static int BorderSize => UnitsPerDegreeValue;
 
-        internal static int EncodeLongitude(double a, Severity2 b)
+        internal static int EncodeLongitude(double angle, Severity2 unit)
         {
-            a = Angle4.UnitToDegrees(b, a);
-            if (a < -180.0)
+            angle = Angle4.UnitToDegrees(unit, angle);
+            if (angle < -180.0)
             {
-                a += 360.0;
+                angle += 360.0;
             }
-            else if (a > 180.0)
+            else if (angle > 180.0)
             {
-                a -= 360.0;
+                angle -= 360.0;
             }
             // Wrapping is a single step, so an input outside ±540° stays beyond ±180° here.
             // Convert.ToInt32 rounds half to even and throws OverflowException past int range.
-            return Convert.ToInt32(a * UnitsPerDegree);
+            return Convert.ToInt32(angle * UnitsPerDegree);
         }
 
-        internal static int EncodeLatitude(double a, Severity2 b)
+        internal static int EncodeLatitude(double angle, Severity2 unit)
         {
-            a = Angle4.UnitToDegrees(b, a);
+            angle = Angle4.UnitToDegrees(unit, angle);
             // Clamping to ±90° first keeps the result within ±900000000, so the conversion cannot
             // overflow.
-            return Convert.ToInt32(MercatorGeometry.Clamp<double>(a, -90.0, 90.0) * UnitsPerDegree);
+            return Convert.ToInt32(MercatorGeometry.Clamp<double>(angle, -90.0, 90.0) * UnitsPerDegree);
         }
 
-        internal static int EncodeRawDegrees(double a, Severity2 b)
+        internal static int EncodeRawDegrees(double angle, Severity2 unit)
         {
-            a = Angle4.UnitToDegrees(b, a);
+            angle = Angle4.UnitToDegrees(unit, angle);
             // 214.7° times 10000000 is 2147000000, just under int.MaxValue (2147483647), so the
             // clamp keeps the conversion in range.
-            return Convert.ToInt32(MercatorGeometry.Clamp<double>(a, -214.7, 214.7) * UnitsPerDegree);
+            return Convert.ToInt32(MercatorGeometry.Clamp<double>(angle, -214.7, 214.7) * UnitsPerDegree);
         }
     }
 }
