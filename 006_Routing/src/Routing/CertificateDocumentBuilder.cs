@@ -20,10 +20,10 @@ namespace Routing
         /// <summary>
         /// Initializes a new instance of the CertificateDocumentBuilder class
         /// </summary>
-        /// <param name="a">The report</param>
-        public CertificateDocumentBuilder(PermitReport2 a)
+        /// <param name="permitReport">The report</param>
+        public CertificateDocumentBuilder(PermitReport2 permitReport)
         {
-            report = a;
+            report = permitReport;
         }
         public PdfSaver CreateDocument()
         {

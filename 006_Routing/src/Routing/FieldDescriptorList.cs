@@ -13,24 +13,24 @@ namespace Routing {
         
         private uint bytesRead;
         
-        public FieldDescriptorList(int a, int b, int c, byte[] d) {
+        public FieldDescriptorList(int tagSize, int lengthSize, int positionSize, byte[] bytes) {
             // BytesRead counts the whole buffer including the trailing field terminator.
-            this.BytesRead = ((uint)(d.Length));
+            this.BytesRead = ((uint)(bytes.Length));
             int i = 0;
             // Stops before the final byte, which is the terminator. With widths 4, 3, 4 each entry
             // takes 11 bytes, so a 23-byte buffer yields two entries.
-            for (; (i < (d.Length - 1)); ) {
-                string text0 = Encoding.UTF8.GetString(d, i, a);
-                i = (i + a);
+            for (; (i < (bytes.Length - 1)); ) {
+                string text0 = Encoding.UTF8.GetString(bytes, i, tagSize);
+                i = (i + tagSize);
                 Record2 entry = new Record2();
                 entry.Label = text0;
-                string text1 = Encoding.UTF8.GetString(d, i, b);
-                i = (i + b);
+                string text1 = Encoding.UTF8.GetString(bytes, i, lengthSize);
+                i = (i + lengthSize);
                 // Length and position are ASCII digits; non-numeric text throws FormatException,
                 // and a truncated last entry makes GetString throw.
                 entry.Size = int.Parse(text1, CultureInfo.InvariantCulture);
-                string text2 = Encoding.UTF8.GetString(d, i, c);
-                i = (i + c);
+                string text2 = Encoding.UTF8.GetString(bytes, i, positionSize);
+                i = (i + positionSize);
                 entry.Offset = int.Parse(text2, CultureInfo.InvariantCulture);
                 this.Add(entry);
             }
@@ -47,8 +47,8 @@ namespace Routing {
         
         public override string ToString() {
             StringBuilder stringBuilder = new StringBuilder();
-            foreach (Record2 d in this) {
-                StringBuilder stringBuilder_0 = stringBuilder.Append(d);
+            foreach (Record2 entry in this) {
+                stringBuilder.Append(entry);
             }
             return stringBuilder.ToString();
         }
@@ -59,10 +59,10 @@ namespace Routing {
         public string ToReport() {
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendLine(ResourceStrings.GetString(101579));
-            foreach (Record2 d in this) {
-                stringBuilder.AppendLine((ResourceStrings.GetString(101612) + d.Label));
-                StringBuilder stringBuilder_0 = stringBuilder.AppendLine((ResourceStrings.GetString(101631) + d.Size));
-                StringBuilder stringBuilder_1 = stringBuilder.AppendLine((ResourceStrings.GetString(101676) + d.Offset));
+            foreach (Record2 entry in this) {
+                stringBuilder.AppendLine((ResourceStrings.GetString(101612) + entry.Label));
+                stringBuilder.AppendLine((ResourceStrings.GetString(101631) + entry.Size));
+                stringBuilder.AppendLine((ResourceStrings.GetString(101676) + entry.Offset));
             }
             return stringBuilder.ToString();
         }

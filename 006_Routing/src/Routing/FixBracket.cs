@@ -20,10 +20,10 @@ namespace Routing {
             get; private set;
         }
 
-        public FixBracket(IEnumerable<Fix> a, InterpolatedPoint b, InterpolatedPoint c) {
-            Fixes = a;
-            Tail = b;
-            Head = c;
+        public FixBracket(IEnumerable<Fix> fixes, InterpolatedPoint tail, InterpolatedPoint head) {
+            Fixes = fixes;
+            Tail = tail;
+            Head = head;
         }
         public XElement ToXml() {
             XElement fixesElement = new XElement("Fixes");
