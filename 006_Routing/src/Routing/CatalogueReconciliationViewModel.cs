@@ -15,8 +15,8 @@ namespace Routing
 	internal class CatalogueReconciliationViewModel
 		: NotifyPropertyChangedBase
 	{
-		private readonly LicenseManager m_globals;
-		private readonly WindowMessenger m_settings;
+		private readonly LicenseManager m_licenseManager;
+		private readonly WindowMessenger m_messenger;
 		private ObservableCollection<EncCatalogueEntryVM> m_list = new ObservableCollection<EncCatalogueEntryVM>();
 		private bool m_workingHard = false;
 		private bool m_noCatalogue = false;
@@ -25,22 +25,22 @@ namespace Routing
 		{
 		}
 
-		public CatalogueReconciliationViewModel(LicenseManager g, WindowMessenger s)
+		public CatalogueReconciliationViewModel(LicenseManager licenseManager, WindowMessenger messenger)
 		{
-			m_globals = g;
-			m_settings = s;
+			m_licenseManager = licenseManager;
+			m_messenger = messenger;
 			UpdateChecker.UpdateStatusChanged += ContainerChanged;
 		}
 
 		/// <summary>
 		/// Reloads only for chart sync items from this one provider; other senders are ignored.
 		/// </summary>
-		private void ContainerChanged(IAsyncItem s, UpdateChecker.UpdateEventKind i)
+		private void ContainerChanged(IAsyncItem item, UpdateChecker.UpdateEventKind kind)
 		{
-			if (!(s is ChartSyncItem c))
+			if (!(item is ChartSyncItem syncItem))
 				return;
 
-			if (c.Provider == ProductGuids.ThirdTypeId)
+			if (syncItem.Provider == ProductGuids.ThirdTypeId)
 				LoadCatalogue();
 		}
 
@@ -66,7 +66,7 @@ namespace Routing
 			try
 			{
 				WorkingHard = true;
-				var p = m_globals.ChartReconciliation;
+				var p = m_licenseManager.ChartReconciliation;
 
 				var productionASet = p.Permits;
 				var catalogue = p.GetPrimaryPublication();
@@ -124,7 +124,7 @@ namespace Routing
 		{
 			try
 			{
-				var catalogue = m_globals.ChartReconciliation.GetPrimaryPublication();
+				var catalogue = m_licenseManager.ChartReconciliation.GetPrimaryPublication();
 
 				if (catalogue == null)
 					return;
@@ -152,7 +152,7 @@ namespace Routing
 				c.AddField(nameof(GeoBox.NorthEast), x.NorthEast);
 				c.AddField(nameof(GeoBox.NorthWest), x.NorthWest);
 
-				m_settings.QueueAndNotify(c);
+				m_messenger.QueueAndNotify(c);
 			}
 			catch(Exception e)
 			{
