@@ -13,9 +13,9 @@ namespace Routing
             /// </summary>
             private readonly double degToRad = 0.017453292519943295 ;
 
-            public AlternatePhaseModel(double a)
+            public AlternatePhaseModel(double direction)
             {
-                meanDirection = a;
+                meanDirection = direction;
             }
 
             public double WaveDirection

@@ -57,20 +57,20 @@ namespace Routing
         /// <summary>
         /// Sets only isDeepWater, which is readonly and so cannot change after construction.
         /// </summary>
-        public CumulativeTables(bool a)
+        public CumulativeTables(bool deepWater)
         {
-            isDeepWater = a;
+            isDeepWater = deepWater;
         }
 
         /// <summary>
         /// The first flag sets isDeepWater and cannot change afterwards. When the second flag is
         /// true, the table is reset right away.
         /// </summary>
-        public CumulativeTables(bool a, bool b)
+        public CumulativeTables(bool deepWater, bool useResponseTable)
         {
-            isDeepWater = a;
-            UseResponseTable = b;
-            if (b)
+            isDeepWater = deepWater;
+            UseResponseTable = useResponseTable;
+            if (useResponseTable)
             {
                 // Reset runs before fileLoaded is set, so the object only reports a loaded file
                 // once the table has been reset.

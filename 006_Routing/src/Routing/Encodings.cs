@@ -38,9 +38,9 @@ namespace Routing
         /// Only kind 2 selects UTF-16 little-endian; any other value, including 0 and negative
         /// values, falls back to NamedEncoding.
         /// </summary>
-        internal static Encoding GetEncodingByKind(Int32 a)
+        internal static Encoding GetEncodingByKind(Int32 kind)
         {
-            return (a == 2) ? Utf16Encoding : NamedEncoding;
+            return (kind == 2) ? Utf16Encoding : NamedEncoding;
         }
 
 
