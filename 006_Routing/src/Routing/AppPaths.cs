@@ -18,8 +18,7 @@ namespace Routing
                string path = Path.Combine(AppPaths2.AllAppDataFolder, GribFolderName);
                // The stored preference wins over the default path, so a folder changed in settings
                // is used on every later read.
-               var result = AppConfiguration.GetValue(LocalAppDataFolderKey, GribFolderName, path);
-               return result;
+               return AppConfiguration.GetValue(LocalAppDataFolderKey, GribFolderName, path);
            }
            set => AppConfiguration.SetValue(LocalAppDataFolderKey, GribFolderName, value);
        }

@@ -125,8 +125,7 @@ namespace Routing
             // Upper-casing makes lookups case-insensitive, so "abc" and "ABC" share one entry.
             // ToUpper uses the current culture, so the same id can map to a different key under
             // another culture.
-            string iId = instanceId.ToUpper();
-            return iId;
+            return instanceId.ToUpper();
         }
 
         /// <summary>

@@ -184,8 +184,7 @@ namespace Routing
 
             // A fresh visited map is used for every call, so nothing visited during one resolution
             // carries into the next.
-            var depth = ComputeDependencyDepth(ref flag, new Dictionary<ColumnKey, bool>(), depths, key);
-            return depth;
+            return ComputeDependencyDepth(ref flag, new Dictionary<ColumnKey, bool>(), depths, key);
         }
 
         private void CheckSequence(Guard guard, Package package, ColumnKey key, bool useFirstSheet, bool isPrimary)

@@ -666,8 +666,7 @@ namespace Routing
 			double a = costheta * Longitude.Cos();
 			double b = costheta * Longitude.Sin();
 			double c = Math.Sin( theta );
-			Coordinate5 r = Coordinate5.FromComponents( a, b, c );
-			return r;
+			return Coordinate5.FromComponents( a, b, c );
 		}
 
 		Coordinate3 IResultProvider.GetResult()

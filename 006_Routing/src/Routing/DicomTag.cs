@@ -309,15 +309,13 @@ namespace Routing
         public bool IsExactDate()
         {
             DateTime dateTime;
-            bool result = TryParseExactDate(out dateTime);
-            return result;
+            return TryParseExactDate(out dateTime);
         }
 
         public bool IsLooseDate()
         {
             DateTime dateTime;
-            bool result = TryParseLooseDate(out dateTime);
-            return result;
+            return TryParseLooseDate(out dateTime);
         }
 
         public DateTime GetExactDate()

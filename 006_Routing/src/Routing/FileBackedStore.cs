@@ -94,8 +94,7 @@ namespace Routing
 		    XElement x = XElement.Load(modFile);
 
 		    // A missing attribute casts to null instead of throwing.
-		    DateTime? returnDate = (DateTime?)x.Attribute(SchemaValues.DateModifiedValue);
-		    return returnDate;
+		    return (DateTime?)x.Attribute(SchemaValues.DateModifiedValue);
 	    }
 
         internal void SaveContent(string data, DateTime lastUpdateDate)

@@ -126,8 +126,7 @@ namespace Routing
             }
 
             // Installed and permit-only entries are interleaved by cell name.
-            var allcharts = datalist.OrderBy(f => f.CellName).ToList();
-            return allcharts;
+            return datalist.OrderBy(f => f.CellName).ToList();
         }
 
         

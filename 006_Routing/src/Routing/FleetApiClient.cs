@@ -35,8 +35,7 @@ namespace Routing
 			using (HttpResponseMessage response = await this.GetResponseAsync(this.httpClient, url, cancelToken))
 			{
 				response.EnsureSuccessStatusCode();
-				IEnumerable<VesselInfo> vessels = await response.Content.ReadAsAsync<IEnumerable<VesselInfo>>();
-				return vessels;
+				return await response.Content.ReadAsAsync<IEnumerable<VesselInfo>>();
 			}
 		}
 
@@ -108,8 +107,7 @@ namespace Routing
 				FleetApiClient.ConfigureClient(client, session);
 				response = await client.GetAsync(url, cancelToken);
 			}
-			HttpResponseMessage result = response;
-			return result;
+			return response;
 		}
 
 		internal async Task EnsureAuthenticatedAsync()
