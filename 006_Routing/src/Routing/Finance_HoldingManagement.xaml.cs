@@ -43,20 +43,20 @@ namespace Routing
             try
             {
                 InstalledChartEntry.RefreshExpiryThreshold();
-                var ss = _catalog.Permits;
+                var registry = _catalog.Permits;
 
                 if (System.IO.File.Exists(_jetcdPath.MscdPath))
                 {
-                    var fi = new System.IO.FileInfo(_jetcdPath.HoldingsPath);
+                    var holdingsFile = new System.IO.FileInfo(_jetcdPath.HoldingsPath);
                     // A missing or zero-length holdings file is extracted again before parsing.
                     // Otherwise ChartCatalog would read an empty file.
-                    if ((fi.Exists == false || (fi.Exists == true && fi.Length == 0)))
+                    if ((holdingsFile.Exists == false || (holdingsFile.Exists == true && holdingsFile.Length == 0)))
                     {
                         await ChartDownloadService.RefreshCellDirectoryAsync(_jetcdPath.Root);
                     }
 
-                    ChartCatalog mscd = new ChartCatalog(_jetcdPath.HoldingsPath);
-                    this.List = LoadInstalledCharts(ss, mscd);
+                    ChartCatalog chartCatalog = new ChartCatalog(_jetcdPath.HoldingsPath);
+                    this.List = LoadInstalledCharts(registry, chartCatalog);
                     SetUpdateStatus();
                     WorkingHard = false;
                     // The handler is attached only on the first successful refresh with a
@@ -72,7 +72,7 @@ namespace Routing
                     // Without the catalogue file, only permits can be listed, and no update status
                     // is applied.
                     WorkingHard = false;
-                    List = ss.Permits.Select(p => InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)).ToList();
+                    List = registry.Permits.Select(p => InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)).ToList();
                 }
             }
             catch (Exception ex)
@@ -98,25 +98,25 @@ namespace Routing
             }
         }
 
-        private static List<InstalledChartEntry> LoadInstalledCharts(PermitRegistry ss, ChartCatalog mscd)
+        private static List<InstalledChartEntry> LoadInstalledCharts(PermitRegistry registry, ChartCatalog catalog)
         {
             var permits = new Dictionary<string, InstalledChartEntry>();
             // Dictionary.Add throws on a repeated permit key. The exception reaches the catch in
             // RefreshAsync.
-            ss.Permits.ForEach(p => permits.Add(p.Key, InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)));
+            registry.Permits.ForEach(p => permits.Add(p.Key, InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)));
 
             var datalist = new List<InstalledChartEntry>();
 
-            foreach (var a in mscd.Charts)
+            foreach (var chart in catalog.Charts)
             {
-                var fdf = InstalledChartEntry.Installed(a);
-                if (permits.ContainsKey(a.CellName))
+                var entry = InstalledChartEntry.Installed(chart);
+                if (permits.ContainsKey(chart.CellName))
                 {
-                    var pe = permits[a.CellName];
-                    fdf.Expiry = pe.Expiry;
-                    permits.Remove(a.CellName);
+                    var permitEntry = permits[chart.CellName];
+                    entry.Expiry = permitEntry.Expiry;
+                    permits.Remove(chart.CellName);
                 }
-                datalist.Add(fdf);
+                datalist.Add(entry);
             }
 
             // The permits left here have no installed cell, so they appear as permit-only entries.
@@ -138,19 +138,19 @@ namespace Routing
         void SetUpdateStatus()
         {
 
-            var replacements = _catalog.GetPublications();
+            var publications = _catalog.GetPublications();
             List = List.Select(f => {
 
                 // The first publication that contains the cell wins. Later publications are never
                 // consulted for that cell.
-                foreach(var n in replacements)
+                foreach(var publication in publications)
                 {
-                    var sm = n.FindPage(f.CellName);
-                    if(sm != null)
+                    var series = publication.FindPage(f.CellName);
+                    if(series != null)
                     {
                         // f is the lambda's own parameter, so replacing it by ref only changes the
                         // value that the projection returns.
-                        UpdateChartEntry(ref f, sm, n);
+                        UpdateChartEntry(ref f, series, publication);
                         break;
                     }
                 }
