@@ -11,20 +11,20 @@ namespace Routing
 	/// </summary>
 	public class ArrivalListItem
 	{
-		public ArrivalListItem(Waypoint4 p, DateTimeOffset now)
+		public ArrivalListItem(Waypoint4 waypoint, DateTimeOffset now)
 		{
-			if (string.IsNullOrWhiteSpace(p.Name))
+			if (string.IsNullOrWhiteSpace(waypoint.Name))
 			{
-				Display = "Planned Passage: " + FormatDateTimeWithTz(p.Eta);
+				Display = "Planned Passage: " + FormatDateTimeWithTz(waypoint.Eta);
 			}
 			else
 			{
-				Display = p.Name + " " + FormatDateTimeWithTz(p.Eta);
+				Display = waypoint.Name + " " + FormatDateTimeWithTz(waypoint.Eta);
 			}
 
-			Id = p.Id;
+			Id = waypoint.Id;
 			// A waypoint without an ETA never counts as after now.
-			After = p.Eta.HasValue && p.Eta.Value > now;
+			After = waypoint.Eta.HasValue && waypoint.Eta.Value > now;
 		}
 
 		public string Display { get; private set; }

@@ -184,10 +184,10 @@ namespace Routing
 
 
             public DataDictionaryCache(
-                System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, VesselLoadCase>>>> a)
+                System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, System.Collections.Generic.SortedDictionary<double, VesselLoadCase>>>> tree)
             {
 
-                spectrumTree = a;
+                spectrumTree = tree;
 
                 InitializeGrid();
             }

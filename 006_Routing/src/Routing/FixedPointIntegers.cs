@@ -144,11 +144,11 @@ namespace Routing
         private byte b3;
 
         /// <exclude />
-        public IeeeFloat32(float a)
+        public IeeeFloat32(float value)
         {
             // Bytes are normalised to little-endian first so the reversed assignment below always
             // yields big-endian storage.
-            byte[] floatBytes = BitConverter.GetBytes(a);
+            byte[] floatBytes = BitConverter.GetBytes(value);
 
             if (!BitConverter.IsLittleEndian)
             {
@@ -208,19 +208,19 @@ namespace Routing
     {
         private UInt16Pair cb;
 
-        public SignMagnitudeInt16(short a)
+        public SignMagnitudeInt16(short value)
         {
-            if (a < 0)
+            if (value < 0)
             {
                 // Sets the sign bit on the magnitude of a negative value.
-                this.cb = UInt16Pair.FromUInt16((ushort)(-a |
+                this.cb = UInt16Pair.FromUInt16((ushort)(-value |
                                                         UInt16Pair.ToUInt16(
                                                             UInt16Pair
                                                                 .SignBit)));
             }
             else
             {
-                this.cb = UInt16Pair.FromUInt16((ushort)a);
+                this.cb = UInt16Pair.FromUInt16((ushort)value);
             }
         }
 
