@@ -141,37 +141,36 @@ namespace Routing {
         public static void DumpBytes(this byte[] bytes, bool printAll = true, int bytesPerLine = 20, [System.Runtime.CompilerServices.CallerMemberName] string caller = "")
         {
             System.Console.WriteLine("\n{0}, {1}", bytes.Length, caller);
-            var zzz = bytes
+            var lines = bytes
                 .Select((p, i) => new { p, i })
                 .GroupBy(x => x.i / bytesPerLine)
                 .Select(x => x.Select(y => y.p).ToList())
                 .ToList();
             // The shortened form prints the first two and last two lines, so it is only used when
             // there are at least ten lines.
-            if(printAll || zzz.Count < 10)
+            if(printAll || lines.Count < 10)
             {
-                foreach (var z in zzz)
+                foreach (var line in lines)
                 {
-                    PrintLine(z);
+                    PrintLine(line);
                 }
             }
             else
             {
-                PrintLine(zzz[0]);
-                PrintLine(zzz[1]);
+                PrintLine(lines[0]);
+                PrintLine(lines[1]);
                 System.Console.WriteLine("...");
-                PrintLine(zzz[zzz.Count - 2]);
-                PrintLine(zzz[zzz.Count - 1]);
+                PrintLine(lines[lines.Count - 2]);
+                PrintLine(lines[lines.Count - 1]);
             }
         }
 
         private static void PrintLine(IEnumerable<byte> line)
         {
-            List<byte> xxx = line.ToList();
-            System.Console.Write("{0}  ", string.Join(" ", xxx.Select(x => string.Format("{0:X2}", x))));
+            List<byte> values = line.ToList();
+            System.Console.Write("{0}  ", string.Join(" ", values.Select(x => string.Format("{0:X2}", x))));
             System.Console.Write(';');
-            string zz = "";
-            System.Console.WriteLine(string.Join(zz, xxx.Select(x =>
+            System.Console.WriteLine(string.Join("", values.Select(x =>
             {
                 char ch = (char)x;
                 // Values 30 and 31 are shown as a pilcrow, and any other control value as a dot,

@@ -63,15 +63,15 @@ namespace Routing
 				NamedSize[] array2 = array;
 				int num = 0;
 
-				string att = ResourceStrings.GetString(373752);
-				IEnumerable<string> b1 = cellInfo.FilePaths;
+				string label = ResourceStrings.GetString(373752);
+				IEnumerable<string> paths = cellInfo.FilePaths;
 				// The delegates are cached in static fields on first use; FileInfo.Length throws
 				// FileNotFoundException if a listed file no longer exists.
-				Func<string, FileInfo> ho1 = Callbacks.FileInfoFactory ?? (Callbacks.FileInfoFactory = new Func<string, FileInfo>(Callbacks.Instance.CreateFileInfo));
-				IEnumerable<FileInfo> e1 = Enumerable.Select(b1, ho1);
-				Func<FileInfo, long> obj2 = Callbacks.FileLengthSelector ?? (Callbacks.FileLengthSelector = new Func<FileInfo, long>(Callbacks.Instance.GetLength));
-				long e2 = Enumerable.Sum<FileInfo>(e1, obj2);
-				NamedSize namedSize = new NamedSize(att, e2);
+				Func<string, FileInfo> fileInfoFactory = Callbacks.FileInfoFactory ?? (Callbacks.FileInfoFactory = new Func<string, FileInfo>(Callbacks.Instance.CreateFileInfo));
+				IEnumerable<FileInfo> files = Enumerable.Select(paths, fileInfoFactory);
+				Func<FileInfo, long> lengthSelector = Callbacks.FileLengthSelector ?? (Callbacks.FileLengthSelector = new Func<FileInfo, long>(Callbacks.Instance.GetLength));
+				long totalLength = Enumerable.Sum<FileInfo>(files, lengthSelector);
+				NamedSize namedSize = new NamedSize(label, totalLength);
 				array2[num] = namedSize;
 				return new List<NamedSize>(array).AsReadOnly();
 			}
