@@ -15,19 +15,17 @@ namespace Routing {
         /// </summary>
         public DownloadPlan(GeoBox area, String Name = "view") {
             RequestString = new List<string>();
-            GeoBox v = area;
             this.Name = Name;
-            if (v.Intersects(Coverages.NorthIceRect)) {
+            if (area.Intersects(Coverages.NorthIceRect)) {
                 RequestString.Add(ResourceStrings.GetString(3519));
             }
-            if (v.Intersects(Coverages.SouthIceRect)) {
+            if (area.Intersects(Coverages.SouthIceRect)) {
                 RequestString.Add(ResourceStrings.GetString(3580));
             }            
 
             // Tile requests are a fixed resource prefix followed by the tile key; distinct keys
             // give distinct strings, which the route merge relies on.
-            var z = Coverages.Tiles.Where(c => c.Value.Intersects(v)).Select(c => ResourceStrings.GetString(2941)  + c.Key);
-            RequestString.AddRange(z);
+            RequestString.AddRange(Coverages.Tiles.Where(c => c.Value.Intersects(area)).Select(c => ResourceStrings.GetString(2941)  + c.Key));
         }
 
         readonly List<string> RequestString = new List<string>();
@@ -51,12 +49,12 @@ namespace Routing {
         public static DownloadPlan FromRoute(Route5 route) {
             List<DownloadPlan> requests = new List<DownloadPlan>();
             for (var i = 0; i < route.Waypoints.Count-1; i++) {
-                var w = route.Waypoints[i];
-                var e = route.Waypoints[i+1];
-                var greatCircle = w.Leg?.GreatCircle == true;
+                var start = route.Waypoints[i];
+                var end = route.Waypoints[i+1];
+                var greatCircle = start.Leg?.GreatCircle == true;
                 var length = greatCircle
-                    ? new GeodesicLine(Coordinate3.FromAngles(w.Lat, w.Lon, Severity2.None), Coordinate3.FromAngles(e.Lat, e.Lon, Severity2.None)).GetLength()
-                    : new GreatCircleArc(Coordinate3.FromAngles(w.Lat, w.Lon, Severity2.None), Coordinate3.FromAngles(e.Lat, e.Lon, Severity2.None)).GetLength();
+                    ? new GeodesicLine(Coordinate3.FromAngles(start.Lat, start.Lon, Severity2.None), Coordinate3.FromAngles(end.Lat, end.Lon, Severity2.None)).GetLength()
+                    : new GreatCircleArc(Coordinate3.FromAngles(start.Lat, start.Lon, Severity2.None), Coordinate3.FromAngles(end.Lat, end.Lon, Severity2.None)).GetLength();
                 // The sampling distance is a quarter of the leg length, and the step between
                 // samples a quarter of that; a 4000 leg gives 1000 and 250.
                 var dist = Length2.Multiply(length, 0.25);
@@ -68,18 +66,18 @@ namespace Routing {
                 }
                 IEnumerable<GeoPoint> path;
                 if (greatCircle) {
-                    path = SegmentSplitter.SimplifyPath(GeoPoint.FromDegrees(w.Lat, w.Lon), GeoPoint.FromDegrees(e.Lat, e.Lon), cutoff);
+                    path = SegmentSplitter.SimplifyPath(GeoPoint.FromDegrees(start.Lat, start.Lon), GeoPoint.FromDegrees(end.Lat, end.Lon), cutoff);
                 }
                 else {
-                    path = IntermediatePoints(w, e);
+                    path = IntermediatePoints(start, end);
                 }
                 var boxes = RouteBuilder3.Pairwise(path)
                     .Select(p => RouteBuilder3.SampleArc(p.Item1, p.Item2, cutoff))
                     .SelectMany(p => p)
                     .ToArray()
                     .Select(p => GenerateForIntermediate(p, dist));
-                foreach (var l in boxes) {
-                    requests.Add(new DownloadPlan(l,ResourceStrings.GetString(3510)));
+                foreach (var box in boxes) {
+                    requests.Add(new DownloadPlan(box,ResourceStrings.GetString(3510)));
                 }                                            
             }
             // Per-sample plans repeat the same tiles; they are merged into one list keeping only
@@ -127,9 +125,9 @@ namespace Routing {
         /// Non-great-circle legs are represented by their two endpoints only; the arc sampling then
         /// fills in points between them.
         /// </summary>
-        private static List<GeoPoint> IntermediatePoints(Waypoint4 a, Waypoint4 b)
+        private static List<GeoPoint> IntermediatePoints(Waypoint4 start, Waypoint4 end)
         {
-            return new List<GeoPoint>(2) {GeoPoint.FromDegrees(a.Lat, a.Lon), GeoPoint.FromDegrees(b.Lat,b.Lon)};
+            return new List<GeoPoint>(2) {GeoPoint.FromDegrees(start.Lat, start.Lon), GeoPoint.FromDegrees(end.Lat,end.Lon)};
         }
     }
 }
