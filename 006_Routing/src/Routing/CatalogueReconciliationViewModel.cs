@@ -131,28 +131,28 @@ namespace Routing
 
 				// Starts from an invalid box so the first Join takes the page bounds; if nothing
 				// joins, the empty check below sends no message.
-				GeoBox x = GeoBox.Invalid();
+				GeoBox extent = GeoBox.Invalid();
 
-				foreach (var i in args)
+				foreach (var pageName in args)
 				{
-					var p = catalogue.FindPage(i);
+					var page = catalogue.FindPage(pageName);
 
-					if(p != null)
-						x = x.Union(p.Extent.Bounds);
+					if(page != null)
+						extent = extent.Union(page.Extent.Bounds);
 
 				}
 
-				if (x.IsEmpty)
+				if (extent.IsEmpty)
 					return;
 
 				const string CheckExtents = nameof(CheckExtents);
-				var c = new XmlMessage(CheckExtents);
-				c.AddField(nameof(GeoBox.SouthWest), x.SouthWest);
-				c.AddField(nameof(GeoBox.SouthEast), x.SouthEast);
-				c.AddField(nameof(GeoBox.NorthEast), x.NorthEast);
-				c.AddField(nameof(GeoBox.NorthWest), x.NorthWest);
+				var message = new XmlMessage(CheckExtents);
+				message.AddField(nameof(GeoBox.SouthWest), extent.SouthWest);
+				message.AddField(nameof(GeoBox.SouthEast), extent.SouthEast);
+				message.AddField(nameof(GeoBox.NorthEast), extent.NorthEast);
+				message.AddField(nameof(GeoBox.NorthWest), extent.NorthWest);
 
-				m_messenger.QueueAndNotify(c);
+				m_messenger.QueueAndNotify(message);
 			}
 			catch(Exception e)
 			{

@@ -71,13 +71,13 @@ namespace Routing
 			
 			// Copying to a local first means a concurrent change to the field cannot slip in
 			// between the null check and the call.
-			var s2 = _onDelete;
-			if (s2 == null)
+			var onDelete = _onDelete;
+			if (onDelete == null)
 			{
 				return;
 			}
 
-			s2();
+			onDelete();
 		}
 
 		private ChartListItem CreateItem(IPackageResolver resolver, MissionField field)
