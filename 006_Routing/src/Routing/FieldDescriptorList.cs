@@ -20,18 +20,18 @@ namespace Routing {
             // Stops before the final byte, which is the terminator. With widths 4, 3, 4 each entry
             // takes 11 bytes, so a 23-byte buffer yields two entries.
             for (; (i < (bytes.Length - 1)); ) {
-                string text0 = Encoding.UTF8.GetString(bytes, i, tagSize);
+                string label = Encoding.UTF8.GetString(bytes, i, tagSize);
                 i = (i + tagSize);
                 Record2 entry = new Record2();
-                entry.Label = text0;
-                string text1 = Encoding.UTF8.GetString(bytes, i, lengthSize);
+                entry.Label = label;
+                string sizeText = Encoding.UTF8.GetString(bytes, i, lengthSize);
                 i = (i + lengthSize);
                 // Length and position are ASCII digits; non-numeric text throws FormatException,
                 // and a truncated last entry makes GetString throw.
-                entry.Size = int.Parse(text1, CultureInfo.InvariantCulture);
-                string text2 = Encoding.UTF8.GetString(bytes, i, positionSize);
+                entry.Size = int.Parse(sizeText, CultureInfo.InvariantCulture);
+                string offsetText = Encoding.UTF8.GetString(bytes, i, positionSize);
                 i = (i + positionSize);
-                entry.Offset = int.Parse(text2, CultureInfo.InvariantCulture);
+                entry.Offset = int.Parse(offsetText, CultureInfo.InvariantCulture);
                 this.Add(entry);
             }
         }

@@ -131,9 +131,9 @@ namespace Routing
                 HaveAvailableInformation = true;
             }
 
-            catch (Exception c)
+            catch (Exception e)
             {
-                ErrorDetail = c.Message;
+                ErrorDetail = e.Message;
                 ErrorContext = Strings.CheckBreakErrContext;
             }
 
