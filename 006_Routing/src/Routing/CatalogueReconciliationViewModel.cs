@@ -15,7 +15,7 @@ namespace Routing
 	internal class CatalogueReconciliationViewModel
 		: NotifyPropertyChangedBase
 	{
-		private readonly LicenseManager m_licenseManager;
+		private readonly LicenseManager m_globals;
 		private readonly WindowMessenger m_messenger;
 		private ObservableCollection<EncCatalogueEntryVM> m_list = new ObservableCollection<EncCatalogueEntryVM>();
 		private bool m_workingHard = false;
@@ -27,7 +27,7 @@ namespace Routing
 
 		public CatalogueReconciliationViewModel(LicenseManager licenseManager, WindowMessenger messenger)
 		{
-			m_licenseManager = licenseManager;
+			m_globals = licenseManager;
 			m_messenger = messenger;
 			UpdateChecker.UpdateStatusChanged += ContainerChanged;
 		}
@@ -66,7 +66,7 @@ namespace Routing
 			try
 			{
 				WorkingHard = true;
-				var p = m_licenseManager.ChartReconciliation;
+				var p = m_globals.ChartReconciliation;
 
 				var productionASet = p.Permits;
 				var catalogue = p.GetPrimaryPublication();
@@ -124,7 +124,7 @@ namespace Routing
 		{
 			try
 			{
-				var catalogue = m_licenseManager.ChartReconciliation.GetPrimaryPublication();
+				var catalogue = m_globals.ChartReconciliation.GetPrimaryPublication();
 
 				if (catalogue == null)
 					return;
