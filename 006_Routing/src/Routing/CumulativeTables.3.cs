@@ -90,12 +90,12 @@ namespace Routing
 						var splits = line.Split(';');
 						// Each field has one separator replaced and is then parsed with a fixed
 						// culture, so parsing does not depend on the machine locale.
-						var d = Double.Parse(splits[0].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
-						var t = Double.Parse(splits[1].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
+						var draught = Double.Parse(splits[0].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
+						var angle = Double.Parse(splits[1].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
 						var omega0 = Double.Parse(splits[2].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
 						var omegaE = Double.Parse(splits[3].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
 						var sigmaAw = Double.Parse(splits[4].Replace(ResourceStrings.GetString(2283), ResourceStrings.GetString(61712)), new CultureInfo(ResourceStrings.GetString(113956), false));
-						this.SetBoundaries(d, t, omega0, omegaE, sigmaAw);
+						this.SetBoundaries(draught, angle, omega0, omegaE, sigmaAw);
 					}
 				}
 			}
