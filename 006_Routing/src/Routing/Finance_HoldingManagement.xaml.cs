@@ -20,13 +20,13 @@ namespace Routing
         bool suppressAvcsHoldingManagement = false;
         IEnumerable<InstalledChartEntry> _list = new List<InstalledChartEntry>();
 
-        public HoldingsViewModel(WindowMessenger m, LicenseManager s, PublicationCatalog c)
+        public HoldingsViewModel(WindowMessenger messenger, LicenseManager licenseManager, PublicationCatalog catalog)
         {
             CreateHoldingReportCommand = new RelayCommand2(SaveHoldingReport, CanCreateHoldingReportCommand_DoWork);
-            _catalog = c;
-            _jetcdPath = new PathResolver(s.Senc);
-            _messenger = m;
-            _obbebex = s;
+            _catalog = catalog;
+            _jetcdPath = new PathResolver(licenseManager.Senc);
+            _messenger = messenger;
+            _obbebex = licenseManager;
             // Starting busy keeps the report command disabled until the first refresh completes.
             WorkingHard = true;
         }
@@ -43,20 +43,20 @@ namespace Routing
             try
             {
                 InstalledChartEntry.RefreshExpiryThreshold();
-                var ss = _catalog.Permits;
+                var registry = _catalog.Permits;
 
                 if (System.IO.File.Exists(_jetcdPath.MscdPath))
                 {
-                    var fi = new System.IO.FileInfo(_jetcdPath.HoldingsPath);
+                    var holdingsFile = new System.IO.FileInfo(_jetcdPath.HoldingsPath);
                     // A missing or zero-length holdings file is extracted again before parsing.
                     // Otherwise ChartCatalog would read an empty file.
-                    if ((fi.Exists == false || (fi.Exists == true && fi.Length == 0)))
+                    if ((holdingsFile.Exists == false || (holdingsFile.Exists == true && holdingsFile.Length == 0)))
                     {
                         await ChartDownloadService.RefreshCellDirectoryAsync(_jetcdPath.Root);
                     }
 
-                    ChartCatalog mscd = new ChartCatalog(_jetcdPath.HoldingsPath);
-                    this.List = LoadInstalledCharts(ss, mscd);
+                    ChartCatalog chartCatalog = new ChartCatalog(_jetcdPath.HoldingsPath);
+                    this.List = LoadInstalledCharts(registry, chartCatalog);
                     SetUpdateStatus();
                     WorkingHard = false;
                     // The handler is attached only on the first successful refresh with a
@@ -72,7 +72,7 @@ namespace Routing
                     // Without the catalogue file, only permits can be listed, and no update status
                     // is applied.
                     WorkingHard = false;
-                    List = ss.Permits.Select(p => InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)).ToList();
+                    List = registry.Permits.Select(p => InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)).ToList();
                 }
             }
             catch (Exception ex)
@@ -81,13 +81,13 @@ namespace Routing
             }
         }
 
-        void InstalledChanges(IAsyncItem a, UpdateChecker.UpdateEventKind b)
+        void InstalledChanges(IAsyncItem item, UpdateChecker.UpdateEventKind kind)
         {
             // Events that arrive during a load or a status pass are dropped. This includes the
             // window before the first refresh, because the constructor starts with WorkingHard
             // set.
             if (WorkingHard) { return; }
-            if (a is ChartSyncItem)
+            if (item is ChartSyncItem)
             {
                 using (new BusyCursor())
                 {
@@ -98,25 +98,25 @@ namespace Routing
             }
         }
 
-        private static List<InstalledChartEntry> LoadInstalledCharts(PermitRegistry ss, ChartCatalog mscd)
+        private static List<InstalledChartEntry> LoadInstalledCharts(PermitRegistry registry, ChartCatalog catalog)
         {
             var permits = new Dictionary<string, InstalledChartEntry>();
             // Dictionary.Add throws on a repeated permit key. The exception reaches the catch in
             // RefreshAsync.
-            ss.Permits.ForEach(p => permits.Add(p.Key, InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)));
+            registry.Permits.ForEach(p => permits.Add(p.Key, InstalledChartEntry.OnlyHavePermit(p.Key, (DateTimeOffset)p.Expiry)));
 
             var datalist = new List<InstalledChartEntry>();
 
-            foreach (var a in mscd.Charts)
+            foreach (var chart in catalog.Charts)
             {
-                var fdf = InstalledChartEntry.Installed(a);
-                if (permits.ContainsKey(a.CellName))
+                var entry = InstalledChartEntry.Installed(chart);
+                if (permits.ContainsKey(chart.CellName))
                 {
-                    var pe = permits[a.CellName];
-                    fdf.Expiry = pe.Expiry;
-                    permits.Remove(a.CellName);
+                    var permitEntry = permits[chart.CellName];
+                    entry.Expiry = permitEntry.Expiry;
+                    permits.Remove(chart.CellName);
                 }
-                datalist.Add(fdf);
+                datalist.Add(entry);
             }
 
             // The permits left here have no installed cell, so they appear as permit-only entries.
@@ -126,8 +126,7 @@ namespace Routing
             }
 
             // Installed and permit-only entries are interleaved by cell name.
-            var allcharts = datalist.OrderBy(f => f.CellName).ToList();
-            return allcharts;
+            return datalist.OrderBy(f => f.CellName).ToList();
         }
 
         
@@ -139,19 +138,19 @@ namespace Routing
         void SetUpdateStatus()
         {
 
-            var replacements = _catalog.GetPublications();
+            var publications = _catalog.GetPublications();
             List = List.Select(f => {
 
                 // The first publication that contains the cell wins. Later publications are never
                 // consulted for that cell.
-                foreach(var n in replacements)
+                foreach(var publication in publications)
                 {
-                    var sm = n.FindPage(f.CellName);
-                    if(sm != null)
+                    var series = publication.FindPage(f.CellName);
+                    if(series != null)
                     {
                         // f is the lambda's own parameter, so replacing it by ref only changes the
                         // value that the projection returns.
-                        UpdateChartEntry(ref f, sm, n);
+                        UpdateChartEntry(ref f, series, publication);
                         break;
                     }
                 }
@@ -160,48 +159,48 @@ namespace Routing
             });
         }
 
-        private void UpdateChartEntry(ref InstalledChartEntry a, IDataSeries b, Catalog c)
+        private void UpdateChartEntry(ref InstalledChartEntry entry, IDataSeries series, Catalog catalog)
         {
-            if(b == null) { return; }
+            if(series == null) { return; }
             // A permit-only entry is rebuilt from the series data. The permit expiry is saved
             // first and restored afterwards, because the new entry would not carry it.
-            if (a.NotHeld)
+            if (entry.NotHeld)
             {
-                var ao = a.Expiry;
+                var expiry = entry.Expiry;
                 // The base issue date comes from the last base version. Last with a predicate
                 // throws if the series has none.
-                a = InstalledChartEntry.Available(new CellRecord()
+                entry = InstalledChartEntry.Available(new CellRecord()
                 {
-                    CellName = b.Name,
-                    Description = b.Title,
-                    Scale = (int)(b.Scale ?? 0),
-                    Edition = b.Items.Last().VersionNumber.Major,
-                    Update = b.Items.Last().VersionNumber.Minor,
-                    Issued = b.Items.Last().IssueDate,
-                    BaseIssued = b.Items.Last(p => p.IsBase).IssueDate,
-                    Withdrawn = SeriesExtensions.IsLatestWithdrawn(b),
+                    CellName = series.Name,
+                    Description = series.Title,
+                    Scale = (int)(series.Scale ?? 0),
+                    Edition = series.Items.Last().VersionNumber.Major,
+                    Update = series.Items.Last().VersionNumber.Minor,
+                    Issued = series.Items.Last().IssueDate,
+                    BaseIssued = series.Items.Last(p => p.IsBase).IssueDate,
+                    Withdrawn = SeriesExtensions.IsLatestWithdrawn(series),
                 }
                 );
-                a.Expiry = ao;
+                entry.Expiry = expiry;
             }
             else
             {
-                a.Description = b.Title;
-                a.IsUpdated = a.IsUpToDate(b.Items.Last());
-                a.Latest = b.Items.Last().VersionNumber.ToString();
+                entry.Description = series.Title;
+                entry.IsUpdated = entry.IsUpToDate(series.Items.Last());
+                entry.Latest = series.Items.Last().VersionNumber.ToString();
                 // The week is shown only when the held version equals the latest one. Otherwise it
                 // is cleared, so a stale week is not left behind.
-                if (a.Held == a.Latest)
+                if (entry.Held == entry.Latest)
                 {
-                    a.UpdatedToWeek = c.WeekNumber.ToString();
+                    entry.UpdatedToWeek = catalog.WeekNumber.ToString();
                 }
                 else
                 {
-                    a.UpdatedToWeek = string.Empty;
+                    entry.UpdatedToWeek = string.Empty;
                 }
             }
 
-            a.Replacements = c.Replacements.GetValues(b.Name);
+            entry.Replacements = catalog.Replacements.GetValues(series.Name);
         }
 
         public void SaveHoldingReport()
@@ -266,18 +265,18 @@ namespace Routing
             _messenger.SendText(ResourceStrings.GetString(31245));
         }
 
-        public void Install(string[] a)
+        public void Install(string[] cellNames)
         {
-            string s = string.Join(ResourceStrings.GetString(2283), a);
-            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31286)).AddField(ResourceStrings.GetString(31335), s));
+            string joined = string.Join(ResourceStrings.GetString(2283), cellNames);
+            _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31286)).AddField(ResourceStrings.GetString(31335), joined));
         }
 
-        public void Uninstall(string[] a)
+        public void Uninstall(string[] cellNames)
         {
             try
             {
                 // An empty selection is a no-op. A null array throws and is logged by the catch.
-                if (!a.Any())
+                if (!cellNames.Any())
                 {
                     return;
                 }
