@@ -54,12 +54,12 @@ namespace Routing
 
     private GridPoint _origin;
 
-    internal RoutePlanner4(Projection a, LatLngRect b)
+    internal RoutePlanner4(Projection projection, LatLngRect limits)
     {
-      _projection = a;
+      _projection = projection;
       _speed = Length3.FromMeters(Constants.GetDouble(9528));
 
-      _limits = !b.IsEmpty ? b : LatLngRect.CreateFull();
+      _limits = !limits.IsEmpty ? limits : LatLngRect.CreateFull();
       _displayMode = (DisplayMode)Constants.GetInt(9536);
       _legNumber = Constants.GetInt(9540);
       _center = new HexCoordinate(Constants.GetDouble(9544), Constants.GetDouble(9552), (Phase2)Constants.GetInt(9560));
@@ -113,10 +113,10 @@ namespace Routing
     }
 
 
-    public void Append(LatLngRect a)
+    public void Append(LatLngRect area)
     {
-      var latitudeSpan = Math.Abs(_projection.Forward(a.North) - _projection.Forward(a.South));
-      var centerY = (_projection.Forward(a.North) + _projection.Forward(a.South)) / Constants.GetDouble(7948);
+      var latitudeSpan = Math.Abs(_projection.Forward(area.North) - _projection.Forward(area.South));
+      var centerY = (_projection.Forward(area.North) + _projection.Forward(area.South)) / Constants.GetDouble(7948);
       var centerLatitude = _projection.Inverse(centerY);
       var verticalExtent = latitudeSpan * Constants.GetDouble(7956) * Constants.GetDouble(7964);
       var route = Route;
@@ -124,7 +124,7 @@ namespace Routing
       var speed = Speed;
       var verticalLevel = verticalExtent / (height * speed.GetMeters());
 
-      var longitudeSpan = a.LongitudeSpan;
+      var longitudeSpan = area.LongitudeSpan;
       var horizontalExtent = longitudeSpan.Degrees * Constants.GetDouble(7972) * Constants.GetDouble(7980);
       route = Route;
       var width = route.Width;
@@ -140,55 +140,55 @@ namespace Routing
 
       SetLegIndex(legNumber, GridPoint.Invalid);
 
-      SetDistance(GeoCoordinate.Create2(centerLatitude, a.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Invalid);
+      SetDistance(GeoCoordinate.Create2(centerLatitude, area.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Invalid);
 
-      _visibleRect = a;
+      _visibleRect = area;
     }
 
-    private void Transform(out FloatPoint a, in HexCoordinate b)
+    private void Transform(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
       // Longitude is unwrapped against the centre first, so a point just across the date line
       // lands beside the centre on screen instead of a full circle away.
-      double longitudeOffset = UnwrapLongitude(b.RawLongitude, _center.RawLongitude) - _center.RawLongitude;
+      double longitudeOffset = UnwrapLongitude(coordinate.RawLongitude, _center.RawLongitude) - _center.RawLongitude;
       // Latitude goes through the projection before the offset is taken, so vertical distance
       // follows projected units and not raw degrees; _centerY must already hold Forward of the
       // centre latitude.
-      double latitudeOffset = (Forward(b.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
+      double latitudeOffset = (Forward(coordinate.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
       // Forward transform: rotation and scale in _m00.._m11 applied to the offset, then shifted to
       // _origin. Unproject undoes it with _inv00.._inv11, so both sets must be rebuilt together.
-      a.X = (float)(_m00 * longitudeOffset + _m01 * latitudeOffset + _origin.X);
-      a.Y = (float)(_m10 * longitudeOffset + _m11 * latitudeOffset + _origin.Y);
+      screenPoint.X = (float)(_m00 * longitudeOffset + _m01 * latitudeOffset + _origin.X);
+      screenPoint.Y = (float)(_m10 * longitudeOffset + _m11 * latitudeOffset + _origin.Y);
     }
 
-    private FloatPoint Transform(in PathSample a)
+    private FloatPoint Transform(in PathSample sample)
     {
       // A PathSample already holds its longitude unwrapped against the centre, so no further
       // unwrapping is done here.
-      double longitudeOffset = a.GetDistance() - _center.RawLongitude;
+      double longitudeOffset = sample.GetDistance() - _center.RawLongitude;
 
-      var point = a.GetPoint();
+      var point = sample.GetPoint();
       double latitudeOffset = (Forward(point.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
       return new FloatPoint((float)(_m00 * longitudeOffset + _m01 * latitudeOffset + _origin.X), (float)(_m10 * longitudeOffset + _m11 * latitudeOffset + _origin.Y));
     }
 
-    public bool TryProjectGeo(out FloatPoint a, in GeoCoordinate b)
+    public bool TryProjectGeo(out FloatPoint screenPoint, in GeoCoordinate position)
     {
-      var coordinate = new HexCoordinate(b);
-      return TryProjectWaypoint(out a, in coordinate);
+      var coordinate = new HexCoordinate(position);
+      return TryProjectWaypoint(out screenPoint, in coordinate);
     }
 
     /// <summary>
     /// The point is always transformed, even when it is rejected, so callers still get a pixel for
     /// points outside the view.
     /// </summary>
-    public bool TryProjectWaypoint(out FloatPoint a, in HexCoordinate b)
+    public bool TryProjectWaypoint(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
-      Transform(out a, in b);
+      Transform(out screenPoint, in coordinate);
       // A point counts only if it lies inside the visible rectangle and its pixel falls in the
       // view bounds but not in the excluded area.
-      if (_visibleRect.Contains(b))
+      if (_visibleRect.Contains(coordinate))
       {
-        var pixel = new GridPoint((int)a.X, (int)a.Y);
+        var pixel = new GridPoint((int)screenPoint.X, (int)screenPoint.Y);
         if (_viewBounds.Contains(pixel) && !_excludedArea.Contains(pixel))
         {
           return Constants.GetInt(8008) != 0;
@@ -197,22 +197,22 @@ namespace Routing
       return Constants.GetInt(8012) != 0;
     }
 
-    public FloatPoint ProjectToPoint(in HexCoordinate a)
+    public FloatPoint ProjectToPoint(in HexCoordinate coordinate)
     {
-      FloatPoint b;
-      Transform(out b, in a);
-      return b;
+      FloatPoint screenPoint;
+      Transform(out screenPoint, in coordinate);
+      return screenPoint;
     }
 
     /// <summary>
     /// Converts a pixel back to a coordinate. The result is always written, wrapped into range,
     /// even when the method reports failure.
     /// </summary>
-    public bool TryUnproject(out HexCoordinate a, in FloatPoint b)
+    public bool TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
     {
       long latitude = Constants.GetInt(8016);
       long longitude = Constants.GetInt(8020);
-      Unproject(ref latitude, ref longitude, in b);
+      Unproject(ref latitude, ref longitude, in screenPoint);
       // A single wrap covers ordinary overshoot past the date line; the loops further down handle
       // anything further out.
       if (longitude > CoordinateConverter.HalfCircle)
@@ -237,15 +237,15 @@ namespace Routing
           longitude += CoordinateConverter.FullCircle;
         }
 
-        a = new HexCoordinate((int)latitude, (int)longitude);
+        coordinate = new HexCoordinate((int)latitude, (int)longitude);
         return Constants.GetInt(8024) != 0;
       }
       else
       {
-        a = new HexCoordinate((int)latitude, (int)longitude);
-        if (_visibleRect.Contains(a))
+        coordinate = new HexCoordinate((int)latitude, (int)longitude);
+        if (_visibleRect.Contains(coordinate))
         {
-          var pixel = new GridPoint((int)b.X, (int)b.Y);
+          var pixel = new GridPoint((int)screenPoint.X, (int)screenPoint.Y);
           if (_viewBounds.Contains(pixel))
           {
             // Inside the view, the point succeeds or fails according to whether its pixel lies in
@@ -262,47 +262,47 @@ namespace Routing
     /// Clips every interval into one polyline set. Invalid intervals add nothing; the result
     /// reports whether any segment was produced.
     /// </summary>
-    public bool TryFindAll(out PolylineSet a, IEnumerable<Interval> b)
+    public bool TryFindAll(out PolylineSet lines, IEnumerable<Interval> intervals)
     {
-      a = default;
-      foreach (var interval in b)
+      lines = default;
+      foreach (var interval in intervals)
       {
-        ClipInterval(ref a, interval);
+        ClipInterval(ref lines, interval);
       }
-      a.TrimLast();
-      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8040);
+      lines.TrimLast();
+      return (lines.IsEmpty ? 1 : 0) == Constants.GetInt(8040);
     }
 
-    public bool TryFind(out PolylineSet a, Interval b)
+    public bool TryFind(out PolylineSet lines, Interval interval)
     {
-      a = default;
-      ClipInterval(ref a, b);
-      a.TrimLast();
-      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8044);
+      lines = default;
+      ClipInterval(ref lines, interval);
+      lines.TrimLast();
+      return (lines.IsEmpty ? 1 : 0) == Constants.GetInt(8044);
     }
 
     /// <summary>
     /// The interval kind chooses the tolerance and the recursion budget passed to Subdivide.
     /// </summary>
-    private void ClipInterval(ref PolylineSet a, Interval b)
+    private void ClipInterval(ref PolylineSet lines, Interval interval)
     {
-      if (b.IsValid)
+      if (interval.IsValid)
       {
-        var start = new ClipResult(b.Start, this);
-        var end = new ClipResult(b.End, this);
-        var clipper = new LineClipper(b, new FloatBounds(_window.Window));
-        var kind = b.Kind;
+        var start = new ClipResult(interval.Start, this);
+        var end = new ClipResult(interval.End, this);
+        var clipper = new LineClipper(interval, new FloatBounds(_window.Window));
+        var kind = interval.Kind;
         if (kind == 0)
         {
-          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8052), Constants.GetInt(8060));
+          Subdivide(ref lines, clipper, start, end, Constants.GetDouble(8052), Constants.GetInt(8060));
         }
         else if (kind == (ToggleState3)Constants.GetInt(8048))
         {
-          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8064), Constants.GetInt(8072));
+          Subdivide(ref lines, clipper, start, end, Constants.GetDouble(8064), Constants.GetInt(8072));
         }
         else
         {
-          Subdivide(ref a, clipper, start, end, Constants.GetDouble(8076), Constants.GetInt(8084));
+          Subdivide(ref lines, clipper, start, end, Constants.GetDouble(8076), Constants.GetInt(8084));
         }
       }
     }
@@ -315,13 +315,13 @@ namespace Routing
       }
     }
 
-    public bool TryLoad(out PolylineSet a, IRecordSource<HexCoordinate> b)
+    public bool TryLoad(out PolylineSet lines, IRecordSource<HexCoordinate> source)
     {
-      a = default;
+      lines = default;
 
       // The source is asked only for records within the current window's geographic bounds. A null
       // enumerator or an empty sequence gives an empty result.
-      var enumerator = b.Enumerate(_window.Bounds);
+      var enumerator = source.Enumerate(_window.Bounds);
       if (enumerator == null)
       {
         return Constants.GetInt(8096) != 0;
@@ -339,26 +339,26 @@ namespace Routing
         while (enumerator.MoveNext())
         {
           var current = new PathSample(enumerator.Current, _center.RawLongitude, _window);
-          AddPolylinePoint(ref a, points, previous, current, _window);
+          AddPolylinePoint(ref lines, points, previous, current, _window);
           previous = current;
         }
         // Points left after the last edge form the final run and are flushed here.
         if (points.Count > Constants.GetInt(8104))
         {
-          FlushPolyline(ref a, points);
+          FlushPolyline(ref lines, points);
         }
-        a.TrimLast();
-        return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8108);
+        lines.TrimLast();
+        return (lines.IsEmpty ? 1 : 0) == Constants.GetInt(8108);
       }
       return Constants.GetInt(8100) != 0;
     }
 
-    public bool TryFind(out RingSet2 a, IRangeQuery<HexCoordinate> b)
+    public bool TryFind(out RingSet2 rings, IRangeQuery<HexCoordinate> query)
     {
-      a = default;
+      rings = default;
       // Area queries use the end window bounds together with the start window bounds, while
       // clipping uses the end window.
-      var sequence = b.Query(Midpoint, _endWindow.Bounds, _startWindow.Bounds);
+      var sequence = query.Query(Midpoint, _endWindow.Bounds, _startWindow.Bounds);
       if (sequence == null)
       {
         return Constants.GetInt(8112) != 0;
@@ -394,117 +394,117 @@ namespace Routing
         }
         AddOpenEdge(ref clipper, previous, first, _endWindow);
       }
-      clipper.Flush(ref a, default(PolylineSet));
-      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8120);
+      clipper.Flush(ref rings, default(PolylineSet));
+      return (rings.IsEmpty ? 1 : 0) == Constants.GetInt(8120);
     }
 
-    public bool TrySelect(out RingSet2 a, Polygon2 b)
+    public bool TrySelect(out RingSet2 rings, Polygon2 polygon)
     {
-      a = default;
+      rings = default;
 
       Polygon2 first;
       Polygon2 second;
       // Split reports how many parts the polygon splits into against the start window. Zero means
       // nothing to draw; two means the polygon crosses the date line and each part is ringed
       // separately.
-      switch (b.Split(out first, out second, _startWindow.Bounds))
+      switch (polygon.Split(out first, out second, _startWindow.Bounds))
       {
         case 0:
           return Constants.GetInt(8124) != 0;
         case 1:
           var points = first.BuildSegments(TargetSpeed);
-          BuildRing(ref a, points);
+          BuildRing(ref rings, points);
           break;
         case 2:
           var firstPoints = first.BuildSegments(TargetSpeed);
-          BuildRing(ref a, firstPoints);
+          BuildRing(ref rings, firstPoints);
 
           var secondPoints = second.BuildSegments(TargetSpeed);
-          BuildRing(ref a, secondPoints);
+          BuildRing(ref rings, secondPoints);
           break;
         default:
           throw new ArithmeticException(Messages.GetString(108));
       }
-      return (a.IsEmpty ? 1 : 0) == Constants.GetInt(8128);
+      return (rings.IsEmpty ? 1 : 0) == Constants.GetInt(8128);
     }
 
-    public RingSet2 Summarize(List<HexCoordinate> a)
+    public RingSet2 Summarize(List<HexCoordinate> points)
     {
-      RingSet2 b = default;
-      BuildRing(ref b, a);
-      return b;
+      RingSet2 rings = default;
+      BuildRing(ref rings, points);
+      return rings;
     }
 
     /// <summary>
     /// Rings with too few points are skipped. The first sample seeds the clipper, and a closing
     /// edge back to it finishes the ring.
     /// </summary>
-    private void BuildRing(ref RingSet2 a, List<HexCoordinate> b)
+    private void BuildRing(ref RingSet2 rings, List<HexCoordinate> points)
     {
-      if (b.Count < Constants.GetInt(8152))
+      if (points.Count < Constants.GetInt(8152))
       {
         return;
       }
-      PathSample first = new PathSample(b.First(), _center.RawLongitude, _startWindow);
+      PathSample first = new PathSample(points.First(), _center.RawLongitude, _startWindow);
       PathSample previous = new PathSample(first);
       var clipper = new RegionClipper(_startWindow.Window, _direction, Transform(in first));
-      for (int i = Constants.GetInt(8156); i < b.Count; i += Constants.GetInt(8160))
+      for (int i = Constants.GetInt(8156); i < points.Count; i += Constants.GetInt(8160))
       {
-        PathSample current = new PathSample(b[i], _center.RawLongitude, _startWindow);
+        PathSample current = new PathSample(points[i], _center.RawLongitude, _startWindow);
         AddRingEdge(ref clipper, in previous, in current, in _startWindow);
         previous = current;
       }
       AddRingEdge(ref clipper, in previous, in first, in _startWindow);
-      clipper.Flush(ref a, default(PolylineSet));
+      clipper.Flush(ref rings, default(PolylineSet));
     }
 
     /// <summary>
     /// Two longitudes unwrapped against the same reference that differ by more than half a circle
     /// are taken to lie on opposite sides of the date line.
     /// </summary>
-    private bool CrossesAntimeridian(HexCoordinate a, HexCoordinate b, int c)
+    private bool CrossesAntimeridian(HexCoordinate a, HexCoordinate b, int referenceLongitude)
     {
-      var first = UnwrapLongitude(a.RawLongitude, c);
-      var second = UnwrapLongitude(b.RawLongitude, c);
+      var first = UnwrapLongitude(a.RawLongitude, referenceLongitude);
+      var second = UnwrapLongitude(b.RawLongitude, referenceLongitude);
       return Math.Abs(first - second) > CoordinateConverter.HalfCircle;
     }
 
     /// <summary>
-    /// Adaptive subdivision of a line between two clip results: i is the remaining recursion budget
-    /// and e the deviation tolerance. Segments that cross the date line are never drawn directly;
+    /// Adaptive subdivision of a line between two clip results: depth is the remaining recursion budget
+    /// and tolerance the deviation tolerance. Segments that cross the date line are never drawn directly;
     /// they are split until each piece lies on one side or is dropped.
     /// </summary>
-    private void Subdivide(ref PolylineSet a, LineClipper b, ClipResult c, ClipResult d, double e, int i)
+    private void Subdivide(ref PolylineSet lines, LineClipper clipper, ClipResult start, ClipResult end, double tolerance, int depth)
     {
-      var crosses = CrossesAntimeridian(c.Window, d.Window, _center.RawLongitude);
-      if (i <= Constants.GetInt(8164))
+      var crosses = CrossesAntimeridian(start.Window, end.Window, _center.RawLongitude);
+      if (depth <= Constants.GetInt(8164))
       {
         if (!crosses)
         {
-          b.ClipLine(ref a, c.Point, d.Point);
+          clipper.ClipLine(ref lines, start.Point, end.Point);
         }
         return;
       }
-      FloatPoint startPoint = c.Point;
-      double x1 = startPoint.X, y1 = c.Point.Y, x2 = d.Point.X, y2 = d.Point.Y, lengthSquared = Math.Pow(x2 - x1, Constants.GetDouble(8168)) + Math.Pow(y2 - y1, Constants.GetDouble(8176));
+      FloatPoint startPoint = start.Point;
+      double x1 = startPoint.X, y1 = start.Point.Y, x2 = end.Point.X, y2 = end.Point.Y, lengthSquared = Math.Pow(x2 - x1, Constants.GetDouble(8168)) + Math.Pow(y2 - y1, Constants.GetDouble(8176));
       // Short segments with a small budget are drawn straight, without further splitting.
-      if (lengthSquared < Constants.GetDouble(8184) && i < Constants.GetInt(8192))
+      if (lengthSquared < Constants.GetDouble(8184) && depth < Constants.GetInt(8192))
       {
         if (!crosses)
         {
-          b.ClipLine(ref a, c.Point, d.Point);
+          clipper.ClipLine(ref lines, start.Point, end.Point);
         }
         return;
       }
       // The middle point comes from the path's own interpolation, so it can stray from the chord
       // midpoint when the path is curved on screen.
-      ClipResult middle = new ClipResult(b.Range.Step(c.Context, d.Context), this);
+      ClipResult middle = new ClipResult(clipper.Range.Step(start.Context, end.Context), this);
       if (crosses)
       {
-        if (i < Constants.GetInt(8196))
+        if (depth < Constants.GetInt(8196))
         {
-          var startLongitude = c.Window.RawLongitude;
-          var endLongitude = d.Window.RawLongitude;
+          var startLongitude = start.Window.RawLongitude;
+          var endLongitude = end.Window.RawLongitude;
           var gap = Difference(startLongitude, endLongitude);
           // For a crossing segment with little budget left, pieces whose longitude gap is tiny or
           // close to a full circle are dropped, since they add nothing visible.
@@ -513,8 +513,8 @@ namespace Routing
             return;
           }
         }
-        Subdivide(ref a, b, c, middle, e, i - Constants.GetInt(8212));
-        Subdivide(ref a, b, middle, d, e, i - Constants.GetInt(8216));
+        Subdivide(ref lines, clipper, start, middle, tolerance, depth - Constants.GetInt(8212));
+        Subdivide(ref lines, clipper, middle, end, tolerance, depth - Constants.GetInt(8216));
       }
       else
       {
@@ -564,7 +564,7 @@ namespace Routing
         // squared chord length; the floor in Math.Max stops division by zero for degenerate
         // chords.
         var deviation = Math.Pow((px - midX) * (y1 - y2) - (py - midY) * (x1 - x2), Constants.GetDouble(8304)) / Math.Max(lengthSquared, Constants.GetDouble(8312));
-        if (i < Constants.GetInt(8320) && deviation < e)
+        if (depth < Constants.GetInt(8320) && deviation < tolerance)
         {
           // The window is grown by a margin taken from the deviation, so a curved half that bulges
           // into view is not discarded wrongly.
@@ -572,27 +572,27 @@ namespace Routing
           float margin = (float)(Math.Sqrt(deviation) * Constants.GetDouble(8324));
           expanded = FloatBounds.Expand(expanded, new FloatBounds(margin, margin, margin, margin));
 
-          if (keepFirst && ((c.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (c.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (c.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (c.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
+          if (keepFirst && ((start.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (start.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (start.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (start.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
           {
             keepFirst = (byte)Constants.GetInt(8332) != 0;
           }
-          if (keepSecond && ((d.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (d.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (d.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (d.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
+          if (keepSecond && ((end.Point.Y < expanded.MinY && middle.Point.Y < expanded.MinY) || (end.Point.X < expanded.MinX && middle.Point.X < expanded.MinX) || (end.Point.X > expanded.MaxX && middle.Point.X > expanded.MaxX) || (end.Point.Y > expanded.MaxY && middle.Point.Y > expanded.MaxY)))
           {
             keepSecond = (byte)Constants.GetInt(8336) != 0;
           }
         }
         // Deviation is small enough to draw the kept halves as straight lines.
-        if (deviation < Constants.GetDouble(8340) && e < Constants.GetDouble(8348) && e >= Constants.GetDouble(8356))
+        if (deviation < Constants.GetDouble(8340) && tolerance < Constants.GetDouble(8348) && tolerance >= Constants.GetDouble(8356))
         {
           if (!crosses)
           {
             if (keepFirst)
             {
-              b.ClipLine(ref a, c.Point, middle.Point);
+              clipper.ClipLine(ref lines, start.Point, middle.Point);
             }
             if (keepSecond)
             {
-              b.ClipLine(ref a, middle.Point, d.Point);
+              clipper.ClipLine(ref lines, middle.Point, end.Point);
             }
           }
           return;
@@ -603,22 +603,22 @@ namespace Routing
           // detail goes where the curve is longest.
           if (Math.Pow(px - x1, Constants.GetDouble(8364)) + Math.Pow(py - y1, Constants.GetDouble(8372)) < Math.Pow(px - x2, Constants.GetDouble(8380)) + Math.Pow(py - y2, Constants.GetDouble(8388)))
           {
-            Subdivide(ref a, b, c, middle, deviation, i / Constants.GetInt(8396));
-            Subdivide(ref a, b, middle, d, deviation, i - Constants.GetInt(8400));
+            Subdivide(ref lines, clipper, start, middle, deviation, depth / Constants.GetInt(8396));
+            Subdivide(ref lines, clipper, middle, end, deviation, depth - Constants.GetInt(8400));
           }
           else
           {
-            Subdivide(ref a, b, c, middle, deviation, i - Constants.GetInt(8404));
-            Subdivide(ref a, b, middle, d, deviation, i / Constants.GetInt(8408));
+            Subdivide(ref lines, clipper, start, middle, deviation, depth - Constants.GetInt(8404));
+            Subdivide(ref lines, clipper, middle, end, deviation, depth / Constants.GetInt(8408));
           }
         }
         else if (keepFirst)
         {
-          Subdivide(ref a, b, c, middle, deviation, i - Constants.GetInt(8412));
+          Subdivide(ref lines, clipper, start, middle, deviation, depth - Constants.GetInt(8412));
         }
         else if (keepSecond)
         {
-          Subdivide(ref a, b, middle, d, deviation, i - Constants.GetInt(8416));
+          Subdivide(ref lines, clipper, middle, end, deviation, depth - Constants.GetInt(8416));
         }
       }
     }
@@ -641,55 +641,55 @@ namespace Routing
     /// Adds one edge of a polyline to the current run. Runs are flushed into the set whenever the
     /// path leaves the window or crosses the date line.
     /// </summary>
-    private void AddPolylinePoint(ref PolylineSet a, List<HexCoordinate> b, PathSample c, PathSample d, SearchWindow e)
+    private void AddPolylinePoint(ref PolylineSet lines, List<HexCoordinate> points, PathSample previous, PathSample current, SearchWindow window)
     {
       // The edge jumps the date line: the run is closed at the crossing when the previous point
       // was inside, and a new run is opened at the crossing when the current point is inside.
-      if (Math.Abs(d.GetDistance() - c.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
       {
-        if (d.GetIndex() == 0 || c.GetIndex() == 0)
+        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
         {
-          if (c.GetIndex() == 0)
+          if (previous.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in c, in d, e);
-            b.Add(crossing);
-            FlushPolyline(ref a, b);
-            b.Clear();
+            var crossing = CrossingPoint(in previous, in current, window);
+            points.Add(crossing);
+            FlushPolyline(ref lines, points);
+            points.Clear();
           }
-          if (d.GetIndex() == 0)
+          if (current.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in d, in c, e);
-            b.Add(crossing);
-            b.Add(d.GetPoint());
+            var crossing = CrossingPoint(in current, in previous, window);
+            points.Add(crossing);
+            points.Add(current.GetPoint());
           }
         }
       }
-      else if ((d.GetIndex() & c.GetIndex()) == 0)
+      else if ((current.GetIndex() & previous.GetIndex()) == 0)
       {
-        if (c.GetIndex() != 0)
+        if (previous.GetIndex() != 0)
         {
-          var entry = ClipToWindow(in d, in c, c.GetIndex(), in e);
+          var entry = ClipToWindow(in current, in previous, previous.GetIndex(), in window);
           // The clipped entry point is kept only if it really lands inside the window, or if the
           // other end is inside.
-          if (d.GetIndex() == 0 || ComputeOutcode(entry.RawLatitude, UnwrapLongitude(entry.RawLongitude, _center.RawLongitude), e) == 0)
+          if (current.GetIndex() == 0 || ComputeOutcode(entry.RawLatitude, UnwrapLongitude(entry.RawLongitude, _center.RawLongitude), window) == 0)
           {
-            b.Add(entry);
+            points.Add(entry);
           }
         }
-        if (d.GetIndex() != 0)
+        if (current.GetIndex() != 0)
         {
-          var exit = ClipToWindow(in c, in d, d.GetIndex(), in e);
-          if (c.GetIndex() == 0 || ComputeOutcode(exit.RawLatitude, UnwrapLongitude(exit.RawLongitude, _center.RawLongitude), e) == 0)
+          var exit = ClipToWindow(in previous, in current, current.GetIndex(), in window);
+          if (previous.GetIndex() == 0 || ComputeOutcode(exit.RawLatitude, UnwrapLongitude(exit.RawLongitude, _center.RawLongitude), window) == 0)
           {
-            b.Add(exit);
+            points.Add(exit);
           }
           // Leaving the window ends the run.
-          FlushPolyline(ref a, b);
-          b.Clear();
+          FlushPolyline(ref lines, points);
+          points.Clear();
         }
         else
         {
-          b.Add(d.GetPoint());
+          points.Add(current.GetPoint());
         }
       }
     }
@@ -698,22 +698,22 @@ namespace Routing
     /// Runs shorter than the minimum are skipped, so no zero-length segments are emitted.
     /// Consecutive points become joined segments.
     /// </summary>
-    private void FlushPolyline(ref PolylineSet a, List<HexCoordinate> b)
+    private void FlushPolyline(ref PolylineSet lines, List<HexCoordinate> points)
     {
-      if (b.Count < Constants.GetInt(8420))
+      if (points.Count < Constants.GetInt(8420))
       {
         return;
       }
-      a.EnsureCapacity(b.Count);
+      lines.EnsureCapacity(points.Count);
       FloatPoint previous;
-      var point = b[Constants.GetInt(8424)];
+      var point = points[Constants.GetInt(8424)];
       Transform(out previous, in point);
-      for (int i = Constants.GetInt(8428); i < b.Count; i += Constants.GetInt(8432))
+      for (int i = Constants.GetInt(8428); i < points.Count; i += Constants.GetInt(8432))
       {
-        point = b[i];
+        point = points[i];
         FloatPoint current;
         Transform(out current, in point);
-        a.AddSegment(previous, current);
+        lines.AddSegment(previous, current);
         previous = current;
       }
     }
@@ -723,150 +723,150 @@ namespace Routing
     /// window centre's longitude above or below the centre latitude. These depth counts let the
     /// clipper tell whether the window lies inside the ring even when no edge is visible.
     /// </summary>
-    private void AddRingEdge(ref RegionClipper a, in PathSample b, in PathSample c, in SearchWindow d)
+    private void AddRingEdge(ref RegionClipper clipper, in PathSample previous, in PathSample current, in SearchWindow window)
     {
-      if (Math.Abs(c.GetDistance() - b.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
       {
-        if (c.GetIndex() == 0 || b.GetIndex() == 0)
+        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
         {
-          if (b.GetIndex() == 0)
+          if (previous.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in b, in c, d);
+            var crossing = CrossingPoint(in previous, in current, window);
             FloatPoint exitPoint;
             Transform(out exitPoint, in crossing);
-            a.ClipSegment(exitPoint);
-            a.StartNewGroup();
+            clipper.ClipSegment(exitPoint);
+            clipper.StartNewGroup();
           }
-          if (c.GetIndex() == 0)
+          if (current.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in c, in b, d);
+            var crossing = CrossingPoint(in current, in previous, window);
             FloatPoint entryPoint;
             Transform(out entryPoint, in crossing);
-            a.ProcessPoint(entryPoint);
-            a.ClipSegment(entryPoint);
+            clipper.ProcessPoint(entryPoint);
+            clipper.ClipSegment(entryPoint);
 
-            var point = c.GetPoint();
+            var point = current.GetPoint();
             FloatPoint nextPoint;
             Transform(out nextPoint, in point);
-            a.ClipSegment(nextPoint);
+            clipper.ClipSegment(nextPoint);
           }
         }
       }
       else
       {
-        if ((c.GetIndex() & b.GetIndex()) == 0)
+        if ((current.GetIndex() & previous.GetIndex()) == 0)
         {
-          if (b.GetIndex() != 0)
+          if (previous.GetIndex() != 0)
           {
-            a.ProcessPoint(Transform(in b));
+            clipper.ProcessPoint(Transform(in previous));
           }
-          if (c.GetIndex() != 0)
+          if (current.GetIndex() != 0)
           {
-            a.ClipSegment(Transform(in c));
-            a.StartNewGroup();
+            clipper.ClipSegment(Transform(in current));
+            clipper.StartNewGroup();
           }
           else
           {
-            a.ClipSegment(Transform(in c));
+            clipper.ClipSegment(Transform(in current));
           }
         }
         // Count only when the edge crosses the centre longitude.
-        if (c.GetDistance() > d.endIndex != b.GetDistance() > d.endIndex)
+        if (current.GetDistance() > window.endIndex != previous.GetDistance() > window.endIndex)
         {
-          bool currentAbove = c.GetPoint().RawLatitude > d.startIndex;
-          bool previousAbove = b.GetPoint().RawLatitude > d.startIndex;
+          bool currentAbove = current.GetPoint().RawLatitude > window.startIndex;
+          bool previousAbove = previous.GetPoint().RawLatitude > window.startIndex;
           // Both ends lie on the same side of the centre latitude, so that side decides which
           // depth counter changes; the direction of travel decides the sign.
           if (currentAbove == previousAbove)
           {
             if (currentAbove)
             {
-              if (c.GetDistance() > d.endIndex)
+              if (current.GetDistance() > window.endIndex)
               {
-                a.IncrementHorizontalDepth();
+                clipper.IncrementHorizontalDepth();
               }
               else
               {
-                a.DecrementHorizontalDepth();
+                clipper.DecrementHorizontalDepth();
               }
             }
-            else if (c.GetDistance() < d.endIndex)
+            else if (current.GetDistance() < window.endIndex)
             {
-              a.IncrementVerticalDepth();
+              clipper.IncrementVerticalDepth();
             }
             else
             {
-              a.DecrementVerticalDepth();
+              clipper.DecrementVerticalDepth();
             }
           }
           else if (previousAbove || currentAbove)
           {
-            if (IsLeftOf(in b, in c, d.startIndex, d.endIndex))
+            if (IsLeftOf(in previous, in current, window.startIndex, window.endIndex))
             {
-              if (c.GetDistance() > d.endIndex)
+              if (current.GetDistance() > window.endIndex)
               {
-                a.IncrementHorizontalDepth();
+                clipper.IncrementHorizontalDepth();
               }
               else
               {
-                a.DecrementHorizontalDepth();
+                clipper.DecrementHorizontalDepth();
               }
             }
-            else if (c.GetDistance() < d.endIndex)
+            else if (current.GetDistance() < window.endIndex)
             {
-              a.IncrementVerticalDepth();
+              clipper.IncrementVerticalDepth();
             }
             else
             {
-              a.DecrementVerticalDepth();
+              clipper.DecrementVerticalDepth();
             }
           }
         }
       }
     }
 
-    private void AddOpenEdge(ref RegionClipper a, PathSample b, PathSample c, SearchWindow d)
+    private void AddOpenEdge(ref RegionClipper clipper, PathSample previous, PathSample current, SearchWindow window)
     {
-      if (Math.Abs(c.GetDistance() - b.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
       {
-        if (c.GetIndex() == 0 || b.GetIndex() == 0)
+        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
         {
-          if (b.GetIndex() == 0)
+          if (previous.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in b, in c, d);
+            var crossing = CrossingPoint(in previous, in current, window);
             FloatPoint exitPoint;
             Transform(out exitPoint, in crossing);
-            a.ClipSegment(exitPoint);
-            a.StartNewGroup();
+            clipper.ClipSegment(exitPoint);
+            clipper.StartNewGroup();
           }
-          if (c.GetIndex() == 0)
+          if (current.GetIndex() == 0)
           {
-            var crossing = CrossingPoint(in c, in b, d);
+            var crossing = CrossingPoint(in current, in previous, window);
             FloatPoint entryPoint;
             Transform(out entryPoint, in crossing);
-            a.ProcessPoint(entryPoint);
-            a.ClipSegment(entryPoint);
-            var point = c.GetPoint();
+            clipper.ProcessPoint(entryPoint);
+            clipper.ClipSegment(entryPoint);
+            var point = current.GetPoint();
             FloatPoint nextPoint;
             Transform(out nextPoint, in point);
-            a.ClipSegment(nextPoint);
+            clipper.ClipSegment(nextPoint);
           }
         }
       }
-      else if ((c.GetIndex() & b.GetIndex()) == 0)
+      else if ((current.GetIndex() & previous.GetIndex()) == 0)
       {
-        if (b.GetIndex() != 0)
+        if (previous.GetIndex() != 0)
         {
-          a.ProcessPoint(Transform(in b));
+          clipper.ProcessPoint(Transform(in previous));
         }
-        if (c.GetIndex() != 0)
+        if (current.GetIndex() != 0)
         {
-          a.ClipSegment(Transform(in c));
-          a.StartNewGroup();
+          clipper.ClipSegment(Transform(in current));
+          clipper.StartNewGroup();
         }
         else
         {
-          a.ClipSegment(Transform(in c));
+          clipper.ClipSegment(Transform(in current));
         }
       }
     }
@@ -876,12 +876,12 @@ namespace Routing
     /// for edges running westward, so the result does not depend on travel direction. The products
     /// are taken in long so raw coordinates do not overflow.
     /// </summary>
-    private static bool IsLeftOf(in PathSample a, in PathSample b, int c, long d)
+    private static bool IsLeftOf(in PathSample start, in PathSample end, int centerLatitude, long centerLongitude)
     {
-      var span = b.GetDistance() - a.GetDistance();
-      int endLatitude = b.GetPoint().RawLatitude;
-      long product = (endLatitude - a.GetPoint().RawLatitude) * (d - a.GetDistance());
-      long cross = product + (a.GetPoint().RawLatitude - c) * span;
+      var span = end.GetDistance() - start.GetDistance();
+      int endLatitude = end.GetPoint().RawLatitude;
+      long product = (endLatitude - start.GetPoint().RawLatitude) * (centerLongitude - start.GetDistance());
+      long cross = product + (start.GetPoint().RawLatitude - centerLatitude) * span;
       if (span <= Constants.GetInt(8452))
       {
         return (cross > Constants.GetInt(8456) ? 1 : 0) == Constants.GetInt(8460);
@@ -889,13 +889,13 @@ namespace Routing
       return (cross < Constants.GetInt(8464) ? 1 : 0) == Constants.GetInt(8468);
     }
 
-    private int Sign(double a)
+    private int Sign(double value)
     {
-      if (a < Constants.GetDouble(8472))
+      if (value < Constants.GetDouble(8472))
       {
         return Constants.GetInt(8480);
       }
-      if (a > Constants.GetDouble(8484))
+      if (value > Constants.GetDouble(8484))
       {
         return Constants.GetInt(8492);
       }
@@ -903,48 +903,48 @@ namespace Routing
     }
 
     /// <summary>
-    /// Shifts a longitude by a full circle toward reference b when it lies more than half a circle
+    /// Shifts a longitude by a full circle toward referenceLongitude when it lies more than half a circle
     /// away, so differences along a path stay continuous across the date line.
     /// </summary>
-    private static long UnwrapLongitude(long a, int b)
+    private static long UnwrapLongitude(long longitude, int referenceLongitude)
     {
-      if (b > Constants.GetInt(8500))
+      if (referenceLongitude > Constants.GetInt(8500))
       {
-        if (a < (long)b - (long)CoordinateConverter.HalfCircle)
+        if (longitude < (long)referenceLongitude - (long)CoordinateConverter.HalfCircle)
         {
-          return a + CoordinateConverter.FullCircle + Constants.GetInt(8504);
+          return longitude + CoordinateConverter.FullCircle + Constants.GetInt(8504);
         }
       }
-      else if (b < Constants.GetInt(8508))
+      else if (referenceLongitude < Constants.GetInt(8508))
       {
-        if (a > (long)b + (long)CoordinateConverter.HalfCircle)
+        if (longitude > (long)referenceLongitude + (long)CoordinateConverter.HalfCircle)
         {
-          return a - CoordinateConverter.FullCircle - Constants.GetInt(8512);
+          return longitude - CoordinateConverter.FullCircle - Constants.GetInt(8512);
         }
       }
-      return a;
+      return longitude;
     }
 
     /// <summary>
     /// Inverse of UnwrapLongitude: folds an unwrapped longitude back into the normal range.
     /// </summary>
-    private static int WrapLongitude(long a, int b)
+    private static int WrapLongitude(long longitude, int referenceLongitude)
     {
-      if (b > Constants.GetInt(8516))
+      if (referenceLongitude > Constants.GetInt(8516))
       {
-        if (a > CoordinateConverter.HalfCircle)
+        if (longitude > CoordinateConverter.HalfCircle)
         {
-          return (int)(a - CoordinateConverter.FullCircle - Constants.GetInt(8520));
+          return (int)(longitude - CoordinateConverter.FullCircle - Constants.GetInt(8520));
         }
       }
-      else if (b < Constants.GetInt(8524))
+      else if (referenceLongitude < Constants.GetInt(8524))
       {
-        if (a < -CoordinateConverter.HalfCircle)
+        if (longitude < -CoordinateConverter.HalfCircle)
         {
-          return (int)(a + CoordinateConverter.FullCircle + Constants.GetInt(8528));
+          return (int)(longitude + CoordinateConverter.FullCircle + Constants.GetInt(8528));
         }
       }
-      return (int)a;
+      return (int)longitude;
     }
 
     private double ConvergenceFactor(Angle5 a, Angle5 b)
@@ -959,9 +959,9 @@ namespace Routing
     /// <summary>
     /// Only one display mode is supported; any other mode throws.
     /// </summary>
-    private double Interpolate(DisplayMode a, Angle5 b, Angle5 c, int d)
+    private double Interpolate(DisplayMode mode, Angle5 b, Angle5 c, int d)
     {
-      if ((int)a != Constants.GetInt(8572))
+      if ((int)mode != Constants.GetInt(8572))
       {
         throw new ArgumentOutOfRangeException(Messages.GetString(1547));
       }
@@ -977,47 +977,47 @@ namespace Routing
       return ((Constants.GetDouble(8600) - factor) * d - Constants.GetDouble(8608) + factor * Constants.GetDouble(8616)) / Constants.GetDouble(8624);
     }
 
-    private void Evaluate(out double a, out double b, DisplayMode c, Angle5 d, Angle5 e, int i)
+    private void Evaluate(out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 latitude, Angle5 margin, int level)
     {
-      _projection.Evaluate(out a, out b, c, d, e, i);
+      _projection.Evaluate(out horizontalFactor, out verticalFactor, mode, latitude, margin, level);
     }
 
     /// <summary>
     /// Keeps the centre far enough inside the limits that the half view fits. The margin is capped
     /// by a fraction of the limits' height, so a small limit rectangle still leaves a valid range.
     /// </summary>
-    private Angle5 ClampLatitude(Angle5 a, Angle5 b, LatLngRect c)
+    private Angle5 ClampLatitude(Angle5 centerLatitude, Angle5 viewMargin, LatLngRect limits)
     {
-      var north = (double)c.North / (double)CoordinateConverter.UnitsPerDegree;
-      var south = (double)c.South / (double)CoordinateConverter.UnitsPerDegree;
-      var margin = Math.Min((north - south) * Constants.GetDouble(8632), b.ValueIn((Phase2)Constants.GetInt(8640))) * Constants.GetDouble(8644);
+      var north = (double)limits.North / (double)CoordinateConverter.UnitsPerDegree;
+      var south = (double)limits.South / (double)CoordinateConverter.UnitsPerDegree;
+      var margin = Math.Min((north - south) * Constants.GetDouble(8632), viewMargin.ValueIn((Phase2)Constants.GetInt(8640))) * Constants.GetDouble(8644);
       var upper = Math.Min(north - margin, Constants.GetDouble(8652));
       var lower = Math.Max(south + margin, Constants.GetDouble(8660));
-      return Angle5.FromRadians(MathExtensions.Clamp(a.ValueIn((Phase2)Constants.GetInt(8668)), lower, upper));
+      return Angle5.FromRadians(MathExtensions.Clamp(centerLatitude.ValueIn((Phase2)Constants.GetInt(8668)), lower, upper));
     }
 
     /// <summary>
     /// Limits covering the full circle place no restriction on longitude.
     /// </summary>
-    private Angle5 ClampLongitude(Angle5 a, Angle5 b, LatLngRect c)
+    private Angle5 ClampLongitude(Angle5 centerLongitude, Angle5 viewMargin, LatLngRect limits)
     {
-      if (c.Width >= CoordinateConverter.FullCircle)
+      if (limits.Width >= CoordinateConverter.FullCircle)
       {
-        return a;
+        return centerLongitude;
       }
-      var east = (double)c.East / (double)CoordinateConverter.UnitsPerDegree;
-      var west = (double)c.West / (double)CoordinateConverter.UnitsPerDegree;
+      var east = (double)limits.East / (double)CoordinateConverter.UnitsPerDegree;
+      var west = (double)limits.West / (double)CoordinateConverter.UnitsPerDegree;
       var span = east - west;
       // When the east edge is west of the west edge, the limits cross the date line and a full
       // circle is added to the span.
       var wrap = !(east < west) ? Constants.GetDouble(8672) : Constants.GetDouble(8680);
-      var margin = Math.Min((span + wrap) * Constants.GetDouble(8688), Math.Min(b.ValueIn((Phase2)Constants.GetInt(8696)), Constants.GetDouble(8700))) * Constants.GetDouble(8708);
+      var margin = Math.Min((span + wrap) * Constants.GetDouble(8688), Math.Min(viewMargin.ValueIn((Phase2)Constants.GetInt(8696)), Constants.GetDouble(8700))) * Constants.GetDouble(8708);
       var upper = east - margin;
       var lower = west + margin;
-      var longitude = a.ValueIn((Phase2)Constants.GetInt(8716));
+      var longitude = centerLongitude.ValueIn((Phase2)Constants.GetInt(8716));
       // A longitude far from the limits' centre is shifted by a full circle before clamping, so
       // clamping works across the date line; it is wrapped back into range afterwards.
-      if (Math.Abs(longitude - c.Center.Longitude) > Constants.GetDouble(8720))
+      if (Math.Abs(longitude - limits.Center.Longitude) > Constants.GetDouble(8720))
       {
         if (longitude > Constants.GetDouble(8728))
         {
@@ -1040,31 +1040,31 @@ namespace Routing
       return Angle5.FromRadians(longitude);
     }
 
-    private double Forward(double a)
+    private double Forward(double latitude)
     {
-      return _projection.Forward(a);
+      return _projection.Forward(latitude);
     }
 
-    private double Inverse(double a)
+    private double Inverse(double projectedY)
     {
-      return _projection.Inverse(a);
+      return _projection.Inverse(projectedY);
     }
 
     /// <summary>
     /// Inverse of Transform. Both results are clamped and rounded away from zero, so values stay
     /// symmetric on either side of zero.
     /// </summary>
-    private void Unproject(ref long a, ref long b, in FloatPoint c)
+    private void Unproject(ref long roundedLatitude, ref long roundedLongitude, in FloatPoint screenPoint)
     {
-      double dx = c.X - _origin.X;
-      double dy = c.Y - _origin.Y;
+      double dx = screenPoint.X - _origin.X;
+      double dy = screenPoint.Y - _origin.Y;
       var longitude = _center.RawLongitude + _inv00 * dx + _inv01 * dy;
       var projectedY = _centerY + (_inv10 * dx + _inv11 * dy) / CoordinateConverter.UnitsPerDegree;
       var latitude = Inverse(projectedY) * CoordinateConverter.UnitsPerDegree;
       var clampedLongitude = MathExtensions.Clamp(longitude, Constants.GetDouble(8784), Constants.GetDouble(8792));
       var clampedLatitude = MathExtensions.Clamp(latitude, Constants.GetDouble(8800), Constants.GetDouble(8808));
-      b = !(clampedLongitude < Constants.GetDouble(8816)) ? (long)(clampedLongitude + Constants.GetDouble(8824)) : -(long)(-clampedLongitude + Constants.GetDouble(8832));
-      a = clampedLatitude < Constants.GetDouble(8840) ? -(long)(-clampedLatitude + Constants.GetDouble(8856)) : (long)(clampedLatitude + Constants.GetDouble(8848));
+      roundedLongitude = !(clampedLongitude < Constants.GetDouble(8816)) ? (long)(clampedLongitude + Constants.GetDouble(8824)) : -(long)(-clampedLongitude + Constants.GetDouble(8832));
+      roundedLatitude = clampedLatitude < Constants.GetDouble(8840) ? -(long)(-clampedLatitude + Constants.GetDouble(8856)) : (long)(clampedLatitude + Constants.GetDouble(8848));
     }
 
     public LatLngRect Midpoint
@@ -1095,12 +1095,12 @@ namespace Routing
     /// Unprojects the corners of the expanded view, clipped to the view bounds, into a lat/long
     /// rectangle.
     /// </summary>
-    public LatLngRect Combine(IntBounds a, IntBounds b)
+    public LatLngRect Combine(IntBounds area, IntBounds padding)
     {
       var bounds = new IntBounds(Constants.GetInt(8864), Constants.GetInt(8868), Constants.GetInt(8872), Constants.GetInt(8876));
-      var expanded = IntBounds.Expand(a, b);
+      var expanded = IntBounds.Expand(area, padding);
 
-      var expandedView = IntBounds.Expand(_viewBounds, b);
+      var expandedView = IntBounds.Expand(_viewBounds, padding);
       bounds = IntBounds.Intersect(expanded, expandedView);
 
       var corners = new FloatPoint[Constants.GetInt(8880)];
@@ -1237,20 +1237,20 @@ namespace Routing
     /// Fits the view to the rectangle with no rotation and derives the leg number from its
     /// projected height. An empty rectangle returns early with nothing changed.
     /// </summary>
-    public bool Contains(LatLngRect a)
+    public bool Contains(LatLngRect area)
     {
-      if (a.IsEmpty)
+      if (area.IsEmpty)
       {
         return Constants.GetInt(9152) != 0;
       }
-      var north = Forward(a.North);
-      var south = Forward(a.South);
+      var north = Forward(area.North);
+      var south = Forward(area.South);
       var centerY = (north + south) * Constants.GetDouble(9156);
       var centerLatitude = Inverse(centerY);
-      var center = a.Center;
+      var center = area.Center;
       _center = new HexCoordinate(GeoCoordinate.Create2(centerLatitude, center.Longitude, (Phase2)Constants.GetInt(9164)));
       _centerY = Forward(_center.Latitude);
-      _visibleRect = a;
+      _visibleRect = area;
       _rotation = Angle2.Zero;
       _viewBounds.MinX = _origin.X - (_viewSize.X + Constants.GetInt(9168)) / Constants.GetInt(9172);
       _viewBounds.MinY = _origin.Y - (_viewSize.Y + Constants.GetInt(9176)) / Constants.GetInt(9180);
@@ -1328,35 +1328,35 @@ namespace Routing
       }
     }
 
-    public void SetLegIndex(int a, GridPoint b)
+    public void SetLegIndex(int legNumber, GridPoint anchorPixel)
     {
-      if (_legNumber != a)
+      if (_legNumber != legNumber)
       {
         // A given anchor pixel keeps the geographic point under it fixed on screen across the
         // zoom; otherwise the view zooms about its centre.
-        if (b.X != Constants.GetInt(9360) && b.Y != Constants.GetInt(9364))
+        if (anchorPixel.X != Constants.GetInt(9360) && anchorPixel.Y != Constants.GetInt(9364))
         {
           HexCoordinate anchor;
-          FloatPoint point = new FloatPoint(b);
+          FloatPoint point = new FloatPoint(anchorPixel);
           TryUnproject(out anchor, in point);
-          _legNumber = a;
-          Reanchor(anchor, b);
+          _legNumber = legNumber;
+          Reanchor(anchor, anchorPixel);
           return;
         }
-        _legNumber = a;
+        _legNumber = legNumber;
         Recalculate();
       }
     }
 
-    public bool Apply(IntVector a, bool b)
+    public bool Apply(IntVector offset, bool force)
     {
       // A zero offset in both axes means no move is made.
-      if (a.X == 0 && a.Y == 0)
+      if (offset.X == 0 && offset.Y == 0)
       {
         return Constants.GetInt(9372) != 0;
       }
       HexCoordinate center;
-      FloatPoint point = new FloatPoint((float)(_origin.X + a.X), (float)(_origin.Y + a.Y));
+      FloatPoint point = new FloatPoint((float)(_origin.X + offset.X), (float)(_origin.Y + offset.Y));
       TryUnproject(out center, in point);
       _center = center;
       Recalculate();
@@ -1364,11 +1364,11 @@ namespace Routing
     }
 
     /// <summary>
-    /// Iteratively moves the centre until the geographic point a is projected back onto pixel b.
+    /// Iteratively moves the centre until the geographic point target is projected back onto anchorPixel.
     /// The loop stops when the point is exact, when it begins to diverge, or when the step limit is
     /// reached; a final latitude-aware shift settles what remains.
     /// </summary>
-    private void Reanchor(HexCoordinate a, GridPoint b)
+    private void Reanchor(HexCoordinate target, GridPoint anchorPixel)
     {
       Recalculate();
       var previousDistance = Constants.GetDouble(9376);
@@ -1376,8 +1376,8 @@ namespace Routing
       while (step < Constants.GetInt(9492))
       {
         FloatPoint projected;
-        TryProjectWaypoint(out projected, in a);
-        IntVector offset = new IntVector(b, new GridPoint(projected));
+        TryProjectWaypoint(out projected, in target);
+        IntVector offset = new IntVector(anchorPixel, new GridPoint(projected));
         if (offset.X == 0 && offset.Y == 0)
         {
           break;
@@ -1390,12 +1390,12 @@ namespace Routing
         previousDistance = distance;
         if (distance > Constants.GetDouble(9412))
         {
-          _center = a;
+          _center = target;
           Recalculate();
         }
         else
         {
-          FloatPoint anchorPoint = new FloatPoint(b);
+          FloatPoint anchorPoint = new FloatPoint(anchorPixel);
           HexCoordinate anchor;
           TryUnproject(out anchor, in anchorPoint);
           double anchorNumerator = Constants.GetDouble(9420);
@@ -1405,7 +1405,7 @@ namespace Routing
           // changes fast.
           double anchorSpan = Math.Abs(anchorNumerator / Math.Cos(latitude.Radians));
           double targetNumerator = Constants.GetDouble(9428);
-          latitude = a.ToGeoPoint().Latitude;
+          latitude = target.ToGeoPoint().Latitude;
           double drift = Math.Abs(anchorSpan - Math.Abs(targetNumerator / Math.Cos(latitude.Radians)));
           int divisor = Constants.GetInt(9436);
           if (drift > Constants.GetDouble(9440))
@@ -1436,12 +1436,12 @@ namespace Routing
         }
         step += Constants.GetInt(9488);
       }
-      FloatPoint endPoint = new FloatPoint(b);
+      FloatPoint endPoint = new FloatPoint(anchorPixel);
       HexCoordinate reached;
       TryUnproject(out reached, in endPoint);
-      long latitudeShift = (long)reached.RawLatitude - (long)a.RawLatitude;
-      double longitudeShift = (double)reached.RawLongitude - (double)a.RawLongitude;
-      var targetLatitude = a.ToGeoPoint().Latitude;
+      long latitudeShift = (long)reached.RawLatitude - (long)target.RawLatitude;
+      double longitudeShift = (double)reached.RawLongitude - (double)target.RawLongitude;
+      var targetLatitude = target.ToGeoPoint().Latitude;
       // The longitude shift is rescaled from the target's latitude to the centre's latitude, since
       // a degree of longitude covers different distances at each.
       double scaledShift = longitudeShift * Math.Cos(targetLatitude.Radians);
@@ -1478,37 +1478,37 @@ namespace Routing
       }
     }
 
-    public void SetDuration(Angle2 a, GridPoint b)
+    public void SetDuration(Angle2 rotation, GridPoint anchorPixel)
     {
-      if (!Angle2.NotEqualTo(_rotation, a))
+      if (!Angle2.NotEqualTo(_rotation, rotation))
       {
         return;
       }
-      if (b.X != Constants.GetInt(9496) && b.Y != Constants.GetInt(9500))
+      if (anchorPixel.X != Constants.GetInt(9496) && anchorPixel.Y != Constants.GetInt(9500))
       {
         HexCoordinate anchor;
-        FloatPoint point = new FloatPoint((float)b.X, (float)b.Y);
+        FloatPoint point = new FloatPoint((float)anchorPixel.X, (float)anchorPixel.Y);
         TryUnproject(out anchor, in point);
-        _rotation = a;
-        Reanchor(anchor, b);
+        _rotation = rotation;
+        Reanchor(anchor, anchorPixel);
       }
       else
       {
-        _rotation = a;
+        _rotation = rotation;
         Recalculate();
       }
     }
-    public void SetDistance(GeoCoordinate a, GridPoint b)
+    public void SetDistance(GeoCoordinate center, GridPoint anchorPixel)
     {
-      if (!a.IsValid)
+      if (!center.IsValid)
       {
         return;
       }
-      var target = new HexCoordinate(a);
+      var target = new HexCoordinate(center);
       var resolution = _speed * (double)_legNumber;
       // Without an anchor, the centre jumps only to a target within reach of the current
       // resolution; farther targets are ignored.
-      if (b.X == Constants.GetInt(9504) || b.Y == Constants.GetInt(9508))
+      if (anchorPixel.X == Constants.GetInt(9504) || anchorPixel.Y == Constants.GetInt(9508))
       {
         if (_center.IsWithinReach(target, resolution * Constants.GetDouble(9512)))
         {
@@ -1518,45 +1518,45 @@ namespace Routing
         return;
       }
       HexCoordinate anchor;
-      FloatPoint point = new FloatPoint((float)b.X, (float)b.Y);
+      FloatPoint point = new FloatPoint((float)anchorPixel.X, (float)anchorPixel.Y);
       TryUnproject(out anchor, in point);
       if (anchor.IsWithinReach(target, resolution * Constants.GetDouble(9520)))
       {
-        Reanchor(target, b);
+        Reanchor(target, anchorPixel);
       }
     }
-    bool IRecordReader<HexCoordinate>.TryRead(out FloatPoint a, in HexCoordinate b)
+    bool IRecordReader<HexCoordinate>.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
-      return TryProjectWaypoint(out a, in b);
+      return TryProjectWaypoint(out screenPoint, in coordinate);
     }
-    bool IRecordReader<HexCoordinate>.TryReadReverse(out HexCoordinate a, in FloatPoint b)
+    bool IRecordReader<HexCoordinate>.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
     {
-      return TryUnproject(out a, in b);
-    }
-
-    FloatPoint IRecordReader<HexCoordinate>.Read(in HexCoordinate a)
-    {
-      return ProjectToPoint(in a);
+      return TryUnproject(out coordinate, in screenPoint);
     }
 
-    bool ILegacyReader.TryRead(out FloatPoint a, in GeoCoordinate b)
+    FloatPoint IRecordReader<HexCoordinate>.Read(in HexCoordinate coordinate)
     {
-      return TryProjectGeo(out a, in b);
+      return ProjectToPoint(in coordinate);
     }
 
-    bool ILegacyReader.TryRead(out FloatPoint a, in HexCoordinate b)
+    bool ILegacyReader.TryRead(out FloatPoint screenPoint, in GeoCoordinate position)
     {
-      return TryProjectWaypoint(out a, in b);
+      return TryProjectGeo(out screenPoint, in position);
     }
 
-    bool ILegacyReader.TryReadReverse(out HexCoordinate a, in FloatPoint b)
+    bool ILegacyReader.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
-      return TryUnproject(out a, in b);
+      return TryProjectWaypoint(out screenPoint, in coordinate);
     }
 
-    FloatPoint ILegacyReader.Read(in HexCoordinate a)
+    bool ILegacyReader.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
     {
-      return ProjectToPoint(in a);
+      return TryUnproject(out coordinate, in screenPoint);
+    }
+
+    FloatPoint ILegacyReader.Read(in HexCoordinate coordinate)
+    {
+      return ProjectToPoint(in coordinate);
     }
 
     /// <summary>
@@ -1564,22 +1564,22 @@ namespace Routing
     /// south, east, west), with the longitude taken on the window's unwrapped axis. Zero means
     /// inside.
     /// </summary>
-    private static int ComputeOutcode(int a, long b, SearchWindow c)
+    private static int ComputeOutcode(int latitude, long longitude, SearchWindow window)
     {
       int outcode = 0;
-      if (a > c.Bounds.North)
+      if (latitude > window.Bounds.North)
       {
         outcode |= 1;
       }
-      if (a < c.Bounds.South)
+      if (latitude < window.Bounds.South)
       {
         outcode |= 2;
       }
-      if (b > c.minX)
+      if (longitude > window.minX)
       {
         outcode |= 4;
       }
-      if (b < c.minY)
+      if (longitude < window.minY)
       {
         outcode |= 8;
       }
@@ -1587,47 +1587,47 @@ namespace Routing
     }
 
     /// <summary>
-    /// Moves the outside end b of the edge from a onto the window: the latitude limit first, then,
+    /// Moves the outside end of the edge from inside onto the window: the latitude limit first, then,
     /// with the outcode taken again, the east or west limit.
     /// </summary>
-    private HexCoordinate ClipToWindow(in PathSample a, in PathSample b, int c, in SearchWindow d)
+    private HexCoordinate ClipToWindow(in PathSample inside, in PathSample outside, int outcode, in SearchWindow window)
     {
-      var clipped = new PathSample(b);
-      if ((c & 3) != 0)
+      var clipped = new PathSample(outside);
+      if ((outcode & 3) != 0)
       {
-        long latitudeDelta = (long)clipped.GetPoint().RawLatitude - a.GetPoint().RawLatitude;
+        long latitudeDelta = (long)clipped.GetPoint().RawLatitude - inside.GetPoint().RawLatitude;
         if (latitudeDelta != 0)
         {
-          int edgeLatitude = (c & 1) != 0 ? d.Bounds.North : d.Bounds.South;
-          long edgeLongitude = a.GetDistance() + (clipped.GetDistance() - a.GetDistance()) * (edgeLatitude - a.GetPoint().RawLatitude) / latitudeDelta;
-          clipped = new PathSample(edgeLatitude, edgeLongitude, _center.RawLongitude, d);
-          c = clipped.GetIndex();
+          int edgeLatitude = (outcode & 1) != 0 ? window.Bounds.North : window.Bounds.South;
+          long edgeLongitude = inside.GetDistance() + (clipped.GetDistance() - inside.GetDistance()) * (edgeLatitude - inside.GetPoint().RawLatitude) / latitudeDelta;
+          clipped = new PathSample(edgeLatitude, edgeLongitude, _center.RawLongitude, window);
+          outcode = clipped.GetIndex();
         }
       }
-      if ((c & 12) != 0)
+      if ((outcode & 12) != 0)
       {
-        long longitudeDelta = clipped.GetDistance() - a.GetDistance();
+        long longitudeDelta = clipped.GetDistance() - inside.GetDistance();
         if (longitudeDelta != 0)
         {
-          long edgeLongitude = (c & 4) != 0 ? d.minX : d.minY;
-          long edgeLatitude = a.GetPoint().RawLatitude + ((long)clipped.GetPoint().RawLatitude - a.GetPoint().RawLatitude) * (edgeLongitude - a.GetDistance()) / longitudeDelta;
-          clipped = new PathSample((int)edgeLatitude, edgeLongitude, _center.RawLongitude, d);
+          long edgeLongitude = (outcode & 4) != 0 ? window.minX : window.minY;
+          long edgeLatitude = inside.GetPoint().RawLatitude + ((long)clipped.GetPoint().RawLatitude - inside.GetPoint().RawLatitude) * (edgeLongitude - inside.GetDistance()) / longitudeDelta;
+          clipped = new PathSample((int)edgeLatitude, edgeLongitude, _center.RawLongitude, window);
         }
       }
       return clipped.GetPoint();
     }
 
     /// <summary>
-    /// Where an edge that crosses the date line leaves the window on the side of the inside point
-    /// a: the outside point b is brought round a full circle next to a, the edge is cut at the
+    /// Where an edge that crosses the date line leaves the window on the side of the inside point:
+    /// the outside point is brought round a full circle next to it, the edge is cut at the
     /// east or west limit and, when that cut lies beyond the north or south limit, at that limit.
     /// </summary>
-    private HexCoordinate CrossingPoint(in PathSample a, in PathSample b, SearchWindow c)
+    private HexCoordinate CrossingPoint(in PathSample inside, in PathSample outside, SearchWindow window)
     {
-      long longitude = b.GetDistance();
-      long latitude = b.GetPoint().RawLatitude;
-      long insideLongitude = a.GetDistance();
-      long insideLatitude = a.GetPoint().RawLatitude;
+      long longitude = outside.GetDistance();
+      long latitude = outside.GetPoint().RawLatitude;
+      long insideLongitude = inside.GetDistance();
+      long insideLatitude = inside.GetPoint().RawLatitude;
       long centerLongitude = _center.RawLongitude;
       if (insideLongitude < centerLongitude)
       {
@@ -1643,15 +1643,15 @@ namespace Routing
       long longitudeDelta = longitude - insideLongitude;
       if (longitudeDelta != 0)
       {
-        longitude = insideLongitude >= centerLongitude ? c.minX : c.minY;
+        longitude = insideLongitude >= centerLongitude ? window.minX : window.minY;
         latitude = insideLatitude + (latitude - insideLatitude) * (longitude - insideLongitude) / longitudeDelta;
       }
-      if (latitude > c.Bounds.North || latitude < c.Bounds.South)
+      if (latitude > window.Bounds.North || latitude < window.Bounds.South)
       {
         long latitudeDelta = latitude - insideLatitude;
         if (latitudeDelta != 0)
         {
-          long edgeLatitude = latitude > c.Bounds.North ? c.Bounds.North : c.Bounds.South;
+          long edgeLatitude = latitude > window.Bounds.North ? window.Bounds.North : window.Bounds.South;
           longitude = insideLongitude + (longitude - insideLongitude) * (edgeLatitude - insideLatitude) / latitudeDelta;
           latitude = edgeLatitude;
         }
@@ -1665,25 +1665,25 @@ namespace Routing
     /// </summary>
     private class PathSample
     {
-      public PathSample(HexCoordinate a, int b, SearchWindow c)
+      public PathSample(HexCoordinate point, int referenceLongitude, SearchWindow window)
       {
-        _point = a;
-        _distance = UnwrapLongitude(a.RawLongitude, b);
-        _index = ComputeOutcode(a.RawLatitude, _distance, c);
+        _point = point;
+        _distance = UnwrapLongitude(point.RawLongitude, referenceLongitude);
+        _index = ComputeOutcode(point.RawLatitude, _distance, window);
       }
 
-      public PathSample(int a, long b, int c, SearchWindow d)
+      public PathSample(int latitude, long longitude, int referenceLongitude, SearchWindow window)
       {
-        _point = new HexCoordinate(a, WrapLongitude(b, c));
-        _distance = b;
-        _index = ComputeOutcode(a, _distance, d);
+        _point = new HexCoordinate(latitude, WrapLongitude(longitude, referenceLongitude));
+        _distance = longitude;
+        _index = ComputeOutcode(latitude, _distance, window);
       }
 
-      internal PathSample(PathSample a)
+      internal PathSample(PathSample other)
       {
-        _point = a._point;
-        _distance = a._distance;
-        _index = a._index;
+        _point = other._point;
+        _distance = other._distance;
+        _index = other._index;
       }
 
       public HexCoordinate GetPoint()
@@ -1714,28 +1714,28 @@ namespace Routing
       internal long minY;
       internal int startIndex;
       internal long endIndex;
-      internal SearchWindow(RoutePlanner4 a, IntBounds b, int c, int d)
+      internal SearchWindow(RoutePlanner4 planner, IntBounds area, int padding, int referenceLongitude)
       {
-        // The geographic bounds come from the view grown by c pixels on every side.
-        Bounds = a.Combine(b, new IntBounds(c + Constants.GetInt(12336), c + Constants.GetInt(12340), c + Constants.GetInt(12344), c + Constants.GetInt(12348)));
-        minX = UnwrapLongitude(Bounds.East, d);
-        minY = UnwrapLongitude(Bounds.West, d);
+        // The geographic bounds come from the view grown by padding pixels on every side.
+        Bounds = planner.Combine(area, new IntBounds(padding + Constants.GetInt(12336), padding + Constants.GetInt(12340), padding + Constants.GetInt(12344), padding + Constants.GetInt(12348)));
+        minX = UnwrapLongitude(Bounds.East, referenceLongitude);
+        minY = UnwrapLongitude(Bounds.West, referenceLongitude);
         var center = Bounds.Center;
         startIndex = center.RawLatitude;
         center = Bounds.Center;
-        endIndex = UnwrapLongitude(center.RawLongitude, d);
+        endIndex = UnwrapLongitude(center.RawLongitude, referenceLongitude);
         var corner = Bounds.NorthWest;
         FloatPoint first;
-        a.TryProjectWaypoint(out first, in corner);
+        planner.TryProjectWaypoint(out first, in corner);
         corner = Bounds.NorthEast;
         FloatPoint second;
-        a.TryProjectWaypoint(out second, in corner);
+        planner.TryProjectWaypoint(out second, in corner);
         corner = Bounds.SouthEast;
         FloatPoint third;
-        a.TryProjectWaypoint(out third, in corner);
+        planner.TryProjectWaypoint(out third, in corner);
         corner = Bounds.SouthWest;
         FloatPoint fourth;
-        a.TryProjectWaypoint(out fourth, in corner);
+        planner.TryProjectWaypoint(out fourth, in corner);
         var xValues = new float[Constants.GetInt(12352)];
         xValues[Constants.GetInt(12356)] = first.X;
         xValues[Constants.GetInt(12360)] = second.X;
@@ -1762,10 +1762,10 @@ namespace Routing
         yValues2[Constants.GetInt(12424)] = third.Y;
         yValues2[Constants.GetInt(12428)] = fourth.Y;
         var highestY = (long)Math.Floor((double)MathExtensions.MaxOf(yValues2));
-        Window.MinX = (int)Math.Max((long)(b.MinX - c), lowestX);
-        Window.MaxX = (int)Math.Min((long)(b.MaxX + c), highestX);
-        Window.MinY = (int)Math.Max((long)(b.MinY - c), lowestY);
-        Window.MaxY = (int)Math.Min((long)(b.MaxY + c), highestY);
+        Window.MinX = (int)Math.Max((long)(area.MinX - padding), lowestX);
+        Window.MaxX = (int)Math.Min((long)(area.MaxX + padding), highestX);
+        Window.MinY = (int)Math.Max((long)(area.MinY - padding), lowestY);
+        Window.MaxY = (int)Math.Min((long)(area.MaxY + padding), highestY);
       }
     }
   }
