@@ -164,7 +164,7 @@ namespace Routing
     {
       // A PathSample already holds its longitude unwrapped against the centre, so no further
       // unwrapping is done here.
-      double longitudeOffset = sample.GetDistance() - _center.RawLongitude;
+      double longitudeOffset = sample.GetUnwrappedLongitude() - _center.RawLongitude;
 
       var point = sample.GetPoint();
       double latitudeOffset = (Forward(point.Latitude) - _centerY) * CoordinateConverter.UnitsPerDegree;
@@ -332,7 +332,7 @@ namespace Routing
         var previous = new PathSample(enumerator.Current, _center.RawLongitude, _window);
         // An outcode of zero means the first point is inside the window, so it starts the first
         // polyline.
-        if (previous.GetIndex() == 0)
+        if (previous.GetOutcode() == 0)
         {
           points.Add(previous.GetPoint());
         }
@@ -645,18 +645,18 @@ namespace Routing
     {
       // The edge jumps the date line: the run is closed at the crossing when the previous point
       // was inside, and a new run is opened at the crossing when the current point is inside.
-      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetUnwrappedLongitude() - previous.GetUnwrappedLongitude()) > CoordinateConverter.HalfCircle)
       {
-        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
+        if (current.GetOutcode() == 0 || previous.GetOutcode() == 0)
         {
-          if (previous.GetIndex() == 0)
+          if (previous.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in previous, in current, window);
             points.Add(crossing);
             FlushPolyline(ref lines, points);
             points.Clear();
           }
-          if (current.GetIndex() == 0)
+          if (current.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in current, in previous, window);
             points.Add(crossing);
@@ -664,22 +664,22 @@ namespace Routing
           }
         }
       }
-      else if ((current.GetIndex() & previous.GetIndex()) == 0)
+      else if ((current.GetOutcode() & previous.GetOutcode()) == 0)
       {
-        if (previous.GetIndex() != 0)
+        if (previous.GetOutcode() != 0)
         {
-          var entry = ClipToWindow(in current, in previous, previous.GetIndex(), in window);
+          var entry = ClipToWindow(in current, in previous, previous.GetOutcode(), in window);
           // The clipped entry point is kept only if it really lands inside the window, or if the
           // other end is inside.
-          if (current.GetIndex() == 0 || ComputeOutcode(entry.RawLatitude, UnwrapLongitude(entry.RawLongitude, _center.RawLongitude), window) == 0)
+          if (current.GetOutcode() == 0 || ComputeOutcode(entry.RawLatitude, UnwrapLongitude(entry.RawLongitude, _center.RawLongitude), window) == 0)
           {
             points.Add(entry);
           }
         }
-        if (current.GetIndex() != 0)
+        if (current.GetOutcode() != 0)
         {
-          var exit = ClipToWindow(in previous, in current, current.GetIndex(), in window);
-          if (previous.GetIndex() == 0 || ComputeOutcode(exit.RawLatitude, UnwrapLongitude(exit.RawLongitude, _center.RawLongitude), window) == 0)
+          var exit = ClipToWindow(in previous, in current, current.GetOutcode(), in window);
+          if (previous.GetOutcode() == 0 || ComputeOutcode(exit.RawLatitude, UnwrapLongitude(exit.RawLongitude, _center.RawLongitude), window) == 0)
           {
             points.Add(exit);
           }
@@ -725,11 +725,11 @@ namespace Routing
     /// </summary>
     private void AddRingEdge(ref RegionClipper clipper, in PathSample previous, in PathSample current, in SearchWindow window)
     {
-      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetUnwrappedLongitude() - previous.GetUnwrappedLongitude()) > CoordinateConverter.HalfCircle)
       {
-        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
+        if (current.GetOutcode() == 0 || previous.GetOutcode() == 0)
         {
-          if (previous.GetIndex() == 0)
+          if (previous.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in previous, in current, window);
             FloatPoint exitPoint;
@@ -737,7 +737,7 @@ namespace Routing
             clipper.ClipSegment(exitPoint);
             clipper.StartNewGroup();
           }
-          if (current.GetIndex() == 0)
+          if (current.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in current, in previous, window);
             FloatPoint entryPoint;
@@ -754,13 +754,13 @@ namespace Routing
       }
       else
       {
-        if ((current.GetIndex() & previous.GetIndex()) == 0)
+        if ((current.GetOutcode() & previous.GetOutcode()) == 0)
         {
-          if (previous.GetIndex() != 0)
+          if (previous.GetOutcode() != 0)
           {
             clipper.ProcessPoint(Transform(in previous));
           }
-          if (current.GetIndex() != 0)
+          if (current.GetOutcode() != 0)
           {
             clipper.ClipSegment(Transform(in current));
             clipper.StartNewGroup();
@@ -771,17 +771,17 @@ namespace Routing
           }
         }
         // Count only when the edge crosses the centre longitude.
-        if (current.GetDistance() > window.endIndex != previous.GetDistance() > window.endIndex)
+        if (current.GetUnwrappedLongitude() > window.centerLongitude != previous.GetUnwrappedLongitude() > window.centerLongitude)
         {
-          bool currentAbove = current.GetPoint().RawLatitude > window.startIndex;
-          bool previousAbove = previous.GetPoint().RawLatitude > window.startIndex;
+          bool currentAbove = current.GetPoint().RawLatitude > window.centerLatitude;
+          bool previousAbove = previous.GetPoint().RawLatitude > window.centerLatitude;
           // Both ends lie on the same side of the centre latitude, so that side decides which
           // depth counter changes; the direction of travel decides the sign.
           if (currentAbove == previousAbove)
           {
             if (currentAbove)
             {
-              if (current.GetDistance() > window.endIndex)
+              if (current.GetUnwrappedLongitude() > window.centerLongitude)
               {
                 clipper.IncrementHorizontalDepth();
               }
@@ -790,7 +790,7 @@ namespace Routing
                 clipper.DecrementHorizontalDepth();
               }
             }
-            else if (current.GetDistance() < window.endIndex)
+            else if (current.GetUnwrappedLongitude() < window.centerLongitude)
             {
               clipper.IncrementVerticalDepth();
             }
@@ -801,9 +801,9 @@ namespace Routing
           }
           else if (previousAbove || currentAbove)
           {
-            if (IsLeftOf(in previous, in current, window.startIndex, window.endIndex))
+            if (IsLeftOf(in previous, in current, window.centerLatitude, window.centerLongitude))
             {
-              if (current.GetDistance() > window.endIndex)
+              if (current.GetUnwrappedLongitude() > window.centerLongitude)
               {
                 clipper.IncrementHorizontalDepth();
               }
@@ -812,7 +812,7 @@ namespace Routing
                 clipper.DecrementHorizontalDepth();
               }
             }
-            else if (current.GetDistance() < window.endIndex)
+            else if (current.GetUnwrappedLongitude() < window.centerLongitude)
             {
               clipper.IncrementVerticalDepth();
             }
@@ -827,11 +827,11 @@ namespace Routing
 
     private void AddOpenEdge(ref RegionClipper clipper, PathSample previous, PathSample current, SearchWindow window)
     {
-      if (Math.Abs(current.GetDistance() - previous.GetDistance()) > CoordinateConverter.HalfCircle)
+      if (Math.Abs(current.GetUnwrappedLongitude() - previous.GetUnwrappedLongitude()) > CoordinateConverter.HalfCircle)
       {
-        if (current.GetIndex() == 0 || previous.GetIndex() == 0)
+        if (current.GetOutcode() == 0 || previous.GetOutcode() == 0)
         {
-          if (previous.GetIndex() == 0)
+          if (previous.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in previous, in current, window);
             FloatPoint exitPoint;
@@ -839,7 +839,7 @@ namespace Routing
             clipper.ClipSegment(exitPoint);
             clipper.StartNewGroup();
           }
-          if (current.GetIndex() == 0)
+          if (current.GetOutcode() == 0)
           {
             var crossing = CrossingPoint(in current, in previous, window);
             FloatPoint entryPoint;
@@ -853,13 +853,13 @@ namespace Routing
           }
         }
       }
-      else if ((current.GetIndex() & previous.GetIndex()) == 0)
+      else if ((current.GetOutcode() & previous.GetOutcode()) == 0)
       {
-        if (previous.GetIndex() != 0)
+        if (previous.GetOutcode() != 0)
         {
           clipper.ProcessPoint(Transform(in previous));
         }
-        if (current.GetIndex() != 0)
+        if (current.GetOutcode() != 0)
         {
           clipper.ClipSegment(Transform(in current));
           clipper.StartNewGroup();
@@ -878,9 +878,9 @@ namespace Routing
     /// </summary>
     private static bool IsLeftOf(in PathSample start, in PathSample end, int centerLatitude, long centerLongitude)
     {
-      var span = end.GetDistance() - start.GetDistance();
+      var span = end.GetUnwrappedLongitude() - start.GetUnwrappedLongitude();
       int endLatitude = end.GetPoint().RawLatitude;
-      long product = (endLatitude - start.GetPoint().RawLatitude) * (centerLongitude - start.GetDistance());
+      long product = (endLatitude - start.GetPoint().RawLatitude) * (centerLongitude - start.GetUnwrappedLongitude());
       long cross = product + (start.GetPoint().RawLatitude - centerLatitude) * span;
       if (span <= Constants.GetInt(8452))
       {
@@ -1575,11 +1575,11 @@ namespace Routing
       {
         outcode |= 2;
       }
-      if (longitude > window.minX)
+      if (longitude > window.east)
       {
         outcode |= 4;
       }
-      if (longitude < window.minY)
+      if (longitude < window.west)
       {
         outcode |= 8;
       }
@@ -1599,18 +1599,18 @@ namespace Routing
         if (latitudeDelta != 0)
         {
           int edgeLatitude = (outcode & 1) != 0 ? window.Bounds.North : window.Bounds.South;
-          long edgeLongitude = inside.GetDistance() + (clipped.GetDistance() - inside.GetDistance()) * (edgeLatitude - inside.GetPoint().RawLatitude) / latitudeDelta;
+          long edgeLongitude = inside.GetUnwrappedLongitude() + (clipped.GetUnwrappedLongitude() - inside.GetUnwrappedLongitude()) * (edgeLatitude - inside.GetPoint().RawLatitude) / latitudeDelta;
           clipped = new PathSample(edgeLatitude, edgeLongitude, _center.RawLongitude, window);
-          outcode = clipped.GetIndex();
+          outcode = clipped.GetOutcode();
         }
       }
       if ((outcode & 12) != 0)
       {
-        long longitudeDelta = clipped.GetDistance() - inside.GetDistance();
+        long longitudeDelta = clipped.GetUnwrappedLongitude() - inside.GetUnwrappedLongitude();
         if (longitudeDelta != 0)
         {
-          long edgeLongitude = (outcode & 4) != 0 ? window.minX : window.minY;
-          long edgeLatitude = inside.GetPoint().RawLatitude + ((long)clipped.GetPoint().RawLatitude - inside.GetPoint().RawLatitude) * (edgeLongitude - inside.GetDistance()) / longitudeDelta;
+          long edgeLongitude = (outcode & 4) != 0 ? window.east : window.west;
+          long edgeLatitude = inside.GetPoint().RawLatitude + ((long)clipped.GetPoint().RawLatitude - inside.GetPoint().RawLatitude) * (edgeLongitude - inside.GetUnwrappedLongitude()) / longitudeDelta;
           clipped = new PathSample((int)edgeLatitude, edgeLongitude, _center.RawLongitude, window);
         }
       }
@@ -1624,9 +1624,9 @@ namespace Routing
     /// </summary>
     private HexCoordinate CrossingPoint(in PathSample inside, in PathSample outside, SearchWindow window)
     {
-      long longitude = outside.GetDistance();
+      long longitude = outside.GetUnwrappedLongitude();
       long latitude = outside.GetPoint().RawLatitude;
-      long insideLongitude = inside.GetDistance();
+      long insideLongitude = inside.GetUnwrappedLongitude();
       long insideLatitude = inside.GetPoint().RawLatitude;
       long centerLongitude = _center.RawLongitude;
       if (insideLongitude < centerLongitude)
@@ -1643,7 +1643,7 @@ namespace Routing
       long longitudeDelta = longitude - insideLongitude;
       if (longitudeDelta != 0)
       {
-        longitude = insideLongitude >= centerLongitude ? window.minX : window.minY;
+        longitude = insideLongitude >= centerLongitude ? window.east : window.west;
         latitude = insideLatitude + (latitude - insideLatitude) * (longitude - insideLongitude) / longitudeDelta;
       }
       if (latitude > window.Bounds.North || latitude < window.Bounds.South)
@@ -1668,62 +1668,62 @@ namespace Routing
       public PathSample(HexCoordinate point, int referenceLongitude, SearchWindow window)
       {
         _point = point;
-        _distance = UnwrapLongitude(point.RawLongitude, referenceLongitude);
-        _index = ComputeOutcode(point.RawLatitude, _distance, window);
+        _unwrappedLongitude = UnwrapLongitude(point.RawLongitude, referenceLongitude);
+        _outcode = ComputeOutcode(point.RawLatitude, _unwrappedLongitude, window);
       }
 
       public PathSample(int latitude, long longitude, int referenceLongitude, SearchWindow window)
       {
         _point = new HexCoordinate(latitude, WrapLongitude(longitude, referenceLongitude));
-        _distance = longitude;
-        _index = ComputeOutcode(latitude, _distance, window);
+        _unwrappedLongitude = longitude;
+        _outcode = ComputeOutcode(latitude, _unwrappedLongitude, window);
       }
 
       internal PathSample(PathSample other)
       {
         _point = other._point;
-        _distance = other._distance;
-        _index = other._index;
+        _unwrappedLongitude = other._unwrappedLongitude;
+        _outcode = other._outcode;
       }
 
       public HexCoordinate GetPoint()
       {
         return _point;
       }
-      public long GetDistance()
+      public long GetUnwrappedLongitude()
       {
-        return _distance;
+        return _unwrappedLongitude;
       }
 
-      public int GetIndex()
+      public int GetOutcode()
       {
-        return _index;
+        return _outcode;
       }
 
 
       private HexCoordinate _point;
-      private long _distance;
-      private readonly int _index;
+      private long _unwrappedLongitude;
+      private readonly int _outcode;
     }
 
     private struct SearchWindow
     {
       internal IntBounds Window;
       internal readonly LatLngRect Bounds;
-      internal long minX;
-      internal long minY;
-      internal int startIndex;
-      internal long endIndex;
+      internal long east;
+      internal long west;
+      internal int centerLatitude;
+      internal long centerLongitude;
       internal SearchWindow(RoutePlanner4 planner, IntBounds area, int padding, int referenceLongitude)
       {
         // The geographic bounds come from the view grown by padding pixels on every side.
         Bounds = planner.Combine(area, new IntBounds(padding + Constants.GetInt(12336), padding + Constants.GetInt(12340), padding + Constants.GetInt(12344), padding + Constants.GetInt(12348)));
-        minX = UnwrapLongitude(Bounds.East, referenceLongitude);
-        minY = UnwrapLongitude(Bounds.West, referenceLongitude);
+        east = UnwrapLongitude(Bounds.East, referenceLongitude);
+        west = UnwrapLongitude(Bounds.West, referenceLongitude);
         var center = Bounds.Center;
-        startIndex = center.RawLatitude;
+        centerLatitude = center.RawLatitude;
         center = Bounds.Center;
-        endIndex = UnwrapLongitude(center.RawLongitude, referenceLongitude);
+        centerLongitude = UnwrapLongitude(center.RawLongitude, referenceLongitude);
         var corner = Bounds.NorthWest;
         FloatPoint first;
         planner.TryProjectWaypoint(out first, in corner);
