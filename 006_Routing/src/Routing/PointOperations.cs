@@ -4,70 +4,70 @@ using System.Runtime.InteropServices;
 namespace Routing {
 	[ComVisible(false)]
 	internal partial class PointOperations : IVectorOperations<Vector2D2>, IVectorOperations<FloatPoint> {
-		public void Accumulate(in Vector2D2 a, in Vector2D2 b, ref Vector2D2 c) {
-			Clamp(a.X, b.X, a.Y, b.Y, ref c);
+		public void Accumulate(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
+			Clamp(min.X, max.X, min.Y, max.Y, ref point);
 		}
 
-		public void Accumulate(in Vector2D2 a, in Vector2D2 b, Vector2D2[] c) {
-			for (int num = EmbeddedData.ReadInt32(16); num < c.Length; num += EmbeddedData.ReadInt32(20)) {
-				Clamp(a.X, b.X, a.Y, b.Y, ref c[num]);
+		public void Accumulate(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
+			for (int num = EmbeddedData.ReadInt32(16); num < points.Length; num += EmbeddedData.ReadInt32(20)) {
+				Clamp(min.X, max.X, min.Y, max.Y, ref points[num]);
 			}
 		}
 
 		/// <summary>
-		/// Pulls e into the box with corners (a, c) and (b, d); x is bounded by a..b and y by c..d.
+		/// Pulls point into the box with corners (minX, minY) and (maxX, maxY); x is bounded by minX..maxX and y by minY..maxY.
 		/// A NaN coordinate fails every comparison and passes through unchanged.
 		/// </summary>
-		private void Clamp(double a, double b, double c, double d, ref Vector2D2 e) {
-			e.X = ((!(e.X < a)) ? ((!(e.X > b)) ? e.X : b) : a);
-			e.Y = ((e.Y < c) ? c : ((!(e.Y > d)) ? e.Y : d));
+		private void Clamp(double minX, double maxX, double minY, double maxY, ref Vector2D2 point) {
+			point.X = ((!(point.X < minX)) ? ((!(point.X > maxX)) ? point.X : maxX) : minX);
+			point.Y = ((point.Y < minY) ? minY : ((!(point.Y > maxY)) ? point.Y : maxY));
 			// An infinity that got past the comparisons is mapped to the matching box edge, so the
 			// result is always finite when the bounds are finite.
-			if (double.IsInfinity(e.X)) {
-				e.X = (double.IsPositiveInfinity(e.X) ? b : a);
+			if (double.IsInfinity(point.X)) {
+				point.X = (double.IsPositiveInfinity(point.X) ? maxX : minX);
 			}
-			if (double.IsInfinity(e.Y)) {
-				e.Y = (double.IsPositiveInfinity(e.Y) ? d : c);
+			if (double.IsInfinity(point.Y)) {
+				point.Y = (double.IsPositiveInfinity(point.Y) ? maxY : minY);
 			}
 		}
 
 		/// <summary>
-		/// The test is inclusive on all four edges and expects a to be the low corner and b the
+		/// The test is inclusive on all four edges and expects min to be the low corner and max the
 		/// high corner; with the corners reversed it returns false for every point.
 		/// </summary>
-		public bool IsInside(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
-			return c.X >= a.X && c.X <= b.X && c.Y >= a.Y && c.Y <= b.Y;
+		public bool IsInside(in Vector2D2 min, in Vector2D2 max, in Vector2D2 point) {
+			return point.X >= min.X && point.X <= max.X && point.Y >= min.Y && point.Y <= max.Y;
 		}
 
 		public Vector2D2 Difference(in Vector2D2 a, in Vector2D2 b) {
 			return new Vector2D2(a.X + (b.X - a.X) / EmbeddedData.ReadDouble(44), a.Y + (b.Y - a.Y) / EmbeddedData.ReadDouble(52));
 		}
 
-		public void Accumulate(in FloatPoint a, in FloatPoint b, ref FloatPoint c) {
-			Clamp(a.X, b.X, a.Y, b.Y, ref c);
+		public void Accumulate(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
+			Clamp(min.X, max.X, min.Y, max.Y, ref point);
 		}
 
-		public void Accumulate(in FloatPoint a, in FloatPoint b, FloatPoint[] c) {
-			for (int num = EmbeddedData.ReadInt32(60); num < c.Length; num += EmbeddedData.ReadInt32(64)) {
-				Clamp(a.X, b.X, a.Y, b.Y, ref c[num]);
+		public void Accumulate(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
+			for (int num = EmbeddedData.ReadInt32(60); num < points.Length; num += EmbeddedData.ReadInt32(64)) {
+				Clamp(min.X, max.X, min.Y, max.Y, ref points[num]);
 			}
 		}
 
-		private void Clamp(float a, float b, float c, float d, ref FloatPoint e) {
-			e.X = ((!(e.X < a)) ? ((!(e.X > b)) ? e.X : b) : a);
-			e.Y = ((e.Y < c) ? c : ((!(e.Y > d)) ? e.Y : d));
+		private void Clamp(float minX, float maxX, float minY, float maxY, ref FloatPoint point) {
+			point.X = ((!(point.X < minX)) ? ((!(point.X > maxX)) ? point.X : maxX) : minX);
+			point.Y = ((point.Y < minY) ? minY : ((!(point.Y > maxY)) ? point.Y : maxY));
 			// double.IsInfinity takes the widened float, which is still infinite exactly when the
 			// float is.
-			if (double.IsInfinity(e.X)) {
-				e.X = (float.IsPositiveInfinity(e.X) ? b : a);
+			if (double.IsInfinity(point.X)) {
+				point.X = (float.IsPositiveInfinity(point.X) ? maxX : minX);
 			}
-			if (double.IsInfinity(e.Y)) {
-				e.Y = (float.IsPositiveInfinity(e.Y) ? d : c);
+			if (double.IsInfinity(point.Y)) {
+				point.Y = (float.IsPositiveInfinity(point.Y) ? maxY : minY);
 			}
 		}
 
-		public bool IsInside(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
-			return c.X >= a.X && c.X <= b.X && c.Y >= a.Y && c.Y <= b.Y;
+		public bool IsInside(in FloatPoint min, in FloatPoint max, in FloatPoint point) {
+			return point.X >= min.X && point.X <= max.X && point.Y >= min.Y && point.Y <= max.Y;
 		}
 
 		public FloatPoint Difference(in FloatPoint a, in FloatPoint b) {
@@ -128,71 +128,71 @@ namespace Routing {
 		}
 
 		/// <summary>
-		/// Widens the box a..b by c on each side; for a = (0,0), b = (4,2) and c = (1,1) the result
-		/// runs from (-1,-1) to (5,3). A negative c shrinks the box and can leave it inverted.
+		/// Widens the box min..max by margin on each side; for min = (0,0), max = (4,2) and margin = (1,1) the result
+		/// runs from (-1,-1) to (5,3). A negative margin shrinks the box and can leave it inverted.
 		/// </summary>
-		public Envelope<Vector2D2> Blend(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
-			return new Envelope<Vector2D2>(a - c, b + c);
+		public Envelope<Vector2D2> Blend(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
+			return new Envelope<Vector2D2>(min - margin, max + margin);
 		}
 
-		public Envelope<FloatPoint> Blend(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
-			return new Envelope<FloatPoint>(a - c, b + c);
+		public Envelope<FloatPoint> Blend(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
+			return new Envelope<FloatPoint>(min - margin, max + margin);
 		}
 
-		public void ToPolar(in Vector2D2 a, out double b, out double c) {
-			b = a.X;
-			c = a.Y;
+		public void ToPolar(in Vector2D2 point, out double x, out double y) {
+			x = point.X;
+			y = point.Y;
 		}
 
 		/// <summary>
 		/// The float coordinates are widened to double, so no precision is lost here.
 		/// </summary>
-		public void ToPolar(in FloatPoint a, out double b, out double c) {
-			b = a.X;
-			c = a.Y;
+		public void ToPolar(in FloatPoint point, out double x, out double y) {
+			x = point.X;
+			y = point.Y;
 		}
 
 		/// <summary>
 		/// The span holds the start corner and then the end corner.
 		/// </summary>
-		public void Split(out Vector2D2 a, out Vector2D2 b, ReadOnlySpan<Vector2D2> c) {
-			a = c[0];
-			b = c[1];
+		public void Split(out Vector2D2 start, out Vector2D2 end, ReadOnlySpan<Vector2D2> corners) {
+			start = corners[0];
+			end = corners[1];
 		}
 
-		public void Split(out FloatPoint a, out FloatPoint b, ReadOnlySpan<FloatPoint> c) {
-			a = c[0];
-			b = c[1];
+		public void Split(out FloatPoint start, out FloatPoint end, ReadOnlySpan<FloatPoint> corners) {
+			start = corners[0];
+			end = corners[1];
 		}
 
-		public void Compose(double a, double b, out Vector2D2 c) {
-			c = new Vector2D2(a, b);
+		public void Compose(double x, double y, out Vector2D2 point) {
+			point = new Vector2D2(x, y);
 		}
 
-		public void Compose(double a, double b, out FloatPoint c) {
+		public void Compose(double x, double y, out FloatPoint point) {
 			// The narrowing casts round to float precision, and values outside the float range
 			// become infinity.
-			c = new FloatPoint((float)a, (float)b);
+			point = new FloatPoint((float)x, (float)y);
 		}
 
 		/// <summary>
 		/// The explicit interface members below only forward to the public overloads so that each
 		/// element type resolves to its own implementation.
 		/// </summary>
-		bool IVectorOperations<Vector2D2>.IsInside(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
-			return IsInside(in a, in b, in c);
+		bool IVectorOperations<Vector2D2>.IsInside(in Vector2D2 min, in Vector2D2 max, in Vector2D2 point) {
+			return IsInside(in min, in max, in point);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 a, in Vector2D2 b, ref Vector2D2 c) {
-			Accumulate(in a, in b, ref c);
+		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
+			Accumulate(in min, in max, ref point);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 a, in Vector2D2 b, Vector2D2[] c) {
-			Accumulate(in a, in b, c);
+		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
+			Accumulate(in min, in max, points);
 		}
 
-		void IVectorOperations<Vector2D2>.ToPolar(in Vector2D2 a, out double b, out double c) {
-			ToPolar(in a, out b, out c);
+		void IVectorOperations<Vector2D2>.ToPolar(in Vector2D2 point, out double x, out double y) {
+			ToPolar(in point, out x, out y);
 		}
 
 		Vector2D2 IVectorOperations<Vector2D2>.Difference(in Vector2D2 a, in Vector2D2 b) {
@@ -207,24 +207,24 @@ namespace Routing {
 			Intersect(in a, in b, out c, out d);
 		}
 
-		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Blend(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c) {
-			return Blend(in a, in b, in c);
+		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Blend(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
+			return Blend(in min, in max, in margin);
 		}
 
-		bool IVectorOperations<FloatPoint>.IsInside(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
-			return IsInside(in a, in b, in c);
+		bool IVectorOperations<FloatPoint>.IsInside(in FloatPoint min, in FloatPoint max, in FloatPoint point) {
+			return IsInside(in min, in max, in point);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint a, in FloatPoint b, ref FloatPoint c) {
-			Accumulate(in a, in b, ref c);
+		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
+			Accumulate(in min, in max, ref point);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint a, in FloatPoint b, FloatPoint[] c) {
-			Accumulate(in a, in b, c);
+		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
+			Accumulate(in min, in max, points);
 		}
 
-		void IVectorOperations<FloatPoint>.ToPolar(in FloatPoint a, out double b, out double c) {
-			ToPolar(in a, out b, out c);
+		void IVectorOperations<FloatPoint>.ToPolar(in FloatPoint point, out double x, out double y) {
+			ToPolar(in point, out x, out y);
 		}
 
 		FloatPoint IVectorOperations<FloatPoint>.Difference(in FloatPoint a, in FloatPoint b) {
@@ -239,8 +239,8 @@ namespace Routing {
 			Intersect(in a, in b, out c, out d);
 		}
 
-		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Blend(in FloatPoint a, in FloatPoint b, in FloatPoint c) {
-			return Blend(in a, in b, in c);
+		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Blend(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
+			return Blend(in min, in max, in margin);
 		}
 	}
 }
