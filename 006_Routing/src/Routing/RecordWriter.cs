@@ -15,8 +15,8 @@ namespace Routing
 
 		private const byte AsciiUnitSeparator = 31;
 
-		public RecordWriter(Stream a, Encoding b) : base(a, b) {
-			Encoding = b;
+		public RecordWriter(Stream stream, Encoding encoding) : base(stream, encoding) {
+			Encoding = encoding;
 		}
 
 		private readonly DataFile descriptor;
@@ -24,39 +24,39 @@ namespace Routing
 		private readonly List<RecordBuilder> records = new List<RecordBuilder>();
 
 		/// <summary>
-		/// Collects data records described by the descriptive record a; WriteTo writes a and then
+		/// Collects data records described by descriptiveRecord; WriteTo writes it and then
 		/// the records.
 		/// </summary>
-		public RecordWriter(DataFile a) : this(new MemoryStream(), Encoding.UTF8) {
-			descriptor = a;
+		public RecordWriter(DataFile descriptiveRecord) : this(new MemoryStream(), Encoding.UTF8) {
+			descriptor = descriptiveRecord;
 		}
 
 		public RecordBuilder AddRecord() {
-			RecordBuilder b = new RecordBuilder();
-			records.Add(b);
-			return b;
+			RecordBuilder record = new RecordBuilder();
+			records.Add(record);
+			return record;
 		}
 
 		/// <summary>
-		/// Writes the descriptive record and every added record to the stream under a, which is
+		/// Writes the descriptive record and every added record to the stream under writer, which is
 		/// left open.
 		/// </summary>
-		public void WriteTo(BinaryWriter a) {
-			DocumentWriter b = new DocumentWriter(a.BaseStream, Encoding);
-			b.WriteDocument(descriptor);
-			foreach (RecordBuilder c in records) {
-				b.WriteUpdate(c.ToPackage(descriptor, Encoding));
+		public void WriteTo(BinaryWriter writer) {
+			DocumentWriter documentWriter = new DocumentWriter(writer.BaseStream, Encoding);
+			documentWriter.WriteDocument(descriptor);
+			foreach (RecordBuilder record in records) {
+				documentWriter.WriteUpdate(record.ToPackage(descriptor, Encoding));
 			}
-			b.Flush();
+			documentWriter.Flush();
 		}
 
 		internal class RecordBuilder {
 			private readonly List<FieldBuilder> fields = new List<FieldBuilder>();
 
-			public FieldBuilder AddField(string a) {
-				FieldBuilder b = new FieldBuilder(a);
-				fields.Add(b);
-				return b;
+			public FieldBuilder AddField(string fieldTag) {
+				FieldBuilder field = new FieldBuilder(fieldTag);
+				fields.Add(field);
+				return field;
 			}
 
 			/// <summary>
@@ -64,15 +64,15 @@ namespace Routing
 			/// with one field terminator after the last field, behind a directory that uses the
 			/// descriptive record's entry map.
 			/// </summary>
-			internal Package ToPackage(DataFile a, Encoding b) {
-				Version2 map = a.Header.EntryMap;
+			internal Package ToPackage(DataFile descriptiveRecord, Encoding encoding) {
+				Version2 map = descriptiveRecord.Header.EntryMap;
 				Package package = new Package();
 				package.Fields = new FieldDescriptorList(map.FieldTagSize, map.FieldLengthSize, map.FieldPositionSize, new byte[] { AsciiRecordSeparator });
 				package.Entries = new EntryList2();
 				int offset = 0;
 				for (int i = 0; i < fields.Count; i++) {
 					ValueRecord entry = fields[i].ToValueRecord();
-					int size = fields[i].Measure((FieldDefinition)a.Records.FindByName(entry.Name), b) + (i == fields.Count - 1 ? 1 : 0);
+					int size = fields[i].Measure((FieldDefinition)descriptiveRecord.Records.FindByName(entry.Name), encoding) + (i == fields.Count - 1 ? 1 : 0);
 					package.Fields.Add(new Record2 { Label = entry.Name, Size = size, Offset = offset });
 					package.Entries.Add(entry);
 					offset += size;
@@ -89,35 +89,35 @@ namespace Routing
 
 			private readonly TaggedValueList values = new TaggedValueList();
 
-			public FieldBuilder(string a) {
-				tag = a;
+			public FieldBuilder(string fieldTag) {
+				tag = fieldTag;
 			}
 
 			/// <summary>
 			/// A null value is kept as an unset subfield.
 			/// </summary>
-			public FieldBuilder SetSubfield(string a, object b) {
-				values.Add(new TaggedValue(a, b, b != null));
+			public FieldBuilder SetSubfield(string subfieldTag, object value) {
+				values.Add(new TaggedValue(subfieldTag, value, value != null));
 				return this;
 			}
 
 			internal ValueRecord ToValueRecord() {
-				ValueRecord a = new ValueRecord(tag);
-				a.Sections.Add(values);
-				return a;
+				ValueRecord record = new ValueRecord(tag);
+				record.Sections.Add(values);
+				return record;
 			}
 
 			/// <summary>
-			/// The number of bytes the subfield values take when written with definition a.
+			/// The number of bytes the subfield values take when written with the given definition.
 			/// </summary>
-			internal int Measure(FieldDefinition a, Encoding b) {
-				using (MemoryStream c = new MemoryStream()) {
-					using (RecordWriter d = new RecordWriter(c, b)) {
-						foreach (TaggedValue e in values) {
-							d.WriteValue(e.IsValid ? e.GetValue() : null, a.entries.Single(f => f.Name == e.Tag));
+			internal int Measure(FieldDefinition definition, Encoding encoding) {
+				using (MemoryStream stream = new MemoryStream()) {
+					using (RecordWriter writer = new RecordWriter(stream, encoding)) {
+						foreach (TaggedValue value in values) {
+							writer.WriteValue(value.IsValid ? value.GetValue() : null, definition.entries.Single(entry => entry.Name == value.Tag));
 						}
-						d.Flush();
-						return (int)c.Length;
+						writer.Flush();
+						return (int)stream.Length;
 					}
 				}
 			}
@@ -140,31 +140,31 @@ namespace Routing
 
 		/// <summary>
 		/// Renders the number as text in the writer's encoding using a format built from the
-		/// resource string and the width b.
+		/// resource string and the width.
 		/// </summary>
-		public void WriteNumber(int a, int b) {
-			string c = string.Format(ResourceStrings.GetString(103280), b);
-			string d = a.ToString(c);
-			Write(GetBytes(d));
+		public void WriteNumber(int value, int width) {
+			string format = string.Format(ResourceStrings.GetString(103280), width);
+			string text = value.ToString(format);
+			Write(GetBytes(text));
 		}
 
-		public void WriteNumber(long a, int b) {
-			string c = string.Format(ResourceStrings.GetString(103280), b);
-			string d = a.ToString(c);
-			Write(GetBytes(d));
+		public void WriteNumber(long value, int width) {
+			string format = string.Format(ResourceStrings.GetString(103280), width);
+			string text = value.ToString(format);
+			Write(GetBytes(text));
 		}
 
-		private byte[] GetBytes(string a) {
-			return Encoding.GetBytes(a);
+		private byte[] GetBytes(string text) {
+			return Encoding.GetBytes(text);
 		}
 
-		public void WriteRecord(string a) {
-			Write(GetBytes(a));
+		public void WriteRecord(string text) {
+			Write(GetBytes(text));
 			WriteRecordSeparator();
 		}
 
-		public void WriteCount(int a) {
-			WriteNumber(a, 5);
+		public void WriteCount(int count) {
+			WriteNumber(count, 5);
 		}
 
 		internal void WriteRecordSeparator() {
@@ -175,153 +175,153 @@ namespace Routing
 			Write(AsciiUnitSeparator);
 		}
 
-		public void WriteHeader(RecordLeader a) {
-			Write(a.InterchangeLevel);
-			Write(a.FormatVersion);
-			Write(a.InlineCodeExtension);
-			Write(a.MultiRecordFlag);
-			Write(a.ApplicationIndicator);
-			WriteNumber(a.FieldControlWidth, 2);
-			WriteNumber(a.BaseAddress, 5);
-			Write(a.ExtendedCharset);
-			WriteEntryMap(a.EntryMap);
+		public void WriteHeader(RecordLeader leader) {
+			Write(leader.InterchangeLevel);
+			Write(leader.FormatVersion);
+			Write(leader.InlineCodeExtension);
+			Write(leader.MultiRecordFlag);
+			Write(leader.ApplicationIndicator);
+			WriteNumber(leader.FieldControlWidth, 2);
+			WriteNumber(leader.BaseAddress, 5);
+			Write(leader.ExtendedCharset);
+			WriteEntryMap(leader.EntryMap);
 		}
 
-		public void WriteTableStart(int a, Version2 b) {
+		public void WriteTableStart(int baseAddress, Version2 entryMap) {
 			Write(ResourceStrings.GetString(21530));
 			Write(ResourceStrings.GetString(103289));
 			Write(ResourceStrings.GetString(21530));
 			Write(ResourceStrings.GetString(21530));
 			Write(ResourceStrings.GetString(21530));
 			Write(ResourceStrings.GetString(52866));
-			WriteNumber(a, 5);
+			WriteNumber(baseAddress, 5);
 			Write(ResourceStrings.GetString(103292));
-			WriteEntryMap(b);
+			WriteEntryMap(entryMap);
 		}
 
-		private void WriteEntryMap(Version2 a) {
-			WriteNumber(a.FieldLengthSize, 1);
-			WriteNumber(a.FieldPositionSize, 1);
+		private void WriteEntryMap(Version2 entryMap) {
+			WriteNumber(entryMap.FieldLengthSize, 1);
+			WriteNumber(entryMap.FieldPositionSize, 1);
 			WriteNumber(0, 1);
-			WriteNumber(a.FieldTagSize, 1);
+			WriteNumber(entryMap.FieldTagSize, 1);
 		}
 
-		public void WriteJoined(IEnumerable<string> a) {
-			Write(string.Join(ResourceStrings.GetString(59809), a));
+		public void WriteJoined(IEnumerable<string> values) {
+			Write(string.Join(ResourceStrings.GetString(59809), values));
 		}
 
-		public void WriteGrouped(IEnumerable<string> a) {
-			List<string> b = new List<string>();
-			List<string> c = new List<string>();
+		public void WriteGrouped(IEnumerable<string> values) {
+			List<string> entries = new List<string>();
+			List<string> run = new List<string>();
 			// Runs of equal adjacent values are collapsed, so A,A,A,B becomes a count-and-value
 			// entry for A (count 3) followed by plain B.
-			foreach (string d in a) {
-				if (c.Any()) {
-					if (c.Last() != d) {
-						if (c.Count > 1) {
-							b.Add(string.Format(ResourceStrings.GetString(103299), c.Count, c.Last()));
+			foreach (string value in values) {
+				if (run.Any()) {
+					if (run.Last() != value) {
+						if (run.Count > 1) {
+							entries.Add(string.Format(ResourceStrings.GetString(103299), run.Count, run.Last()));
 						}
 						else {
-							b.Add(c.Last());
+							entries.Add(run.Last());
 						}
-						c.Clear();
+						run.Clear();
 					}
 				}
-				c.Add(d);
+				run.Add(value);
 			}
-			if (c.Any()) {
-				if (c.Count > 1) {
-					b.Add(string.Format(ResourceStrings.GetString(103299), c.Count, c.Last()));
+			if (run.Any()) {
+				if (run.Count > 1) {
+					entries.Add(string.Format(ResourceStrings.GetString(103299), run.Count, run.Last()));
 				}
 				else {
-					b.Add(c.Last());
+					entries.Add(run.Last());
 				}
 			}
 			// An empty sequence writes nothing, including the enclosing strings.
-			if (b.Any()) {
+			if (entries.Any()) {
 				Write(ResourceStrings.GetString(99986));
-				Write(string.Join(ResourceStrings.GetString(2283), b));
+				Write(string.Join(ResourceStrings.GetString(2283), entries));
 				Write(ResourceStrings.GetString(15645));
 			}
 		}
 
-		public void WriteRows(Version2 a, IEnumerable<Record2> b) {
-			foreach (Record2 c in b) {
+		public void WriteRows(Version2 entryMap, IEnumerable<Record2> rows) {
+			foreach (Record2 row in rows) {
 				// Every tag must be exactly FieldTagSize characters, or the directory entries
 				// would no longer line up.
-				if (c.Label.Length != a.FieldTagSize) {
+				if (row.Label.Length != entryMap.FieldTagSize) {
 					throw new InvalidOperationException(ResourceStrings.GetString(103312));
 				}
-				Write(c.Label);
+				Write(row.Label);
 				// Size and offset are written with the entry map's widths, so those widths must
 				// match the ones written in the leader.
-				WriteNumber(c.Size, a.FieldLengthSize);
-				WriteNumber(c.Offset, a.FieldPositionSize);
+				WriteNumber(row.Size, entryMap.FieldLengthSize);
+				WriteNumber(row.Offset, entryMap.FieldPositionSize);
 			}
 		}
 
-		public void WriteValue(object a, FieldDefinition2 b) {
-			Operation c = b.DataType;
-			int d = b.RepeatCount;
-			switch (c) {
+		public void WriteValue(object value, FieldDefinition2 definition) {
+			Operation dataType = definition.DataType;
+			int repeatCount = definition.RepeatCount;
+			switch (dataType) {
 			case Operation.Idle:
 				// With a positive repeat count the text is fixed-width and left-padded with
 				// spaces; for example "AB" with count 5 gives three spaces then "AB". Text longer
 				// than the count throws.
-				if (d > 0) {
-					string e = (string)a;
-					int i = (e == null ? 0 : e.Length);
-					int j = d - i;
-					if (j < 0) {
+				if (repeatCount > 0) {
+					string text = (string)value;
+					int length = (text == null ? 0 : text.Length);
+					int padding = repeatCount - length;
+					if (padding < 0) {
 						throw new InvalidOperationException(ResourceStrings.GetString(103387));
 					}
-					Write(new string(' ', j));
-					if (e != null) {
-						Write(e);
+					Write(new string(' ', padding));
+					if (text != null) {
+						Write(text);
 					}
 				}
 				else {
-					Write((string)a);
+					Write((string)value);
 					WriteUnitSeparator();
 				}
 				break;
 			case Operation.Load:
-				uint l = (uint)a;
-				WriteNumber((long)l, d);
+				uint unsignedValue = (uint)value;
+				WriteNumber((long)unsignedValue, repeatCount);
 				break;
 			case Operation.Parse:
 				// A null number still writes its unit separator, so the value is left empty but
 				// the position is kept.
-				if (a != null) {
-					double m = (double)a;
-					Write(m.ToString(CultureInfo.InvariantCulture));
+				if (value != null) {
+					double doubleValue = (double)value;
+					Write(doubleValue.ToString(CultureInfo.InvariantCulture));
 				}
 				WriteUnitSeparator();
 				break;
 			case Operation.Close:
-				WriteBinary(a, b.RepeatCount, b.Alignment, b.Precision);
+				WriteBinary(value, definition.RepeatCount, definition.Alignment, definition.Precision);
 				break;
 			default:
-				throw new NotSupportedException(c.ToString());
+				throw new NotSupportedException(dataType.ToString());
 			}
 		}
 
-		private void WriteBinary(object a, int b, ZoneCode c, int d) {
-			if (c == ZoneCode.Option1) {
+		private void WriteBinary(object value, int repeatCount, ZoneCode format, int byteCount) {
+			if (format == ZoneCode.Option1) {
 				// Unsigned values take the first d bytes of BitConverter's output, which are the
 				// low-order bytes on little-endian machines.
-				if (d > 4) {
+				if (byteCount > 4) {
 					throw new NotImplementedException(ResourceStrings.GetString(98091));
 				}
-				uint i = (uint)a;
-				Write(BitConverter.GetBytes(i).Take(d).ToArray());
+				uint unsignedValue = (uint)value;
+				Write(BitConverter.GetBytes(unsignedValue).Take(byteCount).ToArray());
 			}
-			else if (c == ZoneCode.Option2) {
-				if (d != 4) {
+			else if (format == ZoneCode.Option2) {
+				if (byteCount != 4) {
 					throw new NotImplementedException(ResourceStrings.GetString(98022));
 				}
-				int oi = (int)a;
-				Write(BitConverter.GetBytes(oi));
+				int signedValue = (int)value;
+				Write(BitConverter.GetBytes(signedValue));
 			}
 			else {
 				throw new NotImplementedException(ResourceStrings.GetString(98174));
