@@ -14,23 +14,23 @@ namespace Routing
             /// Pairs each entry with the thrust coefficient from its propeller, taking Second as
             /// the first argument, the inner Second as the second and Revolutions as the third.
             /// </summary>
-            internal TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> BuildPropellerCurve(TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> a)
-            { return new TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>(a, a.GetFirst().GetFirst().propeller.GetThrustCoefficient(a.Second, a.GetFirst().Second, Revolutions)); }
+            internal TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> BuildPropellerCurve(TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> entry)
+            { return new TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>(entry, entry.GetFirst().GetFirst().propeller.GetThrustCoefficient(entry.Second, entry.GetFirst().Second, Revolutions)); }
 
             /// <summary>
             /// Appends the margin correction for the LowerLimit..UpperLimit band, scaled by the
             /// propeller diameter; the input tuple is carried forward unchanged.
             /// </summary>
-            internal TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> BuildThrustCurve(TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> a)
-            { return new TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>(a, Owner.ApplyMarginCorrection(LowerLimit, UpperLimit, a.GetFirst().GetFirst().GetFirst().propeller.Diameter, true)); }
+            internal TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> BuildThrustCurve(TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> entry)
+            { return new TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>(entry, Owner.ApplyMarginCorrection(LowerLimit, UpperLimit, entry.GetFirst().GetFirst().GetFirst().propeller.Diameter, true)); }
 
             /// <summary>
             /// Power term is coefficient × density × n² × D⁴, with ShipSpeed divided by 60 as a
             /// per-minute to per-second conversion. For example, 120 gives n = 2, so n² = 4, and a
             /// 5 m diameter gives D⁴ = 625.
             /// </summary>
-            internal Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double> BuildPowerCurve(TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> a)
-            { return new Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double>(a, a.GetFirst().Second * SeawaterDensity * PowerFunctions.Square(ShipSpeed / 60d) * PowerFunctions.Fourth(a.GetFirst().GetFirst().GetFirst().GetFirst().propeller.Diameter)); }
+            internal Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double> BuildPowerCurve(TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> entry)
+            { return new Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double>(entry, entry.GetFirst().Second * SeawaterDensity * PowerFunctions.Square(ShipSpeed / 60d) * PowerFunctions.Fourth(entry.GetFirst().GetFirst().GetFirst().GetFirst().propeller.Diameter)); }
         }
 
         private sealed class ResistanceContext
@@ -42,8 +42,8 @@ namespace Routing
             /// Reads the torque coefficient even though the method is named for thrust; the third
             /// argument is fixed at zero.
             /// </summary>
-            internal double ComputeThrust(PropellerPair<PropellerModel, double> a)
-            { return a.propeller.GetTorqueCoefficient(a.Pdr, Speed, 0d); }
+            internal double ComputeThrust(PropellerPair<PropellerModel, double> pair)
+            { return pair.propeller.GetTorqueCoefficient(pair.Pdr, Speed, 0d); }
         }
 
         private sealed class EfficiencyContext
@@ -55,8 +55,8 @@ namespace Routing
             /// Reads the thrust coefficient even though the method is named for torque; the third
             /// argument is fixed at zero.
             /// </summary>
-            internal double ComputeTorque(PropellerPair<PropellerModel, double> a)
-            { return a.propeller.GetThrustCoefficient(a.Pdr, Speed, 0d); }
+            internal double ComputeTorque(PropellerPair<PropellerModel, double> pair)
+            { return pair.propeller.GetThrustCoefficient(pair.Pdr, Speed, 0d); }
         }
 
         private sealed class EtarOrDefault
@@ -67,8 +67,8 @@ namespace Routing
             /// A null ETAR falls back to EtarDefault, so a real 0 stays 0 and only a missing value
             /// takes the default.
             /// </summary>
-            internal double GetEtar(PropulsionCoefficients a)
-            { double? b = a.ETAR; return !b.HasValue ? EtarDefault : b.GetValueOrDefault(); }
+            internal double GetEtar(PropulsionCoefficients coefficients)
+            { double? etar = coefficients.ETAR; return !etar.HasValue ? EtarDefault : etar.GetValueOrDefault(); }
         }
 
         private sealed class EfficiencyBuilder
@@ -80,8 +80,8 @@ namespace Routing
             /// Uses exact double equality through List.Contains, so a value that differs only by
             /// rounding is not excluded; a null list throws.
             /// </summary>
-            internal bool IsNotExcluded(double a)
-            { return !ExcludedValues.Contains(a); }
+            internal bool IsNotExcluded(double value)
+            { return !ExcludedValues.Contains(value); }
         }
 
         private sealed class WakeClosure
@@ -91,8 +91,8 @@ namespace Routing
             /// <summary>
             /// A null WFT takes WftDefault and an explicit value is kept as is.
             /// </summary>
-            internal double GetWft(PropulsionCoefficients a)
-            { double? b = a.WFT; return !b.HasValue ? WftDefault : b.GetValueOrDefault(); }
+            internal double GetWft(PropulsionCoefficients coefficients)
+            { double? wft = coefficients.WFT; return !wft.HasValue ? WftDefault : wft.GetValueOrDefault(); }
         }
 
         private sealed class ReferenceCorrection
@@ -102,8 +102,8 @@ namespace Routing
             /// <summary>
             /// A null THDF takes ThdfDefault and an explicit value is kept as is.
             /// </summary>
-            internal double GetThdf(PropulsionCoefficients a)
-            { double? b = a.THDF; return !b.HasValue ? ThdfDefault : b.GetValueOrDefault(); }
+            internal double GetThdf(PropulsionCoefficients coefficients)
+            { double? thdf = coefficients.THDF; return !thdf.HasValue ? ThdfDefault : thdf.GetValueOrDefault(); }
         }
 
         private sealed class SquaredSpeedCalculation
@@ -113,16 +113,16 @@ namespace Routing
             /// <summary>
             /// Returns SFOC at Speed multiplied once more by Speed.
             /// </summary>
-            internal double ComputeSpeedSquaredTerm(EngineModel a)
-            { return a.InterpolateSfoc(Speed) * Speed; }
+            internal double ComputeSpeedSquaredTerm(EngineModel engine)
+            { return engine.InterpolateSfoc(Speed) * Speed; }
         }
 
         private sealed class FuelBucket
         {
             public double Speed;
 
-            internal double ComputeSpeedFunction(EngineModel a)
-            { return a.InterpolateSfoc(Speed); }
+            internal double ComputeSpeedFunction(EngineModel engine)
+            { return engine.InterpolateSfoc(Speed); }
         }
 
         private sealed class HourlyEnergyCalculation
@@ -133,24 +133,24 @@ namespace Routing
             /// Same product as the squared term, divided by 3600 as a per-hour to per-second
             /// conversion; for example, 200 at a speed of 36 gives 2.
             /// </summary>
-            internal double ComputeHourlyEnergy(EngineModel a)
-            { return a.InterpolateSfoc(Speed) * Speed / 3600d; }
+            internal double ComputeHourlyEnergy(EngineModel engine)
+            { return engine.InterpolateSfoc(Speed) * Speed / 3600d; }
         }
 
         private sealed class PowerBucket
         {
             public double Input;
 
-            internal double ComputeScaledValue   (EngineModel a)
-            { return a.GetPowerByRpm(Input); }
+            internal double ComputeScaledValue   (EngineModel engine)
+            { return engine.GetPowerByRpm(Input); }
         }
 
         private sealed class ProfileBucket
         {
             public double Input;
 
-            internal double ComputeEvaluatedValue(EngineModel a)
-            { return a.GetPowerByIndex(Input); }
+            internal double ComputeEvaluatedValue(EngineModel engine)
+            { return engine.GetPowerByIndex(Input); }
         }
         #endregion
 

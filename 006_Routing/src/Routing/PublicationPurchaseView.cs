@@ -69,20 +69,20 @@ namespace Routing
             }
         }
 
-        private object SelectPublicationRow(RoutedEventArgs a)
+        private object SelectPublicationRow(RoutedEventArgs e)
         {
             // A button click inside a cell does not select its row, so the selection is cleared
             // and the clicked row selected; SelectedItem is then the clicked item and not an
             // earlier selection.
             this.PublicationGrid.SelectedItems.Clear();
-            FindCell(a).ParentRow.IsSelected = true;
+            FindCell(e).ParentRow.IsSelected = true;
             return PublicationGrid.SelectedItem;
         }
 
-        private object SelectPurchaseRow(RoutedEventArgs a)
+        private object SelectPurchaseRow(RoutedEventArgs e)
         {
             this.PurchaseGrid.SelectedItems.Clear();
-            FindCell(a).ParentRow.IsSelected = true;
+            FindCell(e).ParentRow.IsSelected = true;
             return PurchaseGrid.SelectedItem;
         }
 
@@ -190,14 +190,14 @@ namespace Routing
             }
         }
 
-        private PublicationItem GetPublicationFromEvent(RoutedEventArgs a)
+        private PublicationItem GetPublicationFromEvent(RoutedEventArgs e)
         {
-            return (FindCell(a) as FrameworkElement)?.DataContext as PublicationItem;
+            return (FindCell(e) as FrameworkElement)?.DataContext as PublicationItem;
         }
 
-        private Telerik.Windows.Controls.GridView.GridViewCell FindCell(RoutedEventArgs a)
+        private Telerik.Windows.Controls.GridView.GridViewCell FindCell(RoutedEventArgs e)
         {
-            var element = (a.OriginalSource as FrameworkElement);
+            var element = (e.OriginalSource as FrameworkElement);
             return element?.ParentOfType<Telerik.Windows.Controls.GridView.GridViewCell>();
         }
 
