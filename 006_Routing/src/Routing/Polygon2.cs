@@ -14,24 +14,24 @@ namespace Routing
 
         private readonly double centerLongitude;
 
-        public Polygon2(IList<GeoCoordinate> a)
+        public Polygon2(IList<GeoCoordinate> points)
             : this()
         {
-            AddPoints(a);
+            AddPoints(points);
             centerLongitude = bounds.Center.Longitude;
         }
 
-        public Polygon2(IList<GeoCoordinate> a, IList<int> b)
+        public Polygon2(IList<GeoCoordinate> points, IList<int> corners)
             : this()
         {
-            AddTriangles(a, b);
+            AddTriangles(points, corners);
             centerLongitude = bounds.Center.Longitude;
         }
 
-        public Polygon2(List<SmoothCurve> a)
+        public Polygon2(List<SmoothCurve> curves)
             : this()
         {
-            edges = a;
+            edges = curves;
             // Without a boundary edge the bounds stay empty and the centre longitude stays at
             // zero.
             if (!HasBoundaryEdge(edges))
@@ -39,16 +39,16 @@ namespace Routing
                 return;
             }
 
-            int b = edges.Count;
-            for (int c = 0; c < b; c += 1)
+            int count = edges.Count;
+            for (int index = 0; index < count; index += 1)
             {
                 // Each edge is sampled up to the start of the next edge, with the last edge
                 // wrapping to the first, so the bounds cover the closed outline.
-                SmoothCurve d = edges[c == b - 1 ? 0 : c + 1];
-                GeoCoordinate e = d.Start;
-                d = edges[c];
-                LatLngRect i = d.SampleTo(e);
-                bounds = bounds.Union(ref i);
+                SmoothCurve edge = edges[index == count - 1 ? 0 : index + 1];
+                GeoCoordinate nextStart = edge.Start;
+                edge = edges[index];
+                LatLngRect edgeBounds = edge.SampleTo(nextStart);
+                bounds = bounds.Union(ref edgeBounds);
             }
 
             centerLongitude = bounds.Center.Longitude;
@@ -81,25 +81,25 @@ namespace Routing
 
         private static readonly double SlopeLimit = 5e-1;
 
-        public static Polygon2 FromBounds(LatLngRect a)
+        public static Polygon2 FromBounds(LatLngRect rect)
         {
-            double b = a.Center.Longitude;
+            double center = rect.Center.Longitude;
             // The bounds centre is moved a full turn (above 180 goes down by 360, otherwise up by
             // 360) and used as the reference longitude for unwrapping the corners.
-            double c = b + (b > 180.0 ? -3.6e2 : 3.6e2);
-            return Unwrap(a.Vertices.ToList(), c);
+            double reference = center + (center > 180.0 ? -3.6e2 : 3.6e2);
+            return Unwrap(rect.Vertices.ToList(), reference);
         }
 
         public static Polygon2 Unwrap(IList<SmoothCurve> a,
-            double b)
+            double referenceLongitude)
         {
             // The reference is pulled 1e-7 degrees toward zero, so a point exactly 180 degrees
             // from it still compares within range and is not shifted.
-            double c = b > 0.0 ? b - 1e-7 : b + 1e-7;
-            var d = new List<SmoothCurve>();
+            double reference = referenceLongitude > 0.0 ? referenceLongitude - 1e-7 : referenceLongitude + 1e-7;
+            var result = new List<SmoothCurve>();
 
-            int e = a.Count;
-            for (int i = 0; i < e; i += 1)
+            int count = a.Count;
+            for (int i = 0; i < count; i += 1)
             {
                 // A start that is not valid marks a stopover, which cannot be unwrapped, so the
                 // whole call fails.
@@ -112,180 +112,179 @@ namespace Routing
                 // line.
                 if (!a[i].IsArc)
                 {
-                    int m = (i > 0 ? i : e) - 1;
-                    int n = i == e - 1 ? 0 : i + 1;
+                    int previous = (i > 0 ? i : count) - 1;
+                    int next = i == count - 1 ? 0 : i + 1;
 
-                    double p = a[i].Start.Longitude.Degrees;
-                    double q = a[m].Start.Longitude.Degrees;
-                    GeoCoordinate r = a[n].Start;
+                    double longitude = a[i].Start.Longitude.Degrees;
+                    double previousLongitude = a[previous].Start.Longitude.Degrees;
+                    GeoCoordinate nextStart = a[next].Start;
 
                     // A start farther than half a turn from the reference is moved by a full turn
                     // onto the reference's side; the neighbour's start is treated the same way
                     // next.
-                    if (Math.Abs(p - c) > 180.0)
+                    if (Math.Abs(longitude - reference) > 180.0)
                     {
-                        if (p > 180.0)
+                        if (longitude > 180.0)
                         {
-                            p -= 3.6e2;
+                            longitude -= 3.6e2;
                         }
                         else
                         {
-                            p += 3.6e2;
+                            longitude += 3.6e2;
                         }
                     }
 
-                    if (Math.Abs(q - c) > 180.0)
+                    if (Math.Abs(previousLongitude - reference) > 180.0)
                     {
-                        if (q > 180.0)
+                        if (previousLongitude > 180.0)
                         {
-                            q -= 3.6e2;
+                            previousLongitude -= 3.6e2;
                         }
                         else
                         {
-                            q += 3.6e2;
+                            previousLongitude += 3.6e2;
                         }
                     }
 
                     // Consecutive starts still more than 180 degrees apart cross the date line, so
                     // one or two extra curves ending at the following start are inserted before
                     // the current edge.
-                    if (Math.Abs(p - q) > 180.0)
+                    if (Math.Abs(longitude - previousLongitude) > 180.0)
                     {
-                        double s = a[i].Start.Latitude.Degrees;
-                        double t = a[m].Start.Latitude.Degrees;
+                        double latitude = a[i].Start.Latitude.Degrees;
+                        double previousLatitude = a[previous].Start.Latitude.Degrees;
 
                         // For a gap over 270 degrees, two points are placed on the line through
                         // both starts, at 1.5 and 2.0 times the gap beyond the previous start,
                         // tagged with positive and then negative infinite phase. Example: previous
                         // 170, current -100 gives 35 and -370.
-                        if (Math.Abs(p - q) > 270.0)
+                        if (Math.Abs(longitude - previousLongitude) > 270.0)
                         {
-                            double u = q + (p - q) * 1.5;
-                            double v = t + (s - t) * 1.5;
-                            d.Add(new SmoothCurve(GeoCoordinate.Create(v,
-                                u, Phase2.PositiveInfinity), r));
-                            double x = q + (p - q) * 2.0;
-                            double y = t + (s - t) * 2.0;
-                            d.Add(
+                            double firstLongitude = previousLongitude + (longitude - previousLongitude) * 1.5;
+                            double firstLatitude = previousLatitude + (latitude - previousLatitude) * 1.5;
+                            result.Add(new SmoothCurve(GeoCoordinate.Create(firstLatitude,
+                                firstLongitude, Phase2.PositiveInfinity), nextStart));
+                            double secondLongitude = previousLongitude + (longitude - previousLongitude) * 2.0;
+                            double secondLatitude = previousLatitude + (latitude - previousLatitude) * 2.0;
+                            result.Add(
                                 new SmoothCurve(GeoCoordinate.Create(
-                                    y,
-                                    x,
-                                    Phase2.NegativeInfinity), r));
+                                    secondLatitude,
+                                    secondLongitude,
+                                    Phase2.NegativeInfinity), nextStart));
 
                         }
                         else
                         {
                             // For a gap between 180 and 270 degrees, a single midpoint is
                             // inserted. Example: previous 170, current -30 gives 70.
-                            double z = (p + q) / 2.0;
-                            double aa = (s + t) / 2.0;
-                            d.Add(new SmoothCurve(GeoCoordinate.Create(
-                                aa,
-                                z,
-                                Phase2.PositiveInfinity), r));
+                            double midLongitude = (longitude + previousLongitude) / 2.0;
+                            double midLatitude = (latitude + previousLatitude) / 2.0;
+                            result.Add(new SmoothCurve(GeoCoordinate.Create(
+                                midLatitude,
+                                midLongitude,
+                                Phase2.PositiveInfinity), nextStart));
                         }
                     }
                 }
 
-                d.Add(a[i]);
+                result.Add(a[i]);
             }
 
-            return new Polygon2(d);
+            return new Polygon2(result);
         }
 
-        public static Polygon2 Unwrap(IList<GeoCoordinate> a,
-            double b)
+        public static Polygon2 Unwrap(IList<GeoCoordinate> points,
+            double referenceLongitude)
         {
-            double c = b > 0.0 ? b - 1e-7 : b + 1e-7;
-            var d = new List<GeoCoordinate>();
+            double reference = referenceLongitude > 0.0 ? referenceLongitude - 1e-7 : referenceLongitude + 1e-7;
+            var result = new List<GeoCoordinate>();
 
-            int e = a.Count;
-            for (int i = 0; i < e; i += 1)
+            int count = points.Count;
+            for (int i = 0; i < count; i += 1)
             {
-                int j = (i > 0 ? i : e) - 1;
-                double m = a[i].Longitude.Degrees;
-                double n = a[j].Longitude.Degrees;
+                int j = (i > 0 ? i : count) - 1;
+                double longitude = points[i].Longitude.Degrees;
+                double previousLongitude = points[j].Longitude.Degrees;
 
                 // Same unwrapping as the curve overload, but on plain positions; every original
                 // point is kept after any inserted points.
-                if (Math.Abs(m - c) > 180.0)
+                if (Math.Abs(longitude - reference) > 180.0)
                 {
-                    if (m > 180.0)
+                    if (longitude > 180.0)
                     {
-                        m -= 3.6e2;
+                        longitude -= 3.6e2;
                     }
                     else
                     {
-                        m += 3.6e2;
+                        longitude += 3.6e2;
                     }
                 }
 
-                if (Math.Abs(n - c) > 180.0)
+                if (Math.Abs(previousLongitude - reference) > 180.0)
                 {
-                    if (n > 180.0)
+                    if (previousLongitude > 180.0)
                     {
-                        n -= 3.6e2;
+                        previousLongitude -= 3.6e2;
                     }
                     else
                     {
-                        n += 3.6e2;
+                        previousLongitude += 3.6e2;
                     }
                 }
 
-                if (Math.Abs(m - n) > 180.0)
+                if (Math.Abs(longitude - previousLongitude) > 180.0)
                 {
-                    double p = a[i].Latitude.Degrees;
-                    double q = a[j].Latitude.Degrees;
+                    double latitude = points[i].Latitude.Degrees;
+                    double previousLatitude = points[j].Latitude.Degrees;
 
-                    if (Math.Abs(m - n) > 270.0)
+                    if (Math.Abs(longitude - previousLongitude) > 270.0)
                     {
-                        double r = n + (m - n) * 1.5;
-                        double s = q + (p - q) * 1.5;
-                        d.Add(
-                            GeoCoordinate.Create(s, r,
+                        double firstLongitude = previousLongitude + (longitude - previousLongitude) * 1.5;
+                        double firstLatitude = previousLatitude + (latitude - previousLatitude) * 1.5;
+                        result.Add(
+                            GeoCoordinate.Create(firstLatitude, firstLongitude,
                                 Phase2.PositiveInfinity));
-                        double t = n + (m - n) * 2.0;
-                        double u = q + (p - q) * 2.0;
-                        d.Add(
-                            GeoCoordinate.Create(u, t,
+                        double secondLongitude = previousLongitude + (longitude - previousLongitude) * 2.0;
+                        double secondLatitude = previousLatitude + (latitude - previousLatitude) * 2.0;
+                        result.Add(
+                            GeoCoordinate.Create(secondLatitude, secondLongitude,
                                 Phase2.NegativeInfinity));
                     }
                     else
                     {
-                        double v = (m + n) / 2.0;
-                        double x = (p + q) / 2.0;
-                        d.Add(GeoCoordinate.Create(x, v,
+                        double midLongitude = (longitude + previousLongitude) / 2.0;
+                        double midLatitude = (latitude + previousLatitude) / 2.0;
+                        result.Add(GeoCoordinate.Create(midLatitude, midLongitude,
                             Phase2.PositiveInfinity));
                     }
                 }
 
-                d.Add(a[i]);
+                result.Add(points[i]);
             }
 
-            return new Polygon2(d);
+            return new Polygon2(result);
         }
 
-        public List<HexCoordinate> BuildSegments(Length3 a)
+        public List<HexCoordinate> BuildSegments(Length3 tolerance)
         {
-            int b = edges.Count;
+            int count = edges.Count;
             // Capacity assumes about four points per edge; more are still appended if needed.
-            var c = new List<HexCoordinate>(b * 4);
+            var points = new List<HexCoordinate>(count * 4);
 
-            for (int d = 0; d < b; d += 1)
+            for (int index = 0; index < count; index += 1)
             {
-                List<SmoothCurve> o = edges;
                 // Each edge is flattened from the previous edge up to the current start; for index
                 // 0 the previous edge is the last one, which closes the ring.
-                int r = d <= 0 ? b - 1 : d - 1;
-                SmoothCurve e = o[r];
-                e.AppendFlattened(ref c, edges[d].Start, a);
+                int previous = index <= 0 ? count - 1 : index - 1;
+                SmoothCurve previousEdge = edges[previous];
+                previousEdge.AppendFlattened(ref points, edges[index].Start, tolerance);
             }
 
-            return c;
+            return points;
         }
 
         public bool AreNear(GeoCoordinate a,
-            GeoCoordinate b, Length3 c)
+            GeoCoordinate b, Length3 distance)
         {
             // With one or both positions invalid, the result is true only when both are invalid.
             if (!a.IsValid || !b.IsValid)
@@ -293,34 +292,34 @@ namespace Routing
                 return a.IsValid == b.IsValid;
             }
 
-            if (!c.IsValid)
+            if (!distance.IsValid)
             {
                 return Equals(b);
             }
 
-            if (c == Length3.NaN)
+            if (distance == Length3.NaN)
             {
                 return Equals(b);
             }
 
             // Half of the distance in nautical miles is compared with degree differences, with
             // longitude taken the short way around the date line.
-            double d = Math.Abs(c.GetValueIn(Length3.LengthUnit.NauticalMile) / 2.0);
-            double i = Math.Abs(a.Latitude.Degrees -
+            double radius = Math.Abs(distance.GetValueIn(Length3.LengthUnit.NauticalMile) / 2.0);
+            double latitudeDelta = Math.Abs(a.Latitude.Degrees -
                                 b.Latitude.Degrees);
-            double j = Math.Abs(a.Longitude.Degrees -
+            double longitudeDelta = Math.Abs(a.Longitude.Degrees -
                                 b.Longitude.Degrees);
-            if (j > 180.0)
+            if (longitudeDelta > 180.0)
             {
-                j = 3.6e2 - j;
+                longitudeDelta = 3.6e2 - longitudeDelta;
             }
 
-            if (i - d > 90.0)
+            if (latitudeDelta - radius > 90.0)
             {
                 return false;
             }
 
-            if (MathExtensions.Square(i) + MathExtensions.Square(j) <= MathExtensions.Square(d))
+            if (MathExtensions.Square(latitudeDelta) + MathExtensions.Square(longitudeDelta) <= MathExtensions.Square(radius))
             {
                 return true;
             }
@@ -328,26 +327,26 @@ namespace Routing
             return false;
         }
 
-        private void AddPoints(IList<GeoCoordinate> a)
+        private void AddPoints(IList<GeoCoordinate> points)
         {
-            int b = a.Count;
+            int count = points.Count;
             // When the first and last positions are within the Forward distance, the last one
             // is dropped and the ring is closed through the first point instead.
-            if (b > 0 && AreNear(a[0], a[b - 1], Forward))
+            if (count > 0 && AreNear(points[0], points[count - 1], Forward))
             {
-                b -= 1;
+                count -= 1;
             }
 
-            for (int c = 0; c < b; c += 1)
+            for (int index = 0; index < count; index += 1)
             {
-                GeoCoordinate d = a[c];
-                GeoCoordinate e = a[c == b - 1 ? 0 : c + 1];
-                LatLngRect i = new LatLngRect(
-                    new HexCoordinate(d), new HexCoordinate(e));
+                GeoCoordinate start = points[index];
+                GeoCoordinate end = points[index == count - 1 ? 0 : index + 1];
+                LatLngRect edgeBounds = new LatLngRect(
+                    new HexCoordinate(start), new HexCoordinate(end));
                 // Each edge's two end points widen the bounds before the edge is stored.
                 bounds =
-                    bounds.Union(ref i);
-                edges.Add(new SmoothCurve(d, e));
+                    bounds.Union(ref edgeBounds);
+                edges.Add(new SmoothCurve(start, end));
             }
         }
     }
