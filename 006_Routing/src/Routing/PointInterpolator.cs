@@ -5,27 +5,27 @@ using GaldaNia.Web.APIData;
 
 namespace Routing {
     static class PointInterpolator {
-        public static InterpolatedPoint InterpolateAt(IEnumerable<Fix> a, DateTime b) {
+        public static InterpolatedPoint InterpolateAt(IEnumerable<Fix> fixes, DateTime time) {
             // Both methods assume fixes are ordered by time, as the before/after searches take the
             // last earlier and first later fix.
-            if (a.Count() < 2) return InterpolatedPoint.CreateEmpty();
+            if (fixes.Count() < 2) return InterpolatedPoint.CreateEmpty();
             // Strict below and inclusive above, so a fix exactly at the requested time becomes the
             // after end and the fraction is 1.
-            Fix before = a.LastOrDefault(fix => fix.Time < b);
-            Fix after = a.FirstOrDefault(fix => fix.Time >= b);
+            Fix before = fixes.LastOrDefault(fix => fix.Time < time);
+            Fix after = fixes.FirstOrDefault(fix => fix.Time >= time);
             if (before == null || after == null) return InterpolatedPoint.CreateEmpty();
-            return InterpolateBetween(b, before, after);
+            return InterpolateBetween(time, before, after);
         }
 
-        public static InterpolatedPoint InterpolateWithGap(IEnumerable<Fix> a, DateTime b, TimeSpan c) {
-            if (a.Count() < 2) return InterpolatedPoint.CreateEmpty();
+        public static InterpolatedPoint InterpolateWithGap(IEnumerable<Fix> fixes, DateTime time, TimeSpan maxGap) {
+            if (fixes.Count() < 2) return InterpolatedPoint.CreateEmpty();
             // Here the bracket is reversed: an exact match is the before end, and a time past the
             // last fix extrapolates instead of failing.
-            var before = a.LastOrDefault(fix => fix.Time <= b);
-            var after = a.FirstOrDefault(fix => fix.Time > b);
+            var before = fixes.LastOrDefault(fix => fix.Time <= time);
+            var after = fixes.FirstOrDefault(fix => fix.Time > time);
             if (before == null) return InterpolatedPoint.CreateEmpty();
-            if (after == null) return Extrapolate(a, b, c);
-            return InterpolateBetween(b, before, after);
+            if (after == null) return Extrapolate(fixes, time, maxGap);
+            return InterpolateBetween(time, before, after);
         }
 
         private static InterpolatedPoint InterpolateBetween(DateTime t, Fix a, Fix b) {
@@ -40,9 +40,9 @@ namespace Routing {
             return InterpolatedPoint.CreateInterpolated(g.Latitude.Degrees, g.Longitude.Degrees, t);
         }
 
-        private static InterpolatedPoint Extrapolate(IEnumerable<Fix> a, DateTime t, TimeSpan tDel) {
-            Fix last = a.Last();
-            Fix previous = a.ElementAt(a.Count() - 2);
+        private static InterpolatedPoint Extrapolate(IEnumerable<Fix> fixes, DateTime t, TimeSpan tDel) {
+            Fix last = fixes.Last();
+            Fix previous = fixes.ElementAt(fixes.Count() - 2);
             GreatCircleArc arc = CreateArc(previous, last);
             // Speed comes only from the last two fixes; if they share a timestamp the divisor is
             // zero.
@@ -79,12 +79,12 @@ namespace Routing {
             return span.TotalMilliseconds / total;
         }
 
-        private static Angle3 GetAngularSpeed(Length2 a, TimeSpan b) {
-            return Angle3.FromDegrees(a.Value / b.TotalSeconds);
+        private static Angle3 GetAngularSpeed(Length2 distance, TimeSpan elapsed) {
+            return Angle3.FromDegrees(distance.Value / elapsed.TotalSeconds);
         }
 
-        private static Length2 GetDistance(Angle3 a, TimeSpan b) {
-            return Length2.FromNullable(a.Degrees * b.TotalSeconds);
+        private static Length2 GetDistance(Angle3 speed, TimeSpan elapsed) {
+            return Length2.FromNullable(speed.Degrees * elapsed.TotalSeconds);
         }
     }
 }

@@ -141,33 +141,33 @@ namespace Routing
                 }
             }
 
-            private void VER(string[] a)
+            private void VER(string[] fields)
             {
                 // The version string is the third field, not the second. Any value other than
                 // RifVersion stops the whole import.
-                RouteFileVersions = a[2];
+                RouteFileVersions = fields[2];
                 if (RouteFileVersions != RifVersion)
                 {
                     throw new Exception(RouteFileVersions + " needs to be "+ RifVersion + " for waypoint import to work.");
                 }
             }
-            private void RNAME(string[] a)
+            private void RNAME(string[] fields)
             {
-                RouteTitle = a[1];
+                RouteTitle = fields[1];
             }
-            private void SAIL(string[] a)
+            private void SAIL(string[] fields)
             {
-                if (string.IsNullOrEmpty(a[1]) || string.IsNullOrEmpty(a[2]))
+                if (string.IsNullOrEmpty(fields[1]) || string.IsNullOrEmpty(fields[2]))
                 {
                     DepartureTime = null;
                 }
                 else
                 {
-                    int day = Convert.ToInt32(a[1].Substring(0, 2));
-                    int month = Convert.ToInt32(a[1].Substring(3, 2));
-                    int year = Convert.ToInt32(a[1].Substring(6, 4));
-                    int hour = Convert.ToInt32(a[2].Substring(0, 2));
-                    int minutes = Convert.ToInt32(a[2].Substring(3, 2));
+                    int day = Convert.ToInt32(fields[1].Substring(0, 2));
+                    int month = Convert.ToInt32(fields[1].Substring(3, 2));
+                    int year = Convert.ToInt32(fields[1].Substring(6, 4));
+                    int hour = Convert.ToInt32(fields[2].Substring(0, 2));
+                    int minutes = Convert.ToInt32(fields[2].Substring(3, 2));
 
                     // Dates are read as dd?MM?yyyy and times as HH?mm by fixed character
                     // positions, so the separator character is never checked. An empty date or
@@ -175,11 +175,11 @@ namespace Routing
                     DepartureTime = new DateTime(year, month, day, hour, minutes, 0, DateTimeKind.Utc);
                 }
             }
-            private void HEADER(string[] a)
+            private void HEADER(string[] fields)
             {
-                _headers = a.Skip(1).ToList();
+                _headers = fields.Skip(1).ToList();
             }
-            private void HEADER_VALUES(string[] a)
+            private void HEADER_VALUES(string[] fields)
             {
                 if (_headers == null) throw new Exception("Header was null");
 
@@ -191,19 +191,19 @@ namespace Routing
                     // Each STATE cell is matched to HEDGR columns by position, so a STATE row
                     // needs at least as many fields as there are headers. A repeated header name
                     // makes Add throw.
-                    _headerValues.Add(header, a[i]);
+                    _headerValues.Add(header, fields[i]);
                     i++;
                 }
             }
-            private void TABLE(string[] a)
+            private void TABLE(string[] fields)
             {
-                _states = a.Skip(1).ToList();
+                _states = fields.Skip(1).ToList();
             }
-            private void VALUE(string[] a)
+            private void VALUE(string[] fields)
             {
-                _values = a.Skip(1).ToList();
+                _values = fields.Skip(1).ToList();
             }
-            private void LEG(string[] a)
+            private void LEG(string[] fields)
             {
                 // LEG cells are read in TABLE column order, starting at field 1. HEDGR and TABLE
                 // must both come before the first LEG row.
@@ -220,11 +220,11 @@ namespace Routing
                 int i = 1;
                 foreach (var value in _states)
                 {
-                    ParseValue(value, a[i], ref _currentSegment);
+                    ParseValue(value, fields[i], ref _currentSegment);
                     i++;
                 }
             }
-            private void ROUTE(string[] a)
+            private void ROUTE(string[] fields)
             {
                 if (_headers == null || _values == null) throw new Exception("Values was null");
 
@@ -233,7 +233,7 @@ namespace Routing
                 {
                     // CUROS rows write into the current waypoint rather than starting a new one. A
                     // CUROS row before the first LEG passes null here.
-                    ParseValue(value, a[i], ref _currentSegment);
+                    ParseValue(value, fields[i], ref _currentSegment);
                     i++;
                 }
             }
