@@ -22,11 +22,11 @@ namespace Routing {
     /// The source must supply a first document; without it no waypoint form can be filled, so
     /// construction fails.
     /// </summary>
-    public PdfSheetMerger(DocumentSource a) {
-      _Header = a.GetDocuments();
-      _FooterOverflow = a.GetFirstDocumentOrDefault();
-      _Footer = a.GetFirstDocument();
-      _HeaderOverflow = a.GetEntryDocuments();
+    public PdfSheetMerger(DocumentSource source) {
+      _Header = source.GetDocuments();
+      _FooterOverflow = source.GetFirstDocumentOrDefault();
+      _Footer = source.GetFirstDocument();
+      _HeaderOverflow = source.GetEntryDocuments();
       if(_Footer == null) { throw new ArgumentException(ResourceStrings.GetString(70381)); }
     }
 
@@ -35,32 +35,32 @@ namespace Routing {
     /// Order matters: header forms, then one form per waypoint, then the closing documents, all
     /// flowing onto shared Letter pages.
     /// </summary>
-    public MergeDocument MergeRecords(IPackageResolver a, IEnumerable<IPackageResolver> b) {
+    public MergeDocument MergeRecords(IPackageResolver resolver, IEnumerable<IPackageResolver> stops) {
       _Document = new MergeDocument();
       _Page = null;
       _RunningHeight = 0;
       _PreppingForOverflow = false;
 
       foreach (PdfDocument item in _Header) {
-        _AddHeader(item, a);
+        _AddHeader(item, resolver);
       }       
 
-      _AddStops(b); 
+      _AddStops(stops); 
       foreach (PdfDocument item in _HeaderOverflow) 
       {
-        _AddHeader(item, a);
+        _AddHeader(item, resolver);
       }     
 
       return _Document;
     }
 
-    private void _AddStops(IEnumerable<IPackageResolver> a) {
+    private void _AddStops(IEnumerable<IPackageResolver> stops) {
       _Footer_prepareForAdditionalStops();
 
       // While set, every new page first receives the optional continuation document before the
       // next waypoint form.
       _PreppingForOverflow = true;
-      foreach (IPackageResolver item in a) {
+      foreach (IPackageResolver item in stops) {
         ImportedPageArea area = PdfLayout.ImportDocument(_FillFormWithOverflow(_Footer, item));
         _AddImportedAreaWithOverflow(area);
       }
@@ -68,8 +68,8 @@ namespace Routing {
       _PreppingForOverflow = false;
     }
 
-    private void _AddHeader(PdfDocument a, IPackageResolver b) {
-      ImportedPageArea area = PdfLayout.ImportDocument(_FillForm(a, b));
+    private void _AddHeader(PdfDocument document, IPackageResolver resolver) {
+      ImportedPageArea area = PdfLayout.ImportDocument(_FillForm(document, resolver));
       _AddImportedAreaWithOverflow(area);
     }
 
@@ -109,8 +109,8 @@ namespace Routing {
       }
     }
 
-    private void _SetOrStartNewPage(PageOrientation a) {
-      _Page = PdfLayout.AddBorderlessPage(ref _Document, new PageDimensions(PageSize.Letter, a));
+    private void _SetOrStartNewPage(PageOrientation orientation) {
+      _Page = PdfLayout.AddBorderlessPage(ref _Document, new PageDimensions(PageSize.Letter, orientation));
       // Placement starts below the top padding, so each page keeps FOOTER_PADDING at both top and
       // bottom.
       _RunningHeight = FOOTER_PADDING;
@@ -124,13 +124,13 @@ namespace Routing {
     /// Fills each text field from the resolver, cutting text that exceeds the field into extra
     /// copies of the same form; copies made for earlier fields get later fields' spill first.
     /// </summary>
-    private MergeDocument _FillFormWithOverflow(PdfDocument a, IPackageResolver b) {
+    private MergeDocument _FillFormWithOverflow(PdfDocument form, IPackageResolver resolver) {
       MergeOptions options = new MergeOptions(true);
-      MergeDocument result = new MergeDocument(a, options);
+      MergeDocument result = new MergeDocument(form, options);
 
       List<MergeDocument> list = new List<MergeDocument>();
       foreach (ceTe.DynamicPDF.Forms.TextField field in result.Form.Fields.GetTextFields()) {
-        String value = b.Resolve(field.FullName).Label;
+        String value = resolver.Resolve(field.FullName).Label;
         String overflow = _SafeCut(ref value, field.MaximumLength);
 
         foreach (MergeDocument doc in list) {
@@ -140,7 +140,7 @@ namespace Routing {
         // Each pass shortens the remaining text, so the loop stops once nothing spills; a field
         // with no length limit never spills.
         while (overflow.Length > 0) {
-          MergeDocument overflowDoc = new MergeDocument(a, options);
+          MergeDocument overflowDoc = new MergeDocument(form, options);
           overflow = _FillFormAndGenerateOverflow(field.FullName, overflow, overflowDoc);
           list.Add(overflowDoc);
         }
@@ -195,36 +195,36 @@ namespace Routing {
     /// Cuts at the first line break when it falls before the limit, else at the limit when the text
     /// is longer, else keeps the whole text. The replacements only affect the measured copy.
     /// </summary>
-    private Int32 _CutIndex(String a, Int32 b) {
-      a = a.Replace(ResourceStrings.GetString(70373), ResourceStrings.GetString(23571)).Replace(ResourceStrings.GetString(70376), ResourceStrings.GetString(23571));
+    private Int32 _CutIndex(String text, Int32 maxLength) {
+      text = text.Replace(ResourceStrings.GetString(70373), ResourceStrings.GetString(23571)).Replace(ResourceStrings.GetString(70376), ResourceStrings.GetString(23571));
 
-      Int32 a2 = a.IndexOf('\n');
-      if (a2 != -1) {
-        if (a2 < b) {
-          return a2;
+      Int32 lineBreak = text.IndexOf('\n');
+      if (lineBreak != -1) {
+        if (lineBreak < maxLength) {
+          return lineBreak;
         }
       }
 
-      if (b > 0) {
-        if (a.Length > b) {
-          return b;
+      if (maxLength > 0) {
+        if (text.Length > maxLength) {
+          return maxLength;
         }
       }
 
-      return a.Length;
+      return text.Length;
     }
 
     /// <summary>
     /// Header forms match fields by short Name and never split text.
     /// </summary>
-    private MergeDocument _FillForm(PdfDocument a, IPackageResolver b) {
-      MergeOptions c = new MergeOptions(true);
-      MergeDocument d = new MergeDocument(a, c);
-      foreach (ceTe.DynamicPDF.Forms.TextField e in d.Form.Fields.GetTextFields()) {
-        OptionValue f = b.Resolve(e.Name);
-        e.Value = f.Label;
+    private MergeDocument _FillForm(PdfDocument form, IPackageResolver resolver) {
+      MergeOptions options = new MergeOptions(true);
+      MergeDocument result = new MergeDocument(form, options);
+      foreach (ceTe.DynamicPDF.Forms.TextField field in result.Form.Fields.GetTextFields()) {
+        OptionValue option = resolver.Resolve(field.Name);
+        field.Value = option.Label;
       }
-      return d;
+      return result;
     }
   }
 }
