@@ -12,9 +12,9 @@ namespace Routing
         /// Throws on null or malformed input; invariant culture means "1.5" parses the same on a
         /// comma-decimal machine.
         /// </summary>
-        public static double ParseDouble(string d)
+        public static double ParseDouble(string text)
         {
-            return double.Parse(d, CultureInfo.InvariantCulture);
+            return double.Parse(text, CultureInfo.InvariantCulture);
         }
 
         public static Length2 ParseCoordinate(string text, string propertyName)
@@ -96,21 +96,21 @@ namespace Routing
         /// A missing element or attribute passes null to the parser, which decides whether null is
         /// acceptable.
         /// </summary>
-        public static A ParseValue<A>(this XElement e, Func<string, A> p) => ParseValue(e?.Value, p);
+        public static A ParseValue<A>(this XElement element, Func<string, A> parse) => ParseValue(element?.Value, parse);
 
-        public static A ParseValue<A>(this XAttribute e, Func<string, A> p) => ParseValue(e?.Value, p);
+        public static A ParseValue<A>(this XAttribute attribute, Func<string, A> parse) => ParseValue(attribute?.Value, parse);
 
-        public static A ParseValue<A>(this string s, Func<string, A> p) => p(s);
+        public static A ParseValue<A>(this string s, Func<string, A> parse) => parse(s);
 
-        public static bool TryParseValue<A>(this XElement s, Func<string, A> p, ref A a) => TryParseValue(s?.Value, p, ref a);
+        public static bool TryParseValue<A>(this XElement element, Func<string, A> parse, ref A value) => TryParseValue(element?.Value, parse, ref value);
 
-        public static bool TryParseValue<A>(XAttribute s, Func<string, A> p, ref A a) => TryParseValue(s?.Value, p, ref a);
+        public static bool TryParseValue<A>(XAttribute attribute, Func<string, A> parse, ref A value) => TryParseValue(attribute?.Value, parse, ref value);
 
         /// <summary>
-        /// Leaves a untouched and returns false on null, empty or any exception from p; a is
-        /// written only on success.
+        /// Leaves value untouched and returns false on null, empty or any exception from parse;
+        /// value is written only on success.
         /// </summary>
-        public static bool TryParseValue<A>(string s, Func<string, A> p, ref A a)
+        public static bool TryParseValue<A>(string s, Func<string, A> parse, ref A value)
         {
             if (string.IsNullOrEmpty(s))
             {
@@ -118,8 +118,7 @@ namespace Routing
             }
             try
             {
-                var _a = p(s);
-                a = _a;
+                value = parse(s);
                 return true;
             }
             catch (Exception)
@@ -127,19 +126,19 @@ namespace Routing
         }
 
         /// <summary>
-        /// Unlike the overload above, a is overwritten with orElse on failure.
+        /// Unlike the overload above, value is overwritten with orElse on failure.
         /// </summary>
-        public static bool TryParseValue<A>(string s, Func<string, A> p, ref A a, A orElse)
+        public static bool TryParseValue<A>(string s, Func<string, A> parse, ref A value, A orElse)
         {
-            var _a = orElse;
-            if (!TryParseValue(s, p, ref _a))
+            var parsed = orElse;
+            if (!TryParseValue(s, parse, ref parsed))
             {
-                a = orElse;
+                value = orElse;
                 return false;
             }
             else
             {
-                a = _a;
+                value = parsed;
                 return true;
             }
         }
