@@ -40,9 +40,9 @@ namespace Routing {
         /// Any failure while reading the descriptive record is wrapped in RecordException, so a
         /// stream too short for a leader surfaces here rather than as a null header.
         /// </summary>
-        public RecordReader(Stream a) {
+        public RecordReader(Stream stream) {
             try {
-                this.reader = new BinaryReader(a);
+                this.reader = new BinaryReader(stream);
                 this.DataDescriptiveRecord = this.ReadDataDescriptiveRecord();
             }
             catch (Exception x) {
@@ -53,8 +53,8 @@ namespace Routing {
         /// <summary>
         /// Only one record is held; pushing twice before reading keeps just the last one.
         /// </summary>
-        public void PushRecord(Package a) {
-            this.pushedRecord = a;
+        public void PushRecord(Package record) {
+            this.pushedRecord = record;
         }
         
         public DataFile DataDescriptiveRecord {
@@ -78,12 +78,12 @@ namespace Routing {
         /// </summary>
         public List<CheckResult> CheckResults {
             get {
-                List<CheckResult> d = this.checkResults;
-                if ((d == null)) {
+                List<CheckResult> results = this.checkResults;
+                if ((results == null)) {
                     this.checkResults = new List<CheckResult>();
-                    d = this.checkResults;
+                    results = this.checkResults;
                 }
-                return d;
+                return results;
             }
         }
         
@@ -113,11 +113,11 @@ namespace Routing {
                 }
                 data.Fields = this.ReadDirectory(data.Header);
                 data.BytesRead = (data.BytesRead + data.Fields.BytesRead);
-				uint size;
-                data.Entries = this.ReadDataFields(data.Header, data.Fields, out size);
+				uint recordId;
+                data.Entries = this.ReadDataFields(data.Header, data.Fields, out recordId);
 				// RecordId is the value of the field whose definition has a header; it stays 0
 				// when no such field exists.
-				data.CellLoaderID = size;
+				data.CellLoaderID = recordId;
                 data.BytesRead = (data.BytesRead + data.Entries.BytesRead);
                 if ((this.RecordRead != null)) {
                     this.RecordRead(data);
@@ -129,8 +129,8 @@ namespace Routing {
             }
         }
         
-        protected virtual void Dispose2(bool a) {
-            if (a) {
+        protected virtual void Dispose2(bool disposing) {
+            if (disposing) {
                 if ((this.reader != null)) {
                     this.reader.Dispose();
                 }
@@ -164,10 +164,10 @@ namespace Routing {
             return result;
         }
         
-        private RecordList ReadDataDescriptiveFields(RecordLeader a, FieldDescriptorList b) {
+        private RecordList ReadDataDescriptiveFields(RecordLeader leader, FieldDescriptorList directory) {
             uint bytesRead = 0;
             RecordList result = new RecordList();
-            foreach (Record2 t in b) {
+            foreach (Record2 t in directory) {
                 bool x = false;
                 bool vector = false;
                 int y;
@@ -198,18 +198,18 @@ namespace Routing {
                 // This kind has no format controls, so only the control bytes, name and
                 // description are read, with no third subfield.
                 if (x) {
-                    byte[] rawInformation = this.reader.ReadBytes(a.FieldControlWidth);
-                    bytesRead += (uint)a.FieldControlWidth;
+                    byte[] rawInformation = this.reader.ReadBytes(leader.FieldControlWidth);
+                    bytesRead += (uint)leader.FieldControlWidth;
 					uint innerBytesRead;
                     string name = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
                     string description = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
-                    TreeRecord additionalDataArea = new TreeRecord(t.Label, rawInformation, name, description, a.EntryMap.SizeOfFieldTag);
+                    TreeRecord additionalDataArea = new TreeRecord(t.Label, rawInformation, name, description, leader.EntryMap.SizeOfFieldTag);
                     result.Add(additionalDataArea);
                 } else {
-                    byte[] rawInformation = this.reader.ReadBytes(a.FieldControlWidth);
-                    bytesRead += (uint)a.FieldControlWidth;
+                    byte[] rawInformation = this.reader.ReadBytes(leader.FieldControlWidth);
+                    bytesRead += (uint)leader.FieldControlWidth;
                     uint innerBytesRead;
                     string name = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
@@ -233,11 +233,11 @@ namespace Routing {
             return result;
         }
         
-        private EntryList2 ReadDataFields(RecordLeader a, FieldDescriptorList b, out uint c) {
+        private EntryList2 ReadDataFields(RecordLeader leader, FieldDescriptorList directory, out uint recordId) {
             uint bytesRead = 0;
             EntryList2 result = new EntryList2();
-            c = 0;
-            foreach (Record2 t in b) {
+            recordId = 0;
+            foreach (Record2 t in directory) {
                 // Data fields can only be decoded against the descriptive record; this fails if
                 // that record was never set.
                 if ((this.DataDescriptiveRecord == null)) {
@@ -263,7 +263,7 @@ namespace Routing {
                         throw new Exception(ResourceStrings.GetString(101500));
                     }
                     // When several header fields appear, the last one's value is kept.
-                    c = ((uint)(dataRecord.Value));
+                    recordId = ((uint)(dataRecord.Value));
                 }
                 result.Add(dataRecord);
             }
@@ -271,8 +271,8 @@ namespace Routing {
             return result;
         }
         
-        private FieldDescriptorList ReadDirectory(RecordLeader a) {
-            return new FieldDescriptorList(a.EntryMap.SizeOfFieldTag, a.EntryMap.SizeOfFieldLength, a.EntryMap.SizeOfFieldPosition, this.ReadUntilFieldTerminator());
+        private FieldDescriptorList ReadDirectory(RecordLeader leader) {
+            return new FieldDescriptorList(leader.EntryMap.SizeOfFieldTag, leader.EntryMap.SizeOfFieldLength, leader.EntryMap.SizeOfFieldPosition, this.ReadUntilFieldTerminator());
         }
         
         private RecordLeader ReadLeader() {
@@ -293,18 +293,18 @@ namespace Routing {
         /// <summary>
         /// The out count includes the terminating byte, e.g. "AB" followed by 31 reports 3.
         /// </summary>
-        private string ReadSubfield(out uint a) {
-            a = 0;
+        private string ReadSubfield(out uint bytesRead) {
+            bytesRead = 0;
             System.Text.StringBuilder result = new System.Text.StringBuilder();
             byte x = this.reader.ReadByte();
-            a = (a + 1);
+            bytesRead = (bytesRead + 1);
             for (; ((x != 31) 
                         && (x != 30)); ) {
                 // Each byte is cast straight to a char, so only single-byte text comes through
                 // unchanged.
                 result.Append(((char)(x)));
                 x = this.reader.ReadByte();
-                a = (a + 1);
+                bytesRead = (bytesRead + 1);
             }
             return result.ToString();
         }
