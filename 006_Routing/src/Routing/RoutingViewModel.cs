@@ -56,20 +56,20 @@ namespace Routing
         /// Starts with empty option lists and the configured anti-piracy default. Route fields stay
         /// unset until another path fills them.
         /// </summary>
-        public RoutingViewModel(RouteRepository a, WindowMessenger b)
+        public RoutingViewModel(RouteRepository repository, WindowMessenger messenger)
         {
-            _sqliteRepo = a;
+            _sqliteRepo = repository;
             _closedOptions = new List<RouteViewModel>();
             _openOptions = new List<RouteViewModel>();
             _antiPiracyRouting = GetAntiPiracySetting();
-            _messenger = b;
+            _messenger = messenger;
         }
 
-        public RoutingViewModel(RouteRepository a, Route5 b, List<EtaRowViewModel> c, WindowMessenger d)
+        public RoutingViewModel(RouteRepository repository, Route5 route, List<EtaRowViewModel> etaRows, WindowMessenger messenger)
         {
-            _messenger = d;
-            _sqliteRepo = a;
-            var phs = b.Properties.GetString(ResourceStrings.GetString(22279));
+            _messenger = messenger;
+            _sqliteRepo = repository;
+            var phs = route.Properties.GetString(ResourceStrings.GetString(22279));
             if (string.IsNullOrEmpty(phs))
             {
                 // If the route carries no options property, a fixed default document is parsed
@@ -77,13 +77,13 @@ namespace Routing
                 phs = ResourceStrings.GetString(22302);
             }
             var parsefrom = XElement.Parse(phs);
-            _routeDefinition = b;
+            _routeDefinition = route;
             // First() and Last() throw when the route has no waypoints, so a route passed here
             // must have at least one.
-            _startWaypoint = b.Waypoints.First().Name;
-            _endWaypoint = b.Waypoints.Last().Name;
-            _routeId = b.Id;
-            _location = ToLocation(b.Waypoints.First());
+            _startWaypoint = route.Waypoints.First().Name;
+            _endWaypoint = route.Waypoints.Last().Name;
+            _routeId = route.Id;
+            _location = ToLocation(route.Waypoints.First());
             var options = parsefrom.XPathSelectElements(ResourceStrings.GetString(22333));
             _openOptions = options.Select(x => ParseOption(x, true)).ToList();
 
@@ -97,7 +97,7 @@ namespace Routing
             // its waypoint location. Options with no such row keep their existing WaypointId.
             foreach (var option in _openOptions)
             {
-                var waypoint = c.FirstOrDefault(x => !Coordinate3.FromAngles(x.Lat, x.Lon, Severity2.None)
+                var waypoint = etaRows.FirstOrDefault(x => !Coordinate3.FromAngles(x.Lat, x.Lon, Severity2.None)
                     .IsFartherThan(option.WaypointLocation, Length2.FromNullable(10d)));
                 if (waypoint != null)
                 {
@@ -109,27 +109,27 @@ namespace Routing
             _closedOptions = closedElements.Select(x => ParseOption(x, false)).ToList();
         }
 
-        public void LoadRoutes(IEnumerable<Harbour> a)
+        public void LoadRoutes(IEnumerable<Harbour> harbours)
         {
             // Where/Select are deferred, so every enumeration of these properties builds new
             // RouteViewModel instances from the given harbours.
-            OpenRoutingOptions = a
+            OpenRoutingOptions = harbours
                 .Where(x => x.Open)
                 .Select(x => new RouteViewModel(x, new RelayCommand(ToggleRoute), _messenger));
-            ClosedRoutingOptions = a
+            ClosedRoutingOptions = harbours
                 .Where(x => !x.Open)
                 .Select(x => new RouteViewModel(x, new RelayCommand(ToggleRoute), _messenger));
         }
 
-        private RouteViewModel ParseOption(XElement b, bool c)
+        private RouteViewModel ParseOption(XElement element, bool isOpen)
         {
             // The label and code attributes are required, because .Value on a missing attribute
             // throws. Latitude and longitude are optional, but a location is built only when both
             // are present.
-            var label = b.Attribute(ResourceStrings.GetString(21938)).Value;
-            var code = b.Attribute(ResourceStrings.GetString(21941)).Value;
-            var latitude = b.Attribute(ResourceStrings.GetString(21944));
-            var longitude = b.Attribute(ResourceStrings.GetString(21955));
+            var label = element.Attribute(ResourceStrings.GetString(21938)).Value;
+            var code = element.Attribute(ResourceStrings.GetString(21941)).Value;
+            var latitude = element.Attribute(ResourceStrings.GetString(21944));
+            var longitude = element.Attribute(ResourceStrings.GetString(21955));
             Coordinate3 location = Coordinate3.Invalid();
             if (latitude != null && longitude != null)
             {
@@ -138,12 +138,12 @@ namespace Routing
                 double lng = double.Parse(longitude.Value, CultureInfo.InvariantCulture);
                 location = Coordinate3.FromAngles(lat, lng, Severity2.None);
             }
-            return new RouteViewModel(label, c, code, new RelayCommand(ToggleRoute), location, _messenger);
+            return new RouteViewModel(label, isOpen, code, new RelayCommand(ToggleRoute), location, _messenger);
         }
 
-        private Coordinate3 ToLocation(Waypoint4 a)
+        private Coordinate3 ToLocation(Waypoint4 waypoint)
         {
-            return Coordinate3.FromAngles(a.Lat, a.Lon, Severity2.None);
+            return Coordinate3.FromAngles(waypoint.Lat, waypoint.Lon, Severity2.None);
         }
 
         #endregion
@@ -306,20 +306,20 @@ namespace Routing
             LoadRoutes(routes);
         }
 
-        internal void PublishRoute(Route5 a)
+        internal void PublishRoute(Route5 route)
         {
-            var node = RouteXmlWriter2.ToXml(a);
+            var node = RouteXmlWriter2.ToXml(route);
             _messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(22128), node));
         }
 
         private List<Harbour> GetRouteInfos()
         {
-            List<Harbour> a = new List<Harbour>();
+            List<Harbour> harbours = new List<Harbour>();
             // Closed options come first, then open ones. The toggle matches by code, so this order
             // does not affect the result.
-            a.AddRange(_closedOptions.Select(x => new Harbour(x.RouteName, x.Code, x.RouteOpen, x.WaypointLocation)));
-            a.AddRange(_openOptions.Select(x => new Harbour(x.RouteName, x.Code, x.RouteOpen, x.WaypointLocation)));
-            return a;
+            harbours.AddRange(_closedOptions.Select(x => new Harbour(x.RouteName, x.Code, x.RouteOpen, x.WaypointLocation)));
+            harbours.AddRange(_openOptions.Select(x => new Harbour(x.RouteName, x.Code, x.RouteOpen, x.WaypointLocation)));
+            return harbours;
         }
 
         public IEnumerable<Harbour> ReadRouteCodes()
