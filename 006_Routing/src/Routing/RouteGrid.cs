@@ -292,7 +292,7 @@ namespace Routing
         /// square of its end node, and adds both end nodes to the Bridges of every square visited.
         /// It returns the number of steps taken.
         /// </summary>
-        internal int ProcessEdge(Tuple<Edge, Interval> a)
+        internal int ProcessEdge(Tuple<Edge, Interval> entry)
         {
             this.processedCount += EmbeddedData2.ReadInt32(1614);
             if (this.processedCount % EmbeddedData2.ReadInt32(1618) == 0)
@@ -300,8 +300,8 @@ namespace Routing
                 Console.Write(string.Format("{0}\t", this.processedCount));
             }
             int steps = EmbeddedData2.ReadInt32(1622);
-            Edge edge = a.Item1;
-            Interval interval = a.Item2;
+            Edge edge = entry.Item1;
+            Interval interval = entry.Item2;
             double startLatitude = interval.Start.Latitude.Degrees;
             // Edges whose ends are almost level in latitude, or in longitude in the next check,
             // end here before any square is marked, including the start square.
@@ -361,93 +361,93 @@ namespace Routing
         /// Lists the sides of the square whose boundary line the interval crosses, leaving out the
         /// sides already recorded in the tile's Directions, which mark where the walk came from.
         /// </summary>
-        internal static List<Direction2> GetOpenDirections(TileKey a, Interval b)
+        internal static List<Direction2> GetOpenDirections(TileKey tile, Interval interval)
         {
-            RhumbLine southSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude, a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1682)), GeoCoordinate.Create2(a.Latitude, a.Longitude + EmbeddedData2.ReadInt32(1686), (Phase2)EmbeddedData2.ReadInt32(1690)));
-            RhumbLine westSide = new RhumbLine(GeoCoordinate.Create2((double)a.Latitude, (double)a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1694)), GeoCoordinate.Create2((double)(a.Latitude + EmbeddedData2.ReadInt32(1698)), (double)a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1702)));
-            RhumbLine northSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1706), a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1710)), GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1714), a.Longitude + EmbeddedData2.ReadInt32(1718), (Phase2)EmbeddedData2.ReadInt32(1722)));
-            RhumbLine eastSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude, a.Longitude + EmbeddedData2.ReadInt32(1726), (Phase2)EmbeddedData2.ReadInt32(1730)), GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1734), a.Longitude + EmbeddedData2.ReadInt32(1738), (Phase2)EmbeddedData2.ReadInt32(1742)));
+            RhumbLine southSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude, tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1682)), GeoCoordinate.Create2(tile.Latitude, tile.Longitude + EmbeddedData2.ReadInt32(1686), (Phase2)EmbeddedData2.ReadInt32(1690)));
+            RhumbLine westSide = new RhumbLine(GeoCoordinate.Create2((double)tile.Latitude, (double)tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1694)), GeoCoordinate.Create2((double)(tile.Latitude + EmbeddedData2.ReadInt32(1698)), (double)tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1702)));
+            RhumbLine northSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1706), tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1710)), GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1714), tile.Longitude + EmbeddedData2.ReadInt32(1718), (Phase2)EmbeddedData2.ReadInt32(1722)));
+            RhumbLine eastSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude, tile.Longitude + EmbeddedData2.ReadInt32(1726), (Phase2)EmbeddedData2.ReadInt32(1730)), GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1734), tile.Longitude + EmbeddedData2.ReadInt32(1738), (Phase2)EmbeddedData2.ReadInt32(1742)));
             List<Direction2> open = new List<Direction2>();
-            if (b.Overlaps(northSide))
+            if (interval.Overlaps(northSide))
             {
                 open.Add((Direction2)EmbeddedData2.ReadInt32(1746));
             }
-            if (b.Overlaps(southSide))
+            if (interval.Overlaps(southSide))
             {
                 open.Add((Direction2)EmbeddedData2.ReadInt32(1750));
             }
-            if (b.Overlaps(eastSide))
+            if (interval.Overlaps(eastSide))
             {
                 open.Add((Direction2)EmbeddedData2.ReadInt32(1754));
             }
-            if (b.Overlaps(westSide))
+            if (interval.Overlaps(westSide))
             {
                 open.Add((Direction2)EmbeddedData2.ReadInt32(1758));
             }
             // Except also removes duplicates, so each side appears at most once.
-            return Enumerable.ToList<Direction2>(Enumerable.Except<Direction2>(open, a.Directions));
+            return Enumerable.ToList<Direction2>(Enumerable.Except<Direction2>(open, tile.Directions));
         }
 
         /// <summary>
-        /// Tries, in a fixed order, the squares meeting at the corner (a, b), each marked as
+        /// Tries, in a fixed order, the squares meeting at the corner (latitude, longitude), each marked as
         /// entered from two sides. It returns the first whose count of open sides matches the
         /// expected value, or null if none matches.
         /// </summary>
-        internal static TileKey FindTileNear(int a, int b, Interval c)
+        internal static TileKey FindTileNear(int latitude, int longitude, Interval interval)
         {
             TileKey tile = new TileKey
             {
-                Latitude = a,
-                Longitude = b,
+                Latitude = latitude,
+                Longitude = longitude,
                 Directions = new List<Direction2>
                 {
                     (Direction2)EmbeddedData2.ReadInt32(1762),
                     (Direction2)EmbeddedData2.ReadInt32(1766)
                 }
             };
-            if (GetOpenDirections(tile, c).Count == EmbeddedData2.ReadInt32(1770))
+            if (GetOpenDirections(tile, interval).Count == EmbeddedData2.ReadInt32(1770))
             {
                 return tile;
             }
             tile = new TileKey
             {
-                Latitude = a - EmbeddedData2.ReadInt32(1774),
-                Longitude = b,
+                Latitude = latitude - EmbeddedData2.ReadInt32(1774),
+                Longitude = longitude,
                 Directions = new List<Direction2>
                 {
                     (Direction2)EmbeddedData2.ReadInt32(1778),
                     (Direction2)EmbeddedData2.ReadInt32(1782)
                 }
             };
-            if (GetOpenDirections(tile, c).Count == EmbeddedData2.ReadInt32(1786))
+            if (GetOpenDirections(tile, interval).Count == EmbeddedData2.ReadInt32(1786))
             {
                 return tile;
             }
             tile = new TileKey
             {
-                Latitude = a,
-                Longitude = b - EmbeddedData2.ReadInt32(1790),
+                Latitude = latitude,
+                Longitude = longitude - EmbeddedData2.ReadInt32(1790),
                 Directions = new List<Direction2>
                 {
                     (Direction2)EmbeddedData2.ReadInt32(1794),
                     (Direction2)EmbeddedData2.ReadInt32(1798)
                 }
             };
-            if (GetOpenDirections(tile, c).Count == EmbeddedData2.ReadInt32(1802))
+            if (GetOpenDirections(tile, interval).Count == EmbeddedData2.ReadInt32(1802))
             {
                 return tile;
             }
             tile = new TileKey
             {
-                Latitude = a - EmbeddedData2.ReadInt32(1806),
-                Longitude = b - EmbeddedData2.ReadInt32(1810),
+                Latitude = latitude - EmbeddedData2.ReadInt32(1806),
+                Longitude = longitude - EmbeddedData2.ReadInt32(1810),
                 Directions = new List<Direction2>
                 {
                     (Direction2)EmbeddedData2.ReadInt32(1814),
                     (Direction2)EmbeddedData2.ReadInt32(1818)
                 }
             };
-            if (GetOpenDirections(tile, c).Count == EmbeddedData2.ReadInt32(1822))
+            if (GetOpenDirections(tile, interval).Count == EmbeddedData2.ReadInt32(1822))
             {
                 return tile;
             }
@@ -459,52 +459,52 @@ namespace Routing
         /// Directions, so the walk does not step back into the square it just left. The new tile
         /// records the side it was entered through.
         /// </summary>
-        internal static TileKey NextTile(TileKey a, Interval b)
+        internal static TileKey NextTile(TileKey tile, Interval interval)
         {
-            RhumbLine southSide = new RhumbLine(GeoCoordinate.Create2((double)a.Latitude, (double)a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1826)), GeoCoordinate.Create2(a.Latitude, a.Longitude + EmbeddedData2.ReadInt32(1830), (Phase2)EmbeddedData2.ReadInt32(1834)));
-            RhumbLine westSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude, a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1838)), GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1842), a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1846)));
-            RhumbLine northSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1850), a.Longitude, (Phase2)EmbeddedData2.ReadInt32(1854)), GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1858), (double)(a.Longitude + EmbeddedData2.ReadInt32(1862)), (Phase2)EmbeddedData2.ReadInt32(1866)));
-            RhumbLine eastSide = new RhumbLine(GeoCoordinate.Create2(a.Latitude, a.Longitude + EmbeddedData2.ReadInt32(1870), (Phase2)EmbeddedData2.ReadInt32(1874)), GeoCoordinate.Create2(a.Latitude + EmbeddedData2.ReadInt32(1878), a.Longitude + EmbeddedData2.ReadInt32(1882), (Phase2)EmbeddedData2.ReadInt32(1886)));
+            RhumbLine southSide = new RhumbLine(GeoCoordinate.Create2((double)tile.Latitude, (double)tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1826)), GeoCoordinate.Create2(tile.Latitude, tile.Longitude + EmbeddedData2.ReadInt32(1830), (Phase2)EmbeddedData2.ReadInt32(1834)));
+            RhumbLine westSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude, tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1838)), GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1842), tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1846)));
+            RhumbLine northSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1850), tile.Longitude, (Phase2)EmbeddedData2.ReadInt32(1854)), GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1858), (double)(tile.Longitude + EmbeddedData2.ReadInt32(1862)), (Phase2)EmbeddedData2.ReadInt32(1866)));
+            RhumbLine eastSide = new RhumbLine(GeoCoordinate.Create2(tile.Latitude, tile.Longitude + EmbeddedData2.ReadInt32(1870), (Phase2)EmbeddedData2.ReadInt32(1874)), GeoCoordinate.Create2(tile.Latitude + EmbeddedData2.ReadInt32(1878), tile.Longitude + EmbeddedData2.ReadInt32(1882), (Phase2)EmbeddedData2.ReadInt32(1886)));
             // A tile carrying this marker restarts the search from the square of the interval's
             // start point, not from its neighbours.
-            if (a.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1890)))
+            if (tile.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1890)))
             {
-                int startLatitude = (int)b.Start.Latitude.Degrees;
-                int startLongitude = (int)b.Start.Longitude.Degrees;
-                return FindTileNear(startLatitude, startLongitude, b);
+                int startLatitude = (int)interval.Start.Latitude.Degrees;
+                int startLongitude = (int)interval.Start.Longitude.Degrees;
+                return FindTileNear(startLatitude, startLongitude, interval);
             }
-            bool crossesNorth = b.Overlaps(northSide);
+            bool crossesNorth = interval.Overlaps(northSide);
             // The non-short-circuit '&' means the side test has already run. Only the direction
             // check decides the result here.
-            if (((a.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1894)) ? 1 : 0) == EmbeddedData2.ReadInt32(1898)) & crossesNorth)
+            if (((tile.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1894)) ? 1 : 0) == EmbeddedData2.ReadInt32(1898)) & crossesNorth)
             {
                 return new TileKey
                 {
-                    Longitude = a.Longitude,
-                    Latitude = a.Latitude + EmbeddedData2.ReadInt32(1902),
+                    Longitude = tile.Longitude,
+                    Latitude = tile.Latitude + EmbeddedData2.ReadInt32(1902),
                     Directions = new List<Direction2>
                     {
                         (Direction2)EmbeddedData2.ReadInt32(1906)
                     }
                 };
             }
-            bool crossesSouth = b.Overlaps(southSide);
-            if (((a.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1910)) ? 1 : 0) == EmbeddedData2.ReadInt32(1914)) & crossesSouth)
+            bool crossesSouth = interval.Overlaps(southSide);
+            if (((tile.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1910)) ? 1 : 0) == EmbeddedData2.ReadInt32(1914)) & crossesSouth)
             {
                 return new TileKey
                 {
-                    Longitude = a.Longitude,
-                    Latitude = a.Latitude - EmbeddedData2.ReadInt32(1918),
+                    Longitude = tile.Longitude,
+                    Latitude = tile.Latitude - EmbeddedData2.ReadInt32(1918),
                     Directions = new List<Direction2>
                     {
                         (Direction2)EmbeddedData2.ReadInt32(1922)
                     }
                 };
             }
-            bool crossesWest = b.Overlaps(westSide);
-            if (((a.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1926)) ? 1 : 0) == EmbeddedData2.ReadInt32(1930)) & crossesWest)
+            bool crossesWest = interval.Overlaps(westSide);
+            if (((tile.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1926)) ? 1 : 0) == EmbeddedData2.ReadInt32(1930)) & crossesWest)
             {
-                int westLongitude = a.Longitude - EmbeddedData2.ReadInt32(1934);
+                int westLongitude = tile.Longitude - EmbeddedData2.ReadInt32(1934);
                 // Stepping west or east past the longitude limit wraps around, so edges that cross
                 // the antimeridian carry on into the squares on the other side.
                 if (westLongitude <= EmbeddedData2.ReadInt32(1938))
@@ -514,17 +514,17 @@ namespace Routing
                 return new TileKey
                 {
                     Longitude = westLongitude,
-                    Latitude = a.Latitude,
+                    Latitude = tile.Latitude,
                     Directions = new List<Direction2>
                     {
                         (Direction2)EmbeddedData2.ReadInt32(1946)
                     }
                 };
             }
-            bool crossesEast = b.Overlaps(eastSide);
-            if (((a.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1950)) ? 1 : 0) == EmbeddedData2.ReadInt32(1954)) & crossesEast)
+            bool crossesEast = interval.Overlaps(eastSide);
+            if (((tile.Directions.Contains((Direction2)EmbeddedData2.ReadInt32(1950)) ? 1 : 0) == EmbeddedData2.ReadInt32(1954)) & crossesEast)
             {
-                int eastLongitude = a.Longitude + EmbeddedData2.ReadInt32(1958);
+                int eastLongitude = tile.Longitude + EmbeddedData2.ReadInt32(1958);
                 if (eastLongitude >= EmbeddedData2.ReadInt32(1962))
                 {
                     eastLongitude -= EmbeddedData2.ReadInt32(1966);
@@ -532,7 +532,7 @@ namespace Routing
                 return new TileKey
                 {
                     Longitude = eastLongitude,
-                    Latitude = a.Latitude,
+                    Latitude = tile.Latitude,
                     Directions = new List<Direction2>
                     {
                         (Direction2)EmbeddedData2.ReadInt32(1970)
