@@ -26,39 +26,39 @@ namespace Routing
     /// <summary>
     /// Constructor for progress counted in calculation cycles.
     /// </summary>
-    /// <param name="a">Used to initialise NumberCalculationCycles</param>
-    /// <param name="b">Used to initialise MaxCalculationCycles</param>
-    public CalculationProgress(int a, int b)
+    /// <param name="cycles">Used to initialise NumberCalculationCycles</param>
+    /// <param name="maxCycles">Used to initialise MaxCalculationCycles</param>
+    public CalculationProgress(int cycles, int maxCycles)
     {
       // Each constructor sets type to match the group of properties it fills; the other groups
       // keep their zero defaults and should be read according to type.
       type = ChartType.Line;
-      NumberCalculationCycles = a;
-      MaxCalculationCycles = b;
+      NumberCalculationCycles = cycles;
+      MaxCalculationCycles = maxCycles;
     }
     /// <summary>
     /// Constructor for progress measured in elapsed time.
     /// </summary>
-    /// <param name="a">Used to initialise TimeElapsed</param>
-    /// <param name="b">Used to initialise MaxTimeLapsed</param>
-    public CalculationProgress(double a, double b)
+    /// <param name="elapsed">Used to initialise TimeElapsed</param>
+    /// <param name="maxElapsed">Used to initialise MaxTimeLapsed</param>
+    public CalculationProgress(double elapsed, double maxElapsed)
     {
       type = ChartType.Bar;
-      TimeElapsed = a;
-      MaxTimeLapsed = b;
+      TimeElapsed = elapsed;
+      MaxTimeLapsed = maxElapsed;
     }
     /// <summary>
     /// Constructor for progress measured as convergence to the optimum.
     /// </summary>
-    /// <param name="a">Used to initialise CostChange</param>
-    /// <param name="b">Used to initialise LatestCost</param>
-    /// <param name="c">Used to initialise BestCost</param>
-    public CalculationProgress(double a, double b, double c)
+    /// <param name="change">Used to initialise CostChange</param>
+    /// <param name="latest">Used to initialise LatestCost</param>
+    /// <param name="best">Used to initialise BestCost</param>
+    public CalculationProgress(double change, double latest, double best)
     {
       type = ChartType.Area;
-      CostChange = a;
-      LatestCost = b;
-      BestCost = c;
+      CostChange = change;
+      LatestCost = latest;
+      BestCost = best;
     }
     /// <summary>
     /// Public property used when progress is counted in calculation cycles.
@@ -127,19 +127,19 @@ namespace Routing
     /// <summary>
     /// Public memberwise copy function.
     /// </summary>
-    /// <param name="a">Copy object</param>
-    public void CopyFrom(CalculationProgress a)
+    /// <param name="source">Copy object</param>
+    public void CopyFrom(CalculationProgress source)
     {
       // The type is copied along with every value group, so a copy is read the same way as its
       // source whichever constructor made it.
-      type = a.type;
-      NumberCalculationCycles = a.NumberCalculationCycles;
-      MaxCalculationCycles = a.MaxCalculationCycles;
-      TimeElapsed = a.TimeElapsed;
-      MaxTimeLapsed = a.MaxTimeLapsed;
-      CostChange = a.CostChange;
-      LatestCost = a.LatestCost;
-      BestCost = a.BestCost;
+      type = source.type;
+      NumberCalculationCycles = source.NumberCalculationCycles;
+      MaxCalculationCycles = source.MaxCalculationCycles;
+      TimeElapsed = source.TimeElapsed;
+      MaxTimeLapsed = source.MaxTimeLapsed;
+      CostChange = source.CostChange;
+      LatestCost = source.LatestCost;
+      BestCost = source.BestCost;
     }
     /// <summary>
     /// Public memberwise clone function.
@@ -149,9 +149,9 @@ namespace Routing
     {
       // The parameterless constructor leaves type at the enum's default; CopyFrom then overwrites
       // it, so the clone takes the source's type.
-      CalculationProgress b = new CalculationProgress();
-      b.CopyFrom(this);
-      return (b);
+      CalculationProgress clone = new CalculationProgress();
+      clone.CopyFrom(this);
+      return (clone);
     }
   }
   /// <summary>
@@ -201,26 +201,26 @@ namespace Routing
     /// <summary>
     /// General constructor that sets all members at once.
     /// </summary>
-    /// <param name="a">Initial value for "Status"</param>
-    /// <param name="b">Initial value for "StatusText"</param>
-    /// <param name="c">Initial value for "EvaluationStatus"</param>
-    /// <param name="d">Initial value for "Progress"</param>
-    /// <param name="e">Initial values for "RoutePoints"</param>
-    /// <param name="i">Initial values for "LegPoints"</param>
-    public CalculationStatusEventArgs(Phase4 a, string b, PeriodCode c, CalculationProgress d, System.Collections.Generic.IEnumerable<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint> e, System.Collections.Generic.IEnumerable<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint> i)
+    /// <param name="initialStatus">Initial value for "Status"</param>
+    /// <param name="initialStatusText">Initial value for "StatusText"</param>
+    /// <param name="initialEvaluationStatus">Initial value for "EvaluationStatus"</param>
+    /// <param name="initialProgress">Initial value for "Progress"</param>
+    /// <param name="initialRoutePoints">Initial values for "RoutePoints"</param>
+    /// <param name="initialLegPoints">Initial values for "LegPoints"</param>
+    public CalculationStatusEventArgs(Phase4 initialStatus, string initialStatusText, PeriodCode initialEvaluationStatus, CalculationProgress initialProgress, System.Collections.Generic.IEnumerable<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint> initialRoutePoints, System.Collections.Generic.IEnumerable<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint> initialLegPoints)
     {
-      Status = a;
-      StatusText = b;
-      EvaluationStatus = c;
+      Status = initialStatus;
+      StatusText = initialStatusText;
+      EvaluationStatus = initialEvaluationStatus;
       // Progress is cloned, so later changes to the caller's object do not alter the event; a null
-      // d throws here rather than leaving Progress empty.
-      Progress = d.Clone() as CalculationProgress;
+      // initialProgress throws here rather than leaving Progress empty.
+      Progress = initialProgress.Clone() as CalculationProgress;
       // A null sequence leaves RoutePoints null instead of empty, unlike the default constructor,
       // so handlers must test for null.
-      if (e != null)
+      if (initialRoutePoints != null)
       {
         RoutePoints = new System.Collections.Generic.List<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint>();
-        foreach (LORVETRO.NorreDor.RouteCalculator.EvaluationPoint j in e)
+        foreach (LORVETRO.NorreDor.RouteCalculator.EvaluationPoint j in initialRoutePoints)
         {
           // Each point is copied through CreateCopy so the receiving thread holds its own points
           // while the calculation goes on changing the originals.
@@ -231,12 +231,12 @@ namespace Routing
       {
         RoutePoints = null;
       }
-      if (i != null)
+      if (initialLegPoints != null)
       {
         // LegPoints keeps the same null-versus-empty rule as RoutePoints: null in, null out; an
         // empty sequence gives an empty list.
         LegPoints = new System.Collections.Generic.List<LORVETRO.NorreDor.RouteCalculator.EvaluationPoint>();
-        foreach (LORVETRO.NorreDor.RouteCalculator.EvaluationPoint j in i)
+        foreach (LORVETRO.NorreDor.RouteCalculator.EvaluationPoint j in initialLegPoints)
         {
           LegPoints.Add(j.CreateCopy());
         }
