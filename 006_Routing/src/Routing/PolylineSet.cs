@@ -155,18 +155,18 @@ namespace Routing
 
 		public bool IsDisabled => IsEmpty;
 
-		internal void EnsureCapacity(int a)
+		internal void EnsureCapacity(int capacity)
 		{
 			if (this._Points == null)
 			{
-				this._Points = new List<FloatPoint>(a);
+				this._Points = new List<FloatPoint>(capacity);
 				// Both lists are created together so later code can rely on _Lines being non-null
 				// whenever _Points is.
 				this._Lines = new List<int>();
 				return;
 			}
-			// Capacity grows by a on top of the current capacity, not to a.
-			this._Points.Capacity += a;
+			// Capacity grows by the given amount on top of the current capacity, not to it.
+			this._Points.Capacity += capacity;
 		}
 
 		public override string ToString()

@@ -6,19 +6,19 @@ namespace Routing
 	/// </summary>
 	internal class PortReference
 	{
-		public PortReference(RoutingPort a)
+		public PortReference(RoutingPort routingPort)
 		{
-			Port = a;
+			Port = routingPort;
 		}
 
-		public PortReference(string a)
+		public PortReference(string nameOrCode)
 		{
-			PortNameOrCode = a;
+			PortNameOrCode = nameOrCode;
 		}
 
-		public PortReference(double a, double b)
+		public PortReference(double latitude, double longitude)
 		{
-			LocationPoint = new GeoPosition(a, b);
+			LocationPoint = new GeoPosition(latitude, longitude);
 		}
 
 		public string PortNameOrCode

@@ -13,7 +13,7 @@ namespace Routing
         /// set below and no waypoints. Otherwise the Route element and its ID, Name, Comment and
         /// AutoRoute attributes must exist, or this throws.
         /// </summary>
-        public static Route5 ParseRoute(string a)
+        public static Route5 ParseRoute(string text)
         {
             var route = new Route5();
 
@@ -26,13 +26,13 @@ namespace Routing
             route.Properties = new AttributeMap(null);
 
             // Special case - no file exists
-            if (string.IsNullOrEmpty(a))
+            if (string.IsNullOrEmpty(text))
             {
                 return route;
             }
 
             // Read XML as XDocument
-            var document = XDocument.Parse(a);
+            var document = XDocument.Parse(text);
             var xml      = document.Root;
             var ele_r    = xml.Element("Route");
 
@@ -100,14 +100,14 @@ namespace Routing
         /// Returns an empty list for a null element. ID, Active and HiddenOnChart must be present
         /// on every entry, because the non-nullable casts throw when the attribute is missing.
         /// </summary>
-        public static List<OtherRoute> ParseOtherRoutes(XElement a)
+        public static List<OtherRoute> ParseOtherRoutes(XElement routeList)
         {
-            if (a == null)
+            if (routeList == null)
             {
                 return new List<OtherRoute>();
             }
 
-            var orgs = a.Elements("Route").Select(rs => new OtherRoute
+            var orgs = routeList.Elements("Route").Select(rs => new OtherRoute
             {
                 Id               = (int    ) rs.Attribute("ID"),
                 Name             = (String ) rs.Attribute("Name"),
@@ -273,11 +273,11 @@ namespace Routing
 
         }
 
-        public Route5(IEnumerable<Waypoint4> a)
+        public Route5(IEnumerable<Waypoint4> waypoints)
         {
             // The list is copied, so later changes to the source sequence do not affect this
             // route.
-            Waypoints = a.ToList();
+            Waypoints = waypoints.ToList();
         }
 
         public int Id
@@ -392,9 +392,9 @@ namespace Routing
             set => Properties.SetValue("ROE_draught", Convert.ToString(value.Meters, CultureInfo.InvariantCulture));
         }
 
-        public void SetProperty(string a, string b)
+        public void SetProperty(string name, string value)
         {
-            Properties.SetValue(a, b);
+            Properties.SetValue(name, value);
         }
 
         public List<OtherRoute> OtherRoutesInVoyage

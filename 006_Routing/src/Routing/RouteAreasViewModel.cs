@@ -14,9 +14,9 @@ namespace Routing
 
     private readonly IDataSource _parent;
 
-    internal RouteAreasViewModel(IDataSource a)
+    internal RouteAreasViewModel(IDataSource dataSource)
     {
-      _parent = a;
+      _parent = dataSource;
       _parent.DataChanged += _parent_DataChanged;
     }
     
@@ -35,9 +35,9 @@ namespace Routing
 
     #endregion
 
-    public void SetRoute(Route5 a)
+    public void SetRoute(Route5 route)
     {
-      var doToaXml = BuildRouteXml(a);
+      var doToaXml = BuildRouteXml(route);
       // The list is rebuilt only when the generated XML differs from the last one, so setting the
       // same waypoints again causes no data source query.
       if (string.IsNullOrEmpty(_dotoaXML) || _dotoaXML != doToaXml)
@@ -72,7 +72,7 @@ namespace Routing
       OnPropertyChanged("AreasOnRoute");
     }
     
-    internal static string BuildRouteXml(Route5 a)
+    internal static string BuildRouteXml(Route5 route)
     {
       var CCSRouteXml = new XElement("routeXml");
       var CCSVirtualFleetXml = new XElement("Virtual_Fleet");
@@ -80,7 +80,7 @@ namespace Routing
 
       var sb = new StringBuilder();
 
-      foreach (var wp in a.Waypoints)
+      foreach (var wp in route.Waypoints)
       {
         // Invariant culture keeps "." as the decimal separator; N7 gives seven decimals, e.g. 1.5
         // becomes "1.5000000".
