@@ -15,16 +15,16 @@ namespace Routing
 		public static readonly Point2DConverter
 			Instance = new Point2DConverter();
 		protected override Vector2D2 FromCoordinates
-			(Double a, Double b)
+			(Double x, Double y)
 		{
 			// Coordinates pass through unchanged, so a round trip gives back the same values.
-			return new Vector2D2(a, b);
+			return new Vector2D2(x, y);
 		}
 
 		protected override(Double x, Double y) ToCoordinates
-			([Flag] in Vector2D2 a)
+			([Flag] in Vector2D2 point)
 		{
-			return (a.X, a.Y);
+			return (point.X, point.Y);
 		}
 	}
 }

@@ -236,10 +236,10 @@ namespace Routing
             AverageRPM = 0;
         }
 
-        internal void Add(OperatingPoint a)
+        internal void Add(OperatingPoint operatingPoint)
         {
-            points.Add(a);
-            TotalPower = checked(TotalPower + a.Power);
+            points.Add(operatingPoint);
+            TotalPower = checked(TotalPower + operatingPoint.Power);
             // The average is rebuilt from every point on each add, so the cost grows with the list
             // size. Only counts above one divide, since dividing by one changes nothing.
             AverageRPM = points.Aggregate(0d, ((sum, point) => checked(sum + point.RPM)));

@@ -12,10 +12,10 @@ namespace Routing
         /// <summary>
         /// Updates the wake and thrust corrections for the given conditions
         /// </summary>
-        /// <param name="a">Draft</param>
-        /// <param name="b">Trim</param>
-        /// <param name="c">Speed</param>
-        private void UpdateCorrections(double a, double b, double c)
+        /// <param name="draft">Draft</param>
+        /// <param name="trim">Trim</param>
+        /// <param name="speed">Speed</param>
+        private void UpdateCorrections(double draft, double trim, double speed)
         {
             // With no samples there is nothing to calibrate, and FS.RSWCorr and FS.WFTCorr keep
             // their previous values.
@@ -26,16 +26,16 @@ namespace Routing
 
             // Skip the work when the conditions match the last call exactly. The comparison to
             // double.Epsilon makes this effectively an equality test.
-            if (Math.Abs(FS.Temperature - a) < double.Epsilon && Math.Abs(FS.Trim - b) < double.Epsilon && Math.Abs(FS.Velocity - c) < double.Epsilon)
+            if (Math.Abs(FS.Temperature - draft) < double.Epsilon && Math.Abs(FS.Trim - trim) < double.Epsilon && Math.Abs(FS.Velocity - speed) < double.Epsilon)
             {
                 return;
             } // same result
 
             // The last conditions are stored in the FS fields before anything else. Draft is kept
             // in FS.Temperature.
-            FS.Temperature = a;
-            FS.Trim = b;
-            FS.Velocity = c;
+            FS.Temperature = draft;
+            FS.Trim = trim;
+            FS.Velocity = speed;
 
             // The per-sample corrections are computed once and cached through
             // ParametersCalculated. Clear that flag if the samples or the propulsion setup change.
@@ -111,7 +111,7 @@ namespace Routing
                 FS.ParametersCalculated = true;
             }
 
-            FS.ComputeWeights(a, b, c, distanceExponent);
+            FS.ComputeWeights(draft, trim, speed, distanceExponent);
 
             int count = 0;
             double total;

@@ -68,15 +68,15 @@ namespace Routing
                 return new FirstSecondPair<PropellerModel, double>(propeller, Owner.ComputeWakeFraction(LowerLimit, torqueCoefficient, UpperLimit, thrustDeduction, propeller.Diameter, rotationalSpeed, useCavitation, useSkew));
             }
 
-            internal TupleTwo<FirstSecondPair<PropellerModel, double>, double> CreateWakeStep(FirstSecondPair<PropellerModel, double> a)
+            internal TupleTwo<FirstSecondPair<PropellerModel, double>, double> CreateWakeStep(FirstSecondPair<PropellerModel, double> thrustCase)
             {
-                return new TupleTwo<FirstSecondPair<PropellerModel, double>, double>(a, a.propeller.ComputeRpmFromSpeed(UpperLimit, ShipSpeed, a.Second));
+                return new TupleTwo<FirstSecondPair<PropellerModel, double>, double>(thrustCase, thrustCase.propeller.ComputeRpmFromSpeed(UpperLimit, ShipSpeed, thrustCase.Second));
             }
 
-            internal TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> CreateEfficiencyStep(TupleTwo<FirstSecondPair<PropellerModel, double>, double> a)
+            internal TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> CreateEfficiencyStep(TupleTwo<FirstSecondPair<PropellerModel, double>, double> wakeStep)
             {
-                PropellerModel propeller = a.GetFirst().propeller;
-                return new TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>(a, propeller.Pitch / propeller.Diameter * scaleFactor / 100);
+                PropellerModel propeller = wakeStep.GetFirst().propeller;
+                return new TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>(wakeStep, propeller.Pitch / propeller.Diameter * scaleFactor / 100);
             }
         }
     }

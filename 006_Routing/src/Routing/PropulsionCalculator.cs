@@ -247,7 +247,7 @@ namespace Routing
             }
         }
 
-        public void SetReferenceCondition(double a, double b, double c, double d)
+        public void SetReferenceCondition(double mcrPercent, double summerDraughtPercent, double maxSeaState, double minWaterDepth)
         {
             // The reference settings are created on first use. Later calls overwrite all four
             // values.
@@ -256,10 +256,10 @@ namespace Routing
                 performanceReference = new ReferenceSettings();
             }
 
-            performanceReference.PerformanceReferenceConditionMCRPercent = a;
-            performanceReference.PerformanceReferenceConditionSummerDraughtPercent = b;
-            performanceReference.FilterMaxSeaState = c;
-            performanceReference.FilterMinWaterDepth = d;
+            performanceReference.PerformanceReferenceConditionMCRPercent = mcrPercent;
+            performanceReference.PerformanceReferenceConditionSummerDraughtPercent = summerDraughtPercent;
+            performanceReference.FilterMaxSeaState = maxSeaState;
+            performanceReference.FilterMinWaterDepth = minWaterDepth;
         }
 
         public void CalculatePropellerPerformance(double speed, double draftFore, double draftAft, double rpm, double? pitchPercent, double hullFouling, double wakeAdjustment, double propellerFactor, out double power, out double averageAdvanceRatio)

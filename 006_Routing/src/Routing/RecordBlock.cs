@@ -34,11 +34,11 @@ namespace Routing {
         }
         
         /// <summary>
-        /// a selects the verbose form from the leader and the directory report; otherwise the
+        /// detailed selects the verbose form from the leader and the directory report; otherwise the
         /// compact ToString output is used.
         /// </summary>
-        public virtual string ToDisplayString(bool a) {
-            if (a) {
+        public virtual string ToDisplayString(bool detailed) {
+            if (detailed) {
                 StringBuilder stringBuilder = new StringBuilder();
                 StringBuilder stringBuilder_0 = stringBuilder.Append(this.Header.DescribeVerbose());
                 stringBuilder.Append(this.Fields.ToReport());

@@ -15,21 +15,21 @@ namespace Routing
 
         #region constructors
 
-        public RecordReport(ChannelMode a, ResultStatus2 b, SampleFlag c, ShapeRecord d)
+        public RecordReport(ChannelMode channelMode, ResultStatus2 resultStatus, SampleFlag sampleFlag, ShapeRecord shapeRecord)
         {
-            mode = a;
-            status = b;
-            flag = c;
-            content = d;
+            mode = channelMode;
+            status = resultStatus;
+            flag = sampleFlag;
+            content = shapeRecord;
         }
 
         /// <summary>
         /// Chains to the four-argument constructor first, so mode, status, flag and content are
         /// assigned before direction is stored and marked present.
         /// </summary>
-        public RecordReport(ChannelMode a, ResultStatus2 b, Direction2 c, SampleFlag d, ShapeRecord e) : this(a, b, d, e)
+        public RecordReport(ChannelMode channelMode, ResultStatus2 resultStatus, Direction2 recordDirection, SampleFlag sampleFlag, ShapeRecord shapeRecord) : this(channelMode, resultStatus, sampleFlag, shapeRecord)
         {
-            direction = c;
+            direction = recordDirection;
             hasDirection = true;
         }
         #endregion

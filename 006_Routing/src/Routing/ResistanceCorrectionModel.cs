@@ -110,9 +110,9 @@ namespace Routing
         /// later lookups fail on missing keys. A repeated (T, TRIM, V) keeps the first point; later
         /// duplicates are silently dropped.
         /// </summary>
-        public void BuildIndex(ResistanceModel a)
+        public void BuildIndex(ResistanceModel resistanceModel)
         {
-            _calculationsHelper = a;
+            _calculationsHelper = resistanceModel;
             _MTODictionary = new Dictionary<double, Dictionary<double, Dictionary<double, PropulsionCoefficients>>>();
             _MTODictionaryExtended = new Dictionary<double, Dictionary<double, Dictionary<double, PropulsionCoefficients>>>();
             _Vmax = double.MinValue;

@@ -43,13 +43,13 @@ namespace Routing
         /// Built from a harbour, there is no waypoint position, so the location starts as
         /// Coordinate3.Invalid().
         /// </summary>
-        public RouteViewModel(Harbour r, ICommand clickCmd, WindowMessenger c)
+        public RouteViewModel(Harbour harbour, ICommand clickCmd, WindowMessenger messenger)
         {
-            this.__RouteName = r.Name;
-            this._RouteOpen = r.Open;
-            this._ShortCode = r.ShortCode;
+            this.__RouteName = harbour.Name;
+            this._RouteOpen = harbour.Open;
+            this._ShortCode = harbour.ShortCode;
             this._ClickCommand = clickCmd;
-            this._Messenger = c;
+            this._Messenger = messenger;
             this._WaypointLocation = Coordinate3.Invalid();
         }
         #endregion
