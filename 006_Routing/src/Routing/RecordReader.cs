@@ -12,8 +12,7 @@ namespace Routing {
     internal class RecordReader : IDisposable {
         
         /// <summary>
-        /// Byte 30 ends a field and also ends the directory; ReadUntilFieldTerminator and
-        /// ReadSubfield compare against the literal rather than this constant.
+        /// Byte 30 ends a field and also ends the directory.
         /// </summary>
         private const byte FieldTerminator = 30;
         
@@ -105,7 +104,7 @@ namespace Routing {
                 data.Header = this.ReadLeader();
                 // The 24 leader bytes are counted before the null check, but the partly built
                 // package is then dropped, so the count is never seen.
-                data.BytesRead = (data.BytesRead + 24);
+                data.BytesRead = (data.BytesRead + LeaderLength);
                 // A short read of the leader means end of stream and yields null instead of an
                 // exception.
                 if ((data.Header == null)) {
@@ -144,14 +143,14 @@ namespace Routing {
                 x = this.reader.ReadByte();
                 result.Add(x);
             }
-            while ((x != 30));
+            while ((x != FieldTerminator));
             return result.ToArray();
         }
         
         private DataFile ReadDataDescriptiveRecord() {
             DataFile result = new DataFile();
             result.Header = this.ReadLeader();
-            result.BytesRead = (result.BytesRead + 24);
+            result.BytesRead = (result.BytesRead + LeaderLength);
             // The descriptive record must carry 'L' in its leader; any other value aborts
             // construction.
             if ((result.Header.FormatVersion != 'L')) {
@@ -276,15 +275,15 @@ namespace Routing {
         }
         
         private RecordLeader ReadLeader() {
-            byte[] array = new byte[24];
+            byte[] array = new byte[LeaderLength];
             // Read may return fewer bytes than asked even before the end of stream, so reading
             // repeats until the leader is full or the stream ends; a short leader is end of data.
             int total = 0;
             int n;
-            while (((total < 24) && ((n = this.reader.Read(array, total, (24 - total))) > 0))) {
+            while (((total < LeaderLength) && ((n = this.reader.Read(array, total, (LeaderLength - total))) > 0))) {
                 total = (total + n);
             }
-            if ((total < 24)) {
+            if ((total < LeaderLength)) {
                 return null;
             }
             return new RecordLeader(array);
@@ -298,8 +297,8 @@ namespace Routing {
             System.Text.StringBuilder result = new System.Text.StringBuilder();
             byte x = this.reader.ReadByte();
             bytesRead = (bytesRead + 1);
-            for (; ((x != 31) 
-                        && (x != 30)); ) {
+            for (; ((x != UnitTerminator) 
+                        && (x != FieldTerminator)); ) {
                 // Each byte is cast straight to a char, so only single-byte text comes through
                 // unchanged.
                 result.Append(((char)(x)));
