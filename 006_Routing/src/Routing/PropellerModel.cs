@@ -177,8 +177,8 @@ namespace Routing
         private double diameter;
         private double pitch;
         private double expandedBladeAreaRatio;
-        private readonly double gravity = 9.81;
-        private readonly double waterDensity = 1025.88;
+        private readonly double gravity = ResistanceModel.Gravity;
+        private readonly double waterDensity = PropulsionCalculator.SeawaterDensity;
         private string propellerType = DefaultPropellerType;
         private double rnco = 2000000.0;
         private double kp = 3e-05;

@@ -1031,7 +1031,7 @@ namespace Routing
         /// The same value as DefaultRoughness. At this Ks the roughness allowance is close to zero
         /// (see ComputeRoughnessAllowance).
         /// </summary>
-        private double roughnessKs = 0.00015;
+        private double roughnessKs = DefaultRoughness;
 
         private string hullType = HullTypeOne;
 
