@@ -329,13 +329,13 @@ namespace Routing
 
             Points.Add(new PropulsionCoefficients { T = T, TRIM = TRIM, V = V, RSW = RSW, WFT = WFT, THDF = THDF, ETAR = ETAR });
 
-            Points.Sort(new TemperatureComparer());
+            Points.Sort(new DraughtComparer());
             TRange = Points.Last().T - Points[0].T;
 
             Points.Sort(new TrimComparer());
             TRIMRange = Points.Last().TRIM - Points[0].TRIM;
 
-            Points.Sort(new VoltageComparer());
+            Points.Sort(new SpeedComparer());
             VRange = Points.Last().V - Points[0].V;
         }
 
@@ -655,7 +655,7 @@ namespace Routing
 
         #endregion
 
-        private class TemperatureComparer : IComparer<PropulsionCoefficients>
+        private class DraughtComparer : IComparer<PropulsionCoefficients>
         {
             public int Compare(PropulsionCoefficients x, PropulsionCoefficients y)
             {
@@ -671,7 +671,7 @@ namespace Routing
             }
         }
 
-        private class VoltageComparer : IComparer<PropulsionCoefficients>
+        private class SpeedComparer : IComparer<PropulsionCoefficients>
         {
             public int Compare(PropulsionCoefficients x, PropulsionCoefficients y)
             {
