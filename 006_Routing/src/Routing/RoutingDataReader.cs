@@ -28,62 +28,62 @@ namespace Routing
         public RoadGraph ReadNetwork()
         {
             var n = ReadInt32();
-            var d = new Dictionary<int, StationNode>();
+            var nodes = new Dictionary<int, StationNode>();
             for (int i = 0; i < n; i += 1)
             {
                 // C# evaluates arguments left to right, so the stream order is id, two strings,
                 // then two doubles. The doubles are passed to Create2 in the same order
                 // ReadCoordinate uses.
-                var t = new StationNode(ReadInt32(), ReadString(), ReadString(), GeoCoordinate.Create2(ReadDouble(), ReadDouble(), Phase2.Default));
+                var node = new StationNode(ReadInt32(), ReadString(), ReadString(), GeoCoordinate.Create2(ReadDouble(), ReadDouble(), Phase2.Default));
                 // A repeated node id throws ArgumentException.
-                d.Add(t.Id, t);
+                nodes.Add(node.Id, node);
             }
-            var m = ReadInt32();
-            for (int i = 0; i < m; i += 1)
+            var linkCount = ReadInt32();
+            for (int i = 0; i < linkCount; i += 1)
             {
                 // Links refer to node ids, so every node must be read before any link. An id with
                 // no node throws KeyNotFoundException.
-                var n1 = d[ReadInt32()];
-                var n2 = d[ReadInt32()];
+                var n1 = nodes[ReadInt32()];
+                var n2 = nodes[ReadInt32()];
                 var oneway = ReadBoolean();
-                var p = ReadInt32();
-                var l = new List<string>();
-                for (int j = 0; j < p; j += 1) l.Add(ReadString());
+                var nameCount = ReadInt32();
+                var names = new List<string>();
+                for (int j = 0; j < nameCount; j += 1) names.Add(ReadString());
                 // Both branches consume the same double, bool and double after the name list. Only
                 // the one-way flag chooses between AddLink and Connect.
-                if (oneway) n1.AddLink(ReadDouble(), ReadBoolean(), ReadDouble(), n2, l);
-                else n1.Connect(ReadDouble(), ReadBoolean(), ReadDouble(), n2, l);
+                if (oneway) n1.AddLink(ReadDouble(), ReadBoolean(), ReadDouble(), n2, names);
+                else n1.Connect(ReadDouble(), ReadBoolean(), ReadDouble(), n2, names);
             }
-            return new RoadGraph(d.Values.ToList());
+            return new RoadGraph(nodes.Values.ToList());
         }
 
         public List<string> ReadStringList()
         {
-            var l = new List<string>();
+            var list = new List<string>();
             int n = ReadInt32();
             for (int i = 0; i < n; i += 1)
             {
-                l.Add(ReadString());
+                list.Add(ReadString());
             }
-            return l;
+            return list;
         }
 
         public List<RegionEntry> ReadPlaces(List<RoutingPoint> routingPoints)
         {
-            var l = new List<RegionEntry>();
+            var places = new List<RegionEntry>();
             var n = ReadInt32();
             for (int i = 0; i < n; i += 1)
             {
                 var dls = new RegionEntry(ReadInt32(), ReadString(), ReadString(), ReadBoolean(),
                     ReadString(), ReadString(), ReadString(), ReadString(), ReadString(), ReadCoordinate());
-                var m = ReadInt32();
-                for (int j = 0; j < m; j += 1)
+                var codeCount = ReadInt32();
+                for (int j = 0; j < codeCount; j += 1)
                 {
                     dls.AdditionalCodes.Add(ReadString());
                 }
-                l.Add(dls);
+                places.Add(dls);
             }
-            return l;
+            return places;
         }
 
         private GeoCoordinate ReadCoordinate()
@@ -95,9 +95,9 @@ namespace Routing
 
         public List<RoutingPoint> ReadRouteConnections(RoadGraph fullRouting, RoadGraph basicRouting)
         {
-            var d = new List<RoutingPoint>();
-            var q = ReadInt32();
-            for (int i = 0; i < q; i += 1)
+            var points = new List<RoutingPoint>();
+            var count = ReadInt32();
+            for (int i = 0; i < count; i += 1)
             {
                 var rp = new RoutingPoint();
 
@@ -119,14 +119,14 @@ namespace Routing
 
                 rp.ExtraFullNodes = ReadNodeList(fullRouting);
                 rp.ExtraMajorNodes = ReadNodeList(basicRouting);
-                d.Add(rp);
+                points.Add(rp);
             }
-            return d;
+            return points;
         }
 
         private List<StationNode> ReadNodeList(RoadGraph routing)
         {
-            List<StationNode> l = new List<StationNode>();
+            List<StationNode> nodes = new List<StationNode>();
             var n = ReadInt32();
             // A zero count yields null rather than an empty list, so callers must null-check
             // ExtraFullNodes and ExtraMajorNodes.
@@ -134,14 +134,14 @@ namespace Routing
             for (int i = 0; i < n; i += 1)
             {
                 var nodeId = ReadInt32();
-                l.Add(routing.GetWaypoint(nodeId));
+                nodes.Add(routing.GetWaypoint(nodeId));
             }
-            return l;
+            return nodes;
         }
 
         public List<RoutingPort> ReadPorts(RoadGraph graph, Version version)
         {
-            var l = new List<RoutingPort>();
+            var ports = new List<RoutingPort>();
             var n = ReadInt32();
             for (int i = 0; i < n; i += 1)
             {
@@ -187,7 +187,7 @@ namespace Routing
                     }
                 }
 
-                var p = new RoutingPort(id, aliases)
+                var port = new RoutingPort(id, aliases)
                 {
                     Name = name,
                     Country = country,
@@ -201,34 +201,34 @@ namespace Routing
                     IsAssistedRoutingPort = isAssistedRoutingPort,
                     SubNodes = subNodes
                 };
-                l.Add(p);
+                ports.Add(port);
             }
             // Notes are stored after all ports, keyed by port code, so every port must already be
             // in the list.
-            var e = ReadInt32();
-            for (int i = 0; i < e; i += 1)
+            var noteEntryCount = ReadInt32();
+            for (int i = 0; i < noteEntryCount; i += 1)
             {
                 var portCode = ReadString();
-                var m = ReadInt32();
-                if (m != 0)
+                var noteCount = ReadInt32();
+                if (noteCount != 0)
                 {
                     // Single throws if no port, or more than one port, has this code. The lookup
                     // happens only when at least one note follows, so an entry with zero notes
                     // never needs a matching port.
-                    var r = l.Single(pv0 => pv0.Code == portCode);
-                    for (int j = 0; j < m; j += 1)
+                    var notedPort = ports.Single(candidate => candidate.Code == portCode);
+                    for (int j = 0; j < noteCount; j += 1)
                     {
                         var placeName = ReadString();
-                        r.AddNote(placeName);
+                        notedPort.AddNote(placeName);
                     }
                 }
             }
-            return l;
+            return ports;
         }
 
         public List<PortRecord> ReadRoutes(List<RoutingPort> basicPorts, Version version)
         {
-            var l = new List<PortRecord>();
+            var records = new List<PortRecord>();
             var n = ReadInt32();
             for (int i = 0; i < n; i += 1)
             {
@@ -244,12 +244,12 @@ namespace Routing
                     }
                 }
 
-                var country = ReadString();
+                var basicPortCode = ReadString();
                 // The string read here is matched against basic port codes, not countries. Single
                 // throws unless exactly one port matches.
-                var port = basicPorts.Single(pv0 => pv0.Code == country);
+                var port = basicPorts.Single(basicPort => basicPort.Code == basicPortCode);
                 var name = ReadString();
-                var country2 = ReadString();
+                var country = ReadString();
                 var code = ReadString();
                 var locode = ReadString();
                 var countryCode = ReadString();
@@ -262,10 +262,10 @@ namespace Routing
 
                 var latGeodetic = ReadDouble();
                 var lon = ReadDouble();
-                var p = new PortRecord(id, name, country2, code, locode, countryCode, timeZoneId, latGeodetic, lon, aliases, port);
-                l.Add(p);
+                var record = new PortRecord(id, name, country, code, locode, countryCode, timeZoneId, latGeodetic, lon, aliases, port);
+                records.Add(record);
             }
-            return l;
+            return records;
         }
 
         /// <summary>
