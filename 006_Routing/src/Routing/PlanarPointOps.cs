@@ -140,10 +140,10 @@ namespace Routing
             // Twice the signed area of triangle origin-first-second. It is positive when second
             // lies to the left of origin→first with y up; values within 1E-05 of zero are returned
             // as exactly 0 to absorb rounding.
-            double num = (firstX - originX) * (secondY - originY) - (secondX - originX) * (firstY - originY);
-            if (num > 1E-05 || num < -1E-05)
+            double cross = (firstX - originX) * (secondY - originY) - (secondX - originX) * (firstY - originY);
+            if (cross > 1E-05 || cross < -1E-05)
             {
-                return num;
+                return cross;
             }
 
             return 0.0;
@@ -164,7 +164,7 @@ namespace Routing
                 }
 
                 double pointY = this.ToCoordinates(in point).y;
-                int num = 0;
+                int winding = 0;
                 TPoint previous = enumerator.Current;
                 TPoint first = enumerator.Current;
                 (double x, double y) firstCoordinates = this.ToCoordinates(in first);
@@ -188,7 +188,7 @@ namespace Routing
                         // edge.
                         if (currentCoordinates.x == startCoordinates.x && currentCoordinates.y == startCoordinates.y)
                         {
-                            return num;
+                            return winding;
                         }
 
                         // Otherwise the edge from the last vertex back to the first is evaluated
@@ -209,17 +209,17 @@ namespace Routing
                         // or extremely near an edge's line never changes the count.
                         if (currentY > pointY && this.CrossProduct(in previous, in current, in point) > 1E-05)
                         {
-                            num++;
+                            winding++;
                         }
                     }
                     else if (currentY <= pointY && this.CrossProduct(in previous, in current, in point) < -1E-05)
                     {
-                        num--;
+                        winding--;
                     }
                 }
                 while (hasNext);
 
-                return num;
+                return winding;
             }
         }
 
@@ -247,7 +247,7 @@ namespace Routing
         /// </summary>
         public double PolygonArea(IEnumerable<TPoint> polygon)
         {
-            double num = 0.0;
+            double twiceArea = 0.0;
             using (IEnumerator<TPoint> enumerator = polygon.GetEnumerator())
             {
                 if (enumerator.MoveNext())
@@ -258,16 +258,16 @@ namespace Routing
                     {
                         TPoint previous = current;
                         current = enumerator.Current;
-                        num += this.EdgeTerm(in previous, in current);
+                        twiceArea += this.EdgeTerm(in previous, in current);
                     }
 
                     // The closing edge is always added, so the ring must not repeat its first
                     // vertex, though a repeat only contributes a zero term.
-                    num += this.EdgeTerm(in current, in first);
+                    twiceArea += this.EdgeTerm(in current, in first);
                 }
             }
 
-            return num;
+            return twiceArea;
         }
 
         /// <summary>
@@ -382,22 +382,22 @@ namespace Routing
             (double x, double y) secondEnd = this.ToCoordinates(in secondLine.Item2);
             double x4 = secondEnd.x;
             double y4 = secondEnd.y;
-            double num = y2 - y1;
-            double num2 = x1 - x2;
-            double num3 = num * x1 + num2 * y1;
-            double num4 = y4 - y3;
-            double num5 = x3 - x4;
-            double num6 = num4 * x3 + num5 * y3;
+            double a1 = y2 - y1;
+            double b1 = x1 - x2;
+            double c1 = a1 * x1 + b1 * y1;
+            double a2 = y4 - y3;
+            double b2 = x3 - x4;
+            double c2 = a2 * x3 + b2 * y3;
             // The determinant is compared to exactly zero, so nearly parallel lines still return a
             // point that may lie very far away.
-            double num7 = num * num5 - num4 * num2;
-            if (num7 == 0.0)
+            double determinant = a1 * b2 - a2 * b1;
+            if (determinant == 0.0)
             {
                 intersection = default(TPoint);
                 return false;
             }
 
-            intersection = this.FromCoordinates((num5 * num3 - num2 * num6) / num7, (num * num6 - num4 * num3) / num7);
+            intersection = this.FromCoordinates((b2 * c1 - b1 * c2) / determinant, (a1 * c2 - a2 * c1) / determinant);
             return true;
         }
 
@@ -419,19 +419,19 @@ namespace Routing
             (double x, double y) secondEnd = this.ToCoordinates(in secondLine.Item2);
             double x4 = secondEnd.x;
             double y4 = secondEnd.y;
-            double num = y2 - y1;
-            double num2 = x1 - x2;
-            double num3 = num * x1 + num2 * y1;
-            double num4 = y4 - y3;
-            double num5 = x3 - x4;
-            double num6 = num4 * x3 + num5 * y3;
-            double num7 = num * num5 - num4 * num2;
-            if (num7 == 0.0)
+            double a1 = y2 - y1;
+            double b1 = x1 - x2;
+            double c1 = a1 * x1 + b1 * y1;
+            double a2 = y4 - y3;
+            double b2 = x3 - x4;
+            double c2 = a2 * x3 + b2 * y3;
+            double determinant = a1 * b2 - a2 * b1;
+            if (determinant == 0.0)
             {
                 return default(TPoint);
             }
 
-            return this.FromCoordinates((num5 * num3 - num2 * num6) / num7, (num * num6 - num4 * num3) / num7);
+            return this.FromCoordinates((b2 * c1 - b1 * c2) / determinant, (a1 * c2 - a2 * c1) / determinant);
         }
 
         public double DistanceToLine(in TPoint point, in (TPoint, TPoint) line)
@@ -456,10 +456,10 @@ namespace Routing
             (double x, double y) start = this.ToCoordinates(in segment.Item1);
             (double x, double y) end = this.ToCoordinates(in segment.Item2);
             double length = Math.Sqrt(Math.Pow(start.y - end.y, 2.0) + Math.Pow(end.x - start.x, 2.0));
-            double num = (start.y - end.y) / length;
-            double num2 = (end.x - start.x) / length;
-            TPoint offsetStart = this.FromCoordinates(start.x + distance * num, start.y + distance * num2);
-            TPoint offsetEnd = this.FromCoordinates(end.x + distance * num, end.y + distance * num2);
+            double normalX = (start.y - end.y) / length;
+            double normalY = (end.x - start.x) / length;
+            TPoint offsetStart = this.FromCoordinates(start.x + distance * normalX, start.y + distance * normalY);
+            TPoint offsetEnd = this.FromCoordinates(end.x + distance * normalX, end.y + distance * normalY);
             return (offsetStart, offsetEnd);
         }
     }

@@ -9,8 +9,8 @@ namespace Routing {
 		}
 
 		public void Accumulate(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
-			for (int num = EmbeddedData.ReadInt32(16); num < points.Length; num += EmbeddedData.ReadInt32(20)) {
-				Clamp(min.X, max.X, min.Y, max.Y, ref points[num]);
+			for (int i = EmbeddedData.ReadInt32(16); i < points.Length; i += EmbeddedData.ReadInt32(20)) {
+				Clamp(min.X, max.X, min.Y, max.Y, ref points[i]);
 			}
 		}
 
@@ -48,8 +48,8 @@ namespace Routing {
 		}
 
 		public void Accumulate(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
-			for (int num = EmbeddedData.ReadInt32(60); num < points.Length; num += EmbeddedData.ReadInt32(64)) {
-				Clamp(min.X, max.X, min.Y, max.Y, ref points[num]);
+			for (int i = EmbeddedData.ReadInt32(60); i < points.Length; i += EmbeddedData.ReadInt32(64)) {
+				Clamp(min.X, max.X, min.Y, max.Y, ref points[i]);
 			}
 		}
 
