@@ -97,21 +97,21 @@ namespace Routing
                 // The edition is stored as text, so it is parsed here rather than read as a
                 // number.
                 string text = Record.Entries.Find(ResourceStrings.GetString(98588)).GetItem(ResourceStrings.GetString(351224)).AsString();
-                int num;
+                int intValue;
                 // Whole-number text is the common case and is parsed first, using the current
                 // culture's integer rules.
-                if (int.TryParse(text, out num))
+                if (int.TryParse(text, out intValue))
                 {
-                    return num;
+                    return intValue;
                 }
-                double num2;
+                double doubleValue;
                 // A decimal form such as "3.0" or "2.7" is also accepted. The cast truncates
                 // toward zero, so "2.7" gives 2. Text that neither parse accepts throws, with the
                 // text appended to the message.
-                if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out num2))
+                if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out doubleValue))
                 {
-                    num = (int)num2;
-                    return num;
+                    intValue = (int)doubleValue;
+                    return intValue;
                 }
                 throw new System.Exception(ResourceStrings.GetString(363325) + text);
             }

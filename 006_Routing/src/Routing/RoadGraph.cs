@@ -101,26 +101,26 @@ namespace Routing
                         // unless ignoreAvoidNodes is true.
                         if (ignoreAvoidNodes || to == destination || !avoidNodes.Contains(to))
                         {
-                            double num = current.Weight;
+                            double edgeCost = current.Weight;
                             if (useDistanceCoefficient)
                             {
                                 // The coefficient scales only the search cost; the edge's raw
                                 // Weight is what gets stored for the report.
-                                num = current.Weight * current.DistanceCoefficient;
+                                edgeCost = current.Weight * current.DistanceCoefficient;
                             }
-                            double num2 = tentativeRoute.Cost + num;
+                            double cost = tentativeRoute.Cost + edgeCost;
                             // The remaining straight-line distance in meters is the heuristic, so
                             // edge weights are assumed to be on a comparable scale.
-                            double num3 = this.SphericalDistance(to, destination);
+                            double remaining = this.SphericalDistance(to, destination);
                             RouteEdge queued = queue.Find(to);
                             // A new entry is queued only when no queued or visited entry for this
                             // node is strictly cheaper; an equal cost still adds a duplicate.
-                            if (queued == null || !(queued.Cost < num2))
+                            if (queued == null || !(queued.Cost < cost))
                             {
                                 RouteEdge closed = visited.Find(to);
-                                if (closed == null || !(closed.Cost < num2))
+                                if (closed == null || !(closed.Cost < cost))
                                 {
-                                    queue.Add(new RouteEdge(to, tentativeRoute.ToNode, num2, num3, current.Weight, current.IsOneWay));
+                                    queue.Add(new RouteEdge(to, tentativeRoute.ToNode, cost, remaining, current.Weight, current.IsOneWay));
                                 }
                             }
                         }
@@ -203,15 +203,15 @@ namespace Routing
         /// <returns>The distance in meters between the two points along the model of the earth, disregarding any obstacles etc.</returns>
         private double SphericalDistance(StationNode from, StationNode to)
         {
-            double x = RoadGraph.ToRadians(from.LatGeodetic);
-            double x2 = RoadGraph.ToRadians(to.LatGeodetic);
-            double x3 = RoadGraph.ToRadians(to.Longitude - from.Longitude);
-            double num = 6371000.0;
-            double num2 = Math.Sin(x) * Math.Sin(x2) + Math.Cos(x) * Math.Cos(x2) * Math.Cos(x3);
+            double fromLatitude = RoadGraph.ToRadians(from.LatGeodetic);
+            double toLatitude = RoadGraph.ToRadians(to.LatGeodetic);
+            double longitudeDelta = RoadGraph.ToRadians(to.Longitude - from.Longitude);
+            double earthRadius = 6371000.0;
+            double cosine = Math.Sin(fromLatitude) * Math.Sin(toLatitude) + Math.Cos(fromLatitude) * Math.Cos(toLatitude) * Math.Cos(longitudeDelta);
             // Rounding can push the cosine a little past plus or minus 1, where Acos returns NaN;
             // clamping keeps nearby points at 0.
-            num2 = Math.Max(-1.0, Math.Min(1.0, num2));
-            return num * Math.Acos(num2);
+            cosine = Math.Max(-1.0, Math.Min(1.0, cosine));
+            return earthRadius * Math.Acos(cosine);
         }
 
         /// <summary>

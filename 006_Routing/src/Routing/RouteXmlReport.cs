@@ -157,14 +157,14 @@ namespace Routing
 					// Only the Installing case puts the point's Name first, and it formats Time
 					// with the default ToString instead of the shared format used by the other
 					// cases.
-					string[] array = new string[6];
-					array[0] = evaluationPoint2.Name;
-					array[1] = ResourceStrings.GetString(21617);
-					array[2] = evaluationPoint2.Time.ToString();
-					array[3] = ResourceStrings.GetString(444026);
-					array[4] = averageSpeed.ToString(ResourceStrings.GetString(49277));
-					array[5] = ResourceStrings.GetString(444033);
-					string description = string.Concat(array);
+					string[] parts = new string[6];
+					parts[0] = evaluationPoint2.Name;
+					parts[1] = ResourceStrings.GetString(21617);
+					parts[2] = evaluationPoint2.Time.ToString();
+					parts[3] = ResourceStrings.GetString(444026);
+					parts[4] = averageSpeed.ToString(ResourceStrings.GetString(49277));
+					parts[5] = ResourceStrings.GetString(444033);
+					string description = string.Concat(parts);
 					// Coordinate4 takes longitude first and latitude second, which matches the
 					// coordinate order of the output format. Swapping the two would mirror the
 					// pins.
@@ -206,15 +206,15 @@ namespace Routing
 					{
 					case SeaSeverity.Option1:
 					{
-						string[] array2 = new string[6];
-						array2[0] = evaluationPoint2.Time.ToString(ResourceStrings.GetString(38883));
-						array2[1] = ResourceStrings.GetString(444164);
+						string[] parts = new string[6];
+						parts[0] = evaluationPoint2.Time.ToString(ResourceStrings.GetString(38883));
+						parts[1] = ResourceStrings.GetString(444164);
 						// Only this label includes the propulsion plant id.
-						array2[2] = evaluationPoint2.PropulsionPlantID.ToString();
-						array2[3] = ResourceStrings.GetString(5823);
-						array2[4] = averageSpeed.ToString(ResourceStrings.GetString(49277));
-						array2[5] = ResourceStrings.GetString(444033);
-						string description = string.Concat(array2);
+						parts[2] = evaluationPoint2.PropulsionPlantID.ToString();
+						parts[3] = ResourceStrings.GetString(5823);
+						parts[4] = averageSpeed.ToString(ResourceStrings.GetString(49277));
+						parts[5] = ResourceStrings.GetString(444033);
+						string description = string.Concat(parts);
 						this.AddPoint(new PointPlacemark(new Coordinate4(evaluationPoint2.Position.Longitude, evaluationPoint2.Position.Latitude), description, ResourceStrings.GetString(444231), StatusCode.Status4, 1f));
 						break;
 					}
