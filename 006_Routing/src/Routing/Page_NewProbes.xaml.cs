@@ -88,11 +88,11 @@ namespace Routing
 						try
 						{
 								FrameworkElement element = sender as FrameworkElement;
-								string[] array = FuncChartFromVM.Invoke(element.DataContext);
+								string[] charts = FuncChartFromVM.Invoke(element.DataContext);
 								// An empty result leaves the current clicked set as it is.
-								if (array.Any())
+								if (charts.Any())
 								{
-										SelectClicked(array);
+										SelectClicked(charts);
 								}
 						}
 						catch (Exception)
@@ -109,10 +109,10 @@ namespace Routing
 								{
 										return;
 								}
-								string[] array = FuncChartFromVM.Invoke(element.DataContext);
-								if (array.Any())
+								string[] charts = FuncChartFromVM.Invoke(element.DataContext);
+								if (charts.Any())
 								{
-										DeselectClicked(array);
+										DeselectClicked(charts);
 								}
 						}
 						catch (Exception)
@@ -172,8 +172,7 @@ namespace Routing
 						// example, selected {"a","b"} and clicked {"b","c"} give "a", "b", "c"
 						// joined by the separator string.
 						HashSet<string> hashSet = new HashSet<string>(selectedCharts);
-						string[] array = clickedCharts;
-						foreach (string text in array)
+						foreach (string text in clickedCharts)
 						{
 								if (!hashSet.Contains(text))
 								{

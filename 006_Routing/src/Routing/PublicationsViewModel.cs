@@ -296,7 +296,7 @@ namespace Routing
 				{
 					IEnumerable<string> source = from i in GetDownloadableSelection()
 												 select i.Installed;
-					decimal num = default(decimal);
+					decimal totalSize = default(decimal);
 					// Takes the text between the last "(" and the following ")" (or the end of the
 					// string) as a size. For example, "Downloaded (12.5)" adds 12.5.
 					Regex regex = new Regex("(?<=(.*)\\()(.*?)(?=(\\))(.*)|$)");
@@ -307,15 +307,15 @@ namespace Routing
 							// Parsing is invariant, so "1,234.5" fails and a comma decimal is
 							// rejected. Any parse failure drops into the catch and blanks the
 							// whole total rather than skipping one item.
-							num += decimal.Parse(regex.Match(item).Value, CultureInfo.InvariantCulture);
+							totalSize += decimal.Parse(regex.Match(item).Value, CultureInfo.InvariantCulture);
 						}
 					}
 					// An all-zero or empty selection shows nothing instead of "0.00 Mb".
-					if (num == decimal.Zero)
+					if (totalSize == decimal.Zero)
 					{
 						return string.Empty;
 					}
-					return num.ToString("0.00", CultureInfo.CurrentUICulture) + " Mb";
+					return totalSize.ToString("0.00", CultureInfo.CurrentUICulture) + " Mb";
 				}
 				catch (Exception)
 				{
@@ -332,7 +332,7 @@ namespace Routing
 				{
 					IEnumerable<string> source = from i in GetPurchasableSelection()
 												 select i.License;
-					decimal num = default(decimal);
+					decimal totalCost = default(decimal);
 					// Takes the digits, dots and commas after the last "$", up to ")" or the end
 					// of the string. For example, "Buy ($25.00)" gives 25.00. Because commas are
 					// kept but parsing is invariant, "$1,200.00" parses as 1200.00, while "$12,5"
@@ -342,16 +342,16 @@ namespace Routing
 					{
 						if (regex.IsMatch(item))
 						{
-							num += decimal.Parse(regex.Match(item).Value, CultureInfo.InvariantCulture);
+							totalCost += decimal.Parse(regex.Match(item).Value, CultureInfo.InvariantCulture);
 						}
 					}
-					if (num == decimal.Zero)
+					if (totalCost == decimal.Zero)
 					{
 						return string.Empty;
 					}
 					// Formatting uses the UI culture, while parsing uses the invariant culture, so
 					// the shown separator can differ from the source text.
-					return num.ToString("0.00", CultureInfo.CurrentUICulture) + " USD";
+					return totalCost.ToString("0.00", CultureInfo.CurrentUICulture) + " USD";
 				}
 				catch (Exception)
 				{
