@@ -44,12 +44,12 @@ namespace Routing
             this.writeAccessor = null;
         }
 
-        protected override long WriteBytes(byte[] d)
+        protected override long WriteBytes(byte[] bytes)
         {
-            int size = d.Length;
+            int size = bytes.Length;
             this.writeAccessor.WriteArray(
                 this.TotalBytesWritten,
-                d,
+                bytes,
                 0,
                 size);
             return size;
@@ -91,10 +91,10 @@ namespace Routing
             this.bw.Dispose();
         }
 
-        protected override long WriteBytes(byte[] d)
+        protected override long WriteBytes(byte[] bytes)
         {
-            this.bw.Write(d);
-            return d.Length;
+            this.bw.Write(bytes);
+            return bytes.Length;
         }
 
         protected override long WriteStruct<T>(ref T item)
@@ -152,7 +152,7 @@ namespace Routing
         /// <summary>
         /// Write an array of bytes
         /// </summary>
-        protected abstract long WriteBytes(byte[] d);
+        protected abstract long WriteBytes(byte[] bytes);
 
         /// <summary>
         /// A nonzero start offset makes writes into a mapped file begin past that many bytes.
