@@ -12,8 +12,7 @@ namespace Routing {
     internal class RecordReader : IDisposable {
         
         /// <summary>
-        /// Byte 30 ends a field and also ends the directory; ReadUntilFieldTerminator and
-        /// ReadSubfield compare against the literal rather than this constant.
+        /// Byte 30 ends a field and also ends the directory.
         /// </summary>
         private const byte FieldTerminator = 30;
         
@@ -40,9 +39,9 @@ namespace Routing {
         /// Any failure while reading the descriptive record is wrapped in RecordException, so a
         /// stream too short for a leader surfaces here rather than as a null header.
         /// </summary>
-        public RecordReader(Stream a) {
+        public RecordReader(Stream stream) {
             try {
-                this.reader = new BinaryReader(a);
+                this.reader = new BinaryReader(stream);
                 this.DataDescriptiveRecord = this.ReadDataDescriptiveRecord();
             }
             catch (Exception x) {
@@ -53,8 +52,8 @@ namespace Routing {
         /// <summary>
         /// Only one record is held; pushing twice before reading keeps just the last one.
         /// </summary>
-        public void PushRecord(Package a) {
-            this.pushedRecord = a;
+        public void PushRecord(Package record) {
+            this.pushedRecord = record;
         }
         
         public DataFile DataDescriptiveRecord {
@@ -78,12 +77,12 @@ namespace Routing {
         /// </summary>
         public List<CheckResult> CheckResults {
             get {
-                List<CheckResult> d = this.checkResults;
-                if ((d == null)) {
+                List<CheckResult> results = this.checkResults;
+                if ((results == null)) {
                     this.checkResults = new List<CheckResult>();
-                    d = this.checkResults;
+                    results = this.checkResults;
                 }
-                return d;
+                return results;
             }
         }
         
@@ -105,7 +104,7 @@ namespace Routing {
                 data.Header = this.ReadLeader();
                 // The 24 leader bytes are counted before the null check, but the partly built
                 // package is then dropped, so the count is never seen.
-                data.BytesRead = (data.BytesRead + 24);
+                data.BytesRead = (data.BytesRead + LeaderLength);
                 // A short read of the leader means end of stream and yields null instead of an
                 // exception.
                 if ((data.Header == null)) {
@@ -113,11 +112,11 @@ namespace Routing {
                 }
                 data.Fields = this.ReadDirectory(data.Header);
                 data.BytesRead = (data.BytesRead + data.Fields.BytesRead);
-				uint size;
-                data.Entries = this.ReadDataFields(data.Header, data.Fields, out size);
+				uint recordId;
+                data.Entries = this.ReadDataFields(data.Header, data.Fields, out recordId);
 				// RecordId is the value of the field whose definition has a header; it stays 0
 				// when no such field exists.
-				data.CellLoaderID = size;
+				data.CellLoaderID = recordId;
                 data.BytesRead = (data.BytesRead + data.Entries.BytesRead);
                 if ((this.RecordRead != null)) {
                     this.RecordRead(data);
@@ -129,8 +128,8 @@ namespace Routing {
             }
         }
         
-        protected virtual void Dispose2(bool a) {
-            if (a) {
+        protected virtual void Dispose2(bool disposing) {
+            if (disposing) {
                 if ((this.reader != null)) {
                     this.reader.Dispose();
                 }
@@ -144,14 +143,14 @@ namespace Routing {
                 x = this.reader.ReadByte();
                 result.Add(x);
             }
-            while ((x != 30));
+            while ((x != FieldTerminator));
             return result.ToArray();
         }
         
         private DataFile ReadDataDescriptiveRecord() {
             DataFile result = new DataFile();
             result.Header = this.ReadLeader();
-            result.BytesRead = (result.BytesRead + 24);
+            result.BytesRead = (result.BytesRead + LeaderLength);
             // The descriptive record must carry 'L' in its leader; any other value aborts
             // construction.
             if ((result.Header.FormatVersion != 'L')) {
@@ -164,10 +163,10 @@ namespace Routing {
             return result;
         }
         
-        private RecordList ReadDataDescriptiveFields(RecordLeader a, FieldDescriptorList b) {
+        private RecordList ReadDataDescriptiveFields(RecordLeader leader, FieldDescriptorList directory) {
             uint bytesRead = 0;
             RecordList result = new RecordList();
-            foreach (Record2 t in b) {
+            foreach (Record2 t in directory) {
                 bool x = false;
                 bool vector = false;
                 int y;
@@ -198,18 +197,18 @@ namespace Routing {
                 // This kind has no format controls, so only the control bytes, name and
                 // description are read, with no third subfield.
                 if (x) {
-                    byte[] rawInformation = this.reader.ReadBytes(a.FieldControlWidth);
-                    bytesRead += (uint)a.FieldControlWidth;
+                    byte[] rawInformation = this.reader.ReadBytes(leader.FieldControlWidth);
+                    bytesRead += (uint)leader.FieldControlWidth;
 					uint innerBytesRead;
                     string name = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
                     string description = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
-                    TreeRecord additionalDataArea = new TreeRecord(t.Label, rawInformation, name, description, a.EntryMap.SizeOfFieldTag);
+                    TreeRecord additionalDataArea = new TreeRecord(t.Label, rawInformation, name, description, leader.EntryMap.SizeOfFieldTag);
                     result.Add(additionalDataArea);
                 } else {
-                    byte[] rawInformation = this.reader.ReadBytes(a.FieldControlWidth);
-                    bytesRead += (uint)a.FieldControlWidth;
+                    byte[] rawInformation = this.reader.ReadBytes(leader.FieldControlWidth);
+                    bytesRead += (uint)leader.FieldControlWidth;
                     uint innerBytesRead;
                     string name = this.ReadSubfield(out innerBytesRead);
                     bytesRead += innerBytesRead;
@@ -233,11 +232,11 @@ namespace Routing {
             return result;
         }
         
-        private EntryList2 ReadDataFields(RecordLeader a, FieldDescriptorList b, out uint c) {
+        private EntryList2 ReadDataFields(RecordLeader leader, FieldDescriptorList directory, out uint recordId) {
             uint bytesRead = 0;
             EntryList2 result = new EntryList2();
-            c = 0;
-            foreach (Record2 t in b) {
+            recordId = 0;
+            foreach (Record2 t in directory) {
                 // Data fields can only be decoded against the descriptive record; this fails if
                 // that record was never set.
                 if ((this.DataDescriptiveRecord == null)) {
@@ -263,7 +262,7 @@ namespace Routing {
                         throw new Exception(ResourceStrings.GetString(101500));
                     }
                     // When several header fields appear, the last one's value is kept.
-                    c = ((uint)(dataRecord.Value));
+                    recordId = ((uint)(dataRecord.Value));
                 }
                 result.Add(dataRecord);
             }
@@ -271,20 +270,20 @@ namespace Routing {
             return result;
         }
         
-        private FieldDescriptorList ReadDirectory(RecordLeader a) {
-            return new FieldDescriptorList(a.EntryMap.SizeOfFieldTag, a.EntryMap.SizeOfFieldLength, a.EntryMap.SizeOfFieldPosition, this.ReadUntilFieldTerminator());
+        private FieldDescriptorList ReadDirectory(RecordLeader leader) {
+            return new FieldDescriptorList(leader.EntryMap.SizeOfFieldTag, leader.EntryMap.SizeOfFieldLength, leader.EntryMap.SizeOfFieldPosition, this.ReadUntilFieldTerminator());
         }
         
         private RecordLeader ReadLeader() {
-            byte[] array = new byte[24];
+            byte[] array = new byte[LeaderLength];
             // Read may return fewer bytes than asked even before the end of stream, so reading
             // repeats until the leader is full or the stream ends; a short leader is end of data.
             int total = 0;
             int n;
-            while (((total < 24) && ((n = this.reader.Read(array, total, (24 - total))) > 0))) {
+            while (((total < LeaderLength) && ((n = this.reader.Read(array, total, (LeaderLength - total))) > 0))) {
                 total = (total + n);
             }
-            if ((total < 24)) {
+            if ((total < LeaderLength)) {
                 return null;
             }
             return new RecordLeader(array);
@@ -293,18 +292,18 @@ namespace Routing {
         /// <summary>
         /// The out count includes the terminating byte, e.g. "AB" followed by 31 reports 3.
         /// </summary>
-        private string ReadSubfield(out uint a) {
-            a = 0;
+        private string ReadSubfield(out uint bytesRead) {
+            bytesRead = 0;
             System.Text.StringBuilder result = new System.Text.StringBuilder();
             byte x = this.reader.ReadByte();
-            a = (a + 1);
-            for (; ((x != 31) 
-                        && (x != 30)); ) {
+            bytesRead = (bytesRead + 1);
+            for (; ((x != UnitTerminator) 
+                        && (x != FieldTerminator)); ) {
                 // Each byte is cast straight to a char, so only single-byte text comes through
                 // unchanged.
                 result.Append(((char)(x)));
                 x = this.reader.ReadByte();
-                a = (a + 1);
+                bytesRead = (bytesRead + 1);
             }
             return result.ToString();
         }
