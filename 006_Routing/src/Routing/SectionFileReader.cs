@@ -16,41 +16,41 @@ namespace Routing
 			public string[] Lines;
 		}
 
-		private static IEnumerable<Section2> ReadSections(Stream a)
+		private static IEnumerable<Section2> ReadSections(Stream stream)
 		{
-			using (var c = new StreamReader(a))
+			using (var reader = new StreamReader(stream))
 			{
-				var d = c.ReadLine();
+				var formatLine = reader.ReadLine();
 				
-				if(!d.StartsWith("[FORMAT 3.0B"))
+				if(!formatLine.StartsWith("[FORMAT 3.0B"))
 				{
 					ThrowCorrupt();
 				}
 
-				while (!c.EndOfStream)
+				while (!reader.EndOfStream)
 				{
 					// A header such as "[3,2]" loses its brackets and then splits into kind and
 					// line count; blank lines between sections are skipped.
-					var b = c.ReadLine()?.Trim(TrimChars);
+					var headerLine = reader.ReadLine()?.Trim(TrimChars);
 
-					if (string.IsNullOrEmpty(b))
+					if (string.IsNullOrEmpty(headerLine))
 					{
 						continue;
 					}
 
-					var e = b.Split(',');
-					if (2 != e.Length)
+					var parts = headerLine.Split(',');
+					if (2 != parts.Length)
 					{
 						ThrowCorrupt();
 					}
-					var kind = int.Parse(e[0], CultureInfo.InvariantCulture);
-					var count = int.Parse(e[1], CultureInfo.InvariantCulture);
+					var kind = int.Parse(parts[0], CultureInfo.InvariantCulture);
+					var count = int.Parse(parts[1], CultureInfo.InvariantCulture);
 					// Exactly count lines follow the header; past end of stream they come back
 					// null.
 					var lines = new string[count];
 					for (var index = 0; index < count; index++)
 					{
-						lines[index] = c.ReadLine();
+						lines[index] = reader.ReadLine();
 					}
 					yield return new Section2 {Kind = kind, Lines = lines};
 				}
@@ -63,30 +63,30 @@ namespace Routing
 			throw new InvalidDataException("Binary 3.0 file corrupt empty line or station not found");
 		}
 
-		public bool Exists(string a)
+		public bool Exists(string path)
 		{
-			if (PathExtensions.GetLowerExtension(a) != ".bin")
+			if (PathExtensions.GetLowerExtension(path) != ".bin")
 			{
 				return false;
 			}
 			return true;
 		}
 
-		internal List<RouteSchedule> ParseEntries(Stream a)
+		internal List<RouteSchedule> ParseEntries(Stream stream)
 		{
-			var b = new List<WayPoint2>();
-			foreach(var c in ReadSections(a))
+			var wayPoints = new List<WayPoint2>();
+			foreach(var section in ReadSections(stream))
 			{
 				// Only kind-3 sections carry positions; other kinds are still read line by line in
 				// ReadSections so the reader stays aligned with the next header.
-				if (c.Kind != 3) continue;
+				if (section.Kind != 3) continue;
 				
 				// The first two lines of a position section are taken as latitude then longitude,
 				// each scaled as a count of radians.
-				var e = Angle4.Multiply(Angle4.OneRadian, RouteParsing.ParseDouble(c.Lines[0]));
-				var d = Angle4.Multiply(Angle4.OneRadian, RouteParsing.ParseDouble(c.Lines[1]));
-				var f = RouteLeg2.LegKind.Geodesic;
-				b.Add(new WayPoint2("", "", Coordinate3.FromAngles(e, d), f));
+				var latitude = Angle4.Multiply(Angle4.OneRadian, RouteParsing.ParseDouble(section.Lines[0]));
+				var longitude = Angle4.Multiply(Angle4.OneRadian, RouteParsing.ParseDouble(section.Lines[1]));
+				var legKind = RouteLeg2.LegKind.Geodesic;
+				wayPoints.Add(new WayPoint2("", "", Coordinate3.FromAngles(latitude, longitude), legKind));
 				
 			}
 
@@ -94,13 +94,13 @@ namespace Routing
 			// even when no position section was found.
 			return new List<RouteSchedule>
 			{
-				new RouteSchedule(new Route4(b), null)
+				new RouteSchedule(new Route4(wayPoints), null)
 			};
 		}
 
-		public List<Route5> ParseRecords(Stream a)
+		public List<Route5> ParseRecords(Stream stream)
 		{
-			var schedules = ParseEntries(a);
+			var schedules = ParseEntries(stream);
 			return schedules.Select(schedule => RouteMapper.MapRoute(schedule)).ToList();
 		}
 	}
