@@ -20,23 +20,23 @@ namespace Routing
         private GeoBox bounds;
         private readonly double centerLongitude;
 
-        public SphericalPolygon(IList<Coordinate3> a) : this()
+        public SphericalPolygon(IList<Coordinate3> vertices) : this()
         {
-            Init(a);
+            Init(vertices);
 
             centerLongitude = bounds.Center.LongitudeDegrees;
         }
 
-        public SphericalPolygon(IList<Coordinate3> a, IList<int> b) : this()
+        public SphericalPolygon(IList<Coordinate3> vertices, IList<int> arcPointIndices) : this()
         {
-            InitWithArcs(a, b);
+            InitWithArcs(vertices, arcPointIndices);
 
             centerLongitude = bounds.Center.LongitudeDegrees;
         }
 
-        public SphericalPolygon(List<GeoRegion> a) : this()
+        public SphericalPolygon(List<GeoRegion> edgeList) : this()
         {
-            edges = a;
+            edges = edgeList;
 
             if (!IsValidRing(edges)) return;
 
@@ -70,37 +70,37 @@ namespace Routing
         private static readonly double maxLongitudeSpan = 359.99999D;
         private static readonly double maxLatitude = 89.9D;
 
-        public static SphericalPolygon FromBounds(GeoBox a)
+        public static SphericalPolygon FromBounds(GeoBox box)
         {
-            GeoPoint center = a.Center;
+            GeoPoint center = box.Center;
             double longitude = center.LongitudeDegrees;
             // The split meridian is the one opposite the box centre, so a box straddling the date
             // line is not cut through its middle.
             double offset = longitude <= 0.0D ? 180D : -180D;
             double split = longitude + offset;
 
-            return SplitEdgesAtMeridian(a.Vertices.ToList(), split);
+            return SplitEdgesAtMeridian(box.Vertices.ToList(), split);
         }
 
-        public static SphericalPolygon SplitEdgesAtMeridian(IList<GeoRegion> a, double b)
+        public static SphericalPolygon SplitEdgesAtMeridian(IList<GeoRegion> edges, double meridian)
         {
-            // b is turned into its antimeridian; the longitudes below are folded into 180 degrees
+            // meridian is turned into its antimeridian; the longitudes below are folded into 180 degrees
             // of that line.
-            double split = b > 0.0D ? b - 180D : b + 180D;
-            int count = a.Count;
+            double split = meridian > 0.0D ? meridian - 180D : meridian + 180D;
+            int count = edges.Count;
             List<GeoRegion> result = new List<GeoRegion>(count);
 
             for (int i = 0; i < count; i++)
             {
-                if (!a[i].Start.IsValid) throw new ArgumentOutOfRangeException(ResourceStrings.GetString(79753));
+                if (!edges[i].Start.IsValid) throw new ArgumentOutOfRangeException(ResourceStrings.GetString(79753));
 
-                if (!a[i].IsArc)
+                if (!edges[i].IsArc)
                 {
                     int previous = (i > 0 ? i : count) - 1;
                     int next = i == count - 1 ? 0 : i + 1;
-                    double longitude = a[i].Start.Longitude.Degrees;
-                    double previousLongitude = a[previous].Start.Longitude.Degrees;
-                    Coordinate3 nextStart = a[next].Start;
+                    double longitude = edges[i].Start.Longitude.Degrees;
+                    double previousLongitude = edges[previous].Start.Longitude.Degrees;
+                    Coordinate3 nextStart = edges[next].Start;
 
                     if (Math.Abs(longitude - split) > 180D)
                     {
@@ -131,8 +131,8 @@ namespace Routing
                     // short way round the other side.
                     if (Math.Abs(longitude - previousLongitude) > 179D)
                     {
-                        double latitude = a[i].Start.ClampedLatitude.Degrees;
-                        double previousLatitude = a[previous].Start.ClampedLatitude.Degrees;
+                        double latitude = edges[i].Start.ClampedLatitude.Degrees;
+                        double previousLatitude = edges[previous].Start.ClampedLatitude.Degrees;
 
                         if (Math.Abs(longitude - previousLongitude) > 359D)
                         {
@@ -156,22 +156,22 @@ namespace Routing
                     }
                 }
 
-                result.Add(a[i]);
+                result.Add(edges[i]);
             }
 
             return new SphericalPolygon(result);
         }
 
-        public static SphericalPolygon SplitEdgesAtMeridian(IList<Coordinate3> a, double b)
+        public static SphericalPolygon SplitEdgesAtMeridian(IList<Coordinate3> vertices, double meridian)
         {
-            double split = b > 0.0D ? b - 180D : b + 180D;
+            double split = meridian > 0.0D ? meridian - 180D : meridian + 180D;
             List<Coordinate3> points = new List<Coordinate3>();
 
-            for (int count = a.Count, i = 0; i < count; i++)
+            for (int count = vertices.Count, i = 0; i < count; i++)
             {
                 int previous = (i > 0 ? i : count) - 1;
-                double longitude = a[i].Longitude.Degrees;
-                double previousLongitude = a[previous].Longitude.Degrees;
+                double longitude = vertices[i].Longitude.Degrees;
+                double previousLongitude = vertices[previous].Longitude.Degrees;
 
                 if (Math.Abs(longitude - split) > 180.0D)
                 {
@@ -199,8 +199,8 @@ namespace Routing
 
                 if (Math.Abs(longitude - previousLongitude) > 179.0D)
                 {
-                    double latitude = a[i].ClampedLatitude.Degrees;
-                    double previousLatitude = a[previous].ClampedLatitude.Degrees;
+                    double latitude = vertices[i].ClampedLatitude.Degrees;
+                    double previousLatitude = vertices[previous].ClampedLatitude.Degrees;
 
                     if (Math.Abs(longitude - previousLongitude) > 359D)
                     {
@@ -223,7 +223,7 @@ namespace Routing
                     }
                 }
 
-                points.Add(a[i]);
+                points.Add(vertices[i]);
             }
 
             return new SphericalPolygon(points);
@@ -245,18 +245,18 @@ namespace Routing
             return points;
         }
 
-        public bool IsDistinctFrom(Coordinate3 a, Coordinate3 b, Length2 c)
+        public bool IsDistinctFrom(Coordinate3 a, Coordinate3 b, Length2 tolerance)
         {
             // Two invalid points are never distinct; an invalid and a valid one always are.
             if (!a.IsValid || !b.IsValid) return a.IsValid != b.IsValid;
 
-            if (!c.IsValid) return !a.Equals(b);
+            if (!tolerance.IsValid) return !a.Equals(b);
 
-            if (Length2.IsEqual(c, Length2.Zero)) return !a.Equals(b);
+            if (Length2.IsEqual(tolerance, Length2.Zero)) return !a.Equals(b);
 
-            // c is converted to degrees at 60 nautical miles per degree. For example, the
+            // tolerance is converted to degrees at 60 nautical miles per degree. For example, the
             // duplicate tolerance of 0.0001667 NM becomes about 2.8e-6 degrees.
-            double tolerance = Math.Abs(c.ValueIn(Length2.LengthUnit.NauticalMiles) / 60.0D);
+            double toleranceDegrees = Math.Abs(tolerance.ValueIn(Length2.LengthUnit.NauticalMiles) / 60.0D);
 
             double latitudeDelta = Math.Abs(a.Latitude.Degrees - b.Latitude.Degrees);
 
@@ -268,9 +268,9 @@ namespace Routing
 
             // Quick exit before the squares: a latitude gap alone beyond the tolerance already
             // makes the points distinct.
-            if (latitudeDelta - tolerance > 0.0D) return true;
+            if (latitudeDelta - toleranceDegrees > 0.0D) return true;
 
-            if (MathExtensions2.Square(latitudeDelta) + MathExtensions2.Square(longitudeDelta) <= MathExtensions2.Square(tolerance)) return false;
+            if (MathExtensions2.Square(latitudeDelta) + MathExtensions2.Square(longitudeDelta) <= MathExtensions2.Square(toleranceDegrees)) return false;
 
             return true;
         }
@@ -278,23 +278,23 @@ namespace Routing
         /// <summary>
         /// Initializes the edges of the polygon from its vertices.
         /// </summary>
-        private void Init(IList<Coordinate3> a)
+        private void Init(IList<Coordinate3> vertices)
         {
-            int count = a.Count;
+            int count = vertices.Count;
 
             if (count > 0)
             {
                 // A closing point that repeats the first, within about 0.3 m (0.0001667 NM), is
                 // dropped, so the ring does not get a zero-length edge.
-                if (!IsDistinctFrom(a[0], a[count - 1], duplicateTolerance)) --count;
+                if (!IsDistinctFrom(vertices[0], vertices[count - 1], duplicateTolerance)) --count;
             }
 
             edges.Capacity = count;
             for (int i = 0; i < count; i++)
             {
-                Coordinate3 start = a[i];
+                Coordinate3 start = vertices[i];
 
-                Coordinate3 end = a[i == count - 1 ? 0 : i + 1];
+                Coordinate3 end = vertices[i == count - 1 ? 0 : i + 1];
 
                 bounds = bounds.Union(new GeoBox(new GeoPoint(start), new GeoPoint(end)));
 
@@ -306,16 +306,16 @@ namespace Routing
         /// Initializes the edges of the polygon from its vertices, turning the
         /// vertices at the given indices into arc points.
         /// </summary>
-        private void InitWithArcs(IList<Coordinate3> a, IList<int> b)
+        private void InitWithArcs(IList<Coordinate3> vertices, IList<int> arcPointIndices)
         {
-            int count = a.Count;
+            int count = vertices.Count;
             if (count > 0)
             {
-                if (!IsDistinctFrom(a[0], a[count - 1], duplicateTolerance)) count--;
+                if (!IsDistinctFrom(vertices[0], vertices[count - 1], duplicateTolerance)) count--;
             }
 
             // Out-of-range indices are silently ignored, and duplicates collapse in the set.
-            HashSet<int> arcIndices = new HashSet<int>(b.Where(index => index >= 0 && index < count));
+            HashSet<int> arcIndices = new HashSet<int>(arcPointIndices.Where(index => index >= 0 && index < count));
 
             for (int i = 0; i < count; i++)
             {
@@ -328,11 +328,11 @@ namespace Routing
                     {
                         int k = j == count - 1 ? 0 : j + 1;
 
-                        Coordinate3 start = a[i];
+                        Coordinate3 start = vertices[i];
 
-                        Coordinate3 middle = a[j];
+                        Coordinate3 middle = vertices[j];
 
-                        Coordinate3 end = a[k];
+                        Coordinate3 end = vertices[k];
 
                         Coordinate3 center;
                         bool clockwise;
@@ -353,8 +353,8 @@ namespace Routing
                     }
                     else
                     {
-                        Coordinate3 end = a[j];
-                        edges.Add(new GeoRegion(a[i], end));
+                        Coordinate3 end = vertices[j];
+                        edges.Add(new GeoRegion(vertices[i], end));
                         bounds = bounds.Union(new GeoPoint(end).Pages);
                     }
                 }
@@ -386,15 +386,15 @@ namespace Routing
             get { return arcs.Value; }
         }
 
-        public int SplitByRect(out SphericalPolygon a, out SphericalPolygon b, GeoBox c)
+        public int SplitByRect(out SphericalPolygon firstPiece, out SphericalPolygon secondPiece, GeoBox rect)
         {
-            a = new SphericalPolygon();
-            b = new SphericalPolygon();
+            firstPiece = new SphericalPolygon();
+            secondPiece = new SphericalPolygon();
 
             GeoBox first, second;
             // Subtract yields 0, 1 or 2 boxes; any other count is an error. Each piece is clipped
             // separately about this polygon's centre longitude.
-            int pieces = c.Subtract(out first, out second, bounds);
+            int pieces = rect.Subtract(out first, out second, bounds);
 
             double longitude = Bounds.Center.LongitudeDegrees;
 
@@ -403,22 +403,22 @@ namespace Routing
                 case 0:
                     return 0;
                 case 1:
-                    // When c lies entirely before the bounds, the polygon itself is returned as
+                    // When rect lies entirely before the bounds, the polygon itself is returned as
                     // the single piece without clipping.
-                    if (c.IsBefore(Bounds))
+                    if (rect.IsBefore(Bounds))
                     {
-                        a = this;
+                        firstPiece = this;
                         return 1;
                     }
-                    if (!TryClip(out a, first, longitude)) return 0;
+                    if (!TryClip(out firstPiece, first, longitude)) return 0;
                     return 1;
                 case 2:
-                    if (TryClip(out a, first, longitude))
+                    if (TryClip(out firstPiece, first, longitude))
                     {
-                        if (!TryClip(out b, second, longitude)) return 1;
+                        if (!TryClip(out secondPiece, second, longitude)) return 1;
                         return 2;
                     }
-                    if (!TryClip(out a, second, longitude)) return 0;
+                    if (!TryClip(out firstPiece, second, longitude)) return 0;
                     return 1;
                 default:
                     throw new ArithmeticException(ResourceStrings.GetString(79860));
@@ -431,9 +431,9 @@ namespace Routing
         /// degrees of the equator; then the winding sign decides. Fewer than three points always
         /// give false.
         /// </summary>
-        public static bool EnclosesPole(List<Coordinate3> a)
+        public static bool EnclosesPole(List<Coordinate3> vertices)
         {
-            int count = a.Count;
+            int count = vertices.Count;
             if (count < 3) return false;
 
             GeoBox box = default(GeoBox);
@@ -441,7 +441,7 @@ namespace Routing
             for (int i = 0; i < count; i++)
             {
                 int previous = (i > 0 ? i : count) - 1;
-                GeoBox edgeBox = new GeoBox(a[previous], a[i]);
+                GeoBox edgeBox = new GeoBox(vertices[previous], vertices[i]);
 
                 if (edgeBox.LongitudeSpan.Degrees >= 180.0D) return false;
 
@@ -456,42 +456,42 @@ namespace Routing
             // The winding is measured about the meridian opposite the box centre, so the ring does
             // not straddle the unwrap seam.
             double split = center + (center >= 0.0D ? -180.0D : 180.0D);
-            return HasPositiveWinding(a, split);
+            return HasPositiveWinding(vertices, split);
         }
 
-        public bool Contains(Coordinate3 a)
+        public bool Contains(Coordinate3 point)
         {
-            return LocatePoint(a) != PointLocation.Outside;
+            return LocatePoint(point) != PointLocation.Outside;
         }
 
-        public bool Contains(SphericalEdge a)
+        public bool Contains(SphericalEdge edge)
         {
-            if (!HasArcs) return ContainsEdgeLinear(a);
+            if (!HasArcs) return ContainsEdgeLinear(edge);
 
-            return ContainsEdgeRecursive(a);
+            return ContainsEdgeRecursive(edge);
         }
 
-        private bool ContainsEdgeLinear(SphericalEdge a)
+        private bool ContainsEdgeLinear(SphericalEdge edge)
         {
-            if (!Bounds.Intersects(a.Bounds)) return false;
+            if (!Bounds.Intersects(edge.Bounds)) return false;
 
-            if (Contains(a.Start) || Contains(a.End)) return true;
+            if (Contains(edge.Start) || Contains(edge.End)) return true;
 
-            return Arcs.Any(arc => arc.IntersectionsWith(a).Any());
+            return Arcs.Any(arc => arc.IntersectionsWith(edge).Any());
         }
 
-        private bool ContainsEdgeRecursive(SphericalEdge a)
+        private bool ContainsEdgeRecursive(SphericalEdge edge)
         {
-            if (!Bounds.Intersects(a.Bounds)) return false;
+            if (!Bounds.Intersects(edge.Bounds)) return false;
 
-            if (Contains(a.Start) || Contains(a.End)) return true;
+            if (Contains(edge.Start) || Contains(edge.End)) return true;
 
             // Arc polygons have no straight-arc list to test, so long edges are halved until they
             // are under 20 length units and their ends are checked. A crossing between two sampled
             // ends can go undetected.
-            if (Length2.IsGreaterThan(a.GetLength(), maxEdgeLength))
+            if (Length2.IsGreaterThan(edge.GetLength(), maxEdgeLength))
             {
-                return ContainsEdgeRecursive(a.FirstHalf()) || ContainsEdgeRecursive(a.SecondHalf());
+                return ContainsEdgeRecursive(edge.FirstHalf()) || ContainsEdgeRecursive(edge.SecondHalf());
             }
 
             return false;
@@ -502,13 +502,13 @@ namespace Routing
         /// to the east. The point is inside when the east count is odd, and Ambiguous when the two
         /// parities disagree, which happens on boundaries or at degenerate vertices.
         /// </summary>
-        public PointLocation LocatePoint(Coordinate3 a)
+        public PointLocation LocatePoint(Coordinate3 point)
         {
-            if (!a.IsValid || !bounds.Intersects(new GeoPoint(a))) return PointLocation.Outside;
+            if (!point.IsValid || !bounds.Intersects(new GeoPoint(point))) return PointLocation.Outside;
 
-            double latitude = a.Latitude.Degrees;
-            double clampedLatitude = a.ClampedLatitude.Degrees;
-            double longitude = NormalizeLongitude(a.Longitude.Degrees, centerLongitude);
+            double latitude = point.Latitude.Degrees;
+            double clampedLatitude = point.ClampedLatitude.Degrees;
+            double longitude = NormalizeLongitude(point.Longitude.Degrees, centerLongitude);
             int westCrossings = 0;
             int eastCrossings = 0;
 
@@ -593,18 +593,18 @@ namespace Routing
             return PointLocation.Outside;
         }
 
-        public IEnumerable<Coordinate3> GetOverlapPoints(SphericalEdge a)
+        public IEnumerable<Coordinate3> GetOverlapPoints(SphericalEdge edge)
         {
             List<Coordinate3> points = new List<Coordinate3>();
 
             foreach (GreatCircleArc arc in Arcs)
             {
-                points.AddRange(a.IntersectionsWith((SphericalEdge)arc));
+                points.AddRange(edge.IntersectionsWith((SphericalEdge)arc));
             }
 
             // Points are ordered by distance from the edge start, so later steps can treat them as
             // successive entries and exits along the edge.
-            points.Sort((first, second) => a.ConnectTo(a.Start, first).GetLength().CompareTo(a.ConnectTo(a.Start, second).GetLength()));
+            points.Sort((first, second) => edge.ConnectTo(edge.Start, first).GetLength().CompareTo(edge.ConnectTo(edge.Start, second).GetLength()));
 
             // Removes near-duplicates within one metre. These come from neighbouring arcs that
             // both report a shared vertex.
@@ -621,12 +621,12 @@ namespace Routing
             return points;
         }
 
-        public IEnumerable<CrossingPoint> GetOverlapSegments(SphericalEdge a)
+        public IEnumerable<CrossingPoint> GetOverlapSegments(SphericalEdge edge)
         {
-            List<Coordinate3> points = GetOverlapPoints(a).ToList();
+            List<Coordinate3> points = GetOverlapPoints(edge).ToList();
             if (!points.Any()) return Enumerable.Empty<CrossingPoint>();
 
-            List<bool> inside = ClassifyIntervals(a, points);
+            List<bool> inside = ClassifyIntervals(edge, points);
 
             int index = 1;
             // Consecutive gaps with the same inside state mean the point between them is not a
@@ -657,17 +657,17 @@ namespace Routing
 
             // A single crossing has no gaps to classify, so its direction is taken from whichever
             // end of the edge lies farther from the crossing.
-            Length2 toStart = a.ConnectTo(points[0], a.Start).GetLength();
-            Length2 toEnd = a.ConnectTo(points[0], a.End).GetLength();
+            Length2 toStart = edge.ConnectTo(points[0], edge.Start).GetLength();
+            Length2 toEnd = edge.ConnectTo(points[0], edge.End).GetLength();
 
             CrossingDirection direction;
             if (Length2.IsGreaterThan(toStart, toEnd))
             {
-                direction = LocatePoint(a.Start) == PointLocation.Inside ? CrossingDirection.Exiting : CrossingDirection.Entering;
+                direction = LocatePoint(edge.Start) == PointLocation.Inside ? CrossingDirection.Exiting : CrossingDirection.Entering;
             }
             else
             {
-                direction = LocatePoint(a.End) == PointLocation.Inside ? CrossingDirection.Entering : CrossingDirection.Exiting;
+                direction = LocatePoint(edge.End) == PointLocation.Inside ? CrossingDirection.Entering : CrossingDirection.Exiting;
             }
 
             return new List<CrossingPoint> { new CrossingPoint(points[0], direction) };
@@ -680,19 +680,19 @@ namespace Routing
         /// edge whose ends lie within 2 metres of the gap's ends, and the shared edge's bearing
         /// decides the result.
         /// </summary>
-        private List<bool> ClassifyIntervals(SphericalEdge a, List<Coordinate3> b)
+        private List<bool> ClassifyIntervals(SphericalEdge edge, List<Coordinate3> points)
         {
             List<bool> result = new List<bool>();
             int index = 1;
-            while (index < b.Count)
+            while (index < points.Count)
             {
-                Coordinate3 midpoint = a.MidpointOf(b[index - 1], b[index]);
+                Coordinate3 midpoint = edge.MidpointOf(points[index - 1], points[index]);
                 PointLocation location = LocatePoint(midpoint);
 
                 // When the quarter point resolves clearly, its state is used for the gap.
                 if (IsDefinite(location))
                 {
-                    Coordinate3 quarter = a.ConnectTo(b[index - 1], midpoint).Midpoint();
+                    Coordinate3 quarter = edge.ConnectTo(points[index - 1], midpoint).Midpoint();
                     if (IsDefinite(LocatePoint(quarter)))
                     {
                         int found = -1;
@@ -701,8 +701,8 @@ namespace Routing
                             Coordinate3 edgeStart = edges[m].Start;
                             Coordinate3 edgeEnd = edges[(m + 1) % edges.Count].Start;
 
-                            bool forward = !edgeStart.IsFartherThan(b[index - 1], vertexTolerance) && !edgeEnd.IsFartherThan(b[index], vertexTolerance);
-                            bool backward = !edgeStart.IsFartherThan(b[index], vertexTolerance) && !edgeEnd.IsFartherThan(b[index - 1], vertexTolerance);
+                            bool forward = !edgeStart.IsFartherThan(points[index - 1], vertexTolerance) && !edgeEnd.IsFartherThan(points[index], vertexTolerance);
+                            bool backward = !edgeStart.IsFartherThan(points[index], vertexTolerance) && !edgeEnd.IsFartherThan(points[index - 1], vertexTolerance);
 
                             if (forward | backward)
                             {
@@ -743,9 +743,9 @@ namespace Routing
         /// Returns true for Ambiguous and OnEdge, meaning a boundary case that needs the finer
         /// checks in ClassifyIntervals, and false for a clear Inside or Outside.
         /// </summary>
-        public static bool IsDefinite(PointLocation a)
+        public static bool IsDefinite(PointLocation location)
         {
-            switch (a)
+            switch (location)
             {
                 case PointLocation.Ambiguous:
                 case PointLocation.OnEdge:
@@ -755,7 +755,7 @@ namespace Routing
                     return false;
             }
 
-            throw new Exception(string.Format(ResourceStrings.GetString(79973), a));
+            throw new Exception(string.Format(ResourceStrings.GetString(79973), location));
         }
 
         /// <summary>
@@ -763,21 +763,21 @@ namespace Routing
         /// one's first vertex, then checks the rest in the same order. Reversed order counts as
         /// distinct.
         /// </summary>
-        public bool IsDistinctFrom(SphericalPolygon a, Length2 b)
+        public bool IsDistinctFrom(SphericalPolygon polygon, Length2 tolerance)
         {
             List<GeoRegion> own = edges;
-            List<GeoRegion> other = a.edges;
+            List<GeoRegion> other = polygon.edges;
             if (other.Count != own.Count) return true;
 
             for (int count = own.Count, i = 0; i < count; i++)
             {
                 Coordinate3 start = other[i].Start;
 
-                if (!start.IsFartherThan(own[0].Start, b))
+                if (!start.IsFartherThan(own[0].Start, tolerance))
                 {
                     for (int m = 1; m < count; m++)
                     {
-                        if (own[m].DiffersFrom(other[(i + m) % count], b)) return true;
+                        if (own[m].DiffersFrom(other[(i + m) % count], tolerance)) return true;
                     }
                     return false;
                 }
@@ -790,32 +790,32 @@ namespace Routing
         /// Whether the other polygon lies wholly inside this one, as RouteCollection.ContainsSegment
         /// asks: every vertex inside and no edges crossing.
         /// </summary>
-        public bool Contains(SphericalPolygon a)
+        public bool Contains(SphericalPolygon polygon)
         {
-            return a.Vertices.All(v => Contains(v)) && !HasCrossingEdges(this, a);
+            return polygon.Vertices.All(v => Contains(v)) && !HasCrossingEdges(this, polygon);
         }
 
         /// <summary>
         /// Two areas that both reach the same pole are taken to overlap without further checks.
         /// </summary>
-        public bool Overlaps(SphericalPolygon a)
+        public bool Overlaps(SphericalPolygon polygon)
         {
-            if (Bounds.North == 90.0D && a.Bounds.North == 90.0D)
+            if (Bounds.North == 90.0D && polygon.Bounds.North == 90.0D)
             {
                 return true;
             }
 
-            if (Bounds.South == -90.0D && a.Bounds.South == -90.0D)
+            if (Bounds.South == -90.0D && polygon.Bounds.South == -90.0D)
             {
                 return true;
             }
 
-            if (!Bounds.Intersects(a.Bounds)) return false;
+            if (!Bounds.Intersects(polygon.Bounds)) return false;
 
-            if (HasCrossingEdges(this, a)) return true;
+            if (HasCrossingEdges(this, polygon)) return true;
 
             SphericalPolygon first = this;
-            SphericalPolygon second = a;
+            SphericalPolygon second = polygon;
             int firstCount = first.edges.Count;
             int secondCount = second.edges.Count;
             // Vertices are visited with a shrinking stride, roughly halving, starting near the
@@ -922,29 +922,29 @@ namespace Routing
         /// every point is moved along its radius by its distance error, and the fit is redone. The
         /// allowed total error loosens from 1 cm to 10 cm to 1 m over the ten iterations.
         /// </summary>
-        private bool FindArcCenter(out Coordinate3 a, out bool b, Coordinate3 c, Coordinate3 d, Coordinate3 e)
+        private bool FindArcCenter(out Coordinate3 arcCenter, out bool clockwise, Coordinate3 start, Coordinate3 middle, Coordinate3 end)
         {
-            b = true;
+            clockwise = true;
 
-            GeoBox box = new GeoBox(new GeoPoint(c), new GeoPoint(d));
-            box = box.Union(new GeoBox(new GeoPoint(d), new GeoPoint(e)));
-            box = box.Union(new GeoBox(new GeoPoint(e), new GeoPoint(c)));
+            GeoBox box = new GeoBox(new GeoPoint(start), new GeoPoint(middle));
+            box = box.Union(new GeoBox(new GeoPoint(middle), new GeoPoint(end)));
+            box = box.Union(new GeoBox(new GeoPoint(end), new GeoPoint(start)));
 
             Coordinate3 center = box.Center.GetResult();
             double referenceLongitude = center.Longitude.Degrees;
             double referenceLatitude = center.Latitude.Degrees;
 
-            Coordinate3 first = c;
-            Coordinate3 second = d;
-            Coordinate3 third = e;
+            Coordinate3 first = start;
+            Coordinate3 second = middle;
+            Coordinate3 third = end;
 
             for (int iteration = 0; iteration < 10; iteration++)
             {
-                if (!TryCircumcenter(out a, ref b, first, second, third, referenceLongitude, referenceLatitude)) return false;
+                if (!TryCircumcenter(out arcCenter, ref clockwise, first, second, third, referenceLongitude, referenceLatitude)) return false;
 
-                GreatCircleArc toFirst = new GreatCircleArc(a, c);
-                GreatCircleArc toSecond = new GreatCircleArc(a, d);
-                GreatCircleArc toThird = new GreatCircleArc(a, e);
+                GreatCircleArc toFirst = new GreatCircleArc(arcCenter, start);
+                GreatCircleArc toSecond = new GreatCircleArc(arcCenter, middle);
+                GreatCircleArc toThird = new GreatCircleArc(arcCenter, end);
 
                 Length2 radius = Length2.Divide(Length2.Add(Length2.Add(toFirst.GetLength(), toSecond.GetLength()), toThird.GetLength()), 3D);
 
@@ -964,32 +964,32 @@ namespace Routing
 
             // After ten iterations without converging, the centre is set to the marker value
             // (-200, -200) and false is returned.
-            a = Coordinate3.FromAngles(-200D, -200D, Severity2.None);
+            arcCenter = Coordinate3.FromAngles(-200D, -200D, Severity2.None);
             return false;
         }
 
-        private static bool TryCircumcenter(out Coordinate3 a, ref bool b, Coordinate3 c, Coordinate3 d, Coordinate3 e, double i, double j)
+        private static bool TryCircumcenter(out Coordinate3 center, ref bool clockwise, Coordinate3 first, Coordinate3 second, Coordinate3 third, double referenceLongitude, double referenceLatitude)
         {
-            a = Coordinate3.FromAngles(-200D, -200D, Severity2.None);
+            center = Coordinate3.FromAngles(-200D, -200D, Severity2.None);
 
-            GreatCircleArc firstChord = new GreatCircleArc(c, d);
+            GreatCircleArc firstChord = new GreatCircleArc(first, second);
             Coordinate3 firstMidpoint = new GreatCircleArc(firstChord.Start, firstChord.Bearing, Length2.Multiply(firstChord.GetLength(), 0.5D)).End;
 
-            GreatCircleArc secondChord = new GreatCircleArc(d, e);
+            GreatCircleArc secondChord = new GreatCircleArc(second, third);
             Coordinate3 secondMidpoint = new GreatCircleArc(secondChord.Start, secondChord.Bearing, Length2.Multiply(secondChord.GetLength(), 0.5D)).End;
 
             // The points are projected to a flat x/y grid in degrees, relative to the reference
             // longitude and latitude, so the circumcentre is solved as a plane problem.
-            double x1 = NormalizeLongitude(c.Longitude.Degrees, i) - i;
-            double y1 = c.Latitude.Degrees - j;
-            double x2 = NormalizeLongitude(d.Longitude.Degrees, i) - i;
-            double y2 = d.Latitude.Degrees - j;
-            double x3 = NormalizeLongitude(e.Longitude.Degrees, i) - i;
-            double y3 = e.Latitude.Degrees - j;
-            double firstMidX = NormalizeLongitude(firstMidpoint.Longitude.Degrees, i) - i;
-            double firstMidY = firstMidpoint.Latitude.Degrees - j;
-            double secondMidX = NormalizeLongitude(secondMidpoint.Longitude.Degrees, i) - i;
-            double secondMidY = secondMidpoint.Latitude.Degrees - j;
+            double x1 = NormalizeLongitude(first.Longitude.Degrees, referenceLongitude) - referenceLongitude;
+            double y1 = first.Latitude.Degrees - referenceLatitude;
+            double x2 = NormalizeLongitude(second.Longitude.Degrees, referenceLongitude) - referenceLongitude;
+            double y2 = second.Latitude.Degrees - referenceLatitude;
+            double x3 = NormalizeLongitude(third.Longitude.Degrees, referenceLongitude) - referenceLongitude;
+            double y3 = third.Latitude.Degrees - referenceLatitude;
+            double firstMidX = NormalizeLongitude(firstMidpoint.Longitude.Degrees, referenceLongitude) - referenceLongitude;
+            double firstMidY = firstMidpoint.Latitude.Degrees - referenceLatitude;
+            double secondMidX = NormalizeLongitude(secondMidpoint.Longitude.Degrees, referenceLongitude) - referenceLongitude;
+            double secondMidY = secondMidpoint.Latitude.Degrees - referenceLatitude;
 
             double determinant = (x1 - x2) * (y3 - y2) - (x3 - x2) * (y1 - y2);
 
@@ -1004,19 +1004,19 @@ namespace Routing
 
                 if (Length2.IsLessThan(firstChord.GetLength(), duplicateTolerance))
                 {
-                    a = secondMidpoint;
+                    center = secondMidpoint;
                     return true;
                 }
 
                 if (Length2.IsLessThan(secondChord.GetLength(), duplicateTolerance))
                 {
-                    a = firstMidpoint;
+                    center = firstMidpoint;
                     return true;
                 }
 
-                if (Length2.IsLessThan(new GreatCircleArc(c, e).GetLength(), duplicateTolerance))
+                if (Length2.IsLessThan(new GreatCircleArc(first, third).GetLength(), duplicateTolerance))
                 {
-                    a = firstMidpoint;
+                    center = firstMidpoint;
                     return true;
                 }
 
@@ -1038,27 +1038,27 @@ namespace Routing
             // projection is not reliable that far out.
             if (Math.Abs(centerX) > 60D || Math.Abs(centerY) > 60D) return false;
 
-            a = Coordinate3.FromAngles(centerY + j, WrapLongitude(centerX + i, i), Severity2.None);
-            b = IsClockwiseTurn(x1, y1, x2, y2, x3, y3);
+            center = Coordinate3.FromAngles(centerY + referenceLatitude, WrapLongitude(centerX + referenceLongitude, referenceLongitude), Severity2.None);
+            clockwise = IsClockwiseTurn(x1, y1, x2, y2, x3, y3);
             return true;
         }
 
-        private bool TryClip(out SphericalPolygon a, GeoBox b, double c)
+        private bool TryClip(out SphericalPolygon clippedPolygon, GeoBox box, double referenceLongitude)
         {
-            a = new SphericalPolygon();
+            clippedPolygon = new SphericalPolygon();
 
-            if (!b.Intersects(Bounds)) return false;
+            if (!box.Intersects(Bounds)) return false;
 
             ClipWindow window = default(ClipWindow);
-            window.West = (double)b.WestValue / (double)CoordinateEncoding.Scale;
-            window.East = (double)b.EastValue / (double)CoordinateEncoding.Scale;
-            window.WrappedWest = NormalizeLongitude(window.West, c);
-            window.WrappedEast = NormalizeLongitude(window.East, c);
-            window.NorthRaw = (double)b.NorthValue / (double)CoordinateEncoding.Scale;
-            window.SouthRaw = (double)b.SouthValue / (double)CoordinateEncoding.Scale;
-            window.North = b.NorthEast.GetResult().ClampedLatitude.Degrees;
-            window.South = b.SouthEast.GetResult().ClampedLatitude.Degrees;
-            window.SplitLongitude = c;
+            window.West = (double)box.WestValue / (double)CoordinateEncoding.Scale;
+            window.East = (double)box.EastValue / (double)CoordinateEncoding.Scale;
+            window.WrappedWest = NormalizeLongitude(window.West, referenceLongitude);
+            window.WrappedEast = NormalizeLongitude(window.East, referenceLongitude);
+            window.NorthRaw = (double)box.NorthValue / (double)CoordinateEncoding.Scale;
+            window.SouthRaw = (double)box.SouthValue / (double)CoordinateEncoding.Scale;
+            window.North = box.NorthEast.GetResult().ClampedLatitude.Degrees;
+            window.South = box.SouthEast.GetResult().ClampedLatitude.Degrees;
+            window.SplitLongitude = referenceLongitude;
 
             int count = edges.Count;
             List<GeoRegion> clipped = new List<GeoRegion>();
@@ -1077,7 +1077,7 @@ namespace Routing
                 // the long way round.
                 if (clipped.Count > 0 && (flag & flags.Last() & 3840) != 0)
                 {
-                    if (LongitudeDistance(clipped.Last().Start, end, c) < 179D)
+                    if (LongitudeDistance(clipped.Last().Start, end, referenceLongitude) < 179D)
                     {
                         flags[flags.Count - 1] = ComputeClipFlags(window, clipped.Last(), end);
                         continue;
@@ -1100,7 +1100,7 @@ namespace Routing
             // ring's closing edge is treated like any other.
             if (clipped.Count > 1 && (flags.First() & flags.Last() & 3840) != 0)
             {
-                if (LongitudeDistance(clipped.Last().Start, clipped[1].Start, c) < 179D)
+                if (LongitudeDistance(clipped.Last().Start, clipped[1].Start, referenceLongitude) < 179D)
                 {
                     clipped[0] = clipped.Last();
                     flags[0] = ComputeClipFlags(window, clipped.First(), clipped[1].Start);
@@ -1126,7 +1126,7 @@ namespace Routing
             // returned unchanged.
             if (anyFlags == 0)
             {
-                a = this;
+                clippedPolygon = this;
                 return true;
             }
 
@@ -1135,18 +1135,18 @@ namespace Routing
             if (!IsValidRing(clipped)) return false;
 
             // The clipped ring is passed through the meridian split so edges that now span more
-            // than 179 degrees get extra vertices; the value given is turned back into c when the
+            // than 179 degrees get extra vertices; the value given is turned back into referenceLongitude when the
             // split meridian is recomputed there.
-            a = SplitEdgesAtMeridian(clipped, c > 0.0D ? c - 180D : c + 180D);
+            clippedPolygon = SplitEdgesAtMeridian(clipped, referenceLongitude > 0.0D ? referenceLongitude - 180D : referenceLongitude + 180D);
             return true;
         }
 
-        private void ClipToWindow(ref List<GeoRegion> a, List<int> b, int c, ClipWindow d)
+        private void ClipToWindow(ref List<GeoRegion> ring, List<int> flags, int anyFlags, ClipWindow window)
         {
-            if (c == 0) return;
+            if (anyFlags == 0) return;
 
-            List<GeoRegion> result = new List<GeoRegion>(2 * a.Count);
-            List<int> resultFlags = new List<int>(2 * a.Count);
+            List<GeoRegion> result = new List<GeoRegion>(2 * ring.Count);
+            List<int> resultFlags = new List<int>(2 * ring.Count);
 
             for (int side = 0; side < 4; side++)
             {
@@ -1155,17 +1155,17 @@ namespace Routing
                 // (256, 512, 1024, 2048) marks an edge wholly outside it. So 257 << 2 is 1028, the
                 // east pair.
                 int mask = 257 << side;
-                if ((c & mask) == 0) continue;
+                if ((anyFlags & mask) == 0) continue;
 
                 result.Clear();
                 resultFlags.Clear();
                 bool pendingClose = false;
 
-                for (int count = a.Count, index = 0; index < count; index++)
+                for (int count = ring.Count, index = 0; index < count; index++)
                 {
                     int next = index == count - 1 ? 0 : index + 1;
-                    GeoRegion edge = a[index];
-                    int flag = b[index];
+                    GeoRegion edge = ring[index];
+                    int flag = flags[index];
 
                     if ((flag & mask) == 0)
                     {
@@ -1174,14 +1174,14 @@ namespace Routing
                         continue;
                     }
 
-                    Coordinate3 end = a[next].Start;
+                    Coordinate3 end = ring[next].Start;
 
                     // An edge wholly beyond this side contributes nothing; dropping it is what
                     // removes the outside part of the ring.
                     if ((flag & mask & 3840) != 0) continue;
 
-                    double startLongitude = NormalizeLongitude(edge.Start.Longitude.Degrees, d.SplitLongitude);
-                    double endLongitude = NormalizeLongitude(end.Longitude.Degrees, d.SplitLongitude);
+                    double startLongitude = NormalizeLongitude(edge.Start.Longitude.Degrees, window.SplitLongitude);
+                    double endLongitude = NormalizeLongitude(end.Longitude.Degrees, window.SplitLongitude);
                     double startLatitude = edge.Start.ClampedLatitude.Degrees;
                     double endLatitude = end.ClampedLatitude.Degrees;
 
@@ -1192,49 +1192,49 @@ namespace Routing
 
                         if (side <= 1)
                         {
-                            double limit = side == 0 ? d.North : d.South;
-                            double rawLimit = side == 0 ? d.NorthRaw : d.SouthRaw;
+                            double limit = side == 0 ? window.North : window.South;
+                            double rawLimit = side == 0 ? window.NorthRaw : window.SouthRaw;
                             bool startInside = side == 0 ? startLatitude <= limit : startLatitude >= limit;
-                            int hits = IntersectArcWithLatitude(out first, out second, edge.Start, end, edge.Center, rawLimit, limit, d.SplitLongitude, edge.Clockwise);
+                            int hits = IntersectArcWithLatitude(out first, out second, edge.Start, end, edge.Center, rawLimit, limit, window.SplitLongitude, edge.Clockwise);
 
                             if (hits > 0)
                             {
-                                Coordinate3 firstPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(first, d.SplitLongitude), Severity2.None);
+                                Coordinate3 firstPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(first, window.SplitLongitude), Severity2.None);
 
                                 if (startInside)
                                 {
                                     result.Add(new GeoRegion(edge.Center, edge.Start, firstPoint, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), firstPoint) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), firstPoint) & ~mask);
 
                                     if (hits == 1)
                                     {
                                         result.Add(new GeoRegion(firstPoint, end));
-                                        resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                        resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                         continue;
                                     }
 
-                                    Coordinate3 secondPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(second, d.SplitLongitude), Severity2.None);
+                                    Coordinate3 secondPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(second, window.SplitLongitude), Severity2.None);
                                     result.Add(new GeoRegion(firstPoint, secondPoint));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), secondPoint) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), secondPoint) | mask);
                                     result.Add(new GeoRegion(edge.Center, secondPoint, end, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                     continue;
                                 }
 
-                                if (AppendBoundaryPoint(result, resultFlags, mask, firstPoint, d)) pendingClose = true;
+                                if (AppendBoundaryPoint(result, resultFlags, mask, firstPoint, window)) pendingClose = true;
 
                                 if (hits == 1)
                                 {
                                     result.Add(new GeoRegion(edge.Center, firstPoint, end, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                     continue;
                                 }
 
-                                Coordinate3 exitPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(second, d.SplitLongitude), Severity2.None);
+                                Coordinate3 exitPoint = Coordinate3.FromClampedLatitude(limit, WrapLongitude(second, window.SplitLongitude), Severity2.None);
                                 result.Add(new GeoRegion(edge.Center, firstPoint, exitPoint, edge.Clockwise));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), exitPoint) & ~mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), exitPoint) & ~mask);
                                 result.Add(new GeoRegion(exitPoint, end));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                 continue;
                             }
 
@@ -1245,10 +1245,10 @@ namespace Routing
                             continue;
                         }
 
-                        double longitudeLimit = side == 2 ? d.WrappedEast : d.WrappedWest;
-                        double rawLongitude = side == 2 ? d.East : d.West;
+                        double longitudeLimit = side == 2 ? window.WrappedEast : window.WrappedWest;
+                        double rawLongitude = side == 2 ? window.East : window.West;
                         bool startWithin = side == 2 ? startLongitude <= longitudeLimit : startLongitude >= longitudeLimit;
-                        int crossings = IntersectArcWithLongitude(out first, out second, edge.Start, end, edge.Center, rawLongitude, longitudeLimit, d.SplitLongitude, edge.Clockwise);
+                        int crossings = IntersectArcWithLongitude(out first, out second, edge.Start, end, edge.Center, rawLongitude, longitudeLimit, window.SplitLongitude, edge.Clockwise);
 
                         if (crossings > 0)
                         {
@@ -1257,38 +1257,38 @@ namespace Routing
                             if (startWithin)
                             {
                                 result.Add(new GeoRegion(edge.Center, edge.Start, firstPoint, edge.Clockwise));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), firstPoint) & ~mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), firstPoint) & ~mask);
 
                                 if (crossings == 1)
                                 {
                                     result.Add(new GeoRegion(firstPoint, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                 }
                                 else
                                 {
                                     Coordinate3 secondPoint = Coordinate3.FromClampedLatitude(second, rawLongitude, Severity2.None);
                                     result.Add(new GeoRegion(firstPoint, secondPoint));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), secondPoint) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), secondPoint) | mask);
                                     result.Add(new GeoRegion(edge.Center, secondPoint, end, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 }
                             }
                             else
                             {
-                                if (AppendBoundaryPoint(result, resultFlags, mask, firstPoint, d)) pendingClose = true;
+                                if (AppendBoundaryPoint(result, resultFlags, mask, firstPoint, window)) pendingClose = true;
 
                                 if (crossings == 1)
                                 {
                                     result.Add(new GeoRegion(edge.Center, firstPoint, end, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 }
                                 else
                                 {
                                     Coordinate3 secondPoint = Coordinate3.FromClampedLatitude(second, rawLongitude, Severity2.None);
                                     result.Add(new GeoRegion(edge.Center, firstPoint, secondPoint, edge.Clockwise));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), secondPoint) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), secondPoint) & ~mask);
                                     result.Add(new GeoRegion(secondPoint, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                 }
                             }
                         }
@@ -1308,86 +1308,86 @@ namespace Routing
                                 // parallel, so it is dropped.
                                 if (startLatitude == endLatitude) continue;
 
-                                double crossing = endLongitude + (startLongitude - endLongitude) * (d.North - endLatitude) / (startLatitude - endLatitude);
-                                Coordinate3 point = Coordinate3.FromClampedLatitude(d.North, WrapLongitude(crossing, d.SplitLongitude), Severity2.None);
+                                double crossing = endLongitude + (startLongitude - endLongitude) * (window.North - endLatitude) / (startLatitude - endLatitude);
+                                Coordinate3 point = Coordinate3.FromClampedLatitude(window.North, WrapLongitude(crossing, window.SplitLongitude), Severity2.None);
 
-                                if (startLatitude <= d.North)
+                                if (startLatitude <= window.North)
                                 {
                                     result.Add(new GeoRegion(edge.Start, point));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), point) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), point) & ~mask);
                                     result.Add(new GeoRegion(point, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                     continue;
                                 }
 
-                                if (AppendBoundaryPoint(result, resultFlags, mask, point, d)) pendingClose = true;
+                                if (AppendBoundaryPoint(result, resultFlags, mask, point, window)) pendingClose = true;
 
                                 result.Add(new GeoRegion(point, end));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 continue;
                             }
                             case 1:
                             {
                                 if (startLatitude == endLatitude) continue;
 
-                                double crossing = endLongitude + (startLongitude - endLongitude) * (d.South - endLatitude) / (startLatitude - endLatitude);
-                                Coordinate3 point = Coordinate3.FromClampedLatitude(d.South, WrapLongitude(crossing, d.SplitLongitude), Severity2.None);
+                                double crossing = endLongitude + (startLongitude - endLongitude) * (window.South - endLatitude) / (startLatitude - endLatitude);
+                                Coordinate3 point = Coordinate3.FromClampedLatitude(window.South, WrapLongitude(crossing, window.SplitLongitude), Severity2.None);
 
-                                if (startLatitude >= d.South)
+                                if (startLatitude >= window.South)
                                 {
                                     result.Add(new GeoRegion(edge.Start, point));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), point) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), point) & ~mask);
                                     result.Add(new GeoRegion(point, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                     continue;
                                 }
 
-                                if (AppendBoundaryPoint(result, resultFlags, mask, point, d)) pendingClose = true;
+                                if (AppendBoundaryPoint(result, resultFlags, mask, point, window)) pendingClose = true;
 
                                 result.Add(new GeoRegion(point, end));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 continue;
                             }
                             case 2:
                             {
                                 if (startLongitude == endLongitude) continue;
 
-                                Coordinate3 point = Coordinate3.FromClampedLatitude(endLatitude + (startLatitude - endLatitude) * (d.WrappedEast - endLongitude) / (startLongitude - endLongitude), d.East, Severity2.None);
+                                Coordinate3 point = Coordinate3.FromClampedLatitude(endLatitude + (startLatitude - endLatitude) * (window.WrappedEast - endLongitude) / (startLongitude - endLongitude), window.East, Severity2.None);
 
-                                if (startLongitude <= d.WrappedEast)
+                                if (startLongitude <= window.WrappedEast)
                                 {
                                     result.Add(new GeoRegion(edge.Start, point));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), point) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), point) & ~mask);
                                     result.Add(new GeoRegion(point, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                     continue;
                                 }
 
-                                if (AppendBoundaryPoint(result, resultFlags, mask, point, d)) pendingClose = true;
+                                if (AppendBoundaryPoint(result, resultFlags, mask, point, window)) pendingClose = true;
 
                                 result.Add(new GeoRegion(point, end));
-                                resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 continue;
                             }
                             case 3:
                             {
                                 if (startLongitude == endLongitude) continue;
 
-                                Coordinate3 point = Coordinate3.FromClampedLatitude(endLatitude + (startLatitude - endLatitude) * (d.WrappedWest - endLongitude) / (startLongitude - endLongitude), d.West, Severity2.None);
+                                Coordinate3 point = Coordinate3.FromClampedLatitude(endLatitude + (startLatitude - endLatitude) * (window.WrappedWest - endLongitude) / (startLongitude - endLongitude), window.West, Severity2.None);
 
-                                if (startLongitude >= d.WrappedWest)
+                                if (startLongitude >= window.WrappedWest)
                                 {
                                     result.Add(new GeoRegion(edge.Start, point));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), point) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), point) & ~mask);
                                     result.Add(new GeoRegion(point, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) | mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) | mask);
                                 }
                                 else
                                 {
-                                    if (AppendBoundaryPoint(result, resultFlags, mask, point, d)) pendingClose = true;
+                                    if (AppendBoundaryPoint(result, resultFlags, mask, point, window)) pendingClose = true;
 
                                     result.Add(new GeoRegion(point, end));
-                                    resultFlags.Add(ComputeClipFlags(d, result.Last(), end) & ~mask);
+                                    resultFlags.Add(ComputeClipFlags(window, result.Last(), end) & ~mask);
                                 }
                                 continue;
                             }
@@ -1401,25 +1401,25 @@ namespace Routing
                 // back to its first vertex, otherwise the last boundary segment would be missing.
                 if (result.Count >= 2 && pendingClose)
                 {
-                    AppendBoundaryPoint(result, resultFlags, mask, result.First().Start, d);
+                    AppendBoundaryPoint(result, resultFlags, mask, result.First().Start, window);
                 }
 
                 // Once a pass leaves fewer than three straight edges and no arc, the whole clip is
                 // empty, so the caller's list is replaced and later sides are not tried.
                 if (!IsValidRing(result))
                 {
-                    a = new List<GeoRegion>();
+                    ring = new List<GeoRegion>();
                     return;
                 }
 
                 // The lists are swapped rather than copied so the next side clips this side's
                 // output while the old buffers are reused for the next result.
-                List<GeoRegion> previousEdges = a;
-                a = result;
+                List<GeoRegion> previousEdges = ring;
+                ring = result;
                 result = previousEdges;
 
-                List<int> previousFlags = b;
-                b = resultFlags;
+                List<int> previousFlags = flags;
+                flags = resultFlags;
                 resultFlags = previousFlags;
             }
         }
@@ -1441,13 +1441,13 @@ namespace Routing
         /// Three or more edges form a ring; fewer are accepted only if one is an arc, since a
         /// single arc with a closing edge still bounds an area.
         /// </summary>
-        private static bool IsValidRing(List<GeoRegion> a)
+        private static bool IsValidRing(List<GeoRegion> ring)
         {
-            if (a.Count >= 3) return true;
+            if (ring.Count >= 3) return true;
 
-            for (int count = a.Count, i = 0; i < count; i++)
+            for (int count = ring.Count, i = 0; i < count; i++)
             {
-                if (a[i].IsArc) return true;
+                if (ring[i].IsArc) return true;
             }
 
             return false;
@@ -1458,12 +1458,12 @@ namespace Routing
         /// keep the numbers small; a non-negative sum is the winding sign that EnclosesPole
         /// reports.
         /// </summary>
-        private static bool HasPositiveWinding(List<Coordinate3> a, double b)
+        private static bool HasPositiveWinding(List<Coordinate3> vertices, double meridian)
         {
-            int count = a.Count;
+            int count = vertices.Count;
 
-            Coordinate3 last = a[count - 1];
-            double originX = UnwrapLongitude(last.Longitude.Degrees, b);
+            Coordinate3 last = vertices[count - 1];
+            double originX = UnwrapLongitude(last.Longitude.Degrees, meridian);
             double originY = last.ClampedLatitude.Degrees;
             double sum = 0.0D;
             double previousX = 0.0D;
@@ -1471,8 +1471,8 @@ namespace Routing
 
             for (int i = 0; i < count; i++)
             {
-                Coordinate3 point = a[i];
-                double x = UnwrapLongitude(point.Longitude.Degrees, b) - originX;
+                Coordinate3 point = vertices[i];
+                double x = UnwrapLongitude(point.Longitude.Degrees, meridian) - originX;
                 double y = point.ClampedLatitude.Degrees - originY;
                 sum += x * previousY - y * previousX;
                 previousX = x;
@@ -1486,12 +1486,12 @@ namespace Routing
         /// Same shoelace sum, but each arc edge goes through its centre and adds radius product
         /// times signed sweep, which stands in for the arc's sector area in place of a chord.
         /// </summary>
-        private static bool HasPositiveWinding(List<GeoRegion> a, double b)
+        private static bool HasPositiveWinding(List<GeoRegion> ring, double meridian)
         {
-            int count = a.Count;
+            int count = ring.Count;
 
-            Coordinate3 last = a[count - 1].Start;
-            double originX = UnwrapLongitude(last.Longitude.Degrees, b);
+            Coordinate3 last = ring[count - 1].Start;
+            double originX = UnwrapLongitude(last.Longitude.Degrees, meridian);
             double originY = last.ClampedLatitude.Degrees;
             double sum = 0.0D;
             double previousX = 0.0D;
@@ -1499,15 +1499,15 @@ namespace Routing
 
             for (int i = 0; i < count; i++)
             {
-                Coordinate3 start = a[i].Start;
-                double x = UnwrapLongitude(start.Longitude.Degrees, b) - originX;
+                Coordinate3 start = ring[i].Start;
+                double x = UnwrapLongitude(start.Longitude.Degrees, meridian) - originX;
                 double y = start.ClampedLatitude.Degrees - originY;
 
-                GeoRegion previous = a[(i != 0 ? i : count) - 1];
+                GeoRegion previous = ring[(i != 0 ? i : count) - 1];
                 if (previous.IsArc)
                 {
                     Coordinate3 center = previous.Center;
-                    double centerX = UnwrapLongitude(center.Longitude.Degrees, b) - originX;
+                    double centerX = UnwrapLongitude(center.Longitude.Degrees, meridian) - originX;
                     double centerY = center.ClampedLatitude.Degrees - originY;
                     sum += centerX * previousY - centerY * previousX;
 
@@ -1540,156 +1540,156 @@ namespace Routing
         }
 
         /// <summary>
-        /// Unlike NormalizeLongitude, this moves values beyond b to the other side of b, so every
-        /// longitude lies on one side of the split meridian b with no 1e-8 offset. For example,
-        /// with b = 20, a = 30 becomes -330.
+        /// Unlike NormalizeLongitude, this moves values beyond meridian to the other side of meridian, so every
+        /// longitude lies on one side of the split meridian with no 1e-8 offset. For example,
+        /// with meridian = 20, longitude = 30 becomes -330.
         /// </summary>
-        private static double UnwrapLongitude(double a, double b)
+        private static double UnwrapLongitude(double longitude, double meridian)
         {
-            if (b >= 0.0D)
+            if (meridian >= 0.0D)
             {
-                if (a > b)
+                if (longitude > meridian)
                 {
-                    return a - 360.0D;
+                    return longitude - 360.0D;
                 }
             }
-            else if (a < b)
+            else if (longitude < meridian)
             {
-                return a + 360.0D;
+                return longitude + 360.0D;
             }
 
-            return a;
+            return longitude;
         }
 
-        private bool AppendBoundaryPoint(List<GeoRegion> a, List<int> b, int c, Coordinate3 d, ClipWindow e)
+        private bool AppendBoundaryPoint(List<GeoRegion> ring, List<int> flags, int mask, Coordinate3 point, ClipWindow window)
         {
             // An empty result means this is the first boundary point of the pass; true tells the
             // caller that the ring must be closed back to its start at the end.
-            if (!a.Any()) return true;
+            if (!ring.Any()) return true;
 
             // Only for the north and south sides: two boundary points more than 179 degrees apart
             // along a parallel get a midpoint vertex, so the joining edge is not taken as the
             // short way round the globe.
-            if ((c & 3) > 0 && LongitudeDistance(a.Last().Start, d, e.SplitLongitude) > 179D)
+            if ((mask & 3) > 0 && LongitudeDistance(ring.Last().Start, point, window.SplitLongitude) > 179D)
             {
-                Coordinate3 lastStart = a.Last().Start;
-                double fromLongitude = NormalizeLongitude(lastStart.Longitude.Degrees, e.SplitLongitude);
-                double toLongitude = NormalizeLongitude(d.Longitude.Degrees, e.SplitLongitude);
+                Coordinate3 lastStart = ring.Last().Start;
+                double fromLongitude = NormalizeLongitude(lastStart.Longitude.Degrees, window.SplitLongitude);
+                double toLongitude = NormalizeLongitude(point.Longitude.Degrees, window.SplitLongitude);
                 double middleLongitude = (fromLongitude + toLongitude) / 2D;
 
-                GeoRegion bridge = new GeoRegion(Coordinate3.FromAngles(d.Latitude.Degrees, middleLongitude, Severity2.None), d);
+                GeoRegion bridge = new GeoRegion(Coordinate3.FromAngles(point.Latitude.Degrees, middleLongitude, Severity2.None), point);
                 // The flags of the previous last edge are recomputed because its end is now the
-                // bridge start, not d; the bridge itself is given flags 0 and then overwritten
+                // bridge start, not point; the bridge itself is given flags 0 and then overwritten
                 // below.
-                b[b.Count - 1] = ComputeClipFlags(e, a.Last(), bridge.Start) | c;
-                a.Add(bridge);
-                b.Add(0);
+                flags[flags.Count - 1] = ComputeClipFlags(window, ring.Last(), bridge.Start) | mask;
+                ring.Add(bridge);
+                flags.Add(0);
             }
 
             // The edge before the boundary point is marked as touching this side so that later
             // passes and merges see it as a boundary edge.
-            b[b.Count - 1] = ComputeClipFlags(e, a.Last(), d) | c;
+            flags[flags.Count - 1] = ComputeClipFlags(window, ring.Last(), point) | mask;
             return false;
         }
 
-        private static double LongitudeDistance(Coordinate3 a, Coordinate3 b, double c)
+        private static double LongitudeDistance(Coordinate3 a, Coordinate3 b, double meridian)
         {
-            double first = NormalizeLongitude(a.Longitude.Degrees, c);
+            double first = NormalizeLongitude(a.Longitude.Degrees, meridian);
 
-            return Math.Abs(NormalizeLongitude(b.Longitude.Degrees, c) - first);
+            return Math.Abs(NormalizeLongitude(b.Longitude.Degrees, meridian) - first);
         }
 
         /// <summary>
-        /// Maps a longitude into the 360-degree window centred on b, so comparisons near the date
-        /// line are continuous. When b is 0 the input comes back unchanged.
+        /// Maps a longitude into the 360-degree window centred on meridian, so comparisons near the date
+        /// line are continuous. When meridian is 0 the input comes back unchanged.
         /// </summary>
-        private static double NormalizeLongitude(double a, double b)
+        private static double NormalizeLongitude(double longitude, double meridian)
         {
-            if (b > 0.0D)
+            if (meridian > 0.0D)
             {
-                if (a < b - 180D)
+                if (longitude < meridian - 180D)
                 {
                     // The extra 1e-8 past 360 puts a longitude exactly on the split meridian onto
                     // one side only, so it does not coincide with its wrapped twin. For example,
-                    // with b = 10, a = -175 maps to 185.00000001.
-                    return a + 360.00000001D;
+                    // with meridian = 10, longitude = -175 maps to 185.00000001.
+                    return longitude + 360.00000001D;
                 }
             }
-            else if (b < 0.0D && a > b + 180D)
+            else if (meridian < 0.0D && longitude > meridian + 180D)
             {
-                return a - 360.00000001D;
+                return longitude - 360.00000001D;
             }
 
-            return a;
+            return longitude;
         }
 
         /// <summary>
         /// Inverse of NormalizeLongitude: brings a value shifted past +/-180 back into range, using
         /// the same 1e-8 offset.
         /// </summary>
-        private static double WrapLongitude(double a, double b)
+        private static double WrapLongitude(double longitude, double meridian)
         {
-            if (b > 0.0D)
+            if (meridian > 0.0D)
             {
-                if (a > 180D)
+                if (longitude > 180D)
                 {
-                    return a - 360.00000001D;
+                    return longitude - 360.00000001D;
                 }
             }
-            else if (b < 0.0D && a < -180D)
+            else if (meridian < 0.0D && longitude < -180D)
             {
-                return a + 360.00000001D;
+                return longitude + 360.00000001D;
             }
 
-            return a;
+            return longitude;
         }
 
         /// <summary>
         /// The 1 bit is set when the path's box reaches above North, and 257 when it lies wholly
         /// above North; the other three sides follow the same pattern.
         /// </summary>
-        private static int ComputeClipFlags(ClipWindow a, GeoRegion b, Coordinate3 c)
+        private static int ComputeClipFlags(ClipWindow window, GeoRegion edge, Coordinate3 end)
         {
-            GeoBox box = b.BuildPath(c);
+            GeoBox box = edge.BuildPath(end);
 
             double north = box.NorthWest.GetResult().ClampedLatitude.Degrees;
             double south = box.SouthEast.GetResult().ClampedLatitude.Degrees;
-            double west = NormalizeLongitude(box.NorthWest.LongitudeDegrees, a.SplitLongitude);
-            double east = NormalizeLongitude(box.SouthEast.LongitudeDegrees, a.SplitLongitude);
+            double west = NormalizeLongitude(box.NorthWest.LongitudeDegrees, window.SplitLongitude);
+            double east = NormalizeLongitude(box.SouthEast.LongitudeDegrees, window.SplitLongitude);
 
             int flags = 0;
-            if (south > a.North)
+            if (south > window.North)
             {
                 flags |= 257;
             }
-            else if (north > a.North)
+            else if (north > window.North)
             {
                 flags |= 1;
             }
 
-            if (north < a.South)
+            if (north < window.South)
             {
                 flags |= 514;
             }
-            else if (south < a.South)
+            else if (south < window.South)
             {
                 flags |= 2;
             }
 
-            if (west > a.WrappedEast)
+            if (west > window.WrappedEast)
             {
                 flags |= 1028;
             }
-            else if (east > a.WrappedEast)
+            else if (east > window.WrappedEast)
             {
                 flags |= 4;
             }
 
-            if (east < a.WrappedWest)
+            if (east < window.WrappedWest)
             {
                 flags |= 2056;
             }
-            else if (west < a.WrappedWest)
+            else if (west < window.WrappedWest)
             {
                 flags |= 8;
             }
@@ -1697,41 +1697,41 @@ namespace Routing
             return flags;
         }
 
-        private static bool IsInsideBoundary(ClipWindow a, Coordinate3 b, int c)
+        private static bool IsInsideBoundary(ClipWindow window, Coordinate3 point, int side)
         {
-            switch (c)
+            switch (side)
             {
                 case 0:
-                    return b.ClampedLatitude.Degrees <= a.North;
+                    return point.ClampedLatitude.Degrees <= window.North;
                 case 1:
-                    return b.ClampedLatitude.Degrees >= a.South;
+                    return point.ClampedLatitude.Degrees >= window.South;
                 case 2:
-                    return NormalizeLongitude(b.Longitude.Degrees, a.SplitLongitude) <= a.WrappedEast;
+                    return NormalizeLongitude(point.Longitude.Degrees, window.SplitLongitude) <= window.WrappedEast;
                 case 3:
-                    return NormalizeLongitude(b.Longitude.Degrees, a.SplitLongitude) >= a.WrappedWest;
+                    return NormalizeLongitude(point.Longitude.Degrees, window.SplitLongitude) >= window.WrappedWest;
                 default:
                     return false;
             }
         }
 
-        private int IntersectArcWithLatitude(out double a, out double b, Coordinate3 c, Coordinate3 d, Coordinate3 e, double i, double j, double l, bool m)
+        private int IntersectArcWithLatitude(out double firstLongitude, out double secondLongitude, Coordinate3 start, Coordinate3 end, Coordinate3 center, double rawLatitude, double latitude, double splitLongitude, bool clockwise)
         {
-            a = double.NaN;
-            b = double.NaN;
+            firstLongitude = double.NaN;
+            secondLongitude = double.NaN;
 
-            Coordinate3 parallelPoint = Coordinate3.FromAngles(i, 0.0D, Severity2.None);
+            Coordinate3 parallelPoint = Coordinate3.FromAngles(rawLatitude, 0.0D, Severity2.None);
             Length2 parallelArc = parallelPoint.MeridionalArc();
-            Length2 centerArc = e.MeridionalArc();
-            Length2 radius = new GreatCircleArc(c, e).GetLength();
+            Length2 centerArc = center.MeridionalArc();
+            Length2 radius = new GreatCircleArc(start, center).GetLength();
 
             // The parallel misses the circle when the radius is no longer than the meridian
             // distance from the centre to that parallel.
             if (Length2.IsLessThanOrEqual(radius, Length2.Subtract(centerArc, parallelArc).Abs())) return 0;
 
-            double centerLatitude = e.ClampedLatitude.Degrees;
-            double centerLongitude = NormalizeLongitude(e.Longitude.Degrees, l);
+            double centerLatitude = center.ClampedLatitude.Degrees;
+            double centerLongitude = NormalizeLongitude(center.Longitude.Degrees, splitLongitude);
             Length2 arcOffset = Length2.Subtract(parallelArc, centerArc);
-            double latitudeOffset = j - centerLatitude;
+            double latitudeOffset = latitude - centerLatitude;
 
             double radiusDegrees;
             // Within 600 m of the centre's latitude the meridian-arc ratio is too unstable, so the
@@ -1742,26 +1742,26 @@ namespace Routing
             }
             else
             {
-                radiusDegrees = Length2.Divide(radius, e.ComputePrimeVerticalRadius(Severity2.None));
+                radiusDegrees = Length2.Divide(radius, center.ComputePrimeVerticalRadius(Severity2.None));
             }
 
             // Half the chord where the parallel cuts the circle, by Pythagoras in degrees; used as
             // the first guess that SolveLongitudeOffset refines.
             double halfWidth = Math.Sqrt(Math.Pow(radiusDegrees, 2D) - Math.Pow(latitudeOffset, 2D));
 
-            double? offset = SolveLongitudeOffset(e.Latitude.Degrees, radius, i, j, halfWidth);
+            double? offset = SolveLongitudeOffset(center.Latitude.Degrees, radius, rawLatitude, latitude, halfWidth);
             if (!offset.HasValue) return 0;
 
-            Coordinate3 westPoint = Coordinate3.FromClampedLatitude(j, centerLongitude - offset.Value, Severity2.None);
-            Coordinate3 eastPoint = Coordinate3.FromClampedLatitude(j, centerLongitude + offset.Value, Severity2.None);
+            Coordinate3 westPoint = Coordinate3.FromClampedLatitude(latitude, centerLongitude - offset.Value, Severity2.None);
+            Coordinate3 eastPoint = Coordinate3.FromClampedLatitude(latitude, centerLongitude + offset.Value, Severity2.None);
 
-            bool westOnArc = IsWithinArcSweep(e, c, d, m, westPoint);
-            bool eastOnArc = IsWithinArcSweep(e, c, d, m, eastPoint);
+            bool westOnArc = IsWithinArcSweep(center, start, end, clockwise, westPoint);
+            bool eastOnArc = IsWithinArcSweep(center, start, end, clockwise, eastPoint);
 
             if (westOnArc & eastOnArc)
             {
-                double startOffset = NormalizeLongitude(c.Longitude.Degrees, l) - centerLongitude;
-                double endOffset = NormalizeLongitude(d.Longitude.Degrees, l) - centerLongitude;
+                double startOffset = NormalizeLongitude(start.Longitude.Degrees, splitLongitude) - centerLongitude;
+                double endOffset = NormalizeLongitude(end.Longitude.Degrees, splitLongitude) - centerLongitude;
                 double westOffset = -offset.Value;
                 double eastOffset = offset.Value;
 
@@ -1770,9 +1770,9 @@ namespace Routing
                 // which crossing comes first along the arc.
                 if ((startOffset > 0.0D) == (endOffset > 0.0D))
                 {
-                    double startLatitudeOffset = c.ClampedLatitude.Degrees - centerLatitude;
-                    double endLatitudeOffset = d.ClampedLatitude.Degrees - centerLatitude;
-                    double limitOffset = j - centerLatitude;
+                    double startLatitudeOffset = start.ClampedLatitude.Degrees - centerLatitude;
+                    double endLatitudeOffset = end.ClampedLatitude.Degrees - centerLatitude;
+                    double limitOffset = latitude - centerLatitude;
 
                     if (Math.Abs(startLatitudeOffset - limitOffset) < Math.Abs(endLatitudeOffset - limitOffset))
                     {
@@ -1790,13 +1790,13 @@ namespace Routing
 
                 if (westFirst)
                 {
-                    a = westPoint.Longitude.Degrees;
-                    b = eastPoint.Longitude.Degrees;
+                    firstLongitude = westPoint.Longitude.Degrees;
+                    secondLongitude = eastPoint.Longitude.Degrees;
                 }
                 else
                 {
-                    a = eastPoint.Longitude.Degrees;
-                    b = westPoint.Longitude.Degrees;
+                    firstLongitude = eastPoint.Longitude.Degrees;
+                    secondLongitude = westPoint.Longitude.Degrees;
                 }
 
                 return 2;
@@ -1804,80 +1804,80 @@ namespace Routing
 
             if (westOnArc)
             {
-                a = westPoint.Longitude.Degrees;
+                firstLongitude = westPoint.Longitude.Degrees;
                 return 1;
             }
 
             if (eastOnArc)
             {
-                a = eastPoint.Longitude.Degrees;
+                firstLongitude = eastPoint.Longitude.Degrees;
                 return 1;
             }
 
             return 0;
         }
 
-        private double? SolveLongitudeOffset(double a, Length2 b, double c, double d, double e)
+        private double? SolveLongitudeOffset(double centerLatitude, Length2 radius, double rawLatitude, double latitude, double initialOffset)
         {
-            Coordinate3 center = Coordinate3.FromAngles(a, 0.0D, Severity2.None);
-            Coordinate3 parallelPoint = Coordinate3.FromAngles(c, 0.0D, Severity2.None);
+            Coordinate3 center = Coordinate3.FromAngles(centerLatitude, 0.0D, Severity2.None);
+            Coordinate3 parallelPoint = Coordinate3.FromAngles(rawLatitude, 0.0D, Severity2.None);
             Length2 primeRadius = parallelPoint.ComputePrimeVerticalRadius(Severity2.Error);
-            double offset = e;
+            double offset = initialOffset;
 
             for (int iteration = 0; iteration < 10; iteration++)
             {
-                Length2 error = Length2.Subtract(new GreatCircleArc(Coordinate3.FromClampedLatitude(d, offset, Severity2.None), center).GetLength(), b);
+                Length2 error = Length2.Subtract(new GreatCircleArc(Coordinate3.FromClampedLatitude(latitude, offset, Severity2.None), center).GetLength(), radius);
 
                 if (Length2.IsLessThan(error.Abs(), new Length2(1D, Length2.LengthUnit.Meters))) return offset;
 
-                double correction = MathExtensions2.ToDegrees(b.Meters * error.Meters / (MathExtensions2.ToRadians(e) * Math.Pow(primeRadius.Meters, 2D)));
+                double correction = MathExtensions2.ToDegrees(radius.Meters * error.Meters / (MathExtensions2.ToRadians(initialOffset) * Math.Pow(primeRadius.Meters, 2D)));
                 offset -= correction;
                 // Each step is kept between half and twice the first guess, so a bad Newton step
                 // cannot diverge. Null after ten tries means no crossing is reported.
-                offset = MathExtensions2.Clamp(offset, e * 0.5D, e * 2D);
+                offset = MathExtensions2.Clamp(offset, initialOffset * 0.5D, initialOffset * 2D);
             }
 
             return null;
         }
 
-        private int IntersectArcWithLongitude(out double a, out double b, Coordinate3 c, Coordinate3 d, Coordinate3 e, double i, double j, double l, bool m)
+        private int IntersectArcWithLongitude(out double firstLatitude, out double secondLatitude, Coordinate3 start, Coordinate3 end, Coordinate3 center, double rawLongitude, double longitude, double splitLongitude, bool clockwise)
         {
-            a = double.NaN;
-            b = double.NaN;
+            firstLatitude = double.NaN;
+            secondLatitude = double.NaN;
 
-            Length2 radius = new GreatCircleArc(c, e).GetLength();
-            double centerLongitude = NormalizeLongitude(e.Longitude.Degrees, l);
-            double radiusDegrees = Length2.Divide(radius, e.ComputePrimeVerticalRadius(Severity2.None));
-            double longitudeOffset = j - centerLongitude;
+            Length2 radius = new GreatCircleArc(start, center).GetLength();
+            double centerLongitude = NormalizeLongitude(center.Longitude.Degrees, splitLongitude);
+            double radiusDegrees = Length2.Divide(radius, center.ComputePrimeVerticalRadius(Severity2.None));
+            double longitudeOffset = longitude - centerLongitude;
 
             if (radiusDegrees <= Math.Abs(longitudeOffset)) return 0;
 
             double halfHeight = Math.Sqrt(Math.Pow(radiusDegrees, 2D) - Math.Pow(longitudeOffset, 2D));
-            double centerLatitude = e.ClampedLatitude.Degrees;
+            double centerLatitude = center.ClampedLatitude.Degrees;
 
-            double? southLatitude = SolveLatitude(e, radius, i, centerLatitude - halfHeight);
-            double? northLatitude = SolveLatitude(e, radius, i, centerLatitude + halfHeight);
+            double? southLatitude = SolveLatitude(center, radius, rawLongitude, centerLatitude - halfHeight);
+            double? northLatitude = SolveLatitude(center, radius, rawLongitude, centerLatitude + halfHeight);
 
             if (!southLatitude.HasValue || !northLatitude.HasValue) return 0;
 
-            Coordinate3 southPoint = Coordinate3.FromClampedLatitude(southLatitude.Value, i, Severity2.None);
-            Coordinate3 northPoint = Coordinate3.FromClampedLatitude(northLatitude.Value, i, Severity2.None);
+            Coordinate3 southPoint = Coordinate3.FromClampedLatitude(southLatitude.Value, rawLongitude, Severity2.None);
+            Coordinate3 northPoint = Coordinate3.FromClampedLatitude(northLatitude.Value, rawLongitude, Severity2.None);
 
-            bool southOnArc = IsWithinArcSweep(e, c, d, m, southPoint);
-            bool northOnArc = IsWithinArcSweep(e, c, d, m, northPoint);
+            bool southOnArc = IsWithinArcSweep(center, start, end, clockwise, southPoint);
+            bool northOnArc = IsWithinArcSweep(center, start, end, clockwise, northPoint);
 
             if (southOnArc & northOnArc)
             {
-                double startOffset = c.ClampedLatitude.Degrees - centerLatitude;
-                double endOffset = d.ClampedLatitude.Degrees - centerLatitude;
+                double startOffset = start.ClampedLatitude.Degrees - centerLatitude;
+                double endOffset = end.ClampedLatitude.Degrees - centerLatitude;
                 double southOffset = southLatitude.Value - centerLatitude;
                 double northOffset = northLatitude.Value - centerLatitude;
 
                 bool southFirst;
                 if ((startOffset > 0.0D) == (endOffset > 0.0D))
                 {
-                    double startLongitudeOffset = NormalizeLongitude(c.Longitude.Degrees, l) - centerLongitude;
-                    double endLongitudeOffset = NormalizeLongitude(d.Longitude.Degrees, l) - centerLongitude;
+                    double startLongitudeOffset = NormalizeLongitude(start.Longitude.Degrees, splitLongitude) - centerLongitude;
+                    double endLongitudeOffset = NormalizeLongitude(end.Longitude.Degrees, splitLongitude) - centerLongitude;
 
                     if (Math.Abs(startLongitudeOffset - longitudeOffset) < Math.Abs(endLongitudeOffset - longitudeOffset))
                     {
@@ -1895,13 +1895,13 @@ namespace Routing
 
                 if (southFirst)
                 {
-                    a = southLatitude.Value;
-                    b = northLatitude.Value;
+                    firstLatitude = southLatitude.Value;
+                    secondLatitude = northLatitude.Value;
                 }
                 else
                 {
-                    a = northLatitude.Value;
-                    b = southLatitude.Value;
+                    firstLatitude = northLatitude.Value;
+                    secondLatitude = southLatitude.Value;
                 }
 
                 return 2;
@@ -1909,39 +1909,39 @@ namespace Routing
 
             if (southOnArc)
             {
-                a = southLatitude.Value;
+                firstLatitude = southLatitude.Value;
                 return 1;
             }
 
             if (northOnArc)
             {
-                a = northLatitude.Value;
+                firstLatitude = northLatitude.Value;
                 return 1;
             }
 
             return 0;
         }
 
-        private double? SolveLatitude(Coordinate3 a, Length2 b, double c, double d)
+        private double? SolveLatitude(Coordinate3 center, Length2 radius, double longitude, double initialLatitude)
         {
-            double centerLatitude = a.ClampedLatitude.Degrees;
-            Length2 centerArc = a.MeridionalArc();
-            bool below = d < centerLatitude;
-            double latitude = d;
+            double centerLatitude = center.ClampedLatitude.Degrees;
+            Length2 centerArc = center.MeridionalArc();
+            bool below = initialLatitude < centerLatitude;
+            double latitude = initialLatitude;
             // The search is bracketed between the midpoint of the centre and the guess, and the
             // guess pushed out by the same distance again.
-            double lower = below ? d + (d - centerLatitude) : (centerLatitude + d) * 0.5D;
-            double upper = below ? (centerLatitude + d) * 0.5D : d + (d - centerLatitude);
+            double lower = below ? initialLatitude + (initialLatitude - centerLatitude) : (centerLatitude + initialLatitude) * 0.5D;
+            double upper = below ? (centerLatitude + initialLatitude) * 0.5D : initialLatitude + (initialLatitude - centerLatitude);
 
             for (int iteration = 0; iteration < 10; iteration++)
             {
-                Coordinate3 point = Coordinate3.FromClampedLatitude(latitude, c, Severity2.None);
-                Length2 error = Length2.Subtract(new GreatCircleArc(point, a).GetLength(), b);
+                Coordinate3 point = Coordinate3.FromClampedLatitude(latitude, longitude, Severity2.None);
+                Length2 error = Length2.Subtract(new GreatCircleArc(point, center).GetLength(), radius);
 
                 if (Length2.IsLessThan(error.Abs(), Length2.FromNullable(1D))) return latitude;
 
                 Length2 arcDistance = Length2.Subtract(point.MeridionalArc(), centerArc).Abs();
-                double step = Length2.Divide(Length2.Multiply(b, Length2.Divide(error, arcDistance)), point.ComputePrimeVerticalRadius(Severity2.None));
+                double step = Length2.Divide(Length2.Multiply(radius, Length2.Divide(error, arcDistance)), point.ComputePrimeVerticalRadius(Severity2.None));
 
                 if (below)
                 {
@@ -1958,18 +1958,18 @@ namespace Routing
             return null;
         }
 
-        private static bool IsWithinArcSweep(Coordinate3 a, Coordinate3 b, Coordinate3 c, bool d, Coordinate3 e)
+        private static bool IsWithinArcSweep(Coordinate3 center, Coordinate3 start, Coordinate3 end, bool clockwise, Coordinate3 point)
         {
-            double startBearing = new GreatCircleArc(a, b).Bearing.Degrees;
-            double endBearing = new GreatCircleArc(a, c).Bearing.Degrees;
-            double pointBearing = new GreatCircleArc(a, e).Bearing.Degrees;
+            double startBearing = new GreatCircleArc(center, start).Bearing.Degrees;
+            double endBearing = new GreatCircleArc(center, end).Bearing.Degrees;
+            double pointBearing = new GreatCircleArc(center, point).Bearing.Degrees;
 
             // Bearings from the centre, measured clockwise; the sweep from start to end wraps
-            // through 0 when end is less than start. The result is compared with d so that
+            // through 0 when end is less than start. The result is compared with clockwise so that
             // counter-clockwise arcs flip the test.
             return (endBearing > startBearing
                         ? pointBearing >= startBearing && pointBearing < endBearing
-                        : pointBearing >= startBearing || pointBearing < endBearing) == d;
+                        : pointBearing >= startBearing || pointBearing < endBearing) == clockwise;
         }
 
         private List<GreatCircleArc> BuildArcs()
@@ -1988,10 +1988,10 @@ namespace Routing
 
         public class CrossingPoint : SphericalEdge.IHasPoint
         {
-            public CrossingPoint(Coordinate3 a, CrossingDirection b)
+            public CrossingPoint(Coordinate3 point, CrossingDirection direction)
             {
-                Point = a;
-                Type = b;
+                Point = point;
+                Type = direction;
             }
 
             public Coordinate3 Point { get; private set; }
