@@ -62,11 +62,11 @@ namespace Routing
             return (!TouchesPole());
         }
 
-        public bool AreBothDefined(SphericalEdge a)
+        public bool AreBothDefined(SphericalEdge other)
         {
             if (this.IsDefined())
             {
-                return (a.IsDefined());
+                return (other.IsDefined());
             }
             return (false);
         }
@@ -90,9 +90,9 @@ namespace Routing
         protected abstract bool IsTerminal();
         protected abstract bool SpansPole { get; }
 
-        public bool IsSameAs(SphericalEdge a)
+        public bool IsSameAs(SphericalEdge other)
         {
-            return (this.IsSameAsWithin(a, DefaultTolerance));
+            return (this.IsSameAsWithin(other, DefaultTolerance));
         }
 
         /// <summary>
@@ -100,77 +100,77 @@ namespace Routing
         /// either edge lying on the other confirms one. Only after these does the recursive
         /// containment test run.
         /// </summary>
-        internal bool IsSameAsWithin(SphericalEdge a, Length2 b)
+        internal bool IsSameAsWithin(SphericalEdge other, Length2 tolerance)
         {
-            if (!AreBothDefined(a))
+            if (!AreBothDefined(other))
             {
                 throw new ArgumentException(ResourceStrings.GetString(80088));
             }
 
-            GeoBox extentBox1 = GetExtents(b);
-            GeoBox extentBox2 = a.GetExtents(b);
+            GeoBox extentBox1 = GetExtents(tolerance);
+            GeoBox extentBox2 = other.GetExtents(tolerance);
             if (!extentBox1.Intersects(extentBox2))
             {
                 return (false);
             }
 
-            if (this.HasEndpointOn(a, b) || a.HasEndpointOn(this, b))
+            if (this.HasEndpointOn(other, tolerance) || other.HasEndpointOn(this, tolerance))
             {
                 return (true);
             }
-            return (this.IsWithin(a));
+            return (this.IsWithin(other));
         }
 
-        internal bool IsWithin(SphericalEdge a)
+        internal bool IsWithin(SphericalEdge other)
         {
-            if (!AreBothDefined(a))
+            if (!AreBothDefined(other))
             {
                 throw new ArgumentException(ResourceStrings.GetString(80088));
             }
-            return this.IsWithin(a, 0, 0);
+            return this.IsWithin(other, 0, 0);
         }
 
-        public IEnumerable<Coordinate3> IntersectionsWith(SphericalEdge a)
+        public IEnumerable<Coordinate3> IntersectionsWith(SphericalEdge other)
         {
-            return (this.IntersectionsWithin(a, NearTolerance, DefaultTolerance));
+            return (this.IntersectionsWithin(other, NearTolerance, DefaultTolerance));
         }
 
         /// <summary>
-        /// b is the distance below which two points count as one, and c is how near an endpoint
-        /// must be to an edge. Endpoints of a that lie on this edge are added as their projection
-        /// clamped to this edge, unless an existing point lies within b. The list is re-sorted only
+        /// pointTolerance is the distance below which two points count as one, and edgeTolerance is how near an endpoint
+        /// must be to an edge. Endpoints of other that lie on this edge are added as their projection
+        /// clamped to this edge, unless an existing point lies within pointTolerance. The list is re-sorted only
         /// if such a point was added.
         /// </summary>
-        internal IEnumerable<Coordinate3> IntersectionsWithin(SphericalEdge a, Length2 b, Length2 c)
+        internal IEnumerable<Coordinate3> IntersectionsWithin(SphericalEdge other, Length2 pointTolerance, Length2 edgeTolerance)
         {
-            if (!AreBothDefined(a))
+            if (!AreBothDefined(other))
             {
                 throw new ArgumentException(ResourceStrings.GetString(80088));
             }
 
-            GeoBox extentBox1 = GetExtents(c);
-            GeoBox extentBox2 = a.GetExtents(c);
+            GeoBox extentBox1 = GetExtents(edgeTolerance);
+            GeoBox extentBox2 = other.GetExtents(edgeTolerance);
             if (!extentBox1.Intersects(extentBox2))
             {
                 return Enumerable.Empty<Coordinate3>();
             }
 
-            List<Coordinate3> fudgeIPs = this.SharedPointsWithin(a, b).ToList();
+            List<Coordinate3> fudgeIPs = this.SharedPointsWithin(other, pointTolerance).ToList();
             bool fudged = false;
-            if (this.PassesNear(a.Start, c))
+            if (this.PassesNear(other.Start, edgeTolerance))
             {
-                Coordinate3 startCandidate = ClampToEdge(Antipode(a.Start));
-                if (fudgeIPs.All(p => p.IsFartherThan(startCandidate, b)))
+                Coordinate3 startCandidate = ClampToEdge(Antipode(other.Start));
+                if (fudgeIPs.All(p => p.IsFartherThan(startCandidate, pointTolerance)))
                 {
                     fudgeIPs.Add(startCandidate);
                     fudged = true;
                 }
             }
 
-            if (this.PassesNear(a.End, c))
+            if (this.PassesNear(other.End, edgeTolerance))
             {
-                Coordinate3 endCandidate = ClampToEdge(Antipode(a.End));
-                if (fudgeIPs.All(p => p.IsFartherThan(endCandidate, b)))
+                Coordinate3 endCandidate = ClampToEdge(Antipode(other.End));
+                if (fudgeIPs.All(p => p.IsFartherThan(endCandidate, pointTolerance)))
                 {
                     fudgeIPs.Add(endCandidate);
                     fudged = true;
@@ -184,17 +184,17 @@ namespace Routing
 
             // This edge's own endpoints are compared only against the first and last points. This
             // relies on the list being ordered along this edge.
-            if (a.PassesNear(this.Start, c))
+            if (other.PassesNear(this.Start, edgeTolerance))
             {
-                if (!fudgeIPs.Any() || fudgeIPs.First().IsFartherThan(this.Start, b))
+                if (!fudgeIPs.Any() || fudgeIPs.First().IsFartherThan(this.Start, pointTolerance))
                 {
                     fudgeIPs.Insert(0, this.Start);
                 }
             }
 
-            if (a.PassesNear(this.End, c))
+            if (other.PassesNear(this.End, edgeTolerance))
             {
-                if (!fudgeIPs.Any() || fudgeIPs.Last().IsFartherThan(this.End, b))
+                if (!fudgeIPs.Any() || fudgeIPs.Last().IsFartherThan(this.End, pointTolerance))
                 {
                     fudgeIPs.Add(this.End);
                 }
@@ -203,33 +203,33 @@ namespace Routing
             return (fudgeIPs);
         }
 
-        internal IEnumerable<Coordinate3> SharedPoints(SphericalEdge a)
+        internal IEnumerable<Coordinate3> SharedPoints(SphericalEdge other)
         {
-            return (this.SharedPointsWithin(a, NearTolerance));
+            return (this.SharedPointsWithin(other, NearTolerance));
         }
 
-        internal IEnumerable<Coordinate3> SharedPointsWithin(SphericalEdge a, Length2 b)
+        internal IEnumerable<Coordinate3> SharedPointsWithin(SphericalEdge other, Length2 tolerance)
         {
-            if (!AreBothDefined(a))
+            if (!AreBothDefined(other))
             {
                 throw new ArgumentException(ResourceStrings.GetString(80088));
             }
 
             // Zero-length edges and coinciding edges are reported as sharing no discrete points.
-            if (Length2.IsEqual(this.GetLength(), Length2.Zero) || Length2.IsEqual(a.GetLength(), Length2.Zero) || this.CoincidesWith(a))
+            if (Length2.IsEqual(this.GetLength(), Length2.Zero) || Length2.IsEqual(other.GetLength(), Length2.Zero) || this.CoincidesWith(other))
             {
                 return Enumerable.Empty<Coordinate3>();
             }
 
             SphericalEdge loFragThis, hiFragThis;
-            if (TryAlignOverlap(a, out loFragThis, out hiFragThis))
+            if (TryAlignOverlap(other, out loFragThis, out hiFragThis))
             {
                 if (!loFragThis.IsWithin(hiFragThis))
                 {
                     return Enumerable.Empty<Coordinate3>();
                 }
 
-                return loFragThis.FindIntersections(hiFragThis, b, 0, 0, false);
+                return loFragThis.FindIntersections(hiFragThis, tolerance, 0, 0, false);
             }
             else
             {
@@ -237,24 +237,24 @@ namespace Routing
             }
         }
 
-        public IEnumerable<Coordinate3> OrderAlongEdge(IEnumerable<Coordinate3> a)
+        public IEnumerable<Coordinate3> OrderAlongEdge(IEnumerable<Coordinate3> points)
         {
-            return (a.OrderBy(p => DistanceAlong(p)));
+            return (points.OrderBy(p => DistanceAlong(p)));
         }
 
-        public IEnumerable<T> OrderAlongEdge<T>(IEnumerable<T> a)
+        public IEnumerable<T> OrderAlongEdge<T>(IEnumerable<T> items)
             where T : IHasPoint
         {
-            return (a.OrderBy(item => ItemDistanceAlong(item)));
+            return (items.OrderBy(item => ItemDistanceAlong(item)));
         }
 
         /// <summary>
         /// Unlike OrderAlongEdge, this orders by plain distance from Start, so it cannot tell which
         /// side of Start a point lies on.
         /// </summary>
-        internal IEnumerable<Coordinate3> SortPoints(IEnumerable<Coordinate3> a)
+        internal IEnumerable<Coordinate3> SortPoints(IEnumerable<Coordinate3> points)
         {
-            return (a.OrderBy(p => DistanceFromStart(p)));
+            return (points.OrderBy(p => DistanceFromStart(p)));
         }
 
         private bool TouchesPole()
@@ -265,21 +265,21 @@ namespace Routing
         /// <summary>
         /// Only the result at UnitTolerance is cached. Other tolerances are always recomputed.
         /// </summary>
-        private bool TouchesPole(Length2 a)
+        private bool TouchesPole(Length2 tolerance)
         {
             if (touchesPoleCache.HasValue)
             {
-                if (a.IsEqualTo(UnitTolerance))
+                if (tolerance.IsEqualTo(UnitTolerance))
                 {
                     return (touchesPoleCache.Value);
                 }
             }
 
             bool touches =
-                this.PassesNear(NorthPole, a)
-                || this.PassesNear(SouthPole, a);
+                this.PassesNear(NorthPole, tolerance)
+                || this.PassesNear(SouthPole, tolerance);
 
-            if (a.IsEqualTo(UnitTolerance))
+            if (tolerance.IsEqualTo(UnitTolerance))
             {
                 touchesPoleCache = touches;
             }
@@ -290,39 +290,39 @@ namespace Routing
         /// Edges coincide when they are in the same hemisphere and each end lies within 0.1 of an
         /// end of the other or of its projection onto the other.
         /// </summary>
-        private bool CoincidesWith(SphericalEdge a)
+        private bool CoincidesWith(SphericalEdge other)
         {
-            if (this.Hemisphere != a.Hemisphere)
+            if (this.Hemisphere != other.Hemisphere)
             {
                 return (false);
             }
 
-            bool startNearOther = !this.Start.IsFartherThan(a.Start, CoarseTolerance)
-                || !this.Start.IsFartherThan(a.End, CoarseTolerance);
+            bool startNearOther = !this.Start.IsFartherThan(other.Start, CoarseTolerance)
+                || !this.Start.IsFartherThan(other.End, CoarseTolerance);
             if (!startNearOther
-                && !Length2.IsLessThan(new GreatCircleArc(this.Start, a.Antipode(this.Start)).GetLength(), CoarseTolerance))
+                && !Length2.IsLessThan(new GreatCircleArc(this.Start, other.Antipode(this.Start)).GetLength(), CoarseTolerance))
             {
                 return (false);
             }
 
-            if (!this.End.IsFartherThan(a.Start, CoarseTolerance)
-                || !this.End.IsFartherThan(a.End, CoarseTolerance))
+            if (!this.End.IsFartherThan(other.Start, CoarseTolerance)
+                || !this.End.IsFartherThan(other.End, CoarseTolerance))
             {
                 return (true);
             }
 
-            return Length2.IsLessThan(new GreatCircleArc(this.End, a.Antipode(this.End)).GetLength(), CoarseTolerance);
+            return Length2.IsLessThan(new GreatCircleArc(this.End, other.Antipode(this.End)).GetLength(), CoarseTolerance);
         }
 
-        private void PrepareForContainment(SphericalEdge a, out SphericalEdge b, out SphericalEdge c)
+        private void PrepareForContainment(SphericalEdge other, out SphericalEdge thisPiece, out SphericalEdge otherPiece)
         {
-            if (this.HasSignificantOffset(a) && this.TryAlignOverlap(a, out b, out c))
+            if (this.HasSignificantOffset(other) && this.TryAlignOverlap(other, out thisPiece, out otherPiece))
             {
                 return;
             }
 
-            b = this;
-            c = a;
+            thisPiece = this;
+            otherPiece = other;
             return;
         }
 
@@ -332,42 +332,42 @@ namespace Routing
         /// and 2000 with gaps 500 and 2500 give a threshold of 50, so a west offset of 60 returns
         /// true. Bounds that nearly match skip the clipping in TryAlignOverlap.
         /// </summary>
-        private bool HasSignificantOffset(SphericalEdge a)
+        private bool HasSignificantOffset(SphericalEdge other)
         {
             List<long> areas = new List<long>();
             areas.Add(this.Bounds.SpanValue);
-            areas.Add(a.Bounds.SpanValue);
-            areas.Add((long)Math.Abs(this.Bounds.EastValue - a.Bounds.WestValue));
-            areas.Add((long)Math.Abs(this.Bounds.WestValue - a.Bounds.EastValue));
+            areas.Add(other.Bounds.SpanValue);
+            areas.Add((long)Math.Abs(this.Bounds.EastValue - other.Bounds.WestValue));
+            areas.Add((long)Math.Abs(this.Bounds.WestValue - other.Bounds.EastValue));
 
             long minArea = areas.Min();
-            long areaA = Math.Abs(this.Bounds.WestValue - a.Bounds.WestValue);
-            long areaB = Math.Abs(this.Bounds.EastValue - a.Bounds.EastValue);
+            long areaA = Math.Abs(this.Bounds.WestValue - other.Bounds.WestValue);
+            long areaB = Math.Abs(this.Bounds.EastValue - other.Bounds.EastValue);
             return (areaA > (minArea / 10)) || (areaB > (minArea / 10));
         }
 
         /// <summary>
         /// Trims both edges to the part where their longitude ranges overlap, so that later
         /// bisection starts on comparable pieces. It returns false only when the bounds share no
-        /// area. In that case b and c are the untouched edges.
+        /// area. In that case thisPiece and otherPiece are the untouched edges.
         /// </summary>
-        private bool TryAlignOverlap(SphericalEdge a, out SphericalEdge b, out SphericalEdge c)
+        private bool TryAlignOverlap(SphericalEdge other, out SphericalEdge thisPiece, out SphericalEdge otherPiece)
         {
-            IEnumerable<GeoBox> sharedSquares = this.Bounds.SubtractPieces(a.Bounds);
+            IEnumerable<GeoBox> sharedSquares = this.Bounds.SubtractPieces(other.Bounds);
             if (!sharedSquares.Any())
             {
-                b = this;
-                c = a;
+                thisPiece = this;
+                otherPiece = other;
                 return false;
             }
 
             // If both edges are narrower than 0.025°, clipping by longitude is unreliable, so both
             // edges are used as they are.
             if (Angle4.LessThan(this.Bounds.LongitudeSpan, NarrowWidth)
-                && Angle4.LessThan(a.Bounds.LongitudeSpan, NarrowWidth))
+                && Angle4.LessThan(other.Bounds.LongitudeSpan, NarrowWidth))
             {
-                b = this;
-                c = a;
+                thisPiece = this;
+                otherPiece = other;
                 return true;
             }
 
@@ -381,8 +381,8 @@ namespace Routing
             List<Tuple<Angle4, bool>> corners = new List<Tuple<Angle4, bool>>();
             corners.Add(Tuple.Create(Angle4.FromDegrees(this.Bounds.West), true));
             corners.Add(Tuple.Create(Angle4.FromDegrees(this.Bounds.East), true));
-            corners.Add(Tuple.Create(Angle4.FromDegrees(a.Bounds.West), false));
-            corners.Add(Tuple.Create(Angle4.FromDegrees(a.Bounds.East), false));
+            corners.Add(Tuple.Create(Angle4.FromDegrees(other.Bounds.West), false));
+            corners.Add(Tuple.Create(Angle4.FromDegrees(other.Bounds.East), false));
             for (int i = 0; i < 4; i++)
             {
                 while (Angle4.LessThan(corners[i].Item1, cornerThresh))
@@ -401,7 +401,7 @@ namespace Routing
             }
 
             bool thisIsNarrow = Angle4.LessThan(this.Bounds.LongitudeSpan, SmallAngle);
-            bool otherIsNarrow = Angle4.LessThan(a.Bounds.LongitudeSpan, SmallAngle);
+            bool otherIsNarrow = Angle4.LessThan(other.Bounds.LongitudeSpan, SmallAngle);
             // The two middle sorted corners belong to the same edge. This means one edge's
             // longitude range lies inside the other's. Only the wider edge is clipped, to the
             // first piece of its box left after removing the inner edge's box.
@@ -409,10 +409,10 @@ namespace Routing
             {
                 if (corners[1].Item2 == true)
                 {
-                    if (Angle4.LessThan(a.Bounds.LongitudeSpan, NarrowWidth))
+                    if (Angle4.LessThan(other.Bounds.LongitudeSpan, NarrowWidth))
                     {
-                        b = this;
-                        c = a;
+                        thisPiece = this;
+                        otherPiece = other;
                         return true;
                     }
                     // A box narrower than 0.01° is widened by 0.01° on each side, so that
@@ -422,27 +422,27 @@ namespace Routing
                         : new GeoBox(
                             Coordinate3.FromAngles(Angle4.FromDegrees(this.Bounds.South), NormalizeLongitude(Angle4.Subtract(Angle4.FromDegrees(this.Bounds.West), SmallAngle))),
                             Coordinate3.FromAngles(Angle4.FromDegrees(this.Bounds.North), NormalizeLongitude(Angle4.Add(Angle4.FromDegrees(this.Bounds.East), SmallAngle))));
-                    GeoBox firstBoxToCrossMe = closeToBMoveSquare.SubtractPieces(a.Bounds).First();
-                    b = this;
-                    c = a.ClipToBox(firstBoxToCrossMe);
+                    GeoBox firstBoxToCrossMe = closeToBMoveSquare.SubtractPieces(other.Bounds).First();
+                    thisPiece = this;
+                    otherPiece = other.ClipToBox(firstBoxToCrossMe);
                 }
                 else
                 {
                     if (Angle4.LessThan(this.Bounds.LongitudeSpan, NarrowWidth))
                     {
-                        b = this;
-                        c = a;
+                        thisPiece = this;
+                        otherPiece = other;
                         return true;
                     }
 
                     GeoBox closeToAMoveSquare = !otherIsNarrow
-                        ? a.Bounds
+                        ? other.Bounds
                         : new GeoBox(
-                            Coordinate3.FromAngles(Angle4.FromDegrees(a.Bounds.South), NormalizeLongitude(Angle4.Subtract(Angle4.FromDegrees(a.Bounds.West), SmallAngle))),
-                            Coordinate3.FromAngles(Angle4.FromDegrees(a.Bounds.North), NormalizeLongitude(Angle4.Add(Angle4.FromDegrees(a.Bounds.East), SmallAngle))));
+                            Coordinate3.FromAngles(Angle4.FromDegrees(other.Bounds.South), NormalizeLongitude(Angle4.Subtract(Angle4.FromDegrees(other.Bounds.West), SmallAngle))),
+                            Coordinate3.FromAngles(Angle4.FromDegrees(other.Bounds.North), NormalizeLongitude(Angle4.Add(Angle4.FromDegrees(other.Bounds.East), SmallAngle))));
                     GeoBox firstBoxToCrossB = closeToAMoveSquare.SubtractPieces(this.Bounds).First();
-                    b = ClipToBox(firstBoxToCrossB);
-                    c = a;
+                    thisPiece = ClipToBox(firstBoxToCrossB);
+                    otherPiece = other;
                 }
             }
             else
@@ -454,36 +454,36 @@ namespace Routing
                 if (!thisIsNarrow)
                 {
                     GeoBox firstBoxToCrossMe = closeMeMoveSquare.SubtractPieces(this.Bounds).First();
-                    b = this.ClipToBox(firstBoxToCrossMe);
+                    thisPiece = this.ClipToBox(firstBoxToCrossMe);
                 }
                 else
                 {
-                    b = this;
+                    thisPiece = this;
                 }
 
                 if (!otherIsNarrow)
                 {
-                    GeoBox firstBoxToCrossB = closeMeMoveSquare.SubtractPieces(a.Bounds).First();
-                    c = a.ClipToBox(firstBoxToCrossB);
+                    GeoBox firstBoxToCrossB = closeMeMoveSquare.SubtractPieces(other.Bounds).First();
+                    otherPiece = other.ClipToBox(firstBoxToCrossB);
                 }
                 else
                 {
-                    c = a;
+                    otherPiece = other;
                 }
             }
             else if (corners[1].Item2)
             {
-                b = thisIsNarrow
-                    ? this : ClipAtEastEdge(a.Bounds);
-                c = otherIsNarrow
-                    ? a : a.ClipAtWestEdge(this.Bounds);
+                thisPiece = thisIsNarrow
+                    ? this : ClipAtEastEdge(other.Bounds);
+                otherPiece = otherIsNarrow
+                    ? other : other.ClipAtWestEdge(this.Bounds);
             }
             else
             {
-                b = thisIsNarrow
-                    ? this : ClipAtWestEdge(a.Bounds);
-                c = otherIsNarrow
-                    ? a : a.ClipAtEastEdge(this.Bounds);
+                thisPiece = thisIsNarrow
+                    ? this : ClipAtWestEdge(other.Bounds);
+                otherPiece = otherIsNarrow
+                    ? other : other.ClipAtEastEdge(this.Bounds);
             }
             return true;
         }
@@ -492,10 +492,10 @@ namespace Routing
         /// Cuts the edge to the points at the box's west and east values, in the order closer to
         /// Start first, so the piece keeps the edge's direction.
         /// </summary>
-        private SphericalEdge ClipToBox(GeoBox a)
+        private SphericalEdge ClipToBox(GeoBox box)
         {
-            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(a.West));
-            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(a.East));
+            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(box.West));
+            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(box.East));
             bool isA = Length2.IsLessThan(this.ConnectTo(this.Start, A).GetLength(), this.ConnectTo(this.Start, B).GetLength());
 
             return (
@@ -514,13 +514,13 @@ namespace Routing
         /// Keeps the part of the edge toward whichever endpoint lies farther in longitude from the
         /// box's east edge. The cut point is at the box's west value.
         /// </summary>
-        private SphericalEdge ClipAtWestEdge(GeoBox a)
+        private SphericalEdge ClipAtWestEdge(GeoBox box)
         {
-            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(a.West));
+            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(box.West));
             Coordinate3 B = this.Start;
-            Angle4 f1 = AddAnglesWrapped(B.Longitude, Angle4.FromDegrees(a.East));
+            Angle4 f1 = AddAnglesWrapped(B.Longitude, Angle4.FromDegrees(box.East));
             B = this.End;
-            bool sda = Angle4.GreaterThan(f1, AddAnglesWrapped(B.Longitude, Angle4.FromDegrees(a.East)));
+            bool sda = Angle4.GreaterThan(f1, AddAnglesWrapped(B.Longitude, Angle4.FromDegrees(box.East)));
 
             return (
                 this.ConnectTo(
@@ -532,20 +532,20 @@ namespace Routing
         /// This mirrors ClipAtWestEdge. The cut is at the box's east value, measured from its west
         /// edge.
         /// </summary>
-        private SphericalEdge ClipAtEastEdge(GeoBox a)
+        private SphericalEdge ClipAtEastEdge(GeoBox box)
         {
-            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(a.East));
+            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(box.East));
             Coordinate3 A = this.Start;
-            Angle4 f1 = AddAnglesWrapped(A.Longitude, Angle4.FromDegrees(a.West));
+            Angle4 f1 = AddAnglesWrapped(A.Longitude, Angle4.FromDegrees(box.West));
             A = this.End;
-            bool sda = Angle4.GreaterThan(f1, AddAnglesWrapped(A.Longitude, Angle4.FromDegrees(a.West)));
+            bool sda = Angle4.GreaterThan(f1, AddAnglesWrapped(A.Longitude, Angle4.FromDegrees(box.West)));
 
             return (this.ConnectTo(sda ? B : this.Start, sda ? this.End : B));
         }
 
-        private static Angle4 NormalizeLongitude(Angle4 a)
+        private static Angle4 NormalizeLongitude(Angle4 angle)
         {
-            return (Angle.ConvertToUnitValue(Angle4.ConvertToDms(a)));
+            return (Angle.ConvertToUnitValue(Angle4.ConvertToDms(angle)));
         }
 
         /// <summary>
@@ -589,37 +589,37 @@ namespace Routing
         /// <summary>
         /// Only DefaultTolerance uses the cache. Any other tolerance builds a new box each call.
         /// </summary>
-        private GeoBox GetExtents(Length2 a)
+        private GeoBox GetExtents(Length2 tolerance)
         {
-            if (a.IsEqualTo(DefaultTolerance))
+            if (tolerance.IsEqualTo(DefaultTolerance))
             {
                 return Extents;
             }
             else
             {
                 GeoBox extents =
-                    Bounds.Union(new GeoBox(new GeoPoint(Start), a))
-                    .Union(new GeoBox(new GeoPoint(End), a))
+                    Bounds.Union(new GeoBox(new GeoPoint(Start), tolerance))
+                    .Union(new GeoBox(new GeoPoint(End), tolerance))
                     ;
                 return extents;
             }
         }
 
         /// <summary>
-        /// Recursive containment test. b is the depth reached on the small edge and c the depth on
+        /// Recursive containment test. smallDepth is the depth reached on the small edge and largeDepth the depth on
         /// the large one. The large edge is halved first, until its Depth is reached and it is
         /// terminal. Then the small edge is halved. Only at the bottom are the pieces compared as
         /// plain great-circle arcs.
         /// </summary>
-        private bool IsWithin(SphericalEdge a, int b, int c)
+        private bool IsWithin(SphericalEdge other, int smallDepth, int largeDepth)
         {
-            if (!this.Bounds.Intersects(a.Bounds))
+            if (!this.Bounds.Intersects(other.Bounds))
             {
                 return (false);
             }
 
             SphericalEdge small, large;
-            this.PrepareForContainment(a, out small, out large);
+            this.PrepareForContainment(other, out small, out large);
 
             if (small.Crosses(large))
             {
@@ -634,18 +634,18 @@ namespace Routing
                 return false;
             }
 
-            if (c < large.Depth || !large.IsTerminal())
+            if (largeDepth < large.Depth || !large.IsTerminal())
             {
-                if (!large.FirstHalf().IsWithin(small, c + 1, b)
-                    && !large.SecondHalf().IsWithin(small, c + 1, b))
+                if (!large.FirstHalf().IsWithin(small, largeDepth + 1, smallDepth)
+                    && !large.SecondHalf().IsWithin(small, largeDepth + 1, smallDepth))
                     return false;
                 else
                     return true;
             }
-            if (b < this.Depth || !small.IsTerminal())
+            if (smallDepth < this.Depth || !small.IsTerminal())
             {
-                if (!small.FirstHalf().IsWithin(large, b + 1, c)
-                    && !small.SecondHalf().IsWithin(large, b + 1, c))
+                if (!small.FirstHalf().IsWithin(large, smallDepth + 1, largeDepth)
+                    && !small.SecondHalf().IsWithin(large, smallDepth + 1, largeDepth))
                     return false;
                 else
                     return true;
@@ -666,46 +666,46 @@ namespace Routing
         }
 
         /// <summary>
-        /// Finds where this edge and a meet. The flag e marks that the two edges have swapped roles
-        /// through the recursion, and each recursive call passes !e whenever it swaps them. Results
-        /// are therefore sorted along whichever edge was the caller's own: a when e is set, this
+        /// Finds where this edge and other meet. The flag swapped marks that the two edges have swapped roles
+        /// through the recursion, and each recursive call passes !swapped whenever it swaps them. Results
+        /// are therefore sorted along whichever edge was the caller's own: other when swapped is set, this
         /// otherwise.
         /// </summary>
-        private List<Coordinate3> FindIntersections(SphericalEdge a, Length2 b, int c, int d, bool e)
+        private List<Coordinate3> FindIntersections(SphericalEdge other, Length2 tolerance, int depth, int otherDepth, bool swapped)
         {
-            if (Crosses(a))
+            if (Crosses(other))
             {
-                // If a crosses this edge and its ends lie in different hemispheres (latitude above
-                // zero against zero or below), split a. Each half is searched on its own, so the
+                // If other crosses this edge and its ends lie in different hemispheres (latitude above
+                // zero against zero or below), split other. Each half is searched on its own, so the
                 // searches do not depend on the sign of the latitude.
-                if (d < a.Depth
-                    && (a.Start.Latitude.Degrees > 0d) != (a.End.Latitude.Degrees > 0d))
+                if (otherDepth < other.Depth
+                    && (other.Start.Latitude.Degrees > 0d) != (other.End.Latitude.Degrees > 0d))
                 {
-                    Coordinate3 split = a.Midpoint();
+                    Coordinate3 split = other.Midpoint();
                     int step = 1;
                     List<Coordinate3> firstFound, secondFound;
-                    // The first pass splits at a's midpoint. Each later pass moves the split
-                    // halfway back toward a.Start. The loop ends once the two halves report an odd
+                    // The first pass splits at other's midpoint. Each later pass moves the split
+                    // halfway back toward other.Start. The loop ends once the two halves report an odd
                     // number of points in total. Step drops to 0 after the first pass, so repeat
                     // passes do not deepen the recursion any further.
                     do
                     {
-                        SphericalEdge firstPart = a.ConnectTo(a.Start, split);
-                        SphericalEdge secondPart = a.ConnectTo(split, a.End);
-                        firstFound = firstPart.IsWithin(this, d + step, c) ? firstPart.FindIntersections(this, b, d + step, c, !e) : new List<Coordinate3>();
-                        secondFound = secondPart.IsWithin(this, d + step, c) ? secondPart.FindIntersections(this, b, d + step, c, !e) : new List<Coordinate3>();
-                        split = a.MidpointOf(a.Start, split);
+                        SphericalEdge firstPart = other.ConnectTo(other.Start, split);
+                        SphericalEdge secondPart = other.ConnectTo(split, other.End);
+                        firstFound = firstPart.IsWithin(this, otherDepth + step, depth) ? firstPart.FindIntersections(this, tolerance, otherDepth + step, depth, !swapped) : new List<Coordinate3>();
+                        secondFound = secondPart.IsWithin(this, otherDepth + step, depth) ? secondPart.FindIntersections(this, tolerance, otherDepth + step, depth, !swapped) : new List<Coordinate3>();
+                        split = other.MidpointOf(other.Start, split);
                         step = 0;
                     } while ((firstFound.Count + secondFound.Count) % 2 == 0);
-                    // These points were found with a's halves as the caller, so each is passed
+                    // These points were found with other's halves as the caller, so each is passed
                     // through this edge's Antipode before the points are sorted.
                     List<Coordinate3> found = firstFound.Concat(secondFound).Select(p => Antipode(p)).ToList();
-                    return (e ? a : this).SortPoints(found).ToList();
+                    return (swapped ? other : this).SortPoints(found).ToList();
                 }
 
-                // This is the same hemisphere split, applied to this edge when a could not be
+                // This is the same hemisphere split, applied to this edge when other could not be
                 // split. Here this edge stays the caller, so no Antipode mapping is needed.
-                if (c < this.Depth
+                if (depth < this.Depth
                     && (this.Start.Latitude.Degrees > 0d) != (this.End.Latitude.Degrees > 0d))
                 {
                     Coordinate3 split = this.Midpoint();
@@ -715,34 +715,34 @@ namespace Routing
                     {
                         SphericalEdge firstPart = ConnectTo(this.Start, split);
                         SphericalEdge secondPart = ConnectTo(split, this.End);
-                        firstFound = firstPart.IsWithin(a, c + step, d) ? firstPart.FindIntersections(a, b, c + step, d, e) : new List<Coordinate3>();
-                        secondFound = secondPart.IsWithin(a, c + step, d) ? secondPart.FindIntersections(a, b, c + step, d, e) : new List<Coordinate3>();
+                        firstFound = firstPart.IsWithin(other, depth + step, otherDepth) ? firstPart.FindIntersections(other, tolerance, depth + step, otherDepth, swapped) : new List<Coordinate3>();
+                        secondFound = secondPart.IsWithin(other, depth + step, otherDepth) ? secondPart.FindIntersections(other, tolerance, depth + step, otherDepth, swapped) : new List<Coordinate3>();
                         split = MidpointOf(this.Start, split);
                         step = 0;
                     } while ((firstFound.Count + secondFound.Count) % 2 == 0);
                     List<Coordinate3> found = firstFound.Concat(secondFound).ToList();
-                    return (e ? a : this).SortPoints(found).ToList();
+                    return (swapped ? other : this).SortPoints(found).ToList();
                 }
 
-                return new List<Coordinate3> { FindSingleIntersection(a, b, c, d, e) };
+                return new List<Coordinate3> { FindSingleIntersection(other, tolerance, depth, otherDepth, swapped) };
             }
 
-            // The two parts leave a gap of 1% of a's length around its middle. For a length of 100
+            // The two parts leave a gap of 1% of other's length around its middle. For a length of 100
             // the lower part is 0 to 49.5 and the upper part is 50.5 to 100. If both parts are
             // within this edge, the edges meet twice, once on each side.
-            SphericalEdge lowerPart = a.ConnectTo(a.Start, a.PointAtChord(a.Start, a.LowerChord, Length2.Multiply(0.495, a.GetLength())));
-            SphericalEdge upperPart = a.ConnectTo(a.PointAtChord(a.Start, a.LowerChord, Length2.Multiply(0.505, a.GetLength())), a.End);
-            bool lowerInside = lowerPart.IsWithin(this, d, c);
-            bool upperInside = upperPart.IsWithin(this, d, c);
+            SphericalEdge lowerPart = other.ConnectTo(other.Start, other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.495, other.GetLength())));
+            SphericalEdge upperPart = other.ConnectTo(other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.505, other.GetLength())), other.End);
+            bool lowerInside = lowerPart.IsWithin(this, otherDepth, depth);
+            bool upperInside = upperPart.IsWithin(this, otherDepth, depth);
             if (lowerInside && upperInside)
             {
                 List<Coordinate3> both = new List<Coordinate3>
                 {
-                    lowerPart.FindSingleIntersection(this, b, d, c, !e),
-                    upperPart.FindSingleIntersection(this, b, d, c, !e)
+                    lowerPart.FindSingleIntersection(this, tolerance, otherDepth, depth, !swapped),
+                    upperPart.FindSingleIntersection(this, tolerance, otherDepth, depth, !swapped)
                 };
-                // When e is set, the points belong to a's frame, and the caller sorts them itself.
-                if (!e)
+                // When swapped is set, the points belong to other's frame, and the caller sorts them itself.
+                if (!swapped)
                 {
                     both = SortPoints(both).ToList();
                 }
@@ -751,156 +751,156 @@ namespace Routing
 
             // The middle piece runs from 49% to 51% of the length, so it overlaps both the lower
             // and upper parts by 0.5% each. A meeting near the exact middle is caught here.
-            Coordinate3 nearMiddle = a.PointAtChord(a.Start, a.LowerChord, Length2.Multiply(0.49, a.GetLength()));
-            Coordinate3 farMiddle = a.PointAtChord(a.Start, a.LowerChord, Length2.Multiply(0.51, a.GetLength()));
-            SphericalEdge middlePart = a.ConnectTo(nearMiddle, farMiddle);
-            if (middlePart.IsWithin(this, d, c))
+            Coordinate3 nearMiddle = other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.49, other.GetLength()));
+            Coordinate3 farMiddle = other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.51, other.GetLength()));
+            SphericalEdge middlePart = other.ConnectTo(nearMiddle, farMiddle);
+            if (middlePart.IsWithin(this, otherDepth, depth))
             {
                 // The meeting lies near the middle and one side also reports containment, so the
                 // search continues on that side together with the middle piece.
                 if (lowerInside)
                 {
-                    return a.ConnectTo(a.Start, farMiddle).FindIntersections(this, b, d, c, !e);
+                    return other.ConnectTo(other.Start, farMiddle).FindIntersections(this, tolerance, otherDepth, depth, !swapped);
                 }
                 if (upperInside)
                 {
-                    return a.ConnectTo(nearMiddle, a.End).FindIntersections(this, b, d, c, !e);
+                    return other.ConnectTo(nearMiddle, other.End).FindIntersections(this, tolerance, otherDepth, depth, !swapped);
                 }
-                return middlePart.FindIntersections(this, b, d, c, !e);
+                return middlePart.FindIntersections(this, tolerance, otherDepth, depth, !swapped);
             }
             if (lowerInside)
             {
-                return lowerPart.FindIntersections(this, b, d, c, !e);
+                return lowerPart.FindIntersections(this, tolerance, otherDepth, depth, !swapped);
             }
             if (upperInside)
             {
-                return upperPart.FindIntersections(this, b, d, c, !e);
+                return upperPart.FindIntersections(this, tolerance, otherDepth, depth, !swapped);
             }
 
-            // Nothing is contained at this tolerance. As a last step, endpoints and a's midpoint
+            // Nothing is contained at this tolerance. As a last step, endpoints and other's midpoint
             // that lie within CoarseTolerance of the other edge are collected. Each is taken in
-            // the caller's frame as set by e.
+            // the caller's frame as set by swapped.
             List<Coordinate3> nearPoints = new List<Coordinate3>();
-            if (a.PassesNear(this.Start, CoarseTolerance))
+            if (other.PassesNear(this.Start, CoarseTolerance))
             {
-                nearPoints.Add(e ? a.Antipode(this.Start) : this.Start);
+                nearPoints.Add(swapped ? other.Antipode(this.Start) : this.Start);
             }
-            if (a.PassesNear(this.End, CoarseTolerance))
+            if (other.PassesNear(this.End, CoarseTolerance))
             {
-                nearPoints.Add(e ? a.Antipode(this.End) : this.End);
+                nearPoints.Add(swapped ? other.Antipode(this.End) : this.End);
             }
-            if (PassesNear(a.Start, CoarseTolerance))
+            if (PassesNear(other.Start, CoarseTolerance))
             {
-                nearPoints.Add(e ? a.Start : Antipode(a.Start));
+                nearPoints.Add(swapped ? other.Start : Antipode(other.Start));
             }
-            if (PassesNear(a.Midpoint(), CoarseTolerance))
+            if (PassesNear(other.Midpoint(), CoarseTolerance))
             {
-                nearPoints.Add(e ? a.Midpoint() : Antipode(a.Midpoint()));
+                nearPoints.Add(swapped ? other.Midpoint() : Antipode(other.Midpoint()));
             }
-            if (PassesNear(a.End, CoarseTolerance))
+            if (PassesNear(other.End, CoarseTolerance))
             {
-                nearPoints.Add(e ? a.End : Antipode(a.End));
+                nearPoints.Add(swapped ? other.End : Antipode(other.End));
             }
-            // Drops each point that lies closer than b to the point kept before it. The i-- makes
+            // Drops each point that lies closer than tolerance to the point kept before it. The i-- makes
             // the loop re-check the same index after a removal, so runs of three or more near
             // points collapse to one.
             for (int i = 1; i < nearPoints.Count; i++)
             {
-                if (Length2.IsLessThan(ConnectTo(nearPoints[i - 1], nearPoints[i]).GetLength(), b))
+                if (Length2.IsLessThan(ConnectTo(nearPoints[i - 1], nearPoints[i]).GetLength(), tolerance))
                 {
                     nearPoints.RemoveAt(i);
                     i--;
                 }
             }
-            return (e ? a : this).SortPoints(nearPoints).ToList();
+            return (swapped ? other : this).SortPoints(nearPoints).ToList();
         }
 
-        private Coordinate3 FindSingleIntersection(SphericalEdge a, Length2 b, int c, int d, bool e)
+        private Coordinate3 FindSingleIntersection(SphericalEdge other, Length2 tolerance, int depth, int otherDepth, bool swapped)
         {
-            Coordinate3 found = BisectForIntersection(a, b, c, d, true, e);
+            Coordinate3 found = BisectForIntersection(other, tolerance, depth, otherDepth, true, swapped);
             if (found.IsValid)
             {
                 return found;
             }
-            return FindClosestApproach(a, b, c, d, e);
+            return FindClosestApproach(other, tolerance, depth, otherDepth, swapped);
         }
 
         /// <summary>
-        /// Halves a alternately with this edge, swapping roles each step, until the caller's own
-        /// edge is shorter than b. A second half that is no longer contained yields an invalid
+        /// Halves other alternately with this edge, swapping roles each step, until the caller's own
+        /// edge is shorter than tolerance. A second half that is no longer contained yields an invalid
         /// point.
         /// </summary>
-        private Coordinate3 BisectForIntersection(SphericalEdge a, Length2 b, int c, int d, bool isFirstHalf, bool swapped)
+        private Coordinate3 BisectForIntersection(SphericalEdge other, Length2 tolerance, int depth, int otherDepth, bool isFirstHalf, bool swapped)
         {
-            if (!swapped && Length2.IsLessThan(GetLength(), b))
+            if (!swapped && Length2.IsLessThan(GetLength(), tolerance))
             {
-                if (isFirstHalf || IsWithin(a, c, d))
+                if (isFirstHalf || IsWithin(other, depth, otherDepth))
                 {
                     return this.Start;
                 }
                 return Coordinate3.Invalid();
             }
 
-            SphericalEdge firstHalf = a.FirstHalf();
-            if (firstHalf.IsWithin(this, d + 1, c))
+            SphericalEdge firstHalf = other.FirstHalf();
+            if (firstHalf.IsWithin(this, otherDepth + 1, depth))
             {
-                return firstHalf.BisectForIntersection(this, b, d + 1, c, true, !swapped);
+                return firstHalf.BisectForIntersection(this, tolerance, otherDepth + 1, depth, true, !swapped);
             }
-            return a.SecondHalf().BisectForIntersection(this, b, d + 1, c, false, !swapped);
+            return other.SecondHalf().BisectForIntersection(this, tolerance, otherDepth + 1, depth, false, !swapped);
         }
 
         /// <summary>
-        /// This is the fallback when bisection finds no point. It descends into whichever half of a
+        /// This is the fallback when bisection finds no point. It descends into whichever half of other
         /// is contained, and with nothing contained it returns whichever of five candidates has the
         /// shortest gap to its projection.
         /// </summary>
-        private Coordinate3 FindClosestApproach(SphericalEdge a, Length2 b, int c, int d, bool e)
+        private Coordinate3 FindClosestApproach(SphericalEdge other, Length2 tolerance, int depth, int otherDepth, bool swapped)
         {
-            if (!e && Length2.IsLessThan(GetLength(), b))
+            if (!swapped && Length2.IsLessThan(GetLength(), tolerance))
             {
                 return this.Start;
             }
 
-            SphericalEdge firstHalf = a.FirstHalf();
-            SphericalEdge secondHalf = a.SecondHalf();
-            if (firstHalf.IsWithin(this, d + 1, c))
+            SphericalEdge firstHalf = other.FirstHalf();
+            SphericalEdge secondHalf = other.SecondHalf();
+            if (firstHalf.IsWithin(this, otherDepth + 1, depth))
             {
-                return firstHalf.FindClosestApproach(this, b, d + 1, c, !e);
+                return firstHalf.FindClosestApproach(this, tolerance, otherDepth + 1, depth, !swapped);
             }
-            if (secondHalf.IsWithin(this, d + 1, c))
+            if (secondHalf.IsWithin(this, otherDepth + 1, depth))
             {
-                return secondHalf.FindClosestApproach(this, b, d + 1, c, !e);
+                return secondHalf.FindClosestApproach(this, tolerance, otherDepth + 1, depth, !swapped);
             }
 
-            Coordinate3 nearThisStart = a.Antipode(this.Start);
-            Coordinate3 nearThisEnd = a.Antipode(this.End);
-            Coordinate3 nearOtherStart = Antipode(a.Start);
-            Coordinate3 nearOtherMiddle = Antipode(a.Midpoint());
-            Coordinate3 nearOtherEnd = Antipode(a.End);
+            Coordinate3 nearThisStart = other.Antipode(this.Start);
+            Coordinate3 nearThisEnd = other.Antipode(this.End);
+            Coordinate3 nearOtherStart = Antipode(other.Start);
+            Coordinate3 nearOtherMiddle = Antipode(other.Midpoint());
+            Coordinate3 nearOtherEnd = Antipode(other.End);
             List<Length2> gaps = new List<Length2> { new GreatCircleArc(this.Start, nearThisStart).GetLength() };
             gaps.Add(new GreatCircleArc(this.End, nearThisEnd).GetLength());
-            gaps.Add(new GreatCircleArc(a.Start, nearOtherStart).GetLength());
-            gaps.Add(new GreatCircleArc(a.Midpoint(), nearOtherMiddle).GetLength());
-            gaps.Add(new GreatCircleArc(a.End, nearOtherEnd).GetLength());
+            gaps.Add(new GreatCircleArc(other.Start, nearOtherStart).GetLength());
+            gaps.Add(new GreatCircleArc(other.Midpoint(), nearOtherMiddle).GetLength());
+            gaps.Add(new GreatCircleArc(other.End, nearOtherEnd).GetLength());
             switch (gaps.IndexOf(gaps.Min()))
             {
-                case 0: return (!e ? this.Start : nearThisStart);
-                case 1: return (!e ? this.End : nearThisEnd);
-                case 2: return (!e ? nearOtherStart : a.Start);
-                case 3: return (!e ? nearOtherMiddle : a.Midpoint());
-                case 4: return (!e ? nearOtherEnd : a.End);
+                case 0: return (!swapped ? this.Start : nearThisStart);
+                case 1: return (!swapped ? this.End : nearThisEnd);
+                case 2: return (!swapped ? nearOtherStart : other.Start);
+                case 3: return (!swapped ? nearOtherMiddle : other.Midpoint());
+                case 4: return (!swapped ? nearOtherEnd : other.End);
                 default: throw new Exception(ResourceStrings.GetString(80203));
             }
         }
 
-        private bool HasEndpointOn(SphericalEdge a, Length2 b)
+        private bool HasEndpointOn(SphericalEdge other, Length2 tolerance)
         {
-            return a.PassesNear(this.Start, b) || a.PassesNear(this.End, b);
+            return other.PassesNear(this.Start, tolerance) || other.PassesNear(this.End, tolerance);
         }
 
-        private bool PassesNear(Coordinate3 a, Length2 b)
+        private bool PassesNear(Coordinate3 point, Length2 tolerance)
         {
-            if (!a.IsFartherThan(this.Start, b) || !a.IsFartherThan(this.End, b))
+            if (!point.IsFartherThan(this.Start, tolerance) || !point.IsFartherThan(this.End, tolerance))
             {
                 return true;
             }
@@ -908,8 +908,8 @@ namespace Routing
             // Converts the tolerance to the box encoding. Nautical miles divided by 60 gives
             // degrees, and times 1e7 gives encoded units. Example: 0.01 NM gives 0.01 / 60 × 1e7 =
             // 1666 units.
-            int margin = (int)(b.ValueIn(Length2.LengthUnit.NauticalMiles) / 60d * 1e+07);
-            GeoBox pointBox = new GeoBox(a).Translate(margin, margin);
+            int margin = (int)(tolerance.ValueIn(Length2.LengthUnit.NauticalMiles) / 60d * 1e+07);
+            GeoBox pointBox = new GeoBox(point).Translate(margin, margin);
             // A box that reaches a pole covers every longitude, so it is widened to the full -180
             // to 180 range.
             if (pointBox.NorthValue == CoordinateEncoding.PoleValue || pointBox.SouthValue == -CoordinateEncoding.PoleValue)
@@ -921,8 +921,8 @@ namespace Routing
                 return false;
             }
 
-            Coordinate3 projected = Antipode(a);
-            if (a.IsFartherThan(projected, b))
+            Coordinate3 projected = Antipode(point);
+            if (point.IsFartherThan(projected, tolerance))
             {
                 return false;
             }
@@ -961,15 +961,15 @@ namespace Routing
         /// A point alongside the edge is kept. Otherwise it snaps to the nearer endpoint, and a tie
         /// goes to Start.
         /// </summary>
-        private Coordinate3 ClampToEdge(Coordinate3 a)
+        private Coordinate3 ClampToEdge(Coordinate3 point)
         {
-            if (IsAlongside(a))
+            if (IsAlongside(point))
             {
-                return (a);
+                return (point);
             }
 
-            Length2 A = this.ConnectTo(this.Start, a).GetLength();
-            Length2 B = this.ConnectTo(this.End, a).GetLength();
+            Length2 A = this.ConnectTo(this.Start, point).GetLength();
+            Length2 B = this.ConnectTo(this.End, point).GetLength();
             if (!Length2.IsLessThanOrEqual(A, B))
             {
                 return (this.End);
@@ -981,27 +981,27 @@ namespace Routing
         /// Alongside means the angle between the edge and the point is under 90° at both ends, so
         /// the point projects between the ends.
         /// </summary>
-        private bool IsAlongside(Coordinate3 a)
+        private bool IsAlongside(Coordinate3 point)
         {
-            if (a.EqualsCoordinate(this.Start) || a.EqualsCoordinate(this.End))
+            if (point.EqualsCoordinate(this.Start) || point.EqualsCoordinate(this.End))
             {
                 return (true);
             }
 
-            Angle heading1To = ChordBetween(this.Start, a);
-            Angle heading2To = ChordBetween(this.End, a);
+            Angle heading1To = ChordBetween(this.Start, point);
+            Angle heading2To = ChordBetween(this.End, point);
             Angle headingCornerMeTo1 = Angle.Subtract(heading1To, this.LowerChord).GetAcuteAngle();
             Angle headingCornerMeTo2 = Angle.Subtract(heading2To, this.UpperChord.Opposite()).GetAcuteAngle();
             return Angle.LessThan(headingCornerMeTo1, Heading90) && Angle.LessThan(headingCornerMeTo2, Heading90);
         }
 
-        private bool Crosses(SphericalEdge a)
+        private bool Crosses(SphericalEdge other)
         {
             bool swapped;
-            // When the first check already asked a, the second check from a's side is skipped.
+            // When the first check already asked other, the second check from other's side is skipped.
             if (
-                CheckCrossing(a, false, true, true, out swapped)
-                && (swapped || a.CheckCrossing(this, false, true, true, out swapped))
+                CheckCrossing(other, false, true, true, out swapped)
+                && (swapped || other.CheckCrossing(this, false, true, true, out swapped))
                 )
             {
                 return true;
@@ -1031,17 +1031,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Decides whether a crosses this edge, as seen from this edge's start or, with fromEnd,
+        /// Decides whether other crosses this edge, as seen from this edge's start or, with fromEnd,
         /// from its end. Retry tries once from the other end, and allowRetry is then false. Decided
-        /// hands the question to a with both retry and swap disabled, which bounds the recursion at
-        /// two levels. In that case swapped reports that a has already been consulted.
+        /// hands the question to other with both retry and swap disabled, which bounds the recursion at
+        /// two levels. In that case swapped reports that other has already been consulted.
         /// </summary>
-        private bool CheckCrossing(SphericalEdge a, bool fromEnd, bool allowRetry, bool allowSwap, out bool swapped)
+        private bool CheckCrossing(SphericalEdge other, bool fromEnd, bool allowRetry, bool allowSwap, out bool swapped)
         {
             swapped = false;
 
             bool? otherFromEnd;
-            Outcome outcome = this.Classify(a, fromEnd, out otherFromEnd);
+            Outcome outcome = this.Classify(other, fromEnd, out otherFromEnd);
 
             switch (outcome)
             {
@@ -1052,51 +1052,51 @@ namespace Routing
                     if (!allowSwap)
                         return false;
                     bool ignored;
-                    return a.CheckCrossing(this, otherFromEnd.Value, false, false, out ignored);
+                    return other.CheckCrossing(this, otherFromEnd.Value, false, false, out ignored);
                 case Outcome.No:
                     return false;
                 case Outcome.Retry:
                     if (!allowRetry)
                         return false;
-                    return this.CheckCrossing(a, !fromEnd, false, allowSwap, out swapped);
+                    return this.CheckCrossing(other, !fromEnd, false, allowSwap, out swapped);
                 default:
                     throw new Exception(string.Format(ResourceStrings.GetString(80316), outcome));
             }
         }
 
-        private Outcome Classify(SphericalEdge a, bool fromEnd, out bool? otherFromEnd)
+        private Outcome Classify(SphericalEdge other, bool fromEnd, out bool? otherFromEnd)
         {
-            Side startSide = this.SideOf(a.Start, fromEnd);
-            Side endSide = this.SideOf(a.End, fromEnd);
+            Side startSide = this.SideOf(other.Start, fromEnd);
+            Side endSide = this.SideOf(other.End, fromEnd);
             return Resolve(startSide, endSide, out otherFromEnd);
         }
 
         /// <summary>
         /// Low on one side with High on the other is a clean crossing. A side paired with its own
-        /// Touch value is decided from a's side, starting from its end or start as set in
+        /// Touch value is decided from the other edge's side, starting from its end or start as set in
         /// otherFromEnd. Any Undefined side forces a retry from the other end of this edge.
         /// </summary>
-        private static Outcome Resolve(Side a, Side b, out bool? otherFromEnd)
+        private static Outcome Resolve(Side startSide, Side endSide, out bool? otherFromEnd)
         {
             otherFromEnd = null;
-            if (a == Side.Undefined || b == Side.Undefined)
+            if (startSide == Side.Undefined || endSide == Side.Undefined)
             {
                 return Outcome.Retry;
             }
-            if (a == Side.Low || a == Side.High)
+            if (startSide == Side.Low || startSide == Side.High)
             {
-                if (b == Mirror(a))
+                if (endSide == Mirror(startSide))
                 {
                     return Outcome.Yes;
                 }
-                if (a == Side.Low && b == Side.LowTouch || a == Side.High && b == Side.HighTouch)
+                if (startSide == Side.Low && endSide == Side.LowTouch || startSide == Side.High && endSide == Side.HighTouch)
                 {
                     otherFromEnd = true;
                     return Outcome.Decided;
                 }
                 return Outcome.No;
             }
-            if (b == Side.Low && a == Side.LowTouch || b == Side.High && a == Side.HighTouch)
+            if (endSide == Side.Low && startSide == Side.LowTouch || endSide == Side.High && startSide == Side.HighTouch)
             {
                 otherFromEnd = false;
                 return Outcome.Decided;
@@ -1108,31 +1108,31 @@ namespace Routing
         /// A point within a millimeter of the reference end has no usable heading, so it is
         /// Undefined.
         /// </summary>
-        private Side SideOf(Coordinate3 a, bool fromEnd)
+        private Side SideOf(Coordinate3 point, bool fromEnd)
         {
             Angle offset;
             if (fromEnd)
             {
-                if (!this.End.IsFartherThan(a, Length2.Millimeter))
+                if (!this.End.IsFartherThan(point, Length2.Millimeter))
                 {
                     return Side.Undefined;
                 }
-                offset = Angle.Subtract(ChordBetween(this.End, a), this.UpperChord.Opposite());
+                offset = Angle.Subtract(ChordBetween(this.End, point), this.UpperChord.Opposite());
             }
             else
             {
-                if (!this.Start.IsFartherThan(a, Length2.Millimeter))
+                if (!this.Start.IsFartherThan(point, Length2.Millimeter))
                 {
                     return Side.Undefined;
                 }
-                offset = Angle.Subtract(ChordBetween(this.Start, a), this.LowerChord);
+                offset = Angle.Subtract(ChordBetween(this.Start, point), this.LowerChord);
             }
             return SideFromHeading(offset);
         }
 
-        private static Side Mirror(Side a)
+        private static Side Mirror(Side side)
         {
-            switch (a)
+            switch (side)
             {
                 case Side.Low:
                     return Side.High;
@@ -1143,7 +1143,7 @@ namespace Routing
                 case Side.HighTouch:
                     return Side.LowTouch;
                 default:
-                    return (a);
+                    return (side);
             }
         }
 
@@ -1152,25 +1152,25 @@ namespace Routing
         /// HighTouch, exactly 180 is Crossing, up to 270 inclusive is LowTouch, and the rest is
         /// High.
         /// </summary>
-        private static Side SideFromHeading(Angle a)
+        private static Side SideFromHeading(Angle offset)
         {
-            if (Angle.LessThanOrEqual(a.GetAcuteAngle(), HeadingEpsilon))
+            if (Angle.LessThanOrEqual(offset.GetAcuteAngle(), HeadingEpsilon))
             {
                 return Side.Undefined;
             }
-            if (Angle.LessThan(a, Heading90))
+            if (Angle.LessThan(offset, Heading90))
             {
                 return Side.Low;
             }
-            if (Angle.LessThan(a, Heading180))
+            if (Angle.LessThan(offset, Heading180))
             {
                 return Side.HighTouch;
             }
-            if (Angle.AreEqual(a, Heading180))
+            if (Angle.AreEqual(offset, Heading180))
             {
                 return Side.Crossing;
             }
-            if (Angle.LessThanOrEqual(a, Heading270))
+            if (Angle.LessThanOrEqual(offset, Heading270))
             {
                 return Side.LowTouch;
             }
@@ -1181,20 +1181,20 @@ namespace Routing
         /// This is the projection of the straight distance onto the edge's start heading. It goes
         /// negative for points behind Start.
         /// </summary>
-        private Length2 DistanceAlong(Coordinate3 a)
+        private Length2 DistanceAlong(Coordinate3 point)
         {
-            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, a)).GetCosine(), ConnectTo(this.Start, a).GetLength());
+            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, point)).GetCosine(), ConnectTo(this.Start, point).GetLength());
         }
 
-        private Length2 ItemDistanceAlong<T>(T a)
+        private Length2 ItemDistanceAlong<T>(T item)
             where T : IHasPoint
         {
-            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, a.Point)).GetCosine(), ConnectTo(this.Start, a.Point).GetLength());
+            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, item.Point)).GetCosine(), ConnectTo(this.Start, item.Point).GetLength());
         }
 
-        private Length2 DistanceFromStart(Coordinate3 a)
+        private Length2 DistanceFromStart(Coordinate3 point)
         {
-            return ConnectTo(this.Start, a).GetLength();
+            return ConnectTo(this.Start, point).GetLength();
         }
     }
 }
