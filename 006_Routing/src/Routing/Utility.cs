@@ -74,9 +74,7 @@ namespace Routing
         /// </summary>
         public override int GetHashCode()
         {
-            var value = Degrees;
-            var num = value.GetHashCode();
-            return 17 * 23 + num;
+            return 17 * 23 + Degrees.GetHashCode();
         }
 
         public Angle ToDms()
@@ -99,9 +97,7 @@ namespace Routing
             double? num;
             if (a2 == null || b2 == null)
             {
-                double? num2;
-                num2 = null;
-                num = num2;
+                num = null;
             }
             else
             {
@@ -113,17 +109,14 @@ namespace Routing
         public static Angle4 Divide(Angle4 a, double b)
         {
             var a2 = a._value;
-            var num = b;
             double? num2;
             if (a2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = a2.GetValueOrDefault() / num;
+                num2 = a2.GetValueOrDefault() / b;
             }
 
             return new Angle4(num2);
@@ -132,17 +125,14 @@ namespace Routing
         public static Angle4 Multiply(Angle4 a, double b)
         {
             var a2 = a._value;
-            var num = b;
             double? num2;
             if (a2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = a2.GetValueOrDefault() * num;
+                num2 = a2.GetValueOrDefault() * b;
             }
 
             return new Angle4(num2);
@@ -150,18 +140,15 @@ namespace Routing
 
         public static Angle4 Multiply(double a, Angle4 b)
         {
-            var num = a;
             var b2 = b._value;
             double? num2;
             if (b2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = num * b2.GetValueOrDefault();
+                num2 = a * b2.GetValueOrDefault();
             }
 
             return new Angle4(num2);
@@ -174,9 +161,7 @@ namespace Routing
             double? num;
             if (a2 == null || b2 == null)
             {
-                double? num2;
-                num2 = null;
-                num = num2;
+                num = null;
             }
             else
             {
@@ -191,9 +176,7 @@ namespace Routing
             double? num2;
             if (num == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
@@ -222,8 +205,7 @@ namespace Routing
                 return this;
             }
 
-            var e = _value;
-            return new Angle4(Math.Abs(e.GetValueOrDefault()));
+            return new Angle4(Math.Abs(_value.GetValueOrDefault()));
         }
         public static double DegreesToUnit(Severity2 a, double b)
         {
@@ -242,9 +224,7 @@ namespace Routing
         {
             if (IsValid && other.IsValid)
             {
-                var e = _value;
-                var num = other._value;
-                return e.GetValueOrDefault() == num.GetValueOrDefault() && e.HasValue == num.HasValue;
+                return _value.GetValueOrDefault() == other._value.GetValueOrDefault() && _value.HasValue == other._value.HasValue;
             }
 
             if (!IsValid)
@@ -297,10 +277,7 @@ namespace Routing
                 return 1;
             }
 
-            var e = _value;
-            var num = e.GetValueOrDefault();
-            e = other._value;
-            return num.CompareTo(e.GetValueOrDefault());
+            return _value.GetValueOrDefault().CompareTo(other._value.GetValueOrDefault());
         }
         /// <summary>
         /// With an invalid tolerance, this returns whether the two angles differ. If both angles
