@@ -12,17 +12,17 @@ namespace Routing
     public struct Angle4 : IComparable<Angle4>, IEquatable<Angle4>, IFormattable
     {
         private readonly double? _value;
-        internal Angle4(double a)
+        internal Angle4(double degrees)
         {
-            _value = a;
+            _value = degrees;
         }
 
-        internal Angle4(double? a)
+        internal Angle4(double? degrees)
         {
-            _value = a;
+            _value = degrees;
         }
 
-        public Angle4(double a, Severity2 b) : this(UnitToDegrees(b, a))
+        public Angle4(double value, Severity2 unit) : this(UnitToDegrees(unit, value))
         {
         }
 
@@ -30,7 +30,7 @@ namespace Routing
         /// A null input becomes NaN here, not null, so the result is invalid but is not the same as
         /// Unset.
         /// </summary>
-        public Angle4(double? a, Severity2 b) : this(UnitToDegrees(b, a.GetValueOrDefault(double.NaN)))
+        public Angle4(double? value, Severity2 unit) : this(UnitToDegrees(unit, value.GetValueOrDefault(double.NaN)))
         {
         }
 
@@ -52,18 +52,18 @@ namespace Routing
 
         public static readonly Angle4 Zero = new Angle4(0.0);
         public static readonly Angle4 Unset = new Angle4((double?)null);
-        public static Angle4 FromDegrees(double? a)
+        public static Angle4 FromDegrees(double? degrees)
         {
-            return new Angle4(a);
+            return new Angle4(degrees);
         }
-        public static Angle4 FromRadians(double? a)
+        public static Angle4 FromRadians(double? radians)
         {
-            return new Angle4(a, Severity2.Error);
+            return new Angle4(radians, Severity2.Error);
         }
-        public double ValueIn(Severity2 a)
+        public double ValueIn(Severity2 unit)
         {
             // Unset converts as NaN, so Degrees and Radians return NaN rather than throwing.
-            return DegreesToUnit(a, _value.GetValueOrDefault(double.NaN));
+            return DegreesToUnit(unit, _value.GetValueOrDefault(double.NaN));
         }
 
         public bool IsValid => !double.IsNaN(_value.GetValueOrDefault(double.NaN));
@@ -81,9 +81,9 @@ namespace Routing
         {
             return ConvertToDms(this);
         }
-        public static Angle ConvertToDms(Angle4 a)
+        public static Angle ConvertToDms(Angle4 angle)
         {
-            return new Angle(a.Degrees, Severity2.None);
+            return new Angle(angle.Degrees, Severity2.None);
         }
         /// <summary>
         /// If either side is unset the result is unset. NaN operands still spread through the
@@ -207,14 +207,14 @@ namespace Routing
 
             return new Angle4(Math.Abs(_value.GetValueOrDefault()));
         }
-        public static double DegreesToUnit(Severity2 a, double b)
+        public static double DegreesToUnit(Severity2 unit, double value)
         {
-            return UnitConversion2.ConvertFromDegrees(b, a);
+            return UnitConversion2.ConvertFromDegrees(value, unit);
         }
 
-        public static double UnitToDegrees(Severity2 a, double b)
+        public static double UnitToDegrees(Severity2 unit, double value)
         {
-            return UnitConversion2.ConvertToDegrees(b, a);
+            return UnitConversion2.ConvertToDegrees(value, unit);
         }
         /// <summary>
         /// When both are valid, HasValue is true on both sides, so only the numbers decide. Any two
@@ -244,9 +244,9 @@ namespace Routing
 
             return false;
         }
-        public bool IsEqualTo(Angle4 a)
+        public bool IsEqualTo(Angle4 other)
         {
-            return Equals(a);
+            return Equals(other);
         }
         public static bool Equal(Angle4 a, Angle4 b)
         {
@@ -283,31 +283,27 @@ namespace Routing
         /// With an invalid tolerance, this returns whether the two angles differ. If both angles
         /// are invalid it returns false; if only one is invalid it returns true. Otherwise it
         /// returns true only when the absolute difference is strictly greater than the tolerance.
-        /// For example, this = 10, a = 12, b = 1 gives a difference of 2; 1 &lt; 2, so the result
+        /// For example, this = 10, other = 12, tolerance = 1 gives a difference of 2; 1 &lt; 2, so the result
         /// is true.
         /// </summary>
-        public bool IsWithin(Angle4 a, Angle4 b)
+        public bool IsWithin(Angle4 other, Angle4 tolerance)
         {
-            if (!b.IsValid)
+            if (!tolerance.IsValid)
             {
-                return !Equals(a);
+                return !Equals(other);
             }
 
             if (!IsValid)
             {
-                if (!a.IsValid)
+                if (!other.IsValid)
                 {
                     return false;
                 }
             }
 
-            if (IsValid && a.IsValid)
+            if (IsValid && other.IsValid)
             {
-                var e = _value;
-                var num = e.GetValueOrDefault();
-                e = a._value;
-                var num2 = Math.Abs(num - e.GetValueOrDefault());
-                return b.CompareTo(new Angle4(num2)) == -1;
+                return tolerance.CompareTo(new Angle4(Math.Abs(_value.GetValueOrDefault() - other._value.GetValueOrDefault()))) == -1;
             }
 
             return true;
@@ -340,14 +336,14 @@ namespace Routing
             return ToString("D", CultureInfo.CurrentCulture);
         }
 
-        public string ToString3(string a)
+        public string ToString3(string format)
         {
             if (!IsValid)
             {
                 return "N/A";
             }
 
-            return ToString(a, CultureInfo.CurrentCulture);
+            return ToString(format, CultureInfo.CurrentCulture);
 
         }
         public string ToString(string format, IFormatProvider provider)
@@ -480,25 +476,25 @@ namespace Routing
         DegreesPerMil
         };
 
-        private static double GetFactor(Severity2 a)
+        private static double GetFactor(Severity2 unit)
         {
-            return Factors[(int)a];
+            return Factors[(int)unit];
         }
-        private static double GetReciprocalFactor(Severity2 a)
+        private static double GetReciprocalFactor(Severity2 unit)
         {
             // Converting from degrees divides by the factor. For example, 180 degrees to radians
             // is 180 / (180 / π) = π.
-            return 1.0 / GetFactor(a);
+            return 1.0 / GetFactor(unit);
         }
-        public static double ConvertFromDegrees(double a, Severity2 b)
+        public static double ConvertFromDegrees(double value, Severity2 unit)
         {
             // Degrees skip the table lookup, so the value comes back unchanged.
-            return b == Severity2.None ? a : a * GetReciprocalFactor(b);
+            return unit == Severity2.None ? value : value * GetReciprocalFactor(unit);
         }
 
-        public static double ConvertToDegrees(double a, Severity2 b)
+        public static double ConvertToDegrees(double value, Severity2 unit)
         {
-            return b != Severity2.None ? a * GetFactor(b) : a;
+            return unit != Severity2.None ? value * GetFactor(unit) : value;
         }
     }
 }
