@@ -56,53 +56,53 @@ namespace Routing {
         /// <summary>
         /// Convert WGS84 Geodetic (latitude - longtitude) to geocentric (spherical) latitude (Celestial latitude).
         /// </summary>
-        /// <param name="a">WGS84 Latitude in degrees.</param>
+        /// <param name="latitude">WGS84 Latitude in degrees.</param>
         /// <returns>Celestial latitude in degrees.</returns>
-        public static double GeodeticToGeocentricLatitude(double a)
+        public static double GeodeticToGeocentricLatitude(double latitude)
         {
             // This multiplies by (b/a)², so |result| ≤ |input| away from 0 and ±90. At exactly ±90,
             // Tan is huge but finite, and the result stays close to ±90.
-            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio * AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) * AxisRatio * AxisRatio));
         }
 
         /// <summary>
         /// Convert GRS80 Geodetic (latitude - longtitude) to geocentric (spherical) latitude (Celestial latitude).
         /// </summary>
-        /// <param name="a">GRS80 Latitude in degrees.</param>
+        /// <param name="latitude">GRS80 Latitude in degrees.</param>
         /// <returns>Celestial latitude in degrees.</returns>
-        public static double GeodeticToGeocentricLatitudeApprox(double a)
+        public static double GeodeticToGeocentricLatitudeApprox(double latitude)
         {
             // The factor is a literal rather than AxisRatio, so the two methods may differ slightly
             // for the same input.
-            return ToDegrees(Atan(Tan(ToRadians(a)) * 0.9933056199957391));
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) * 0.9933056199957391));
         }
 
         /// <summary>
         /// WGS84 Geocentric (Spherical) lattitude to Geodetic latitude.
         /// </summary>
-        /// <param name="a">WGS84 Geocentric lattitude in degrees.</param>
+        /// <param name="latitude">WGS84 Geocentric lattitude in degrees.</param>
         /// <returns>Geodetic lattitude in degrees.</returns>
-        public static double GeocentricToGeodeticLatitude(double a)
+        public static double GeocentricToGeodeticLatitude(double latitude)
         {
             // Dividing by (b/a)² undoes GeodeticToGeocentricLatitude exactly (up to rounding) for
-            // |a| < 90.
-            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
+            // |latitude| < 90.
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) / (AxisRatio * AxisRatio)));
         }
 
         /// <summary>
         /// Determine the latitude belonging to a given isometric latitude (WGS84).
         /// </summary>
-        /// <param name="a">Isometric latitude in degrees.</param>
+        /// <param name="isometricLatitude">Isometric latitude in degrees.</param>
         /// <returns>WGS84 Latitude in degrees.</returns>
-        public static double InverseIsometricLatitude(double a)
+        public static double InverseIsometricLatitude(double isometricLatitude)
         {
             // The series is odd in latitude, so it runs on the magnitude and the sign is restored
             // at the end; this keeps Log(Tan(...)) on the northern half.
-            var neg = a < 0;
+            var neg = isometricLatitude < 0;
 
             var lat = ToRadians(neg
-                                    ? -a
-                                    : a);
+                                    ? -isometricLatitude
+                                    : isometricLatitude);
             // This is the spherical inverse, 2·atan(e^ψ) − π/2, used as the starting latitude in
             // radians. ψ = 0 gives 0, and ψ = 0.8814 gives about π/4.
             var isolati = (Atan(Exp(lat)) - PI / 4) * 2.0; // Initial estimate
@@ -156,19 +156,19 @@ namespace Routing {
         /// <summary>
         /// Determine isometric latitude of a given latitude (WGS84).
         /// </summary>
-        /// <param name="a">WGS84 Latitude in degrees.</param>
+        /// <param name="latitude">WGS84 Latitude in degrees.</param>
         /// <returns>Isometric latitude in degrees.</returns>
         /// <remarks>
-        /// Based on <paramref name="a"/> latitude (WGS84), compute isometric latitude.
+        /// Based on <paramref name="latitude"/> latitude (WGS84), compute isometric latitude.
         /// </remarks>
-        public static double GeodeticToIsometricLatitude(double a)
+        public static double GeodeticToIsometricLatitude(double latitude)
         {
-            var neg = a < 0;
+            var neg = latitude < 0;
             // The input is treated as degrees and converted to radians. The result below is in
             // radians and is then reported in degrees.
             var lat = ToRadians(neg
-                                    ? -a
-                                    : a);
+                                    ? -latitude
+                                    : latitude);
             var sinLat = Sin(lat);
 
             var tempM = FirstEccentricitySquared * sinLat * sinLat;
@@ -184,32 +184,32 @@ namespace Routing {
         /// <summary>
         /// Convert GRS80 geodetic coordinates to geocentric coordinates.
         /// </summary>
-        /// <param name="a">GRS80 Latitude in degrees.</param>
+        /// <param name="latitude">GRS80 Latitude in degrees.</param>
         /// <returns>Geocentric latitude in degrees.</returns>
-        public static double ToGeocentricLatitude(double a)
+        public static double ToGeocentricLatitude(double latitude)
         {
-            return ToDegrees(Atan(Tan(ToRadians(a)) * AxisRatio * AxisRatio));
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) * AxisRatio * AxisRatio));
         }
 
         /// <summary>
         /// Convert GRS80 geocentric coordinates to geodetic coordinates.
         /// </summary>
-        /// <param name="a">GRS80 Latitude in degrees.</param>
+        /// <param name="latitude">GRS80 Latitude in degrees.</param>
         /// <returns>Geodetic latitude in degrees.</returns>
-        public static double GeocentricToGeodeticLatitudeSquared(double a)
+        public static double GeocentricToGeodeticLatitudeSquared(double latitude)
         {
             // This divides by (b/a)², so it inverts ToGeocentricLatitude.
-            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) / (AxisRatio * AxisRatio)));
         }
 
         /// <summary>
         /// Convert GRS80 geocentric coordinates to geodetic coordinates.
         /// </summary>
-        /// <param name="a">GRS80 Latitude in degrees.</param>
+        /// <param name="latitude">GRS80 Latitude in degrees.</param>
         /// <returns>Geodetic latitude in degrees.</returns>
-        public static double GeocentricToGeodeticLatitudeSimple(double a)
+        public static double GeocentricToGeodeticLatitudeSimple(double latitude)
         {
-            return ToDegrees(Atan(Tan(ToRadians(a)) / (AxisRatio * AxisRatio)));
+            return ToDegrees(Atan(Tan(ToRadians(latitude)) / (AxisRatio * AxisRatio)));
         }
 
         #endregion
