@@ -4,12 +4,12 @@ namespace Routing {
     /// analyzer.
     /// </summary>
     internal class ScaledAmount : DelegatingView {
-        public ScaledAmount(ChainAnalyzer a)
-      : base(a) {
+        public ScaledAmount(ChainAnalyzer analyzer)
+      : base(analyzer) {
         }
 
-        public ScaledAmount(DelegatingView a)
-      : base(a.inner) {
+        public ScaledAmount(DelegatingView other)
+      : base(other.inner) {
         }
 
         public double Amount => inner.S57Edition;

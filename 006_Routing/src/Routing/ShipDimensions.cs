@@ -19,16 +19,16 @@ namespace Routing
         double? beam;
         double? corridorWidth;
 
-        Action seta;
+        Action changedAction;
 
         Angle3.AngleUnit speedUnits;
         Length2.LengthUnit distanceUnits;
 
-        internal ShipDimensions(Action a = null)
+        internal ShipDimensions(Action onChanged = null)
         {
             distanceUnits = ModeProvider.GetDefaultMode();
             speedUnits = ModeProvider.GetStyle();
-            seta = a;
+            changedAction = onChanged;
         }
 
         private static Angle3 s_MinSpeed = Angle3.FromDegrees(28.6);
@@ -135,13 +135,13 @@ namespace Routing
         }
 
         /// <summary>
-        /// Raises a to at least b, then caps it at c; if b is greater than c, the result is c.
+        /// Raises value to at least min, then caps it at max; if min is greater than max, the result is max.
         /// </summary>
-        double Clamp(double a, double b, double c)
+        double Clamp(double value, double min, double max)
         {
-            // check a, then ensure b<=a<=c
-            a = Math.Max(a, b);
-            return Math.Min(a, c);
+            // check value, then ensure min<=value<=max
+            value = Math.Max(value, min);
+            return Math.Min(value, max);
         }
 
         /// <summary>
@@ -261,8 +261,8 @@ namespace Routing
         /// </summary>
         void Changed()
         {
-            if (seta != null)
-                seta();
+            if (changedAction != null)
+                changedAction();
         }
     }
 }

@@ -12,18 +12,18 @@ namespace Routing
 			/* Do Nothing */
 		}
 
-		protected override FloatPoint FromCoordinates(Double a, Double b)
+		protected override FloatPoint FromCoordinates(Double x, Double y)
 		{
 			// Narrowing to Single can lose precision or overflow to infinity for large
 			// coordinates.
-			return new FloatPoint((Single) a, (Single) b);
+			return new FloatPoint((Single) x, (Single) y);
 		}
 
 		protected override(Double x, Double y) ToCoordinates
-			([Flag] in FloatPoint a)
+			([Flag] in FloatPoint point)
 		{
 			// Widening from Single to Double is exact.
-			return ((Double) a.X, (Double) a.Y);
+			return ((Double) point.X, (Double) point.Y);
 		}
 	}
 }

@@ -61,23 +61,23 @@ namespace Routing
         /// Returns the first string if it's not null or empty.
         /// Returns the second string if the first string is null or empty
         /// </summary>
-        /// <param name="a">First string</param>
-        /// <param name="b">Second string</param>
-        public static string OrDefault(this string a, string b)
+        /// <param name="value">First string</param>
+        /// <param name="fallback">Second string</param>
+        public static string OrDefault(this string value, string fallback)
         {
-            return string.IsNullOrEmpty(a)
-                ? b
-                : a;
+            return string.IsNullOrEmpty(value)
+                ? fallback
+                : value;
         }
 
         /// <summary>
         /// Encodes a string into a base64 string
         /// </summary>
-        public static string ToBase64(this string a)
+        public static string ToBase64(this string text)
         {
             // ASCII encoding turns any character above 0x7F into '?', so non-ASCII text will not
             // survive a round trip through FromBase64.
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(a));
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(text));
         }
 
         /// <summary>
@@ -116,26 +116,26 @@ namespace Routing
         /// <summary>
         /// Checks if a string is null or empty
         /// </summary>
-        public static bool IsEmptyText(this string a)
+        public static bool IsEmptyText(this string value)
         {
-            return string.IsNullOrEmpty(a);
+            return string.IsNullOrEmpty(value);
         }
 
         /// <summary>
         /// Checks if a string is null, an empty string, or contains only white space
         /// </summary>
-        public static bool IsBlank(this string a)
+        public static bool IsBlank(this string value)
         {
-            return string.IsNullOrWhiteSpace(a);
+            return string.IsNullOrWhiteSpace(value);
         }
 
         /// <summary>
         /// Compares if A contains B, with selectable comparison rules
         /// </summary>
-        public static bool ContainsText(this string a, string b, StringComparison comparisonType)
+        public static bool ContainsText(this string text, string value, StringComparison comparisonType)
         {
-            // A null a gives false rather than throwing; a null b still makes IndexOf throw.
-            return a !=null && a.IndexOf(b, comparisonType) >= 0;
+            // A null text gives false rather than throwing; a null value still makes IndexOf throw.
+            return text !=null && text.IndexOf(value, comparisonType) >= 0;
         }
 
         /// <summary>

@@ -15,18 +15,18 @@ namespace Routing
 		public static readonly SwappedPointConverter
 		Instance = new SwappedPointConverter();
 		protected override HexCoordinate FromCoordinates
-			(Double a, Double b)
+			(Double x, Double y)
 		{
 			// The pair arrives as X then Y and is passed in reverse order, so X maps to longitude
 			// and Y to latitude.
-			return HexCoordinate.FromCoordinates(b, a);
+			return HexCoordinate.FromCoordinates(y, x);
 		}
 
 		protected override(Double x, Double y) ToCoordinates
-			([Flag] in HexCoordinate a)
+			([Flag] in HexCoordinate point)
 		{
 			// Longitude goes out as X and latitude as Y, the mirror of FromCoordinates.
-			return (a.Longitude, a.Latitude);
+			return (point.Longitude, point.Latitude);
 		}
 	}
 }

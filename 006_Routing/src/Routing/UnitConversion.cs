@@ -19,39 +19,39 @@ namespace Routing
         /// The Phase2 value is used directly as an array index. A value outside the table's length
         /// throws IndexOutOfRangeException.
         /// </summary>
-        private static double GetRadiansPerUnit(Phase2 a)
+        private static double GetRadiansPerUnit(Phase2 unit)
         {
-            return radiansPerUnit[(int)a];
+            return radiansPerUnit[(int)unit];
         }
 
         /// <summary>
         /// Computed from the same table entry, so conversions in both directions come from a single
         /// factor per unit.
         /// </summary>
-        private static double GetUnitsPerRadian(Phase2 a)
+        private static double GetUnitsPerRadian(Phase2 unit)
         {
             double num = Numbers.GetDouble(280);
-            return num / GetRadiansPerUnit(a);
+            return num / GetRadiansPerUnit(unit);
         }
 
-        public static double RadiansToUnit(double a, Phase2 b)
+        public static double RadiansToUnit(double value, Phase2 unit)
         {
             // Radians short-circuit with no table lookup, so the value is returned exactly, with
             // no multiplication rounding.
-            if (b == Phase2.Radians)
+            if (unit == Phase2.Radians)
             {
-                return a;
+                return value;
             }
-            return a * GetUnitsPerRadian(b);
+            return value * GetUnitsPerRadian(unit);
         }
 
-        public static double UnitToRadians(double a, Phase2 b)
+        public static double UnitToRadians(double value, Phase2 unit)
         {
-            if (b == Phase2.Radians)
+            if (unit == Phase2.Radians)
             {
-                return a;
+                return value;
             }
-            return a * GetRadiansPerUnit(b);
+            return value * GetRadiansPerUnit(unit);
         }
 
         private static readonly double[] radiansPerUnit;

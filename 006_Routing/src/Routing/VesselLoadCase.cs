@@ -145,25 +145,25 @@ namespace Routing
         /// <summary>
         /// Scales a responses by a given constant
         /// </summary>
-        /// <param name="a">Scaling factor</param>
-        /// <param name="b">Set of responses</param>
+        /// <param name="factor">Scaling factor</param>
+        /// <param name="loadCase">Set of responses</param>
         /// <returns>New VesselLoadCase instance with results multipled by constant</returns>
-        public static VesselLoadCase Scale(double a, VesselLoadCase b)
+        public static VesselLoadCase Scale(double factor, VesselLoadCase loadCase)
         {
             // Every field is multiplied, including Speed and the heading in each
             // DirectionalResponse, so a factor of 2 turns a 45 degree heading into 90 degrees.
             return new VesselLoadCase
                 {
-                    Draught = a * b.Draught,
-                    Kg = a * b.Kg,
-                    Kml = a * b.Kml,
-                    Kmt = a * b.Kmt,
-                    Kxx = a * b.Kxx,
-                    Kyy = a * b.Kyy,
-                    Kzz = a * b.Kzz,
-                    Speed = a * b.Speed,
-                    Trim = a * b.Trim,
-                    Direction = ScaleDirections(a, b.Direction)
+                    Draught = factor * loadCase.Draught,
+                    Kg = factor * loadCase.Kg,
+                    Kml = factor * loadCase.Kml,
+                    Kmt = factor * loadCase.Kmt,
+                    Kxx = factor * loadCase.Kxx,
+                    Kyy = factor * loadCase.Kyy,
+                    Kzz = factor * loadCase.Kzz,
+                    Speed = factor * loadCase.Speed,
+                    Trim = factor * loadCase.Trim,
+                    Direction = ScaleDirections(factor, loadCase.Direction)
                 };
         } 
 
@@ -196,14 +196,14 @@ namespace Routing
         /// <summary>
         /// Element by element multiplication
         /// </summary>
-        /// <param name="a">Constant</param>
-        /// <param name="b">Array to be multiplied</param>
-        /// <returns>a*b</returns>
-        private static List<DirectionalResponse> ScaleDirections(double a, IEnumerable<DirectionalResponse> b)
+        /// <param name="factor">Constant</param>
+        /// <param name="responses">Array to be multiplied</param>
+        /// <returns>factor*responses</returns>
+        private static List<DirectionalResponse> ScaleDirections(double factor, IEnumerable<DirectionalResponse> responses)
         {
             // An empty input gives an empty list; a null entry fails inside
             // DirectionalResponse.Scale.
-            return b.Select(t => DirectionalResponse.Scale(a, t)).ToList();
+            return responses.Select(t => DirectionalResponse.Scale(factor, t)).ToList();
         } 
         #endregion
     }
