@@ -416,11 +416,11 @@ namespace Routing
 			return new Payload(header, array);
 		}
 
-		private static int CalculateUnusedBits(int a)
+		private static int CalculateUnusedBits(int bitCount)
 		{
 			// This is the padding that completes the final byte. For example, 30 bits leaves 2
 			// unused, and any multiple of 8 gives 0.
-			int unused = 8 - a % 8;
+			int unused = 8 - bitCount % 8;
 			if (unused == 8)
 			{
 				unused = 0;

@@ -7,7 +7,7 @@ namespace Routing
         private readonly GeoBox northIceRect;
         private readonly GeoBox southIceRect;
         private readonly Dictionary<string, GeoBox> tiles = new Dictionary<string, GeoBox>();
-        internal TileGrid2(int a = 9, int b = -180, int c = 81, int d = -81, int e = 180)
+        internal TileGrid2(int step = 9, int west = -180, int north = 81, int south = -81, int east = 180)
         {
             northIceRect = new GeoBox(90, 50, 180, -180, Severity2.None);
             southIceRect = new GeoBox(-50, -90, 180, -180, Severity2.None);
@@ -15,14 +15,14 @@ namespace Routing
 
             // With defaults, rows run from latitude 81 down to -72 in 9-degree steps, giving 18
             // rows.
-            for (int lat = c; lat > d; lat -= a)
+            for (int lat = north; lat > south; lat -= step)
             {
                 // Columns run from -180 to 171 in 9-degree steps, giving 40 columns per row.
-                for (int lon = b; lon < e; lon += a)
+                for (int lon = west; lon < east; lon += step)
                 {
                     int range = CoordinateEncoding.BorderSize * 2;
 
-                    var rect = new GeoBox(lat, lat - a, lon + a, lon, Severity2.None);
+                    var rect = new GeoBox(lat, lat - step, lon + step, lon, Severity2.None);
                     // Each tile is enlarged by twice BorderSize so neighbouring tiles overlap.
                     var expanded = rect.Translate(range, range);
 

@@ -11,11 +11,11 @@ namespace Routing
         private long bytesRead;
         private long totalBytesRead;
         private long totalBytes;
-        internal TransferProgress(long a, long b, long c)
+        internal TransferProgress(long bytesRead, long totalBytesRead, long totalBytes)
         {
-            TotalBytes = c;
-            TotalBytesRead = b;
-            BytesRead = a;
+            TotalBytes = totalBytes;
+            TotalBytesRead = totalBytesRead;
+            BytesRead = bytesRead;
         }
 
         public long BytesRead

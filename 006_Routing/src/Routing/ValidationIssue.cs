@@ -73,12 +73,12 @@ namespace Routing {
             return temp;
         }
 
-        public void CopyFrom(ValidationIssue f)
+        public void CopyFrom(ValidationIssue other)
         {
-            Title = f.Title;
-            Cause = f.Cause;
-            Details = f.Details;
-            Workaround = f.Workaround;
+            Title = other.Title;
+            Cause = other.Cause;
+            Details = other.Details;
+            Workaround = other.Workaround;
         }
 
         /// <summary>

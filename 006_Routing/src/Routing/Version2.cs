@@ -81,10 +81,10 @@ namespace Routing
             return sb.ToString();
         }
 
-        private int ParseDigit(byte a)
+        private int ParseDigit(byte digit)
         {
             // int.Parse throws FormatException for any byte that is not a single digit character.
-            return int.Parse(new string((char)a, 1),System.Globalization.CultureInfo.InvariantCulture);
+            return int.Parse(new string((char)digit, 1),System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

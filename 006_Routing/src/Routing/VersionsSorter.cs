@@ -63,14 +63,14 @@ namespace Routing
     {
         private Action<InstalledPackage> installCallback;
 
-        public ActionInstallHandler(Action<InstalledPackage> a)
+        public ActionInstallHandler(Action<InstalledPackage> callback)
         {
-            installCallback = a;
+            installCallback = callback;
         }
 
-        public void Process(InstalledPackage a)
+        public void Process(InstalledPackage package)
         {
-            installCallback(a);
+            installCallback(package);
         }
     }
 }

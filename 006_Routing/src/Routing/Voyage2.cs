@@ -11,13 +11,13 @@ namespace Routing
 	/// </summary>
 	internal class Voyage2
 	{
-		internal Voyage2(double a, IEnumerable<Leg2> b, IEnumerable<ZoneDistance2> c)
+		internal Voyage2(double distance, IEnumerable<Leg2> legList, IEnumerable<ZoneDistance2> distances)
 		{
-			TotalDistance = a;
+			TotalDistance = distance;
 			// Both sequences are copied into new lists here, so changes the caller makes to them
 			// later are not seen; a null argument throws.
-			legs = b.ToList<Leg2>();
-			zoneDistances = c.ToList<ZoneDistance2>();
+			legs = legList.ToList<Leg2>();
+			zoneDistances = distances.ToList<ZoneDistance2>();
 		}
 
 		/// <summary>
@@ -95,9 +95,9 @@ namespace Routing
 		/// <summary>
 		/// Takes the caller's list itself, not a copy.
 		/// </summary>
-		internal void SetNotices(List<ZoneDistance2> a)
+		internal void SetNotices(List<ZoneDistance2> notices)
 		{
-			zoneDistances = a;
+			zoneDistances = notices;
 		}
 
 		private readonly List<Leg2> legs;

@@ -155,11 +155,11 @@ namespace Routing {
     /// One attribute name is routed to Comment instead of the map, matched case-insensitively;
     /// every other name goes to Properties.
     /// </summary>
-    public void SetProperty(String a, String b) {
-      if (a.Equals(ResourceStrings.GetString(36987), System.StringComparison.InvariantCultureIgnoreCase)) {
-        Comment = b;
+    public void SetProperty(String name, String value) {
+      if (name.Equals(ResourceStrings.GetString(36987), System.StringComparison.InvariantCultureIgnoreCase)) {
+        Comment = value;
       } else {
-        Properties.SetValue(a, b);
+        Properties.SetValue(name, value);
       }
     }
 

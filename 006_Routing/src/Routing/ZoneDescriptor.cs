@@ -11,13 +11,13 @@ namespace Routing
         private IEnumerable<ItemSequence> areas;
         public IEnumerable<ItemSequence> Areas { get { return areas; } private set { areas = value; } }
 
-        internal ZoneDescriptor(Zone a)
+        internal ZoneDescriptor(Zone sourceZone)
         {
-            zone = a;
+            zone = sourceZone;
 
             // Populate Areas
             var areas = new List<ItemSequence>();
-            foreach (var area in a.Areas)
+            foreach (var area in sourceZone.Areas)
             {
                 var destinations = new List<GeoPoint4>();
                 foreach (var destination in area.Vertices)

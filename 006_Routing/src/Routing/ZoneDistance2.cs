@@ -11,10 +11,10 @@ namespace Routing
         /// Pairs a zone with a distance; the distance is stored as given, with no unit or range
         /// check.
         /// </summary>
-        internal ZoneDistance2(Zone a, double b)
+        internal ZoneDistance2(Zone zone, double distance)
         {
-            Zone = a;
-            Distance = b;
+            Zone = zone;
+            Distance = distance;
         }
     }
 }
