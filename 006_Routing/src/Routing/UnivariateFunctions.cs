@@ -24,8 +24,7 @@ namespace Routing {
 
             // The returned function ignores x.
             closure.Value = value;
-            Transform function = new Transform(closure.Evaluate);
-            return function;
+            return new Transform(closure.Evaluate);
         }
 
         public static Transform Add(Transform first, Transform second)
@@ -35,8 +34,7 @@ namespace Routing {
             // invoked.
             closure.First = first;
             closure.Second = second;
-            Transform function = new Transform(closure.Evaluate);
-            return function;
+            return new Transform(closure.Evaluate);
         }
 
         /// <summary>
@@ -47,16 +45,14 @@ namespace Routing {
             ScaleClosure closure = new ScaleClosure();
             closure.Factor = factor;
             closure.Function = function;
-            Transform result = new Transform(closure.Evaluate);
-            return result;
+            return new Transform(closure.Evaluate);
         }
 
         public static Transform Negate(Transform function)
         {
             NegateClosure closure = new NegateClosure();
             closure.Function = function;
-            Transform result = new Transform(closure.Evaluate);
-            return result;
+            return new Transform(closure.Evaluate);
         }
 
         public static Transform Subtract(Transform first, Transform second)
@@ -64,8 +60,7 @@ namespace Routing {
             DifferenceClosure closure = new DifferenceClosure();
             closure.First = first;
             closure.Second = second;
-            Transform function = new Transform(closure.Evaluate);
-            return function;
+            return new Transform(closure.Evaluate);
         }
 
         /// <summary>
@@ -77,8 +72,7 @@ namespace Routing {
             CompositionClosure closure = new CompositionClosure();
             closure.Outer = outer;
             closure.Inner = inner;
-            Transform function = new Transform(closure.Evaluate);
-            return function;
+            return new Transform(closure.Evaluate);
         }
 
         [System.Serializable]
@@ -149,8 +143,7 @@ namespace Routing {
             internal double Evaluate(double x)
             {
                 double inner = Inner.Invoke(x);
-                double outer = Outer.Invoke(inner);
-                return outer;
+                return Outer.Invoke(inner);
             }
         }
     }

@@ -362,9 +362,7 @@ namespace Routing
             // "DMS".
             format = format.Trim().ToUpper();
 
-            var e = _value;
-
-            var num = e.GetValueOrDefault();
+            var num = _value.GetValueOrDefault();
 
             switch (format)
             {

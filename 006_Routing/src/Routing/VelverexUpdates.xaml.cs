@@ -233,7 +233,7 @@ namespace Routing
             get => this.cancelling;
             set
             {
-                bool e = base.SetProperty(ref this.cancelling, value,
+                base.SetProperty(ref this.cancelling, value,
                     ResourceStrings.GetString(8941));
             }
         }
@@ -259,7 +259,7 @@ namespace Routing
             get => this.progressDescription;
             set
             {
-                bool e = base.SetProperty(ref this.progressDescription, value,
+                base.SetProperty(ref this.progressDescription, value,
                     ResourceStrings.GetString(8987));
             }
         }
@@ -299,7 +299,7 @@ namespace Routing
             get => this.lastUpdateDescription;
             set
             {
-                bool e = base.SetProperty(ref this.lastUpdateDescription, value,
+                base.SetProperty(ref this.lastUpdateDescription, value,
                     ResourceStrings.GetString(9105));
             }
         }
@@ -309,7 +309,7 @@ namespace Routing
             get => this.currentProgressPercentage;
             set
             {
-                bool e = base.SetProperty(ref this.currentProgressPercentage, value,
+                base.SetProperty(ref this.currentProgressPercentage, value,
                     ResourceStrings.GetString(9148)); 
             }
         }

@@ -527,8 +527,7 @@ namespace Routing
 
         private bool ValidateVmFile(string original)
         {
-            bool fileIsValid = VesselSpecification.IsValidVmXml(original);
-            return fileIsValid;
+            return VesselSpecification.IsValidVmXml(original);
         }
     }
 }

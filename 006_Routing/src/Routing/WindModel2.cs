@@ -537,8 +537,7 @@ namespace Routing {
             try {
                 // Searches the range 0 to 25 against the draft as the target. Any failure is
                 // rethrown as a module exception with the inner message appended.
-                double optimumX = gs.SolveForTarget(0, 25, draft, true);
-                return optimumX;
+                return gs.SolveForTarget(0, 25, draft, true);
 
             } catch (Exception ex) {
                 throw new PropulsionModuleException(ResourceStrings.GetString(401422) + ex.Message);
@@ -548,8 +547,7 @@ namespace Routing {
         private double GetResult(double result) {
             double speed, angle;
             ComputeResultantVector(Vr, W, result, WindCx, out speed, out angle);
-            double depth = ComputeResistance(Vav, Vr, Qav, Qr, speed, angle);
-            return depth;
+            return ComputeResistance(Vav, Vr, Qav, Qr, speed, angle);
         }
 
         /// <summary>

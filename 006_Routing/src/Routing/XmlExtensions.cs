@@ -41,8 +41,7 @@ namespace Routing
             {
                 // Only the local name is kept, so two attributes that differ only by namespace
                 // will clash and make the XElement constructor throw.
-                XAttribute cloneAttrib = new XAttribute(attrib.Name.LocalName, attrib.Value);
-                return cloneAttrib;
+                return new XAttribute(attrib.Name.LocalName, attrib.Value);
             }
 
             return null;
