@@ -53,24 +53,24 @@ namespace Routing
         /// parameters, with a new grid-description section.
         /// </summary>
         public static VolumeImage Create(
-          VolumeImage a,
-          Chunk b,
-          double[,] c)
+          VolumeImage source,
+          Chunk shape,
+          double[,] values)
         {
           // The frame and header objects are shared with the source record, not cloned. The
           // section-flag update and length recalculation below therefore also change the source
           // record.
           VolumeImage image = new VolumeImage()
           {
-            Frame = a.Frame,
-            Info = a.Info,
-            Shape = b
+            Frame = source.Frame,
+            Info = source.Info,
+            Shape = shape
           };
-          Header header = a.Data.Header;
+          Header header = source.Data.Header;
           // Packing reuses the source record's binary scale, reference value, bit width and
           // packing mode, and the decimal scale from its header. The new grid is packed to the
           // same precision as the original, and the encoder decides whether a mask is needed.
-          image.Data = RasterCodec.EncodeBlock(c, out image.Mask, a.Info.DecimalScale, header.BinaryScale, header.ReferenceValue, header.BitsPerValue, header.Packing);
+          image.Data = RasterCodec.EncodeBlock(values, out image.Mask, source.Info.DecimalScale, header.BinaryScale, header.ReferenceValue, header.BitsPerValue, header.Packing);
           // 128 sets the flag for the grid description section and 64 the flag for a presence
           // mask. The mask flag is set only when the encoder produced a mask, so flags and
           // sections stay consistent.
@@ -124,7 +124,7 @@ namespace Routing
           IEnumerable<bool> measurementFlags = mask != null ? mask.EnumerateSamples() : (IEnumerable<bool>) null;
           // Scales are narrowed to short and passed on to the decoder, which applies reference
           // value, binary scale and decimal scale to each packed value.
-          return (IEnumerable<double>) SampleDecoder.Decode(bytes, bitsPerValue, (short) binaryScale, (short) decimalScale, referenceValue, measurementFlags);
+          return SampleDecoder.Decode(bytes, bitsPerValue, (short) binaryScale, (short) decimalScale, referenceValue, measurementFlags);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Routing
               // The return value of MoveNext is not checked. If fewer samples decode than columns
               // × rows, the later cells receive whatever Current yields after the end.
               enumerator.MoveNext();
-              numArray[column, index] = (double) enumerator.Current;
+              numArray[column, index] = enumerator.Current;
             }
           }
           return numArray;
