@@ -229,7 +229,7 @@ namespace Routing
             return new SphericalPolygon(points);
         }
 
-        public List<GeoPoint> SampleEdges(Length2 a)
+        public List<GeoPoint> SampleEdges(Length2 tolerance)
         {
             int count = edges.Count;
 
@@ -239,7 +239,7 @@ namespace Routing
             {
                 GeoRegion previous = edges[i <= 0 ? count - 1 : i - 1];
 
-                previous.AddInterpolatedPoints(ref points, edges[i].Start, a);
+                previous.AddInterpolatedPoints(ref points, edges[i].Start, tolerance);
             }
 
             return points;

@@ -89,15 +89,15 @@ namespace Routing
                 return;
             }
 
-            System.Xml.Linq.XAttribute a = version.Attribute("sequence");
+            System.Xml.Linq.XAttribute sequenceAttribute = version.Attribute("sequence");
 
-            if (a == null)
+            if (sequenceAttribute == null)
             {
                 // Sequence is mandatory; the other elements are optional.
                 throw new InvalidDataException("Version file does not contain 'sequence' attribute");
             }
 
-            Sequence = (int)a;
+            Sequence = (int)sequenceAttribute;
             // Missing string elements cast to null, replacing the empty-string defaults.
             WeekNumber = (string)version.Element("C_YEARWK");
             Message = (string)version.Element("MSG");
@@ -110,19 +110,19 @@ namespace Routing
             VesselName = (string)version.Element("VSNAME");
             IMO = (string)version.Element("IMO");
 
-            var c = version.Element("C_DVD_ID");
+            var dvdIdElement = version.Element("C_DVD_ID");
 
-            if (c != null)
+            if (dvdIdElement != null)
             {
-                DvdWeekNumber = (string)c;
+                DvdWeekNumber = (string)dvdIdElement;
             }
 
             // Left absent, the field keeps 0 and ToXElement omits it again.
-            var m = version.Element("MAX_ATTACHMENT_SIZE_KB"); // returns null if not found
+            var maxAttachmentSizeElement = version.Element("MAX_ATTACHMENT_SIZE_KB"); // returns null if not found
 
-            if (m != null)
+            if (maxAttachmentSizeElement != null)
             {
-                MaxAttachmentSizeKB = (int)m;
+                MaxAttachmentSizeKB = (int)maxAttachmentSizeElement;
             }
         }
 
@@ -182,7 +182,7 @@ namespace Routing
                 throw new InvalidDataException("Sequence is not set");
             }
 
-            System.Xml.Linq.XElement e = new System.Xml.Linq.XElement("version",
+            System.Xml.Linq.XElement element = new System.Xml.Linq.XElement("version",
                 new System.Xml.Linq.XAttribute("sequence", sequence),
                 new System.Xml.Linq.XAttribute("schemaVersion", 1),
                 new System.Xml.Linq.XElement("C_YEARWK", weekNumber),
@@ -196,7 +196,7 @@ namespace Routing
 
             if (HasDvdWeekNumber)
             {
-                e.Add(new System.Xml.Linq.XElement("C_DVD_ID", dvdWeekNumber));
+                element.Add(new System.Xml.Linq.XElement("C_DVD_ID", dvdWeekNumber));
             }
 
             // Only write 'MAX_ATTACHMENT_SIZE_KB' if it is a positive value - otherwise leave out and as default value 
@@ -206,10 +206,10 @@ namespace Routing
             {
                 // Zero or negative values are omitted, matching PopulateFromElement, which leaves
                 // the field unchanged when the element is missing.
-                e.Add(new System.Xml.Linq.XElement("MAX_ATTACHMENT_SIZE_KB", maxAttachmentSizeKB));
+                element.Add(new System.Xml.Linq.XElement("MAX_ATTACHMENT_SIZE_KB", maxAttachmentSizeKB));
             }
 
-            return e;
+            return element;
         }
 
         public void SaveTo(Stream file)

@@ -459,7 +459,7 @@ namespace Routing
 		/// Wednesday at 15:30 becomes the Sunday three days earlier at 00:00, and a Sunday keeps
 		/// its own date. Every cached week file is keyed by this week start.
 		/// </summary>
-		DateTime TrimDateToStart(DateTime d) => d.AddDays(-(int)d.DayOfWeek).Date;
+		DateTime TrimDateToStart(DateTime date) => date.AddDays(-(int)date.DayOfWeek).Date;
 
 		async Task<IEnumerable<VesselInfo>> GetVesselListAsync(CancellationToken ct)
 		{

@@ -17,17 +17,17 @@ namespace Routing
         /// length is kept as read.
         /// </summary>
         internal VolumeImage(
-          Extent a,
-          TimeSeriesHeader b,
-          Chunk c,
-          BitMask d,
-          Payload e)
+          Extent frame,
+          TimeSeriesHeader info,
+          Chunk shape,
+          BitMask mask,
+          Payload data)
         {
-          this.Frame = a;
-          this.Info = b;
-          this.Shape = c;
-          this.Mask = d;
-          this.Data = e;
+          this.Frame = frame;
+          this.Info = info;
+          this.Shape = shape;
+          this.Mask = mask;
+          this.Data = data;
         }
 
         /// <summary>
@@ -35,11 +35,11 @@ namespace Routing
         /// the real total length from the supplied sections.
         /// </summary>
         public VolumeImage(
-          TimeSeriesHeader a,
-          Chunk b,
-          BitMask c,
-          Payload d)
-          : this(new Extent(0U, 1), a, b, c, d)
+          TimeSeriesHeader info,
+          Chunk shape,
+          BitMask mask,
+          Payload data)
+          : this(new Extent(0U, 1), info, shape, mask, data)
         {
           this.RecalculateSize();
         }

@@ -32,16 +32,16 @@ namespace Routing
 
 			// A missing steps or eta element, empty text or an unparsable value all leave eta as
 			// null rather than failing the load.
-			var e = doc.Root.Element("steps")?.Element("eta");
+			var etaElement = doc.Root.Element("steps")?.Element("eta");
 			eta = null;
-			if (e != null)
+			if (etaElement != null)
 			{
-				if (!StringExtensions.IsEmptyText(e.Value))
+				if (!StringExtensions.IsEmptyText(etaElement.Value))
 				{
-					DateTimeOffset o;
-					if (DateTimeOffset.TryParse(e.Value, out o))
+					DateTimeOffset parsedEta;
+					if (DateTimeOffset.TryParse(etaElement.Value, out parsedEta))
 					{
-						eta = o;
+						eta = parsedEta;
 					}
 				}   
 			}
@@ -49,20 +49,20 @@ namespace Routing
 			foreach (var wpElem in doc.Root.Elements("waypoint"))
 			{
 				string section;
-				Waypoint4 w = ParseWaypoint(wpElem, out section);
+				Waypoint4 waypoint = ParseWaypoint(wpElem, out section);
 				if (result.ContainsKey(section))
 				{
 					var wpList = result[section];
-					w.Id = wpList.Count;
-					wpList.Add(w);
+					waypoint.Id = wpList.Count;
+					wpList.Add(waypoint);
 				}
 				else
 				{
-					w.Id = 0;
+					waypoint.Id = 0;
 
 					result.Add(
 						section,
-						new List<Waypoint4>() { w });
+						new List<Waypoint4>() { waypoint });
 				}
 			}
 
@@ -99,12 +99,12 @@ namespace Routing
 			var speedElem = p.Element("speed");
 			if (speedElem != null)
 			{
-				Angle3 s = Angle3.FromDegrees((double)speedElem);
-				if (s.IsValid)
+				Angle3 speed = Angle3.FromDegrees((double)speedElem);
+				if (speed.IsValid)
 				{
-					if (Angle3.GreaterThan(s, Angle3.Zero))
+					if (Angle3.GreaterThan(speed, Angle3.Zero))
 					{
-						result.Leg.Speed = s;
+						result.Leg.Speed = speed;
 						result.Leg.SpeedFixed = true;
 					}
 				}
