@@ -132,43 +132,42 @@ namespace Routing
         /// </summary>
         public int EstimateDownloadCost(IEnumerable<string> files)
         {
-            int num = 0;
-            foreach (var item in files)
+            int cost = 0;
+            foreach (var file in files)
             {
-                var text = item;
-                if (!File.Exists(GetLocalPath(text)))
+                if (!File.Exists(GetLocalPath(file)))
                 {
-                    if (text.Contains(ResourceStrings.GetString(3075)))
+                    if (file.Contains(ResourceStrings.GetString(3075)))
                     {
-                        num += 500;
+                        cost += 500;
                     }
-                    else if (text.Contains(ResourceStrings.GetString(3158)))
+                    else if (file.Contains(ResourceStrings.GetString(3158)))
                     {
-                        num += 10;
+                        cost += 10;
                     }
 
                     // This check is not chained to the ones above, so a name matching both markers
                     // is charged twice.
-                    if (text.Contains(ResourceStrings.GetString(2558)))
+                    if (file.Contains(ResourceStrings.GetString(2558)))
                     {
-                        int num2 = 1;
-                        if (text.Contains(ResourceStrings.GetString(3167)))
+                        int weight = 1;
+                        if (file.Contains(ResourceStrings.GetString(3167)))
                         {
-                            num2 = 7;
+                            weight = 7;
                         }
-                        else if (text.Contains(ResourceStrings.GetString(3184)))
+                        else if (file.Contains(ResourceStrings.GetString(3184)))
                         {
-                            num2 = 3;
+                            weight = 3;
                         }
 
                         // Per-duration weight times a base of 42, e.g. a match on the 3167 marker
                         // adds 42 * 7 = 294.
-                        num += 42 * num2;
+                        cost += 42 * weight;
                     }
                 }
             }
 
-            return num;
+            return cost;
         }
 
         /// <summary>
@@ -177,22 +176,22 @@ namespace Routing
         /// </summary>
         public static string FormatByteSize(int size)
         {
-            string[] array = new string[3]
+            string[] units = new string[3]
             {
                 ResourceStrings.GetString(3201),
                 ResourceStrings.GetString(3206),
                 ResourceStrings.GetString(3211)
             };
-            double num = size;
-            string text = null;
-            for (int i = 0; i < array.Length; i++)
+            double value = size;
+            string unit = null;
+            for (int i = 0; i < units.Length; i++)
             {
-                text = array[i];
+                unit = units[i];
                 // On the last unit or once the value is 1024 or less, the loop keeps the current
                 // unit and does not divide again.
-                if (i >= array.Length - 1 || !(num > 1024.0))
+                if (i >= units.Length - 1 || !(value > 1024.0))
                 {
-                    if (num <= 1024.0)
+                    if (value <= 1024.0)
                     {
                         break;
                     }
@@ -200,10 +199,10 @@ namespace Routing
                     continue;
                 }
 
-                num /= 1024.0;
+                value /= 1024.0;
             }
 
-            return string.Format(CultureInfo.InvariantCulture, ResourceStrings.GetString(3216), num, text);
+            return string.Format(CultureInfo.InvariantCulture, ResourceStrings.GetString(3216), value, unit);
         }
 
         /// <summary>
@@ -298,7 +297,7 @@ namespace Routing
         /// </summary>
         public async Task<bool> DownloadFileAsync(string url, CancellationToken cancellationToken, string authToken)
         {
-            int num = 5;
+            int attemptsLeft = 5;
             string localPath = GetLocalPath(url);
             if (File.Exists(localPath))
             {
@@ -348,7 +347,7 @@ namespace Routing
                 }
                 catch (Exception)
                 {
-                    if (--num > 0)
+                    if (--attemptsLeft > 0)
                     {
                         continue;
                     }
@@ -436,33 +435,33 @@ namespace Routing
         /// </summary>
         private DateTime? GetValidTime(string path)
         {
-            string[] array = Path.GetFileNameWithoutExtension(path).Split('_');
-            if (array.Length != 3)
+            string[] parts = Path.GetFileNameWithoutExtension(path).Split('_');
+            if (parts.Length != 3)
             {
                 return null;
             }
 
-            var text = array[1];
-            if (!text.Contains('+'))
+            var timePart = parts[1];
+            if (!timePart.Contains('+'))
             {
                 return null;
             }
 
-            string[] array2 = text.Split('+');
-            if (array2.Length != 2)
+            string[] timeParts = timePart.Split('+');
+            if (timeParts.Length != 2)
             {
                 return null;
             }
 
-            var dateTime = ParseFileDate(array2.First(), "");
+            var dateTime = ParseFileDate(timeParts.First(), "");
             if (!dateTime.HasValue)
             {
                 return null;
             }
 
-            var s = array2.Last().Replace(ResourceStrings.GetString(3494), string.Empty);
+            var hoursText = timeParts.Last().Replace(ResourceStrings.GetString(3494), string.Empty);
             var hours = 0;
-            if (!int.TryParse(s, out hours))
+            if (!int.TryParse(hoursText, out hours))
             {
                 return null;
             }
@@ -475,38 +474,33 @@ namespace Routing
         /// </summary>
         private DateTime? GetIssueTime(string path)
         {
-            string[] array = Path.GetFileNameWithoutExtension(path).Split('_');
-            DateTime? result;
-            if (array.Length != 3)
+            string[] parts = Path.GetFileNameWithoutExtension(path).Split('_');
+            if (parts.Length != 3)
             {
-                result = null;
-                return result;
+                return null;
             }
 
-            string text = array[1];
-            if (!text.Contains('+'))
+            string timePart = parts[1];
+            if (!timePart.Contains('+'))
             {
-                result = null;
-                return result;
+                return null;
             }
 
-            string[] array2 = text.Split('+');
-            if (array2.Length != 2)
+            string[] timeParts = timePart.Split('+');
+            if (timeParts.Length != 2)
             {
-                result = null;
-                return result;
+                return null;
             }
 
-            var s = array2.First();
-            return ParseFileDate(s, "");
+            return ParseFileDate(timeParts.First(), "");
         }
 
         private string GetGroupKey(string path)
         {
-            string[] array = Path.GetFileNameWithoutExtension(path).Split('_');
-            if (array.Length == 3)
+            string[] parts = Path.GetFileNameWithoutExtension(path).Split('_');
+            if (parts.Length == 3)
             {
-                return array.Last();
+                return parts.Last();
             }
 
             return string.Empty;
