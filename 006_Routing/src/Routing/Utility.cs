@@ -362,26 +362,26 @@ namespace Routing
             // "DMS".
             format = format.Trim().ToUpper();
 
-            var num = _value.GetValueOrDefault();
+            var degrees = _value.GetValueOrDefault();
 
             switch (format)
             {
                 case "D":
-                    return string.Format(provider, ResourceStrings.GetString(382645), num);
+                    return string.Format(provider, ResourceStrings.GetString(382645), degrees);
                 case "DM":
                     {
                         // Degrees are truncated toward zero and minutes are made positive. For
                         // example, 12.5 gives 750 % 60 = 30, which formats as 12 and 30. An input
                         // of -12.5 gives -12 and 30, so the sign appears only on the degrees, or on
                         // the minutes when the degrees are zero.
-                        var num2 = Math.Abs(num * 60.0 % 60.0);
+                        var minutes = Math.Abs(degrees * 60.0 % 60.0);
 
-                        var num3 = (int)num;
-                        if (num3 == 0 && num < 0.0)
+                        var wholeDegrees = (int)degrees;
+                        if (wholeDegrees == 0 && degrees < 0.0)
                         {
-                            num2 = -num2;
+                            minutes = -minutes;
                         }
-                        return string.Format(provider, ResourceStrings.GetString(382666), num3, num2);
+                        return string.Format(provider, ResourceStrings.GetString(382666), wholeDegrees, minutes);
                     }
                 case "DMS":
                     {
@@ -389,31 +389,31 @@ namespace Routing
                         // example, 12.5125 gives 750.75 total minutes; (int)750.75 / 60 = 12.5,
                         // and 0.0125 * 3600 = 45. The minutes are (int)|750.75 % 60| = 30, so the
                         // result is 12, 30, 45.
-                        var num4 = Math.Abs(num - (int)(num * 60.0) / 60.0) * 3600.0;
-                        double num5 = (int)Math.Abs(num * 60.0 % 60.0);
+                        var seconds = Math.Abs(degrees - (int)(degrees * 60.0) / 60.0) * 3600.0;
+                        double minutes = (int)Math.Abs(degrees * 60.0 % 60.0);
 
-                        var num6 = (int)num;
-                        if (num6 == 0 && num < 0.0)
+                        var wholeDegrees = (int)degrees;
+                        if (wholeDegrees == 0 && degrees < 0.0)
                         {
-                            if (num5 != 0.0)
+                            if (minutes != 0.0)
                             {
-                                num5 = -num5;
+                                minutes = -minutes;
                             }
                             else
                             {
-                                num4 = -num4;
+                                seconds = -seconds;
                             }
                         }
-                        return string.Format(provider, ResourceStrings.GetString(382703), num6, num5, num4);
+                        return string.Format(provider, ResourceStrings.GetString(382703), wholeDegrees, minutes, seconds);
                     }
                 case "D+":
                     // Negative values get "S" and zero or positive values get "N". The magnitude
                     // is passed as an Angle4, not as a double.
-                    return string.Format(provider, ResourceStrings.GetString(382756), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382756), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DM+":
-                    return string.Format(provider, ResourceStrings.GetString(382775), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382775), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DMS+":
-                    return string.Format(provider, ResourceStrings.GetString(382794), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382794), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DC":
                     return ToDms().ToString("D", provider);
                 case "DMC":
@@ -424,7 +424,7 @@ namespace Routing
                     // Any other code is used as a composite format string with the degree value as
                     // argument 0. Because it has already been upper-cased, case-sensitive custom
                     // specifiers are altered.
-                    return string.Format(provider, format, num);
+                    return string.Format(provider, format, degrees);
             }
         }
         public double Degrees => ValueIn(Severity2.None);
@@ -447,7 +447,7 @@ namespace Routing
         /// <summary>
         /// Using 6400 mils per circle, 1 mil is 0.05625 degrees.
         /// </summary>
-        private const double DegreesPerMil = 360.0 / 6400.0;
+        private const double DegreesPerMil = DegreesPerCircle / MilsPerCircle;
 
         private const double ArcminutesPerCircle = 21600.0;
 
