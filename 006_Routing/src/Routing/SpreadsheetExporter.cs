@@ -145,16 +145,16 @@ namespace Routing
 			// The cast truncates toward zero, so negative values give negative degrees and minutes
 			// that are flipped below.
 			int degrees = (int)value;
-			double num = (value - degrees) * 60.0;
+			double minutes = (value - degrees) * 60.0;
 			// Zero and positive values take the north or east branch; NaN falls into the negative
 			// branch.
 			if (!(value >= 0.0))
 			{
 				degrees = -degrees;
-				num = -num;
-				return (string.Format(ResourceStrings.GetString(114142), degrees, num.ToString(ResourceStrings.GetString(114165), CultureInfo.InvariantCulture), isLatitude ? ResourceStrings.GetString(2789) : (ResourceStrings.GetString(109621))));
+				minutes = -minutes;
+				return (string.Format(ResourceStrings.GetString(114142), degrees, minutes.ToString(ResourceStrings.GetString(114165), CultureInfo.InvariantCulture), isLatitude ? ResourceStrings.GetString(2789) : (ResourceStrings.GetString(109621))));
 			}
-			return (string.Format(ResourceStrings.GetString(114142), degrees, num.ToString(ResourceStrings.GetString(114165), CultureInfo.InvariantCulture), isLatitude ? ResourceStrings.GetString(109618) : (ResourceStrings.GetString(2797))));
+			return (string.Format(ResourceStrings.GetString(114142), degrees, minutes.ToString(ResourceStrings.GetString(114165), CultureInfo.InvariantCulture), isLatitude ? ResourceStrings.GetString(109618) : (ResourceStrings.GetString(2797))));
 		}
 	}
 }

@@ -386,13 +386,13 @@ namespace Routing
 				return null;
 			}
 			// The mask holds one bit per value.
-			int num = 1;
-			int unusedBits = CalculateUnusedBits(num * width * height);
-			byte[] array = BitSequences.EnumerateInterleavedBytes(mask.Bytes, num, offset, width, height, rowLength).ToArray();
+			int bitsPerValue = 1;
+			int unusedBits = CalculateUnusedBits(bitsPerValue * width * height);
+			byte[] bytes = BitSequences.EnumerateInterleavedBytes(mask.Bytes, bitsPerValue, offset, width, height, rowLength).ToArray();
 			SectionHeader header = mask.Header;
-			header.Length = SectionHeader.Size + (uint)array.Length;
+			header.Length = SectionHeader.Size + (uint)bytes.Length;
 			header.UnusedBits = (byte)unusedBits;
-			return new BitMask(header, array, width, height, shape.GetResolution());
+			return new BitMask(header, bytes, width, height, shape.GetResolution());
 		}
 
 		private static Payload ExtractPayload(Payload payload, BitMask mask, Chunk chunk, short noDataValue, int valueSize, int width, int height, int rowLength, int offset, Dictionary<int, int> maskOffsets)
@@ -409,11 +409,11 @@ namespace Routing
 				int maskOffset = maskOffsets[offset];
 				source = BitSequences.EnumerateByteTranspose(payload.Bytes, valueSize, offset, maskOffset, width, height, rowLength, mask.Bytes);
 			}
-			byte[] array = source.ToArray();
+			byte[] bytes = source.ToArray();
 			Header header = payload.Header;
-			header.Length = Header.Size + (uint)array.Length;
+			header.Length = Header.Size + (uint)bytes.Length;
 			header.UnusedBits = (byte)unusedBits;
-			return new Payload(header, array);
+			return new Payload(header, bytes);
 		}
 
 		private static int CalculateUnusedBits(int bitCount)
