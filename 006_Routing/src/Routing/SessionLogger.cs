@@ -33,16 +33,16 @@ namespace Routing
 			// Each public method locks syncRoot, so calls from several threads do not interleave
 			// in the buffer.
 			object @lock = this.syncRoot;
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				this.AppendTimestamp();
 				this.buffer.AppendLine(message);
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
@@ -62,16 +62,16 @@ namespace Routing
 		public void LogBlankLine()
 		{
 			object @lock = this.syncRoot;
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				this.AppendTimestamp();
 				this.buffer.AppendLine("Start of Backtrace:");
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
@@ -81,10 +81,10 @@ namespace Routing
 		public void LogException(Exception ex)
 		{
 			object @lock = this.syncRoot;
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				this.AppendTimestamp();
 				this.buffer.Append("Dump: ");
 				using (new CultureScope())
@@ -94,7 +94,7 @@ namespace Routing
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
@@ -104,10 +104,10 @@ namespace Routing
 		public void Flush()
 		{
 			object @lock = this.syncRoot;
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				this.buffer.AppendLine();
 				this.buffer.Append("Session End: ");
 				this.buffer.Append(ResourceStrings.GetString(39014));
@@ -118,7 +118,7 @@ namespace Routing
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
