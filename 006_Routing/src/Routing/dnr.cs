@@ -3,8 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
-using XMLText = System.String;
-using YString = System.String;
 using System;
 using ceTe.DynamicPDF;
 using ceTe.DynamicPDF.Merger;
@@ -38,17 +36,17 @@ WaypointFields = ReadFields(root.Element(ResourceStrings.GetString(70720)), true
 ChecklistFields = ReadFields(checklistElement, false);checklistFieldsTitle = GetAttribute(checklistElement, ResourceStrings.GetString(27593));
 // Casting a missing attribute to string yields null. That null is replaced with an empty string
 // just below.
-checklistFieldsSubtitle = GetAttribute(checklistElement, ResourceStrings.GetString(70703));versionText = (XMLText)root.Attribute(ResourceStrings.GetString(70780));
+checklistFieldsSubtitle = GetAttribute(checklistElement, ResourceStrings.GetString(70703));versionText = (string)root.Attribute(ResourceStrings.GetString(70780));
 // VersionText and Author read the fields just assigned, so after this check neither is ever null.
-author = (XMLText)root.Attribute(ResourceStrings.GetString(70803));if (VersionText == null)
+author = (string)root.Attribute(ResourceStrings.GetString(70803));if (VersionText == null)
 {versionText = string.Empty;}if (Author == null)
-{author = string.Empty;}}public static MissionForm ParseXml(YString xml)
-{return new MissionForm(XElement.Parse(xml));}public static MissionForm LoadFile(YString path)
-{return new MissionForm(XElement.Load(path));}private YString GetAttribute
-(XElement element, YString name)
+{author = string.Empty;}}public static MissionForm ParseXml(string xml)
+{return new MissionForm(XElement.Parse(xml));}public static MissionForm LoadFile(string path)
+{return new MissionForm(XElement.Load(path));}private string GetAttribute
+(XElement element, string name)
 {if (element == null)
 {return string.Empty;}XAttribute attribute = element.Attribute(name);if (attribute == null)
-{return string.Empty;}return (YString)attribute;}internal static MissionForm FromZipEntry(ZipArchiveEntry entry)
+{return string.Empty;}return (string)attribute;}internal static MissionForm FromZipEntry(ZipArchiveEntry entry)
 {Stream stream = entry.Open();try{return new MissionForm(XElement.Load(stream));}finally{if (stream != null)
 {stream.Dispose();}}}private List<MissionField> ReadFields(XElement element, bool promptsOnly = false)
 {List<MissionField> fields = new List<MissionField>();if (element != null)
@@ -58,18 +56,18 @@ author = (XMLText)root.Attribute(ResourceStrings.GetString(70803));if (VersionTe
 }else if (name == ResourceStrings.GetString(32920))
 {if (!promptsOnly)
 {fields.Add(new TextField(field));}}}}}return fields;}public List<MissionField> RouteFields
-{get{return routeFields;}private set{routeFields = value;}}public YString RouteFieldsTitle
-{get{return routeFieldsTitle;}}public YString RouteFieldsSubtitle
+{get{return routeFields;}private set{routeFields = value;}}public string RouteFieldsTitle
+{get{return routeFieldsTitle;}}public string RouteFieldsSubtitle
 {get{return routeFieldsSubtitle;}}public List<MissionField> WaypointFields
 {get{return waypointFields;}private set{waypointFields = value;}}public List<MissionField> ChecklistFields
-{get{return checklistFields;}private set{checklistFields = value;}}public YString ChecklistFieldsTitle
+{get{return checklistFields;}private set{checklistFields = value;}}public string ChecklistFieldsTitle
 {get{return checklistFieldsTitle;}}
-public YString ChecklistFieldsSubtitle
-{get{return checklistFieldsSubtitle;}}public YString VersionText
-{get{return versionText;}}public YString Author
+public string ChecklistFieldsSubtitle
+{get{return checklistFieldsSubtitle;}}public string VersionText
+{get{return versionText;}}public string Author
 {get{return author;}}}internal class TemplateLibrary2
 {private List<DocumentSource> templates;public TemplateLibrary2
-(YString fileFolder, YString documentFolder)
+(string fileFolder, string documentFolder)
 {Templates = new List<DocumentSource>();
 // A null, empty or nonexistent folder is skipped without error, and only the top directory is
 // searched. The document folder adds both matching files and matching subfolders as sources.
@@ -83,13 +81,13 @@ if (!string.IsNullOrEmpty(fileFolder))
 {get{return templates;}private set{templates = value;}}}internal abstract class MissionField
 {protected MissionField() {}
 }internal class TextField : MissionField
-{private YString text;public
+{private string text;public
 TextField(XElement element)
-{Text = element.Value;}public YString Text
+{Text = element.Value;}public string Text
 {get{return text;}private set{text = value;}}}internal class OptionValue
-{public YString Label;public bool IsChecked;
+{public string Label;public bool IsChecked;
 public bool IsEnabled;private OptionValue
-(YString label)
+(string label)
 {Label = label;
 // Disabled and Checked build values with an empty label. Disabled is never checked, and Checked is
 // always enabled.
@@ -103,7 +101,7 @@ IsChecked = false,
 {return new OptionValue()
 {IsEnabled = true,
 IsChecked = true,
-};}}public static OptionValue Create(YString label)
+};}}public static OptionValue Create(string label)
 {return new OptionValue(label)
 ;}}
 internal class OptionFactory : IPackageResolver
@@ -114,7 +112,7 @@ internal class OptionFactory : IPackageResolver
 /// without affecting other results.
 /// </summary>
 public OptionValue Resolve
-(YString label)
+(string label)
 {return OptionValue.Create(label);}}internal static class PdfLayout
 {public static Page AddBorderlessPage
 (ref MergeDocument document, PageDimensions dimensions)
