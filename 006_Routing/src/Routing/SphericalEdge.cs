@@ -77,13 +77,13 @@ namespace Routing
         public Angle Course => LowerChord;
         public Angle Bearing => LowerChord;
         public Angle FinalBearing => UpperChord;
-        public abstract Angle ChordBetween(Coordinate3 p0, Coordinate3 p1);
-        public abstract Coordinate3 PointAtChord(Coordinate3 p0, Angle p1, Length2 p2);
-        internal abstract Coordinate3 MidpointOf(Coordinate3 p0, Coordinate3 p1);
-        public abstract SphericalEdge ConnectTo(Coordinate3 p0, Coordinate3 p1);
+        public abstract Angle ChordBetween(Coordinate3 start, Coordinate3 end);
+        public abstract Coordinate3 PointAtChord(Coordinate3 origin, Angle bearing, Length2 distance);
+        internal abstract Coordinate3 MidpointOf(Coordinate3 first, Coordinate3 second);
+        public abstract SphericalEdge ConnectTo(Coordinate3 start, Coordinate3 end);
         internal abstract int Depth { get; }
         public abstract OptionState Hemisphere { get; }
-        protected abstract Coordinate3 Antipode(Coordinate3 p0);
+        protected abstract Coordinate3 Antipode(Coordinate3 point);
         protected abstract bool IsAntipodal();
         protected abstract Coordinate3 PointAtLatitude(Angle4 p0);
         protected abstract bool IsCrossingPole { get; }

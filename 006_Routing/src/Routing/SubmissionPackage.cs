@@ -77,9 +77,9 @@ namespace Routing
             }
         }
 
-        internal static bool IsNumberedArchivePart(string str)
+        internal static bool IsNumberedArchivePart(string path)
         {
-            string extension = Path.GetExtension(str);
+            string extension = Path.GetExtension(path);
             if (extension.Equals(ResourceStrings.GetString(3098), StringComparison.InvariantCultureIgnoreCase))
             {
                 return false;
@@ -139,26 +139,26 @@ namespace Routing
             }
         }
 
-        private static bool IsZipNamed(string str)
+        private static bool IsZipNamed(string extension)
         {
             int number;
-            return str.Length == 4 && int.TryParse(str.Substring(1, 3), out number);
+            return extension.Length == 4 && int.TryParse(extension.Substring(1, 3), out number);
         }
 
-        private static bool IsZipNamedDateTime(string str)
+        private static bool IsZipNamedDateTime(string path)
         {
-            var extension = Path.GetExtension(str);
-            return Path.GetFileNameWithoutExtension(str).Length == 8 && IsZipNamed(extension);
+            var extension = Path.GetExtension(path);
+            return Path.GetFileNameWithoutExtension(path).Length == 8 && IsZipNamed(extension);
         }
 
-        private static bool IsFolder(string str)
+        private static bool IsFolder(string path)
         {
 
-            if (string.IsNullOrWhiteSpace(str))
+            if (string.IsNullOrWhiteSpace(path))
             {
                 return false;
             }
-            FileAttributes attr = File.GetAttributes(str);
+            FileAttributes attr = File.GetAttributes(path);
             return (attr & FileAttributes.Directory) == FileAttributes.Directory;
         }
 
