@@ -284,7 +284,7 @@ namespace Routing
         public static Zone2 ParseZone(XElement zoneElement)
         {
             var intersectionElements = zoneElement.Descendants("rzgi_intersection");
-            var x = zoneElement.Attribute("rz_guid").Value;
+            var zoneGuid = zoneElement.Attribute("rz_guid").Value;
             var addr = zoneElement.Attribute("rz_address").Value;
             var product = zoneElement.Attribute("rz_product").Value;
             var type = zoneElement.Attribute("rz_type").Value;
@@ -304,7 +304,7 @@ namespace Routing
             {
                 Address = addr,
                 Product = product,
-                Name = x,
+                Name = zoneGuid,
                 Type = type,
                 Color = Color.FromRgb(r, g, b),                
                 DistanceInZone = Length2.FromNullable(distanceInZone),

@@ -68,26 +68,26 @@ namespace Routing
 				if ((att != null) && ((bool)att))
 				{
 					// The figure is in nautical miles, so 12.5 in the attribute becomes 12.5 NM.
-					var d = Length2.Multiply(Convert.ToDouble(e.Attribute("DistanceOverGroundNM").Value, CultureInfo.InvariantCulture), Length2.NauticalMile);
+					var distance = Length2.Multiply(Convert.ToDouble(e.Attribute("DistanceOverGroundNM").Value, CultureInfo.InvariantCulture), Length2.NauticalMile);
 					XAttribute timeAtt = e.Attribute("TimeSpentNS");
-					TimeSpan t = TimeSpan.Zero;
+					TimeSpan time = TimeSpan.Zero;
 					if (timeAtt != null)
 					{
 						// A literal NaN time, or no time attribute at all, counts as zero seconds.
 						if (timeAtt.Value != "NaN")
 						{
-							t = TimeSpan.FromSeconds(Convert.ToDouble(e.Attribute("TimeSpentNS").Value, CultureInfo.InvariantCulture));
+							time = TimeSpan.FromSeconds(Convert.ToDouble(e.Attribute("TimeSpentNS").Value, CultureInfo.InvariantCulture));
 						}
 					}
 
-					destinationDistance = Length2.Add(destinationDistance, d);
-					destinationTime = destinationTime + t;
+					destinationDistance = Length2.Add(destinationDistance, distance);
+					destinationTime = destinationTime + time;
 
 					// A missing Name attribute throws here, after this zone has already been added
 					// to the totals.
 					var id = e.Attribute("Name").Value;
 
-					result.Add(new ZoneCrossing(id, d, t));
+					result.Add(new ZoneCrossing(id, distance, time));
 				}
 			}
 

@@ -163,16 +163,16 @@ namespace Routing {
       {
         return new byte[0];
       }
-      List<byte> c = new List<byte>();
-      c.AddRange(wholePart.Generate(reader));
+      List<byte> bytes = new List<byte>();
+      bytes.AddRange(wholePart.Generate(reader));
       // The fraction is optional and has a single digit range, so at most one digit follows the
       // point.
       if (reader.ReadBit())
       {
-        c.Add((byte)'.');
-        c.AddRange(fractionPart.Generate(reader));
+        bytes.Add((byte)'.');
+        bytes.AddRange(fractionPart.Generate(reader));
       }
-      return c.ToArray();
+      return bytes.ToArray();
     }
   }
 
@@ -207,13 +207,13 @@ namespace Routing {
       }
       // The code is an offset from the minimum, so RangeNode(1, 6) reads 0 to 6 and yields 1 to 7,
       // 7 being the marker.
-      long c = reader.ReadIntBits(bitCount) + minimum;
+      long value = reader.ReadIntBits(bitCount) + minimum;
 
-      if (c == rawMarker)
+      if (value == rawMarker)
       {
         return new RawRemainderNode().Generate(reader);
       }
-      return Encoding.UTF8.GetBytes(c.ToString());
+      return Encoding.UTF8.GetBytes(value.ToString());
     }
   }
 
