@@ -171,7 +171,7 @@ namespace Routing {
 		/// </summary>
 		/// <returns></returns>
 		private static List<Routing.SpeedLimitProfile> CreateDefaultProfiles() {
-			List<Routing.SpeedLimitProfile> p = new List<Routing.SpeedLimitProfile>();
+			List<Routing.SpeedLimitProfile> defaults = new List<Routing.SpeedLimitProfile>();
 			// The default tables cover wave heights of 4, 8 and 12 m, each at angles 0, pi/4,
 			// pi/2, 3pi/4 and pi. At 4 m the limit is a flat 15 m/s.
 			Routing.SpeedLimitProfile cp = new Routing.SpeedLimitProfile {WaveHeight = 4};
@@ -180,23 +180,23 @@ namespace Routing {
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(Math.PI / 2, 15));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(3 * Math.PI / 4, 15));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(1 * Math.PI, 15));
-			p.Add(cp);
+			defaults.Add(cp);
 			cp = new Routing.SpeedLimitProfile {WaveHeight = 8};
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(0, 8.5));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(Math.PI / 4, 9.5));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(Math.PI / 2, 10.5));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(3 * Math.PI / 4, 11));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(1 * Math.PI, 11));
-			p.Add(cp);
+			defaults.Add(cp);
 			cp = new Routing.SpeedLimitProfile { WaveHeight = 12 };
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(0, 5));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(Math.PI / 4, 6));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(Math.PI / 2, 7));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(3 * Math.PI / 4, 7.5));
 			cp.SpeedLimitPairs.Add(new Routing.SpeedLimitPair(1 * Math.PI, 7.5));
-			p.Add(cp);
+			defaults.Add(cp);
 
-			return p;
+			return defaults;
 		}
 
 		/// <summary>

@@ -151,13 +151,13 @@ namespace Routing
 			{
 				nodes[rightChild].MarkExists();
 			}
-			GuardedCollection<TItem> c = nodes[index];
+			GuardedCollection<TItem> nodeItems = nodes[index];
 			System.Collections.Generic.List<TItem> list = new System.Collections.Generic.List<TItem>();
-			foreach (TItem item in c)
+			foreach (TItem item in nodeItems)
 			{
-				GeoBox r = item.Pages;
-				bool inLeft = leftBounds.Intersects(r);
-				bool inRight = rightBounds.Intersects(r);
+				GeoBox itemBounds = item.Pages;
+				bool inLeft = leftBounds.Intersects(itemBounds);
+				bool inRight = rightBounds.Intersects(itemBounds);
 				// Items touching both children stay in the parent. All other items are copied to a
 				// child here and removed after the loop, so the collection is not changed while it
 				// is being enumerated.
@@ -180,9 +180,9 @@ namespace Routing
 			}
 			foreach (TItem item2 in list)
 			{
-				bool removed = c.Remove(item2);
+				bool removed = nodeItems.Remove(item2);
 			}
-			c.IsSplit = true;
+			nodeItems.IsSplit = true;
 			// Children are split recursively only when they have child slots of their own.
 			if (leftChild * 2 < MaxTreeSize)
 			{

@@ -302,13 +302,13 @@ namespace Routing
             {
                 // Byte and cell counters are updated with Interlocked because the download calls
                 // run in parallel.
-                var bytes = Interlocked.Add(ref bytesDownloaded, v.BytesRead);
+                Interlocked.Add(ref bytesDownloaded, v.BytesRead);
                 Report();
             }
 
             internal void OnCellDownloaded(PackageItem download)
             {
-                var c = Interlocked.Increment(ref cellsDownloaded);
+                Interlocked.Increment(ref cellsDownloaded);
                 Report();
             }
 
@@ -343,13 +343,13 @@ namespace Routing
 
             internal void OnCellInstalled(PackageItem download)
             {
-                var c = Interlocked.Increment(ref cellsInstalled);
+                Interlocked.Increment(ref cellsInstalled);
 
                 // Each installed cell is counted as either base or update by its version, so the
                 // two counts add up to cellsInstalled.
                 if (download.Version.IsBase)
                 {
-                    var b = Interlocked.Increment(ref baseCellsInstalled);
+                    Interlocked.Increment(ref baseCellsInstalled);
                 }
                 else
                 {

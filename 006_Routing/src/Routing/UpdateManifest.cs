@@ -39,17 +39,17 @@ namespace Routing
                 return;
             }
 
-            var r = XmlExtensions.CloneElement(XDocument.Load(xmlUpdateFile).Root);
-            if (!r.Name.ToString().Equals(ResourceStrings.GetString(65274), StringComparison.InvariantCultureIgnoreCase))
+            var root = XmlExtensions.CloneElement(XDocument.Load(xmlUpdateFile).Root);
+            if (!root.Name.ToString().Equals(ResourceStrings.GetString(65274), StringComparison.InvariantCultureIgnoreCase))
             {
                 throw new FormatException(ResourceStrings.GetString(65315));
             }
             // Set only after the root element name passes the check, so FilterMissing and
             // IsUpToDate act only on a parsed manifest.
             HasMainXmlUpdatesFile = true;
-            CollectMissingFiles(r);
+            CollectMissingFiles(root);
 
-            string timestamp = r?.Attribute(ResourceStrings.GetString(65449))?.Value;
+            string timestamp = root?.Attribute(ResourceStrings.GetString(65449))?.Value;
             if (!string.IsNullOrWhiteSpace(timestamp))
             {
                 // Only a six-character stamp is used: the first four characters are the year, the
