@@ -40,13 +40,13 @@ namespace Routing
 
       // The status view model created above is shared with the main view model, so both see the
       // same instance.
-      var v = new MainViewModel(knowledge, busynessSharer, mercury, Panel.ViewModel, obbebexClassRegister);
-      DataContext = v;
-      WeatherView.ViewModel = v.WeatherViewModel;
-      GaldaNiaView.ViewModel = v.GaldaNiaViewModel;
-      PrirorioUpdateView.ViewModel = v.PrirorioUpdateViewModel;
-      NavAreasView.DataContext = v.NavAreasViewModel;
-      AenpView.DataContext = v.AENPViewModel;
+      var mainViewModel = new MainViewModel(knowledge, busynessSharer, mercury, Panel.ViewModel, obbebexClassRegister);
+      DataContext = mainViewModel;
+      WeatherView.ViewModel = mainViewModel.WeatherViewModel;
+      GaldaNiaView.ViewModel = mainViewModel.GaldaNiaViewModel;
+      PrirorioUpdateView.ViewModel = mainViewModel.PrirorioUpdateViewModel;
+      NavAreasView.DataContext = mainViewModel.NavAreasViewModel;
+      AenpView.DataContext = mainViewModel.AENPViewModel;
 
       // Time changes are delayed by half a second before the galdania view is refreshed.
       _galdaNiaTimeUpdater = new DelayedAction(TimeSpan.FromSeconds(0.5), UpdateGaldaNiaCallback);
