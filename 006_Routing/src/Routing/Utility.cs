@@ -12,17 +12,17 @@ namespace Routing
     public struct Angle4 : IComparable<Angle4>, IEquatable<Angle4>, IFormattable
     {
         private readonly double? _value;
-        internal Angle4(double a)
+        internal Angle4(double degrees)
         {
-            _value = a;
+            _value = degrees;
         }
 
-        internal Angle4(double? a)
+        internal Angle4(double? degrees)
         {
-            _value = a;
+            _value = degrees;
         }
 
-        public Angle4(double a, Severity2 b) : this(UnitToDegrees(b, a))
+        public Angle4(double value, Severity2 unit) : this(UnitToDegrees(unit, value))
         {
         }
 
@@ -30,7 +30,7 @@ namespace Routing
         /// A null input becomes NaN here, not null, so the result is invalid but is not the same as
         /// Unset.
         /// </summary>
-        public Angle4(double? a, Severity2 b) : this(UnitToDegrees(b, a.GetValueOrDefault(double.NaN)))
+        public Angle4(double? value, Severity2 unit) : this(UnitToDegrees(unit, value.GetValueOrDefault(double.NaN)))
         {
         }
 
@@ -52,18 +52,18 @@ namespace Routing
 
         public static readonly Angle4 Zero = new Angle4(0.0);
         public static readonly Angle4 Unset = new Angle4((double?)null);
-        public static Angle4 FromDegrees(double? a)
+        public static Angle4 FromDegrees(double? degrees)
         {
-            return new Angle4(a);
+            return new Angle4(degrees);
         }
-        public static Angle4 FromRadians(double? a)
+        public static Angle4 FromRadians(double? radians)
         {
-            return new Angle4(a, Severity2.Error);
+            return new Angle4(radians, Severity2.Error);
         }
-        public double ValueIn(Severity2 a)
+        public double ValueIn(Severity2 unit)
         {
             // Unset converts as NaN, so Degrees and Radians return NaN rather than throwing.
-            return DegreesToUnit(a, _value.GetValueOrDefault(double.NaN));
+            return DegreesToUnit(unit, _value.GetValueOrDefault(double.NaN));
         }
 
         public bool IsValid => !double.IsNaN(_value.GetValueOrDefault(double.NaN));
@@ -74,18 +74,16 @@ namespace Routing
         /// </summary>
         public override int GetHashCode()
         {
-            var value = Degrees;
-            var num = value.GetHashCode();
-            return 17 * 23 + num;
+            return 17 * 23 + Degrees.GetHashCode();
         }
 
         public Angle ToDms()
         {
             return ConvertToDms(this);
         }
-        public static Angle ConvertToDms(Angle4 a)
+        public static Angle ConvertToDms(Angle4 angle)
         {
-            return new Angle(a.Degrees, Severity2.None);
+            return new Angle(angle.Degrees, Severity2.None);
         }
         /// <summary>
         /// If either side is unset the result is unset. NaN operands still spread through the
@@ -99,9 +97,7 @@ namespace Routing
             double? num;
             if (a2 == null || b2 == null)
             {
-                double? num2;
-                num2 = null;
-                num = num2;
+                num = null;
             }
             else
             {
@@ -113,17 +109,14 @@ namespace Routing
         public static Angle4 Divide(Angle4 a, double b)
         {
             var a2 = a._value;
-            var num = b;
             double? num2;
             if (a2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = a2.GetValueOrDefault() / num;
+                num2 = a2.GetValueOrDefault() / b;
             }
 
             return new Angle4(num2);
@@ -132,17 +125,14 @@ namespace Routing
         public static Angle4 Multiply(Angle4 a, double b)
         {
             var a2 = a._value;
-            var num = b;
             double? num2;
             if (a2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = a2.GetValueOrDefault() * num;
+                num2 = a2.GetValueOrDefault() * b;
             }
 
             return new Angle4(num2);
@@ -150,18 +140,15 @@ namespace Routing
 
         public static Angle4 Multiply(double a, Angle4 b)
         {
-            var num = a;
             var b2 = b._value;
             double? num2;
             if (b2 == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
-                num2 = num * b2.GetValueOrDefault();
+                num2 = a * b2.GetValueOrDefault();
             }
 
             return new Angle4(num2);
@@ -174,9 +161,7 @@ namespace Routing
             double? num;
             if (a2 == null || b2 == null)
             {
-                double? num2;
-                num2 = null;
-                num = num2;
+                num = null;
             }
             else
             {
@@ -191,9 +176,7 @@ namespace Routing
             double? num2;
             if (num == null)
             {
-                double? num0;
-                num0 = null;
-                num2 = num0;
+                num2 = null;
             }
             else
             {
@@ -222,17 +205,16 @@ namespace Routing
                 return this;
             }
 
-            var e = _value;
-            return new Angle4(Math.Abs(e.GetValueOrDefault()));
+            return new Angle4(Math.Abs(_value.GetValueOrDefault()));
         }
-        public static double DegreesToUnit(Severity2 a, double b)
+        public static double DegreesToUnit(Severity2 unit, double value)
         {
-            return UnitConversion2.ConvertFromDegrees(b, a);
+            return UnitConversion2.ConvertFromDegrees(value, unit);
         }
 
-        public static double UnitToDegrees(Severity2 a, double b)
+        public static double UnitToDegrees(Severity2 unit, double value)
         {
-            return UnitConversion2.ConvertToDegrees(b, a);
+            return UnitConversion2.ConvertToDegrees(value, unit);
         }
         /// <summary>
         /// When both are valid, HasValue is true on both sides, so only the numbers decide. Any two
@@ -242,9 +224,7 @@ namespace Routing
         {
             if (IsValid && other.IsValid)
             {
-                var e = _value;
-                var num = other._value;
-                return e.GetValueOrDefault() == num.GetValueOrDefault() && e.HasValue == num.HasValue;
+                return _value.GetValueOrDefault() == other._value.GetValueOrDefault() && _value.HasValue == other._value.HasValue;
             }
 
             if (!IsValid)
@@ -264,9 +244,9 @@ namespace Routing
 
             return false;
         }
-        public bool IsEqualTo(Angle4 a)
+        public bool IsEqualTo(Angle4 other)
         {
-            return Equals(a);
+            return Equals(other);
         }
         public static bool Equal(Angle4 a, Angle4 b)
         {
@@ -297,40 +277,33 @@ namespace Routing
                 return 1;
             }
 
-            var e = _value;
-            var num = e.GetValueOrDefault();
-            e = other._value;
-            return num.CompareTo(e.GetValueOrDefault());
+            return _value.GetValueOrDefault().CompareTo(other._value.GetValueOrDefault());
         }
         /// <summary>
         /// With an invalid tolerance, this returns whether the two angles differ. If both angles
         /// are invalid it returns false; if only one is invalid it returns true. Otherwise it
         /// returns true only when the absolute difference is strictly greater than the tolerance.
-        /// For example, this = 10, a = 12, b = 1 gives a difference of 2; 1 &lt; 2, so the result
+        /// For example, this = 10, other = 12, tolerance = 1 gives a difference of 2; 1 &lt; 2, so the result
         /// is true.
         /// </summary>
-        public bool IsWithin(Angle4 a, Angle4 b)
+        public bool IsWithin(Angle4 other, Angle4 tolerance)
         {
-            if (!b.IsValid)
+            if (!tolerance.IsValid)
             {
-                return !Equals(a);
+                return !Equals(other);
             }
 
             if (!IsValid)
             {
-                if (!a.IsValid)
+                if (!other.IsValid)
                 {
                     return false;
                 }
             }
 
-            if (IsValid && a.IsValid)
+            if (IsValid && other.IsValid)
             {
-                var e = _value;
-                var num = e.GetValueOrDefault();
-                e = a._value;
-                var num2 = Math.Abs(num - e.GetValueOrDefault());
-                return b.CompareTo(new Angle4(num2)) == -1;
+                return tolerance.CompareTo(new Angle4(Math.Abs(_value.GetValueOrDefault() - other._value.GetValueOrDefault()))) == -1;
             }
 
             return true;
@@ -363,14 +336,14 @@ namespace Routing
             return ToString("D", CultureInfo.CurrentCulture);
         }
 
-        public string ToString3(string a)
+        public string ToString3(string format)
         {
             if (!IsValid)
             {
                 return "N/A";
             }
 
-            return ToString(a, CultureInfo.CurrentCulture);
+            return ToString(format, CultureInfo.CurrentCulture);
 
         }
         public string ToString(string format, IFormatProvider provider)
@@ -389,28 +362,26 @@ namespace Routing
             // "DMS".
             format = format.Trim().ToUpper();
 
-            var e = _value;
-
-            var num = e.GetValueOrDefault();
+            var degrees = _value.GetValueOrDefault();
 
             switch (format)
             {
                 case "D":
-                    return string.Format(provider, ResourceStrings.GetString(382645), num);
+                    return string.Format(provider, ResourceStrings.GetString(382645), degrees);
                 case "DM":
                     {
                         // Degrees are truncated toward zero and minutes are made positive. For
                         // example, 12.5 gives 750 % 60 = 30, which formats as 12 and 30. An input
                         // of -12.5 gives -12 and 30, so the sign appears only on the degrees, or on
                         // the minutes when the degrees are zero.
-                        var num2 = Math.Abs(num * 60.0 % 60.0);
+                        var minutes = Math.Abs(degrees * 60.0 % 60.0);
 
-                        var num3 = (int)num;
-                        if (num3 == 0 && num < 0.0)
+                        var wholeDegrees = (int)degrees;
+                        if (wholeDegrees == 0 && degrees < 0.0)
                         {
-                            num2 = -num2;
+                            minutes = -minutes;
                         }
-                        return string.Format(provider, ResourceStrings.GetString(382666), num3, num2);
+                        return string.Format(provider, ResourceStrings.GetString(382666), wholeDegrees, minutes);
                     }
                 case "DMS":
                     {
@@ -418,31 +389,31 @@ namespace Routing
                         // example, 12.5125 gives 750.75 total minutes; (int)750.75 / 60 = 12.5,
                         // and 0.0125 * 3600 = 45. The minutes are (int)|750.75 % 60| = 30, so the
                         // result is 12, 30, 45.
-                        var num4 = Math.Abs(num - (int)(num * 60.0) / 60.0) * 3600.0;
-                        double num5 = (int)Math.Abs(num * 60.0 % 60.0);
+                        var seconds = Math.Abs(degrees - (int)(degrees * 60.0) / 60.0) * 3600.0;
+                        double minutes = (int)Math.Abs(degrees * 60.0 % 60.0);
 
-                        var num6 = (int)num;
-                        if (num6 == 0 && num < 0.0)
+                        var wholeDegrees = (int)degrees;
+                        if (wholeDegrees == 0 && degrees < 0.0)
                         {
-                            if (num5 != 0.0)
+                            if (minutes != 0.0)
                             {
-                                num5 = -num5;
+                                minutes = -minutes;
                             }
                             else
                             {
-                                num4 = -num4;
+                                seconds = -seconds;
                             }
                         }
-                        return string.Format(provider, ResourceStrings.GetString(382703), num6, num5, num4);
+                        return string.Format(provider, ResourceStrings.GetString(382703), wholeDegrees, minutes, seconds);
                     }
                 case "D+":
                     // Negative values get "S" and zero or positive values get "N". The magnitude
                     // is passed as an Angle4, not as a double.
-                    return string.Format(provider, ResourceStrings.GetString(382756), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382756), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DM+":
-                    return string.Format(provider, ResourceStrings.GetString(382775), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382775), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DMS+":
-                    return string.Format(provider, ResourceStrings.GetString(382794), Abs(), num < 0.0 ? "S" : "N");
+                    return string.Format(provider, ResourceStrings.GetString(382794), Abs(), degrees < 0.0 ? "S" : "N");
                 case "DC":
                     return ToDms().ToString("D", provider);
                 case "DMC":
@@ -453,7 +424,7 @@ namespace Routing
                     // Any other code is used as a composite format string with the degree value as
                     // argument 0. Because it has already been upper-cased, case-sensitive custom
                     // specifiers are altered.
-                    return string.Format(provider, format, num);
+                    return string.Format(provider, format, degrees);
             }
         }
         public double Degrees => ValueIn(Severity2.None);
@@ -476,7 +447,7 @@ namespace Routing
         /// <summary>
         /// Using 6400 mils per circle, 1 mil is 0.05625 degrees.
         /// </summary>
-        private const double DegreesPerMil = 360.0 / 6400.0;
+        private const double DegreesPerMil = DegreesPerCircle / MilsPerCircle;
 
         private const double ArcminutesPerCircle = 21600.0;
 
@@ -503,25 +474,25 @@ namespace Routing
         DegreesPerMil
         };
 
-        private static double GetFactor(Severity2 a)
+        private static double GetFactor(Severity2 unit)
         {
-            return Factors[(int)a];
+            return Factors[(int)unit];
         }
-        private static double GetReciprocalFactor(Severity2 a)
+        private static double GetReciprocalFactor(Severity2 unit)
         {
             // Converting from degrees divides by the factor. For example, 180 degrees to radians
             // is 180 / (180 / π) = π.
-            return 1.0 / GetFactor(a);
+            return 1.0 / GetFactor(unit);
         }
-        public static double ConvertFromDegrees(double a, Severity2 b)
+        public static double ConvertFromDegrees(double value, Severity2 unit)
         {
             // Degrees skip the table lookup, so the value comes back unchanged.
-            return b == Severity2.None ? a : a * GetReciprocalFactor(b);
+            return unit == Severity2.None ? value : value * GetReciprocalFactor(unit);
         }
 
-        public static double ConvertToDegrees(double a, Severity2 b)
+        public static double ConvertToDegrees(double value, Severity2 unit)
         {
-            return b != Severity2.None ? a * GetFactor(b) : a;
+            return unit != Severity2.None ? value * GetFactor(unit) : value;
         }
     }
 }
