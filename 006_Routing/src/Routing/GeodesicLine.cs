@@ -802,15 +802,15 @@ namespace Routing
         /// distance along LowerChord, starting at half the length with a quarter-length step that
         /// halves each pass.
         /// </summary>
-        protected override Coordinate3 PointAtLatitude(Angle4 latitude)
+        protected override Coordinate3 PointAtLongitude(Angle4 longitude)
         {
             Coordinate3 endpoint = this.Start;
-            if (Angle4.LessThan(SphericalEdge.AddAnglesWrapped(endpoint.Longitude, latitude), GeodesicLine.LongitudeTolerance))
+            if (Angle4.LessThan(SphericalEdge.AddAnglesWrapped(endpoint.Longitude, longitude), GeodesicLine.LongitudeTolerance))
             {
                 return this.Start;
             }
             endpoint = this.End;
-            if (Angle4.LessThan(SphericalEdge.AddAnglesWrapped(endpoint.Longitude, latitude), GeodesicLine.LongitudeTolerance))
+            if (Angle4.LessThan(SphericalEdge.AddAnglesWrapped(endpoint.Longitude, longitude), GeodesicLine.LongitudeTolerance))
             {
                 return this.End;
             }
@@ -825,7 +825,7 @@ namespace Routing
             do
             {
                 point = PointAtChord(this.Start, this.LowerChord, distance);
-                bool below = Angle4.LessThan(SphericalEdge.AddAngles(point.Longitude, latitude), Angle4.Zero);
+                bool below = Angle4.LessThan(SphericalEdge.AddAngles(point.Longitude, longitude), Angle4.Zero);
                 distance = Length2.Add(distance, Length2.Multiply(below == forward ? 1.0 : (-1.0), step));
                 step = Length2.Divide(step, 2.0);
                 iterations++;
@@ -835,7 +835,7 @@ namespace Routing
                 {
                     break;
                 }
-                difference = SphericalEdge.AddAnglesWrapped(point.Longitude, latitude);
+                difference = SphericalEdge.AddAnglesWrapped(point.Longitude, longitude);
             }
             while (Angle4.GreaterThan(difference, GeodesicLine.LongitudeTolerance));
             return point;

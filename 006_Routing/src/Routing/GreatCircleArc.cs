@@ -388,7 +388,7 @@ namespace Routing
             return true;
         }
 
-        protected override Coordinate3 PointAtLatitude(Angle4 longitude)
+        protected override Coordinate3 PointAtLongitude(Angle4 longitude)
         {
             double offset = SphericalEdge.AddAnglesWrapped(Start.Longitude, longitude).Degrees;
             double span = SphericalEdge.AddAnglesWrapped(Start.Longitude, End.Longitude).Degrees;

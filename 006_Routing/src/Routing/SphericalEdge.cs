@@ -85,7 +85,7 @@ namespace Routing
         public abstract OptionState Hemisphere { get; }
         protected abstract Coordinate3 Antipode(Coordinate3 point);
         protected abstract bool IsAntipodal();
-        protected abstract Coordinate3 PointAtLatitude(Angle4 p0);
+        protected abstract Coordinate3 PointAtLongitude(Angle4 longitude);
         protected abstract bool IsCrossingPole { get; }
         protected abstract bool IsTerminal();
         protected abstract bool SpansPole { get; }
@@ -494,8 +494,8 @@ namespace Routing
         /// </summary>
         private SphericalEdge ClipToBox(GeoBox box)
         {
-            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(box.West));
-            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(box.East));
+            Coordinate3 A = PointAtLongitude(Angle4.FromDegrees(box.West));
+            Coordinate3 B = PointAtLongitude(Angle4.FromDegrees(box.East));
             bool isA = Length2.IsLessThan(this.ConnectTo(this.Start, A).GetLength(), this.ConnectTo(this.Start, B).GetLength());
 
             return (
@@ -516,7 +516,7 @@ namespace Routing
         /// </summary>
         private SphericalEdge ClipAtWestEdge(GeoBox box)
         {
-            Coordinate3 A = PointAtLatitude(Angle4.FromDegrees(box.West));
+            Coordinate3 A = PointAtLongitude(Angle4.FromDegrees(box.West));
             Coordinate3 B = this.Start;
             Angle4 f1 = AddAnglesWrapped(B.Longitude, Angle4.FromDegrees(box.East));
             B = this.End;
@@ -534,7 +534,7 @@ namespace Routing
         /// </summary>
         private SphericalEdge ClipAtEastEdge(GeoBox box)
         {
-            Coordinate3 B = PointAtLatitude(Angle4.FromDegrees(box.East));
+            Coordinate3 B = PointAtLongitude(Angle4.FromDegrees(box.East));
             Coordinate3 A = this.Start;
             Angle4 f1 = AddAnglesWrapped(A.Longitude, Angle4.FromDegrees(box.West));
             A = this.End;
