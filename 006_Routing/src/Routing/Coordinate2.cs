@@ -10,19 +10,19 @@ namespace Routing
 
         private Coordinate2(double x, double y, double z)
         {
-            double num = GeoCoordinate.SemiMajorAxis;
-            double num2 = GeoCoordinate.SemiMinorAxis;
-            double num3 = GeoCoordinate.AxisRatio;
+            double semiMajor = GeoCoordinate.SemiMajorAxis;
+            double semiMinor = GeoCoordinate.SemiMinorAxis;
+            double axisRatio = GeoCoordinate.AxisRatio;
             // Ellipsoid quadratic form: 1 means the point lies on the surface, below 1 inside,
             // above 1 outside.
-            double num4 = ((x * x) + (y * y)) / (num * num) + (z * z) / (num2 * num2);
+            double ellipsoidForm = ((x * x) + (y * y)) / (semiMajor * semiMajor) + (z * z) / (semiMinor * semiMinor);
             // Points too close to the centre have no usable direction, so they collapse to the
             // zero vector instead of being scaled.
-            if (num4 < Numbers.GetDouble(0x30d))
+            if (ellipsoidForm < Numbers.GetDouble(0x30d))
             {
                 this.vector = Vector3D2.Zero;
             }
-            else if (Math.Abs(num4 - Numbers.GetDouble(0x315)) < Numbers.GetDouble(0x31d))
+            else if (Math.Abs(ellipsoidForm - Numbers.GetDouble(0x315)) < Numbers.GetDouble(0x31d))
             {
                 this.vector = new Vector3D2(x, y, z);
             }
@@ -30,8 +30,8 @@ namespace Routing
             {
                 // One common factor scales all three axes, so direction from the centre is kept
                 // and only the distance changes.
-                double num5 = num2 / Math.Sqrt((MathExtensions.Square(x * num3) + MathExtensions.Square(y * num3)) + MathExtensions.Square(z));
-                this.vector = new Vector3D2(x * num5, y * num5, z * num5);
+                double scale = semiMinor / Math.Sqrt((MathExtensions.Square(x * axisRatio) + MathExtensions.Square(y * axisRatio)) + MathExtensions.Square(z));
+                this.vector = new Vector3D2(x * scale, y * scale, z * scale);
             }
         }
 
@@ -64,11 +64,11 @@ namespace Routing
 
         public Vector3D2 Convert(Phase phase, ConversionMode mode)
         {
-            double num;
-            double num2;
-            double num3;
-            this.Convert(out num, out num2, out num3, phase, mode);
-            return new Vector3D2(num, num2, num3);
+            double x;
+            double y;
+            double z;
+            this.Convert(out x, out y, out z, phase, mode);
+            return new Vector3D2(x, y, z);
         }
 
         /// <summary>
@@ -178,19 +178,19 @@ namespace Routing
             }
             Vector3D2 cf = this.vector;
             Vector3D2 cf2 = other.vector;
-            double num = cf.X - cf2.X;
-            double num2 = cf.Y - cf2.Y;
-            double num3 = cf.Z - cf2.Z;
+            double dx = cf.X - cf2.X;
+            double dy = cf.Y - cf2.Y;
+            double dz = cf.Z - cf2.Z;
             // Straight-line Euclidean distance through the ellipsoid, not the surface distance; a
             // distance exactly equal to the tolerance falls on the same side as larger distances.
-            return ((!(Math.Sqrt((MathExtensions.Square(num) + MathExtensions.Square(num2)) + MathExtensions.Square(num3)) >= tolerance.GetMeters()) ? 1 : 0) == Numbers.GetInt32(0x2a9));
+            return ((!(Math.Sqrt((MathExtensions.Square(dx) + MathExtensions.Square(dy)) + MathExtensions.Square(dz)) >= tolerance.GetMeters()) ? 1 : 0) == Numbers.GetInt32(0x2a9));
         }
 
         private static Coordinate2 CreateFromGeodetic(double x, double y, double z)
         {
             // Distance from the polar axis; near zero the longitude is undefined.
-            double num = Math.Sqrt(x * x + y * y);
-            if (num < Numbers.GetDouble(0x2ad))
+            double axisDistance = Math.Sqrt(x * x + y * y);
+            if (axisDistance < Numbers.GetDouble(0x2ad))
             {
                 // On or near the axis the values go straight to the constructor, which projects
                 // them onto the surface.
@@ -198,14 +198,14 @@ namespace Routing
             }
             // The axis ratio applies to the height term here; CreateFromGeocentric applies it to
             // the equatorial term, so each reverses the other's angle mapping.
-            double phi = Math.Atan2(z * GeoCoordinate.AxisRatio, num);
+            double phi = Math.Atan2(z * GeoCoordinate.AxisRatio, axisDistance);
             // Dividing by the axis distance turns x and y into cosine and sine of longitude, so
             // the result is a direction the constructor scales onto the ellipsoid.
-            double num4 = Math.Cos(phi) / num;
-            double num5 = num4 * x;
-            double num6 = num4 * y;
-            double num7 = Math.Sin(phi);
-            return new Coordinate2(num5, num6, num7);
+            double scale = Math.Cos(phi) / axisDistance;
+            double directionX = scale * x;
+            double directionY = scale * y;
+            double directionZ = Math.Sin(phi);
+            return new Coordinate2(directionX, directionY, directionZ);
         }
 
         private static Coordinate2 CreateFromGeocentric(double x, double y, double z)
@@ -216,11 +216,11 @@ namespace Routing
                 return new Coordinate2(x, y, z);
             }
             double theta = Math.Atan2(z, d * GeoCoordinate.AxisRatio);
-            double num5 = Math.Cos(theta) / d;
-            double num6 = num5 * x;
-            double num7 = num5 * y;
-            double num8 = Math.Sin(theta);
-            return new Coordinate2(num6, num7, num8);
+            double scale = Math.Cos(theta) / d;
+            double directionX = scale * x;
+            double directionY = scale * y;
+            double directionZ = Math.Sin(theta);
+            return new Coordinate2(directionX, directionY, directionZ);
         }
 
         /// <summary>
@@ -237,14 +237,14 @@ namespace Routing
             else
             {
                 Vector3D2 a2 = point.Normalize();
-                double num = a2.X;
-                double num2 = a2.Y;
-                double num3 = a2.Z;
+                double unitX = a2.X;
+                double unitY = a2.Y;
+                double unitZ = a2.Z;
                 // Normalizing first keeps this axis distance in the range 0 to 1.
-                double num4 = Math.Sqrt(MathExtensions.Square(num) + MathExtensions.Square(num2));
+                double axisDistance = Math.Sqrt(MathExtensions.Square(unitX) + MathExtensions.Square(unitY));
                 // Near a pole the longitude is undefined, so the Direct mode returns the unit
                 // vector and the checked mode the raw stored vector.
-                if (num4 < Numbers.GetDouble(0x2d5))
+                if (axisDistance < Numbers.GetDouble(0x2d5))
                 {
                     if (mode == ConversionMode.Direct)
                     {
@@ -261,10 +261,10 @@ namespace Routing
                         return;
                     }
                 }
-                double theta = Math.Atan2(num3 * GeoCoordinate.AxisRatio, num4);
-                double num7 = Math.Cos(theta) / num4;
-                x = num7 * num;
-                y = num7 * num2;
+                double theta = Math.Atan2(unitZ * GeoCoordinate.AxisRatio, axisDistance);
+                double scale = Math.Cos(theta) / axisDistance;
+                x = scale * unitX;
+                y = scale * unitY;
                 // At this point the result is a unit-length direction; only the checked mode
                 // rescales it onto the ellipsoid.
                 z = Math.Sin(theta);
@@ -272,11 +272,11 @@ namespace Routing
                 {
                     if ((int)mode == Numbers.GetInt32(0x2e1))
                     {
-                        double num8 = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
-                        double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
-                        x *= num9;
-                        y *= num9;
-                        z *= num9;
+                        double ellipsoidForm = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
+                        double surfaceScale = GeoCoordinate.SemiMinorAxis / Math.Sqrt(ellipsoidForm);
+                        x *= surfaceScale;
+                        y *= surfaceScale;
+                        z *= surfaceScale;
                         return;
                     }
                     // A mode other than Direct that fails the check above ends here.
@@ -296,11 +296,11 @@ namespace Routing
             else
             {
                 Vector3D2 a2 = point.Normalize();
-                double num = a2.X;
-                double num2 = a2.Y;
-                double num3 = a2.Z;
-                double num4 = Math.Sqrt(MathExtensions.Square(num) + MathExtensions.Square(num2));
-                if (num4 < Numbers.GetDouble(0x2fd))
+                double unitX = a2.X;
+                double unitY = a2.Y;
+                double unitZ = a2.Z;
+                double axisDistance = Math.Sqrt(MathExtensions.Square(unitX) + MathExtensions.Square(unitY));
+                if (axisDistance < Numbers.GetDouble(0x2fd))
                 {
                     if (mode == ConversionMode.Direct)
                     {
@@ -318,20 +318,20 @@ namespace Routing
                     }
                 }
                 // Reversed use of the axis ratio compared with ConvertMiddle.
-                double theta = Math.Atan2(num3, num4 * GeoCoordinate.AxisRatio);
-                double num7 = Math.Cos(theta) / num4;
-                x = num7 * num;
-                y = num7 * num2;
+                double theta = Math.Atan2(unitZ, axisDistance * GeoCoordinate.AxisRatio);
+                double scale = Math.Cos(theta) / axisDistance;
+                x = scale * unitX;
+                y = scale * unitY;
                 z = Math.Sin(theta);
                 if (mode != ConversionMode.Direct)
                 {
                     if ((int)mode == Numbers.GetInt32(0x309))
                     {
-                        double num8 = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
-                        double num9 = GeoCoordinate.SemiMinorAxis / Math.Sqrt(num8);
-                        x *= num9;
-                        y *= num9;
-                        z *= num9;
+                        double ellipsoidForm = ((MathExtensions.Square(x * GeoCoordinate.AxisRatio) + MathExtensions.Square(y * GeoCoordinate.AxisRatio)) + MathExtensions.Square(z));
+                        double surfaceScale = GeoCoordinate.SemiMinorAxis / Math.Sqrt(ellipsoidForm);
+                        x *= surfaceScale;
+                        y *= surfaceScale;
+                        z *= surfaceScale;
                         return;
                     }
                     throw new InvalidOperationException(StringHeap.ReadString(0x139));
