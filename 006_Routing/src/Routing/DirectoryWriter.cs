@@ -119,14 +119,14 @@ namespace Routing
 					ResourceStrings.GetString(369645)
 				}
 			};
-            ByteOption[] array = new ByteOption[]
+            ByteOption[] modes = new ByteOption[]
 			{
 				ByteOption.First,
 				ByteOption.Second
 			};
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < modes.Length; i++)
             {
-                ByteOption option = array[i];
+                ByteOption option = modes[i];
                 Dictionary<DirectoryWriter.RecordKind, string> layouts;
                 if (option != ByteOption.First)
                 {
@@ -178,17 +178,17 @@ namespace Routing
         }
         private DirectoryWriter.RecordKind NextKind(DirectoryWriter.RecordKind kind)
         {
-            int num = 1;
+            int step = 1;
             if (this.mode == ByteOption.Second)
             {
                 // In Second mode the Length kind is skipped, because the Second layout table has
                 // no Length entry.
                 if (kind == DirectoryWriter.RecordKind.Tag)
                 {
-                    num = 2;
+                    step = 2;
                 }
             }
-            return (DirectoryWriter.RecordKind)((int)kind + num);
+            return (DirectoryWriter.RecordKind)((int)kind + step);
         }
         private int lengthFieldSize = 6;
         private int positionFieldSize = 6;
@@ -274,17 +274,17 @@ namespace Routing
         private void ReadEntries(BitReader reader, IEnumerable<DirectoryWriter.FieldSpec> specs)
         {
             List<ArchiveEntryInfo> list = new List<ArchiveEntryInfo>();
-            List<DirectoryWriter.FieldSpec> list2 = Enumerable.ToList<DirectoryWriter.FieldSpec>(specs);
+            List<DirectoryWriter.FieldSpec> specList = Enumerable.ToList<DirectoryWriter.FieldSpec>(specs);
             // A fixed layout must list at least one field. An empty spec list here is a logic
             // error, not a data error.
-            if (!Enumerable.Any<DirectoryWriter.FieldSpec>(list2))
+            if (!Enumerable.Any<DirectoryWriter.FieldSpec>(specList))
             {
                 throw new InvalidOperationException();
             }
-            foreach (DirectoryWriter.FieldSpec current in list2)
+            foreach (DirectoryWriter.FieldSpec current in specList)
             {
                 DirectoryWriter.FieldSpec fieldSpec = current;
-                int num = 1;
+                int count = 1;
                 DirectoryWriter.FieldSpec.Cardinality multiplicity = fieldSpec.Multiplicity;
                 switch (multiplicity)
                 {
@@ -292,40 +292,40 @@ namespace Routing
                         {
                             // An optional field takes one presence bit, and a repeated field takes
                             // a count from repeatCountCode. Required fields always appear once.
-                            num = (reader.ReadBit() ? 1 : 0);
+                            count = (reader.ReadBit() ? 1 : 0);
                             break;
                         }
                     case DirectoryWriter.FieldSpec.Cardinality.Repeated:
                         {
-                            num = this.ReadRepeatCount(reader);
+                            count = this.ReadRepeatCount(reader);
                             break;
                         }
                 }
-                List<int> list3 = new List<int>(num);
-                for (int i = 0; i < num; i++)
+                List<int> lengths = new List<int>(count);
+                for (int i = 0; i < count; i++)
                 {
                     if (fieldSpec.KnownSize.HasValue)
                     {
-                        list3.Add(fieldSpec.KnownSize.Value);
+                        lengths.Add(fieldSpec.KnownSize.Value);
                     }
                     else
                     {
-                        list3.Add(this.ReadFieldLength(reader, fieldSpec.FieldTag, this.lengthFieldSize));
+                        lengths.Add(this.ReadFieldLength(reader, fieldSpec.FieldTag, this.lengthFieldSize));
                     }
                 }
-                using (List<int>.Enumerator enumerator = list3.GetEnumerator())
+                using (List<int>.Enumerator enumerator = lengths.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        int current2 = enumerator.Current;
+                        int length = enumerator.Current;
                         // Fields with length 0 are dropped from the directory, so a zero size or a
                         // zero count leaves no entry.
-                        if (current2 > 0)
+                        if (length > 0)
                         {
                             list.Add(new ArchiveEntryInfo
                             {
                                 EntryName = fieldSpec.FieldTag,
-                                Index = current2
+                                Index = length
                             });
                         }
                     }
@@ -368,15 +368,15 @@ namespace Routing
                     Index = 3
                 });
             }
-            bool flag;
+            bool hasMore;
             // At least one named entry is always read. A set bit after each entry means another
             // one follows.
             do
             {
                 list.Add(this.ReadNamedEntry(reader, this.lengthFieldSize));
-                flag = reader.ReadBit();
+                hasMore = reader.ReadBit();
             }
-            while (flag);
+            while (hasMore);
             this.CurrentDirectory = list;
         }
         private void WriteEntry(System.IO.BinaryWriter writer, ArchiveEntryInfo entry)
@@ -423,17 +423,17 @@ namespace Routing
         {
             this.WriteLeader(reader, writer);
             this.ReadDirectory(reader);
-            int num = 0;
+            int position = 0;
             List<ArchiveEntryInfo> entries = this.CurrentDirectory;
             foreach (ArchiveEntryInfo current in entries)
             {
                 // Each entry's position is the running sum of the lengths before it. With lengths
                 // 5, 12 and 7, the positions are 0, 5 and 17, so the first entry always sits at 0.
-                current.Size = num;
+                current.Size = position;
                 this.WriteEntry(writer, current);
                 // Index holds the field length here, not a position, and Size holds the position.
                 // WriteEntry writes them in that order, with the length first.
-                num += current.Index;
+                position += current.Index;
             }
             // Byte 30 ends the directory. It is written even when the directory has no entries.
             writer.Write((byte)30);
@@ -482,13 +482,13 @@ namespace Routing
                 {
                     // The marker characters are trimmed so that only the digits reach int.Parse.
                     // Any other leftover text makes the parse throw.
-                    string text2 = text.Trim(new char[]
+                    string sizeText = text.Trim(new char[]
 					{
 						'=',
 						'*',
 						'?'
 					});
-                    this.KnownSize = new int?(int.Parse(text2, CultureInfo.InvariantCulture));
+                    this.KnownSize = new int?(int.Parse(sizeText, CultureInfo.InvariantCulture));
                 }
             }
             public override string ToString()
