@@ -112,19 +112,19 @@ namespace Routing
 		public RemoveStatus RemoveElements(int position, int count, ref ReportEntry report)
 		{
 			// Positions are 1-based; position 1 is the first element of the first field.
-			int num = position - 1;
-			int num2 = TotalElementCount();
-			if (num < 0 || num >= num2)
+			int index = position - 1;
+			int total = TotalElementCount();
+			if (index < 0 || index >= total)
 			{
 				return RemoveStatus.IndexOutOfRange;
 			}
 			// The whole run must fit, e.g. with 10 elements, position 9 allows a count of at most
 			// 2.
-			if (count < 1 || num + count > num2)
+			if (count < 1 || index + count > total)
 			{
 				return RemoveStatus.CountOutOfRange;
 			}
-			RemoveElementsAt(num, count);
+			RemoveElementsAt(index, count);
 			report.InnerMessages.Add(string.Format(ResourceStrings.GetString(362833), count, ElementsDescription, position));
 			return RemoveStatus.Success;
 		}
@@ -142,10 +142,10 @@ namespace Routing
 				int fieldCount = field.Sections.Count;
 				// Removes at most what remains in this field from the current offset; a zero or
 				// negative value means the offset lies in a later field.
-				int num = Math.Min(count, fieldCount - index);
-				if (num > 0)
+				int removeCount = Math.Min(count, fieldCount - index);
+				if (removeCount > 0)
 				{
-					field.Sections.RemoveRange(index, num);
+					field.Sections.RemoveRange(index, removeCount);
 					if (!field.Sections.Any())
 					{
 						DataRecord.Entries.Remove(field);
@@ -157,7 +157,7 @@ namespace Routing
 					// After the first field touched, removal continues from the start of each
 					// following field.
 					index = 0;
-					count -= num;
+					count -= removeCount;
 				}
 				else
 				{
@@ -176,20 +176,20 @@ namespace Routing
 
 		public InsertStatus InsertFields(int position, IEnumerable<ValueRecord> fields, ref ReportEntry report)
 		{
-			int num = position - 1;
+			int index = position - 1;
 			// Captured before inserting, so the position text is only added when the record
 			// already had fields for this tag.
-			bool flag = HasParticipatingDataFields;
+			bool hadFields = HasParticipatingDataFields;
 			// Position may be one past the last element, which appends.
-			if (num < 0 || num > TotalElementCount())
+			if (index < 0 || index > TotalElementCount())
 			{
 				return InsertStatus.IndexOutOfRange;
 			}
 			List<ValueRecord> list = fields.ToList();
-			int num2 = list.Sum((ValueRecord field) => field.Sections.Count);
-			InsertFieldsAt(num, list);
-			string text = (flag ? string.Format(ResourceStrings.GetString(362898), position) : "");
-			report.InnerMessages.Add(string.Format(ResourceStrings.GetString(362935), num2, ElementsDescription, text));
+			int insertedCount = list.Sum((ValueRecord field) => field.Sections.Count);
+			InsertFieldsAt(index, list);
+			string positionText = (hadFields ? string.Format(ResourceStrings.GetString(362898), position) : "");
+			report.InnerMessages.Add(string.Format(ResourceStrings.GetString(362935), insertedCount, ElementsDescription, positionText));
 			return InsertStatus.Success;
 		}
 
@@ -219,16 +219,16 @@ namespace Routing
 
 		public LookupStatus ReplaceElements(int position, IEnumerable<ValueRecord> fields, ref ReportEntry report)
 		{
-			int num = position - 1;
+			int index = position - 1;
 			// Queued so ReplaceElementsAt can consume values in order across field boundaries.
 			Queue<TaggedValueList> queue = new Queue<TaggedValueList>(fields.SelectMany((ValueRecord field) => field.Sections));
 			int count = queue.Count;
-			int num2 = TotalElementCount();
-			if (num < 0 || num >= num2)
+			int total = TotalElementCount();
+			if (index < 0 || index >= total)
 			{
 				return LookupStatus.IndexOutOfRange;
 			}
-			if (count == 0 || num + count > num2)
+			if (count == 0 || index + count > total)
 			{
 				return LookupStatus.Empty;
 			}
@@ -241,7 +241,7 @@ namespace Routing
 				// Multiple.
 				status = ((ParticipatingDataFields.Count == 1 && fields.Count() == 1) ? LookupStatus.Single : LookupStatus.Multiple);
 			}
-			ReplaceElementsAt(num, queue);
+			ReplaceElementsAt(index, queue);
 			report.InnerMessages.Add(string.Format(ResourceStrings.GetString(362964), count, ElementsDescription, position));
 			return status;
 		}
@@ -253,13 +253,13 @@ namespace Routing
 				int count = participatingDataField.Sections.Count;
 				// Overwrites only the overlap of this field with the remaining values, so element
 				// counts per field never change.
-				int num = Math.Min(values.Count, count - index);
-				if (num <= 0)
+				int overlap = Math.Min(values.Count, count - index);
+				if (overlap <= 0)
 				{
 					index -= count;
 					continue;
 				}
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < overlap; i++)
 				{
 					participatingDataField.Sections[index + i] = values.Dequeue();
 				}
