@@ -16,49 +16,45 @@ namespace Routing
 			// throws.
 			Directory.CreateDirectory(outputDirectory);
 			string path = Path.Combine(sourceDirectory, ResourceStrings.GetString(2558));
-			bool flag = !Directory.Exists(path);
-			if (flag)
+			if (!Directory.Exists(path))
 			{
 				throw new InvalidDataException(ResourceStrings.GetString(78686));
 			}
 			IEnumerable<string> enumerable = Directory.EnumerateDirectories(path);
-			bool flag2 = !enumerable.Any<string>();
-			if (flag2)
+			if (!enumerable.Any<string>())
 			{
 				throw new InvalidDataException(ResourceStrings.GetString(78686));
 			}
 			// Folder names are parsed as UTC timestamps and sorted, and Last picks the newest run;
 			// a folder name that does not match the format makes ParseExact throw.
-			string text = (from c in (from c in enumerable
+			string runName = (from c in (from c in enumerable
 			select Path.GetFileName(c) into c
 			orderby DateTime.ParseExact(c, ResourceStrings.GetString(2800), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime()
 			select c).ToList<string>()
 			select c).Last<string>();
 			// Searches subfolders of the run too, so the file count and the output name include
 			// nested files.
-			string[] array = Directory.GetFiles(Path.Combine(path, text), ResourceStrings.GetString(3497), SearchOption.AllDirectories);
-			int num = array.Count<string>();
-			bool flag3 = num == 0;
-			if (flag3)
+			string[] files = Directory.GetFiles(Path.Combine(path, runName), ResourceStrings.GetString(3497), SearchOption.AllDirectories);
+			int fileCount = files.Count<string>();
+			if (fileCount == 0)
 			{
 				throw new InvalidDataException(ResourceStrings.GetString(78686));
 			}
 			// The run name and the file count both go into the log and output names, so a later
 			// pass over the same run with more files produces a new output.
-			string logFile = Path.Combine(outputDirectory, string.Format(ResourceStrings.GetString(78747), text, num));
-			this.OutputFile = Path.Combine(outputDirectory, string.Format(ResourceStrings.GetString(78798), text, num));
-			this.ForecastTime = DateTime.ParseExact(text, ResourceStrings.GetString(2800), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime();
+			string logFile = Path.Combine(outputDirectory, string.Format(ResourceStrings.GetString(78747), runName, fileCount));
+			this.OutputFile = Path.Combine(outputDirectory, string.Format(ResourceStrings.GetString(78798), runName, fileCount));
+			this.ForecastTime = DateTime.ParseExact(runName, ResourceStrings.GetString(2800), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal).ToUniversalTime();
 			// When the output already exists nothing is rewritten or deleted and no log is
 			// written.
-			bool flag4 = File.Exists(this.OutputFile);
-			if (!flag4)
+			if (!File.Exists(this.OutputFile))
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				DateTime utcNow = DateTime.UtcNow;
 				try
 				{
 					stringBuilder.AppendLine(ResourceStrings.GetString(74693) + utcNow.ToString(CultureInfo.InvariantCulture));
-					ForecastConverter.WriteGridFile(array, this.OutputFile, stringBuilder);
+					ForecastConverter.WriteGridFile(files, this.OutputFile, stringBuilder);
 					stringBuilder.AppendLine(ResourceStrings.GetString(78839));
 					// Older outputs are deleted only after the new file has been saved, so a
 					// failed write leaves the previous outputs in place.

@@ -115,9 +115,9 @@ namespace Routing
 			{
 				item.SelectedDistanceUnits = distanceUnit;
 			}
-			foreach (RouteSummary item2 in Items.OfType<RouteSummary>())
+			foreach (RouteSummary summary in Items.OfType<RouteSummary>())
 			{
-				item2.SelectedDistanceUnits = distanceUnit;
+				summary.SelectedDistanceUnits = distanceUnit;
 			}
 		}
 
@@ -135,9 +135,9 @@ namespace Routing
 			{
 				item.SelectedSpeedUnits = speedUnit;
 			}
-			foreach (RouteSummary item2 in Items.OfType<RouteSummary>())
+			foreach (RouteSummary summary in Items.OfType<RouteSummary>())
 			{
-				item2.SelectedSpeedUnits = speedUnit;
+				summary.SelectedSpeedUnits = speedUnit;
 			}
 		}
 
@@ -253,12 +253,12 @@ namespace Routing
 				}
 				previousItem = item;
 			}
-			foreach (KeyValuePair<int, DateTime> item2 in dictionary)
+			foreach (KeyValuePair<int, DateTime> dayChange in dictionary)
 			{
-				list.Insert(item2.Key, new FirstLegRow
+				list.Insert(dayChange.Key, new FirstLegRow
 				{
-					Eta = list[item2.Key].Eta,
-					IsIndented = list[item2.Key].IsIndented,
+					Eta = list[dayChange.Key].Eta,
+					IsIndented = list[dayChange.Key].IsIndented,
 					IsFirst = false
 				});
 			}
@@ -370,15 +370,15 @@ namespace Routing
 				IsLast = isLast
 			};
 			yield return etaRow;
-			foreach (Waypoint3 item2 in list)
+			foreach (Waypoint3 portFeature in list)
 			{
 				yield return new TidePort(messenger, depthUnit)
 				{
-					Product = item2.NearestPort.Product,
-					Address = item2.NearestPort.Address,
-					PortState = item2.NearestPort.PortState,
-					Prediction = item2.NearestPort.Prediction,
-					Name = item2.NearestPort.Name,
+					Product = portFeature.NearestPort.Product,
+					Address = portFeature.NearestPort.Address,
+					PortState = portFeature.NearestPort.PortState,
+					Prediction = portFeature.NearestPort.Prediction,
+					Name = portFeature.NearestPort.Name,
 					IsIndented = !isWaypointSignificant,
 					IsLast = etaRow.IsLast,
 					Eta = etaRow.Eta
@@ -394,13 +394,13 @@ namespace Routing
 				};
 				// Crossings are listed after the leg in order of distance from the start, then by
 				// type. They appear only when the waypoint has a leg.
-				foreach (IntersectionItemViewModel item3 in from i in intersections
+				foreach (IntersectionItemViewModel crossing in from i in intersections
 					where i.Type != IntersectionType.Inside
 					orderby i.DistanceFromStart, i.Type
 					select i)
 				{
-					item3.IsIndented = !isWaypointSignificant;
-					yield return item3;
+					crossing.IsIndented = !isWaypointSignificant;
+					yield return crossing;
 				}
 			}
 		}
