@@ -81,13 +81,13 @@ namespace Routing {
             string label = feature.ObjectClass.Name;
             // Record details must be gathered before this removal, because Feature and
             // ScanCodeUnit may read from recordByObject.
-            bool flag = this.recordByObject.Remove(matcher.Key);
+            this.recordByObject.Remove(matcher.Key);
             int count = this.PendingEntries.RemoveAll(new System.Predicate<ChainAnalyzer.PendingRecord>(matcher.MatchesKey));
             // A record in more than one status list gets the message of the last list checked, in
             // the order error, warning, valid, info.
             if (this.ErrorRecords.Contains(matcher.Key)) {
                 message = string.Format(ResourceStrings.GetString(355448), matcher.Key, label);
-                bool flag2 = this.ErrorRecords.Remove(matcher.Key);
+                this.ErrorRecords.Remove(matcher.Key);
             }
             if (this.WarningRecords.Contains(matcher.Key)) {
                 message = string.Format(ResourceStrings.GetString(355497), matcher.Key, label);
@@ -95,7 +95,7 @@ namespace Routing {
             }
             if (this.ValidRecords.Contains(matcher.Key)) {
                 message = string.Format(ResourceStrings.GetString(355544), matcher.Key, label);
-                bool flag3 = this.ValidRecords.Remove(matcher.Key);
+                this.ValidRecords.Remove(matcher.Key);
             }
             if (this.InfoRecords.Contains(matcher.Key)) {
                 message = string.Format(ResourceStrings.GetString(355591), matcher.Key, label);
@@ -105,16 +105,16 @@ namespace Routing {
             // step below, which checks first.
             this.namesByClass[category].Remove(matcher.Key);
             if (this.namesByClass[category].Count == 0) {
-                bool flag4 = this.namesByClass.Remove(category);
+                this.namesByClass.Remove(category);
             }
             if (this.nodesByCode.ContainsKey(code)) {
-                bool flag5 = this.nodesByCode[code].Remove(matcher.Key);
+                this.nodesByCode[code].Remove(matcher.Key);
                 if (this.nodesByCode[code].Count == 0) {
-                    bool flag6 = this.nodesByCode.Remove(code);
+                    this.nodesByCode.Remove(code);
                 }
             }
             if (this.Relations.ContainsKey(matcher.Key)) {
-                bool flag7 = this.Relations.Remove(matcher.Key);
+                this.Relations.Remove(matcher.Key);
             }
             return new ReportEntry
             {
@@ -197,7 +197,7 @@ namespace Routing {
             this.ReportIfFlagged(key);
             foreach (KeyValuePair<ColumnKey, List<ColumnKey>> current in this.Relations) {
                 if (current.Value.Contains(key)) {
-                    bool flag = current.Value.Remove(key);
+                    current.Value.Remove(key);
                     if (!System.Linq.Enumerable.Any<ColumnKey>(current.Value)) {
                         DiagnosticCode iD = new DiagnosticCode(this.GetRecordTypeCode(current.Key));
                         Category2 uniformGridNodeType = this.ToRecordKey(this.GetSection(current.Key));
@@ -206,21 +206,21 @@ namespace Routing {
                     }
                 }
             }
-            bool flag2 = this.recordByObject.Remove(key);
-            bool flag3 = this.ProcessedRecords.Remove(key);
+            this.recordByObject.Remove(key);
+            this.ProcessedRecords.Remove(key);
             ChartPeriod updateRecordType = ChartPeriod.Decade;
             // Only type codes 110, 120 and 130 belong to the point, line and area lists. Any other
             // type keeps Decade as its update kind.
             if (key.RecordType == 110u) {
-                bool flag4 = this.PointRecords.Remove(key);
+                this.PointRecords.Remove(key);
                 updateRecordType = ChartPeriod.Yearly;
             }
             if (key.RecordType == 120u) {
-                bool flag5 = this.LineRecords.Remove(key);
+                this.LineRecords.Remove(key);
                 updateRecordType = ChartPeriod.Quarterly;
             }
             if (key.RecordType == 130u) {
-                bool flag6 = this.AreaRecords.Remove(key);
+                this.AreaRecords.Remove(key);
                 updateRecordType = ChartPeriod.Monthly;
             }
             return new ReportEntry

@@ -39,8 +39,8 @@ namespace Routing
         /// <param name="bindingExpression">
         /// The binding expression.
         /// </param>
-        /// <param name="obj">
-        /// The obj.
+        /// <param name="target">
+        /// The target.
         /// </param>
         /// <param name="prop">
         /// The prop.
@@ -52,29 +52,29 @@ namespace Routing
         /// The key Return.
         /// </param>
         protected DelayedBinding(
-            BindingExpressionBase bindingExpression, DependencyObject obj, DependencyProperty prop, TimeSpan delayTime, bool KeyReturn)
+            BindingExpressionBase bindingExpression, DependencyObject target, DependencyProperty prop, TimeSpan delayTime, bool KeyReturn)
         {
             // Defers a two-way binding's source update until the value has been unchanged for the
             // delay, or Enter is released.
             this._expression = bindingExpression;
             this.explicitControlReturnBool = KeyReturn;
 
-            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(prop, obj.GetType());
+            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(prop, target.GetType());
             // AddValueChanged holds a strong reference to this instance, which keeps it alive
             // without any field referencing it.
-            dpd.AddValueChanged(obj, this.propertyValueChanged);
+            dpd.AddValueChanged(target, this.propertyValueChanged);
 
             // Only FrameworkElements get the Enter shortcut; other targets update only when the
             // timer fires.
-            if (obj is FrameworkElement)
+            if (target is FrameworkElement)
             {
-                ((FrameworkElement)obj).KeyUp += this.DelayedBinding_KeyUp;
+                ((FrameworkElement)target).KeyUp += this.DelayedBinding_KeyUp;
                 // The value-change subscription lives only while the element is in a loaded tree.
-                ((FrameworkElement)obj).Unloaded += (s, e) => dpd.RemoveValueChanged(obj, this.propertyValueChanged);
-                ((FrameworkElement)obj).Loaded += (s, e) =>
+                ((FrameworkElement)target).Unloaded += (s, e) => dpd.RemoveValueChanged(target, this.propertyValueChanged);
+                ((FrameworkElement)target).Loaded += (s, e) =>
                 {
-                    dpd.RemoveValueChanged(obj, this.propertyValueChanged);
-                    dpd.AddValueChanged(obj, this.propertyValueChanged);
+                    dpd.RemoveValueChanged(target, this.propertyValueChanged);
+                    dpd.AddValueChanged(target, this.propertyValueChanged);
                 };
             }
 
