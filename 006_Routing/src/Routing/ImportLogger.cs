@@ -141,17 +141,14 @@ namespace Routing
 					log.Append(ResourceStrings.GetString(378760));
 					log.Append(string.Format(ResourceStrings.GetString(378789), cell.CellName, cell.CellFileExtension, cell.Version));
 					log.AppendLine(string.Format(ResourceStrings.GetString(67324), DescribeOutcome(outcome)));
-					int num = TotalFilesImportedCount;
-					TotalFilesImportedCount = num + 1;
+					TotalFilesImportedCount++;
 					foreach (CellInfo.CellFileReference fileReference in cell.FileReferences)
 					{
 						log.Append(ResourceStrings.GetString(67309));
 						log.AppendLine(fileReference.FileName);
-						num = TotalFilesImportedCount;
-						TotalFilesImportedCount = num + 1;
+						TotalFilesImportedCount++;
 					}
-					num = ImportCount;
-					ImportCount = num + 1;
+					ImportCount++;
 					return;
 				}
 				// Already inside the lock; re-entering it from this thread is allowed because
@@ -180,13 +177,11 @@ namespace Routing
 				// TotalFilesImportedCount.
 				if (outcome == ImportLogger.ImportOutcome.Pending || outcome == ImportLogger.ImportOutcome.Imported)
 				{
-					int num = ImportCount;
-					ImportCount = num + 1;
+					ImportCount++;
 				}
 				else
 				{
-					int num = IgnoreCount;
-					IgnoreCount = num + 1;
+					IgnoreCount++;
 				}
 			}
 		}

@@ -71,18 +71,18 @@ namespace Routing
                         // Only the second route goes into the tile index. Segments of the first
                         // route are then queried against it one at a time.
                         BuildEdgeIndex(this.secondRegions, this.secondEnd);
-                        foreach (BoundedEdge item in edges)
+                        foreach (BoundedEdge edge in edges)
                         {
-                            edgeIndex.Insert(item);
+                            edgeIndex.Insert(edge);
                         }
                         break;
                     }
                 case Strategy.SweepRight:
                     {
                         BuildEdgeIndex(this.firstRegions, this.firstEnd);
-                        foreach (BoundedEdge item2 in edges)
+                        foreach (BoundedEdge edge in edges)
                         {
-                            edgeIndex.Insert(item2);
+                            edgeIndex.Insert(edge);
                         }
                         break;
                     }
@@ -150,9 +150,7 @@ namespace Routing
                         {
                             if (++secondSpan >= secondSpans.Count)
                             {
-                                int num = firstSpan + 1;
-                                firstSpan = num;
-                                if (num >= firstSpans.Count)
+                                if (++firstSpan >= firstSpans.Count)
                                 {
                                     return null;
                                 }
@@ -184,9 +182,7 @@ namespace Routing
                         }
                         while (true)
                         {
-                            int num = firstIndex + 1;
-                            firstIndex = num;
-                            if (num >= firstRegions.Count)
+                            if (++firstIndex >= firstRegions.Count)
                             {
                                 return null;
                             }
@@ -216,9 +212,7 @@ namespace Routing
                         }
                         while (true)
                         {
-                            int num = secondIndex + 1;
-                            secondIndex = num;
-                            if (num >= secondRegions.Count)
+                            if (++secondIndex >= secondRegions.Count)
                             {
                                 return null;
                             }
