@@ -51,10 +51,10 @@ namespace Routing
             {
                 // Sizes are expanded before pairing, so "3A" counts as three sizes, one for each
                 // of three channels.
-                List<string> list = FieldDefinition.ExpandRepeats(sizes);
+                List<string> expandedSizes = FieldDefinition.ExpandRepeats(sizes);
                 string channelName = "";
-                int num = 0;
-                bool flag = false;
+                int sizeIndex = 0;
+                bool stopped = false;
                 // '!' closes a channel and takes the next size in order; '*' is dropped. More
                 // channels than sizes throws an index error before the count check below.
                 foreach (char ch in channelNames)
@@ -62,7 +62,7 @@ namespace Routing
                     switch (ch)
                     {
                         case ChannelSeparator:
-                            this.entries.Add(new FieldDefinition2(channelName, list[num++], this.SpaceFill));
+                            this.entries.Add(new FieldDefinition2(channelName, expandedSizes[sizeIndex++], this.SpaceFill));
                             channelName = "";
                             break;
                         case IgnoredChar:
@@ -75,17 +75,17 @@ namespace Routing
                     // anything after it are ignored.
                     if (channelName == ResourceStrings.GetString(97343))
                     {
-                        flag = true;
+                        stopped = true;
                         break;
                     }
                 }
                 // The last channel needs no closing separator.
-                if (!string.IsNullOrEmpty(channelName) && !flag)
+                if (!string.IsNullOrEmpty(channelName) && !stopped)
                 {
-                    this.entries.Add(new FieldDefinition2(channelName, list[num++], this.SpaceFill));
+                    this.entries.Add(new FieldDefinition2(channelName, expandedSizes[sizeIndex++], this.SpaceFill));
                 }
                 // Every size must pair with exactly one channel; extra sizes are an error.
-                if (this.entries.Count != list.Count)
+                if (this.entries.Count != expandedSizes.Count)
                 {
                     throw new Exception(ResourceStrings.GetString(97352));
                 }
@@ -146,14 +146,14 @@ namespace Routing
         private string BuildChannelDetails()
         {
             StringBuilder stringBuilder = new StringBuilder();
-            int num = 0;
+            int channelIndex = 0;
             foreach (FieldDefinition2 entry in this.entries)
             {
                 stringBuilder.Append(ResourceStrings.GetString(96739));
                 stringBuilder.Append(entry.Name);
                 stringBuilder.Append(ResourceStrings.GetString(96770));
                 stringBuilder.Append(entry.FormatControls);
-                stringBuilder.Append(ResourceStrings.GetString(96789) + num);
+                stringBuilder.Append(ResourceStrings.GetString(96789) + channelIndex);
                 // A zero repeat count falls back to the precision, the same rule used in
                 // BuildSizeSummary.
                 stringBuilder.Append(ResourceStrings.GetString(96804) + ((entry.RepeatCount != 0) ? entry.RepeatCount : entry.Precision));
@@ -162,7 +162,7 @@ namespace Routing
                 stringBuilder.Append(ResourceStrings.GetString(96840));
                 stringBuilder.Append(this.DescribeByteOrder(entry));
                 stringBuilder.Append(Environment.NewLine);
-                num++;
+                channelIndex++;
             }
             return stringBuilder.ToString();
         }
