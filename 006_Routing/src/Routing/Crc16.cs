@@ -8,9 +8,8 @@ namespace Routing
 			// Starts at 0xFFFF and processes each byte least-significant bit first with the
 			// reflected polynomial 33800 (0x8408).
 			ushort val = ushort.MaxValue;
-			bool flag = data.Count == 0;
 			ushort result;
-			if (flag)
+			if (data.Count == 0)
 			{
 				// An empty list returns ~0xFFFF, i.e. 0, without the byte swap.
 				result = (ushort)~val;
@@ -22,11 +21,10 @@ namespace Routing
 					while (enumerator.MoveNext())
 					{
 						byte b = enumerator.Current;
-						ushort num = (ushort)(255 & (int)b);
+						ushort bits = (ushort)(255 & (int)b);
 						for (int i = 0; i < 8; i++)
 						{
-							bool flag2 = ((int)val & 1 ^ (int)num & 1) > 0;
-							if (flag2)
+							if (((int)val & 1 ^ (int)bits & 1) > 0)
 							{
 								val = (ushort)((int)(val >> 1) ^ 33800);
 							}
@@ -34,15 +32,14 @@ namespace Routing
 							{
 								val >>= 1;
 							}
-							num >>= 1;
+							bits >>= 1;
 						}
 					}
 				}
 				val = (ushort)~val;
-				ushort num2 = val;
 				// Ones-complement, then swap bytes: the upper byte is truncated by the ushort
 				// cast, e.g. 0x1234 becomes 0x3412.
-				result = (ushort)((int)val << 8 | (int)(num2 >> 8 & byte.MaxValue));
+				result = (ushort)((int)val << 8 | (int)(val >> 8 & byte.MaxValue));
 			}
 			return result;
 		}

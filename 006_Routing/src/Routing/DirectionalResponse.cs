@@ -38,10 +38,10 @@ namespace Routing
         {
             // Only the array is new. Its elements are copied as they stand, so if MotionResponse
             // is a reference type the clone and the original share the same response objects.
-            var temp = new DirectionalResponse { Dir = Dir, Response = new MotionResponse[Response.Length] };
-            Array.Copy(Response, temp.Response, Response.Length);
+            var clone = new DirectionalResponse { Dir = Dir, Response = new MotionResponse[Response.Length] };
+            Array.Copy(Response, clone.Response, Response.Length);
 
-            return temp;
+            return clone;
         }
         #endregion
 

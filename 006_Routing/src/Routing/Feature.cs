@@ -514,26 +514,26 @@ namespace Routing
 			if (Exists)
 			{
 				string format = ResourceStrings.GetString(152549);
-				object[] array = new object[]
+				object[] formatArgs = new object[]
 				{
 					Key,
 					ObjectClass.Acronym,
 					Primitive
 				};
-				string text = string.Format(format, array);
-				string text2 = "";
+				string text = string.Format(format, formatArgs);
+				string nameSuffix = "";
 				switch (verbosity)
 				{
 				case Feature.Verbosity.Brief:
-					text2 = ResourceStrings.GetString(152580) + LongName.ToShortString() + ResourceStrings.GetString(32851);
+					nameSuffix = ResourceStrings.GetString(152580) + LongName.ToShortString() + ResourceStrings.GetString(32851);
 					break;
 				case Feature.Verbosity.Full:
-					text2 = ResourceStrings.GetString(152580) + LongName.ToLongString() + ResourceStrings.GetString(32851);
+					nameSuffix = ResourceStrings.GetString(152580) + LongName.ToLongString() + ResourceStrings.GetString(32851);
 					break;
 				case Feature.Verbosity.None:
 					break;
 				}
-				return text + text2;
+				return text + nameSuffix;
 			}
 			// A key whose record does not exist is shown as the key plus a marker, with no class
 			// or primitive lookup.
