@@ -59,9 +59,7 @@ namespace Routing
 		{
 			get
 			{
-				NamedSize[] array = new NamedSize[1];
-				NamedSize[] array2 = array;
-				int num = 0;
+				NamedSize[] entries = new NamedSize[1];
 
 				string label = ResourceStrings.GetString(373752);
 				IEnumerable<string> paths = cellInfo.FilePaths;
@@ -72,8 +70,8 @@ namespace Routing
 				Func<FileInfo, long> lengthSelector = Callbacks.FileLengthSelector ?? (Callbacks.FileLengthSelector = new Func<FileInfo, long>(Callbacks.Instance.GetLength));
 				long totalLength = Enumerable.Sum<FileInfo>(files, lengthSelector);
 				NamedSize namedSize = new NamedSize(label, totalLength);
-				array2[num] = namedSize;
-				return new List<NamedSize>(array).AsReadOnly();
+				entries[0] = namedSize;
+				return new List<NamedSize>(entries).AsReadOnly();
 			}
 		}
 

@@ -23,21 +23,21 @@ namespace Routing
             foreach (var current in route.Waypoints)
             {
                 // A missing leg or an unset speed is written as 0.
-                double num = 0.0;
+                double speed = 0.0;
                 if (current.Leg != null && current.Leg.Speed.IsSet)
                 {
-                    num = current.Leg.Speed.ValueIn(Angle3.AngleUnit.Minutes);
+                    speed = current.Leg.Speed.ValueIn(Angle3.AngleUnit.Minutes);
                 }
                 XElement xElement3 = new XElement("routePosition", new XElement("name", current.Name), new XElement("latitude", NormalizeAngle(current.Lat)), new XElement("longitude", NormalizeAngle(current.Lon)), new XElement("eta"), new XElement("routepositionType", GetPositionType(current)));
-                double num2 = 0.0;
+                double crossTrack = 0.0;
                 if (current.Leg != null)
                 {
                     // Only the larger of the two cross-track limits is written, e.g. port 0.2 and
                     // starboard 0.5 gives 0.5. Value is read without checking IsSet.
-                    num2 = Math.Max(current.Leg.PlannedPortCrossTrack.Value, current.Leg.PlannedStbdCrossTrack.Value);
+                    crossTrack = Math.Max(current.Leg.PlannedPortCrossTrack.Value, current.Leg.PlannedStbdCrossTrack.Value);
                 }
-                xElement3.Add(new XElement("crossTrackErrorDistance", num2));
-                xElement3.Add(new XElement("speed", num));
+                xElement3.Add(new XElement("crossTrackErrorDistance", crossTrack));
+                xElement3.Add(new XElement("speed", speed));
                 xElement.Add(xElement3);
             }
             xDocument.Add(xElement);

@@ -97,11 +97,11 @@ namespace Routing
     /// </summary>
     void ICollection<T>.CopyTo(T[] array, int arrayIndex)
     {
-      int num = 0;
-      while (num < this.count)
+      int i = 0;
+      while (i < this.count)
       {
-        array[arrayIndex++] = this[num];
-        num++;
+        array[arrayIndex++] = this[i];
+        i++;
       }
     }
     bool ICollection<T>.Remove(T item)

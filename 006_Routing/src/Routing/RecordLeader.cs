@@ -112,8 +112,7 @@ namespace Routing
 
             // A blank and '1' are the only flag values with a description; anything else prints
             // "(Unknown)".
-            char flag = MultiRecordFlag;
-            switch (flag)
+            switch (MultiRecordFlag)
             {
                 case ' ':
                     {
@@ -184,8 +183,7 @@ namespace Routing
             sb.AppendLine("Inline code extension indicator: " + Printable(InlineCodeExtension));
             sb.Append("Field Control and Data retrieved via: " + Printable(MultiRecordFlag));
 
-            char flag = MultiRecordFlag;
-            switch (flag)
+            switch (MultiRecordFlag)
             {
                 case ' ':
                     {

@@ -95,9 +95,9 @@ namespace Routing {
             // A pushed record is returned as is, without raising RecordRead again and without
             // touching the stream.
             if ((this.pushedRecord != null)) {
-                Package temp = this.pushedRecord;
+                Package pushed = this.pushedRecord;
                 this.pushedRecord = null;
-                return temp;
+                return pushed;
             }
             try {
                 Package data = new Package();
@@ -275,18 +275,18 @@ namespace Routing {
         }
         
         private RecordLeader ReadLeader() {
-            byte[] array = new byte[LeaderLength];
+            byte[] leaderBytes = new byte[LeaderLength];
             // Read may return fewer bytes than asked even before the end of stream, so reading
             // repeats until the leader is full or the stream ends; a short leader is end of data.
             int total = 0;
             int n;
-            while (((total < LeaderLength) && ((n = this.reader.Read(array, total, (LeaderLength - total))) > 0))) {
+            while (((total < LeaderLength) && ((n = this.reader.Read(leaderBytes, total, (LeaderLength - total))) > 0))) {
                 total = (total + n);
             }
             if ((total < LeaderLength)) {
                 return null;
             }
-            return new RecordLeader(array);
+            return new RecordLeader(leaderBytes);
         }
         
         /// <summary>

@@ -219,15 +219,15 @@ namespace Routing
         /// </summary>
         private RouteReport2 BuildReport(RouteEdge last, EdgeIndex visited)
         {
-            List<StationNode> list = new List<StationNode>();
-            List<double> list2 = new List<double>();
-            List<bool> list3 = new List<bool>();
+            List<StationNode> pathNodes = new List<StationNode>();
+            List<double> distances = new List<double>();
+            List<bool> majorFlags = new List<bool>();
             RouteEdge step = last;
             while (step != null)
             {
-                list.Add(step.ToNode);
-                list2.Add(step.Length);
-                list3.Add(step.IsMajor);
+                pathNodes.Add(step.ToNode);
+                distances.Add(step.Length);
+                majorFlags.Add(step.IsMajor);
                 if (step.FromNode != null)
                 {
                     // The path is followed back through the visited entries by each step's
@@ -241,10 +241,10 @@ namespace Routing
             }
             // Steps were collected destination first; all three lists are reversed together so
             // their indexes stay aligned.
-            list.Reverse();
-            list2.Reverse();
-            list3.Reverse();
-            return new RouteReport2(list, list2, list3);
+            pathNodes.Reverse();
+            distances.Reverse();
+            majorFlags.Reverse();
+            return new RouteReport2(pathNodes, distances, majorFlags);
         }
 
         private sealed class TagFilter
