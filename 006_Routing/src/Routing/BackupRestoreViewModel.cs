@@ -232,7 +232,7 @@ namespace Routing
 			}
 			set
 			{
-				bool temp = this.SetProperty(ref this._progress_message, value, "ProgressMessage");
+				this.SetProperty(ref this._progress_message, value, "ProgressMessage");
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace Routing
 			}
 			set
 			{
-				bool temp = this.SetProperty(ref this._backup_error_message, value, "BackupErrorMessage");
+				this.SetProperty(ref this._backup_error_message, value, "BackupErrorMessage");
 			}
 		}
 
@@ -262,7 +262,7 @@ namespace Routing
 			}
 			set
 			{
-				bool temp = this.SetProperty(ref this._restore_error_message, value, "RestoreErrorMessage");
+				this.SetProperty(ref this._restore_error_message, value, "RestoreErrorMessage");
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace Routing
 			}
 			set
 			{
-				bool temp = this.SetProperty(ref this._marquee, value, "Marquee");
+				this.SetProperty(ref this._marquee, value, "Marquee");
 			}
 		}
 
@@ -307,7 +307,7 @@ namespace Routing
 			}
 			set
 			{
-				bool temp = this.SetProperty(ref this._busy, value, "Busy");
+				this.SetProperty(ref this._busy, value, "Busy");
 			}
 		}
 

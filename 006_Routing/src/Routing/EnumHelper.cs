@@ -23,10 +23,10 @@ namespace Routing
             if (string.IsNullOrEmpty(value))
                 return defaultValue;
 
-            T obj = defaultValue;
-            if (!System.Enum.TryParse(value, ignoreCase, out obj))
-                obj = defaultValue;
-            return obj;
+            T result = defaultValue;
+            if (!System.Enum.TryParse(value, ignoreCase, out result))
+                result = defaultValue;
+            return result;
         }
 
         /// <summary>

@@ -8,17 +8,17 @@ namespace Routing
 		/// </summary>
 		internal static uint ComputeHash(string text)
 		{
-			uint num = default;
+			uint hash = default;
 			if (text != null)
 			{
-				num = 2166136261u;
+				hash = 2166136261u;
 				for (int i = 0; i < text.Length; i++)
 				{
 					// The multiplication wraps modulo 2^32 unless the code is compiled as checked.
-					num = ((uint)text[i] ^ num) * 16777619u;
+					hash = ((uint)text[i] ^ hash) * 16777619u;
 				}
 			}
-			return num;
+			return hash;
 		}
 	}
 }

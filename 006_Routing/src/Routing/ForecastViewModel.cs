@@ -431,11 +431,11 @@ namespace Routing
 
                     // NumberOfDownloadSteps comes from this list's length, so the progress bar
                     // runs from 0 to the number of entries, e.g. 0 of 720 up to 720 of 720.
-                    List<string> temp = con.BuildWeatherEntries(Web, this.model.CurrentLicence);
+                    List<string> weatherEntries = con.BuildWeatherEntries(Web, this.model.CurrentLicence);
 
-                    this.DownloadMessage += string.Format(Strings.DownloadRequired,WeatherFileCache.FormatByteSize(con.EstimateDownloadCost(temp)));
+                    this.DownloadMessage += string.Format(Strings.DownloadRequired,WeatherFileCache.FormatByteSize(con.EstimateDownloadCost(weatherEntries)));
 
-                    this.NumberOfDownloadSteps = temp.Count;
+                    this.NumberOfDownloadSteps = weatherEntries.Count;
 
                     TextResult token = await this.model.TokenMaker.RunAsync();
 
@@ -452,7 +452,7 @@ namespace Routing
                         // before any file is requested.
                         this.cancelSource.Token.ThrowIfCancellationRequested(); //Do this first.
 
-                        string RequestString = temp[i];
+                        string RequestString = weatherEntries[i];
 
                         bool res = await con.DownloadFileAsync(RequestString, this.cancelSource.Token, TokenString);
                         // A false result only skips this file. The loop goes on, and isGood turns

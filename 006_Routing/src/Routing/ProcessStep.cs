@@ -171,8 +171,7 @@ namespace Routing
             // The numbers are concatenated using the current culture, so decimal separators differ
             // between machines; only the bool uses invariant culture.
             string text = "" + State.ToString() + ResourceStrings.GetString(409231) + string.Concat(ID, ResourceStrings.GetString(409231)) + Description + ResourceStrings.GetString(409231) + string.Concat(start, ResourceStrings.GetString(412163)) + string.Concat(Duration, ResourceStrings.GetString(412163)) + string.Concat(PowerSetting, ResourceStrings.GetString(412178));
-            bool flag = IsProcessed;
-            return text + flag.ToString(CultureInfo.InvariantCulture);
+            return text + IsProcessed.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -89,11 +89,9 @@ namespace Routing
             double heightMeters = latitudeSpan * 60.0 * 1852.0;
             // The span derived from latitude is divided by the Height of Area, and the longitude
             // span by its Width.
-            double temp = this.Area.Height;
-            double heightScale = heightMeters / (temp * this.Selected.Meters);
+            double heightScale = heightMeters / (this.Area.Height * this.Selected.Meters);
             double widthMeters = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0;
-            double temp2 = this.Area.Width;
-            double widthScale = widthMeters / (temp2 * this.Selected.Meters);
+            double widthScale = widthMeters / (this.Area.Width * this.Selected.Meters);
             // The cast truncates toward zero before rounding up to the next scale step.
             int scale = (int)Math.Max(heightScale, widthScale);
             int roundedScale = MapScale.RoundToStep(scale, MapScale.Rounding.Ceiling);
