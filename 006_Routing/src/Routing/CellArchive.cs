@@ -273,8 +273,8 @@ namespace Routing
           {
             using (FileStream destination = new FileStream(path, FileMode.Create))
             {
-              byte[] array = (encrypted as MemoryStream).ToArray();
-              destination.Write(array, 0, array.Length);
+              byte[] encryptedBytes = (encrypted as MemoryStream).ToArray();
+              destination.Write(encryptedBytes, 0, encryptedBytes.Length);
             }
           }
         }

@@ -180,11 +180,11 @@ namespace Routing
         {
             // The flag is passed by reference and its final value is discarded here; only the
             // depth is returned.
-            var flag = false;
+            var cycleFound = false;
 
             // A fresh visited map is used for every call, so nothing visited during one resolution
             // carries into the next.
-            return ComputeDependencyDepth(ref flag, new Dictionary<ColumnKey, bool>(), depths, key);
+            return ComputeDependencyDepth(ref cycleFound, new Dictionary<ColumnKey, bool>(), depths, key);
         }
 
         private void CheckSequence(Guard guard, Package package, ColumnKey key, bool useFirstSheet, bool isPrimary)

@@ -46,12 +46,12 @@ namespace Routing
 
             try
             {
-                var obj = new UpdateStateClass();
+                var updateState = new UpdateStateClass();
                 try
                 {
                     // DrawCertificate returns a GDI bitmap handle as an integer. FromHbitmap
                     // copies it into a managed Bitmap; the native handle is not released here.
-                    System.Drawing.Bitmap image = System.Drawing.Image.FromHbitmap(new IntPtr(obj.DrawCertificate()));
+                    System.Drawing.Bitmap image = System.Drawing.Image.FromHbitmap(new IntPtr(updateState.DrawCertificate()));
 
                     Page extraPage = new Page();
                     // The image is scaled to 0.4 of its native size so the certificate fits on one
@@ -64,7 +64,7 @@ namespace Routing
                 {
                     // Releases the COM object even when drawing or adding the page throws, so the
                     // update component is not kept alive until finalisation.
-                    Marshal.ReleaseComObject(obj);
+                    Marshal.ReleaseComObject(updateState);
                 }
             }
             catch (COMException ex)

@@ -89,13 +89,13 @@ namespace Routing {
         }
         private void RemoveStaleFile(System.Guid providerId) {
             // Both names share the provider id and differ only in suffix.
-            string text = System.IO.Path.Combine(Knowledge.DataFolder, ResourceStrings.GetString(37856), providerId.ToString() + ResourceStrings.GetString(45213));
-            string text2 = System.IO.Path.Combine(Knowledge.DataFolder, ResourceStrings.GetString(37856), providerId.ToString() + ResourceStrings.GetString(45222));
+            string stalePath = System.IO.Path.Combine(Knowledge.DataFolder, ResourceStrings.GetString(37856), providerId.ToString() + ResourceStrings.GetString(45213));
+            string supersedingPath = System.IO.Path.Combine(Knowledge.DataFolder, ResourceStrings.GetString(37856), providerId.ToString() + ResourceStrings.GetString(45222));
             // The first file is deleted only when the second also exists. If just one exists,
             // nothing is touched.
-            if (System.IO.File.Exists(text)) {
-                if (System.IO.File.Exists(text2)) {
-                    System.IO.File.Delete(text);
+            if (System.IO.File.Exists(stalePath)) {
+                if (System.IO.File.Exists(supersedingPath)) {
+                    System.IO.File.Delete(stalePath);
                 }
             }
         }
@@ -137,10 +137,10 @@ namespace Routing {
                         UpdateChecker.RaiseStatusChanged(this, UpdateChecker.UpdateEventKind.Completed);
                     }
                 }
-            } catch (System.Exception obj) {
+            } catch (System.Exception ex) {
                 failed = true;
                 AssociatedVM.UpdateConfidence = OBBEBEX.Enums.UpdateConfidence.Error;
-                logger.LogException(obj);
+                logger.LogException(ex);
                 throw;
             } finally {
                 // Runs on success and on failure, so entries already imported still reach the

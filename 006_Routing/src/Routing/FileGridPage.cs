@@ -38,10 +38,10 @@ namespace Routing
 				NavAreaFile navAreaFile = (NavAreaFile)gridViewRow.DataContext;
 				ViewModel.ClickNavAreaItemCommand.Execute(navAreaFile.FileName);
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ViewModel.Error = obj.Message;
-				CrashLogger.WriteToFile(ResourceStrings.GetString(17653), obj);
+				ViewModel.Error = ex.Message;
+				CrashLogger.WriteToFile(ResourceStrings.GetString(17653), ex);
 			}
 		}
 

@@ -19,9 +19,9 @@ namespace Routing
 			string fileName = Path.GetFileName(path);
 			// The lead time is the text between two markers in the file name; a missing marker
 			// gives -1 and makes Substring or int.Parse throw.
-			int num = fileName.IndexOf(ResourceStrings.GetString(78324));
-			int num2 = fileName.IndexOf(ResourceStrings.GetString(3494));
-			string s = fileName.Substring(num + 1, num2 - num - 1);
+			int startIndex = fileName.IndexOf(ResourceStrings.GetString(78324));
+			int endIndex = fileName.IndexOf(ResourceStrings.GetString(3494));
+			string s = fileName.Substring(startIndex + 1, endIndex - startIndex - 1);
 			// The parsed number is whole hours, e.g. "12" becomes a 12-hour offset.
 			this.offset = TimeSpan.FromHours((double)int.Parse(s, CultureInfo.InvariantCulture));
 			this.records = recordFile.Records;

@@ -163,8 +163,8 @@ namespace Routing
                         if (!polyline.IsEmpty)
                         {
                             Vector2 startPoint = new Vector2((float) this.rect.left, (float) this.rect.top);
-                            List<Vector2> list = new List<Vector2>();
-                            this.WalkBoundary(ref list, ref polyline, startPoint, startPoint, this.rect, true);
+                            List<Vector2> points = new List<Vector2>();
+                            this.WalkBoundary(ref points, ref polyline, startPoint, startPoint, this.rect, true);
                         }
                     }
                 }
@@ -196,8 +196,8 @@ namespace Routing
                     if (!polyline.IsEmpty)
                     {
                         Vector2 corner = new Vector2((float) this.rect.left, (float) this.rect.top);
-                        List<Vector2> list2 = new List<Vector2>();
-                        this.WalkBoundary(ref list2, ref polyline, corner, corner, this.rect, true);
+                        List<Vector2> points = new List<Vector2>();
+                        this.WalkBoundary(ref points, ref polyline, corner, corner, this.rect, true);
                     }
                 }
                 return;

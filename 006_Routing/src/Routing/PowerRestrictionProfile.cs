@@ -211,12 +211,12 @@ namespace Routing
     /// </summary>
     public bool AddAvoidableRange(RpmRange range)
     {
-      bool flag = false;
+      bool rejected = false;
       if (range.MinRPM < 0.0 || range.MaxRPM < 0.0 || range.MinRPM >= range.MaxRPM)
-        flag = true;
+        rejected = true;
       else
         this.AvoidableRpmRanges.Add(range);
-      return flag;
+      return rejected;
     }
 
     public override string ToString()

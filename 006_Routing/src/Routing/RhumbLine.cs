@@ -210,8 +210,7 @@ namespace Routing
             // instead.
             if (Math.Abs(PhiB - PhiA) > Constants.GetDouble(6526))
             {
-                double tmp = b.IsometricLatitude.Radians;
-                dy = tmp - a.IsometricLatitude.Radians;
+                dy = b.IsometricLatitude.Radians - a.IsometricLatitude.Radians;
                 dx = (dlam * rB) / dy;
             }
             else

@@ -80,9 +80,9 @@ public class Route3
                 char[] commaSeparators = new char[1] { ',' };
                 // Values after the first two in a pair are parsed but ignored. A pair with fewer
                 // than two values throws IndexOutOfRangeException.
-                double[] array = coordinate.Split(commaSeparators).Select((string value) => double.Parse(value, CultureInfo.InvariantCulture))
+                double[] values = coordinate.Split(commaSeparators).Select((string value) => double.Parse(value, CultureInfo.InvariantCulture))
                     .ToArray();
-                return new GeoPoint(array[0], array[1], Severity2.None);
+                return new GeoPoint(values[0], values[1], Severity2.None);
             });
             return enumerable;
         });

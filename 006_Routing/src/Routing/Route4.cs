@@ -46,11 +46,11 @@ namespace Routing
                 if (routeStart != null)
                 {
                     RouteLeg2.LegKind routeLegType = routeStart.LegType;
-                    var tmp = new RouteLeg2(routeStart, wayPoint, routeLegType, legPosition);
-                    this.RouteLegs.Add(tmp);
+                    var leg = new RouteLeg2(routeStart, wayPoint, routeLegType, legPosition);
+                    this.RouteLegs.Add(leg);
 
                     // Each leg length is added to the running total.
-                    this.TotalDistance = Length2.Add(this.TotalDistance, tmp.LegLength);
+                    this.TotalDistance = Length2.Add(this.TotalDistance, leg.LegLength);
 
                     legPosition++;
                 }

@@ -60,10 +60,10 @@ namespace Routing
         /// Replaces any earlier grid with one built from the full graph instead of read from a
         /// file.
         /// </summary>
-        internal void StartSessionWithFlag(string gridName, DateTime timestamp, bool flag)
+        internal void StartSessionWithFlag(string gridName, DateTime timestamp, bool upperAir)
         {
             grid = new RouteGrid( gridName, timestamp );
-            grid.Build(fullGraph, flag);
+            grid.Build(fullGraph, upperAir);
         }
 
         /// <summary>

@@ -15,8 +15,7 @@ public class RouteCollection
             // is still invalid, for example when every route is empty.
             if (bounds.IsInvalid)
             {
-                Route3[] array = routes;
-                foreach (Route3 route in array)
+                foreach (Route3 route in routes)
                 {
                     bounds = bounds.Union(route.Bounds);
                 }

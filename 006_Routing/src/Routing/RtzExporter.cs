@@ -77,12 +77,12 @@ namespace Routing
             XElement xElement2 = new XElement(ns + "waypoints");
             // Waypoint ids are 1-based and must match the 1-based references written in both
             // schedule blocks.
-            int num = 1;
+            int waypointId = 1;
             Waypoint4 previous = null;
             foreach (var current in route.Waypoints)
             {
                 string name = FormatWaypointName(current.Name);
-                var pp = new XElement(ns + "waypoint", new XAttribute("id", num), new XAttribute("name", name));
+                var pp = new XElement(ns + "waypoint", new XAttribute("id", waypointId), new XAttribute("name", name));
 
                 pp.Add(new XElement(ns + "position", new XAttribute("lat", current.Lat), new XAttribute("lon", current.Lon)));
 
@@ -107,7 +107,7 @@ namespace Routing
                     pp.Add(xElement3);
                 }
                 xElement2.Add(pp);
-                num++;
+                waypointId++;
                 previous = current;
             }
             xElement.Add(xElement2);
