@@ -18,8 +18,8 @@ namespace Routing
         public void Write(Route5 route, string path)
         {
             XDocument xDocument = new XDocument();
-            XElement xElement = new XElement(XNamespace.Get("http://raytheon.com/XVoyage/Route") + "route");
-            xElement.Add(new XElement("name", Path.GetFileNameWithoutExtension(path)));
+            XElement routeElement = new XElement(XNamespace.Get("http://raytheon.com/XVoyage/Route") + "route");
+            routeElement.Add(new XElement("name", Path.GetFileNameWithoutExtension(path)));
             foreach (var current in route.Waypoints)
             {
                 // A missing leg or an unset speed is written as 0.
@@ -28,7 +28,7 @@ namespace Routing
                 {
                     speed = current.Leg.Speed.ValueIn(Angle3.AngleUnit.Minutes);
                 }
-                XElement xElement3 = new XElement("routePosition", new XElement("name", current.Name), new XElement("latitude", NormalizeAngle(current.Lat)), new XElement("longitude", NormalizeAngle(current.Lon)), new XElement("eta"), new XElement("routepositionType", GetPositionType(current)));
+                XElement positionElement = new XElement("routePosition", new XElement("name", current.Name), new XElement("latitude", NormalizeAngle(current.Lat)), new XElement("longitude", NormalizeAngle(current.Lon)), new XElement("eta"), new XElement("routepositionType", GetPositionType(current)));
                 double crossTrack = 0.0;
                 if (current.Leg != null)
                 {
@@ -36,11 +36,11 @@ namespace Routing
                     // starboard 0.5 gives 0.5. Value is read without checking IsSet.
                     crossTrack = Math.Max(current.Leg.PlannedPortCrossTrack.Value, current.Leg.PlannedStbdCrossTrack.Value);
                 }
-                xElement3.Add(new XElement("crossTrackErrorDistance", crossTrack));
-                xElement3.Add(new XElement("speed", speed));
-                xElement.Add(xElement3);
+                positionElement.Add(new XElement("crossTrackErrorDistance", crossTrack));
+                positionElement.Add(new XElement("speed", speed));
+                routeElement.Add(positionElement);
             }
-            xDocument.Add(xElement);
+            xDocument.Add(routeElement);
             xDocument.Save(path);
         }
 

@@ -311,8 +311,8 @@ namespace Routing
 				{
 					while (enumerator2.MoveNext())
 					{
-						TaggedValueList current2 = enumerator2.Current;
-						list.Add(CreateRecordReport(current2));
+						TaggedValueList section = enumerator2.Current;
+						list.Add(CreateRecordReport(section));
 					}
 				}
 			}
@@ -565,33 +565,33 @@ namespace Routing
 			stringBuilder.AppendLine(value2 + FormatFeatureId(this) + ResourceStrings.GetString(21530) + agency.AgencyCode + ResourceStrings.GetString(21530) + agency.AgencyName + ResourceStrings.GetString(21530) + GetAgencyName(agency));
 			foreach (DicomTag current in GetEntries())
 			{
-				StringBuilder value3;
+				StringBuilder entryText;
 				// Fixed entries never take a caller label, and codes with no label fall back to
 				// the entry's own text.
 				if (current.IsSecondaryCode || !labels.ContainsKey(current.Code))
 				{
-					value3 = current.ToDumpText(detailed, null);
+					entryText = current.ToDumpText(detailed, null);
 				}
 				else
 				{
-					value3 = current.ToDumpText(detailed, labels[current.Code]);
+					entryText = current.ToDumpText(detailed, labels[current.Code]);
 				}
-				stringBuilder.Append(value3);
+				stringBuilder.Append(entryText);
 			}
 			using (IEnumerator<ElementGroup> enumerator2 = CollectFeatures().GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
 				{
-					ElementGroup current2 = enumerator2.Current;
-					stringBuilder.Append(current2.BuildReport(detailed));
+					ElementGroup elementGroup = enumerator2.Current;
+					stringBuilder.Append(elementGroup.BuildReport(detailed));
 				}
 			}
 			using (List<RecordReport>.Enumerator enumerator3 = GetAllRecords().GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					RecordReport current3 = enumerator3.Current;
-					stringBuilder.Append(current3.BuildReport(detailed));
+					RecordReport record = enumerator3.Current;
+					stringBuilder.Append(record.BuildReport(detailed));
 				}
 			}
 			return stringBuilder;

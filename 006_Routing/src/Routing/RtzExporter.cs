@@ -70,11 +70,11 @@ namespace Routing
         {
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
             XDocument xDocument = new XDocument();
-            XElement xElement = new XElement(ns + "route");
-            xElement.Add(new XAttribute("version", "1.0"));
-            xElement.Add(new XElement(ns + "routeInfo", new XAttribute("routeName", fileNameWithoutExtension)));
+            XElement routeElement = new XElement(ns + "route");
+            routeElement.Add(new XAttribute("version", "1.0"));
+            routeElement.Add(new XElement(ns + "routeInfo", new XAttribute("routeName", fileNameWithoutExtension)));
 
-            XElement xElement2 = new XElement(ns + "waypoints");
+            XElement waypointsElement = new XElement(ns + "waypoints");
             // Waypoint ids are 1-based and must match the 1-based references written in both
             // schedule blocks.
             int waypointId = 1;
@@ -82,53 +82,53 @@ namespace Routing
             foreach (var current in route.Waypoints)
             {
                 string name = FormatWaypointName(current.Name);
-                var pp = new XElement(ns + "waypoint", new XAttribute("id", waypointId), new XAttribute("name", name));
+                var waypointElement = new XElement(ns + "waypoint", new XAttribute("id", waypointId), new XAttribute("name", name));
 
-                pp.Add(new XElement(ns + "position", new XAttribute("lat", current.Lat), new XAttribute("lon", current.Lon)));
+                waypointElement.Add(new XElement(ns + "position", new XAttribute("lat", current.Lat), new XAttribute("lon", current.Lon)));
 
                 // Leg data belongs to the waypoint a leg starts from, so each waypoint's
                 // turnRadius describes the leg arriving at it; the first waypoint has no incoming
                 // leg and gets none.
                 if (previous != null)
                 {
-                    XElement xElement3 = new XElement(ns + "turnRadius", new XAttribute("style", GetLegStyle(previous)));
+                    XElement turnRadiusElement = new XElement(ns + "turnRadius", new XAttribute("style", GetLegStyle(previous)));
                     var cross = previous.Leg.PlannedPortCrossTrack;
                     // Cross-track limits that are not set are left out instead of being written as
                     // zero.
                     if (cross.IsSet)
                     {
-                        xElement3.Add(new XAttribute("distancePort", cross.ValueIn(Length2.LengthUnit.NauticalMiles)));
+                        turnRadiusElement.Add(new XAttribute("distancePort", cross.ValueIn(Length2.LengthUnit.NauticalMiles)));
                     }
                     cross = previous.Leg.PlannedStbdCrossTrack;
                     if (cross.IsSet)
                     {
-                        xElement3.Add(new XAttribute("distanceStarboard", cross.ValueIn(Length2.LengthUnit.NauticalMiles)));
+                        turnRadiusElement.Add(new XAttribute("distanceStarboard", cross.ValueIn(Length2.LengthUnit.NauticalMiles)));
                     }
-                    pp.Add(xElement3);
+                    waypointElement.Add(turnRadiusElement);
                 }
-                xElement2.Add(pp);
+                waypointsElement.Add(waypointElement);
                 waypointId++;
                 previous = current;
             }
-            xElement.Add(xElement2);
+            routeElement.Add(waypointsElement);
             // The calculated schedule is added only when every waypoint has a valid ETA; otherwise
             // it is omitted altogether.
-            XElement xElement4 = CreateCalculatedSchedules(route);
-            if (xElement4 != null)
+            XElement calculatedSchedules = CreateCalculatedSchedules(route);
+            if (calculatedSchedules != null)
             {
-                xElement.Add(xElement4);
+                routeElement.Add(calculatedSchedules);
             }
-            XElement xElement5 = new XElement(ns + "schedules");
-            XElement xElement6 = new XElement(ns + "schedule", new XAttribute("name", "Planned Schedule"), new XAttribute("scheduleID", "1"));
-            XElement xElement7 = new XElement(ns + "waypointETA");
+            XElement schedulesElement = new XElement(ns + "schedules");
+            XElement scheduleElement = new XElement(ns + "schedule", new XAttribute("name", "Planned Schedule"), new XAttribute("scheduleID", "1"));
+            XElement etaElement = new XElement(ns + "waypointETA");
             for (int i = 1; i <= route.Waypoints.Count; i++)
             {
-                xElement7.Add(new XElement(ns + "waypointReference", new XAttribute("reference", i)));
+                etaElement.Add(new XElement(ns + "waypointReference", new XAttribute("reference", i)));
             }
-            xElement6.Add(new XElement(ns + "waypointETAList", xElement7));
-            xElement5.Add(xElement6);
-            xElement.Add(xElement5);
-            xDocument.Add(xElement);
+            scheduleElement.Add(new XElement(ns + "waypointETAList", etaElement));
+            schedulesElement.Add(scheduleElement);
+            routeElement.Add(schedulesElement);
+            xDocument.Add(routeElement);
             xDocument.Save(path);
         }
 
@@ -138,30 +138,30 @@ namespace Routing
             {
                 return null;
             }
-            XElement xElement = new XElement(ns + "schedules");
+            XElement schedulesElement = new XElement(ns + "schedules");
 
-            XElement xElement2 = new XElement(ns + "schedule", new XAttribute("id", 1), new XAttribute("name", "Plan Schedule"));
-            XElement xElement3 = new XElement(ns + "calculatedSchedule");
+            XElement scheduleElement = new XElement(ns + "schedule", new XAttribute("id", 1), new XAttribute("name", "Plan Schedule"));
+            XElement calculatedElement = new XElement(ns + "calculatedSchedule");
             for (int i = 0; i < route.Waypoints.Count; i++)
             {
                 Waypoint4 current = route.Waypoints[i];
-                XElement pp = new XElement(ns + ScheduleElementName, new XAttribute("reference", i + 1));
+                XElement scheduleEntry = new XElement(ns + ScheduleElementName, new XAttribute("reference", i + 1));
 
                 // ETAs are formatted with the invariant culture and a literal "Z", which presumes
                 // the stored value is already UTC.
-                pp.Add(new XAttribute("xeta", current.Eta.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "Z"));
+                scheduleEntry.Add(new XAttribute("xeta", current.Eta.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "Z"));
                 Leg3 previousLeg = GetPreviousLeg(route, i);
                 // Speed is taken from the incoming leg and written only when it is above zero, so
                 // the first waypoint never has a speed.
                 if (previousLeg != null && Angle3.GreaterThan(previousLeg.Speed, Angle3.Zero))
                 {
-                    pp.Add(new XAttribute("speed", previousLeg.Speed.ValueIn(Angle3.AngleUnit.Minutes)));
+                    scheduleEntry.Add(new XAttribute("speed", previousLeg.Speed.ValueIn(Angle3.AngleUnit.Minutes)));
                 }
-                xElement3.Add(pp);
+                calculatedElement.Add(scheduleEntry);
             }
-            xElement2.Add(xElement3);
-            xElement.Add(xElement2);
-            return xElement;
+            scheduleElement.Add(calculatedElement);
+            schedulesElement.Add(scheduleElement);
+            return schedulesElement;
         }
 
         private Leg3 GetPreviousLeg(Route5 route, int index)
