@@ -59,15 +59,15 @@ namespace Routing
 		{
 			get
 			{
-				List<string> list = new List<string>();
+				List<string> errors = new List<string>();
 				// Validation first checks required fields, then unexpected fields, then known
 				// subfields per field, then unused and unset subfields; every message from every
 				// stage is collected and nothing stops early.
-				list.AddRange(Package.MissingNames(new string[]
+				errors.AddRange(Package.MissingNames(new string[]
 				{
 					ResourceStrings.GetString(98570)
 				}));
-				list.AddRange(Package.ExcludeNames(new string[]
+				errors.AddRange(Package.ExcludeNames(new string[]
 				{
 					ResourceStrings.GetString(98570),
 					ResourceStrings.GetString(151980),
@@ -76,7 +76,7 @@ namespace Routing
 					ResourceStrings.GetString(151989),
 					ResourceStrings.GetString(151998)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(149957),
@@ -86,7 +86,7 @@ namespace Routing
 					ResourceStrings.GetString(152034),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(149957),
@@ -96,74 +96,74 @@ namespace Routing
 					ResourceStrings.GetString(152034),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.FindUnset(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.FindUnset(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(152016),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151980), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151980), new string[]
 				{
 					ResourceStrings.GetString(152052),
 					ResourceStrings.GetString(152061),
 					ResourceStrings.GetString(152070)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151980), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151980), new string[]
 				{
 					ResourceStrings.GetString(152052),
 					ResourceStrings.GetString(152061),
 					ResourceStrings.GetString(152070)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151962), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151962), new string[]
 				{
 					ResourceStrings.GetString(152079)
 				}));
 				// The group fields allow a second subfield that is not validated but is also not
 				// reported as unused.
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151962), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151962), new string[]
 				{
 					ResourceStrings.GetString(152079),
 					ResourceStrings.GetString(152088)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151971), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151971), new string[]
 				{
 					ResourceStrings.GetString(152079)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151971), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151971), new string[]
 				{
 					ResourceStrings.GetString(152079),
 					ResourceStrings.GetString(152088)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152097),
 					ResourceStrings.GetString(152106)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152097),
 					ResourceStrings.GetString(152106),
 					ResourceStrings.GetString(150011)
 				}));
-				list.AddRange(Package.FindUnset(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.FindUnset(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152106)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151998), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151998), new string[]
 				{
 					ResourceStrings.GetString(152115),
 					ResourceStrings.GetString(152124),
 					ResourceStrings.GetString(152133),
 					ResourceStrings.GetString(152142)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151998), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151998), new string[]
 				{
 					ResourceStrings.GetString(152115),
 					ResourceStrings.GetString(152124),
 					ResourceStrings.GetString(152133),
 					ResourceStrings.GetString(152142)
 				}));
-				return list;
+				return errors;
 			}
 		}
 

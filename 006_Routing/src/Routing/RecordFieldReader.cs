@@ -26,23 +26,23 @@ namespace Routing
         {
             get
             {
-                List<string> list = new List<string>();
+                List<string> errors = new List<string>();
 
                 // Both header fields are expected in this record. The same pair of names is passed
                 // to the excluded-names check that follows.
-                list.AddRange(Record.MissingNames(new string[] {
+                errors.AddRange(Record.MissingNames(new string[] {
                     ResourceStrings.GetString(98588),
                     ResourceStrings.GetString(150191)
                 }));
 
-                list.AddRange(Record.ExcludeNames(new string[] {
+                errors.AddRange(Record.ExcludeNames(new string[] {
                     ResourceStrings.GetString(98588),
                     ResourceStrings.GetString(150191)
                 }));
 
                 // The subfield names the first field is checked against. The ListUnused set below
                 // is this same set plus 150011, and ValidateEntries does not include 150011.
-                list.AddRange(Record.ValidateEntries(ResourceStrings.GetString(98588), new string[]
+                errors.AddRange(Record.ValidateEntries(ResourceStrings.GetString(98588), new string[]
                     {
                         ResourceStrings.GetString(149948),
                         ResourceStrings.GetString(149957),
@@ -59,7 +59,7 @@ namespace Routing
                         ResourceStrings.GetString(152052),
                     }));
 
-                list.AddRange(Record.ListUnused(ResourceStrings.GetString(98588), new string[]
+                errors.AddRange(Record.ListUnused(ResourceStrings.GetString(98588), new string[]
                     {
                         ResourceStrings.GetString(149948),
                         ResourceStrings.GetString(149957),
@@ -79,7 +79,7 @@ namespace Routing
 
                 // A smaller set from the first field is checked for values that were left unset.
                 // If a subfield is added to the list above and must be filled in, add it here too.
-                list.AddRange(Record.FindUnset(ResourceStrings.GetString(98588), new string[]
+                errors.AddRange(Record.FindUnset(ResourceStrings.GetString(98588), new string[]
                     {
                         ResourceStrings.GetString(149948),
                         ResourceStrings.GetString(351197),
@@ -91,7 +91,7 @@ namespace Routing
 
                 // The second field's subfields cover the lexical levels and the record and
                 // topology counts read by RecordBase.
-                list.AddRange(Record.ValidateEntries(ResourceStrings.GetString(150191), new string[]
+                errors.AddRange(Record.ValidateEntries(ResourceStrings.GetString(150191), new string[]
                     {
                         ResourceStrings.GetString(150200),
                         ResourceStrings.GetString(351251),
@@ -106,7 +106,7 @@ namespace Routing
                         ResourceStrings.GetString(351332)
                     }));
 
-                list.AddRange(Record.ListUnused(ResourceStrings.GetString(150191), new string[]
+                errors.AddRange(Record.ListUnused(ResourceStrings.GetString(150191), new string[]
                     {
                         ResourceStrings.GetString(150200),
                         ResourceStrings.GetString(351251),
@@ -123,14 +123,14 @@ namespace Routing
 
                 // Only the first three subfields of the second field are checked for unset values.
                 // The counts are not part of this check.
-                list.AddRange(Record.FindUnset(ResourceStrings.GetString(150191), new string[]
+                errors.AddRange(Record.FindUnset(ResourceStrings.GetString(150191), new string[]
                     {
                         ResourceStrings.GetString(150200),
                         ResourceStrings.GetString(351251),
                         ResourceStrings.GetString(351260)
                     }));
 
-                return list;
+                return errors;
             }
         }
 
@@ -142,14 +142,14 @@ namespace Routing
         {
             get
             {
-                List<string> list = new List<string>();
+                List<string> duplicates = new List<string>();
 
-                list.AddRange(Record.FindDuplicates(new string[] {
+                duplicates.AddRange(Record.FindDuplicates(new string[] {
                     ResourceStrings.GetString(98588),
                     ResourceStrings.GetString(150191)
                 }));
 
-                return list;
+                return duplicates;
             }
         }
     }
