@@ -221,20 +221,20 @@ namespace Routing
 
     public override string ToString()
     {
-      double minPower = this.MinPower;
-      string str1 = minPower.ToString((IFormatProvider)CultureInfo.InvariantCulture);
+      double power = this.MinPower;
+      string minText = power.ToString((IFormatProvider)CultureInfo.InvariantCulture);
       string separator = ResourceStrings.GetString(17223);
-      minPower = this.MaxPower;
-      string str2 = minPower.ToString((IFormatProvider)CultureInfo.InvariantCulture);
-      string str3 = str1 + separator + str2;
-      string str4 = str3 + ResourceStrings.GetString(17223) + this.RestrictionScheme.ToString();
-      string str5 = str4 + ResourceStrings.GetString(17223) + this.RestrictionType.ToString();
+      power = this.MaxPower;
+      string maxText = power.ToString((IFormatProvider)CultureInfo.InvariantCulture);
+      string rangeText = minText + separator + maxText;
+      string schemeText = rangeText + ResourceStrings.GetString(17223) + this.RestrictionScheme.ToString();
+      string description = schemeText + ResourceStrings.GetString(17223) + this.RestrictionType.ToString();
       if (this.AvoidableRpmRanges.Count > 0)
       {
-        string str6 = str5 + ResourceStrings.GetString(415103);
-        str5 = this.AvoidableRpmRanges.Aggregate<RpmRange, string>(str6, (text, range) => text + ResourceStrings.GetString(23571) + range?.ToString());
+        string prefix = description + ResourceStrings.GetString(415103);
+        description = this.AvoidableRpmRanges.Aggregate<RpmRange, string>(prefix, (text, range) => text + ResourceStrings.GetString(23571) + range?.ToString());
       }
-      return str5;
+      return description;
     }
 
     public void CopyFrom(PowerRestrictionProfile source)

@@ -25,12 +25,12 @@ namespace Routing {
         }
         
         public override string ToString() {
-            StringBuilder stringBuilder0 = new StringBuilder();
+            StringBuilder stringBuilder = new StringBuilder();
             // Header and Fields are appended through their own ToString; a null member simply
             // appends nothing.
-            StringBuilder stringBuilder1 = stringBuilder0.Append(this.Header);
-            stringBuilder0.Append(this.Fields);
-            return stringBuilder0.ToString();
+            stringBuilder.Append(this.Header);
+            stringBuilder.Append(this.Fields);
+            return stringBuilder.ToString();
         }
         
         /// <summary>

@@ -52,23 +52,23 @@ namespace Routing
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine("<Placemark>");
-			StringBuilder stringBuilder2 = stringBuilder.AppendLine("	<name>Path</name>");
+			stringBuilder.AppendLine("	<name>Path</name>");
 			stringBuilder.AppendLine("	<Style>");
-			StringBuilder stringBuilder3 = stringBuilder.AppendLine("		<LineStyle>");
+			stringBuilder.AppendLine("		<LineStyle>");
 			// The colour is built from the first and last node ids plus a fixed suffix; ids 1 and
 			// 2 give 120000. No line break follows, so the width tag goes on the same line.
-			StringBuilder stringBuilder4 = stringBuilder.AppendFormat("			<color>{0}{1}0000</color>", this.Nodes.First<StationNode>().Id, this.Nodes.Last<StationNode>().Id);
-			StringBuilder stringBuilder5 = stringBuilder.AppendLine("			<width>3</width>");
+			stringBuilder.AppendFormat("			<color>{0}{1}0000</color>", this.Nodes.First<StationNode>().Id, this.Nodes.Last<StationNode>().Id);
+			stringBuilder.AppendLine("			<width>3</width>");
 			// Each coordinate is written longitude first, then latitude, with altitude 0. The
 			// numbers are formatted with the invariant culture, so a point is always the decimal
 			// separator in the output.
 			foreach (StationNode node in this.Nodes)
 			{
-				StringBuilder stringBuilder6 = stringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "			<gx:coord>{0} {1} 0</gx:coord>", node.Longitude, node.LatGeodetic));
+				stringBuilder.AppendLine(string.Format(CultureInfo.InvariantCulture, "			<gx:coord>{0} {1} 0</gx:coord>", node.Longitude, node.LatGeodetic));
 			}
-			StringBuilder stringBuilder7 = stringBuilder.AppendLine("		</LineStyle>");
-			StringBuilder stringBuilder8 = stringBuilder.AppendLine("	</Style>");
-			StringBuilder stringBuilder9 = stringBuilder.AppendLine("</Placemark>");
+			stringBuilder.AppendLine("		</LineStyle>");
+			stringBuilder.AppendLine("	</Style>");
+			stringBuilder.AppendLine("</Placemark>");
 			return stringBuilder.ToString();
 		}
 

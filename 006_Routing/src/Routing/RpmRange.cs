@@ -44,12 +44,12 @@ namespace Routing
 
     public override string ToString()
     {
-      double minRpm = this.MinRPM;
-      string str1 = minRpm.ToString((IFormatProvider)CultureInfo.InvariantCulture);
-      string str2 = ResourceStrings.GetString(5823);
-      minRpm = this.MaxRPM;
-      string str3 = minRpm.ToString((IFormatProvider)CultureInfo.InvariantCulture);
-      return str1 + str2 + str3;
+      double rpm = this.MinRPM;
+      string minText = rpm.ToString((IFormatProvider)CultureInfo.InvariantCulture);
+      string separator = ResourceStrings.GetString(5823);
+      rpm = this.MaxRPM;
+      string maxText = rpm.ToString((IFormatProvider)CultureInfo.InvariantCulture);
+      return minText + separator + maxText;
     }
 
     /// <summary>
