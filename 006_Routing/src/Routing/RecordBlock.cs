@@ -40,7 +40,7 @@ namespace Routing {
         public virtual string ToDisplayString(bool detailed) {
             if (detailed) {
                 StringBuilder stringBuilder = new StringBuilder();
-                StringBuilder stringBuilder_0 = stringBuilder.Append(this.Header.DescribeVerbose());
+                stringBuilder.Append(this.Header.DescribeVerbose());
                 stringBuilder.Append(this.Fields.ToReport());
                 return stringBuilder.ToString();
             }
