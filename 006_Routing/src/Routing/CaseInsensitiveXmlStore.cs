@@ -108,7 +108,7 @@ namespace Routing
             //NB: no error handling here; won't throw if we can't remove	
             if (_activeDirectoryTokens.ContainsKey(instKey))
             {
-                bool removed = _activeDirectoryTokens.Remove(instKey);
+                _activeDirectoryTokens.Remove(instKey);
             }
 
             // always save after updating the dictionary

@@ -282,16 +282,16 @@ namespace Routing {
             )
         {
             // Parts are added in a fixed order: prefix, edition, update, optional update date,
-            // issue date, suffix. The locals only hold the same builder and are not needed.
+            // issue date, suffix.
             var builder = new System.Text.StringBuilder(
                 );
-            var prefix = builder.Append(
+            builder.Append(
                     ResourceStrings.GetString(
                         379511));
-            var editionPart = builder.Append(
+            builder.Append(
                     ResourceStrings.GetString(
                         379534) + edition);
-            var updatePart = builder.Append(
+            builder.Append(
                     ResourceStrings.GetString(
                         379547) + updateNumber);
             // An empty or null update date leaves out its whole part, label included. A null issue
@@ -302,10 +302,10 @@ namespace Routing {
                     ResourceStrings.GetString(
                         379560) + updateDate);
             }
-            var issuePart = builder.Append(
+            builder.Append(
                     ResourceStrings.GetString(
                         379573) + issueDate);
-            var suffix = builder.Append(
+            builder.Append(
                     ResourceStrings.GetString(
                         17223));
             return builder.ToString(

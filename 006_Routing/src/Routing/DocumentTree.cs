@@ -426,7 +426,7 @@ namespace Routing
                     .Where(a => a.NamespaceURI == UpdateNamespace || a.NamespaceURI == System.Xml.Linq.XNamespace.Xmlns)
                     .ToList())
                 {
-                    var x = importedPayload.RemoveAttributeNode(markerAttribute);
+                    importedPayload.RemoveAttributeNode(markerAttribute);
                 }
 
                 return importedPayload;

@@ -181,15 +181,15 @@ namespace Routing
 
         public override string ToString()
         {
-            var z = Lines.ToList();
+            var lines = Lines.ToList();
             StringBuilder sb = new StringBuilder();
-            var zz = sb.AppendLine(string.Format("Num lines: {0}", z.Count));
+            sb.AppendLine(string.Format("Num lines: {0}", lines.Count));
             int l = 0;
-            foreach (var v in z)
+            foreach (var line in lines)
             {
-                var gg = sb.AppendLine(string.Format("Line {0}", l++));
-                foreach (var lglgl in v)
-                    sb.AppendLine(lglgl.ToString());
+                sb.AppendLine(string.Format("Line {0}", l++));
+                foreach (var point in line)
+                    sb.AppendLine(point.ToString());
             }
             return sb.ToString();
         }

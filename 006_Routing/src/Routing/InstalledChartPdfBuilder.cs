@@ -220,7 +220,7 @@ namespace Routing
             }
 
             // Add final page
-            int page3 = pdf.Pages.Add(page);
+            pdf.Pages.Add(page);
 
             return page;
         }

@@ -22,11 +22,11 @@ namespace Routing
         public string Describe()
         {
             StringBuilder content = new StringBuilder();
-            StringBuilder type = content.AppendLine("       Type: " + ChannelName(Channel));
+            content.AppendLine("       Type: " + ChannelName(Channel));
             // The K specifier adds the offset, for example 2020-01-02 03:04:05+01:00.
             content.AppendLine("Original created at: " + Start.ToString("yyyy-MM-dd HH:mm:ssK", CultureInfo.InvariantCulture));
-            StringBuilder createdAt = content.AppendLine(" Last modified at: " + End.ToString("yyyy-MM-dd HH:mm:ssK", CultureInfo.InvariantCulture));
-            StringBuilder createdBy = content.AppendLine(" Last modified by: " + Title);
+            content.AppendLine(" Last modified at: " + End.ToString("yyyy-MM-dd HH:mm:ssK", CultureInfo.InvariantCulture));
+            content.AppendLine(" Last modified by: " + Title);
             return content.ToString();
         }
 
