@@ -236,10 +236,10 @@ namespace Routing
             }
             else
             {
-                Vector3D2 a2 = point.Normalize();
-                double unitX = a2.X;
-                double unitY = a2.Y;
-                double unitZ = a2.Z;
+                Vector3D2 unit = point.Normalize();
+                double unitX = unit.X;
+                double unitY = unit.Y;
+                double unitZ = unit.Z;
                 // Normalizing first keeps this axis distance in the range 0 to 1.
                 double axisDistance = Math.Sqrt(MathExtensions.Square(unitX) + MathExtensions.Square(unitY));
                 // Near a pole the longitude is undefined, so the Direct mode returns the unit
@@ -248,9 +248,9 @@ namespace Routing
                 {
                     if (mode == ConversionMode.Direct)
                     {
-                        x = a2.X;
-                        y = a2.Y;
-                        z = a2.Z;
+                        x = unit.X;
+                        y = unit.Y;
+                        z = unit.Z;
                         return;
                     }
                     if ((int)mode == Numbers.GetInt32(0x2dd))
@@ -295,18 +295,18 @@ namespace Routing
             }
             else
             {
-                Vector3D2 a2 = point.Normalize();
-                double unitX = a2.X;
-                double unitY = a2.Y;
-                double unitZ = a2.Z;
+                Vector3D2 unit = point.Normalize();
+                double unitX = unit.X;
+                double unitY = unit.Y;
+                double unitZ = unit.Z;
                 double axisDistance = Math.Sqrt(MathExtensions.Square(unitX) + MathExtensions.Square(unitY));
                 if (axisDistance < Numbers.GetDouble(0x2fd))
                 {
                     if (mode == ConversionMode.Direct)
                     {
-                        x = a2.X;
-                        y = a2.Y;
-                        z = a2.Z;
+                        x = unit.X;
+                        y = unit.Y;
+                        z = unit.Z;
                         return;
                     }
                     if ((int)mode == Numbers.GetInt32(0x305))
