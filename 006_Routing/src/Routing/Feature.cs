@@ -59,15 +59,15 @@ namespace Routing
 		{
 			get
 			{
-				List<string> list = new List<string>();
+				List<string> errors = new List<string>();
 				// Validation first checks required fields, then unexpected fields, then known
 				// subfields per field, then unused and unset subfields; every message from every
 				// stage is collected and nothing stops early.
-				list.AddRange(Package.MissingNames(new string[]
+				errors.AddRange(Package.MissingNames(new string[]
 				{
 					ResourceStrings.GetString(98570)
 				}));
-				list.AddRange(Package.ExcludeNames(new string[]
+				errors.AddRange(Package.ExcludeNames(new string[]
 				{
 					ResourceStrings.GetString(98570),
 					ResourceStrings.GetString(151980),
@@ -76,7 +76,7 @@ namespace Routing
 					ResourceStrings.GetString(151989),
 					ResourceStrings.GetString(151998)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(149957),
@@ -86,7 +86,7 @@ namespace Routing
 					ResourceStrings.GetString(152034),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(149957),
@@ -96,74 +96,74 @@ namespace Routing
 					ResourceStrings.GetString(152034),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.FindUnset(ResourceStrings.GetString(98570), new string[]
+				errors.AddRange(Package.FindUnset(ResourceStrings.GetString(98570), new string[]
 				{
 					ResourceStrings.GetString(149948),
 					ResourceStrings.GetString(152016),
 					ResourceStrings.GetString(152043)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151980), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151980), new string[]
 				{
 					ResourceStrings.GetString(152052),
 					ResourceStrings.GetString(152061),
 					ResourceStrings.GetString(152070)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151980), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151980), new string[]
 				{
 					ResourceStrings.GetString(152052),
 					ResourceStrings.GetString(152061),
 					ResourceStrings.GetString(152070)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151962), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151962), new string[]
 				{
 					ResourceStrings.GetString(152079)
 				}));
 				// The group fields allow a second subfield that is not validated but is also not
 				// reported as unused.
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151962), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151962), new string[]
 				{
 					ResourceStrings.GetString(152079),
 					ResourceStrings.GetString(152088)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151971), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151971), new string[]
 				{
 					ResourceStrings.GetString(152079)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151971), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151971), new string[]
 				{
 					ResourceStrings.GetString(152079),
 					ResourceStrings.GetString(152088)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152097),
 					ResourceStrings.GetString(152106)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152097),
 					ResourceStrings.GetString(152106),
 					ResourceStrings.GetString(150011)
 				}));
-				list.AddRange(Package.FindUnset(ResourceStrings.GetString(151989), new string[]
+				errors.AddRange(Package.FindUnset(ResourceStrings.GetString(151989), new string[]
 				{
 					ResourceStrings.GetString(152106)
 				}));
-				list.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151998), new string[]
+				errors.AddRange(Package.ValidateEntries(ResourceStrings.GetString(151998), new string[]
 				{
 					ResourceStrings.GetString(152115),
 					ResourceStrings.GetString(152124),
 					ResourceStrings.GetString(152133),
 					ResourceStrings.GetString(152142)
 				}));
-				list.AddRange(Package.ListUnused(ResourceStrings.GetString(151998), new string[]
+				errors.AddRange(Package.ListUnused(ResourceStrings.GetString(151998), new string[]
 				{
 					ResourceStrings.GetString(152115),
 					ResourceStrings.GetString(152124),
 					ResourceStrings.GetString(152133),
 					ResourceStrings.GetString(152142)
 				}));
-				return list;
+				return errors;
 			}
 		}
 
@@ -311,8 +311,8 @@ namespace Routing
 				{
 					while (enumerator2.MoveNext())
 					{
-						TaggedValueList current2 = enumerator2.Current;
-						list.Add(CreateRecordReport(current2));
+						TaggedValueList section = enumerator2.Current;
+						list.Add(CreateRecordReport(section));
 					}
 				}
 			}
@@ -514,26 +514,26 @@ namespace Routing
 			if (Exists)
 			{
 				string format = ResourceStrings.GetString(152549);
-				object[] array = new object[]
+				object[] formatArgs = new object[]
 				{
 					Key,
 					ObjectClass.Acronym,
 					Primitive
 				};
-				string text = string.Format(format, array);
-				string text2 = "";
+				string text = string.Format(format, formatArgs);
+				string nameSuffix = "";
 				switch (verbosity)
 				{
 				case Feature.Verbosity.Brief:
-					text2 = ResourceStrings.GetString(152580) + LongName.ToShortString() + ResourceStrings.GetString(32851);
+					nameSuffix = ResourceStrings.GetString(152580) + LongName.ToShortString() + ResourceStrings.GetString(32851);
 					break;
 				case Feature.Verbosity.Full:
-					text2 = ResourceStrings.GetString(152580) + LongName.ToLongString() + ResourceStrings.GetString(32851);
+					nameSuffix = ResourceStrings.GetString(152580) + LongName.ToLongString() + ResourceStrings.GetString(32851);
 					break;
 				case Feature.Verbosity.None:
 					break;
 				}
-				return text + text2;
+				return text + nameSuffix;
 			}
 			// A key whose record does not exist is shown as the key plus a marker, with no class
 			// or primitive lookup.
@@ -565,33 +565,33 @@ namespace Routing
 			stringBuilder.AppendLine(value2 + FormatFeatureId(this) + ResourceStrings.GetString(21530) + agency.AgencyCode + ResourceStrings.GetString(21530) + agency.AgencyName + ResourceStrings.GetString(21530) + GetAgencyName(agency));
 			foreach (DicomTag current in GetEntries())
 			{
-				StringBuilder value3;
+				StringBuilder entryText;
 				// Fixed entries never take a caller label, and codes with no label fall back to
 				// the entry's own text.
 				if (current.IsSecondaryCode || !labels.ContainsKey(current.Code))
 				{
-					value3 = current.ToDumpText(detailed, null);
+					entryText = current.ToDumpText(detailed, null);
 				}
 				else
 				{
-					value3 = current.ToDumpText(detailed, labels[current.Code]);
+					entryText = current.ToDumpText(detailed, labels[current.Code]);
 				}
-				stringBuilder.Append(value3);
+				stringBuilder.Append(entryText);
 			}
 			using (IEnumerator<ElementGroup> enumerator2 = CollectFeatures().GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
 				{
-					ElementGroup current2 = enumerator2.Current;
-					stringBuilder.Append(current2.BuildReport(detailed));
+					ElementGroup elementGroup = enumerator2.Current;
+					stringBuilder.Append(elementGroup.BuildReport(detailed));
 				}
 			}
 			using (List<RecordReport>.Enumerator enumerator3 = GetAllRecords().GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					RecordReport current3 = enumerator3.Current;
-					stringBuilder.Append(current3.BuildReport(detailed));
+					RecordReport record = enumerator3.Current;
+					stringBuilder.Append(record.BuildReport(detailed));
 				}
 			}
 			return stringBuilder;
