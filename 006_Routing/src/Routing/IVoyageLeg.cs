@@ -9,84 +9,84 @@ namespace Routing
 	internal interface IVoyageLeg : ILegacyReader
 	{
 		/// <summary>
-		/// Properties are read-only except Speed, Wind and Index, which also have setters.
+		/// Properties are read-only except BaseResolution, ViewSize and SearchMargin, which also have setters.
 		/// </summary>
-		LatLngRect StartPoint
+		LatLngRect InnerSearchArea
 		{
 			get;
 		}
 
-		LatLngRect EndPoint
+		LatLngRect OuterSearchArea
 		{
 			get;
 		}
 
-		GeoCoordinate Distance
+		GeoCoordinate Center
 		{
 			get;
 		}
 
-		Angle2 Duration
+		Angle2 Rotation
 		{
 			get;
 		}
 
-		int LegNumber
+		int ZoomLevel
 		{
 			get;
 		}
 
 		/// <summary>
-		/// Speed can be set, while TargetSpeed below is read-only.
+		/// BaseResolution can be set, while SegmentTolerance below is read-only.
 		/// </summary>
-		Length3 Speed
+		Length3 BaseResolution
 		{
 			get;
 			set;
 		}
 
-		Length3 TargetSpeed
+		Length3 SegmentTolerance
 		{
 			get;
 		}
 
-		LatLngRect Midpoint
+		LatLngRect VisibleArea
 		{
 			get;
 		}
 
-		IntBounds Route
+		IntBounds ViewBounds
 		{
 			get;
 		}
 
-		IntVector Wind
-		{
-			get;
-			set;
-		}
-
-		int Index
+		IntVector ViewSize
 		{
 			get;
 			set;
 		}
 
-		LatLngRect Combine(IntBounds first, IntBounds second);
+		int SearchMargin
+		{
+			get;
+			set;
+		}
 
-		bool Apply(IntVector vector, bool force);
+		LatLngRect UnprojectArea(IntBounds area, IntBounds padding);
+
+		bool Pan(IntVector offset, bool force);
 
 		/// <summary>
-		/// SetDistance, SetDuration and SetLegIndex each also take a GridPoint.
+		/// SetCenter, SetRotation and SetZoomLevel each also take a GridPoint.
 		/// </summary>
-		void SetDistance(GeoCoordinate distance, GridPoint point);
+		void SetCenter(GeoCoordinate center, GridPoint anchor);
 
-		void SetDuration(Angle2 duration, GridPoint point);
+		void SetRotation(Angle2 rotation, GridPoint anchor);
 
-		void SetLegIndex(int index, GridPoint point);
+		void SetZoomLevel(int zoomLevel, GridPoint anchor);
 
-		void Append(LatLngRect rect);
+		void ZoomToArea(LatLngRect area);
 
-		bool Contains(LatLngRect rect);
+		bool FitTo(LatLngRect area);
 	}
 }

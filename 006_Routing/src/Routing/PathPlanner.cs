@@ -106,14 +106,14 @@ namespace Routing
 
             /// <summary>
             /// The rectangle is taken from the planner's current view, so this must be built only
-            /// after the screen transform in the planner has been set up. Refresh and Contains
+            /// after the screen transform in the planner has been set up. Refresh and FitTo
             /// build it as their last steps for this reason.
             /// </summary>
             internal SearchBounds(PathPlanner planner, IntBounds area, int padding, int referenceLongitude)
             {
                 // The area is grown by the padding plus a fixed extra on each side before it is
                 // converted to a geographic rectangle.
-                gridRect = planner.Combine(area, new IntBounds(padding + Constants.GetInt(12432), padding + Constants.GetInt(12436), padding + Constants.GetInt(12440), padding + Constants.GetInt(12444)));
+                gridRect = planner.UnprojectArea(area, new IntBounds(padding + Constants.GetInt(12432), padding + Constants.GetInt(12436), padding + Constants.GetInt(12440), padding + Constants.GetInt(12444)));
                 // East and west limits go onto the same sweep axis as the ScanEvents, so that
                 // outcodes stay correct when the rectangle spans the date line.
                 maxEast = PathPlanner.UnwrapLongitude(gridRect.Right, referenceLongitude);
@@ -174,7 +174,7 @@ namespace Routing
 
         /// <summary>
         /// The toScreen matrix maps a longitude offset and a scaled Mercator offset from the center
-        /// to pixel offsets. The fromScreen fields hold its inverse. Refresh and Contains always
+        /// to pixel offsets. The fromScreen fields hold its inverse. Refresh and FitTo always
         /// set both sets together.
         /// </summary>
         private double toScreen11;
@@ -211,7 +211,7 @@ namespace Routing
         /// </summary>
         private Func<HexCoordinate, ScaledPoint> hexToScaled;
 
-        private Length3 speed;
+        private Length3 baseResolution;
 
         private bool isAligned;
 
@@ -220,8 +220,8 @@ namespace Routing
         private GridPoint viewCenter;
 
         /// <summary>
-        /// The bounds the ring clipping works against. Both Refresh and Contains set it to
-        /// innerBounds. outerBounds uses a separate padding and is exposed only through EndPoint.
+        /// The bounds the ring clipping works against. Both Refresh and FitTo set it to
+        /// innerBounds. outerBounds uses a separate padding and is exposed only through OuterSearchArea.
         /// </summary>
         private SearchBounds activeBounds;
 
@@ -243,7 +243,7 @@ namespace Routing
             projection = sourceProjection;
             hexToScaled = new Func<HexCoordinate, ScaledPoint>(projection.Project);
             tileToScaled = new Func<TileIndex2, ScaledPoint>(projection.Project);
-            speed = Length3.FromMeters(Constants.GetDouble(10976));
+            baseResolution = Length3.FromMeters(Constants.GetDouble(10976));
             // Clamps the chart latitude limits to a fixed range. ClampLatitude later keeps the
             // center inside these limits minus a margin.
             chartLimits = new LatLngRect(MathExtensions.Clamp(bounds.North, Constants.GetDouble(10984), Constants.GetDouble(10992)), MathExtensions.Clamp(bounds.South, Constants.GetDouble(11000), Constants.GetDouble(11008)), bounds.West, bounds.East, (Phase2)Constants.GetInt(11016));
@@ -263,10 +263,10 @@ namespace Routing
 
         /// <summary>
         /// Zooms and centers the view so the whole area fits. The vertical and horizontal extents
-        /// are each converted into a required zoom for the current view size and speed, and the
+        /// are each converted into a required zoom for the current view size and base resolution, and the
         /// larger one wins so that neither direction gets cropped.
         /// </summary>
-        public void Append(LatLngRect area)
+        public void ZoomToArea(LatLngRect area)
         {
             // The latitude span is measured in projected Mercator units, so the stretch at high
             // latitude counts toward the required height.
@@ -276,15 +276,15 @@ namespace Routing
             // of the two latitudes. Only this choice places the area symmetrically on screen.
             double centerLatitude = projection.Inverse(middleY);
             double verticalExtent = latitudeSpan * Constants.GetDouble(9640) * Constants.GetDouble(9648);
-            IntBounds view = Route;
+            IntBounds view = ViewBounds;
             double viewHeight = view.Height;
-            Length3 scale = Speed;
+            Length3 scale = BaseResolution;
             double verticalZoom = verticalExtent / (viewHeight * scale.GetMeters());
             Angle5 longitudeSpan = area.LongitudeSpan;
             double horizontalExtent = longitudeSpan.Value * Constants.GetDouble(9656) * Constants.GetDouble(9664);
-            view = Route;
+            view = ViewBounds;
             double viewWidth = view.Width;
-            scale = Speed;
+            scale = BaseResolution;
             double horizontalZoom = horizontalExtent / (viewWidth * scale.GetMeters());
             // The fractional zoom is truncated toward zero before the nearest table level is
             // looked up.
@@ -299,28 +299,28 @@ namespace Routing
 
             // An invalid anchor makes the zoom and the center change directly, without pinning any
             // screen point.
-            SetLegIndex(level, GridPoint.Invalid);
+            SetZoomLevel(level, GridPoint.Invalid);
 
-            SetDistance(GeoCoordinate.Create2(centerLatitude, area.Center.Longitude, (Phase2)Constants.GetInt(9688)), GridPoint.Invalid);
+            SetCenter(GeoCoordinate.Create2(centerLatitude, area.Center.Longitude, (Phase2)Constants.GetInt(9688)), GridPoint.Invalid);
         }
 
-        public Length3 Speed
+        public Length3 BaseResolution
         {
             get
             {
-                return speed;
+                return baseResolution;
             }
 
             set
             {
                 // Each of these setters runs Refresh, because the transforms, the visible area and
                 // the clip bounds all depend on the changed value.
-                speed = value;
+                baseResolution = value;
                 Refresh();
             }
         }
 
-        public int Index
+        public int SearchMargin
         {
             get
             {
@@ -334,7 +334,7 @@ namespace Routing
             }
         }
 
-        public IntVector Wind
+        public IntVector ViewSize
         {
             get
             {
@@ -545,7 +545,7 @@ namespace Routing
         /// The ring segment spacing grows with the zoom level, so polygons are built with fewer
         /// vertices when zoomed out.
         /// </summary>
-        public Length3 TargetSpeed
+        public Length3 SegmentTolerance
         {
             get
             {
@@ -566,13 +566,13 @@ namespace Routing
                 case 0:
                     return Constants.GetInt(9812) != 0;
                 case 1:
-                    var onlyPart = first.BuildSegments(TargetSpeed);
+                    var onlyPart = first.BuildSegments(SegmentTolerance);
                     AddRing(ref rings, onlyPart);
                     break;
                 case 2:
-                    var firstPart = first.BuildSegments(TargetSpeed);
+                    var firstPart = first.BuildSegments(SegmentTolerance);
                     AddRing(ref rings, firstPart);
-                    var secondPart = second.BuildSegments(TargetSpeed);
+                    var secondPart = second.BuildSegments(SegmentTolerance);
                     AddRing(ref rings, secondPart);
                     break;
                 default:
@@ -635,7 +635,7 @@ namespace Routing
             var first = new ScanEvent(projection.Project(point), center.RawLongitude, ref activeBounds);
             var previous = first;
             // The region clipper starts at the first vertex's screen position and uses the axis
-            // vector set in Refresh or Contains.
+            // vector set in Refresh or FitTo.
             var clipper = new RegionClipper(activeBounds.bounds, axis, ToScreen(in first));
             for (int index = Constants.GetInt(9844); index < points.Count; index += Constants.GetInt(9848))
             {
@@ -1490,7 +1490,7 @@ namespace Routing
             latitude = roundedLatitude;
         }
 
-        public LatLngRect Midpoint
+        public LatLngRect VisibleArea
         {
             get
             {
@@ -1498,7 +1498,7 @@ namespace Routing
             }
         }
 
-        public LatLngRect StartPoint
+        public LatLngRect InnerSearchArea
         {
             get
             {
@@ -1506,7 +1506,7 @@ namespace Routing
             }
         }
 
-        public LatLngRect EndPoint
+        public LatLngRect OuterSearchArea
         {
             get
             {
@@ -1519,7 +1519,7 @@ namespace Routing
         /// the grown view. All four corners are converted back, and the rotation picks which
         /// corners provide north, east, south and west.
         /// </summary>
-        public LatLngRect Combine(IntBounds area, IntBounds padding)
+        public LatLngRect UnprojectArea(IntBounds area, IntBounds padding)
         {
             var expandedArea = IntBounds.Expand(area, padding);
             var expandedView = IntBounds.Expand(viewBounds, padding);
@@ -1594,9 +1594,9 @@ namespace Routing
         }
 
         /// <summary>
-        /// Recomputes everything derived from the center, zoom, speed, rotation and view size. The
+        /// Recomputes everything derived from the center, zoom, base resolution, rotation and view size. The
         /// order matters: the center is clamped first, then the transforms are set, then
-        /// visibleArea and the SearchBounds are derived from those transforms through Combine.
+        /// visibleArea and the SearchBounds are derived from those transforms through UnprojectArea.
         /// </summary>
         private void Refresh()
         {
@@ -1609,7 +1609,7 @@ namespace Routing
             // Half of the shorter view side, used to turn the pixel size into a margin that keeps
             // the chart edge from scrolling past the view center.
             double halfSize = Math.Min(viewSize.X, viewSize.Y) * Constants.GetDouble(10576);
-            var scale = speed * (double)zoom;
+            var scale = baseResolution * (double)zoom;
             double unitsX = scale.GetValueIn((Length3.LengthUnit)Constants.GetInt(10584)) / Constants.GetDouble(10588);
             double unitsY = unitsX;
             double latitude = center.Latitude;
@@ -1638,7 +1638,7 @@ namespace Routing
             fromScreen21 = -pixelSizeX * sine * CoordinateConverter.Scale;
             fromScreen22 = -pixelSizeX * cosine * CoordinateConverter.Scale;
             // Needs the fromScreen fields, which are set just above, and the clamped center.
-            visibleArea = Combine(viewBounds, new IntBounds(Constants.GetInt(10620), Constants.GetInt(10624), Constants.GetInt(10628), Constants.GetInt(10632)));
+            visibleArea = UnprojectArea(viewBounds, new IntBounds(Constants.GetInt(10620), Constants.GetInt(10624), Constants.GetInt(10628), Constants.GetInt(10632)));
             double inverseX = Constants.GetDouble(10636) / pixelSizeX;
             double inverseY = Constants.GetDouble(10644) / pixelSizeY;
             toScreen11 = cosine * inverseY / CoordinateConverter.Scale;
@@ -1658,7 +1658,7 @@ namespace Routing
         /// area extents, and the zoom is derived back from them; ClampLatitude and ClampLongitude
         /// do not run here.
         /// </summary>
-        public bool Contains(LatLngRect area)
+        public bool FitTo(LatLngRect area)
         {
             // An empty area leaves the view unchanged.
             if (area.IsEmpty)
@@ -1691,7 +1691,7 @@ namespace Routing
             Evaluate(out double factor, out _, displayMode, latitudeAngle, Angle5.Zero, Constants.GetInt(10720));
             // The zoom is rounded to the nearest integer, so later Refresh calls can scale the
             // view slightly differently from this exact fit.
-            zoom = Convert.ToInt32(height / speed * factor);
+            zoom = Convert.ToInt32(height / baseResolution * factor);
             scaleX = Constants.GetDouble(10724);
             scaleY = Constants.GetDouble(10732);
             axis = new FloatVector(Constants.GetFloat(10740), Constants.GetFloat(10744));
@@ -1719,7 +1719,7 @@ namespace Routing
             return Constants.GetInt(10804) != 0;
         }
 
-        public IntBounds Route
+        public IntBounds ViewBounds
         {
             get
             {
@@ -1727,7 +1727,7 @@ namespace Routing
             }
         }
 
-        public int LegNumber
+        public int ZoomLevel
         {
             get
             {
@@ -1740,7 +1740,7 @@ namespace Routing
         /// coordinate under the anchor pixel is read before the change and moved back under that
         /// pixel afterwards.
         /// </summary>
-        public void SetLegIndex(int level, GridPoint anchor)
+        public void SetZoomLevel(int level, GridPoint anchor)
         {
             if (zoom != level)
             {
@@ -1762,7 +1762,7 @@ namespace Routing
         /// Pans by a pixel offset, and only when either component is nonzero. The point under the
         /// shifted view center becomes the new center, and Refresh then clamps it to the chart.
         /// </summary>
-        public bool Apply(IntVector offset, bool coarse)
+        public bool Pan(IntVector offset, bool coarse)
         {
             if (offset.X != 0 || offset.Y != 0)
             {
@@ -1847,7 +1847,7 @@ namespace Routing
                         break;
                     }
 
-                    Apply(shift, Constants.GetInt(10932) != 0);
+                    Pan(shift, Constants.GetInt(10932) != 0);
                 }
             }
 
@@ -1877,7 +1877,7 @@ namespace Routing
             Refresh();
         }
 
-        public GeoCoordinate Distance
+        public GeoCoordinate Center
         {
             get
             {
@@ -1887,9 +1887,9 @@ namespace Routing
 
         /// <summary>
         /// Invalid positions are ignored. The move is applied only when the target is within reach
-        /// of the current center or anchor, scaled by zoom and speed.
+        /// of the current center or anchor, scaled by zoom and base resolution.
         /// </summary>
-        public void SetDistance(GeoCoordinate position, GridPoint anchor)
+        public void SetCenter(GeoCoordinate position, GridPoint anchor)
         {
             if (!position.IsValid)
             {
@@ -1897,7 +1897,7 @@ namespace Routing
             }
 
             var target = new HexCoordinate(position);
-            var scale = speed * (double)zoom;
+            var scale = baseResolution * (double)zoom;
             if (anchor.X == Constants.GetInt(10944) || anchor.Y == Constants.GetInt(10948))
             {
                 if (center.IsWithinReach(target, scale * Constants.GetDouble(10952)))
@@ -1917,7 +1917,7 @@ namespace Routing
             }
         }
 
-        public Angle2 Duration
+        public Angle2 Rotation
         {
             get
             {
@@ -1928,7 +1928,7 @@ namespace Routing
         /// <summary>
         /// Rotates the view. As with zooming, a valid anchor keeps the coordinate under it fixed.
         /// </summary>
-        public void SetDuration(Angle2 angle, GridPoint anchor)
+        public void SetRotation(Angle2 angle, GridPoint anchor)
         {
             if (Angle2.NotEqualTo(rotation, angle))
             {
@@ -1988,7 +1988,7 @@ namespace Routing
             where TQuery : IRangeQuery<T>
         {
             rings = default(RingSet2);
-            IOrderedSequence<T> sequence = query.Query(Midpoint, outerBounds.gridRect, activeBounds.gridRect);
+            IOrderedSequence<T> sequence = query.Query(VisibleArea, outerBounds.gridRect, activeBounds.gridRect);
             if (sequence == null)
             {
                 return false;

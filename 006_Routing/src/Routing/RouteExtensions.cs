@@ -140,8 +140,8 @@ namespace Routing
             }
 
             var projection = ProjectionFactory.Create((DisplayKind)EmbeddedData2.ReadInt32(3360));
-            projection.Wind = new IntVector(EmbeddedData2.ReadInt32(3364), EmbeddedData2.ReadInt32(3368));
-            projection.Contains(new LatLngRect(EmbeddedData2.ReadDouble(3372), EmbeddedData2.ReadDouble(3380), EmbeddedData2.ReadDouble(3388), EmbeddedData2.ReadDouble(3396), (Phase2)EmbeddedData2.ReadInt32(3404)));
+            projection.ViewSize = new IntVector(EmbeddedData2.ReadInt32(3364), EmbeddedData2.ReadInt32(3368));
+            projection.FitTo(new LatLngRect(EmbeddedData2.ReadDouble(3372), EmbeddedData2.ReadDouble(3380), EmbeddedData2.ReadDouble(3388), EmbeddedData2.ReadDouble(3396), (Phase2)EmbeddedData2.ReadInt32(3404)));
 
             PolylineSet x;
             ((ILegacyReader)projection).TryFindAll(out x, transformedPts);

@@ -24,7 +24,7 @@ namespace Routing
     private int _fixedM11;
 
     private Angle2 _rotation;
-    private Length3 _speed;
+    private Length3 _baseResolution;
     private bool _isValid;
 
     private IntBounds _excludedArea;
@@ -35,7 +35,7 @@ namespace Routing
     private double _m10;
     private double _m11;
 
-    private int _index;
+    private int _searchMargin;
 
     private double _inv00;
     private double _inv01;
@@ -44,7 +44,7 @@ namespace Routing
     private double _centerY;
     private double _scaleX;
     private double _scaleY;
-    private int _legNumber;
+    private int _zoomLevel;
 
     private FloatVector _direction;
 
@@ -57,48 +57,48 @@ namespace Routing
     internal RoutePlanner4(Projection projection, LatLngRect limits)
     {
       _projection = projection;
-      _speed = Length3.FromMeters(Constants.GetDouble(9528));
+      _baseResolution = Length3.FromMeters(Constants.GetDouble(9528));
 
       _limits = !limits.IsEmpty ? limits : LatLngRect.CreateFull();
       _displayMode = (DisplayMode)Constants.GetInt(9536);
-      _legNumber = Constants.GetInt(9540);
+      _zoomLevel = Constants.GetInt(9540);
       _center = new HexCoordinate(Constants.GetDouble(9544), Constants.GetDouble(9552), (Phase2)Constants.GetInt(9560));
       _centerY = Constants.GetDouble(9564);
       _scaleX = Constants.GetDouble(9572);
       _scaleY = Constants.GetDouble(9580);
       _origin = new GridPoint(Constants.GetInt(9588), Constants.GetInt(9592));
       _viewSize = new IntVector(Constants.GetInt(9596), Constants.GetInt(9600));
-      _index = Constants.GetInt(9604);
+      _searchMargin = Constants.GetInt(9604);
       _excludedArea = new IntBounds(Constants.GetInt(9608), Constants.GetInt(9612), Constants.GetInt(9616), Constants.GetInt(9620));
       _rotation = Angle2.FromRadians(Constants.GetDouble(9624));
       Recalculate();
 
     }
-    public Length3 Speed
+    public Length3 BaseResolution
     {
       get
       {
-        return _speed;
+        return _baseResolution;
       }
       set
       {
-        _speed = value;
+        _baseResolution = value;
         Recalculate();
       }
     }
-    public int Index
+    public int SearchMargin
     {
       get
       {
-        return _index;
+        return _searchMargin;
       }
       set
       {
-        _index = value;
+        _searchMargin = value;
         Recalculate();
       }
     }
-    public IntVector Wind
+    public IntVector ViewSize
     {
       get
       {
@@ -113,34 +113,34 @@ namespace Routing
     }
 
 
-    public void Append(LatLngRect area)
+    public void ZoomToArea(LatLngRect area)
     {
       var latitudeSpan = Math.Abs(_projection.Forward(area.North) - _projection.Forward(area.South));
       var centerY = (_projection.Forward(area.North) + _projection.Forward(area.South)) / Constants.GetDouble(7948);
       var centerLatitude = _projection.Inverse(centerY);
       var verticalExtent = latitudeSpan * Constants.GetDouble(7956) * Constants.GetDouble(7964);
-      var route = Route;
-      var height = route.Height;
-      var speed = Speed;
-      var verticalLevel = verticalExtent / (height * speed.GetMeters());
+      var viewBounds = ViewBounds;
+      var height = viewBounds.Height;
+      var baseResolution = BaseResolution;
+      var verticalLevel = verticalExtent / (height * baseResolution.GetMeters());
 
       var longitudeSpan = area.LongitudeSpan;
       var horizontalExtent = longitudeSpan.Degrees * Constants.GetDouble(7972) * Constants.GetDouble(7980);
-      route = Route;
-      var width = route.Width;
-      speed = Speed;
-      var horizontalLevel = horizontalExtent / (width * speed.GetMeters());
+      viewBounds = ViewBounds;
+      var width = viewBounds.Width;
+      baseResolution = BaseResolution;
+      var horizontalLevel = horizontalExtent / (width * baseResolution.GetMeters());
 
       var level = (int)Math.Max(verticalLevel, horizontalLevel);
-      var legNumber = SearchTables.FindNearest(level, (SearchTables.Direction2)Constants.GetInt(7988));
-      if (legNumber < Constants.GetDouble(7992) * level)
+      var zoomLevel = SearchTables.FindNearest(level, (SearchTables.Direction2)Constants.GetInt(7988));
+      if (zoomLevel < Constants.GetDouble(7992) * level)
       {
-        legNumber = SearchTables.FindNearest(legNumber, (SearchTables.Direction2)Constants.GetInt(8000));
+        zoomLevel = SearchTables.FindNearest(zoomLevel, (SearchTables.Direction2)Constants.GetInt(8000));
       }
 
-      SetLegIndex(legNumber, GridPoint.Invalid);
+      SetZoomLevel(zoomLevel, GridPoint.Invalid);
 
-      SetDistance(GeoCoordinate.Create2(centerLatitude, area.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Invalid);
+      SetCenter(GeoCoordinate.Create2(centerLatitude, area.Center.Longitude, (Phase2)Constants.GetInt(8004)), GridPoint.Invalid);
 
       _visibleRect = area;
     }
@@ -307,11 +307,11 @@ namespace Routing
       }
     }
 
-    public Length3 TargetSpeed
+    public Length3 SegmentTolerance
     {
       get
       {
-        return Length3.FromMeters(Constants.GetDouble(8088)) * (double)_legNumber;
+        return Length3.FromMeters(Constants.GetDouble(8088)) * (double)_zoomLevel;
       }
     }
 
@@ -358,7 +358,7 @@ namespace Routing
       rings = default;
       // Area queries use the end window bounds together with the start window bounds, while
       // clipping uses the end window.
-      var sequence = query.Query(Midpoint, _endWindow.Bounds, _startWindow.Bounds);
+      var sequence = query.Query(VisibleArea, _endWindow.Bounds, _startWindow.Bounds);
       if (sequence == null)
       {
         return Constants.GetInt(8112) != 0;
@@ -412,14 +412,14 @@ namespace Routing
         case 0:
           return Constants.GetInt(8124) != 0;
         case 1:
-          var points = first.BuildSegments(TargetSpeed);
+          var points = first.BuildSegments(SegmentTolerance);
           BuildRing(ref rings, points);
           break;
         case 2:
-          var firstPoints = first.BuildSegments(TargetSpeed);
+          var firstPoints = first.BuildSegments(SegmentTolerance);
           BuildRing(ref rings, firstPoints);
 
-          var secondPoints = second.BuildSegments(TargetSpeed);
+          var secondPoints = second.BuildSegments(SegmentTolerance);
           BuildRing(ref rings, secondPoints);
           break;
         default:
@@ -1067,7 +1067,7 @@ namespace Routing
       roundedLatitude = clampedLatitude < Constants.GetDouble(8840) ? -(long)(-clampedLatitude + Constants.GetDouble(8856)) : (long)(clampedLatitude + Constants.GetDouble(8848));
     }
 
-    public LatLngRect Midpoint
+    public LatLngRect VisibleArea
     {
       get
       {
@@ -1075,7 +1075,7 @@ namespace Routing
       }
     }
 
-    public LatLngRect StartPoint
+    public LatLngRect InnerSearchArea
     {
       get
       {
@@ -1083,7 +1083,7 @@ namespace Routing
       }
     }
 
-    public LatLngRect EndPoint
+    public LatLngRect OuterSearchArea
     {
       get
       {
@@ -1095,7 +1095,7 @@ namespace Routing
     /// Unprojects the corners of the expanded view, clipped to the view bounds, into a lat/long
     /// rectangle.
     /// </summary>
-    public LatLngRect Combine(IntBounds area, IntBounds padding)
+    public LatLngRect UnprojectArea(IntBounds area, IntBounds padding)
     {
       var bounds = new IntBounds(Constants.GetInt(8864), Constants.GetInt(8868), Constants.GetInt(8872), Constants.GetInt(8876));
       var expanded = IntBounds.Expand(area, padding);
@@ -1162,7 +1162,7 @@ namespace Routing
     }
 
     /// <summary>
-    /// Rebuilds every derived value from centre, rotation, scale, view size and index. Each setter
+    /// Rebuilds every derived value from centre, rotation, scale, view size and search margin. Each setter
     /// calls it; the order matters, because the centre is clamped before the matrices and windows
     /// are built from it.
     /// </summary>
@@ -1177,16 +1177,16 @@ namespace Routing
       // Half of the shorter view side in pixels; the clamping margins use it so the whole view
       // stays within the limits.
       double halfExtent = Math.Min(_viewSize.X, _viewSize.Y) * Constants.GetDouble(9004);
-      var resolution = _speed * (double)_legNumber;
+      var resolution = _baseResolution * (double)_zoomLevel;
       double pixelSize = resolution.GetValueIn((Length3.LengthUnit)Constants.GetInt(9012)) / Constants.GetDouble(9016);
       double centerLatitude = _center.Latitude;
       double horizontalFactor, verticalFactor;
-      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, Angle5.FromRadians(centerLatitude), Angle5.Zero, _legNumber);
+      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, Angle5.FromRadians(centerLatitude), Angle5.Zero, _zoomLevel);
       var latitudeMargin = Angle5.FromRadians(pixelSize / horizontalFactor * halfExtent);
       var longitudeMargin = Angle5.FromRadians(pixelSize / verticalFactor * halfExtent);
       var latitude = ClampLatitude(Angle5.FromRadians(centerLatitude), latitudeMargin, _limits);
       var longitude = ClampLongitude(Angle5.FromRadians(_center.Longitude), longitudeMargin, _limits);
-      Evaluate(out _scaleX, out _scaleY, _displayMode, latitude, latitudeMargin, _legNumber);
+      Evaluate(out _scaleX, out _scaleY, _displayMode, latitude, latitudeMargin, _zoomLevel);
       _center = new HexCoordinate(latitude.ValueIn((Phase2)Constants.GetInt(9024)), longitude.ValueIn((Phase2)Constants.GetInt(9028)), (Phase2)Constants.GetInt(9032));
       _centerY = Forward(latitude.ValueIn((Phase2)Constants.GetInt(9036)));
       _direction = new FloatVector((float)cosine * Constants.GetFloat(9040), -(float)sine * Constants.GetFloat(9044));
@@ -1200,7 +1200,7 @@ namespace Routing
 
       // _visibleRect depends on the inverse matrix, so it must be computed after _inv.. and before
       // the search windows.
-      _visibleRect = Combine(_viewBounds, new IntBounds(Constants.GetInt(9048), Constants.GetInt(9052), Constants.GetInt(9056), Constants.GetInt(9060)));
+      _visibleRect = UnprojectArea(_viewBounds, new IntBounds(Constants.GetInt(9048), Constants.GetInt(9052), Constants.GetInt(9056), Constants.GetInt(9060)));
 
       var inverseHorizontal = Constants.GetDouble(9064) / horizontalScale;
       var inverseVertical = Constants.GetDouble(9072) / verticalScale;
@@ -1228,16 +1228,16 @@ namespace Routing
       _fixedM01 = MathExtensions.RoundToInt(_m01 * factor);
       _fixedM10 = MathExtensions.RoundToInt(_m10 * factor);
       _fixedM11 = MathExtensions.RoundToInt(_m11 * factor);
-      _window = new SearchWindow(this, _viewBounds, _index, _center.RawLongitude);
+      _window = new SearchWindow(this, _viewBounds, _searchMargin, _center.RawLongitude);
       _endWindow = new SearchWindow(this, _viewBounds, Constants.GetInt(9148), _center.RawLongitude);
       _startWindow = _window;
       _isValid = Validate();
     }
     /// <summary>
-    /// Fits the view to the rectangle with no rotation and derives the leg number from its
+    /// Fits the view to the rectangle with no rotation and derives the zoom level from its
     /// projected height. An empty rectangle returns early with nothing changed.
     /// </summary>
-    public bool Contains(LatLngRect area)
+    public bool FitTo(LatLngRect area)
     {
       if (area.IsEmpty)
       {
@@ -1265,9 +1265,9 @@ namespace Routing
       var latitude = _center.ToGeoPoint().Latitude;
       double horizontalFactor, verticalFactor;
       Evaluate(out horizontalFactor, out verticalFactor, _displayMode, latitude, Angle5.Zero, Constants.GetInt(9196));
-      // The leg number is rounded to the nearest integer, so the fit is only as close as a whole
-      // leg step allows.
-      _legNumber = Convert.ToInt32(extent / _speed * horizontalFactor);
+      // The zoom level is rounded to the nearest integer, so the fit is only as close as a whole
+      // zoom step allows.
+      _zoomLevel = Convert.ToInt32(extent / _baseResolution * horizontalFactor);
       _scaleX = Constants.GetDouble(9200);
       _scaleY = Constants.GetDouble(9208);
       _direction = new FloatVector(Constants.GetFloat(9216), Constants.GetFloat(9220));
@@ -1301,7 +1301,7 @@ namespace Routing
       _fixedM01 = Constants.GetInt(9340);
       _fixedM10 = Constants.GetInt(9344);
       _fixedM11 = Convert.ToInt32(_m11 * factor);
-      _window = new SearchWindow(this, _viewBounds, _index, _center.RawLongitude);
+      _window = new SearchWindow(this, _viewBounds, _searchMargin, _center.RawLongitude);
       _endWindow = new SearchWindow(this, _viewBounds, Constants.GetInt(9348), _center.RawLongitude);
       _startWindow = _window;
       _isValid = Validate();
@@ -1312,7 +1312,7 @@ namespace Routing
       return Constants.GetInt(9356) != 0;
     }
 
-    public IntBounds Route
+    public IntBounds ViewBounds
     {
       get
       {
@@ -1320,17 +1320,17 @@ namespace Routing
       }
     }
 
-    public int LegNumber
+    public int ZoomLevel
     {
       get
       {
-        return _legNumber;
+        return _zoomLevel;
       }
     }
 
-    public void SetLegIndex(int legNumber, GridPoint anchorPixel)
+    public void SetZoomLevel(int zoomLevel, GridPoint anchorPixel)
     {
-      if (_legNumber != legNumber)
+      if (_zoomLevel != zoomLevel)
       {
         // A given anchor pixel keeps the geographic point under it fixed on screen across the
         // zoom; otherwise the view zooms about its centre.
@@ -1339,16 +1339,16 @@ namespace Routing
           HexCoordinate anchor;
           FloatPoint point = new FloatPoint(anchorPixel);
           TryUnproject(out anchor, in point);
-          _legNumber = legNumber;
+          _zoomLevel = zoomLevel;
           Reanchor(anchor, anchorPixel);
           return;
         }
-        _legNumber = legNumber;
+        _zoomLevel = zoomLevel;
         Recalculate();
       }
     }
 
-    public bool Apply(IntVector offset, bool force)
+    public bool Pan(IntVector offset, bool force)
     {
       // A zero offset in both axes means no move is made.
       if (offset.X == 0 && offset.Y == 0)
@@ -1432,7 +1432,7 @@ namespace Routing
           {
             break;
           }
-          Apply(correction, Constants.GetInt(9484) != 0);
+          Pan(correction, Constants.GetInt(9484) != 0);
         }
         step += Constants.GetInt(9488);
       }
@@ -1462,7 +1462,7 @@ namespace Routing
       Recalculate();
     }
 
-    public GeoCoordinate Distance
+    public GeoCoordinate Center
     {
       get
       {
@@ -1470,7 +1470,7 @@ namespace Routing
       }
     }
 
-    public Angle2 Duration
+    public Angle2 Rotation
     {
       get
       {
@@ -1478,7 +1478,7 @@ namespace Routing
       }
     }
 
-    public void SetDuration(Angle2 rotation, GridPoint anchorPixel)
+    public void SetRotation(Angle2 rotation, GridPoint anchorPixel)
     {
       if (!Angle2.NotEqualTo(_rotation, rotation))
       {
@@ -1498,14 +1498,14 @@ namespace Routing
         Recalculate();
       }
     }
-    public void SetDistance(GeoCoordinate center, GridPoint anchorPixel)
+    public void SetCenter(GeoCoordinate center, GridPoint anchorPixel)
     {
       if (!center.IsValid)
       {
         return;
       }
       var target = new HexCoordinate(center);
-      var resolution = _speed * (double)_legNumber;
+      var resolution = _baseResolution * (double)_zoomLevel;
       // Without an anchor, the centre jumps only to a target within reach of the current
       // resolution; farther targets are ignored.
       if (anchorPixel.X == Constants.GetInt(9504) || anchorPixel.Y == Constants.GetInt(9508))
@@ -1717,7 +1717,7 @@ namespace Routing
       internal SearchWindow(RoutePlanner4 planner, IntBounds area, int padding, int referenceLongitude)
       {
         // The geographic bounds come from the view grown by padding pixels on every side.
-        Bounds = planner.Combine(area, new IntBounds(padding + Constants.GetInt(12336), padding + Constants.GetInt(12340), padding + Constants.GetInt(12344), padding + Constants.GetInt(12348)));
+        Bounds = planner.UnprojectArea(area, new IntBounds(padding + Constants.GetInt(12336), padding + Constants.GetInt(12340), padding + Constants.GetInt(12344), padding + Constants.GetInt(12348)));
         east = UnwrapLongitude(Bounds.East, referenceLongitude);
         west = UnwrapLongitude(Bounds.West, referenceLongitude);
         var center = Bounds.Center;

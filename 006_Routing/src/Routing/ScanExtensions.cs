@@ -36,15 +36,15 @@ namespace Routing
             while (low < high);
             // TestIndex changes the leg's state, so the centre and the best level are applied
             // again after the search.
-            leg.SetDistance(area.Center.ToGeoPoint(), GridPoint.Zero);
-            leg.SetLegIndex(best, GridPoint.Zero);
+            leg.SetCenter(area.Center.ToGeoPoint(), GridPoint.Zero);
+            leg.SetZoomLevel(best, GridPoint.Zero);
         }
 
         private static bool TestIndex(IVoyageLeg leg, LatLngRect area, int index)
         {
-            leg.SetDistance(area.Center.ToGeoPoint(), GridPoint.Zero);
-            leg.SetLegIndex(index, GridPoint.Zero);
-            return leg.Midpoint.Overlaps(ref area);
+            leg.SetCenter(area.Center.ToGeoPoint(), GridPoint.Zero);
+            leg.SetZoomLevel(index, GridPoint.Zero);
+            return leg.VisibleArea.Overlaps(ref area);
         }
 
         public static LatLngRect ComputeOverlap(this IVoyageLeg leg, FloatPoint point, int margin)
@@ -68,7 +68,7 @@ namespace Routing
             }
             else
             {
-                result = leg.Midpoint;
+                result = leg.VisibleArea;
             }
             return result;
         }
