@@ -73,22 +73,22 @@ namespace Routing
         }
 
         /// <summary>
-        /// Both coordinates come from one ToPolar call, and each delta property keeps only one of
+        /// Both coordinates come from one Decompose call, and each delta property keeps only one of
         /// them.
         /// </summary>
         private static (double, double) getPointLocation(in D value)
         {
-            AsVector.ToPolar(in value, out var affineX, out var affineY);
+            AsVector.Decompose(in value, out var affineX, out var affineY);
             return (affineX, affineY);
         }
 
         public Envelope<D> Union(Envelope<D> unmanaged)
         {
-            AsVector.ToPolar(in _x, out var start_x, out var start_y);
-            AsVector.ToPolar(in _y, out var end_x, out var end_y);
+            AsVector.Decompose(in _x, out var start_x, out var start_y);
+            AsVector.Decompose(in _y, out var end_x, out var end_y);
 
-            AsVector.ToPolar(in unmanaged._x, out var v2_x, out var v2_y);
-            AsVector.ToPolar(in unmanaged._y, out var v2_end_x, out var v2_end_y);
+            AsVector.Decompose(in unmanaged._x, out var v2_x, out var v2_y);
+            AsVector.Decompose(in unmanaged._y, out var v2_end_x, out var v2_end_y);
 
             //compare the two `start` points
             var min_x = Math.Min(start_x, v2_x);
@@ -106,17 +106,17 @@ namespace Routing
         /// </summary>
         public Envelope<D> Expand(D p)
         {
-            return AsVector.Blend(in _x, in _y, in p);
+            return AsVector.Expand(in _x, in _y, in p);
         }
 
-        public void Expand(D[] ps)
+        public void Clamp(D[] ps)
         {
-            AsVector.Accumulate(in _x, in _y, ps);
+            AsVector.ClampToBox(in _x, in _y, ps);
         }
 
-        public void Expand(ref D p)
+        public void Clamp(ref D p)
         {
-            AsVector.Accumulate(in _x, in _y, ref p);
+            AsVector.ClampToBox(in _x, in _y, ref p);
         }
 
         public bool Contains(in D p)
@@ -126,13 +126,13 @@ namespace Routing
 
         public bool Intersects(in Envelope<D> other)
         {
-            return AsVector.IsCollinear(in _x, in _y, in other._x, in other._y);
+            return AsVector.Overlaps(in _x, in _y, in other._x, in other._y);
         }
 
         /// <summary>
-        /// The centre is whatever AsVector.Difference gives for the two corners.
+        /// The centre is whatever AsVector.Center gives for the two corners.
         /// </summary>
-        public D Center => AsVector.Difference(in _x, in _y);
+        public D Center => AsVector.Center(in _x, in _y);
 
         public override string ToString()
         {
@@ -152,7 +152,7 @@ namespace Routing
         public static (double, double) ToCoordinates<A>(this IVectorOperations<A> self, in A p)
             where A : struct
         {
-            self.ToPolar(in p, out double plotX, out double plotY);
+            self.Decompose(in p, out double plotX, out double plotY);
             return (plotX, plotY);
         }
 

@@ -9,27 +9,27 @@ namespace Routing
 	[ComVisible(false)]
 	internal interface IVectorOperations<TPoint> where TPoint : struct
 	{
-		bool IsInside(in TPoint point, in TPoint first, in TPoint second);
+		bool IsInside(in TPoint min, in TPoint max, in TPoint point);
 
-		void Accumulate(in TPoint first, in TPoint second, ref TPoint result);
+		void ClampToBox(in TPoint min, in TPoint max, ref TPoint point);
 
-		void Accumulate(in TPoint first, in TPoint second, TPoint[] points);
+		void ClampToBox(in TPoint min, in TPoint max, TPoint[] points);
 
-		void ToPolar(in TPoint point, out double angle, out double length);
+		void Decompose(in TPoint point, out double x, out double y);
 
 		/// <summary>
 		/// Takes a ReadOnlySpan, so callers can pass an array or a slice of one.
 		/// </summary>
-		void Split(out TPoint first, out TPoint second, ReadOnlySpan<TPoint> points);
+		void Split(out TPoint start, out TPoint end, ReadOnlySpan<TPoint> corners);
 
-		TPoint Difference(in TPoint first, in TPoint second);
+		TPoint Center(in TPoint start, in TPoint end);
 
-		bool IsCollinear(in TPoint first, in TPoint second, in TPoint third, in TPoint fourth);
+		bool Overlaps(in TPoint firstMin, in TPoint firstMax, in TPoint secondMin, in TPoint secondMax);
 
-		void Intersect(in TPoint first, in TPoint second, out TPoint lower, out TPoint upper);
+		void GetOtherCorners(in TPoint first, in TPoint second, out TPoint third, out TPoint fourth);
 
-		Envelope<TPoint> Blend(in TPoint first, in TPoint second, in TPoint third);
+		Envelope<TPoint> Expand(in TPoint min, in TPoint max, in TPoint margin);
 
-		void Compose(double angle, double length, out TPoint result);
+		void Compose(double x, double y, out TPoint point);
 	}
 }

@@ -4,11 +4,11 @@ using System.Runtime.InteropServices;
 namespace Routing {
 	[ComVisible(false)]
 	internal partial class PointOperations : IVectorOperations<Vector2D2>, IVectorOperations<FloatPoint> {
-		public void Accumulate(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
+		public void ClampToBox(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
 			Clamp(min.X, max.X, min.Y, max.Y, ref point);
 		}
 
-		public void Accumulate(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
+		public void ClampToBox(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
 			for (int i = EmbeddedData.ReadInt32(16); i < points.Length; i += EmbeddedData.ReadInt32(20)) {
 				Clamp(min.X, max.X, min.Y, max.Y, ref points[i]);
 			}
@@ -39,15 +39,15 @@ namespace Routing {
 			return point.X >= min.X && point.X <= max.X && point.Y >= min.Y && point.Y <= max.Y;
 		}
 
-		public Vector2D2 Difference(in Vector2D2 a, in Vector2D2 b) {
+		public Vector2D2 Center(in Vector2D2 a, in Vector2D2 b) {
 			return new Vector2D2(a.X + (b.X - a.X) / EmbeddedData.ReadDouble(44), a.Y + (b.Y - a.Y) / EmbeddedData.ReadDouble(52));
 		}
 
-		public void Accumulate(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
+		public void ClampToBox(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
 			Clamp(min.X, max.X, min.Y, max.Y, ref point);
 		}
 
-		public void Accumulate(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
+		public void ClampToBox(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
 			for (int i = EmbeddedData.ReadInt32(60); i < points.Length; i += EmbeddedData.ReadInt32(64)) {
 				Clamp(min.X, max.X, min.Y, max.Y, ref points[i]);
 			}
@@ -70,7 +70,7 @@ namespace Routing {
 			return point.X >= min.X && point.X <= max.X && point.Y >= min.Y && point.Y <= max.Y;
 		}
 
-		public FloatPoint Difference(in FloatPoint a, in FloatPoint b) {
+		public FloatPoint Center(in FloatPoint a, in FloatPoint b) {
 			// The float version divides the sum of the coordinates, while the double version steps
 			// from a toward b; both give the midpoint when the divisors read are 2, e.g. (1,3) and
 			// (5,7) give (3,5).
@@ -88,14 +88,14 @@ namespace Routing {
 		/// Two boxes, (a, b) and (c, d), pass when their x ranges overlap and their y ranges also
 		/// overlap. The y test only runs after the x test succeeds.
 		/// </summary>
-		public bool IsCollinear(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
+		public bool Overlaps(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
 			if (RangesOverlap(new ValueTuple<double, double>(a.X, b.X), new ValueTuple<double, double>(c.X, d.X))) {
 				return RangesOverlap(new ValueTuple<double, double>(a.Y, b.Y), new ValueTuple<double, double>(c.Y, d.Y));
 			}
 			return false;
 		}
 
-		public bool IsCollinear(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
+		public bool Overlaps(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
 			if (RangesOverlap(new ValueTuple<float, float>(a.X, b.X), new ValueTuple<float, float>(c.X, d.X))) {
 				return RangesOverlap(new ValueTuple<float, float>(a.Y, b.Y), new ValueTuple<float, float>(c.Y, d.Y));
 			}
@@ -111,7 +111,7 @@ namespace Routing {
 			d = new ValueTuple<T, T>(b.Item1, a.Item2);
 		}
 
-		public void Intersect(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
+		public void GetOtherCorners(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
 			ValueTuple<double, double> a2 = new ValueTuple<double, double>(a.X, a.Y);
 			ValueTuple<double, double> b2 = new ValueTuple<double, double>(b.X, b.Y);
 			SwapCorners(ref a2, ref b2, out var c2, out var d2);
@@ -119,7 +119,7 @@ namespace Routing {
 			d = new Vector2D2(d2.Item1, d2.Item2);
 		}
 
-		public void Intersect(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
+		public void GetOtherCorners(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
 			ValueTuple<float, float> a2 = new ValueTuple<float, float>(a.X, a.Y);
 			ValueTuple<float, float> b2 = new ValueTuple<float, float>(b.X, b.Y);
 			SwapCorners(ref a2, ref b2, out var c2, out var d2);
@@ -131,15 +131,15 @@ namespace Routing {
 		/// Widens the box min..max by margin on each side; for min = (0,0), max = (4,2) and margin = (1,1) the result
 		/// runs from (-1,-1) to (5,3). A negative margin shrinks the box and can leave it inverted.
 		/// </summary>
-		public Envelope<Vector2D2> Blend(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
+		public Envelope<Vector2D2> Expand(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
 			return new Envelope<Vector2D2>(min - margin, max + margin);
 		}
 
-		public Envelope<FloatPoint> Blend(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
+		public Envelope<FloatPoint> Expand(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
 			return new Envelope<FloatPoint>(min - margin, max + margin);
 		}
 
-		public void ToPolar(in Vector2D2 point, out double x, out double y) {
+		public void Decompose(in Vector2D2 point, out double x, out double y) {
 			x = point.X;
 			y = point.Y;
 		}
@@ -147,7 +147,7 @@ namespace Routing {
 		/// <summary>
 		/// The float coordinates are widened to double, so no precision is lost here.
 		/// </summary>
-		public void ToPolar(in FloatPoint point, out double x, out double y) {
+		public void Decompose(in FloatPoint point, out double x, out double y) {
 			x = point.X;
 			y = point.Y;
 		}
@@ -183,64 +183,64 @@ namespace Routing {
 			return IsInside(in min, in max, in point);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
-			Accumulate(in min, in max, ref point);
+		void IVectorOperations<Vector2D2>.ClampToBox(in Vector2D2 min, in Vector2D2 max, ref Vector2D2 point) {
+			ClampToBox(in min, in max, ref point);
 		}
 
-		void IVectorOperations<Vector2D2>.Accumulate(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
-			Accumulate(in min, in max, points);
+		void IVectorOperations<Vector2D2>.ClampToBox(in Vector2D2 min, in Vector2D2 max, Vector2D2[] points) {
+			ClampToBox(in min, in max, points);
 		}
 
-		void IVectorOperations<Vector2D2>.ToPolar(in Vector2D2 point, out double x, out double y) {
-			ToPolar(in point, out x, out y);
+		void IVectorOperations<Vector2D2>.Decompose(in Vector2D2 point, out double x, out double y) {
+			Decompose(in point, out x, out y);
 		}
 
-		Vector2D2 IVectorOperations<Vector2D2>.Difference(in Vector2D2 a, in Vector2D2 b) {
-			return Difference(in a, in b);
+		Vector2D2 IVectorOperations<Vector2D2>.Center(in Vector2D2 a, in Vector2D2 b) {
+			return Center(in a, in b);
 		}
 
-		bool IVectorOperations<Vector2D2>.IsCollinear(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
-			return IsCollinear(in a, in b, in c, in d);
+		bool IVectorOperations<Vector2D2>.Overlaps(in Vector2D2 a, in Vector2D2 b, in Vector2D2 c, in Vector2D2 d) {
+			return Overlaps(in a, in b, in c, in d);
 		}
 
-		void IVectorOperations<Vector2D2>.Intersect(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
-			Intersect(in a, in b, out c, out d);
+		void IVectorOperations<Vector2D2>.GetOtherCorners(in Vector2D2 a, in Vector2D2 b, out Vector2D2 c, out Vector2D2 d) {
+			GetOtherCorners(in a, in b, out c, out d);
 		}
 
-		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Blend(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
-			return Blend(in min, in max, in margin);
+		Envelope<Vector2D2> IVectorOperations<Vector2D2>.Expand(in Vector2D2 min, in Vector2D2 max, in Vector2D2 margin) {
+			return Expand(in min, in max, in margin);
 		}
 
 		bool IVectorOperations<FloatPoint>.IsInside(in FloatPoint min, in FloatPoint max, in FloatPoint point) {
 			return IsInside(in min, in max, in point);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
-			Accumulate(in min, in max, ref point);
+		void IVectorOperations<FloatPoint>.ClampToBox(in FloatPoint min, in FloatPoint max, ref FloatPoint point) {
+			ClampToBox(in min, in max, ref point);
 		}
 
-		void IVectorOperations<FloatPoint>.Accumulate(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
-			Accumulate(in min, in max, points);
+		void IVectorOperations<FloatPoint>.ClampToBox(in FloatPoint min, in FloatPoint max, FloatPoint[] points) {
+			ClampToBox(in min, in max, points);
 		}
 
-		void IVectorOperations<FloatPoint>.ToPolar(in FloatPoint point, out double x, out double y) {
-			ToPolar(in point, out x, out y);
+		void IVectorOperations<FloatPoint>.Decompose(in FloatPoint point, out double x, out double y) {
+			Decompose(in point, out x, out y);
 		}
 
-		FloatPoint IVectorOperations<FloatPoint>.Difference(in FloatPoint a, in FloatPoint b) {
-			return Difference(in a, in b);
+		FloatPoint IVectorOperations<FloatPoint>.Center(in FloatPoint a, in FloatPoint b) {
+			return Center(in a, in b);
 		}
 
-		bool IVectorOperations<FloatPoint>.IsCollinear(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
-			return IsCollinear(in a, in b, in c, in d);
+		bool IVectorOperations<FloatPoint>.Overlaps(in FloatPoint a, in FloatPoint b, in FloatPoint c, in FloatPoint d) {
+			return Overlaps(in a, in b, in c, in d);
 		}
 
-		void IVectorOperations<FloatPoint>.Intersect(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
-			Intersect(in a, in b, out c, out d);
+		void IVectorOperations<FloatPoint>.GetOtherCorners(in FloatPoint a, in FloatPoint b, out FloatPoint c, out FloatPoint d) {
+			GetOtherCorners(in a, in b, out c, out d);
 		}
 
-		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Blend(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
-			return Blend(in min, in max, in margin);
+		Envelope<FloatPoint> IVectorOperations<FloatPoint>.Expand(in FloatPoint min, in FloatPoint max, in FloatPoint margin) {
+			return Expand(in min, in max, in margin);
 		}
 	}
 }
