@@ -57,12 +57,11 @@ namespace Routing
       this.Context = context;
       // The window is built from the same coordinate that is stored as Context.
       this.Window = new HexCoordinate(context);
-      IVoyageLeg voyageLeg = leg;
       // A property cannot be passed by ref, so the window goes through a local first.
       HexCoordinate window = this.Window;
       // The constructor is the only place the readonly extentCenter can be filled as an out
       // argument.
-      this.bInExtent = ((ILegacyReader)voyageLeg).TryRead(out this.extentCenter, ref window);
+      this.bInExtent = ((ILegacyReader)leg).TryRead(out this.extentCenter, ref window);
     }
   }
 }
