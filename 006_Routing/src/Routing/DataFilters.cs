@@ -310,64 +310,64 @@ namespace Routing
         VesselDegradation Performance { get; set; }
         int ID { get; set; }
         double ShaftingEfficiency { get; }
-        double Thrust { get; }
-        double Torque { get; }
-        double Resistance { get; }
-        double Power { get; }
-        double Revolutions { get; }
-        double Advance { get; }
-        double Draft { get; }
+        double TotalMinContinuousRating { get; }
+        double TotalMcr { get; }
+        double ReferencePower { get; }
+        double TrainPower { get; }
+        double CombinatorThreshold { get; }
+        double CombinatorLoad { get; }
+        double TotalFuelRate { get; }
 
-        void SetOperatingPoint(double value1, double value2, double value3, double value4);
-        void SolveOpenWater(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, out double result1, out double result2);
-        void SolveBehindHull(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, out double result1, out double result2);
-        double EstimateWakeFraction(double value1, double value2, double value3);
-        void SolvePropulsion(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, double value9, double value10, double? value11, double value12, double value13, double? value14, double value15, double value16, double value17, double value18, double value19, out double result1, out double result2);
-        void SolvePropulsionDetailed(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, double value9, double value10, double? value11, double value12, double value13, double? value14, double value15, double value16, double value17, double value18, double value19, out double result1, out double result2, out OperatingPointCollection points);
-        double ComputeEfficiency(double? value1, double? value2, double? value3, double? value4, double? value5, double? value6, double? value7, double? value8, int? value9, int? value10, double? value11, double? value12, double? value13, double? value14, double? value15);
-        double ComputeThrustCoefficient(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, double value9, int value10, double? value11, double value12, int value13, double? value14, double value15, double value16, double? value17, double? value18, double value19, double value20, double value21, double? value22);
-        void SolveEngineLoad(double value1, double value2, double value3, double value4, double value5, double? value6, double value7, double value8, double value9, out double result1, out double result2);
-        double ComputeTorqueCoefficient(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, double value9, int value10, double? value11, double value12, int value13, double? value14, double value15, double value16, double? value17, double? value18, double value19, double value20, double value21, double? value22);
-        double ComputeRevolutionFactor(double value1, double value2, double value3, double? value4, double value5, double value6, double value7, double value8, int value9, double? value10, double value11, int value12, double? value13, double value14, double value15, double? value16, double? value17, double value18, double value19, double value20, double? value21);
-        void SolveFullScale(double? value1, double? value2, double? value3, double? value4, double? value5, double? value6, double? value7, double? value8, double? value9, double? value10, double? value11, int? value12, int? value13, double? value14, double? value15, double? value16, out double result1, out double result2);
-        void SolveLoadCondition(double value1, double value2, double value3, double value4, double value5, double value6, double? value7, double value8, double value9, double value10, double value11, int value12, double value13, double value14, double value15, out double result1, out double result2);
-        double ComputeAdvanceRatio(double value1, double value2, double value3, double value4, double value5);
-        double ComputeSlipRatio(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, int value9, double value10, double value11, double value12, double value13, double value14);
-        double ComputeThrustDeduction(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, int value9, double value10, double value11, double value12, double value13, double value14);
-        double ComputeWakeCoefficient(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, int value9, double value10, int value11, double value12, double value13, double value14, double value15, double value16);
-        double ComputeSunElevation(DateTime time);
-        double ComputeTidalHeight(DateTime time);
-        double ComputeDayFactor(DateTime time);
-        double ComputeFuelRate(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, double value9, double? value10, double value11, double value12, double? value13, double value14, double value15, double value16, double value17);
-        double ComputePower(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, bool flag1, bool flag2);
-        double ComputeSpeedFromPower(double value1, double value2, double value3, double value4, double? value5, double value6, double value7, double value8, bool flag1, bool flag2, out double result);
-        double ConvertKnotsToMps(double speed);
-        double ConvertMpsToKnots(double speed);
-        double ComputeResistance(double value1, double value2, double value3, double value4, double value5, bool flag1, bool flag2);
-        double ComputeFrictionResistance(double value1, double value2, double value3, double value4, double value5, bool flag1, bool flag2);
-        double ComputeWaveResistance(double value1, double value2, double value3, double value4, double value5, double value6);
-        double ComputeAirResistance(double value1, double value2, double value3, double value4, double value5, double value6, bool flag);
-        double ComputeAppendageResistance(double value1, double value2, double value3, double value4, double value5, bool flag);
-        double ComputeAddedResistance(double value1, double value2, double value3, double value4, double value5, double value6, bool flag1, bool flag2);
+        void SetReferenceCondition(double mcrPercent, double summerDraughtPercent, double maxSeaState, double minWaterDepth);
+        void CalculatePropellerPerformance(double speed, double draftFore, double draftAft, double rpm, double? pitchPercent, double hullFouling, double wakeAdjustment, double propellerFactor, out double power, out double averageAdvanceRatio);
+        void CalculatePropellerPerformanceSimple(double speed, double draftFore, double draftAft, double rpm, double? pitchPercent, double hullFouling, double wakeAdjustment, double propellerFactor, out double thrust, out double averageAdvanceRatio);
+        double CalculateAchievedSpeed(double draftFore, double draftAft, double speed);
+        void CalculateOperatingPoint(double draftFore, double draftAft, double resistanceFactor, double speed, double? pitchPercent, double hullFouling, double waveHeight, double wavePeriod, double waveDirection, double seaState, double? windSpeed, double windDirection, double currentSpeed, double? waterDepth, double relativeSpeed, double currentDirection, double displacement, double propellerFactor, double wakeAdjustment, out double power, out double rpm);
+        void CalculateOperatingPoint(double draftFore, double draftAft, double resistanceFactor, double speed, double? pitchPercent, double hullFouling, double waveHeight, double wavePeriod, double waveDirection, double seaState, double? windSpeed, double windDirection, double currentSpeed, double? waterDepth, double relativeSpeed, double currentDirection, double displacement, double propellerFactor, double wakeAdjustment, out double power, out double rpm, out OperatingPointCollection operatingPoints);
+        double CalculateSubsystemResult(double? forwardSpeed, double? breadth, double? draft, double? targetValue, double? alternativeTargetValue, double? shaftPower, double? referenceRpm, double? thrustDeduction, int? wakeFractionCode, int? bladeCount, double? loadFactor, double? loadFactorB, double? slipRatio, double? waterDensityFactor, double? density);
+        double SolveDesignSpeed(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed);
+        void CalculatePropellerOutput(double forwardSpeed, double breadth, double draft, double speed, double power, double? pitchPercent, double shaftPower, double waterDensityFactor, double density, out double thrust, out double rpm);
+        double SolveSpeedFromPower(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed);
+        double SolvePropulsionPower(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed);
+        void Evaluate(double? draught, double? trim, double? scale, double? speed, double? windSpeed, double? windDirection, double? power, double? fouling, double? seaTemperature, double? airTemperature, double? factor, int? powerLevel, int? mode, double? offset, double? margin, double? depth, out double primaryResult, out double secondaryResult);
+        void SolvePropulsion(double draught, double trim, double waterDepth, double speed, double power, double rpm, double? pitchPercent, double waterTemperature, double windSpeed, double windDirection, double waveHeight, int waveDirection, double heading, double airTemperature, double channelWidth, out double torqueCorrection, out double resistanceCorrection);
+        double ResistanceIncrement(double draught, double trim, double speed, double waterTemperature, double resistanceCorrection);
+        double ThrustDifference(double draught, double trim, double waterDepth, double speed, double waterTemperature, double windSpeed, double windDirection, double waveHeight, int waveDirection, double heading, double airTemperature, double channelWidth, double torqueCorrection, double resistanceCorrection);
+        double EvaluateDifference(double draught, double trim, double waterDepth, double power, double waterTemperature, double windSpeed, double windDirection, double waveHeight, int waveDirection, double heading, double airTemperature, double channelWidth, double torqueCorrection, double resistanceCorrection);
+        double EvaluateCrossDifference(double draught, double trim, double waterDepth, double power, double waterTemperature, double windSpeed, double windDirection, double waveHeight, int waveDirection, double swellHeight, int swellDirection, double heading, double airTemperature, double channelWidth, double torqueCorrection, double resistanceCorrection);
+        double GetHullCoefficient(DateTime date);
+        double GetPropellerCoefficient(DateTime date);
+        double GetEngineCoefficient(DateTime date);
+        double CalculateTotalResistance(double draught, double trim, double waterDepth, double speed, double waterTemperature, double windSpeed, double windDirection, double waveHeight, double waveDirection, double? wavePeriod, double swellHeight, double swellDirection, double? swellPeriod, double heading, double airTemperature, double channelWidth, double resistanceCorrection);
+        double EvaluateThrust(double draught, double trim, double speed, double rpm, double pitchPercent, double waterTemperature, double torqueCorrection, double resistanceCorrection, bool useCavitation, bool useSkew);
+        double CalculateAverageTorque(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust);
+        double GetAverageThrust(double speed);
+        double GetAverageTorque(double speed);
+        double InterpolateResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr);
+        double ComputeResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr);
+        double ComputeSquatEffect(double T, double Trim, double unused, double U, double TEWA, double Depth);
+        double ComputeEfficiencyRatio(double T, double Trim, double U, double TEWA, double DP, double CF_Fouling, bool MTCorr);
+        double ComputeEfficiency(double T, double Trim, double U, double pdr, double DP, bool MTCorr);
+        double InterpolateWake(double T, double Trim, double U, double TEWA, double DP, double CF_Fouling, bool MTCorr, bool FSCorr);
         /// <summary>
-        /// The default of flag3 is compiled into each caller. Changing it here does not affect
+        /// The default of throwExceptionIfAnswerIsOver1 is compiled into each caller. Changing it here does not affect
         /// callers that were already built until they are rebuilt.
         /// </summary>
-        double ComputeTotalResistance(double value1, double value2, double value3, double value4, double value5, double value6, bool flag1, bool flag2, bool flag3 = true);
-        void SolveCurveSet(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, double value9, double value10, double? value11, double? value12, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        void SolveCurveSetBounded(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, double value9, double value10, double? value11, double? value12, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        void SolveCurveSetLimited(double value1, double value2, double value3, double value4, double value5, double value6, double value7, double value8, double value9, double value10, double? value11, double? value12, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        double ComputeCorrection(double value1, double value2, double value3, bool flag);
-        double ComputeScale(double value);
-        double ComputeStepCoefficient(double value);
-        double ComputeScaleRatio(double value1, double value2);
-        double ComputeRatio(double value);
-        double ComputeLoadFactor(double value);
-        double ComputeDensityFactor(double value);
-        void SolveBoundaryConditions(double? value1, double? value2, double? value3, double? value4, double? value5, double? value6, double? value7, double? value8, double? value9, double? value10, double? value11, int? value12, int? value13, double? value14, double? value15, double? value16, out double? result1, out double? result2, out double? result3, out double? result4, out double? result5, out double? result6);
-        void SolveBoundaryConditionsFull(double? value1, double? value2, double? value3, double? value4, double? value5, double? value6, double? value7, double? value8, double? value9, double? value10, double? value11, double? value12, double? value13, double? value14, double? value15, double? value16, out double? result1, out double? result2, out double? result3, out double? result4, out double? result5, out double? result6);
-        void SolveBoundaryConditionsCompact(double value1, double value2, double value3, double value4, double value5, double value6, double? value7, double value8, double value9, double value10, double value11, int value12, double value13, double value14, double value15, out double? result1, out double? result2, out double? result3, out double? result4, out double? result5, out double? result6);
-        void ReadResults(out double result1, out double result2, out double result3, out double result4, out double result5, out double result6, out double result7, out double result8, out double result9, out int result10, out double result11, out double result12, out double result13);
+        double ComputeWakeFraction(double T, double Trim, double U, double TEWA, double DP, double CF_Fouling, bool MTCorr, bool FSCorr, bool throwExceptionIfAnswerIsOver1 = true);
+        void ComputeWaveSpectrum(double parameter1, double parameter2, double parameter3, double parameter4, double parameter5, double parameter6, double parameter7, double parameter8, double parameter9, double parameter10, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        void SimulateShortRun(double speed, double heading, double draught, double trim, double waveHeight, double wavePeriod, double waveDirection, double swellHeight, double swellPeriod, double swellDirection, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        void SimulateLongRun(double speed, double heading, double draught, double trim, double waveHeight, double wavePeriod, double waveDirection, double swellHeight, double swellPeriod, double swellDirection, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        double ApplyMarginCorrection(double speed, double draught, double displacement, bool applyCorrection);
+        double CalculateRunHours(double power);
+        double CalculateFuelConsumption(double power);
+        double CalculateRunHours(double power, double additionalRate);
+        double SolveSpeedForPower(double target);
+        double CalculateDieselPower(double load);
+        double CalculateFuelRate(double load);
+        void CalculateAnalysis(double? draught, double? trim, double? densityRatio, double? power, double? speed, double? groundSpeed, double? heading, double? propellerSetting, double? airTemperature, double? seaTemperature, double? foulingFactor, int? powerLevel, int? mode, double? windSpeed, double? waveHeight, double? waterDepth, out double? speedPercent, out double? speedPercentFirstCorrection, out double? speedPercentBothCorrections, out double? fuelPercent, out double? fuelPercentFirstCorrection, out double? fuelPercentBothCorrections);
+        void CalculateAnalysisWithCount(double? draught, double? trim, double? densityRatio, double? power, double? speed, double? groundSpeed, double? heading, double? propellerSetting, double? airTemperature, double? seaTemperature, double? foulingFactor, double? powerFactor, double? mode, double? windSpeed, double? waveHeight, double? waterDepth, out double? speedPercent, out double? speedPercentFirstCorrection, out double? speedPercentBothCorrections, out double? fuelPercent, out double? fuelPercentFirstCorrection, out double? fuelPercentBothCorrections);
+        void CalculateCoreValues(double draught, double trim, double densityRatio, double power, double speed, double heading, double? propellerSetting, double airTemperature, double seaTemperature, double foulingFactor, double powerFactor, int mode, double windSpeed, double waveHeight, double waterDepth, out double? speedPercent, out double? speedPercentFirstCorrection, out double? speedPercentBothCorrections, out double? fuelPercent, out double? fuelPercentFirstCorrection, out double? fuelPercentBothCorrections);
+        void CalculateReferenceValues(out double referenceSpeed, out double draught, out double trim, out double densityRatio, out double power, out double airTemperature, out double seaTemperature, out double foulingFactor, out double powerFactor, out int mode, out double firstAllowance, out double secondAllowance, out double waterDepth);
     }
 
     /// <summary>
