@@ -26,14 +26,14 @@ namespace Routing
 
             // Skip the work when the conditions match the last call exactly. The comparison to
             // double.Epsilon makes this effectively an equality test.
-            if (Math.Abs(FS.Temperature - draft) < double.Epsilon && Math.Abs(FS.Trim - trim) < double.Epsilon && Math.Abs(FS.Velocity - speed) < double.Epsilon)
+            if (Math.Abs(FS.Draught - draft) < double.Epsilon && Math.Abs(FS.Trim - trim) < double.Epsilon && Math.Abs(FS.Velocity - speed) < double.Epsilon)
             {
                 return;
             } // same result
 
             // The last conditions are stored in the FS fields before anything else. Draft is kept
-            // in FS.Temperature.
-            FS.Temperature = draft;
+            // in FS.Draught.
+            FS.Draught = draft;
             FS.Trim = trim;
             FS.Velocity = speed;
 
@@ -56,8 +56,8 @@ namespace Routing
                         // when one is given.
                         double pdr = (polar.PreDrop != null) ? (double)polar.PreDrop : (propeller.Pitch / propeller.Diameter);
 
-                        double wt = ComputeWakeFraction(polar.Temperature, polar.TRIM, polar.Velocity, polar.TEWA, propeller.Diameter, 0.0, true, false, true);
-                        double etaR = ComputeEfficiency(polar.Temperature, polar.TRIM, polar.Velocity, pdr, propeller.ExpandedBladeAreaRatio, true);
+                        double wt = ComputeWakeFraction(polar.Draught, polar.TRIM, polar.Velocity, polar.TEWA, propeller.Diameter, 0.0, true, false, true);
+                        double etaR = ComputeEfficiency(polar.Draught, polar.TRIM, polar.Velocity, pdr, propeller.ExpandedBladeAreaRatio, true);
 
                         double thrust;
                         if (polar.NominalValue == null)
@@ -98,13 +98,13 @@ namespace Routing
                             totalWFTCorr += wake / wt;
                         }
 
-                        double thrustDeduction = ApplyMarginCorrection(polar.Temperature, polar.Velocity, propeller.Diameter, true);
+                        double thrustDeduction = ApplyMarginCorrection(polar.Draught, polar.Velocity, propeller.Diameter, true);
                         totalRSWCorr += thrust * (1.0 - thrustDeduction);
                     }
 
                     polar.WFTCorr = totalWFTCorr / perShaftFactor;
 
-                    var resistance = ComputeResistance(polar.Temperature, polar.TRIM, polar.Velocity, polar.TEWA, 0.0, true, false);
+                    var resistance = ComputeResistance(polar.Draught, polar.TRIM, polar.Velocity, polar.TEWA, 0.0, true, false);
                     polar.RSWCorr = (totalRSWCorr / resistance);
                 }
 

@@ -10,10 +10,10 @@ namespace Routing
     /// </summary>
     internal class WeightedInterpolator
     {
-        private double temperature; // T
+        private double draught; // T
         private double trim; // Trim
         private double velocity; // V
-        private double temperatureRange; //T Range
+        private double draughtRange; //T Range
         private double trimRange; //Trim Range
         private double velocityRange; //V Range
 
@@ -52,15 +52,15 @@ namespace Routing
         /// <summary>
         /// T
         /// </summary>
-        public double Temperature
+        public double Draught
         {
             get
             {
-                return this.temperature;
+                return this.draught;
             }
             set
             {
-                this.temperature = value;
+                this.draught = value;
             }
         }
 
@@ -101,11 +101,11 @@ namespace Routing
         {
             get
             {
-                return this.temperatureRange;
+                return this.draughtRange;
             }
             set
             {
-                this.temperatureRange = value;
+                this.draughtRange = value;
             }
         }
 
@@ -232,14 +232,14 @@ namespace Routing
         /// <summary>
         /// Adds a sample to the observer and updates the T, Trim and V ranges.
         /// </summary>
-        /// <param name="temperature"></param>
+        /// <param name="draught"></param>
         /// <param name="trim"></param>
         /// <param name="velocity"></param>
         /// <param name="pressure"></param>
         /// <param name="tewa"></param>
         /// <param name="nominalValue"></param>
         /// <param name="preDrop"></param>
-        public void AddSample(double temperature, double trim, double velocity, double pressure, double tewa, System.Nullable<double> nominalValue, System.Nullable<double> preDrop)
+        public void AddSample(double draught, double trim, double velocity, double pressure, double tewa, System.Nullable<double> nominalValue, System.Nullable<double> preDrop)
         {
             // The list is created lazily. Because of this, Samples stays null on a new instance
             // until the first add, unless a list is assigned directly.
@@ -249,7 +249,7 @@ namespace Routing
             }
             // Distance and InverseDistanceSquared start at zero and only have meaning after
             // ComputeWeights has been run for a query.
-            this.Samples.Add(new WeightedInterpolator.SamplePoint() { Temperature = temperature, TRIM = trim, Velocity = velocity, Pressure = pressure, TEWA = tewa, NominalValue = nominalValue, PreDrop = preDrop });
+            this.Samples.Add(new WeightedInterpolator.SamplePoint() { Draught = draught, TRIM = trim, Velocity = velocity, Pressure = pressure, TEWA = tewa, NominalValue = nominalValue, PreDrop = preDrop });
 
             // The list is sorted in place three times, and each range is the difference between
             // the last and first element after that sort. After this method returns, the list is
@@ -259,7 +259,7 @@ namespace Routing
             // Each range is recalculated over all samples on every add, so the cost of each add
             // grows with n log n. A single sample gives ranges of zero, and ComputeWeights then
             // ignores every axis.
-            this.TRange = this.Samples.Last<WeightedInterpolator.SamplePoint>().Temperature - this.Samples[0].Temperature;
+            this.TRange = this.Samples.Last<WeightedInterpolator.SamplePoint>().Draught - this.Samples[0].Draught;
 
             this.Samples.Sort(new WeightedInterpolator.ComparerByTrim());
             this.TrimRange = this.Samples.Last<WeightedInterpolator.SamplePoint>().TRIM - this.Samples[0].TRIM;
@@ -272,11 +272,11 @@ namespace Routing
         /// Computes the squared normalised distance of each sample from the given condition,
         /// adds the offset and stores the inverse of the result.
         /// </summary>
-        /// <param name="temperature"></param>
+        /// <param name="draught"></param>
         /// <param name="trim"></param>
         /// <param name="velocity"></param>
         /// <param name="offset"></param>
-        public void ComputeWeights(double temperature, double trim, double velocity, double offset)
+        public void ComputeWeights(double draught, double trim, double velocity, double offset)
         {
             // Samples must have been filled by AddSample or by the setter before this is called.
             // If it is still null, GetEnumerator throws a NullReferenceException. An empty list
@@ -300,7 +300,7 @@ namespace Routing
                         // Trim and V count equally whatever their units are. For example, a query
                         // at 25 with samples spread from 10 to 30 (range 20) gives (25 - 10) / 20
                         // = 0.75 for the sample at 10, which adds 0.5625.
-                        double r = (temperature - ri.Temperature) / this.TRange;
+                        double r = (draught - ri.Draught) / this.TRange;
                         ri.Distance = r * r;
                     }
 
@@ -342,7 +342,7 @@ namespace Routing
         {
             public int Compare(WeightedInterpolator.SamplePoint x, WeightedInterpolator.SamplePoint y)
             {
-                return x.Temperature.CompareTo(y.Temperature);
+                return x.Draught.CompareTo(y.Draught);
             }
         }
 
@@ -367,7 +367,7 @@ namespace Routing
         /// </summary>
         public class CorrectionModel
         {
-            private double temperature;
+            private double draught;
 
             private double trim;
 
@@ -381,15 +381,15 @@ namespace Routing
             /// <summary>
             /// T
             /// </summary>
-            public double Temperature
+            public double Draught
             {
                 get
                 {
-                    return this.temperature;
+                    return this.draught;
                 }
                 set
                 {
-                    this.temperature = value;
+                    this.draught = value;
                 }
             }
 
@@ -459,7 +459,7 @@ namespace Routing
         /// </summary>
         public class SamplePoint
         {
-            private double temperature; //T
+            private double draught; //T
             private double trim; //Trim
             private double velocity; //V
             private double pressure; //PS
@@ -480,15 +480,15 @@ namespace Routing
             /// <summary>
             /// T
             /// </summary>
-            public double Temperature
+            public double Draught
             {
                 get
                 {
-                    return this.temperature;
+                    return this.draught;
                 }
                 set
                 {
-                    this.temperature = value;
+                    this.draught = value;
                 }
             }
 
