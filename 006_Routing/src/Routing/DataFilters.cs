@@ -341,8 +341,8 @@ namespace Routing
         double CalculateTotalResistance(double draught, double trim, double waterDepth, double speed, double waterTemperature, double windSpeed, double windDirection, double waveHeight, double waveDirection, double? wavePeriod, double swellHeight, double swellDirection, double? swellPeriod, double heading, double airTemperature, double channelWidth, double resistanceCorrection);
         double EvaluateThrust(double draught, double trim, double speed, double rpm, double pitchPercent, double waterTemperature, double torqueCorrection, double resistanceCorrection, bool useCavitation, bool useSkew);
         double CalculateAverageTorque(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust);
-        double GetAverageThrust(double speed);
-        double GetAverageTorque(double speed);
+        double GetAverageTorqueCoefficient(double advanceRatio);
+        double GetAverageThrustCoefficient(double advanceRatio);
         double InterpolateResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr);
         double ComputeResistance(double T, double Trim, double U, double TEWA, double CF_Fouling, bool MTCorr, bool FSCorr);
         double ComputeSquatEffect(double T, double Trim, double unused, double U, double TEWA, double Depth);

@@ -34,17 +34,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the average thrust of all propellers at the given speed.
+        /// Returns the average torque coefficient of all propellers at the given advance ratio.
         /// </summary>
-        public double GetAverageThrust(double speed)
+        public double GetAverageTorqueCoefficient(double advanceRatio)
         {
-            var context = new ResistanceContext { Speed = speed };
+            var context = new ResistanceContext { AdvanceRatio = advanceRatio };
             double sum = 0;
             int n = 0;
             foreach (var value in PP.PropulsionTrains
                 .SelectMany(DelegateCache.Instance.SelectPropellersForRevs)
                 .Select(DelegateCache.Instance.PairWithPitchRatio)
-                .Select(context.ComputeThrust))
+                .Select(context.ComputeTorqueCoefficient))
             {
                 sum += value;
                 n++;
@@ -53,17 +53,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the average torque of all propellers at the given speed.
+        /// Returns the average thrust coefficient of all propellers at the given advance ratio.
         /// </summary>
-        public double GetAverageTorque(double speed)
+        public double GetAverageThrustCoefficient(double advanceRatio)
         {
-            var context = new EfficiencyContext { Speed = speed };
+            var context = new EfficiencyContext { AdvanceRatio = advanceRatio };
             double sum = 0;
             int n = 0;
             foreach (var value in PP.PropulsionTrains
                 .SelectMany(DelegateCache.Instance.SelectPropellersForDiameter)
                 .Select(DelegateCache.Instance.PairWithDiameterRatio)
-                .Select(context.ComputeTorque))
+                .Select(context.ComputeThrustCoefficient))
             {
                 sum += value;
                 n++;

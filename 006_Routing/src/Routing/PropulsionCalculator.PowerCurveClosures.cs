@@ -35,28 +35,28 @@ namespace Routing
 
         private sealed class ResistanceContext
         {
-            public double                                                Speed;
-            public Func<PropellerPair<PropellerModel, double>, double>   ThrustFunction;
+            public double                                                AdvanceRatio;
+            public Func<PropellerPair<PropellerModel, double>, double>   TorqueCoefficientFunction;
 
             /// <summary>
-            /// Reads the torque coefficient even though the method is named for thrust; the third
+            /// Reads the torque coefficient of the pair's propeller at its pitch ratio; the third
             /// argument is fixed at zero.
             /// </summary>
-            internal double ComputeThrust(PropellerPair<PropellerModel, double> pair)
-            { return pair.propeller.GetTorqueCoefficient(pair.Pdr, Speed, 0d); }
+            internal double ComputeTorqueCoefficient(PropellerPair<PropellerModel, double> pair)
+            { return pair.propeller.GetTorqueCoefficient(pair.Pdr, AdvanceRatio, 0d); }
         }
 
         private sealed class EfficiencyContext
         {
-            public double                                                Speed;
-            public Func<PropellerPair<PropellerModel, double>, double>   TorqueFunction;
+            public double                                                AdvanceRatio;
+            public Func<PropellerPair<PropellerModel, double>, double>   ThrustCoefficientFunction;
 
             /// <summary>
-            /// Reads the thrust coefficient even though the method is named for torque; the third
+            /// Reads the thrust coefficient of the pair's propeller at its pitch ratio; the third
             /// argument is fixed at zero.
             /// </summary>
-            internal double ComputeTorque(PropellerPair<PropellerModel, double> pair)
-            { return pair.propeller.GetThrustCoefficient(pair.Pdr, Speed, 0d); }
+            internal double ComputeThrustCoefficient(PropellerPair<PropellerModel, double> pair)
+            { return pair.propeller.GetThrustCoefficient(pair.Pdr, AdvanceRatio, 0d); }
         }
 
         private sealed class EtarOrDefault
