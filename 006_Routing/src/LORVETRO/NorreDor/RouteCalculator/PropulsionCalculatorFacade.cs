@@ -366,18 +366,18 @@ namespace LORVETRO.NorreDor.RouteCalculator
             return limit;
         }
 
-        public OperatingPoint ComputePropulsion(double heading, double stw, double draught, WeatherSnapshot weather, DebuggerSettings debuggerSettings)
+        public OperatingPoint ComputePropulsion(double heading, double stw, double waterDepth, WeatherSnapshot weather, DebuggerSettings debuggerSettings)
         {
-            // NaN draught means no depth restriction, so a very large value keeps shallow-water
+            // NaN water depth means no depth restriction, so a very large value keeps shallow-water
             // effects out of the model.
-            double staticDraft = 10000.0; // Assumes deep water
-            if (!Double.IsNaN(draught))
-                staticDraft = draught;
+            double depth = 10000.0; // Assumes deep water
+            if (!Double.IsNaN(waterDepth))
+                depth = waterDepth;
 
             if (debuggerSettings != null)
             {
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    staticDraft = 999.9;
+                    depth = 999.9;
             }
 
             if (weather != null)
@@ -436,7 +436,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                         weather.SwellData.Period,
                                         windSpeed,
                                         windResults.Direction,
-                                        staticDraft,
+                                        depth,
                                         dKQFouling,
                                         cFFouling, out double resPower, out double resRPM, out OperatingPointCollection calcPowerDebug);
                 // With weather present, the result comes from the debug collection, which carries
@@ -452,7 +452,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 // Fixed defaults are used here: 15 °C water and air, pressure 1, and no waves or
                 // swell.
                 pm.CalculateOperatingPoint(Draught, Trim, 1, stw, null, 15.0, 15.0, 1, 0, 0, null,
-                                        0.0, 0, null, windSpeedwc, direction, staticDraft,
+                                        0.0, 0, null, windSpeedwc, direction, depth,
                                         dKQFouling, cFFouling, out double resPower, out double resRPM);
                 // This branch has no fuel-flow figure, so 0 is returned for it.
                 return new OperatingPoint(null, resPower, resRPM, 0.0);
@@ -460,30 +460,30 @@ namespace LORVETRO.NorreDor.RouteCalculator
         }
 
         /// <summary>
-        /// Solves the propulsion power for the given heading, speed and draught.
+        /// Solves the speed for the given heading, rpm and water depth.
         /// </summary>
-        /// <param name="aDraft"></param>
+        /// <param name="initialGuess"></param>
         /// <param name="heading"></param>
-        /// <param name="sog"></param>
-        /// <param name="draught"></param>
+        /// <param name="rpm"></param>
+        /// <param name="waterDepth"></param>
         /// <param name="seaEffects"></param>
         /// <param name="debuggerSettings"></param>
         /// <returns></returns>
-        public double ComputeRequiredSpeed(double? aDraft, double heading, double sog, double draught, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
+        public double ComputeRequiredSpeed(double? initialGuess, double heading, double rpm, double waterDepth, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
         {
             double cxg = 0;
-            // NaN draught is treated as deep water, as in ComputePropulsion.
-            double staticDraft = 10000.0;
-            if (!Double.IsNaN(draught))
-                staticDraft = draught;
+            // NaN water depth is treated as deep water, as in ComputePropulsion.
+            double depth = 10000.0;
+            if (!Double.IsNaN(waterDepth))
+                depth = waterDepth;
 
             if (debuggerSettings != null)
             {
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    staticDraft = 999.9;
+                    depth = 999.9;
             }
 
-            double shp;
+            double speed;
             if (seaEffects != null)
             {
                 int waveDirectionRel = (int)Math.Round(GeoMath.NormalizeBearingDelta(heading / degTorad, seaEffects.WaveData.Direction));
@@ -514,11 +514,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
                     }
                 }
 
-                // sog is passed as the speed input. The current correction is applied after the
+                // rpm is passed as the speed input. The current correction is applied after the
                 // solve.
-                shp = pm.SolvePropulsionPower(Draught,
+                speed = pm.SolvePropulsionPower(Draught,
                                             Trim,
-                                            sog,
+                                            rpm,
                                             null,
                                             seaEffects.WaterTemperature,
                                             seaEffects.AirTemperature,
@@ -533,19 +533,19 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                             0.0,
                                             windSpeed,
                                             windResults.Direction,
-                                            staticDraft,
+                                            depth,
                                             dKQFouling,
                                             cFFouling,
-                                            aDraft);
+                                            initialGuess);
             }
             else
             {
                 // In this branch the literal 999 is passed as the depth value instead of
-                // staticDraft, so the draught argument and the shallow-water switch have no
+                // depth, so the water depth argument and the shallow-water switch have no
                 // effect.
-                shp = pm.SolvePropulsionPower(Draught,
+                speed = pm.SolvePropulsionPower(Draught,
                                             Trim,
-                                            sog,
+                                            rpm,
                                             null,
                                             15.0,
                                             15.0,
@@ -563,38 +563,38 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                             999,
                                             dKQFouling,
                                             cFFouling,
-                                            aDraft);
+                                            initialGuess);
             }
 
             // The along-track current is subtracted and the result floored at 0.1. For example,
             // 5.0 − 1.0 = 4.0, but 0.5 − 1.0 gives 0.1.
-            shp -= cxg;
-            shp = Math.Max(shp, 0.1);
+            speed -= cxg;
+            speed = Math.Max(speed, 0.1);
 
-            return shp;
+            return speed;
         }
 
         /// <summary>
-        /// Solves the speed for the given power, heading and draught.
+        /// Solves the speed for the given power, heading and water depth.
         /// </summary>
         /// <param name="initialGuess"></param>
         /// <param name="heading"></param>
         /// <param name="power"></param>
-        /// <param name="draught"></param>
+        /// <param name="waterDepth"></param>
         /// <param name="seaEffects"></param>
         /// <param name="debuggerSettings"></param>
         /// <returns></returns>
-        public double SolveSpeedForPower(double? initialGuess, double heading, double power, double draught, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
+        public double SolveSpeedForPower(double? initialGuess, double heading, double power, double waterDepth, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
         {
             double cxg = 0;
-            double staticDraft = 10000.0;
-            if (!Double.IsNaN(draught))
-                staticDraft = draught;
+            double depth = 10000.0;
+            if (!Double.IsNaN(waterDepth))
+                depth = waterDepth;
 
             if (debuggerSettings != null)
             {
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    staticDraft = 999.9;
+                    depth = 999.9;
             }
 
             double speed;
@@ -647,7 +647,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                             0.0,
                                             windSpeed,
                                             windResults.Direction,
-                                            staticDraft,
+                                            depth,
                                             dKQFouling,
                                             cFFouling,
                                             initialGuess);
@@ -672,7 +672,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                             0.0,
                                             null,
                                             null,
-                                            staticDraft,
+                                            depth,
                                             dKQFouling,
                                             cFFouling,
                                             initialGuess);
@@ -706,9 +706,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
             return rpmModel.TotalFuelFlow;
         }
 
-        public double ComputeSensitivity(double heading, double sog, double draught, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
+        public double ComputeSensitivity(double heading, double sog, double waterDepth, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
         {
-            double staticDraft = draught;
+            double depth = waterDepth;
 
             // Works on a clone, so zeroing the wave height or wind for debugging does not change
             // the caller's weather.
@@ -717,7 +717,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             if (debuggerSettings != null)
             {
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    staticDraft = 999.9;
+                    depth = 999.9;
 
                 if (seaEffectsClone != null)
                 {
@@ -731,43 +731,43 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 }
             }
 
-            // Power limits of the active model only. pw0 is the maximum and ptu the minimum.
-            double pw0 = MaxPowerLimit(true);
-            double ptu = MinPowerLimit(true);
-            double pdur = ComputePropulsion(heading, sog, staticDraft, seaEffectsClone, debuggerSettings).Power;
+            // Power limits of the active model only.
+            double maxPower = MaxPowerLimit(true);
+            double minPower = MinPowerLimit(true);
+            double power = ComputePropulsion(heading, sog, depth, seaEffectsClone, debuggerSettings).Power;
 
-            double pw1, pw2;
+            double speed1, speed2;
 
-            // pw1 and pw2 are speeds. Below maximum power, the bracket is the speed at maximum
+            // Below maximum power, the bracket is the speed at maximum
             // power plus 0.1.
-            if (pw0 > 0 && pdur < pw0)
+            if (maxPower > 0 && power < maxPower)
             {
-                pw1 = SolveSpeedForPower(null, heading, pw0, staticDraft, seaEffectsClone, debuggerSettings);
-                pw2 = pw1 + 0.1;
+                speed1 = SolveSpeedForPower(null, heading, maxPower, depth, seaEffectsClone, debuggerSettings);
+                speed2 = speed1 + 0.1;
             }
-            else if (pdur > ptu)
+            else if (power > minPower)
             {
-                pw2 = SolveSpeedForPower(null, heading, ptu, staticDraft, seaEffectsClone, debuggerSettings);
-                pw1 = pw2 - 0.1;
+                speed2 = SolveSpeedForPower(null, heading, minPower, depth, seaEffectsClone, debuggerSettings);
+                speed1 = speed2 - 0.1;
             }
             else
             {
                 // Otherwise a 0.1-wide bracket is centred on sog.
-                pw1 = sog - 0.05;
-                pw2 = sog + 0.05;
+                speed1 = sog - 0.05;
+                speed2 = sog + 0.05;
             }
 
-            double sfoc1, sfoc2, inv1, inv2, f1, f2;
+            double power1, power2, inv1, inv2, f1, f2;
 
             // A non-positive speed contributes 0 to both fuel-per-distance and 1/speed, which
             // avoids division by zero.
-            if (pw1 > 0)
+            if (speed1 > 0)
             {
                 // The speed is passed in the stw position here, and the returned power feeds the
                 // fuel rate.
-                sfoc1 = ComputePropulsion(heading, pw1, staticDraft, seaEffectsClone, debuggerSettings).Power;
-                inv1 = 1 / pw1;
-                f1 = ComputeFuelRate(sfoc1) * inv1;
+                power1 = ComputePropulsion(heading, speed1, depth, seaEffectsClone, debuggerSettings).Power;
+                inv1 = 1 / speed1;
+                f1 = ComputeFuelRate(power1) * inv1;
             }
             else
             {
@@ -775,11 +775,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 f1 = 0;
             }
 
-            if (pw2 > 0)
+            if (speed2 > 0)
             {
-                sfoc2 = ComputePropulsion(heading, pw2, staticDraft, seaEffectsClone, debuggerSettings).Power;
-                inv2 = 1 / pw2;
-                f2 = ComputeFuelRate(sfoc2) * inv2;
+                power2 = ComputePropulsion(heading, speed2, depth, seaEffectsClone, debuggerSettings).Power;
+                inv2 = 1 / speed2;
+                f2 = ComputeFuelRate(power2) * inv2;
             }
             else
             {
@@ -809,7 +809,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// </summary>
         private double FuncMin(double sog)
         {
-            return ComputeSensitivity(_heading, sog, _staticDraft, _seaEffects, _debuggerSettings);
+            return ComputeSensitivity(_heading, sog, _waterDepth, _seaEffects, _debuggerSettings);
         }
 
         /// <summary>
@@ -817,14 +817,14 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// earlier solve stored.
         /// </summary>
         static double _heading;
-        static double _staticDraft;
+        static double _waterDepth;
         static WeatherSnapshot _seaEffects;
         static DebuggerSettings _debuggerSettings;
 
-        public double SolveSpeedBoundary(double heading, double minimumDraught, double staticDraft, WeatherSnapshot seaEffects, double baseDraught, DebuggerSettings debuggerSettings)
+        public double SolveSpeedBoundary(double heading, double targetSlope, double waterDepth, WeatherSnapshot seaEffects, double solverAccuracy, DebuggerSettings debuggerSettings)
         {
             _heading = heading;
-            _staticDraft = staticDraft;
+            _waterDepth = waterDepth;
             _seaEffects = seaEffects?.Clone() as WeatherSnapshot;
             // The debug settings are copied only when weather is present. With no weather, the
             // solver runs with null settings, and the shallow-water switch is also ignored.
@@ -832,7 +832,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             {
                 _debuggerSettings = debuggerSettings.Clone() as DebuggerSettings;
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    _staticDraft = 999.9;
+                    _waterDepth = 999.9;
 
                 if (debuggerSettings.IgnoreWaveResistance)
                 {
@@ -850,48 +850,48 @@ namespace LORVETRO.NorreDor.RouteCalculator
             {
                 // First the boundary is checked just above maximum power. When the target slope
                 // exceeds that value, the bracket end is returned without solving.
-                dur = SolveSpeedForPower(null, heading, 1.001 * MaxPowerLimit(true), _staticDraft, _seaEffects, _debuggerSettings);
+                dur = SolveSpeedForPower(null, heading, 1.001 * MaxPowerLimit(true), _waterDepth, _seaEffects, _debuggerSettings);
                 var dur1 = FuncMin(dur);
 
-                if (minimumDraught > dur1)
+                if (targetSlope > dur1)
                     return dur;
             }
 
             // Then the other bracket end, just below minimum power, is checked the same way.
-            var dur2 = SolveSpeedForPower(null, heading, 0.999 * MinPowerLimit(true), _staticDraft, _seaEffects, _debuggerSettings);
+            var dur2 = SolveSpeedForPower(null, heading, 0.999 * MinPowerLimit(true), _waterDepth, _seaEffects, _debuggerSettings);
             var durmin = FuncMin(dur2);
 
-            if (minimumDraught < durmin)
+            if (targetSlope < durmin)
                 return dur2;
 
-            dur = SolveSpeedForPower(null, heading, MaxPowerLimit(true), _staticDraft, _seaEffects, _debuggerSettings);
-            dur2 = SolveSpeedForPower(null, heading, MinPowerLimit(true), _staticDraft, _seaEffects, _debuggerSettings);
+            dur = SolveSpeedForPower(null, heading, MaxPowerLimit(true), _waterDepth, _seaEffects, _debuggerSettings);
+            dur2 = SolveSpeedForPower(null, heading, MinPowerLimit(true), _waterDepth, _seaEffects, _debuggerSettings);
 
             // The initial guess lies 80% of the way from the max-power speed toward the min-power
             // speed.
-            double lastKnownDraft = dur + 0.8 * (dur2 - dur);
-            double draught = 0.1;
-            double currentBaseDraught = baseDraught;
+            double initialGuess = dur + 0.8 * (dur2 - dur);
+            double speed = 0.1;
+            double currentAccuracy = solverAccuracy;
 
             bool success;
             do
             {
                 success = true;
-                // The third argument is scaled on retry. It starts at baseDraught and is doubled
+                // The third argument is scaled on retry. It starts at solverAccuracy and is doubled
                 // until it reaches 10 times that value.
-                BrentSolverWithValues rs = new BrentSolverWithValues(new Transform(FuncMin), 100, currentBaseDraught);
+                BrentSolverWithValues rs = new BrentSolverWithValues(new Transform(FuncMin), 100, currentAccuracy);
 
                 try
                 {
-                    draught = rs.SolveWithGuessSafely(lastKnownDraft, dur, dur2, minimumDraught);
+                    speed = rs.SolveWithGuessSafely(initialGuess, dur, dur2, targetSlope);
                 }
                 catch (RootSolverException ex)
                 {
                     // Only Information-level solver failures are retried, and only while the scale
-                    // stays below 10 × baseDraught.
-                    if (ex.Type == LogLevel.Information && currentBaseDraught < 10 * baseDraught)
+                    // stays below 10 × solverAccuracy.
+                    if (ex.Type == LogLevel.Information && currentAccuracy < 10 * solverAccuracy)
                     {
-                        currentBaseDraught *= 2;
+                        currentAccuracy *= 2;
                         success = false;
                     }
                     else if (debuggerSettings != null)
@@ -906,31 +906,31 @@ namespace LORVETRO.NorreDor.RouteCalculator
                                                            ex.Message + Environment.NewLine +
                                                            Environment.NewLine +
                                                            "The inputs to the unconstrained route draught are: " + Environment.NewLine +
-                                                           "\tMax Draught (m):\t" + baseDraught.ToString() + Environment.NewLine +
-                                                           "\tBase Draught (m):\t" + currentBaseDraught.ToString() + Environment.NewLine +
-                                                           "\tLast Known Draught:\t" + lastKnownDraft.ToString() + Environment.NewLine +
+                                                           "\tMax Draught (m):\t" + solverAccuracy.ToString() + Environment.NewLine +
+                                                           "\tBase Draught (m):\t" + currentAccuracy.ToString() + Environment.NewLine +
+                                                           "\tLast Known Draught:\t" + initialGuess.ToString() + Environment.NewLine +
                                                            "\tDraft at min fuel:\t" + dur.ToString() + Environment.NewLine +
                                                            "\tDraft at max draught:\t" + dur2.ToString() + Environment.NewLine +
-                                                           "\tMinimum draught:\t" + minimumDraught.ToString());
+                                                           "\tMinimum draught:\t" + targetSlope.ToString());
                     }
                 }
             } while (!success);
 
             // check for extrapolated cases
-            draught = Math.Max(draught, 0.1);
+            speed = Math.Max(speed, 0.1);
 
-            return draught;
+            return speed;
         }
 
         /// <summary>
         /// Computes the fuel slope over a narrow bracket around the given value
         /// </summary>
         /// <param name="heading"></param>
-        /// <param name="minimumDraught"></param>
-        /// <param name="staticDraft"></param>
+        /// <param name="power"></param>
+        /// <param name="waterDepth"></param>
         /// <param name="seaEffects"></param>
         /// <param name="debuggerSettings"></param>
-        public double ComputeBracketSlope(double heading, double minimumDraught, double staticDraft, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
+        public double ComputeBracketSlope(double heading, double power, double waterDepth, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
         {
             double minuc = MaxPowerLimit(true);
             double mavuc = MinPowerLimit(true);
@@ -938,43 +938,43 @@ namespace LORVETRO.NorreDor.RouteCalculator
             // The bracket is 1% of the power range and at least 1% of the target. For example, a
             // range of 1000–10000 with target 2000 gives max(90, 20) = 90.
             double partition = 0.01 * (mavuc - minuc);
-            partition = Math.Max(partition, minimumDraught * 0.01);
+            partition = Math.Max(partition, power * 0.01);
             double lower;
             double upper;
 
             // Targets outside the range use a one-sided bracket at the nearer limit. Inside the
             // range the bracket is centred, and it is clipped at 0 to half a partition.
-            if (minuc > 0 && minimumDraught < minuc)
+            if (minuc > 0 && power < minuc)
             {
                 lower = minuc;
                 upper = minuc + partition;
             }
             else
             {
-                if (minimumDraught > mavuc)
+                if (power > mavuc)
                 {
                     lower = mavuc - partition;
                     upper = mavuc;
                 }
-                else if ((minimumDraught - partition / 2) < 0)
+                else if ((power - partition / 2) < 0)
                 {
                     lower = 0;
                     upper = lower + partition / 2;
                 }
                 else
                 {
-                    lower = minimumDraught - partition / 2;
-                    upper = minimumDraught + partition / 2;
+                    lower = power - partition / 2;
+                    upper = power + partition / 2;
                 }
             }
 
-            double sDraft = staticDraft;
+            double depth = waterDepth;
             // Cloned so that the debug zeroing stays local.
             var actSE = seaEffects != null ? (WeatherSnapshot)seaEffects.Clone() : null;
             if (debuggerSettings != null)
             {
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    sDraft = 999.9;
+                    depth = 999.9;
 
                 if (actSE != null)
                 {
@@ -988,15 +988,15 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 }
             }
 
-            var lowerPowerCalc = SolveSpeedForPower(null, heading, lower, sDraft, actSE, debuggerSettings);
+            var lowerSpeed = SolveSpeedForPower(null, heading, lower, depth, actSE, debuggerSettings);
             // The lower speed seeds the second solve, because the two powers differ by only one
             // partition.
-            var upperPowerCalc = SolveSpeedForPower(lowerPowerCalc, heading, upper, sDraft, actSE, debuggerSettings);
+            var upperSpeed = SolveSpeedForPower(lowerSpeed, heading, upper, depth, actSE, debuggerSettings);
 
             double inv1, f1;
-            if (lowerPowerCalc > 0)
+            if (lowerSpeed > 0)
             {
-                inv1 = 1 / lowerPowerCalc;
+                inv1 = 1 / lowerSpeed;
                 // The fuel rate comes from the bracket power itself, divided by the solved speed,
                 // which gives fuel per distance.
                 f1 = ComputeFuelRate(lower) * inv1;
@@ -1008,9 +1008,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
             }
 
             double inv2, f2;
-            if (upperPowerCalc > 0)
+            if (upperSpeed > 0)
             {
-                inv2 = 1 / upperPowerCalc;
+                inv2 = 1 / upperSpeed;
                 f2 = ComputeFuelRate(upper) * inv2;
             }
             else
@@ -1036,22 +1036,22 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// Searches for the optimum using the root solver
         /// </summary>
         /// <param name="heading"></param>
-        /// <param name="minimumDraught"></param>
-        /// <param name="staticDraft"></param>
+        /// <param name="targetSlope"></param>
+        /// <param name="waterDepth"></param>
         /// <param name="seaEffects"></param>
-        /// <param name="baseDraught"></param>
+        /// <param name="solverAccuracy"></param>
         /// <param name="debuggerSettings"></param>
         /// <returns></returns>
-        public double FindOptimalSpeed(double heading, double minimumDraught, double staticDraft, WeatherSnapshot seaEffects, double baseDraught, DebuggerSettings debuggerSettings)
+        public double FindOptimalSpeed(double heading, double targetSlope, double waterDepth, WeatherSnapshot seaEffects, double solverAccuracy, DebuggerSettings debuggerSettings)
         {
-            _staticDraft = staticDraft;
+            _waterDepth = waterDepth;
             _heading = heading;
             _seaEffects = seaEffects?.Clone() as WeatherSnapshot;
             if (debuggerSettings != null)
             {
                 _debuggerSettings = debuggerSettings.Clone() as DebuggerSettings;
                 if (debuggerSettings.IgnoreShallowWaterResistance)
-                    _staticDraft = 999.9;
+                    _waterDepth = 999.9;
 
                 if (_seaEffects != null)
                 {
@@ -1070,32 +1070,32 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double value = 0.1;
             // The lower bound is the larger of the model maximum and the power needed at 0.1 kn.
             // Its ordering against smin and smax relies on these limit values.
-            double smin = Math.Max(MaxPowerLimit(true), ComputePropulsion(heading, value, _staticDraft, _seaEffects, debuggerSettings).Power);
+            double smin = Math.Max(MaxPowerLimit(true), ComputePropulsion(heading, value, _waterDepth, _seaEffects, debuggerSettings).Power);
             double smax = MinPowerLimit(true);
 
             var initialpoint = (smin + smax) / 2.0;
-            var basedraft = 0.0;
-            double currentBaseDraught = baseDraught;
+            var power = 0.0;
+            double currentAccuracy = solverAccuracy;
 
             bool success;
             do
             {
                 success = true;
-                BrentSolverWithValues rs = new BrentSolverWithValues(new Transform(FuncMin2), 100, currentBaseDraught);
+                BrentSolverWithValues rs = new BrentSolverWithValues(new Transform(FuncMin2), 100, currentAccuracy);
 
                 try
                 {
                     // Solves for the bracket value at which the slope from FuncMin2 equals
-                    // minimumDraught, starting from the midpoint.
-                    basedraft = rs.SolveWithGuessForTarget(initialpoint, smin, smax, minimumDraught, true);
+                    // targetSlope, starting from the midpoint.
+                    power = rs.SolveWithGuessForTarget(initialpoint, smin, smax, targetSlope, true);
                 }
                 catch (RootSolverException ex)
                 {
                     // Same retry scheme as SolveSpeedBoundary. Here every other failure is
                     // rethrown.
-                    if (ex.Type == LogLevel.Information && currentBaseDraught < 10 * baseDraught)
+                    if (ex.Type == LogLevel.Information && currentAccuracy < 10 * solverAccuracy)
                     {
-                        currentBaseDraught *= 2;
+                        currentAccuracy *= 2;
                         success = false;
                     }
                     else
@@ -1107,17 +1107,17 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
             // check for extrapolated cases
 
-            basedraft = Math.Max(basedraft, smin);
+            power = Math.Max(power, smin);
             // The result is clamped into [smin, smax], which covers solutions extrapolated outside
             // the bracket.
-            basedraft = Math.Min(basedraft, smax);
+            power = Math.Min(power, smax);
 
-            return basedraft;
+            return power;
         }
 
-        private double FuncMin2(double sog)
+        private double FuncMin2(double power)
         {
-            return ComputeBracketSlope(_heading, sog, _staticDraft, _seaEffects, _debuggerSettings);
+            return ComputeBracketSlope(_heading, power, _waterDepth, _seaEffects, _debuggerSettings);
         }
 
         public void GetPlantSegments(double stw, double cog, double draught, double wd, double ws, double twd, double tws, double lcc_power_trial, double lcc_mcr_trial, double lcc_ld_trial, double? lcc_ms_trial, double? lcc_d_trial, int powerTrain, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] result)
@@ -1235,7 +1235,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         {
             return string.Format(
                 @"VesselSpeedPowerRelationship = {0}, PerformanceModel = {1}, PlantID = {2}, PMCollection = {3}, Draught = {4}, Trim = {5}, UsedFromSeaPlanner = {6} heading = {7}, staticDraft = {8}, _seaEffects = {9}, _debuggerSettings = {10}",
-                new object[] { VesselModel, pm, plantID, PMCollection, Draught, Trim, UsedFromSeaPlanner, _heading, _staticDraft, _seaEffects, _debuggerSettings });
+                new object[] { VesselModel, pm, plantID, PMCollection, Draught, Trim, UsedFromSeaPlanner, _heading, _waterDepth, _seaEffects, _debuggerSettings });
         }
 
         /// <summary>
