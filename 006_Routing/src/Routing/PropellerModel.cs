@@ -27,13 +27,13 @@ namespace Routing
                     if (y != null)
                     {
                         double PDR = x.PitchDiameterRatio;
-                        int num = PDR.CompareTo(y.PitchDiameterRatio);
-                        if (num == 0)
+                        int comparison = PDR.CompareTo(y.PitchDiameterRatio);
+                        if (comparison == 0)
                         {
                             PDR = x.AdvanceRatio;
                             return PDR.CompareTo(y.AdvanceRatio);
                         }
-                        return num;
+                        return comparison;
                     }
                 }
                 throw new ArgumentNullException((x == null) ? ResourceStrings.GetString(102175) : ResourceStrings.GetString(42991));
@@ -357,13 +357,13 @@ namespace Routing
         /// </summary>
         public void FindBestDesign(int numberOfPropellerBlades, double propellerBladeAreaRatio, double propellerPitch, double propellerDiameter, double propellerDepth, double propellerThrust, double boatSpeed, string propellerType)
         {
-            List<int> list = new List<int>();
-            List<double> list2 = new List<double>();
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = double.MinValue;
-            double num4 = 0.0;
-            int num6 = 0;
+            List<int> bladeCounts = new List<int>();
+            List<double> pitchRatios = new List<double>();
+            double bestBladeAreaRatio = 0.0;
+            double bestPitch = 0.0;
+            double bestEfficiency = double.MinValue;
+            double bestAdvanceRatio = 0.0;
+            int bestBladeCount = 0;
             // Depth, speed and thrust must be positive. Depth and thrust enter the area ratio
             // formula, and speed enters the advance ratio solve.
             if (propellerDepth <= 0.0 || boatSpeed <= 0.0 || propellerThrust <= 0.0)
@@ -378,11 +378,11 @@ namespace Routing
             }
             if (numberOfPropellerBlades > 0)
             {
-                list.Add(numberOfPropellerBlades);
+                bladeCounts.Add(numberOfPropellerBlades);
             }
             else
             {
-                list = new List<int>
+                bladeCounts = new List<int>
                 {
                     2,
                     3,
@@ -394,68 +394,68 @@ namespace Routing
             }
             if (propellerPitch > 0.0)
             {
-                list2.Add(propellerPitch / propellerDiameter);
+                pitchRatios.Add(propellerPitch / propellerDiameter);
             }
             else
             {
-                double num5 = 0.4;
+                double candidateRatio = 0.4;
                 // The limit sits a little above 1.40 so that rounding in the repeated 0.05
                 // additions still lets 1.40 in. This yields 21 ratios from 0.4 to 1.4.
-                while (num5 <= 1.4049999999999998)
+                while (candidateRatio <= 1.4049999999999998)
                 {
-                    list2.Add(num5);
-                    num5 += 0.05;
+                    pitchRatios.Add(candidateRatio);
+                    candidateRatio += 0.05;
                 }
             }
-            foreach (int item in list)
+            foreach (int bladeCount in bladeCounts)
             {
-                double num7;
+                double bladeAreaRatio;
                 if (propellerBladeAreaRatio > 0.0)
                 {
-                    num7 = propellerBladeAreaRatio;
+                    bladeAreaRatio = propellerBladeAreaRatio;
                 }
                 else
                 {
-                    double num8 = 0.0;
+                    double typeMargin = 0.0;
                     if (propellerType == ResistanceModel.HullTypeOne)
                     {
-                        num8 = 0.2;
+                        typeMargin = 0.2;
                     }
                     if (propellerType == ResistanceModel.HullTypeTwo)
                     {
-                        num8 = 0.2;
+                        typeMargin = 0.2;
                     }
                     if (propellerType == ResistanceModel.HullTypeThree)
                     {
-                        num8 = 0.1;
+                        typeMargin = 0.1;
                     }
                     // Blade area ratio estimate used when none is given. For 4 blades, thrust
                     // 100000 N, depth 5 m and diameter 3.5 m: 2.5 * 100000 / ((100000 + 9.81 *
-                    // 1025.88 * 3.25 - 1700) * 12.25) ≈ 0.156, plus the type margin num8.
-                    num7 = (1.3 + 0.3 * (double)item) * propellerThrust / ((100000.0 + gravity * waterDensity * (propellerDepth - propellerDiameter / 2.0) - 1700.0) * propellerDiameter * propellerDiameter) + num8;
+                    // 1025.88 * 3.25 - 1700) * 12.25) ≈ 0.156, plus the type margin.
+                    bladeAreaRatio = (1.3 + 0.3 * (double)bladeCount) * propellerThrust / ((100000.0 + gravity * waterDensity * (propellerDepth - propellerDiameter / 2.0) - 1700.0) * propellerDiameter * propellerDiameter) + typeMargin;
                 }
-                foreach (double item2 in list2)
+                foreach (double pitchRatio in pitchRatios)
                 {
-                    double num9 = 0.01;
-                    double num10 = 0.01;
-                    double num11 = 0.7;
-                    double num12 = 2.0;
+                    double tolerance = 0.01;
+                    double minAdvanceRatio = 0.01;
+                    double initialAdvanceRatio = 0.7;
+                    double maxAdvanceRatio = 2.0;
                     // ComputeThrustForAdvance reads these fields instead of taking parameters.
                     // They must be set before the solver is built, and the instance cannot run two
                     // searches at once.
                     solveDiameter = propellerDiameter;
                     solveDiameterFourth = propellerDiameter * propellerDiameter * propellerDiameter * propellerDiameter;
                     solveSpeed = boatSpeed;
-                    solveBlades = item;
-                    solveBladeAreaRatio = num7;
-                    solvePitchRatio = item2;
+                    solveBlades = bladeCount;
+                    solveBladeAreaRatio = bladeAreaRatio;
+                    solvePitchRatio = pitchRatio;
                     // Solves for the advance ratio within 0.01 tolerance and at most 500
                     // iterations. The guess is 0.7 and the bracket runs from 0.01 to 2.
-                    BrentSolverWithValues solver = new BrentSolverWithValues(new Transform(ComputeThrustForAdvance), 500, num9);
-                    double result;
+                    BrentSolverWithValues solver = new BrentSolverWithValues(new Transform(ComputeThrustForAdvance), 500, tolerance);
+                    double advanceRatio;
                     try
                     {
-                        result = solver.SolveWithGuessForTarget(num11, num10, num12, propellerThrust, false);
+                        advanceRatio = solver.SolveWithGuessForTarget(initialAdvanceRatio, minAdvanceRatio, maxAdvanceRatio, propellerThrust, false);
                     }
                     catch (RootSolverException)
                     {
@@ -463,26 +463,26 @@ namespace Routing
                     }
                     // Coefficients here come straight from the polynomial. They skip the scale
                     // corrections, the pitch term and any measured curve or table.
-                    double num13 = thrustPolynomial.EvaluateThrust(item, num7, item2, result);
-                    double num14 = thrustPolynomial.EvaluateSecondary(item, num7, item2, result);
+                    double thrustCoefficient = thrustPolynomial.EvaluateThrust(bladeCount, bladeAreaRatio, pitchRatio, advanceRatio);
+                    double torqueCoefficient = thrustPolynomial.EvaluateSecondary(bladeCount, bladeAreaRatio, pitchRatio, advanceRatio);
                     // Non-zero kT and kQ are passed so the five-argument overload uses them as
                     // given instead of recomputing.
-                    double num15 = ComputeEfficiency(item2, result, num14, num13, 0.0);
+                    double efficiency = ComputeEfficiency(pitchRatio, advanceRatio, torqueCoefficient, thrustCoefficient, 0.0);
                     // The comparison is strict, so on a tie the earlier blade count and pitch
                     // ratio are kept.
-                    if (num15 > num3)
+                    if (efficiency > bestEfficiency)
                     {
-                        num6 = item;
-                        num = num7;
-                        num2 = item2 * propellerDiameter;
-                        num3 = num15;
-                        num4 = result;
+                        bestBladeCount = bladeCount;
+                        bestBladeAreaRatio = bladeAreaRatio;
+                        bestPitch = pitchRatio * propellerDiameter;
+                        bestEfficiency = efficiency;
+                        bestAdvanceRatio = advanceRatio;
                     }
                 }
             }
             // The rpm figure is boatSpeed / J / D * 60, i.e. revolutions per second converted to
             // per minute.
-            Trace.WriteLine(string.Format(ResourceStrings.GetString(388913), boatSpeed, propellerThrust, num6, num2 / propellerDiameter) + string.Format(ResourceStrings.GetString(389053), num, num4, boatSpeed / num4 / propellerDiameter * 60.0, num3));
+            Trace.WriteLine(string.Format(ResourceStrings.GetString(388913), boatSpeed, propellerThrust, bestBladeCount, bestPitch / propellerDiameter) + string.Format(ResourceStrings.GetString(389053), bestBladeAreaRatio, bestAdvanceRatio, boatSpeed / bestAdvanceRatio / propellerDiameter * 60.0, bestEfficiency));
         }
         /// <summary>
         /// Dimensional thrust for a trial advance ratio. Rev/s n = V / (J D), and T = KT ρ n² D⁴,
@@ -490,8 +490,8 @@ namespace Routing
         /// </summary>
         private double ComputeThrustForAdvance(double advanceRatio)
         {
-            double num = solveSpeed / advanceRatio / solveDiameter;
-            return thrustPolynomial.EvaluateThrust(solveBlades, solveBladeAreaRatio, solvePitchRatio, advanceRatio) * waterDensity * num * num * solveDiameterFourth;
+            double rps = solveSpeed / advanceRatio / solveDiameter;
+            return thrustPolynomial.EvaluateThrust(solveBlades, solveBladeAreaRatio, solvePitchRatio, advanceRatio) * waterDensity * rps * rps * solveDiameterFourth;
         }
         /// <summary>
         /// LCH, TM and RNCO are filled in only when still zero, so values set earlier survive. For
@@ -615,74 +615,74 @@ namespace Routing
         /// </summary>
         public double SolveAdvanceRatio(double propellerPDR, double targetTorque, double targetThrust, double targetLoading, double immersionDepth)
         {
-            int num = 1000;
-            double num2 = 0.0001;
-            double num3 = 0.4;
-            double num4 = 0.5;
-            double num5 = 0.0;
-            double num6 = 0.0;
-            double num7 = 0.0;
-            double num8 = 0.0;
+            int maxIterations = 1000;
+            double tolerance = 0.0001;
+            double previousAdvanceRatio = 0.4;
+            double advanceRatio = 0.5;
+            double nextAdvanceRatio = 0.0;
+            double torqueCoefficient = 0.0;
+            double thrustCoefficient = 0.0;
+            double loading = 0.0;
             int i;
             if (targetTorque != 0.0)
             {
-                double previous = GetTorqueCoefficient(propellerPDR, num3, immersionDepth);
-                // num6 starts at zero, so the first check always sees a relative error of 1 and
-                // the loop runs at least once.
-                for (i = 0; i < num && Math.Abs((targetTorque - num6) / targetTorque) > num2; i++)
+                double previous = GetTorqueCoefficient(propellerPDR, previousAdvanceRatio, immersionDepth);
+                // torqueCoefficient starts at zero, so the first check always sees a relative error
+                // of 1 and the loop runs at least once.
+                for (i = 0; i < maxIterations && Math.Abs((targetTorque - torqueCoefficient) / targetTorque) > tolerance; i++)
                 {
-                    num6 = GetTorqueCoefficient(propellerPDR, num4, immersionDepth);
+                    torqueCoefficient = GetTorqueCoefficient(propellerPDR, advanceRatio, immersionDepth);
                     // Secant step through the last two trial advance ratios.
-                    num5 = num4 - (num6 - targetTorque) * (num4 - num3) / (num6 - previous);
-                    num3 = num4;
-                    num4 = num5;
-                    previous = num6;
+                    nextAdvanceRatio = advanceRatio - (torqueCoefficient - targetTorque) * (advanceRatio - previousAdvanceRatio) / (torqueCoefficient - previous);
+                    previousAdvanceRatio = advanceRatio;
+                    advanceRatio = nextAdvanceRatio;
+                    previous = torqueCoefficient;
                 }
-                if (i < num)
+                if (i < maxIterations)
                 {
-                    return num5;
+                    return nextAdvanceRatio;
                 }
-                throw new PropulsionModuleException(ResourceStrings.GetString(389156) + num + ResourceStrings.GetString(389440) + propellerPDR.ToString(ResourceStrings.GetString(73036)) + ResourceStrings.GetString(389475) + targetTorque.ToString(ResourceStrings.GetString(109805)));
+                throw new PropulsionModuleException(ResourceStrings.GetString(389156) + maxIterations + ResourceStrings.GetString(389440) + propellerPDR.ToString(ResourceStrings.GetString(73036)) + ResourceStrings.GetString(389475) + targetTorque.ToString(ResourceStrings.GetString(109805)));
             }
             if (targetThrust != 0.0)
             {
-                double previous = GetThrustCoefficient(propellerPDR, num3, immersionDepth);
+                double previous = GetThrustCoefficient(propellerPDR, previousAdvanceRatio, immersionDepth);
                 i = 0;
-                while (i < num && Math.Abs((targetThrust - num7) / targetThrust) > num2)
+                while (i < maxIterations && Math.Abs((targetThrust - thrustCoefficient) / targetThrust) > tolerance)
                 {
-                    num7 = GetThrustCoefficient(propellerPDR, num4, immersionDepth);
-                    num5 = num4 - (num7 - targetThrust) * (num4 - num3) / (num7 - previous);
-                    num3 = num4;
-                    num4 = num5;
-                    previous = num7;
+                    thrustCoefficient = GetThrustCoefficient(propellerPDR, advanceRatio, immersionDepth);
+                    nextAdvanceRatio = advanceRatio - (thrustCoefficient - targetThrust) * (advanceRatio - previousAdvanceRatio) / (thrustCoefficient - previous);
+                    previousAdvanceRatio = advanceRatio;
+                    advanceRatio = nextAdvanceRatio;
+                    previous = thrustCoefficient;
                     i++;
                 }
-                if (i < num)
+                if (i < maxIterations)
                 {
-                    return num5;
+                    return nextAdvanceRatio;
                 }
-                throw new PropulsionModuleException(ResourceStrings.GetString(389484) + num + ResourceStrings.GetString(389440) + propellerPDR.ToString(ResourceStrings.GetString(73036)) + ResourceStrings.GetString(389768) + targetThrust.ToString(ResourceStrings.GetString(109805)));
+                throw new PropulsionModuleException(ResourceStrings.GetString(389484) + maxIterations + ResourceStrings.GetString(389440) + propellerPDR.ToString(ResourceStrings.GetString(73036)) + ResourceStrings.GetString(389768) + targetThrust.ToString(ResourceStrings.GetString(109805)));
             }
             if (targetLoading != 0.0)
             {
-                double num9 = GetThrustLoading(propellerPDR, num3, immersionDepth);
-                for (i = 0; i < num && Math.Abs((targetLoading - num8) / targetLoading) > num2; i++)
+                double previousLoading = GetThrustLoading(propellerPDR, previousAdvanceRatio, immersionDepth);
+                for (i = 0; i < maxIterations && Math.Abs((targetLoading - loading) / targetLoading) > tolerance; i++)
                 {
-                    num8 = GetThrustLoading(propellerPDR, num4, immersionDepth);
+                    loading = GetThrustLoading(propellerPDR, advanceRatio, immersionDepth);
                     // The loading is modelled locally as L(J) = a + b/J. The two last samples give
                     // b here and a on the next line, and the new J is b / (L - a).
-                    double num10 = (num9 - num8) * num3 / (1.0 - num3 / num4);
-                    double num11 = num9 - num10 / num3;
-                    num5 = num10 / (targetLoading - num11);
-                    num3 = num4;
-                    num4 = num5;
-                    num9 = num8;
+                    double loadingSlope = (previousLoading - loading) * previousAdvanceRatio / (1.0 - previousAdvanceRatio / advanceRatio);
+                    double loadingOffset = previousLoading - loadingSlope / previousAdvanceRatio;
+                    nextAdvanceRatio = loadingSlope / (targetLoading - loadingOffset);
+                    previousAdvanceRatio = advanceRatio;
+                    advanceRatio = nextAdvanceRatio;
+                    previousLoading = loading;
                 }
-                if (i < num)
+                if (i < maxIterations)
                 {
-                    return num5;
+                    return nextAdvanceRatio;
                 }
-                throw new PropulsionModuleException(ResourceStrings.GetString(389777) + string.Format(ResourceStrings.GetString(390047), (object)num, (object)propellerPDR, (object)targetLoading));
+                throw new PropulsionModuleException(ResourceStrings.GetString(389777) + string.Format(ResourceStrings.GetString(390047), (object)maxIterations, (object)propellerPDR, (object)targetLoading));
             }
             throw new PropulsionModuleException(ResourceStrings.GetString(390148));
         }
@@ -693,119 +693,119 @@ namespace Routing
         /// </summary>
         internal void InterpolateCurve(double pitchDiameterRatio, double advanceRatio, out double thrustCoefficient, out double torqueCoefficient)
         {
-            double num = -1E+10;
-            double num2 = 1E+10;
-            double num3 = -1E+10;
-            double num4 = 1E+10;
-            double num5 = -1E+10;
-            double num6 = 1E+10;
-            double num7 = -1.0;
-            double num8 = -1.0;
-            double num9 = -1.0;
-            double num10 = -1.0;
-            double num11 = -1.0;
-            double num12 = -1.0;
-            double num13 = -1.0;
-            double num14 = -1.0;
+            double lowerPitchRatio = -1E+10;
+            double upperPitchRatio = 1E+10;
+            double lowerAdvanceAtLowerPitch = -1E+10;
+            double upperAdvanceAtLowerPitch = 1E+10;
+            double lowerAdvanceAtUpperPitch = -1E+10;
+            double upperAdvanceAtUpperPitch = 1E+10;
+            double thrustLowerPitchLowerAdvance = -1.0;
+            double thrustLowerPitchUpperAdvance = -1.0;
+            double thrustUpperPitchLowerAdvance = -1.0;
+            double thrustUpperPitchUpperAdvance = -1.0;
+            double torqueLowerPitchLowerAdvance = -1.0;
+            double torqueLowerPitchUpperAdvance = -1.0;
+            double torqueUpperPitchLowerAdvance = -1.0;
+            double torqueUpperPitchUpperAdvance = -1.0;
             foreach (OperatingPoint3 item in PropCurve)
             {
-                if (num < item.PitchDiameterRatio && item.PitchDiameterRatio <= pitchDiameterRatio)
+                if (lowerPitchRatio < item.PitchDiameterRatio && item.PitchDiameterRatio <= pitchDiameterRatio)
                 {
-                    num = item.PitchDiameterRatio;
+                    lowerPitchRatio = item.PitchDiameterRatio;
                 }
-                if (num2 > item.PitchDiameterRatio && item.PitchDiameterRatio >= pitchDiameterRatio)
+                if (upperPitchRatio > item.PitchDiameterRatio && item.PitchDiameterRatio >= pitchDiameterRatio)
                 {
-                    num2 = item.PitchDiameterRatio;
+                    upperPitchRatio = item.PitchDiameterRatio;
                 }
             }
             // With no point on one side, the bracket collapses onto the other side, so values
             // clamp to the nearest measured curve instead of extrapolating.
-            if (Math.Abs(num - -1E+10) < double.Epsilon)
+            if (Math.Abs(lowerPitchRatio - -1E+10) < double.Epsilon)
             {
-                num = num2;
+                lowerPitchRatio = upperPitchRatio;
             }
-            if (Math.Abs(num2 - 1E+10) < double.Epsilon)
+            if (Math.Abs(upperPitchRatio - 1E+10) < double.Epsilon)
             {
-                num2 = num;
+                upperPitchRatio = lowerPitchRatio;
             }
             foreach (OperatingPoint3 item2 in PropCurve)
             {
-                if (Math.Abs(item2.PitchDiameterRatio - num) < double.Epsilon)
+                if (Math.Abs(item2.PitchDiameterRatio - lowerPitchRatio) < double.Epsilon)
                 {
-                    if (num3 < item2.AdvanceRatio && item2.AdvanceRatio <= advanceRatio)
+                    if (lowerAdvanceAtLowerPitch < item2.AdvanceRatio && item2.AdvanceRatio <= advanceRatio)
                     {
-                        num3 = item2.AdvanceRatio;
+                        lowerAdvanceAtLowerPitch = item2.AdvanceRatio;
                     }
-                    if (num4 > item2.AdvanceRatio && item2.AdvanceRatio >= advanceRatio)
+                    if (upperAdvanceAtLowerPitch > item2.AdvanceRatio && item2.AdvanceRatio >= advanceRatio)
                     {
-                        num4 = item2.AdvanceRatio;
+                        upperAdvanceAtLowerPitch = item2.AdvanceRatio;
                     }
                 }
-                if (Math.Abs(item2.PitchDiameterRatio - num2) < double.Epsilon)
+                if (Math.Abs(item2.PitchDiameterRatio - upperPitchRatio) < double.Epsilon)
                 {
-                    if (num5 < item2.AdvanceRatio && item2.AdvanceRatio <= advanceRatio)
+                    if (lowerAdvanceAtUpperPitch < item2.AdvanceRatio && item2.AdvanceRatio <= advanceRatio)
                     {
-                        num5 = item2.AdvanceRatio;
+                        lowerAdvanceAtUpperPitch = item2.AdvanceRatio;
                     }
-                    if (num6 > item2.AdvanceRatio && item2.AdvanceRatio >= advanceRatio)
+                    if (upperAdvanceAtUpperPitch > item2.AdvanceRatio && item2.AdvanceRatio >= advanceRatio)
                     {
-                        num6 = item2.AdvanceRatio;
+                        upperAdvanceAtUpperPitch = item2.AdvanceRatio;
                     }
                 }
             }
-            if (num3 == -1E+10)
+            if (lowerAdvanceAtLowerPitch == -1E+10)
             {
-                num3 = num4;
+                lowerAdvanceAtLowerPitch = upperAdvanceAtLowerPitch;
             }
-            if (num4 == 1E+10)
+            if (upperAdvanceAtLowerPitch == 1E+10)
             {
-                num4 = num3;
+                upperAdvanceAtLowerPitch = lowerAdvanceAtLowerPitch;
             }
-            if (num5 == -1E+10)
+            if (lowerAdvanceAtUpperPitch == -1E+10)
             {
-                num5 = num6;
+                lowerAdvanceAtUpperPitch = upperAdvanceAtUpperPitch;
             }
-            if (num6 == 1E+10)
+            if (upperAdvanceAtUpperPitch == 1E+10)
             {
-                num6 = num5;
+                upperAdvanceAtUpperPitch = lowerAdvanceAtUpperPitch;
             }
             foreach (OperatingPoint3 item3 in PropCurve)
             {
-                if (num == item3.PitchDiameterRatio)
+                if (lowerPitchRatio == item3.PitchDiameterRatio)
                 {
-                    if (num3 == item3.AdvanceRatio)
+                    if (lowerAdvanceAtLowerPitch == item3.AdvanceRatio)
                     {
-                        num7 = item3.ThrustCoefficient;
-                        num11 = item3.TorqueCoefficient;
+                        thrustLowerPitchLowerAdvance = item3.ThrustCoefficient;
+                        torqueLowerPitchLowerAdvance = item3.TorqueCoefficient;
                     }
-                    if (num4 == item3.AdvanceRatio)
+                    if (upperAdvanceAtLowerPitch == item3.AdvanceRatio)
                     {
-                        num8 = item3.ThrustCoefficient;
-                        num12 = item3.TorqueCoefficient;
+                        thrustLowerPitchUpperAdvance = item3.ThrustCoefficient;
+                        torqueLowerPitchUpperAdvance = item3.TorqueCoefficient;
                     }
                 }
-                if (num2 == item3.PitchDiameterRatio)
+                if (upperPitchRatio == item3.PitchDiameterRatio)
                 {
-                    if (num5 == item3.AdvanceRatio)
+                    if (lowerAdvanceAtUpperPitch == item3.AdvanceRatio)
                     {
-                        num9 = item3.ThrustCoefficient;
-                        num13 = item3.TorqueCoefficient;
+                        thrustUpperPitchLowerAdvance = item3.ThrustCoefficient;
+                        torqueUpperPitchLowerAdvance = item3.TorqueCoefficient;
                     }
-                    if (num6 == item3.AdvanceRatio)
+                    if (upperAdvanceAtUpperPitch == item3.AdvanceRatio)
                     {
-                        num10 = item3.ThrustCoefficient;
-                        num14 = item3.TorqueCoefficient;
+                        thrustUpperPitchUpperAdvance = item3.ThrustCoefficient;
+                        torqueUpperPitchUpperAdvance = item3.TorqueCoefficient;
                     }
                 }
             }
             // -1 marks a corner that was never filled. The exception text lists every stored point
             // to show what was available.
-            if (num7 == -1.0 || num8 == -1.0 || num9 == -1.0 || num10 == -1.0 || num11 == -1.0 || num12 == -1.0 || num13 == -1.0 || num14 == -1.0)
+            if (thrustLowerPitchLowerAdvance == -1.0 || thrustLowerPitchUpperAdvance == -1.0 || thrustUpperPitchLowerAdvance == -1.0 || thrustUpperPitchUpperAdvance == -1.0 || torqueLowerPitchLowerAdvance == -1.0 || torqueLowerPitchUpperAdvance == -1.0 || torqueUpperPitchLowerAdvance == -1.0 || torqueUpperPitchUpperAdvance == -1.0)
             {
                 throw new PropulsionModuleException(PropCurve.Aggregate(string.Format(ResourceStrings.GetString(390267), pitchDiameterRatio, advanceRatio), (string current, OperatingPoint3 data) => string.Format(ResourceStrings.GetString(469739), current, data.PitchDiameterRatio, data.AdvanceRatio, data.TorqueCoefficient, data.ThrustCoefficient)));
             }
-            thrustCoefficient = Interpolation.Interpolate(num, num2, pitchDiameterRatio, Interpolation.Interpolate(num3, num4, advanceRatio, num7, num8), Interpolation.Interpolate(num5, num6, advanceRatio, num9, num10));
-            torqueCoefficient = Interpolation.Interpolate(num, num2, pitchDiameterRatio, Interpolation.Interpolate(num3, num4, advanceRatio, num11, num12), Interpolation.Interpolate(num5, num6, advanceRatio, num13, num14));
+            thrustCoefficient = Interpolation.Interpolate(lowerPitchRatio, upperPitchRatio, pitchDiameterRatio, Interpolation.Interpolate(lowerAdvanceAtLowerPitch, upperAdvanceAtLowerPitch, advanceRatio, thrustLowerPitchLowerAdvance, thrustLowerPitchUpperAdvance), Interpolation.Interpolate(lowerAdvanceAtUpperPitch, upperAdvanceAtUpperPitch, advanceRatio, thrustUpperPitchLowerAdvance, thrustUpperPitchUpperAdvance));
+            torqueCoefficient = Interpolation.Interpolate(lowerPitchRatio, upperPitchRatio, pitchDiameterRatio, Interpolation.Interpolate(lowerAdvanceAtLowerPitch, upperAdvanceAtLowerPitch, advanceRatio, torqueLowerPitchLowerAdvance, torqueLowerPitchUpperAdvance), Interpolation.Interpolate(lowerAdvanceAtUpperPitch, upperAdvanceAtUpperPitch, advanceRatio, torqueUpperPitchLowerAdvance, torqueUpperPitchUpperAdvance));
         }
         /// <summary>
         /// Open-water efficiency η = J KT / (2π KQ). For J = 0.6, KT = 0.2 and KQ = 0.03 this gives
@@ -813,16 +813,16 @@ namespace Routing
         /// </summary>
         public double ComputeEfficiency(double propellerPDR, double advanceRatio, double immersionDepth)
         {
-            double num = GetTorqueCoefficient(propellerPDR, advanceRatio, immersionDepth);
-            double num2 = GetThrustCoefficient(propellerPDR, advanceRatio, immersionDepth);
-            if (num2 < 0.0)
+            double torqueCoefficient = GetTorqueCoefficient(propellerPDR, advanceRatio, immersionDepth);
+            double thrustCoefficient = GetThrustCoefficient(propellerPDR, advanceRatio, immersionDepth);
+            if (thrustCoefficient < 0.0)
             {
                 return 0.0;
             }
-            double num3 = advanceRatio / 6.283185307179586 * num2 / num;
-            if (!(num3 > 1.0))
+            double efficiency = advanceRatio / 6.283185307179586 * thrustCoefficient / torqueCoefficient;
+            if (!(efficiency > 1.0))
             {
-                return num3;
+                return efficiency;
             }
             return 1.0;
         }
@@ -845,13 +845,13 @@ namespace Routing
             {
                 propellerThrustCoefficient = GetThrustCoefficient(propellerPDR, propellerAdvanceRatio, propellerImmersionDepth);
             }
-            double num = propellerAdvanceRatio / 6.283185307179586 * propellerThrustCoefficient / propellerTorqueCoefficient;
-            num = Math.Max(num, 0.0001);
-            if (double.IsNaN(num) || double.IsInfinity(num))
+            double efficiency = propellerAdvanceRatio / 6.283185307179586 * propellerThrustCoefficient / propellerTorqueCoefficient;
+            efficiency = Math.Max(efficiency, 0.0001);
+            if (double.IsNaN(efficiency) || double.IsInfinity(efficiency))
             {
                 throw new PropulsionModuleException(ResourceStrings.GetString(390403));
             }
-            return num;
+            return efficiency;
         }
         /// <summary>
         /// For refSpeed 1, pitch 4 m and diameter 4 m: -1 * 0.3 * 4 / 1 = -1.2.
@@ -865,14 +865,14 @@ namespace Routing
             // Builds one skin-friction term from RNCO, TM, LCH and KP, then scales it into
             // separate thrust and torque offsets. With RNCO = 2e6 the first two terms give about
             // 0.003565 - 0.000315 = 0.00325. With LCH = 0.5 and KP = 3e-5 the third term is about
-            // 0.00444, so num comes out negative. LCH and KP must be positive for the logarithm,
-            // and RNCO must be non-zero.
-            double num = 2.0 * (1.0 + 2.0 * TM / LCH) * (0.04 / Math.Pow(RNCO, 1.0 / 6.0) - 5.0 / Math.Pow(RNCO, 2.0 / 3.0) - Math.Pow(1.89 + 1.62 * Math.Log10(LCH / KP), -2.5));
+            // 0.00444, so skinFriction comes out negative. LCH and KP must be positive for the
+            // logarithm, and RNCO must be non-zero.
+            double skinFriction = 2.0 * (1.0 + 2.0 * TM / LCH) * (0.04 / Math.Pow(RNCO, 1.0 / 6.0) - 5.0 / Math.Pow(RNCO, 2.0 / 3.0) - Math.Pow(1.89 + 1.62 * Math.Log10(LCH / KP), -2.5));
             // These offsets capture Pitch, Diameter and NumberOfBlades as they stand now. Setting
             // those properties directly leaves the corrections stale until Configure or one of the
             // Set methods runs again.
-            thrustCorrection = num * 0.3 * Pitch * LCH * (double)NumberOfBlades / (Diameter * Diameter);
-            torqueCorrection = -num * 0.25 * LCH * (double)NumberOfBlades / Diameter;
+            thrustCorrection = skinFriction * 0.3 * Pitch * LCH * (double)NumberOfBlades / (Diameter * Diameter);
+            torqueCorrection = -skinFriction * 0.25 * LCH * (double)NumberOfBlades / Diameter;
         }
         /// <summary>
         /// Finds the advance ratio that absorbs the given power P = 2π n Q = 2π KQ ρ n³ D⁵ (n in
@@ -882,30 +882,30 @@ namespace Routing
         /// </summary>
         public double ComputeThrustAtPower(double boatSpeed, double power, double propellerPDR, double density, double propellerImmersionDepth)
         {
-            double num = 0.3;
-            double num2 = 0.4;
-            double num3 = 0.0;
-            double num4 = 0.0;
-            double num5 = GetTorqueCoefficient(propellerPDR, num, propellerImmersionDepth);
-            double num6 = boatSpeed * 60.0 / (num * Diameter);
-            double num7 = num5 * density * PowerFunctions.Square(num6 / 60.0) * PowerFunctions.Fifth(Diameter) * 2.0 * Math.PI * num6 / 60.0;
-            int num8 = 0;
-            while (num8 < 1000 && Math.Abs((power - num4) / power) > 0.0001)
+            double previousAdvanceRatio = 0.3;
+            double advanceRatio = 0.4;
+            double nextAdvanceRatio = 0.0;
+            double trialPower = 0.0;
+            double previousTorqueCoefficient = GetTorqueCoefficient(propellerPDR, previousAdvanceRatio, propellerImmersionDepth);
+            double previousRpm = boatSpeed * 60.0 / (previousAdvanceRatio * Diameter);
+            double previousPower = previousTorqueCoefficient * density * PowerFunctions.Square(previousRpm / 60.0) * PowerFunctions.Fifth(Diameter) * 2.0 * Math.PI * previousRpm / 60.0;
+            int iteration = 0;
+            while (iteration < 1000 && Math.Abs((power - trialPower) / power) > 0.0001)
             {
-                double num10 = GetTorqueCoefficient(propellerPDR, num2, propellerImmersionDepth);
-                double num11 = boatSpeed * 60.0 / (num2 * Diameter);
-                num4 = num10 * density * PowerFunctions.Square(num11 / 60.0) * PowerFunctions.Fifth(Diameter) * 2.0 * Math.PI * num11 / 60.0;
+                double torqueCoefficient = GetTorqueCoefficient(propellerPDR, advanceRatio, propellerImmersionDepth);
+                double trialRpm = boatSpeed * 60.0 / (advanceRatio * Diameter);
+                trialPower = torqueCoefficient * density * PowerFunctions.Square(trialRpm / 60.0) * PowerFunctions.Fifth(Diameter) * 2.0 * Math.PI * trialRpm / 60.0;
                 // b of the local P = a + b/J model; the next line gives a, and J = b / (P - a).
-                double num12 = (num7 - num4) / (1.0 / num - 1.0 / num2);
-                double num13 = num7 - num12 / num;
-                num3 = num12 / (power - num13);
-                num = num2;
-                num2 = num3;
-                num7 = num4;
-                num8++;
+                double powerSlope = (previousPower - trialPower) / (1.0 / previousAdvanceRatio - 1.0 / advanceRatio);
+                double powerOffset = previousPower - powerSlope / previousAdvanceRatio;
+                nextAdvanceRatio = powerSlope / (power - powerOffset);
+                previousAdvanceRatio = advanceRatio;
+                advanceRatio = nextAdvanceRatio;
+                previousPower = trialPower;
+                iteration++;
             }
-            double thrustKTValue = GetThrustCoefficient(propellerPDR, num3, propellerImmersionDepth);
-            double rpm = boatSpeed * 60.0 / (num3 * Diameter);
+            double thrustKTValue = GetThrustCoefficient(propellerPDR, nextAdvanceRatio, propellerImmersionDepth);
+            double rpm = boatSpeed * 60.0 / (nextAdvanceRatio * Diameter);
             // rpm / 60 turns the rate into rev/s, so the result is T = KT ρ n² D⁴ in newtons.
             return thrustKTValue * density * PowerFunctions.Square(rpm / 60.0) * PowerFunctions.Fourth(Diameter);
         }
@@ -916,7 +916,7 @@ namespace Routing
         /// </summary>
         internal void ComputeDragThrust(double propellerPitchToDiameterRatio, double propellerRPM, double density, out double dragThrust)
         {
-            double num = 1.0 / propellerPitchToDiameterRatio;
+            double diameterPitchRatio = 1.0 / propellerPitchToDiameterRatio;
             if (dragCurve == null || dragCurve.Length == 0)
             {
                 throw new PropulsionModuleException(ResourceStrings.GetString(390623));
@@ -926,24 +926,24 @@ namespace Routing
             {
                 cT = dragCurve[0].CT;
             }
-            else if (num < dragCurve[0].DPR)
+            else if (diameterPitchRatio < dragCurve[0].DPR)
             {
                 cT = dragCurve[0].CT;
             }
-            else if (num >= dragCurve.Last().DPR)
+            else if (diameterPitchRatio >= dragCurve.Last().DPR)
             {
                 cT = dragCurve.Last().CT;
             }
             else
             {
-                int num2 = 0;
+                int index = 0;
                 // This stops before running off the array because the branch above already handled
                 // values at or beyond the last entry.
-                while (dragCurve[num2].DPR <= num)
+                while (dragCurve[index].DPR <= diameterPitchRatio)
                 {
-                    num2++;
+                    index++;
                 }
-                cT = Interpolation.Interpolate(dragCurve[num2 - 1].DPR, dragCurve[num2].DPR, num, dragCurve[num2 - 1].CT, dragCurve[num2].CT);
+                cT = Interpolation.Interpolate(dragCurve[index - 1].DPR, dragCurve[index].DPR, diameterPitchRatio, dragCurve[index - 1].CT, dragCurve[index].CT);
             }
             dragThrust = cT * density * propellerRPM * propellerRPM * Diameter * Diameter * Math.PI / 8.0;
         }
@@ -978,28 +978,28 @@ namespace Routing
                 }
                 // The tolerance scales with the lever range, 0.01% of the top lever.
                 SolverBase solver = new BrentSolverWithValues(new Transform(ComputeFoulingPower), 5000, maxLever * 0.0001);
-                double result;
+                double lever;
                 try
                 {
-                    result = solver.SolveWithGuessForTarget((minLever + maxLever) / 2.0, minLever, maxLever, thrust, false);
+                    lever = solver.SolveWithGuessForTarget((minLever + maxLever) / 2.0, minLever, maxLever, thrust, false);
                 }
                 catch (RootSolverException)
                 {
                     throw new PropulsionModuleException(ResourceStrings.GetString(391119));
                 }
                 SetFoulingState(savedState.Va, savedState.DN, savedState.DKqFouling, savedState.ComCurve);
-                comCurve.GetByLever(result, out rpm, out double leverPitch);
+                comCurve.GetByLever(lever, out rpm, out double leverPitch);
                 pitchRatio = leverPitch;
                 advanceRatio = speed / (rpm * Diameter) * 60.0;
             }
             else
             {
-                double num = Pitch / Diameter;
+                double designPitchRatio = Pitch / Diameter;
                 // Pitch setting is a percentage of design pitch, e.g. 80 on P/D 1.0 gives 0.8.
-                pitchRatio = pitchSetting.HasValue ? (num * pitchSetting.Value / 100.0) : (Pitch / Diameter);
+                pitchRatio = pitchSetting.HasValue ? (designPitchRatio * pitchSetting.Value / 100.0) : (Pitch / Diameter);
                 // T / (ρ V² D²) equals KT / J², so the loading solve returns J directly.
-                double num4 = thrust / (density * speed * speed * Diameter * Diameter);
-                advanceRatio = SolveAdvanceRatio(pitchRatio, 0.0, 0.0, num4, allowance);
+                double thrustLoading = thrust / (density * speed * speed * Diameter * Diameter);
+                advanceRatio = SolveAdvanceRatio(pitchRatio, 0.0, 0.0, thrustLoading, allowance);
                 rpm = speed / (advanceRatio * Diameter) * 60.0;
             }
         }
@@ -1010,8 +1010,8 @@ namespace Routing
         internal double ComputeFoulingPower(double lever)
         {
             currentTable.GetByLever(lever, out double rpm, out double pitchRatio);
-            double result = currentSpeed * 60.0 / (rpm * Diameter);
-            return GetThrustCoefficient(pitchRatio, result, currentAllowance) * currentDensity * rpm * rpm * Diameter * Diameter * Diameter * Diameter / 3600.0;
+            double advanceRatio = currentSpeed * 60.0 / (rpm * Diameter);
+            return GetThrustCoefficient(pitchRatio, advanceRatio, currentAllowance) * currentDensity * rpm * rpm * Diameter * Diameter * Diameter * Diameter / 3600.0;
         }
         internal double InterpolateTableKt(double pitchDiameterRatio, double advanceRatio)
         {
@@ -1024,40 +1024,40 @@ namespace Routing
             // The cell index is clamped to [0, N-2] so an upper neighbour always exists. Points
             // outside the grid extrapolate along the edge cell because the fractions then leave
             // 0..1.
-            int num = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
-            if (num < 0)
+            int pitchIndex = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
+            if (pitchIndex < 0)
             {
-                num = 0;
+                pitchIndex = 0;
             }
-            if (num > TabPropCurve.NoOfPDRValues - 2)
+            if (pitchIndex > TabPropCurve.NoOfPDRValues - 2)
             {
-                num = TabPropCurve.NoOfPDRValues - 2;
+                pitchIndex = TabPropCurve.NoOfPDRValues - 2;
             }
-            int num2 = num + 1;
-            int num3 = (int)Math.Floor((advanceRatio - TabPropCurve.JMin) / TabPropCurve.JStep);
-            if (num3 < 0)
+            int nextPitchIndex = pitchIndex + 1;
+            int advanceIndex = (int)Math.Floor((advanceRatio - TabPropCurve.JMin) / TabPropCurve.JStep);
+            if (advanceIndex < 0)
             {
-                num3 = 0;
+                advanceIndex = 0;
             }
-            if (num3 > TabPropCurve.NoOfJValues - 2)
+            if (advanceIndex > TabPropCurve.NoOfJValues - 2)
             {
-                num3 = TabPropCurve.NoOfJValues - 2;
+                advanceIndex = TabPropCurve.NoOfJValues - 2;
             }
-            int num4 = num3 + 1;
-            double num5 = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)num;
-            double num6 = TabPropCurve.JMin + TabPropCurve.JStep * (double)num3;
-            double num7 = (pitchDiameterRatio - num5) / TabPropCurve.PDRStep;
-            double num8 = (advanceRatio - num6) / TabPropCurve.JStep;
-            double kT = TabPropCurve.Rec[num, num3].ThrustCoefficient;
-            double kT2 = TabPropCurve.Rec[num, num4].ThrustCoefficient;
-            double kT3 = TabPropCurve.Rec[num2, num3].ThrustCoefficient;
-            double kT4 = TabPropCurve.Rec[num2, num4].ThrustCoefficient;
+            int nextAdvanceIndex = advanceIndex + 1;
+            double cellPitchRatio = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)pitchIndex;
+            double cellAdvanceRatio = TabPropCurve.JMin + TabPropCurve.JStep * (double)advanceIndex;
+            double pitchFraction = (pitchDiameterRatio - cellPitchRatio) / TabPropCurve.PDRStep;
+            double advanceFraction = (advanceRatio - cellAdvanceRatio) / TabPropCurve.JStep;
+            double kT = TabPropCurve.Rec[pitchIndex, advanceIndex].ThrustCoefficient;
+            double kT2 = TabPropCurve.Rec[pitchIndex, nextAdvanceIndex].ThrustCoefficient;
+            double kT3 = TabPropCurve.Rec[nextPitchIndex, advanceIndex].ThrustCoefficient;
+            double kT4 = TabPropCurve.Rec[nextPitchIndex, nextAdvanceIndex].ThrustCoefficient;
             double result = kT;
-            double num9 = kT3 - kT;
-            double num10 = kT2 - kT;
-            double num11 = kT - kT3 - kT2 + kT4;
+            double pitchSlope = kT3 - kT;
+            double advanceSlope = kT2 - kT;
+            double crossTerm = kT - kT3 - kT2 + kT4;
             // Bilinear form kT + dP·p + dJ·j + cross·p·j over the cell's four corners.
-            return result + num9 * num7 + num10 * num8 + num11 * num7 * num8;
+            return result + pitchSlope * pitchFraction + advanceSlope * advanceFraction + crossTerm * pitchFraction * advanceFraction;
         }
         internal double InterpolateTableKq(double pitchDiameterRatio, double advanceRatio)
         {
@@ -1065,39 +1065,39 @@ namespace Routing
             {
                 BuildTable();
             }
-            int num = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
-            if (num < 0)
+            int pitchIndex = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
+            if (pitchIndex < 0)
             {
-                num = 0;
+                pitchIndex = 0;
             }
-            if (num > TabPropCurve.NoOfPDRValues - 2)
+            if (pitchIndex > TabPropCurve.NoOfPDRValues - 2)
             {
-                num = TabPropCurve.NoOfPDRValues - 2;
+                pitchIndex = TabPropCurve.NoOfPDRValues - 2;
             }
-            int num2 = num + 1;
-            int num3 = (int)Math.Floor((advanceRatio - TabPropCurve.JMin) / TabPropCurve.JStep);
-            if (num3 < 0)
+            int nextPitchIndex = pitchIndex + 1;
+            int advanceIndex = (int)Math.Floor((advanceRatio - TabPropCurve.JMin) / TabPropCurve.JStep);
+            if (advanceIndex < 0)
             {
-                num3 = 0;
+                advanceIndex = 0;
             }
-            if (num3 > TabPropCurve.NoOfJValues - 2)
+            if (advanceIndex > TabPropCurve.NoOfJValues - 2)
             {
-                num3 = TabPropCurve.NoOfJValues - 2;
+                advanceIndex = TabPropCurve.NoOfJValues - 2;
             }
-            int num4 = num3 + 1;
-            double num5 = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)num;
-            double num6 = TabPropCurve.JMin + TabPropCurve.JStep * (double)num3;
-            double num7 = (pitchDiameterRatio - num5) / TabPropCurve.PDRStep;
-            double num8 = (advanceRatio - num6) / TabPropCurve.JStep;
-            double kQ = TabPropCurve.Rec[num, num3].TorqueCoefficient;
-            double kQ2 = TabPropCurve.Rec[num, num4].TorqueCoefficient;
-            double kQ3 = TabPropCurve.Rec[num2, num3].TorqueCoefficient;
-            double kQ4 = TabPropCurve.Rec[num2, num4].TorqueCoefficient;
+            int nextAdvanceIndex = advanceIndex + 1;
+            double cellPitchRatio = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)pitchIndex;
+            double cellAdvanceRatio = TabPropCurve.JMin + TabPropCurve.JStep * (double)advanceIndex;
+            double pitchFraction = (pitchDiameterRatio - cellPitchRatio) / TabPropCurve.PDRStep;
+            double advanceFraction = (advanceRatio - cellAdvanceRatio) / TabPropCurve.JStep;
+            double kQ = TabPropCurve.Rec[pitchIndex, advanceIndex].TorqueCoefficient;
+            double kQ2 = TabPropCurve.Rec[pitchIndex, nextAdvanceIndex].TorqueCoefficient;
+            double kQ3 = TabPropCurve.Rec[nextPitchIndex, advanceIndex].TorqueCoefficient;
+            double kQ4 = TabPropCurve.Rec[nextPitchIndex, nextAdvanceIndex].TorqueCoefficient;
             double result = kQ;
-            double num9 = kQ3 - kQ;
-            double num10 = kQ2 - kQ;
-            double num11 = kQ - kQ3 - kQ2 + kQ4;
-            return result + num9 * num7 + num10 * num8 + num11 * num7 * num8;
+            double pitchSlope = kQ3 - kQ;
+            double advanceSlope = kQ2 - kQ;
+            double crossTerm = kQ - kQ3 - kQ2 + kQ4;
+            return result + pitchSlope * pitchFraction + advanceSlope * advanceFraction + crossTerm * pitchFraction * advanceFraction;
         }
         /// <summary>
         /// Iterates the advance ratio at which the grid's KT/J², less the correction terms, matches
@@ -1110,47 +1110,47 @@ namespace Routing
             {
                 BuildTable();
             }
-            int num = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
-            if (num < 0)
+            int pitchIndex = (int)Math.Floor((pitchDiameterRatio - TabPropCurve.PDRMin) / TabPropCurve.PDRStep);
+            if (pitchIndex < 0)
             {
-                num = 0;
+                pitchIndex = 0;
             }
-            if (num > TabPropCurve.NoOfPDRValues - 2)
+            if (pitchIndex > TabPropCurve.NoOfPDRValues - 2)
             {
-                num = TabPropCurve.NoOfPDRValues - 2;
+                pitchIndex = TabPropCurve.NoOfPDRValues - 2;
             }
-            int num2 = num + 1;
-            double num3 = 0.47 * Math.Pow(thrustLoading, -0.4106);
-            double num4 = (thrustCorrection + GetPitchTerm(propellerM)) / (num3 * num3);
-            double num5;
+            int nextPitchIndex = pitchIndex + 1;
+            double advanceRatio = 0.47 * Math.Pow(thrustLoading, -0.4106);
+            double correctionLoading = (thrustCorrection + GetPitchTerm(propellerM)) / (advanceRatio * advanceRatio);
+            double relativeError;
             do
             {
-                double num6 = thrustLoading - num4;
-                int num7 = 1;
+                double tableLoading = thrustLoading - correctionLoading;
+                int column = 1;
                 // The scan assumes the stored KT/J² falls as J rises and stops at the first column
                 // below the target, never past the last column.
-                while (TabPropCurve.Rec[num, num7].Efficiency > num6 && num7 < TabPropCurve.NoOfJValues - 1)
+                while (TabPropCurve.Rec[pitchIndex, column].Efficiency > tableLoading && column < TabPropCurve.NoOfJValues - 1)
                 {
-                    num7++;
+                    column++;
                 }
-                int num8 = num7 - 1;
-                double num9 = Interpolation.Interpolate(TabPropCurve.Rec[num, num8].Efficiency, TabPropCurve.Rec[num, num7].Efficiency, num6, TabPropCurve.JStep * (double)num8, TabPropCurve.JStep * (double)num7);
-                num7 = 1;
-                while (TabPropCurve.Rec[num2, num7].Efficiency > num6 && num7 < TabPropCurve.NoOfJValues - 1)
+                int previousColumn = column - 1;
+                double advanceAtLowerPitch = Interpolation.Interpolate(TabPropCurve.Rec[pitchIndex, previousColumn].Efficiency, TabPropCurve.Rec[pitchIndex, column].Efficiency, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
+                column = 1;
+                while (TabPropCurve.Rec[nextPitchIndex, column].Efficiency > tableLoading && column < TabPropCurve.NoOfJValues - 1)
                 {
-                    num7++;
+                    column++;
                 }
-                num8 = num7 - 1;
-                double num10 = Interpolation.Interpolate(TabPropCurve.Rec[num2, num8].Efficiency, TabPropCurve.Rec[num2, num7].Efficiency, num6, TabPropCurve.JStep * (double)num8, TabPropCurve.JStep * (double)num7);
-                double num11 = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)num;
-                double num12 = num11 + TabPropCurve.PDRStep;
-                num3 = Interpolation.Interpolate(num11, num12, pitchDiameterRatio, num9, num10);
-                num4 = (thrustCorrection + GetPitchTerm(propellerM)) / (num3 * num3);
-                double num13 = num6 + num4;
-                num5 = Math.Abs((thrustLoading - num13) / thrustLoading);
+                previousColumn = column - 1;
+                double advanceAtUpperPitch = Interpolation.Interpolate(TabPropCurve.Rec[nextPitchIndex, previousColumn].Efficiency, TabPropCurve.Rec[nextPitchIndex, column].Efficiency, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
+                double lowerPitchRatio = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)pitchIndex;
+                double upperPitchRatio = lowerPitchRatio + TabPropCurve.PDRStep;
+                advanceRatio = Interpolation.Interpolate(lowerPitchRatio, upperPitchRatio, pitchDiameterRatio, advanceAtLowerPitch, advanceAtUpperPitch);
+                correctionLoading = (thrustCorrection + GetPitchTerm(propellerM)) / (advanceRatio * advanceRatio);
+                double totalLoading = tableLoading + correctionLoading;
+                relativeError = Math.Abs((thrustLoading - totalLoading) / thrustLoading);
             }
-            while (num5 > 0.001);
-            return num3;
+            while (relativeError > 0.001);
+            return advanceRatio;
         }
         /// <summary>
         /// For measured data, the limits widen to cover every point. Otherwise PropellerSweep's own
@@ -1161,14 +1161,14 @@ namespace Routing
             TabPropCurve = new PropellerSweep();
             if (Tableform)
             {
-                int num = 0;
-                while (num < PropCurve.Count)
+                int pointIndex = 0;
+                while (pointIndex < PropCurve.Count)
                 {
-                    TabPropCurve.PDRMin = Math.Min(TabPropCurve.PDRMin, PropCurve[num].PitchDiameterRatio);
-                    TabPropCurve.PDRMax = Math.Max(TabPropCurve.PDRMax, PropCurve[num].PitchDiameterRatio);
-                    TabPropCurve.JMin = Math.Min(TabPropCurve.JMin, PropCurve[num].AdvanceRatio);
-                    TabPropCurve.JMax = Math.Max(TabPropCurve.JMax, PropCurve[num].AdvanceRatio);
-                    num++;
+                    TabPropCurve.PDRMin = Math.Min(TabPropCurve.PDRMin, PropCurve[pointIndex].PitchDiameterRatio);
+                    TabPropCurve.PDRMax = Math.Max(TabPropCurve.PDRMax, PropCurve[pointIndex].PitchDiameterRatio);
+                    TabPropCurve.JMin = Math.Min(TabPropCurve.JMin, PropCurve[pointIndex].AdvanceRatio);
+                    TabPropCurve.JMax = Math.Max(TabPropCurve.JMax, PropCurve[pointIndex].AdvanceRatio);
+                    pointIndex++;
                 }
             }
             TabPropCurve.NoOfPDRValues = (int)((TabPropCurve.PDRMax - TabPropCurve.PDRMin) / TabPropCurve.PDRStep) + 1;
@@ -1176,26 +1176,26 @@ namespace Routing
             TabPropCurve.Rec = new PerformancePoint[TabPropCurve.NoOfPDRValues, TabPropCurve.NoOfJValues];
             for (int i = 0; i < TabPropCurve.NoOfPDRValues; i++)
             {
-                double num2 = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)i;
+                double pitchRatio = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)i;
                 for (int j = 0; j < TabPropCurve.NoOfJValues; j++)
                 {
-                    double num3 = TabPropCurve.JMin + TabPropCurve.JStep * (double)j;
+                    double advanceRatio = TabPropCurve.JMin + TabPropCurve.JStep * (double)j;
                     double kT;
                     double kQ;
                     if (Tableform)
                     {
-                        InterpolateCurve(num2, num3, out kT, out kQ);
+                        InterpolateCurve(pitchRatio, advanceRatio, out kT, out kQ);
                     }
                     else
                     {
-                        kT = thrustPolynomial.EvaluateThrust(NumberOfBlades, ExpandedBladeAreaRatio, num2, num3);
-                        kQ = thrustPolynomial.EvaluateSecondary(NumberOfBlades, ExpandedBladeAreaRatio, num2, num3);
+                        kT = thrustPolynomial.EvaluateThrust(NumberOfBlades, ExpandedBladeAreaRatio, pitchRatio, advanceRatio);
+                        kQ = thrustPolynomial.EvaluateSecondary(NumberOfBlades, ExpandedBladeAreaRatio, pitchRatio, advanceRatio);
                     }
                     TabPropCurve.Rec[i, j] = new PerformancePoint
                     {
                         ThrustCoefficient = kT,
                         TorqueCoefficient = kQ,
-                        Efficiency = kT / (num3 * num3)
+                        Efficiency = kT / (advanceRatio * advanceRatio)
                     };
                     // At J = 0 the loading is infinite. It is stored as the largest double so the
                     // scans in SolveAdvanceFromThrust still compare it as very large.
