@@ -242,7 +242,7 @@ namespace Routing
             // minus the uncorrected one.
             return ComputeResistance(draught,trim,speed,waterTemperature,resistanceCorrection,true,true)-baseResistance;
         }
-        public double ThrustDifference(double draught,double trim,double waterDepth,double speed,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double heading,double airTemperature,double channelWidth,double torqueCorrection,double resistanceCorrection)
+        public double PowerDifference(double draught,double trim,double waterDepth,double speed,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double heading,double airTemperature,double channelWidth,double torqueCorrection,double resistanceCorrection)
         {
             // This is a baseline run with both corrections at zero. The difference from the
             // corrected run isolates the power effect of the corrections alone.

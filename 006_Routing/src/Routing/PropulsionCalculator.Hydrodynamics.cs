@@ -7,9 +7,9 @@ namespace Routing
     internal partial class PropulsionCalculator : IVesselModel
     {
         /// <summary>
-        /// Returns the average advance value of all propellers and sums up the thrust they produce.
+        /// Returns the average advance ratio of all propellers and sums up the thrust they produce.
         /// </summary>
-        public double CalculateAverageTorque(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust)
+        public double CalculateAverageAdvanceRatio(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust)
         {
             totalThrust = 0;
             // A null percentage leaves the pitch ratio unscaled.

@@ -6,7 +6,7 @@ namespace Routing
 {
     internal partial class PropulsionCalculator : IVesselModel
     {
-        public double SolvePropulsionPower(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower,
+        public double SolveSpeedForRpm(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower,
             double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio,
             int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit,
             double slipRatio, double waterDensityFactor, double density, double? initialSpeed)

@@ -312,7 +312,7 @@ namespace Routing
             averageAdvanceRatio = sumOfAdvanceRatio / numberOfPropellers;
         }
 
-        public double CalculateAchievedSpeed(double draftFore, double draftAft, double speed)
+        public double CalculatePowerAtSpeed(double draftFore, double draftAft, double speed)
         {
             // A speed of effectively zero returns 0 immediately, so the reference values are not
             // computed.
@@ -367,7 +367,7 @@ namespace Routing
                     0d,
                     out power,
                     out rpm);
-            // This method returns the power computed at the given speed, not a speed.
+            // This method returns the power computed at the given speed.
             return power;
         }
 

@@ -516,7 +516,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
                 // rpm is passed as the speed input. The current correction is applied after the
                 // solve.
-                speed = pm.SolvePropulsionPower(Draught,
+                speed = pm.SolveSpeedForRpm(Draught,
                                             Trim,
                                             rpm,
                                             null,
@@ -543,7 +543,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 // In this branch the literal 999 is passed as the depth value instead of
                 // depth, so the water depth argument and the shallow-water switch have no
                 // effect.
-                speed = pm.SolvePropulsionPower(Draught,
+                speed = pm.SolveSpeedForRpm(Draught,
                                             Trim,
                                             rpm,
                                             null,
