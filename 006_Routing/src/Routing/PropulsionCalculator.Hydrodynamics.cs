@@ -7,9 +7,9 @@ namespace Routing
     internal partial class PropulsionCalculator : IVesselModel
     {
         /// <summary>
-        /// Returns the average advance value of all propellers and sums up the thrust they produce.
+        /// Returns the average advance ratio of all propellers and sums up the thrust they produce.
         /// </summary>
-        public double CalculateAverageTorque(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust)
+        public double CalculateAverageAdvanceRatio(double T, double Trim, double U, double R, double? pitchPercent, double TEWA, double thrustParameter, double CF_Fouling, bool MTCorr, bool FSCorr, out double totalThrust)
         {
             totalThrust = 0;
             // A null percentage leaves the pitch ratio unscaled.
@@ -34,17 +34,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the average thrust of all propellers at the given speed.
+        /// Returns the average torque coefficient of all propellers at the given advance ratio.
         /// </summary>
-        public double GetAverageThrust(double speed)
+        public double GetAverageTorqueCoefficient(double advanceRatio)
         {
-            var context = new ResistanceContext { Speed = speed };
+            var context = new ResistanceContext { AdvanceRatio = advanceRatio };
             double sum = 0;
             int n = 0;
             foreach (var value in PP.PropulsionTrains
                 .SelectMany(DelegateCache.Instance.SelectPropellersForRevs)
                 .Select(DelegateCache.Instance.PairWithPitchRatio)
-                .Select(context.ComputeThrust))
+                .Select(context.ComputeTorqueCoefficient))
             {
                 sum += value;
                 n++;
@@ -53,17 +53,17 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the average torque of all propellers at the given speed.
+        /// Returns the average thrust coefficient of all propellers at the given advance ratio.
         /// </summary>
-        public double GetAverageTorque(double speed)
+        public double GetAverageThrustCoefficient(double advanceRatio)
         {
-            var context = new EfficiencyContext { Speed = speed };
+            var context = new EfficiencyContext { AdvanceRatio = advanceRatio };
             double sum = 0;
             int n = 0;
             foreach (var value in PP.PropulsionTrains
                 .SelectMany(DelegateCache.Instance.SelectPropellersForDiameter)
                 .Select(DelegateCache.Instance.PairWithDiameterRatio)
-                .Select(context.ComputeTorque))
+                .Select(context.ComputeThrustCoefficient))
             {
                 sum += value;
                 n++;
