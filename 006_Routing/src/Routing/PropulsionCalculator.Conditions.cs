@@ -59,7 +59,7 @@ namespace Routing
 
         internal class CalculationState
         {
-            public double Thrust { get; set; }
+            public double Draught { get; set; }
             public double TRIM { get; set; }
             public double GM { get; set; }
             public double Velocity { get; set; }

@@ -6,55 +6,55 @@ namespace Routing
 {
     internal partial class PropulsionCalculator : IVesselModel
     {
-        public double SolveSpeedForRpm(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower,
-            double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio,
-            int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit,
-            double slipRatio, double waterDensityFactor, double density, double? initialSpeed)
+        public double SolveSpeedForRpm(double draught, double trim, double targetRpm, double? pitchPercent, double waterTemperature,
+            double airTemperature, double airPressure, double waveHeight, int waveDirection, double? wavePeriod, double swellHeight,
+            int swellDirection, double? swellPeriod, double relativeWindSpeed, double relativeWindDirection, double? trueWindSpeed, double? trueWindDirection,
+            double waterDepth, double propellerFouling, double hullFouling, double? initialSpeed)
         {
-            // A zero draft returns 0 before any field is touched, so no state needs restoring on
+            // A zero targetRpm returns 0 before any field is touched, so no state needs restoring on
             // this path.
-            if (Math.Abs(draft) < double.Epsilon)
+            if (Math.Abs(targetRpm) < double.Epsilon)
                 return 0d;
 
             // EvaluateResidual receives only a speed from the solver and reads everything else
             // from instance fields, so the caller's values are stashed here, swapped in, and
             // written back after solving.
-            double savedForwardSpeed = ForwardSpeed;
-            double savedBreadth = Breadth;
-            double? savedAdvanceLimit = OptionalAdvanceLimit;
-            double savedShaftPower = ShaftPower;
-            double savedReferenceRpm = ReferenceRpm;
-            double savedThrustDeduction = ThrustDeduction;
-            double savedWakeFraction = WakeFraction;
-            int savedBladeCount = BladeCount;
-            double? savedRpmLimit = OptionalRpmLimit;
-            double savedLoadFactor = CachedLoadFactor;
-            double savedLoadFactorB = CachedLoadFactorB;
-            double? savedThrustLimit = OptionalThrustLimit;
-            double? savedTorqueLimit = OptionalTorqueLimit;
-            double savedSlipRatio = SlipRatio;
-            double savedWaterDensityFactor = WaterDensityFactor;
-            double savedDensity = Density;
+            double savedDraught = SolverDraught;
+            double savedTrim = SolverTrim;
+            double? savedPitchPercent = SolverPitchPercent;
+            double savedWaterTemperature = SolverWaterTemperature;
+            double savedAirTemperature = SolverAirTemperature;
+            double savedAirPressure = SolverAirPressure;
+            double savedWaveHeight = SolverWaveHeight;
+            int savedWaveDirection = SolverWaveDirection;
+            double? savedWavePeriod = SolverWavePeriod;
+            double savedRelativeWindSpeed = SolverRelativeWindSpeed;
+            double savedRelativeWindDirection = SolverRelativeWindDirection;
+            double? savedTrueWindSpeed = SolverTrueWindSpeed;
+            double? savedTrueWindDirection = SolverTrueWindDirection;
+            double savedWaterDepth = SolverWaterDepth;
+            double savedPropellerFouling = SolverPropellerFouling;
+            double savedHullFouling = SolverHullFouling;
 
-            ForwardSpeed = forwardSpeed;
-            Breadth = breadth;
-            OptionalAdvanceLimit = advanceLimit;
-            ShaftPower = shaftPower;
-            ReferenceRpm = referenceRpm;
-            ThrustDeduction = thrustDeduction;
-            WakeFraction = wakeFraction;
-            BladeCount = bladeCount;
-            OptionalRpmLimit = rpmLimit;
-            PitchRatio = pitchRatio;
-            ShaftCount = shaftCount;
-            OptionalPitchLimit = pitchLimit;
-            CachedLoadFactor = loadFactor;
-            CachedLoadFactorB = loadFactorB;
-            OptionalThrustLimit = thrustLimit;
-            OptionalTorqueLimit = torqueLimit;
-            SlipRatio = slipRatio;
-            WaterDensityFactor = waterDensityFactor;
-            Density = density;
+            SolverDraught = draught;
+            SolverTrim = trim;
+            SolverPitchPercent = pitchPercent;
+            SolverWaterTemperature = waterTemperature;
+            SolverAirTemperature = airTemperature;
+            SolverAirPressure = airPressure;
+            SolverWaveHeight = waveHeight;
+            SolverWaveDirection = waveDirection;
+            SolverWavePeriod = wavePeriod;
+            SolverSwellHeight = swellHeight;
+            SolverSwellDirection = swellDirection;
+            SolverSwellPeriod = swellPeriod;
+            SolverRelativeWindSpeed = relativeWindSpeed;
+            SolverRelativeWindDirection = relativeWindDirection;
+            SolverTrueWindSpeed = trueWindSpeed;
+            SolverTrueWindDirection = trueWindDirection;
+            SolverWaterDepth = waterDepth;
+            SolverPropellerFouling = propellerFouling;
+            SolverHullFouling = hullFouling;
 
             if (!initialSpeed.HasValue)
             {
@@ -62,7 +62,7 @@ namespace Routing
                 // 0.05·√(g·L) is used. For example, L = 100 and g = 9.81 give √981 ≈ 31.3, so the
                 // guess is about 1.57.
                 if (double.IsNaN(LastRootResult))
-                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(forwardSpeed));
+                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(draught));
                 initialSpeed = LastRootResult;
             }
 
@@ -78,9 +78,9 @@ namespace Routing
             double speed;
             try
             {
-                // The solver seeks the speed at which EvaluateResidual equals the draft argument,
+                // The solver seeks the speed at which EvaluateResidual equals the targetRpm argument,
                 // searching outward from the guess inside the bracket below.
-                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, draft, true);
+                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetRpm, true);
             }
             catch (RootSolverException ex)
             {
@@ -95,46 +95,46 @@ namespace Routing
             if (speed < 0d)
                 speed = 0d;
 
-            ForwardSpeed = savedForwardSpeed;
-            Breadth = savedBreadth;
-            OptionalAdvanceLimit = savedAdvanceLimit;
-            ShaftPower = savedShaftPower;
-            ReferenceRpm = savedReferenceRpm;
-            ThrustDeduction = savedThrustDeduction;
-            WakeFraction = savedWakeFraction;
-            BladeCount = savedBladeCount;
-            OptionalRpmLimit = savedRpmLimit;
-            CachedLoadFactor = savedLoadFactor;
-            CachedLoadFactorB = savedLoadFactorB;
-            OptionalThrustLimit = savedThrustLimit;
-            OptionalTorqueLimit = savedTorqueLimit;
-            SlipRatio = savedSlipRatio;
-            WaterDensityFactor = savedWaterDensityFactor;
-            Density = savedDensity;
+            SolverDraught = savedDraught;
+            SolverTrim = savedTrim;
+            SolverPitchPercent = savedPitchPercent;
+            SolverWaterTemperature = savedWaterTemperature;
+            SolverAirTemperature = savedAirTemperature;
+            SolverAirPressure = savedAirPressure;
+            SolverWaveHeight = savedWaveHeight;
+            SolverWaveDirection = savedWaveDirection;
+            SolverWavePeriod = savedWavePeriod;
+            SolverRelativeWindSpeed = savedRelativeWindSpeed;
+            SolverRelativeWindDirection = savedRelativeWindDirection;
+            SolverTrueWindSpeed = savedTrueWindSpeed;
+            SolverTrueWindDirection = savedTrueWindDirection;
+            SolverWaterDepth = savedWaterDepth;
+            SolverPropellerFouling = savedPropellerFouling;
+            SolverHullFouling = savedHullFouling;
 
             return speed;
         }
 
-        private void RestoreState(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double density, double waterDensityFactor)
+        private void RestoreState(double draught, double trim, double metacentricHeight, double speed, double waterTemperature, double hullFouling, double propellerFouling)
         {
-            ForwardSpeed = forwardSpeed;
-            Breadth = breadth;
-            Draft = draft;
-            ServiceSpeed = serviceSpeed;
-            ShaftPower = shaftPower;
-            Density = density;
-            WaterDensityFactor = waterDensityFactor;
+            SolverDraught = draught;
+            SolverTrim = trim;
+            SolverMetacentricHeight = metacentricHeight;
+            SolverSpeed = speed;
+            SolverWaterTemperature = waterTemperature;
+            SolverHullFouling = hullFouling;
+            SolverPropellerFouling = propellerFouling;
         }
 
         private void RestoreState(CalculationState state)
         {
-            ForwardSpeed = state.Thrust;
-            Breadth = state.TRIM;
-            Draft = state.GM;
-            ServiceSpeed = state.Velocity;
-            ShaftPower = state.TEWA;
-            Density = state.CF_Fouling;
-            WaterDensityFactor = state.DKqFouling;
+            SolverDraught = state.Draught;
+            SolverTrim = state.TRIM;
+            SolverMetacentricHeight = state.GM;
+            SolverSpeed = state.Velocity;
+            SolverWaterTemperature = state.TEWA;
+            SolverHullFouling = state.CF_Fouling;
+            SolverPropellerFouling = state.DKqFouling;
         }
 
         /// <summary>
@@ -146,13 +146,13 @@ namespace Routing
         {
             return new CalculationState
             {
-                Thrust = ForwardSpeed,
-                TRIM = Breadth,
-                GM = Draft,
-                Velocity = ServiceSpeed,
-                TEWA = ShaftPower,
-                CF_Fouling = Density,
-                DKqFouling = WaterDensityFactor
+                Draught = SolverDraught,
+                TRIM = SolverTrim,
+                GM = SolverMetacentricHeight,
+                Velocity = SolverSpeed,
+                TEWA = SolverWaterTemperature,
+                CF_Fouling = SolverHullFouling,
+                DKqFouling = SolverPropellerFouling
             };
         }
 
@@ -431,15 +431,15 @@ namespace Routing
         {
             double result = 0.0;
 
-            // The two load factors are recomputed from the speed only when both limits are set.
-            // Otherwise the values the caller stored are used as they are.
-            if (OptionalThrustLimit.HasValue)
+            // The relative wind speed and direction are recomputed from the speed only when both
+            // true wind values are set. Otherwise the values the caller stored are used as they are.
+            if (SolverTrueWindSpeed.HasValue)
             {
-                if (OptionalTorqueLimit.HasValue)
+                if (SolverTrueWindDirection.HasValue)
                 {
                     WindModel2.ComputeResultantVector(speed, 0d,
-                        OptionalThrustLimit.Value, OptionalTorqueLimit.Value,
-                        out CachedLoadFactor, out CachedLoadFactorB);
+                        SolverTrueWindSpeed.Value, SolverTrueWindDirection.Value,
+                        out SolverRelativeWindSpeed, out SolverRelativeWindDirection);
                 }
             }
 
@@ -447,11 +447,11 @@ namespace Routing
             if (speed > 0.0)
             {
                 double thrust;
-                CalculateOperatingPoint(ForwardSpeed, Breadth, Draft, speed, OptionalAdvanceLimit,
-                    ShaftPower, ReferenceRpm, ThrustDeduction, WakeFraction, BladeCount,
-                    OptionalRpmLimit, PitchRatio, ShaftCount, OptionalPitchLimit,
-                    CachedLoadFactor, CachedLoadFactorB, SlipRatio,
-                    WaterDensityFactor, Density,
+                CalculateOperatingPoint(SolverDraught, SolverTrim, SolverMetacentricHeight, speed, SolverPitchPercent,
+                    SolverWaterTemperature, SolverAirTemperature, SolverAirPressure, SolverWaveHeight, SolverWaveDirection,
+                    SolverWavePeriod, SolverSwellHeight, SolverSwellDirection, SolverSwellPeriod,
+                    SolverRelativeWindSpeed, SolverRelativeWindDirection, SolverWaterDepth,
+                    SolverPropellerFouling, SolverHullFouling,
                     out thrust, out result);
             }
 

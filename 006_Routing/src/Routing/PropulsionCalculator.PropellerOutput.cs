@@ -8,16 +8,16 @@ namespace Routing {
 		/// temporarily. It then restores the saved state and works out power and engine load for
 		/// each train at that lever. The out rpm ends as the mean rpm over the trains.
 		/// </summary>
-		private void CalculatePropulsion(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double waterDensityFactor, double density, out double totalPower, double target, out double rpm, OperatingPointCollection operatingPoints) {
+		private void CalculatePropulsion(double draught, double trim, double metacentricHeight, double speed, double waterTemperature, double propellerFouling, double hullFouling, out double totalPower, double target, out double rpm, OperatingPointCollection operatingPoints) {
 			PropulsionCalculator.CalculationState savedState = this.SaveState();
-			this.RestoreState(forwardSpeed, breadth, draft, serviceSpeed, shaftPower, density, waterDensityFactor);
-			this.ForwardSpeed = forwardSpeed;
-			this.Breadth = breadth;
-			this.Draft = draft;
-			this.ServiceSpeed = serviceSpeed;
-			this.ShaftPower = shaftPower;
-			this.Density = density;
-			this.WaterDensityFactor = waterDensityFactor;
+			this.RestoreState(draught, trim, metacentricHeight, speed, waterTemperature, hullFouling, propellerFouling);
+			this.SolverDraught = draught;
+			this.SolverTrim = trim;
+			this.SolverMetacentricHeight = metacentricHeight;
+			this.SolverSpeed = speed;
+			this.SolverWaterTemperature = waterTemperature;
+			this.SolverHullFouling = hullFouling;
+			this.SolverPropellerFouling = propellerFouling;
 			// The lever range comes from the first train's combinator curve only. Every train is
 			// assumed to share that lever scale.
 			double firstLever = this.PP.PropulsionTrains[0].CombinatorCurve.Entries[0].LeverControl;
@@ -53,18 +53,18 @@ namespace Routing {
 					// Identical consecutive propellers at the same rpm and pitch reuse the
 					// previous power value instead of recomputing it.
 					if (propeller.CompareSettings(previousPropeller) != 0 || (Math.Abs(rpm - previousRpm) > double.Epsilon || Math.Abs(pitch - previousPitch) > double.Epsilon)) {
-						double wake = ComputeWakeFraction(forwardSpeed, breadth, serviceSpeed, shaftPower, propeller.Diameter, density, true, true, true);
-						double advanceRatio = serviceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
-						double thrustCoefficient = propeller.GetThrustCoefficient(pitch, advanceRatio, waterDensityFactor);
-						double thrustDeduction = ApplyMarginCorrection(forwardSpeed, serviceSpeed, propeller.Diameter, true);
+						double wake = ComputeWakeFraction(draught, trim, speed, waterTemperature, propeller.Diameter, hullFouling, true, true, true);
+						double advanceRatio = speed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double thrustCoefficient = propeller.GetThrustCoefficient(pitch, advanceRatio, propellerFouling);
+						double thrustDeduction = ApplyMarginCorrection(draught, speed, propeller.Diameter, true);
 						// rpm is per minute, so rpm squared / 3600 gives n squared in revolutions
 						// per second.
 						double thrust = thrustCoefficient * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0 * (1.0 - thrustDeduction);
 						double hullEfficiency = (1.0 - thrustDeduction) / (1.0 - wake);
-						double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, serviceSpeed, pitch, propeller.ExpandedBladeAreaRatio, true);
-						double openWaterEfficiency = propeller.ComputeEfficiency(pitch, advanceRatio, 0.0, thrustCoefficient, waterDensityFactor);
+						double relativeEfficiency = ComputeEfficiency(draught, trim, speed, pitch, propeller.ExpandedBladeAreaRatio, true);
+						double openWaterEfficiency = propeller.ComputeEfficiency(pitch, advanceRatio, 0.0, thrustCoefficient, propellerFouling);
 						double propulsiveEfficiency = hullEfficiency * relativeEfficiency * openWaterEfficiency * this.ShaftingEfficiency;
-						power = thrust * serviceSpeed / propulsiveEfficiency;
+						power = thrust * speed / propulsiveEfficiency;
 						// Negative power, which can happen with negative thrust at a high advance
 						// ratio, is clamped to zero.
 						if (power < 0.0) {
@@ -134,10 +134,10 @@ namespace Routing {
 				train.CombinatorCurve.GetByRpm(rpm, out trainRpm, out pitch);
 				foreach (PropellerModel propeller in train.Propeller) {
 					if (propeller.CompareSettings(previousPropeller) != 0 || Math.Abs(pitch - previousPitch) > double.Epsilon) {
-						double wake = ComputeWakeFraction(this.ForwardSpeed, this.Breadth, this.ServiceSpeed, this.ShaftPower, propeller.Diameter, this.Density, true, true, true);
-						double advanceRatio = this.ServiceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
-						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.WaterDensityFactor) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
-						double thrustDeduction = ApplyMarginCorrection(this.ForwardSpeed, this.ServiceSpeed, propeller.Diameter, true);
+						double wake = ComputeWakeFraction(this.SolverDraught, this.SolverTrim, this.SolverSpeed, this.SolverWaterTemperature, propeller.Diameter, this.SolverHullFouling, true, true, true);
+						double advanceRatio = this.SolverSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.SolverPropellerFouling) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
+						double thrustDeduction = ApplyMarginCorrection(this.SolverDraught, this.SolverSpeed, propeller.Diameter, true);
 						thrust = grossThrust * (1.0 - thrustDeduction);
 					}
 					total += thrust;
@@ -164,10 +164,10 @@ namespace Routing {
 				train.CombinatorCurve.GetByLever(lever, out rpm, out pitch);
 				foreach (PropellerModel propeller in train.Propeller) {
 					if (propeller.CompareSettings(previousPropeller) != 0 || Math.Abs(rpm - previousRpm) > double.Epsilon || Math.Abs(pitch - previousPitch) > double.Epsilon) {
-						double wake = ComputeWakeFraction(this.ForwardSpeed, this.Breadth, this.ServiceSpeed, this.ShaftPower, propeller.Diameter, this.Density, true, true, true);
-						double advanceRatio = this.ServiceSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
-						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.WaterDensityFactor) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
-						double thrustDeduction = ApplyMarginCorrection(this.ForwardSpeed, this.ServiceSpeed, propeller.Diameter, true);
+						double wake = ComputeWakeFraction(this.SolverDraught, this.SolverTrim, this.SolverSpeed, this.SolverWaterTemperature, propeller.Diameter, this.SolverHullFouling, true, true, true);
+						double advanceRatio = this.SolverSpeed * (1.0 - wake) * 60.0 / (rpm * propeller.Diameter);
+						double grossThrust = propeller.GetThrustCoefficient(pitch, advanceRatio, this.SolverPropellerFouling) * SeawaterDensity * rpm * rpm * propeller.Diameter * propeller.Diameter * propeller.Diameter * propeller.Diameter / 3600.0;
+						double thrustDeduction = ApplyMarginCorrection(this.SolverDraught, this.SolverSpeed, propeller.Diameter, true);
 						thrust = grossThrust * (1.0 - thrustDeduction);
 					}
 					total += thrust;
@@ -179,9 +179,9 @@ namespace Routing {
 			return total;
 		}
 
-		public double CalculateSubsystemResult(double? forwardSpeed, double? breadth, double? draft, double? targetValue, double? alternativeTargetValue, double? shaftPower, double? referenceRpm, double? thrustDeduction, int? wakeFractionCode, int? bladeCount, double? loadFactor, double? loadFactorB, double? slipRatio, double? waterDensityFactor, double? density) {
+		public double CalculateSubsystemResult(double? draught, double? trim, double? metacentricHeight, double? targetValue, double? alternativeTargetValue, double? waterTemperature, double? airTemperature, double? airPressure, int? beaufortNumber, int? waveDirection, double? windSpeed, double? windDirection, double? waterDepth, double? propellerFouling, double? hullFouling) {
 			ValidateInputs();
-			return this.SolveSpeedFromPower(RequireNonZero(forwardSpeed), ValueOrZero(breadth), ValueOrOne(draft), ResolveSpeed(targetValue, alternativeTargetValue, new double?(0.0), new double?(0.0)), default(double?), ValueOrFifteen(shaftPower), ValueOrFifteenFallback(referenceRpm), ValueOrOneIfZero(thrustDeduction), GetPowerFactor(IntValueOrZero(wakeFractionCode)), IntValueOrZeroAlt(bladeCount), default(double?), 0.0, 0, default(double?), ValueOrGivenFallback(loadFactor, 0.0), ValueOrZeroDouble(loadFactorB), default(double?), default(double?), ValueOrThousand(slipRatio), ValueOrZeroPlain(waterDensityFactor), ValueOrZeroSimple(density), default(double?));
+			return this.SolveSpeedFromPower(RequireNonZero(draught), ValueOrZero(trim), ValueOrOne(metacentricHeight), ResolveSpeed(targetValue, alternativeTargetValue, new double?(0.0), new double?(0.0)), default(double?), ValueOrFifteen(waterTemperature), ValueOrFifteenFallback(airTemperature), ValueOrOneIfZero(airPressure), GetPowerFactor(IntValueOrZero(beaufortNumber)), IntValueOrZeroAlt(waveDirection), default(double?), 0.0, 0, default(double?), ValueOrGivenFallback(windSpeed, 0.0), ValueOrZeroDouble(windDirection), default(double?), default(double?), ValueOrThousand(waterDepth), ValueOrZeroPlain(propellerFouling), ValueOrZeroSimple(hullFouling), default(double?));
 		}
 
 		/// <summary>
@@ -191,14 +191,14 @@ namespace Routing {
 		/// </summary>
 		private double ComputeThrustResidual(double speed) {
 			double result = 0.0;
-			// When both limits are set, the cached load factors are recomputed for this speed and
-			// written back to the fields.
-			if (this.OptionalThrustLimit.HasValue && this.OptionalTorqueLimit.HasValue) {
-				WindModel2.ComputeResultantVector(speed, 0.0, this.OptionalThrustLimit.Value, this.OptionalTorqueLimit.Value, out this.CachedLoadFactor, out this.CachedLoadFactorB);
+			// When both true wind values are set, the relative wind speed and direction are
+			// recomputed for this speed and written back to the fields.
+			if (this.SolverTrueWindSpeed.HasValue && this.SolverTrueWindDirection.HasValue) {
+				WindModel2.ComputeResultantVector(speed, 0.0, this.SolverTrueWindSpeed.Value, this.SolverTrueWindDirection.Value, out this.SolverRelativeWindSpeed, out this.SolverRelativeWindDirection);
 			}
 			if (speed > 0.0) {
 				double secondaryResult;
-				CalculateOperatingPoint(this.ForwardSpeed, this.Breadth, this.Draft, speed, this.OptionalAdvanceLimit, this.ShaftPower, this.ReferenceRpm, this.ThrustDeduction, this.WakeFraction, (double)this.BladeCount, this.OptionalRpmLimit, this.PitchRatio, (double)this.ShaftCount, this.OptionalPitchLimit, this.CachedLoadFactor, this.CachedLoadFactorB, this.SlipRatio, this.WaterDensityFactor, this.Density, out result, out secondaryResult);
+				CalculateOperatingPoint(this.SolverDraught, this.SolverTrim, this.SolverMetacentricHeight, speed, this.SolverPitchPercent, this.SolverWaterTemperature, this.SolverAirTemperature, this.SolverAirPressure, this.SolverWaveHeight, (double)this.SolverWaveDirection, this.SolverWavePeriod, this.SolverSwellHeight, (double)this.SolverSwellDirection, this.SolverSwellPeriod, this.SolverRelativeWindSpeed, this.SolverRelativeWindDirection, this.SolverWaterDepth, this.SolverPropellerFouling, this.SolverHullFouling, out result, out secondaryResult);
 			}
 			return result;
 		}
@@ -209,11 +209,11 @@ namespace Routing {
 		/// balance is within 0.0001 of (|R| + |T|), or the step falls below 0.0001, or after 1000
 		/// iterations.
 		/// </summary>
-		public double SolveDesignSpeed(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed) {
-			double mass = this.Hull.GetDisplacementVolume(forwardSpeed) * SeawaterDensity;
+		public double SolveDesignSpeed(double draught, double trim, double metacentricHeight, double targetPower, double? pitchPercent, double waterTemperature, double airTemperature, double airPressure, double waveHeight, int waveDirection, double? wavePeriod, double swellHeight, int swellDirection, double? swellPeriod, double relativeWindSpeed, double relativeWindDirection, double? trueWindSpeed, double? trueWindDirection, double waterDepth, double propellerFouling, double hullFouling, double? initialSpeed) {
+			double mass = this.Hull.GetDisplacementVolume(draught) * SeawaterDensity;
 			double speed = initialSpeed ?? 1.0;
-			double currentLoadFactor = loadFactor;
-			double currentLoadFactorB = loadFactorB;
+			double currentRelativeWindSpeed = relativeWindSpeed;
+			double currentRelativeWindDirection = relativeWindDirection;
 			// A target power of zero or below gives zero speed without iterating.
 			if (targetPower <= 0.0) {
 				return 0.0;
@@ -227,12 +227,12 @@ namespace Routing {
 			// The loop keeps going while resistance is negative, whatever the balance.
 			while ((!previousBalance.HasValue || resistance < 0.0 || (Math.Abs(previousBalance.Value) > 0.0001 * (Math.Abs(resistance) + Math.Abs(thrust)) && Math.Abs(step) > 0.0001)) && iterations < 1000) {
 				iterations++;
-				if (thrustLimit.HasValue && torqueLimit.HasValue) {
-					WindModel2.ComputeResultantVector(speed, 0.0, thrustLimit.Value, torqueLimit.Value, out currentLoadFactor, out currentLoadFactorB);
+				if (trueWindSpeed.HasValue && trueWindDirection.HasValue) {
+					WindModel2.ComputeResultantVector(speed, 0.0, trueWindSpeed.Value, trueWindDirection.Value, out currentRelativeWindSpeed, out currentRelativeWindDirection);
 				}
-				resistance = CalculateTotalResistance(forwardSpeed, breadth, draft, speed, shaftPower, referenceRpm, thrustDeduction, wakeFraction, bladeCount, rpmLimit, pitchRatio, shaftCount, pitchLimit, currentLoadFactor, currentLoadFactorB, slipRatio, density);
+				resistance = CalculateTotalResistance(draught, trim, metacentricHeight, speed, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, wavePeriod, swellHeight, swellDirection, swellPeriod, currentRelativeWindSpeed, currentRelativeWindDirection, waterDepth, hullFouling);
 				double rpm;
-				this.CalculatePropellerOutput(forwardSpeed, breadth, draft, speed, targetPower, advanceLimit, shaftPower, waterDensityFactor, density, out thrust, out rpm);
+				this.CalculatePropellerOutput(draught, trim, metacentricHeight, speed, targetPower, pitchPercent, waterTemperature, propellerFouling, hullFouling, out thrust, out rpm);
 				double balance = thrust - resistance;
 				// A change of sign in the balance means the step overshot, so the gain is divided
 				// by 1.6 to damp oscillation.
@@ -251,7 +251,7 @@ namespace Routing {
 		/// of best combined open-water and relative efficiency. Only Standard mode is supported,
 		/// and speed must be non-zero because thrust is power * efficiency / speed.
 		/// </summary>
-		public void CalculatePropellerOutput(double forwardSpeed, double breadth, double draft, double speed, double power, double? pitchPercent, double shaftPower, double waterDensityFactor, double density, out double thrust, out double rpm) {
+		public void CalculatePropellerOutput(double draught, double trim, double metacentricHeight, double speed, double power, double? pitchPercent, double waterTemperature, double propellerFouling, double hullFouling, out double thrust, out double rpm) {
 			int propellerCount = this.CountPropellers();
 			// pitchPercent is a percentage, so 80 scales pitch by 0.8. A null value keeps the
 			// pitch unchanged.
@@ -266,8 +266,8 @@ namespace Routing {
 			double powerPerPropeller = power / (double)propellerCount;
 			foreach (PropulsionTrain2 train in this.PP.PropulsionTrains) {
 				foreach (PropellerModel propeller in train.Propeller) {
-					double thrustDeduction = ApplyMarginCorrection(forwardSpeed, speed, propeller.Diameter, true);
-					double wake = ComputeWakeFraction(forwardSpeed, breadth, speed, shaftPower, propeller.Diameter, density, true, true, true);
+					double thrustDeduction = ApplyMarginCorrection(draught, speed, propeller.Diameter, true);
+					double wake = ComputeWakeFraction(draught, trim, speed, waterTemperature, propeller.Diameter, hullFouling, true, true, true);
 					double hullEfficiency = (1.0 - thrustDeduction) / (1.0 - wake);
 					double advanceSpeed = speed * (1.0 - wake);
 					double bestEfficiency = 0.0;
@@ -277,8 +277,8 @@ namespace Routing {
 						double candidateRpm = this.combinatorThreshold.GetValueOrDefault();
 						while (candidateRpm <= this.OptionalRpmCap) {
 							double advanceRatio = advanceSpeed / (candidateRpm / 60.0 * propeller.Diameter);
-							double openWaterEfficiency = propeller.ComputeEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, waterDensityFactor);
-							double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, propeller.Pitch * pitchFactor / propeller.Diameter, propeller.ExpandedBladeAreaRatio, true);
+							double openWaterEfficiency = propeller.ComputeEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, propellerFouling);
+							double relativeEfficiency = ComputeEfficiency(draught, trim, speed, propeller.Pitch * pitchFactor / propeller.Diameter, propeller.ExpandedBladeAreaRatio, true);
 							if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
 								bestEfficiency = openWaterEfficiency * relativeEfficiency;
 								rpm = candidateRpm;
@@ -291,8 +291,8 @@ namespace Routing {
 							double advanceRatio = advanceSpeed / (entry.RPM / 60.0 * propeller.Diameter);
 							// Combinator entries with an advance ratio above 1 are skipped.
 							if (!(advanceRatio > 1.0)) {
-								double openWaterEfficiency = propeller.ComputeEfficiency(entry.PDR * pitchFactor, advanceRatio, waterDensityFactor);
-								double relativeEfficiency = ComputeEfficiency(forwardSpeed, breadth, speed, entry.PDR * pitchFactor, propeller.ExpandedBladeAreaRatio, true);
+								double openWaterEfficiency = propeller.ComputeEfficiency(entry.PDR * pitchFactor, advanceRatio, propellerFouling);
+								double relativeEfficiency = ComputeEfficiency(draught, trim, speed, entry.PDR * pitchFactor, propeller.ExpandedBladeAreaRatio, true);
 								if (openWaterEfficiency * relativeEfficiency > bestEfficiency) {
 									bestEfficiency = openWaterEfficiency * relativeEfficiency;
 									rpm = entry.RPM;
@@ -325,7 +325,7 @@ namespace Routing {
 		/// root solver. If anything throws, including a failed solve, it falls back to the explicit
 		/// stepping in SolveDesignSpeed with the same arguments.
 		/// </summary>
-		public double SolveSpeedFromPower(double forwardSpeed, double breadth, double draft, double targetPower, double? advanceLimit, double shaftPower, double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio, int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit, double slipRatio, double waterDensityFactor, double density, double? initialSpeed) {
+		public double SolveSpeedFromPower(double draught, double trim, double metacentricHeight, double targetPower, double? pitchPercent, double waterTemperature, double airTemperature, double airPressure, double waveHeight, int waveDirection, double? wavePeriod, double swellHeight, int swellDirection, double? swellPeriod, double relativeWindSpeed, double relativeWindDirection, double? trueWindSpeed, double? trueWindDirection, double waterDepth, double propellerFouling, double hullFouling, double? initialSpeed) {
 			double result;
 			try {
 				double speed = 0.0;
@@ -333,54 +333,54 @@ namespace Routing {
 					result = speed;
 				}
 				else {
-					double savedForwardSpeed = this.ForwardSpeed;
-					double savedBreadth = this.Breadth;
-					double savedDraft = this.Draft;
-					double? savedAdvanceLimit = this.OptionalAdvanceLimit;
-					double savedShaftPower = this.ShaftPower;
-					double savedReferenceRpm = this.ReferenceRpm;
-					double savedThrustDeduction = this.ThrustDeduction;
-					double savedWakeFraction = this.WakeFraction;
-					int savedBladeCount = this.BladeCount;
-					double? savedRpmLimit = this.OptionalRpmLimit;
-					double savedPitchRatio = this.PitchRatio;
-					int savedShaftCount = this.ShaftCount;
-					double? savedPitchLimit = this.OptionalPitchLimit;
-					double savedLoadFactor = this.CachedLoadFactor;
-					double savedLoadFactorB = this.CachedLoadFactorB;
-					double? savedThrustLimit = this.OptionalThrustLimit;
-					double? savedTorqueLimit = this.OptionalTorqueLimit;
-					double savedSlipRatio = this.SlipRatio;
-					double savedWaterDensityFactor = this.WaterDensityFactor;
-					double savedDensity = this.Density;
-					this.ForwardSpeed = forwardSpeed;
-					this.Breadth = breadth;
-					this.Draft = draft;
-					this.OptionalAdvanceLimit = advanceLimit;
-					this.ShaftPower = shaftPower;
-					this.ReferenceRpm = referenceRpm;
-					this.ThrustDeduction = thrustDeduction;
-					this.WakeFraction = wakeFraction;
-					this.BladeCount = bladeCount;
-					this.OptionalRpmLimit = rpmLimit;
-					this.PitchRatio = pitchRatio;
-					this.ShaftCount = shaftCount;
-					this.OptionalPitchLimit = pitchLimit;
-					this.CachedLoadFactor = loadFactor;
-					this.CachedLoadFactorB = loadFactorB;
-					this.OptionalThrustLimit = thrustLimit;
-					this.OptionalTorqueLimit = torqueLimit;
-					this.SlipRatio = slipRatio;
-					this.WaterDensityFactor = waterDensityFactor;
-					this.Density = density;
+					double savedDraught = this.SolverDraught;
+					double savedTrim = this.SolverTrim;
+					double savedMetacentricHeight = this.SolverMetacentricHeight;
+					double? savedPitchPercent = this.SolverPitchPercent;
+					double savedWaterTemperature = this.SolverWaterTemperature;
+					double savedAirTemperature = this.SolverAirTemperature;
+					double savedAirPressure = this.SolverAirPressure;
+					double savedWaveHeight = this.SolverWaveHeight;
+					int savedWaveDirection = this.SolverWaveDirection;
+					double? savedWavePeriod = this.SolverWavePeriod;
+					double savedSwellHeight = this.SolverSwellHeight;
+					int savedSwellDirection = this.SolverSwellDirection;
+					double? savedSwellPeriod = this.SolverSwellPeriod;
+					double savedRelativeWindSpeed = this.SolverRelativeWindSpeed;
+					double savedRelativeWindDirection = this.SolverRelativeWindDirection;
+					double? savedTrueWindSpeed = this.SolverTrueWindSpeed;
+					double? savedTrueWindDirection = this.SolverTrueWindDirection;
+					double savedWaterDepth = this.SolverWaterDepth;
+					double savedPropellerFouling = this.SolverPropellerFouling;
+					double savedHullFouling = this.SolverHullFouling;
+					this.SolverDraught = draught;
+					this.SolverTrim = trim;
+					this.SolverMetacentricHeight = metacentricHeight;
+					this.SolverPitchPercent = pitchPercent;
+					this.SolverWaterTemperature = waterTemperature;
+					this.SolverAirTemperature = airTemperature;
+					this.SolverAirPressure = airPressure;
+					this.SolverWaveHeight = waveHeight;
+					this.SolverWaveDirection = waveDirection;
+					this.SolverWavePeriod = wavePeriod;
+					this.SolverSwellHeight = swellHeight;
+					this.SolverSwellDirection = swellDirection;
+					this.SolverSwellPeriod = swellPeriod;
+					this.SolverRelativeWindSpeed = relativeWindSpeed;
+					this.SolverRelativeWindDirection = relativeWindDirection;
+					this.SolverTrueWindSpeed = trueWindSpeed;
+					this.SolverTrueWindDirection = trueWindDirection;
+					this.SolverWaterDepth = waterDepth;
+					this.SolverPropellerFouling = propellerFouling;
+					this.SolverHullFouling = hullFouling;
 					// LastRootResult and MinimumRootEstimate start as NaN and are seeded once from
 					// 0.05 * sqrt(g * waterline length). For a 100 m waterline that is about 0.05
 					// * sqrt(981), or roughly 1.57.
 					if (double.IsNaN(this.LastRootResult)) {
-						this.LastRootResult = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(forwardSpeed));
+						this.LastRootResult = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
 					}
 					if (double.IsNaN(this.MinimumRootEstimate)) {
-						this.MinimumRootEstimate = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(forwardSpeed));
+						this.MinimumRootEstimate = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
 					}
 					// A later call with no initial speed starts from the previous solution, but
 					// never below the minimum estimate.
@@ -425,32 +425,32 @@ namespace Routing {
 					}
 					// The instance fields are restored only on the success path. If the solver
 					// throws, they keep the values of this call when SolveDesignSpeed runs.
-					this.ForwardSpeed = savedForwardSpeed;
-					this.Breadth = savedBreadth;
-					this.Draft = savedDraft;
-					this.OptionalAdvanceLimit = savedAdvanceLimit;
-					this.ShaftPower = savedShaftPower;
-					this.ReferenceRpm = savedReferenceRpm;
-					this.ThrustDeduction = savedThrustDeduction;
-					this.WakeFraction = savedWakeFraction;
-					this.BladeCount = savedBladeCount;
-					this.OptionalRpmLimit = savedRpmLimit;
-					this.PitchRatio = savedPitchRatio;
-					this.ShaftCount = savedShaftCount;
-					this.OptionalPitchLimit = savedPitchLimit;
-					this.CachedLoadFactor = savedLoadFactor;
-					this.CachedLoadFactorB = savedLoadFactorB;
-					this.OptionalThrustLimit = savedThrustLimit;
-					this.OptionalTorqueLimit = savedTorqueLimit;
-					this.SlipRatio = savedSlipRatio;
-					this.WaterDensityFactor = savedWaterDensityFactor;
-					this.Density = savedDensity;
+					this.SolverDraught = savedDraught;
+					this.SolverTrim = savedTrim;
+					this.SolverMetacentricHeight = savedMetacentricHeight;
+					this.SolverPitchPercent = savedPitchPercent;
+					this.SolverWaterTemperature = savedWaterTemperature;
+					this.SolverAirTemperature = savedAirTemperature;
+					this.SolverAirPressure = savedAirPressure;
+					this.SolverWaveHeight = savedWaveHeight;
+					this.SolverWaveDirection = savedWaveDirection;
+					this.SolverWavePeriod = savedWavePeriod;
+					this.SolverSwellHeight = savedSwellHeight;
+					this.SolverSwellDirection = savedSwellDirection;
+					this.SolverSwellPeriod = savedSwellPeriod;
+					this.SolverRelativeWindSpeed = savedRelativeWindSpeed;
+					this.SolverRelativeWindDirection = savedRelativeWindDirection;
+					this.SolverTrueWindSpeed = savedTrueWindSpeed;
+					this.SolverTrueWindDirection = savedTrueWindDirection;
+					this.SolverWaterDepth = savedWaterDepth;
+					this.SolverPropellerFouling = savedPropellerFouling;
+					this.SolverHullFouling = savedHullFouling;
 					result = speed;
 				}
 			}
 			catch (Exception)
 			{
-				result = this.SolveDesignSpeed(forwardSpeed, breadth, draft, targetPower, advanceLimit, shaftPower, referenceRpm, thrustDeduction, wakeFraction, bladeCount, rpmLimit, pitchRatio, shaftCount, pitchLimit, loadFactor, loadFactorB, thrustLimit, torqueLimit, slipRatio, waterDensityFactor, density, initialSpeed);
+				result = this.SolveDesignSpeed(draught, trim, metacentricHeight, targetPower, pitchPercent, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, wavePeriod, swellHeight, swellDirection, swellPeriod, relativeWindSpeed, relativeWindDirection, trueWindSpeed, trueWindDirection, waterDepth, propellerFouling, hullFouling, initialSpeed);
 			}
 			return result;
 		}

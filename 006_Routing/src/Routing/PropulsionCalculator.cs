@@ -30,47 +30,47 @@ namespace Routing
 
         private VesselDegradation performance;
 
-        private double ForwardSpeed;
+        private double SolverDraught;
 
-        private double Draft;
+        private double SolverMetacentricHeight;
 
-        private double Breadth;
+        private double SolverTrim;
 
-        private double ServiceSpeed;
+        private double SolverSpeed;
 
-        private double ShaftPower;
+        private double SolverWaterTemperature;
 
-        private double ReferenceRpm;
+        private double SolverAirTemperature;
 
-        private double ThrustDeduction;
+        private double SolverAirPressure;
 
-        private double WakeFraction;
+        private double SolverWaveHeight;
 
-        private double PitchRatio;
+        private double SolverSwellHeight;
 
-        private double CachedLoadFactor;
+        private double SolverRelativeWindSpeed;
 
-        private double CachedLoadFactorB;
+        private double SolverRelativeWindDirection;
 
-        private double SlipRatio;
+        private double SolverWaterDepth;
 
-        private double WaterDensityFactor;
+        private double SolverPropellerFouling;
 
-        private double Density;
+        private double SolverHullFouling;
 
-        private double? OptionalAdvanceLimit;
+        private double? SolverPitchPercent;
 
-        private double? OptionalRpmLimit;
+        private double? SolverWavePeriod;
 
-        private double? OptionalPitchLimit;
+        private double? SolverSwellPeriod;
 
-        private double? OptionalThrustLimit;
+        private double? SolverTrueWindSpeed;
 
-        private double? OptionalTorqueLimit;
+        private double? SolverTrueWindDirection;
 
-        private int BladeCount;
+        private int SolverWaveDirection;
 
-        private int ShaftCount;
+        private int SolverSwellDirection;
 
         private double? minContinuousRatingSum;
 
