@@ -286,12 +286,12 @@ namespace Routing
         {
             return CumulativeTables.ScalePowerToIndexClamped(value);
         }
-        public double CalculateTotalResistance(double draught,double trim,double waterDepth,double speed,double waterTemperature,double windSpeed,double windDirection,double waveHeight,double waveDirection,double?wavePeriod,double swellHeight,double swellDirection,double?swellPeriod,double heading,double airTemperature,double channelWidth,double resistanceCorrection)
+        public double CalculateTotalResistance(double draught,double trim,double metacentricHeight,double speed,double waterTemperature,double airTemperature,double airPressure,double waveHeight,double waveDirection,double?wavePeriod,double swellHeight,double swellDirection,double?swellPeriod,double windSpeed,double windDirection,double waterDepth,double resistanceCorrection)
         {
             double calmResistance=ComputeResistance(draught,trim,speed,waterTemperature,resistanceCorrection,true,true);
-            double waveResistance=Wave.ComputeTerm(Hull.LengthBetweenPerpendiculars,Hull.GetWaterlineLength(draught),Hull.Beam,draught,trim,waterDepth,Hull.GetBlockCoefficient(draught),speed,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod);
-            double windResistance=Wind.ComputeResistance(draught,speed,windSpeed,windDirection,heading,airTemperature);
-            double squatResistance=ComputeSquatEffect(draught,trim,waterDepth,speed,waterTemperature,channelWidth);
+            double waveResistance=Wave.ComputeTerm(Hull.LengthBetweenPerpendiculars,Hull.GetWaterlineLength(draught),Hull.Beam,draught,trim,metacentricHeight,Hull.GetBlockCoefficient(draught),speed,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod);
+            double windResistance=Wind.ComputeResistance(draught,speed,airTemperature,airPressure,windSpeed,windDirection);
+            double squatResistance=ComputeSquatEffect(draught,trim,metacentricHeight,speed,waterTemperature,waterDepth);
             double total=calmResistance+waveResistance+windResistance+squatResistance;
             // A NaN from any component makes the whole total zero, rather than letting NaN
             // propagate to callers.

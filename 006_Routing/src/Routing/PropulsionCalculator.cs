@@ -262,7 +262,7 @@ namespace Routing
             performanceReference.FilterMinWaterDepth = minWaterDepth;
         }
 
-        public void CalculatePropellerPerformance(double speed, double draftFore, double draftAft, double rpm, double? pitchPercent, double hullFouling, double wakeAdjustment, double propellerFactor, out double power, out double averageAdvanceRatio)
+        public void CalculatePropellerPerformance(double speed, double draught, double trim, double rpm, double? pitchPercent, double waterTemperature, double hullFouling, double propellerFouling, out double power, out double averageAdvanceRatio)
         {
             double rps = rpm / 60d;
             // A null pitch means the design pitch, which is 100 percent.
@@ -272,13 +272,13 @@ namespace Routing
             int numberOfPropellers = 0;
             foreach (PropellerModel propeller in PP.PropulsionTrains.SelectMany(train => train.Propeller))
             {
-                double wakeFraction = ComputeWakeFraction(draftFore, draftAft, speed, hullFouling, propeller.Diameter, wakeAdjustment, true, true, true);
+                double wakeFraction = ComputeWakeFraction(draught, trim, speed, waterTemperature, propeller.Diameter, hullFouling, true, true, true);
                 double advanceRatio = propeller.ComputeRpmFromSpeed(speed, rpm, wakeFraction);
                 // The nominal pitch ratio P/D is scaled by the pitch setting in percent. For
                 // example, P/D 0.9 at 80 percent gives 0.72.
                 double pitchRatio = propeller.Pitch / propeller.Diameter * pitchSetting / 100d;
-                double torqueCoefficient = propeller.GetTorqueCoefficient(pitchRatio, advanceRatio, propellerFactor);
-                double efficiency = ComputeEfficiency(draftFore, draftAft, speed, pitchRatio, propeller.ExpandedBladeAreaRatio, true);
+                double torqueCoefficient = propeller.GetTorqueCoefficient(pitchRatio, advanceRatio, propellerFouling);
+                double efficiency = ComputeEfficiency(draught, trim, speed, pitchRatio, propeller.ExpandedBladeAreaRatio, true);
                 double shaftPower = 6445.794142929394 * PowerFunctions.Cube(rps) * PowerFunctions.Fifth(propeller.Diameter) * torqueCoefficient / efficiency;
                 sumOfAdvanceRatio += advanceRatio;
                 sumOfPower += shaftPower;
@@ -289,7 +289,7 @@ namespace Routing
             averageAdvanceRatio = sumOfAdvanceRatio / numberOfPropellers;
         }
 
-        public void CalculatePropellerPerformanceSimple(double speed, double draftFore, double draftAft, double rpm, double? pitchPercent, double hullFouling, double wakeAdjustment, double propellerFactor, out double thrust, out double averageAdvanceRatio)
+        public void CalculatePropellerPerformanceSimple(double speed, double draught, double trim, double rpm, double? pitchPercent, double waterTemperature, double hullFouling, double propellerFouling, out double thrust, out double averageAdvanceRatio)
         {
             double rps = rpm / 60d;
             double pitchSetting = pitchPercent ?? 100d;
@@ -298,10 +298,10 @@ namespace Routing
             int numberOfPropellers = 0;
             foreach (PropellerModel propeller in PP.PropulsionTrains.SelectMany(train => train.Propeller))
             {
-                double wakeFraction = ComputeWakeFraction(draftFore, draftAft, speed, hullFouling, propeller.Diameter, wakeAdjustment, true, true, true);
+                double wakeFraction = ComputeWakeFraction(draught, trim, speed, waterTemperature, propeller.Diameter, hullFouling, true, true, true);
                 double advanceRatio = propeller.ComputeRpmFromSpeed(speed, rpm, wakeFraction);
                 double pitchRatio = propeller.Pitch / propeller.Diameter * pitchSetting / 100d;
-                double thrustCoefficient = propeller.GetThrustCoefficient(pitchRatio, advanceRatio, propellerFactor);
+                double thrustCoefficient = propeller.GetThrustCoefficient(pitchRatio, advanceRatio, propellerFouling);
                 // Thrust is rho * n² * D⁴ * KT, with n in revolutions per second.
                 double propellerThrust = SeawaterDensity * PowerFunctions.Square(rps) * PowerFunctions.Fourth(propeller.Diameter) * thrustCoefficient;
                 sumOfAdvanceRatio += advanceRatio;
@@ -312,7 +312,7 @@ namespace Routing
             averageAdvanceRatio = sumOfAdvanceRatio / numberOfPropellers;
         }
 
-        public double CalculatePowerAtSpeed(double draftFore, double draftAft, double speed)
+        public double CalculatePowerAtSpeed(double draught, double trim, double speed)
         {
             // A speed of effectively zero returns 0 immediately, so the reference values are not
             // computed.
@@ -321,48 +321,49 @@ namespace Routing
                 return 0;
             }
 
-            double referenceDraftFore;
-            double referenceDraftAft;
             double referenceSpeed;
-            double referenceLoadFactor;
+            double referenceDraught;
+            double referenceTrim;
+            double referenceMetacentricHeight;
             double referencePower;
-            double referenceFouling;
+            double referenceWaterTemperature;
+            double referenceAirTemperature;
+            double referenceAirPressure;
             double referenceWaveHeight;
-            double referenceWavePeriod;
-            double referenceWaveDirection;
-            int referenceSeaState;
-            double referenceFuelRate;
+            int referenceWaveDirection;
+            double referenceTrueWindSpeed;
             double rpm;
-            double referenceDisplacement;
+            double referenceWaterDepth;
 
             this.CalculateReferenceValues(
-                out referenceDraftFore, out referenceDraftAft, out referenceSpeed, out referenceLoadFactor,
-                out referencePower, out referenceFouling, out referenceWaveHeight,
-                out referenceWavePeriod, out referenceWaveDirection, out referenceSeaState, out referenceFuelRate,
-                out rpm, out referenceDisplacement);
+                out referenceSpeed, out referenceDraught, out referenceTrim, out referenceMetacentricHeight,
+                out referencePower, out referenceWaterTemperature, out referenceAirTemperature,
+                out referenceAirPressure, out referenceWaveHeight, out referenceWaveDirection, out referenceTrueWindSpeed,
+                out rpm, out referenceWaterDepth);
 
             double power;
 
-            // Only the reference fouling, waves and displacement are applied. Wind, current and
-            // water depth are passed as absent or zero, and pitch is fixed at 100 percent.
+            // Only the reference temperatures, air pressure, waves and water depth are applied.
+            // Swell and both fouling terms are passed as absent or zero, the relative wind speed is
+            // the ship's own speed, and pitch is fixed at 100 percent.
             this.CalculateOperatingPoint(
-                    draftFore,
-                    draftAft,
-                    ValueOrOne(referenceLoadFactor),
+                    draught,
+                    trim,
+                    ValueOrOne(referenceMetacentricHeight),
                     speed,
                     ValueOrHundred(100d),
-                    referenceFouling,
+                    referenceWaterTemperature,
+                    referenceAirTemperature,
+                    referenceAirPressure,
                     referenceWaveHeight,
-                    referenceWavePeriod,
                     referenceWaveDirection,
-                    referenceSeaState,
                     null,
                     0d,
                     0d,
                     null,
                     speed,
                     0d,
-                    referenceDisplacement,
+                    referenceWaterDepth,
                     0d,
                     0d,
                     out power,
@@ -371,13 +372,13 @@ namespace Routing
             return power;
         }
 
-        public void CalculateOperatingPoint(double draftFore, double draftAft, double resistanceFactor, double speed, double? pitchPercent, double hullFouling, double waveHeight, double wavePeriod, double waveDirection, double seaState, double? windSpeed, double windDirection, double currentSpeed, double? waterDepth, double relativeSpeed, double currentDirection, double displacement, double propellerFactor, double wakeAdjustment, out double power, out double rpm) 
+        public void CalculateOperatingPoint(double draught, double trim, double metacentricHeight, double speed, double? pitchPercent, double waterTemperature, double airTemperature, double airPressure, double waveHeight, double waveDirection, double? wavePeriod, double swellHeight, double swellDirection, double? swellPeriod, double windSpeed, double windDirection, double waterDepth, double propellerFouling, double hullFouling, out double power, out double rpm) 
         {
             OperatingPointCollection operatingPoints;
-            CalculateOperatingPoint(draftFore, draftAft, resistanceFactor, speed, pitchPercent, hullFouling, waveHeight, wavePeriod, waveDirection, seaState, windSpeed, windDirection, currentSpeed, waterDepth, relativeSpeed, currentDirection, displacement, propellerFactor, wakeAdjustment, out power, out rpm, out operatingPoints);
+            CalculateOperatingPoint(draught, trim, metacentricHeight, speed, pitchPercent, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, wavePeriod, swellHeight, swellDirection, swellPeriod, windSpeed, windDirection, waterDepth, propellerFouling, hullFouling, out power, out rpm, out operatingPoints);
         }
 
-        public void CalculateOperatingPoint(double draftFore, double draftAft, double resistanceFactor, double speed, double? pitchPercent, double hullFouling, double waveHeight, double wavePeriod, double waveDirection, double seaState, double? windSpeed, double windDirection, double currentSpeed, double? waterDepth, double relativeSpeed, double currentDirection, double displacement, double propellerFactor, double wakeAdjustment, out double power, out double rpm, out OperatingPointCollection operatingPoints)
+        public void CalculateOperatingPoint(double draught, double trim, double metacentricHeight, double speed, double? pitchPercent, double waterTemperature, double airTemperature, double airPressure, double waveHeight, double waveDirection, double? wavePeriod, double swellHeight, double swellDirection, double? swellPeriod, double windSpeed, double windDirection, double waterDepth, double propellerFouling, double hullFouling, out double power, out double rpm, out OperatingPointCollection operatingPoints)
         {
             operatingPoints = new OperatingPointCollection();
             // A speed of zero or less returns zero power and rpm without evaluating resistance.
@@ -389,7 +390,7 @@ namespace Routing
                 return;
             }
 
-            double totalResistance = CalculateTotalResistance(draftFore, draftAft, resistanceFactor, speed, hullFouling, waveHeight, wavePeriod, waveDirection, seaState, windSpeed, windDirection, currentSpeed, waterDepth, relativeSpeed, currentDirection, displacement, wakeAdjustment);
+            double totalResistance = CalculateTotalResistance(draught, trim, metacentricHeight, speed, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, wavePeriod, swellHeight, swellDirection, swellPeriod, windSpeed, windDirection, waterDepth, hullFouling);
 
             int numberOfPropellers = CountPropellers();
 
@@ -406,13 +407,13 @@ namespace Routing
             switch (ResolveControlMode())
             {
                 case OperatingMode.Standard:
-                    SolveFixedSpeedTrains(draftFore, draftAft, speed, pitchPercent, hullFouling, propellerFactor, wakeAdjustment, out power, totalResistance, numberOfPropellers, out rpm, operatingPoints);
+                    SolveFixedSpeedTrains(draught, trim, speed, pitchPercent, waterTemperature, propellerFouling, hullFouling, out power, totalResistance, numberOfPropellers, out rpm, operatingPoints);
                     return;
                 case OperatingMode.Alternative:
-                    SolveVariableSpeedTrains(draftFore, draftAft, resistanceFactor, speed, hullFouling, propellerFactor, wakeAdjustment, out power, totalResistance, out rpm, operatingPoints);
+                    SolveVariableSpeedTrains(draught, trim, metacentricHeight, speed, waterTemperature, propellerFouling, hullFouling, out power, totalResistance, out rpm, operatingPoints);
                     return;
                 case OperatingMode.Extended:
-                    CalculatePropulsion(draftFore, draftAft, resistanceFactor, speed, hullFouling, propellerFactor, wakeAdjustment, out power, totalResistance, out rpm, operatingPoints);
+                    CalculatePropulsion(draught, trim, metacentricHeight, speed, waterTemperature, propellerFouling, hullFouling, out power, totalResistance, out rpm, operatingPoints);
                     return;
                 default:
                     // Any mode other than the three handled ones is treated as a configuration
@@ -421,7 +422,7 @@ namespace Routing
             }
         }
 
-        private void SolveFixedSpeedTrains(double draftFore, double draftAft, double speed, double? pitchPercent, double hullFouling, double propellerFactor, double wakeAdjustment, out double power, double totalResistance, int numberOfPropellers, out double rpm, OperatingPointCollection operatingPoints) 
+        private void SolveFixedSpeedTrains(double draught, double trim, double speed, double? pitchPercent, double waterTemperature, double propellerFouling, double hullFouling, out double power, double totalResistance, int numberOfPropellers, out double rpm, OperatingPointCollection operatingPoints) 
         {
             double resistancePerPropeller = totalResistance / numberOfPropellers;
             power = 0;
@@ -458,13 +459,13 @@ namespace Routing
                         curveTheSame == false)
                     {
                         double thrustDeduction = ApplyMarginCorrection(
-                            draftFore, speed, p.Diameter, true);
+                            draught, speed, p.Diameter, true);
                         // Thrust deduction means the propeller must deliver more than the hull
                         // resistance it overcomes. For example, 100 kN per propeller with a
                         // deduction of 0.2 requires 100 / 0.8 = 125 kN of thrust.
                         double requiredThrust = resistancePerPropeller / (1 - thrustDeduction);
                         double wakeFraction = ComputeWakeFraction(
-                            draftFore, draftAft, speed, hullFouling, p.Diameter, wakeAdjustment, true, true, true);
+                            draught, trim, speed, waterTemperature, p.Diameter, hullFouling, true, true, true);
                         double advanceSpeed = speed * (1 - wakeFraction);
                         double advanceRatio, pitchRatio;
                         p.SolveOperatingPoint(
@@ -472,7 +473,7 @@ namespace Routing
                             advanceSpeed,
                             SeawaterDensity,
                             pitchPercent,
-                            propellerFactor,
+                            propellerFouling,
                             train.CombinatorCurve,
                             out advanceRatio,
                             out rpm,
@@ -487,12 +488,12 @@ namespace Routing
                             advanceRatio,
                             0,
                             thrustLoadingCoefficient,
-                            propellerFactor);
+                            propellerFouling);
                         // Hull efficiency is (1 - t) / (1 - w). For example, t = 0.2 and w = 0.3
                         // give 0.8 / 0.7 ≈ 1.143.
                         double hullEfficiency = (1 - thrustDeduction) / (1 - wakeFraction);
                         double relativeEfficiency = ComputeEfficiency(
-                            draftFore, draftAft, speed, pitchRatio, p.ExpandedBladeAreaRatio, true);
+                            draught, trim, speed, pitchRatio, p.ExpandedBladeAreaRatio, true);
                         double propulsiveEfficiency = hullEfficiency * relativeEfficiency * efficiency *
                                                       ShaftingEfficiency;
                         // Effective power is resistance times speed. Dividing by the total
@@ -533,13 +534,13 @@ namespace Routing
             }
         }
 
-        private void SolveVariableSpeedTrains(double draftFore, double draftAft, double resistanceFactor, double speed, double hullFouling, double propellerFactor, double wakeAdjustment, out double power, double totalResistance, out double rpm, OperatingPointCollection operatingPoints)
+        private void SolveVariableSpeedTrains(double draught, double trim, double metacentricHeight, double speed, double waterTemperature, double propellerFouling, double hullFouling, out double power, double totalResistance, out double rpm, OperatingPointCollection operatingPoints)
         {
             CalculationState savedState = SaveState();
 
             // ComputeTotalThrust reads its condition from instance state, so the state is set here
             // for the solver. The caller's state is saved first and restored afterwards.
-            RestoreState(draftFore, draftAft, resistanceFactor, speed, hullFouling, wakeAdjustment, propellerFactor);
+            RestoreState(draught, trim, metacentricHeight, speed, waterTemperature, hullFouling, propellerFouling);
 
             // The lever range comes from the first and last entries of the first train's
             // combinator curve. That curve must exist and be non-empty.
@@ -594,18 +595,18 @@ namespace Routing
                     // forces a new calculation.
                     if (prop.CompareSettings(previousPropeller) != 0 || Math.Abs(pitchRatio - previousPitchRatio) > double.Epsilon)
                     {
-                        double wakeFraction = ComputeWakeFraction(draftFore, draftAft, speed, hullFouling, prop.Diameter, wakeAdjustment, true, true, true);
+                        double wakeFraction = ComputeWakeFraction(draught, trim, speed, waterTemperature, prop.Diameter, hullFouling, true, true, true);
                         // Advance ratio is J = Va / (n * D), with n = rpm / 60. For example, Va =
                         // 6 m/s, 120 rpm and D = 6 m give J = 6 * 60 / 720 = 0.5.
                         double advanceRatio = speed * (1 - wakeFraction) * 60 / (rpm * prop.Diameter);
-                        double thrustCoefficient = prop.GetThrustCoefficient(pitchRatio, advanceRatio, propellerFactor);
-                        double thrustDeduction = ApplyMarginCorrection(draftFore, speed, prop.Diameter, true);
+                        double thrustCoefficient = prop.GetThrustCoefficient(pitchRatio, advanceRatio, propellerFouling);
+                        double thrustDeduction = ApplyMarginCorrection(draught, speed, prop.Diameter, true);
                         // Thrust is KT * rho * n² * D⁴. It is reduced by (1 - t), so
                         // effectiveThrust is the part that overcomes hull resistance.
                         double effectiveThrust = thrustCoefficient * SeawaterDensity * rpm * rpm * prop.Diameter * prop.Diameter * prop.Diameter * prop.Diameter / 3600 * (1 - thrustDeduction);
                         double hullEfficiency = (1 - thrustDeduction) / (1 - wakeFraction);
-                        double relativeEfficiency = ComputeEfficiency(draftFore, draftAft, speed, pitchRatio, prop.ExpandedBladeAreaRatio, true);
-                        double efficiency = prop.ComputeEfficiency(pitchRatio, advanceRatio, 0, thrustCoefficient, propellerFactor);
+                        double relativeEfficiency = ComputeEfficiency(draught, trim, speed, pitchRatio, prop.ExpandedBladeAreaRatio, true);
+                        double efficiency = prop.ComputeEfficiency(pitchRatio, advanceRatio, 0, thrustCoefficient, propellerFouling);
                         double propulsiveEfficiency = hullEfficiency * relativeEfficiency * efficiency * ShaftingEfficiency;
                         propellerPower = effectiveThrust * speed / propulsiveEfficiency;
                         if (propellerPower < 0)
