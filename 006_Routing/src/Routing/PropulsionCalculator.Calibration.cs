@@ -10,7 +10,7 @@ namespace Routing
         /// power and rpm at the given conditions. The method throws PropulsionModuleException on an
         /// invalid start, a wake fraction of 1 or more, a NaN power, or non-convergence.
         /// </summary>
-        public void SolvePropulsion(double draught,double trim,double waterDepth,double speed,double power,double rpm,double?pitchPercent,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double heading,double airTemperature,double channelWidth,out double torqueCorrection,out double resistanceCorrection)
+        public void SolvePropulsion(double draught,double trim,double metacentricHeight,double speed,double power,double rpm,double?pitchPercent,double waterTemperature,double airTemperature,double airPressure,double waveHeight,int waveDirection,double windSpeed,double windDirection,double waterDepth,out double torqueCorrection,out double resistanceCorrection)
         {
             torqueCorrection=0;
             resistanceCorrection=0;
@@ -27,10 +27,10 @@ namespace Routing
             // The resistance target is computed once with zero resistance correction and stays
             // fixed across iterations. A negative value is treated as an invalid operating
             // condition.
-            double requiredResistance=CalculateTotalResistance(draught,trim,waterDepth,speed,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,channelWidth,0);
+            double requiredResistance=CalculateTotalResistance(draught,trim,metacentricHeight,speed,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,waterDepth,0);
             if(requiredResistance<0)
             {
-                throw new PropulsionModuleException(ResourceStrings.GetString(393875)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,heading,airTemperature,channelWidth,null,null));
+                throw new PropulsionModuleException(ResourceStrings.GetString(393875)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,windSpeed,windDirection,waterDepth,null,null));
             }
             double relaxation=GoldenRatioConjugate;
             int iteration=0;
@@ -48,7 +48,7 @@ namespace Routing
                         // while thrust 400 and resistance 100 give 300 > 250 and are rejected.
                         if(Math.Abs(difference)>.5*(Math.Abs(thrust)+Math.Abs(requiredResistance)))
                         {
-                            throw new PropulsionModuleException(string.Format(ResourceStrings.GetString(394043),FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,heading,airTemperature,channelWidth,null,null),100.0));
+                            throw new PropulsionModuleException(string.Format(ResourceStrings.GetString(394043),FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,windSpeed,windDirection,waterDepth,null,null),100.0));
                         }
                     }
                 // Turns the thrust surplus into a resistance-coefficient correction by dividing by
@@ -85,10 +85,10 @@ namespace Routing
                 torqueCorrection=relaxation*torqueCorrection+(1-relaxation)*previousTorqueCorrection;
                 double powerDeviation;
                 {
-                    CalculateOperatingPoint(draught,trim,waterDepth,speed,pitchPercent,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,channelWidth,torqueCorrection,resistanceCorrection,out double computedPower,out double computedRpm);
+                    CalculateOperatingPoint(draught,trim,metacentricHeight,speed,pitchPercent,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,waterDepth,torqueCorrection,resistanceCorrection,out double computedPower,out double computedRpm);
                     if(double.IsNaN(computedPower))
                     {
-                        throw new PropulsionModuleException(ResourceStrings.GetString(394509)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,heading,airTemperature,channelWidth,torqueCorrection,resistanceCorrection));
+                        throw new PropulsionModuleException(ResourceStrings.GetString(394509)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,windSpeed,windDirection,waterDepth,torqueCorrection,resistanceCorrection));
                     }
                     {
                         double resistanceChange=Math.Abs(resistanceCorrection-previousResistanceCorrection);
@@ -127,7 +127,7 @@ namespace Routing
             // the limit here when every allowed pass ran without converging.
             if(iteration>=DefaultPercent)
             {
-                throw new PropulsionModuleException(ResourceStrings.GetString(394783)+iteration.ToString()+ResourceStrings.GetString(394906)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,heading,airTemperature,channelWidth,torqueCorrection,resistanceCorrection));
+                throw new PropulsionModuleException(ResourceStrings.GetString(394783)+iteration.ToString()+ResourceStrings.GetString(394906)+FormatArguments(draught,trim,speed,power,rpm,pitchPercent,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,windSpeed,windDirection,waterDepth,torqueCorrection,resistanceCorrection));
             }
         }
         /// <summary>
@@ -242,26 +242,26 @@ namespace Routing
             // minus the uncorrected one.
             return ComputeResistance(draught,trim,speed,waterTemperature,resistanceCorrection,true,true)-baseResistance;
         }
-        public double PowerDifference(double draught,double trim,double waterDepth,double speed,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double heading,double airTemperature,double channelWidth,double torqueCorrection,double resistanceCorrection)
+        public double PowerDifference(double draught,double trim,double metacentricHeight,double speed,double waterTemperature,double airTemperature,double airPressure,double waveHeight,int waveDirection,double windSpeed,double windDirection,double waterDepth,double torqueCorrection,double resistanceCorrection)
         {
             // This is a baseline run with both corrections at zero. The difference from the
             // corrected run isolates the power effect of the corrections alone.
-            CalculateOperatingPoint(draught,trim,waterDepth,speed,null,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,channelWidth,0,0,out double basePower,out double computedRpm);
-            CalculateOperatingPoint(draught,trim,waterDepth,speed,null,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,channelWidth,torqueCorrection,resistanceCorrection,out double correctedPower,out computedRpm);
+            CalculateOperatingPoint(draught,trim,metacentricHeight,speed,null,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,waterDepth,0,0,out double basePower,out double computedRpm);
+            CalculateOperatingPoint(draught,trim,metacentricHeight,speed,null,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,waterDepth,torqueCorrection,resistanceCorrection,out double correctedPower,out computedRpm);
             return correctedPower-basePower;
         }
-        public double EvaluateDifference(double draught,double trim,double waterDepth,double power,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double heading,double airTemperature,double channelWidth,double torqueCorrection,double resistanceCorrection)
+        public double EvaluateDifference(double draught,double trim,double metacentricHeight,double power,double waterTemperature,double airTemperature,double airPressure,double waveHeight,int waveDirection,double windSpeed,double windDirection,double waterDepth,double torqueCorrection,double resistanceCorrection)
         {
-            double baseValue=SolveSpeedFromPower(draught,trim,waterDepth,power,null,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,null,null,channelWidth,0,0,null);
-            return SolveSpeedFromPower(draught,trim,waterDepth,power,null,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,0,0,null,heading,airTemperature,null,null,channelWidth,torqueCorrection,resistanceCorrection,baseValue)-baseValue;
+            double baseValue=SolveSpeedFromPower(draught,trim,metacentricHeight,power,null,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,null,null,waterDepth,0,0,null);
+            return SolveSpeedFromPower(draught,trim,metacentricHeight,power,null,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,0,0,null,windSpeed,windDirection,null,null,waterDepth,torqueCorrection,resistanceCorrection,baseValue)-baseValue;
         }
-        public double EvaluateCrossDifference(double draught,double trim,double waterDepth,double power,double waterTemperature,double windSpeed,double windDirection,double waveHeight,int waveDirection,double swellHeight,int swellDirection,double heading,double airTemperature,double channelWidth,double torqueCorrection,double resistanceCorrection)
+        public double EvaluateCrossDifference(double draught,double trim,double metacentricHeight,double power,double waterTemperature,double airTemperature,double airPressure,double waveHeight,int waveDirection,double swellHeight,int swellDirection,double windSpeed,double windDirection,double waterDepth,double torqueCorrection,double resistanceCorrection)
         {
-            // This reference speed is solved with waves, swell, heading and air temperature all
-            // zeroed but the corrections kept. The result is therefore the speed effect of the sea
-            // state and its related inputs, not of the corrections.
-            double calmValue=SolveSpeedFromPower(draught,trim,waterDepth,power,null,waterTemperature,windSpeed,windDirection,0,0,null,0,0,null,0,0,null,null,channelWidth,torqueCorrection,resistanceCorrection,null);
-            return SolveSpeedFromPower(draught,trim,waterDepth,power,null,waterTemperature,windSpeed,windDirection,waveHeight,waveDirection,null,swellHeight,swellDirection,null,heading,airTemperature,null,null,channelWidth,torqueCorrection,resistanceCorrection,calmValue)-calmValue;
+            // This reference speed is solved with waves, swell and the relative wind all zeroed but
+            // the corrections kept. The result is therefore the speed effect of the sea state and
+            // the wind, not of the corrections.
+            double calmValue=SolveSpeedFromPower(draught,trim,metacentricHeight,power,null,waterTemperature,airTemperature,airPressure,0,0,null,0,0,null,0,0,null,null,waterDepth,torqueCorrection,resistanceCorrection,null);
+            return SolveSpeedFromPower(draught,trim,metacentricHeight,power,null,waterTemperature,airTemperature,airPressure,waveHeight,waveDirection,null,swellHeight,swellDirection,null,windSpeed,windDirection,null,null,waterDepth,torqueCorrection,resistanceCorrection,calmValue)-calmValue;
         }
         public double GetHullCoefficient(DateTime date)
         {

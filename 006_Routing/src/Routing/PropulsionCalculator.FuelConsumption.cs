@@ -123,9 +123,9 @@ namespace Routing {
                                              ,ValueOrOneIfZero(foulingFactor),powerFactor??0,(int)Math.Round(mode??0),ValueOrGivenFallback(windSpeed,0) 
                                              ,ValueOrZeroDouble(waveHeight),ValueOrThousand(waterDepth),out speedPercent,out speedPercentFirstCorrection,out speedPercentBothCorrections,out fuelPercent,out fuelPercentFirstCorrection,out fuelPercentBothCorrections);
         }
-        public void CalculateCoreValues(double draught,double trim,double densityRatio,double power,
-                                                      double speed, double heading, double? propellerSetting,double airTemperature, double seaTemperature,double foulingFactor,double powerFactor ,int mode ,double windSpeed, 
-                                                      double waveHeight,  double waterDepth, out double? speedPercent,
+        public void CalculateCoreValues(double draught,double trim,double metacentricHeight,double speed,
+                                                      double power, double rpm, double? pitchPercent,double waterTemperature, double airTemperature,double airPressure,double waveHeight ,int waveDirection ,double windSpeed, 
+                                                      double windDirection,  double waterDepth, out double? speedPercent,
                                                       out double? speedPercentFirstCorrection, out double? speedPercentBothCorrections, out double? fuelPercent,out double? fuelPercentFirstCorrection,out double? fuelPercentBothCorrections
                                                   ) { 
             double totalMcr=0;
@@ -143,19 +143,19 @@ namespace Routing {
             }
             // The analysis runs when no propeller passes the type filter, or when one does and a
             // propeller setting was supplied. In any other case all six outputs are null.
-            if (!propellerFlag || (propellerFlag && propellerSetting!=null)) {  
-                double firstCorrection, secondCorrection;
-                SolvePropulsion(draught, trim, densityRatio, power, speed, heading, propellerSetting, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, windSpeed, waveHeight, waterDepth, out firstCorrection, out secondCorrection);
-                double referenceSpeed, referenceDraught,  referencePower, referenceFirstAllowance, referenceSecondAllowance;
-                // This overwrites trim, densityRatio, temperatures, fouling, powerFactor, mode and
-                // waterDepth with reference values. Every call below therefore uses reference
-                // conditions. windSpeed and waveHeight still carry the present inputs.
-                CalculateReferenceValues(out referenceSpeed, out referenceDraught, out trim, out densityRatio, out referencePower, out airTemperature, out seaTemperature, out foulingFactor, out powerFactor, out mode, out referenceFirstAllowance, out referenceSecondAllowance, out waterDepth);
+            if (!propellerFlag || (propellerFlag && pitchPercent!=null)) {  
+                double torqueCorrection, resistanceCorrection;
+                SolvePropulsion(draught, trim, metacentricHeight, speed, power, rpm, pitchPercent, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, windSpeed, windDirection, waterDepth, out torqueCorrection, out resistanceCorrection);
+                double referenceSpeed, referenceDraught,  referencePower, referenceTrueWindSpeed, referenceTrueWindDirection;
+                // This overwrites trim, metacentricHeight, temperatures, air pressure, waveHeight,
+                // waveDirection and waterDepth with reference values. Every call below therefore uses
+                // reference conditions. windSpeed and windDirection still carry the present inputs.
+                CalculateReferenceValues(out referenceSpeed, out referenceDraught, out trim, out metacentricHeight, out referencePower, out waterTemperature, out airTemperature, out airPressure, out waveHeight, out waveDirection, out referenceTrueWindSpeed, out referenceTrueWindDirection, out waterDepth);
                 // Reference run hours are computed once and reused by all three fuel ratios below.
                 var referenceRunHours = CalculateRunHours(referencePower);
-                // First pass. Only the second correction is applied, together with the reference
-                // allowances.
-                var estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, densityRatio, referencePower, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, referenceFirstAllowance, referenceSecondAllowance, waterDepth, 0, secondCorrection, null);
+                // First pass. Only the resistance correction is applied, together with the reference
+                // true wind.
+                var estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, metacentricHeight, referencePower, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, referenceTrueWindSpeed, referenceTrueWindDirection, waterDepth, 0, resistanceCorrection, null);
                 // Ratio to reference speed as a percentage. For example, 13.5 against 15 gives 90.
                 speedPercent = estimatedSpeed / referenceSpeed * 100;
                 var errors = new List<System.Exception>();
@@ -165,7 +165,7 @@ namespace Routing {
                 // pass's correction.
                 if (estimatedSpeed < referenceSpeed) {
                     try { 
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, estimatedSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, 0, 0,out operatingPower,out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, estimatedSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, 0, 0,out operatingPower,out operatingLoad);
                         fuelPercent = CalculateRunHours(referencePower) / CalculateRunHours(operatingPower) * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
@@ -173,20 +173,20 @@ namespace Routing {
                     }
                 } else {
                     try { 
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, referenceSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, 0, secondCorrection,out operatingPower,out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, referenceSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, 0, resistanceCorrection,out operatingPower,out operatingLoad);
                         fuelPercent = CalculateRunHours(operatingPower) / referenceRunHours * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
                         fuelPercent = null; 
                     }
                 }
-                // Second pass. Only the first correction is applied, and the allowances are passed
-                // as null.
-                estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, densityRatio, referencePower, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, null, null, waterDepth, firstCorrection, 0, null);
+                // Second pass. Only the torque correction is applied, and the true wind is passed as
+                // null.
+                estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, metacentricHeight, referencePower, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, null, null, waterDepth, torqueCorrection, 0, null);
                 speedPercentFirstCorrection = estimatedSpeed / referenceSpeed * 100;
                 if (estimatedSpeed < referenceSpeed) {
                     try {
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, estimatedSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, 0, 0, out operatingPower, out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, estimatedSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, 0, 0, out operatingPower, out operatingLoad);
                         fuelPercentFirstCorrection = referenceRunHours / CalculateRunHours(operatingPower) * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
@@ -194,7 +194,7 @@ namespace Routing {
                     }
                 } else {
                     try {
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, referenceSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, firstCorrection, 0, out operatingPower, out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, referenceSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, torqueCorrection, 0, out operatingPower, out operatingLoad);
                         fuelPercentFirstCorrection = CalculateRunHours(operatingPower) / referenceRunHours * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
@@ -202,11 +202,11 @@ namespace Routing {
                     }
                 }
                 // Third pass. Both corrections are applied together.
-                estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, densityRatio, referencePower, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, null, null, waterDepth, firstCorrection, secondCorrection, null);
+                estimatedSpeed = SolveSpeedFromPower(referenceDraught, trim, metacentricHeight, referencePower, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, null, null, waterDepth, torqueCorrection, resistanceCorrection, null);
                 speedPercentBothCorrections = estimatedSpeed / referenceSpeed * 100;
                 if (estimatedSpeed < referenceSpeed) {
                     try {
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, estimatedSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, 0, 0, out operatingPower, out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, estimatedSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, 0, 0, out operatingPower, out operatingLoad);
                         fuelPercentBothCorrections = referenceRunHours / CalculateRunHours(operatingPower) * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
@@ -214,7 +214,7 @@ namespace Routing {
                     }
                 } else {
                     try {
-                        CalculateOperatingPoint(referenceDraught, trim, densityRatio, referenceSpeed, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, windSpeed, waveHeight, waterDepth, firstCorrection, secondCorrection, out operatingPower, out operatingLoad);
+                        CalculateOperatingPoint(referenceDraught, trim, metacentricHeight, referenceSpeed, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, windSpeed, windDirection, waterDepth, torqueCorrection, resistanceCorrection, out operatingPower, out operatingLoad);
                         fuelPercentBothCorrections = CalculateRunHours(operatingPower) / referenceRunHours * 100;
                     } catch (System.Exception exception) { 
                         errors.Add(exception);
@@ -230,10 +230,10 @@ namespace Routing {
                 fuelPercentBothCorrections = null;
             }
         }
-        public void CalculateReferenceValues(out double referenceSpeed, out double draught, out double trim, out double densityRatio, 
-                                                      out double power, out double airTemperature,out double seaTemperature, out double foulingFactor, 
-                                                      out double powerFactor, out int mode, out double firstAllowance, 
-                                                      out double secondAllowance, out double waterDepth) { 
+        public void CalculateReferenceValues(out double referenceSpeed, out double draught, out double trim, out double metacentricHeight, 
+                                                      out double power, out double waterTemperature,out double airTemperature, out double airPressure, 
+                                                      out double waveHeight, out int waveDirection, out double trueWindSpeed, 
+                                                      out double trueWindDirection, out double waterDepth) { 
             double totalMcr=0; 
                 foreach (var train in PP.PropulsionTrains ) { 
                     foreach (var engine in train.DieselEngine) {
@@ -248,19 +248,18 @@ namespace Routing {
                 // 10.8.
                 draught = performanceReference.PerformanceReferenceConditionSummerDraughtPercent*Hull.MidshipDraft/100;
                 trim = 0;
-                densityRatio = 1;
+                metacentricHeight = 1;
+                waterTemperature = 15;
                 airTemperature = 15;
-                seaTemperature = 15;
-                foulingFactor = 1;
-                powerFactor = 0;
-                mode = 0;
-                firstAllowance = 0;
-                secondAllowance = 0;
+                airPressure = 1;
+                waveHeight = 0;
+                waveDirection = 0;
+                trueWindSpeed = 0;
+                trueWindDirection = 0;
                 // A very large depth, so the reference condition is solved as deep water.
                 waterDepth = 9999;
-                // The reference speed comes from the same solver, with no wind, no waves and zero
-                // allowances.
-                referenceSpeed = SolveSpeedFromPower(draught, trim, densityRatio, power, null, airTemperature, seaTemperature, foulingFactor, powerFactor, mode, null, 0, 0, null, 0.0, 0.0, firstAllowance, secondAllowance, waterDepth, 0.0, 0, null);
+                // The reference speed comes from the same solver, with no wind and no waves.
+                referenceSpeed = SolveSpeedFromPower(draught, trim, metacentricHeight, power, null, waterTemperature, airTemperature, airPressure, waveHeight, waveDirection, null, 0, 0, null, 0.0, 0.0, trueWindSpeed, trueWindDirection, waterDepth, 0.0, 0, null);
         }
     }
 }
