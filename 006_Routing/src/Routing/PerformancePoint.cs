@@ -1,14 +1,14 @@
 namespace Routing
 {
     /// <summary>
-    /// Result values for one grid cell. Efficiency is stored as given and is never computed from
-    /// the two coefficients here.
+    /// Result values for one grid cell. ThrustLoading (KT/J²) is stored as given and is never
+    /// computed from the two coefficients here.
     /// </summary>
     internal class PerformancePoint
     {
         private double thrustCoefficient;
         private double torqueCoefficient;
-        private double efficiency;
+        private double thrustLoading;
 
         public double ThrustCoefficient
         {
@@ -22,10 +22,10 @@ namespace Routing
             set => torqueCoefficient = value;
         }
 
-        public double Efficiency
+        public double ThrustLoading
         {
-            get => efficiency;
-            set => efficiency = value;
+            get => thrustLoading;
+            set => thrustLoading = value;
         }
     }
 }

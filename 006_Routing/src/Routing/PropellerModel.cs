@@ -1129,19 +1129,19 @@ namespace Routing
                 int column = 1;
                 // The scan assumes the stored KT/J² falls as J rises and stops at the first column
                 // below the target, never past the last column.
-                while (TabPropCurve.Rec[pitchIndex, column].Efficiency > tableLoading && column < TabPropCurve.NoOfJValues - 1)
+                while (TabPropCurve.Rec[pitchIndex, column].ThrustLoading > tableLoading && column < TabPropCurve.NoOfJValues - 1)
                 {
                     column++;
                 }
                 int previousColumn = column - 1;
-                double advanceAtLowerPitch = Interpolation.Interpolate(TabPropCurve.Rec[pitchIndex, previousColumn].Efficiency, TabPropCurve.Rec[pitchIndex, column].Efficiency, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
+                double advanceAtLowerPitch = Interpolation.Interpolate(TabPropCurve.Rec[pitchIndex, previousColumn].ThrustLoading, TabPropCurve.Rec[pitchIndex, column].ThrustLoading, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
                 column = 1;
-                while (TabPropCurve.Rec[nextPitchIndex, column].Efficiency > tableLoading && column < TabPropCurve.NoOfJValues - 1)
+                while (TabPropCurve.Rec[nextPitchIndex, column].ThrustLoading > tableLoading && column < TabPropCurve.NoOfJValues - 1)
                 {
                     column++;
                 }
                 previousColumn = column - 1;
-                double advanceAtUpperPitch = Interpolation.Interpolate(TabPropCurve.Rec[nextPitchIndex, previousColumn].Efficiency, TabPropCurve.Rec[nextPitchIndex, column].Efficiency, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
+                double advanceAtUpperPitch = Interpolation.Interpolate(TabPropCurve.Rec[nextPitchIndex, previousColumn].ThrustLoading, TabPropCurve.Rec[nextPitchIndex, column].ThrustLoading, tableLoading, TabPropCurve.JStep * (double)previousColumn, TabPropCurve.JStep * (double)column);
                 double lowerPitchRatio = TabPropCurve.PDRMin + TabPropCurve.PDRStep * (double)pitchIndex;
                 double upperPitchRatio = lowerPitchRatio + TabPropCurve.PDRStep;
                 advanceRatio = Interpolation.Interpolate(lowerPitchRatio, upperPitchRatio, pitchDiameterRatio, advanceAtLowerPitch, advanceAtUpperPitch);
@@ -1195,13 +1195,13 @@ namespace Routing
                     {
                         ThrustCoefficient = kT,
                         TorqueCoefficient = kQ,
-                        Efficiency = kT / (advanceRatio * advanceRatio)
+                        ThrustLoading = kT / (advanceRatio * advanceRatio)
                     };
                     // At J = 0 the loading is infinite. It is stored as the largest double so the
                     // scans in SolveAdvanceFromThrust still compare it as very large.
-                    if (double.IsInfinity(TabPropCurve.Rec[i, j].Efficiency))
+                    if (double.IsInfinity(TabPropCurve.Rec[i, j].ThrustLoading))
                     {
-                        TabPropCurve.Rec[i, j].Efficiency = double.MaxValue;
+                        TabPropCurve.Rec[i, j].ThrustLoading = double.MaxValue;
                     }
                 }
             }
