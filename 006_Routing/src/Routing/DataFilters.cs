@@ -354,10 +354,10 @@ namespace Routing
         /// callers that were already built until they are rebuilt.
         /// </summary>
         double ComputeWakeFraction(double T, double Trim, double U, double TEWA, double DP, double CF_Fouling, bool MTCorr, bool FSCorr, bool throwExceptionIfAnswerIsOver1 = true);
-        void ComputeWaveSpectrum(double parameter1, double parameter2, double parameter3, double parameter4, double parameter5, double parameter6, double parameter7, double parameter8, double parameter9, double parameter10, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        void SimulateShortRun(double speed, double heading, double draught, double trim, double waveHeight, double wavePeriod, double waveDirection, double swellHeight, double swellPeriod, double swellDirection, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        void SimulateLongRun(double speed, double heading, double draught, double trim, double waveHeight, double wavePeriod, double waveDirection, double swellHeight, double swellPeriod, double swellDirection, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
-        double ApplyMarginCorrection(double speed, double draught, double displacement, bool applyCorrection);
+        void ComputeWaveSpectrum(double draught, double trim, double metacentricHeight, double speed, double waveHeight, double waveDirection, double wavePeriod, double swellHeight, double swellDirection, double swellPeriod, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        void SimulateShortRun(double draught, double trim, double metacentricHeight, double speed, double waveHeight, double waveDirection, double wavePeriod, double swellHeight, double swellDirection, double swellPeriod, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        void SimulateLongRun(double draught, double trim, double metacentricHeight, double speed, double waveHeight, double waveDirection, double wavePeriod, double swellHeight, double swellDirection, double swellPeriod, double? duration, double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics);
+        double ApplyMarginCorrection(double draught, double speed, double propellerDiameter, bool applyCorrection);
         double CalculateRunHours(double power);
         double CalculateFuelConsumption(double power);
         double CalculateRunHours(double power, double additionalRate);

@@ -28,7 +28,7 @@ namespace Routing
 
             internal PropellerPair<PropellerModel, double> PairWithPitchRatio(PropellerModel propeller) { return new PropellerPair<PropellerModel, double>(propeller, ComputePitchRatio(propeller)); }
 
-            internal PropellerPair<PropellerModel, double> PairWithDiameterRatio(PropellerModel propeller) { return PairWithPitchRatio(propeller); }
+            internal PropellerPair<PropellerModel, double> PairWithPitchRatioForThrust(PropellerModel propeller) { return PairWithPitchRatio(propeller); }
 
             /// <summary>
             /// True once any propeller is of another type than the default (fixed) one, so its

@@ -3,38 +3,38 @@ using System.Collections.Generic;
 using System.Linq;
 namespace Routing {
     internal partial class PropulsionCalculator : IVesselModel {
-        public void SimulateShortRun(double speed, double heading, double draught, double trim, 
-                                                  double waveHeight, double wavePeriod, double waveDirection, double swellHeight, 
-                                                  double swellPeriod, double swellDirection, double? duration, 
+        public void SimulateShortRun(double draught, double trim, double metacentricHeight, double speed, 
+                                                  double waveHeight, double waveDirection, double wavePeriod, double swellHeight, 
+                                                  double swellDirection, double swellPeriod, double? duration, 
                                                   double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics) { 
             // Defaults are a duration of 1 and a level of 0.5, evaluated as the short-run heading
             // case.
-            statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars                                           ,speed,heading,draught,trim
-                                                     ,waveHeight,wavePeriod,waveDirection,swellHeight,swellPeriod,swellDirection,duration ?? 1,level ?? 0.5,offsets
+            statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars                                           ,draught,trim,metacentricHeight,speed
+                                                     ,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod,duration ?? 1,level ?? 0.5,offsets
                                                      ,CumulativeTables.HeadingCase.Medium);
         } 
-        public void SimulateLongRun(double speed, double heading, double draught, double trim, 
-                                                      double waveHeight, double wavePeriod, double waveDirection, double swellHeight, 
-                                                      double swellPeriod, double swellDirection, double? duration, 
+        public void SimulateLongRun(double draught, double trim, double metacentricHeight, double speed, 
+                                                      double waveHeight, double waveDirection, double wavePeriod, double swellHeight, 
+                                                      double swellDirection, double swellPeriod, double? duration, 
                                                       double? level, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics) { 
                 // Defaults are a duration of 3600 and the default summer draught factor as level,
                 // evaluated as the long-run heading case.
-                statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars,speed,heading,draught,trim
-                                                         ,waveHeight,wavePeriod,waveDirection,swellHeight,swellPeriod,swellDirection,duration ?? 3600,level ?? DefaultSummerDraughtFactor,offsets
+                statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars,draught,trim,metacentricHeight,speed
+                                                         ,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod,duration ?? 3600,level ?? DefaultSummerDraughtFactor,offsets
                                                          ,CumulativeTables.HeadingCase.High);
         }
-        public double ApplyMarginCorrection(double speed, double draught, double displacement, bool applyCorrection) {
-            var wakeFraction = Hull.GetWakeFraction(speed, displacement);
+        public double ApplyMarginCorrection(double draught, double speed, double propellerDiameter, bool applyCorrection) {
+            var thrustDeduction = Hull.GetWakeFraction(draught, propellerDiameter);
             // The correction is applied only when requested and MT has points. Otherwise the hull
-            // wake fraction is returned unchanged.
+            // thrust deduction is returned unchanged.
             if (applyCorrection && MT.Points != null) {
                 var correction = new ReferenceCorrection();
-                // The uncorrected wake fraction becomes the default for the correction before it
-                // is interpolated at this speed and draught.
-                correction.ThdfDefault = wakeFraction;
-                wakeFraction = MT.InterpolateField(correction.GetThdf, speed, 0, draught);
+                // The uncorrected thrust deduction becomes the default for the correction before it
+                // is interpolated at this draught and speed.
+                correction.ThdfDefault = thrustDeduction;
+                thrustDeduction = MT.InterpolateField(correction.GetThdf, draught, 0, speed);
             }
-            return wakeFraction;
+            return thrustDeduction;
         }
         public double CalculateRunHours(double power) { 
             var calculation = new SquaredSpeedCalculation();

@@ -62,7 +62,7 @@ namespace Routing
             int n = 0;
             foreach (var value in PP.PropulsionTrains
                 .SelectMany(DelegateCache.Instance.SelectPropellersForDiameter)
-                .Select(DelegateCache.Instance.PairWithDiameterRatio)
+                .Select(DelegateCache.Instance.PairWithPitchRatioForThrust)
                 .Select(context.ComputeThrustCoefficient))
             {
                 sum += value;
@@ -421,9 +421,9 @@ namespace Routing
             return total;
         }
 
-        public void ComputeWaveSpectrum(double parameter1, double parameter2, double parameter3, double parameter4, double parameter5, double parameter6, double parameter7, double parameter8, double parameter9, double parameter10, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics)
+        public void ComputeWaveSpectrum(double draught, double trim, double metacentricHeight, double speed, double waveHeight, double waveDirection, double wavePeriod, double swellHeight, double swellDirection, double swellPeriod, double? duration, double? timeStep, CumulativeTables.MotionOffset[] offsets, out CumulativeTables.MotionStatistics[] statistics)
         {
-            statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars, parameter1, parameter2, parameter3, parameter4, parameter5, parameter6, parameter7, parameter8, parameter9, parameter10,
+            statistics = Wave.ComputeMotions(Hull.LengthBetweenPerpendiculars, draught, trim, metacentricHeight, speed, waveHeight, waveDirection, wavePeriod, swellHeight, swellDirection, swellPeriod,
                 duration ?? 3600, timeStep ?? SmallTolerance, offsets, default(CumulativeTables.HeadingCase));
         }
     }
