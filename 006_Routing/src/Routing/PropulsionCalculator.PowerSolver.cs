@@ -182,36 +182,36 @@ namespace Routing
         {
             get
             {
-                if (!ratedThrust.HasValue)
+                if (!minimumSpeed.HasValue)
                     UpdateTotals();
-                return ratedThrust ?? double.NaN;
+                return minimumSpeed ?? double.NaN;
             }
         }
         public double TrainPower
         {
             get
             {
-                if (!ratedRpm.HasValue)
+                if (!mcrSpeed.HasValue)
                     UpdateTotals();
-                return ratedRpm ?? double.NaN;
+                return mcrSpeed ?? double.NaN;
             }
         }
         public double CombinatorThreshold
         {
             get
             {
-                if (!combinatorThreshold.HasValue)
+                if (!minRpm.HasValue)
                     UpdateTotals();
-                return combinatorThreshold ?? double.NaN;
+                return minRpm ?? double.NaN;
             }
         }
         public double CombinatorLoad
         {
             get
             {
-                if (!OptionalRpmCap.HasValue)
+                if (!maxRpm.HasValue)
                     UpdateTotals();
-                return OptionalRpmCap ?? double.NaN;
+                return maxRpm ?? double.NaN;
             }
         }
 
@@ -226,7 +226,7 @@ namespace Routing
         }
 
         /// <summary>
-        /// The steps run in order: engine sums, then revolutions at the summed rating, then either
+        /// The steps run in order: engine sums, then the speed at the summed rating, then either
         /// the solved branch or the combinator branch. Each later step reads results the earlier
         /// ones stored.
         /// </summary>
@@ -287,14 +287,14 @@ namespace Routing
 
                 try
                 {
-                    // The revolutions are solved at the summed MCR under design weather, and every
-                    // later step depends on them.
-                    double revolutions = SolveSpeedFromPower(
+                    // The speed is solved at the summed MCR under design weather, and every later
+                    // step depends on it.
+                    double speed = SolveSpeedFromPower(
                         Hull.BulbDraft, 0.0, 1.0, mcrSum.Value, null,
                         weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0,
                         null, 0.0, 0.0, weather.VWABS, weather.BETWT, 9999.0, 0.0, 0.0, null);
 
-                    ratedRpm = revolutions;
+                    mcrSpeed = speed;
                 }
                 catch (Exception ex)
                 {
@@ -312,34 +312,34 @@ namespace Routing
                     try
                     {
                         CalculateOperatingPoint(
-                            Hull.BulbDraft, 0.0, 1.0, ratedRpm.Value, null,
+                            Hull.BulbDraft, 0.0, 1.0, mcrSpeed.Value, null,
                             weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
-                            null, weather.VWABS - ratedRpm.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            null, weather.VWABS - mcrSpeed.Value, weather.BETWT, 9999.0, 0.0, 0.0,
                             out firstResult, out secondResult);
 
-                        OptionalRpmCap = secondResult;
+                        maxRpm = secondResult;
                     }
                     catch (Exception ex)
                     {
                         throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393374) + ex.Message);
                     }
 
-                    // The threshold is 20% of the value just stored. For example, 8000 gives 1600.
-                    combinatorThreshold = OptionalRpmCap * 0.2;
-                    // The power at a near-zero speed must already lie below the threshold, or no
-                    // crossing exists in [0, ratedRpm] and the value falls back to 0.
-                    if (CalculateRequiredPower(0.001) < combinatorThreshold)
+                    // The minimum rpm is 20% of the maximum rpm just stored. For example, 100 gives 20.
+                    minRpm = maxRpm * 0.2;
+                    // The rpm at a near-zero speed must already lie below the minimum rpm, or no
+                    // crossing exists in [0, mcrSpeed] and the value falls back to 0.
+                    if (CalculateRpmAtSpeed(0.001) < minRpm)
                     {
                         try
                         {
                             SolverBase solver =
-                                new BrentSolverWithValues(new Transform(CalculateRequiredPower),
+                                new BrentSolverWithValues(new Transform(CalculateRpmAtSpeed),
                                     5000, 0.001);
 
-                            ratedThrust = solver.SolveForTarget(
+                            minimumSpeed = solver.SolveForTarget(
                                 0.0,
-                                ratedRpm.Value,
-                                combinatorThreshold.Value, true);
+                                mcrSpeed.Value,
+                                minRpm.Value, true);
                         }
                         catch (Exception ex)
                         {
@@ -348,7 +348,7 @@ namespace Routing
                     }
                     else
                     {
-                        ratedThrust = 0.0d;
+                        minimumSpeed = 0.0d;
                     }
                     #endregion
 
@@ -356,9 +356,9 @@ namespace Routing
                     {
                         double reducedRating;
                         CalculateOperatingPoint(
-                            Hull.BulbDraft, 0.0, 1.0, ratedThrust.Value, null,
+                            Hull.BulbDraft, 0.0, 1.0, minimumSpeed.Value, null,
                             weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
-                            null, weather.VWABS - ratedThrust.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            null, weather.VWABS - minimumSpeed.Value, weather.BETWT, 9999.0, 0.0, 0.0,
                             out reducedRating, out firstResult);
                         // This step can only raise minContinuousRatingSum, never lower it.
                         if (reducedRating > minContinuousRatingSum)
@@ -389,9 +389,9 @@ namespace Routing
                         }
                         // The per-train settings and loads are averaged. With no trains, count is
                         // 0 and both averages become NaN.
-                        combinatorThreshold = thresholdSum / count;
-                        OptionalRpmCap = loadSum / count;
-                        ratedThrust = 0.0d;
+                        minRpm = thresholdSum / count;
+                        maxRpm = loadSum / count;
+                        minimumSpeed = 0.0d;
                     }
                     catch (Exception ex)
                     {
@@ -407,24 +407,24 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the power at the given speed under service weather, with no wind.
+        /// Returns the rpm at the given speed under service weather, with no wind.
         /// </summary>
-        internal double CalculateRequiredPower(double speed)
+        internal double CalculateRpmAtSpeed(double speed)
         {
-            double power = 0d, windSpeed = 0, windAngle = 0;
+            double rpm = 0d, windSpeed = 0, windAngle = 0;
             var weather = new ServiceWeather();
 
-            // Speeds of zero or below return zero power without calling the propeller model.
+            // Speeds of zero or below return zero rpm without calling the propeller model.
             if (speed > 0d)
             {
-                double thrust;
+                double power;
                 CalculateOperatingPoint(Hull.BulbDraft, 0.0, 1.0, speed, null,
                     weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
                     null, windSpeed, windAngle, 9999.0, 0.0, 0.0,
-                    out thrust, out power);
+                    out power, out rpm);
             }
 
-            return power;
+            return rpm;
         }
 
         private double EvaluateResidual(double speed)

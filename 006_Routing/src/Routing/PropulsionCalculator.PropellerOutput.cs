@@ -272,10 +272,10 @@ namespace Routing {
 					double advanceSpeed = speed * (1.0 - wake);
 					double bestEfficiency = 0.0;
 					if (train.CombinatorCurve == null) {
-						// With no combinator curve, rpm is swept in steps of 1 from RpmSweepStart
-						// up to OptionalRpmCap.
-						double candidateRpm = this.combinatorThreshold.GetValueOrDefault();
-						while (candidateRpm <= this.OptionalRpmCap) {
+						// With no combinator curve, rpm is swept in steps of 1 from minRpm up
+						// to maxRpm.
+						double candidateRpm = this.minRpm.GetValueOrDefault();
+						while (candidateRpm <= this.maxRpm) {
 							double advanceRatio = advanceSpeed / (candidateRpm / 60.0 * propeller.Diameter);
 							double openWaterEfficiency = propeller.ComputeEfficiency(propeller.Pitch * pitchFactor / propeller.Diameter, advanceRatio, propellerFouling);
 							double relativeEfficiency = ComputeEfficiency(draught, trim, speed, propeller.Pitch * pitchFactor / propeller.Diameter, propeller.ExpandedBladeAreaRatio, true);

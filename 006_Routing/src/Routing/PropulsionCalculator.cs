@@ -76,13 +76,13 @@ namespace Routing
 
         private double? mcrSum;
 
-        private double? combinatorThreshold;
+        private double? minRpm;
 
-        private double? OptionalRpmCap;
+        private double? maxRpm;
 
-        private double? ratedThrust;
+        private double? minimumSpeed;
 
-        private double? ratedRpm;
+        private double? mcrSpeed;
 
         private double? fuelRateSum;
 
