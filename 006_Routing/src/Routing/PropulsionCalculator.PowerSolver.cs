@@ -6,55 +6,55 @@ namespace Routing
 {
     internal partial class PropulsionCalculator : IVesselModel
     {
-        public double SolveSpeedForRpm(double forwardSpeed, double breadth, double draft, double? advanceLimit, double shaftPower,
-            double referenceRpm, double thrustDeduction, double wakeFraction, int bladeCount, double? rpmLimit, double pitchRatio,
-            int shaftCount, double? pitchLimit, double loadFactor, double loadFactorB, double? thrustLimit, double? torqueLimit,
-            double slipRatio, double waterDensityFactor, double density, double? initialSpeed)
+        public double SolveSpeedForRpm(double draught, double trim, double targetRpm, double? pitchPercent, double waterTemperature,
+            double airTemperature, double airPressure, double waveHeight, int waveDirection, double? wavePeriod, double swellHeight,
+            int swellDirection, double? swellPeriod, double relativeWindSpeed, double relativeWindDirection, double? trueWindSpeed, double? trueWindDirection,
+            double waterDepth, double propellerFouling, double hullFouling, double? initialSpeed)
         {
-            // A zero draft returns 0 before any field is touched, so no state needs restoring on
+            // A zero targetRpm returns 0 before any field is touched, so no state needs restoring on
             // this path.
-            if (Math.Abs(draft) < double.Epsilon)
+            if (Math.Abs(targetRpm) < double.Epsilon)
                 return 0d;
 
             // EvaluateResidual receives only a speed from the solver and reads everything else
             // from instance fields, so the caller's values are stashed here, swapped in, and
             // written back after solving.
-            double savedForwardSpeed = ForwardSpeed;
-            double savedBreadth = Breadth;
-            double? savedAdvanceLimit = OptionalAdvanceLimit;
-            double savedShaftPower = ShaftPower;
-            double savedReferenceRpm = ReferenceRpm;
-            double savedThrustDeduction = ThrustDeduction;
-            double savedWakeFraction = WakeFraction;
-            int savedBladeCount = BladeCount;
-            double? savedRpmLimit = OptionalRpmLimit;
-            double savedLoadFactor = CachedLoadFactor;
-            double savedLoadFactorB = CachedLoadFactorB;
-            double? savedThrustLimit = OptionalThrustLimit;
-            double? savedTorqueLimit = OptionalTorqueLimit;
-            double savedSlipRatio = SlipRatio;
-            double savedWaterDensityFactor = WaterDensityFactor;
-            double savedDensity = Density;
+            double savedDraught = SolverDraught;
+            double savedTrim = SolverTrim;
+            double? savedPitchPercent = SolverPitchPercent;
+            double savedWaterTemperature = SolverWaterTemperature;
+            double savedAirTemperature = SolverAirTemperature;
+            double savedAirPressure = SolverAirPressure;
+            double savedWaveHeight = SolverWaveHeight;
+            int savedWaveDirection = SolverWaveDirection;
+            double? savedWavePeriod = SolverWavePeriod;
+            double savedRelativeWindSpeed = SolverRelativeWindSpeed;
+            double savedRelativeWindDirection = SolverRelativeWindDirection;
+            double? savedTrueWindSpeed = SolverTrueWindSpeed;
+            double? savedTrueWindDirection = SolverTrueWindDirection;
+            double savedWaterDepth = SolverWaterDepth;
+            double savedPropellerFouling = SolverPropellerFouling;
+            double savedHullFouling = SolverHullFouling;
 
-            ForwardSpeed = forwardSpeed;
-            Breadth = breadth;
-            OptionalAdvanceLimit = advanceLimit;
-            ShaftPower = shaftPower;
-            ReferenceRpm = referenceRpm;
-            ThrustDeduction = thrustDeduction;
-            WakeFraction = wakeFraction;
-            BladeCount = bladeCount;
-            OptionalRpmLimit = rpmLimit;
-            PitchRatio = pitchRatio;
-            ShaftCount = shaftCount;
-            OptionalPitchLimit = pitchLimit;
-            CachedLoadFactor = loadFactor;
-            CachedLoadFactorB = loadFactorB;
-            OptionalThrustLimit = thrustLimit;
-            OptionalTorqueLimit = torqueLimit;
-            SlipRatio = slipRatio;
-            WaterDensityFactor = waterDensityFactor;
-            Density = density;
+            SolverDraught = draught;
+            SolverTrim = trim;
+            SolverPitchPercent = pitchPercent;
+            SolverWaterTemperature = waterTemperature;
+            SolverAirTemperature = airTemperature;
+            SolverAirPressure = airPressure;
+            SolverWaveHeight = waveHeight;
+            SolverWaveDirection = waveDirection;
+            SolverWavePeriod = wavePeriod;
+            SolverSwellHeight = swellHeight;
+            SolverSwellDirection = swellDirection;
+            SolverSwellPeriod = swellPeriod;
+            SolverRelativeWindSpeed = relativeWindSpeed;
+            SolverRelativeWindDirection = relativeWindDirection;
+            SolverTrueWindSpeed = trueWindSpeed;
+            SolverTrueWindDirection = trueWindDirection;
+            SolverWaterDepth = waterDepth;
+            SolverPropellerFouling = propellerFouling;
+            SolverHullFouling = hullFouling;
 
             if (!initialSpeed.HasValue)
             {
@@ -62,7 +62,7 @@ namespace Routing
                 // 0.05·√(g·L) is used. For example, L = 100 and g = 9.81 give √981 ≈ 31.3, so the
                 // guess is about 1.57.
                 if (double.IsNaN(LastRootResult))
-                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(forwardSpeed));
+                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(draught));
                 initialSpeed = LastRootResult;
             }
 
@@ -78,9 +78,9 @@ namespace Routing
             double speed;
             try
             {
-                // The solver seeks the speed at which EvaluateResidual equals the draft argument,
+                // The solver seeks the speed at which EvaluateResidual equals the targetRpm argument,
                 // searching outward from the guess inside the bracket below.
-                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, draft, true);
+                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetRpm, true);
             }
             catch (RootSolverException ex)
             {
@@ -95,46 +95,46 @@ namespace Routing
             if (speed < 0d)
                 speed = 0d;
 
-            ForwardSpeed = savedForwardSpeed;
-            Breadth = savedBreadth;
-            OptionalAdvanceLimit = savedAdvanceLimit;
-            ShaftPower = savedShaftPower;
-            ReferenceRpm = savedReferenceRpm;
-            ThrustDeduction = savedThrustDeduction;
-            WakeFraction = savedWakeFraction;
-            BladeCount = savedBladeCount;
-            OptionalRpmLimit = savedRpmLimit;
-            CachedLoadFactor = savedLoadFactor;
-            CachedLoadFactorB = savedLoadFactorB;
-            OptionalThrustLimit = savedThrustLimit;
-            OptionalTorqueLimit = savedTorqueLimit;
-            SlipRatio = savedSlipRatio;
-            WaterDensityFactor = savedWaterDensityFactor;
-            Density = savedDensity;
+            SolverDraught = savedDraught;
+            SolverTrim = savedTrim;
+            SolverPitchPercent = savedPitchPercent;
+            SolverWaterTemperature = savedWaterTemperature;
+            SolverAirTemperature = savedAirTemperature;
+            SolverAirPressure = savedAirPressure;
+            SolverWaveHeight = savedWaveHeight;
+            SolverWaveDirection = savedWaveDirection;
+            SolverWavePeriod = savedWavePeriod;
+            SolverRelativeWindSpeed = savedRelativeWindSpeed;
+            SolverRelativeWindDirection = savedRelativeWindDirection;
+            SolverTrueWindSpeed = savedTrueWindSpeed;
+            SolverTrueWindDirection = savedTrueWindDirection;
+            SolverWaterDepth = savedWaterDepth;
+            SolverPropellerFouling = savedPropellerFouling;
+            SolverHullFouling = savedHullFouling;
 
             return speed;
         }
 
-        private void RestoreState(double forwardSpeed, double breadth, double draft, double serviceSpeed, double shaftPower, double density, double waterDensityFactor)
+        private void RestoreState(double draught, double trim, double metacentricHeight, double speed, double waterTemperature, double hullFouling, double propellerFouling)
         {
-            ForwardSpeed = forwardSpeed;
-            Breadth = breadth;
-            Draft = draft;
-            ServiceSpeed = serviceSpeed;
-            ShaftPower = shaftPower;
-            Density = density;
-            WaterDensityFactor = waterDensityFactor;
+            SolverDraught = draught;
+            SolverTrim = trim;
+            SolverMetacentricHeight = metacentricHeight;
+            SolverSpeed = speed;
+            SolverWaterTemperature = waterTemperature;
+            SolverHullFouling = hullFouling;
+            SolverPropellerFouling = propellerFouling;
         }
 
         private void RestoreState(CalculationState state)
         {
-            ForwardSpeed = state.Thrust;
-            Breadth = state.TRIM;
-            Draft = state.GM;
-            ServiceSpeed = state.Velocity;
-            ShaftPower = state.TEWA;
-            Density = state.CF_Fouling;
-            WaterDensityFactor = state.DKqFouling;
+            SolverDraught = state.Draught;
+            SolverTrim = state.TRIM;
+            SolverMetacentricHeight = state.GM;
+            SolverSpeed = state.Velocity;
+            SolverWaterTemperature = state.TEWA;
+            SolverHullFouling = state.CF_Fouling;
+            SolverPropellerFouling = state.DKqFouling;
         }
 
         /// <summary>
@@ -146,13 +146,13 @@ namespace Routing
         {
             return new CalculationState
             {
-                Thrust = ForwardSpeed,
-                TRIM = Breadth,
-                GM = Draft,
-                Velocity = ServiceSpeed,
-                TEWA = ShaftPower,
-                CF_Fouling = Density,
-                DKqFouling = WaterDensityFactor
+                Draught = SolverDraught,
+                TRIM = SolverTrim,
+                GM = SolverMetacentricHeight,
+                Velocity = SolverSpeed,
+                TEWA = SolverWaterTemperature,
+                CF_Fouling = SolverHullFouling,
+                DKqFouling = SolverPropellerFouling
             };
         }
 
@@ -182,36 +182,36 @@ namespace Routing
         {
             get
             {
-                if (!ratedThrust.HasValue)
+                if (!minimumSpeed.HasValue)
                     UpdateTotals();
-                return ratedThrust ?? double.NaN;
+                return minimumSpeed ?? double.NaN;
             }
         }
         public double TrainPower
         {
             get
             {
-                if (!ratedRpm.HasValue)
+                if (!mcrSpeed.HasValue)
                     UpdateTotals();
-                return ratedRpm ?? double.NaN;
+                return mcrSpeed ?? double.NaN;
             }
         }
         public double CombinatorThreshold
         {
             get
             {
-                if (!combinatorThreshold.HasValue)
+                if (!minRpm.HasValue)
                     UpdateTotals();
-                return combinatorThreshold ?? double.NaN;
+                return minRpm ?? double.NaN;
             }
         }
         public double CombinatorLoad
         {
             get
             {
-                if (!OptionalRpmCap.HasValue)
+                if (!maxRpm.HasValue)
                     UpdateTotals();
-                return OptionalRpmCap ?? double.NaN;
+                return maxRpm ?? double.NaN;
             }
         }
 
@@ -226,7 +226,7 @@ namespace Routing
         }
 
         /// <summary>
-        /// The steps run in order: engine sums, then revolutions at the summed rating, then either
+        /// The steps run in order: engine sums, then the speed at the summed rating, then either
         /// the solved branch or the combinator branch. Each later step reads results the earlier
         /// ones stored.
         /// </summary>
@@ -287,14 +287,14 @@ namespace Routing
 
                 try
                 {
-                    // The revolutions are solved at the summed MCR under design weather, and every
-                    // later step depends on them.
-                    double revolutions = SolveSpeedFromPower(
+                    // The speed is solved at the summed MCR under design weather, and every later
+                    // step depends on it.
+                    double speed = SolveSpeedFromPower(
                         Hull.BulbDraft, 0.0, 1.0, mcrSum.Value, null,
                         weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0,
                         null, 0.0, 0.0, weather.VWABS, weather.BETWT, 9999.0, 0.0, 0.0, null);
 
-                    ratedRpm = revolutions;
+                    mcrSpeed = speed;
                 }
                 catch (Exception ex)
                 {
@@ -312,34 +312,34 @@ namespace Routing
                     try
                     {
                         CalculateOperatingPoint(
-                            Hull.BulbDraft, 0.0, 1.0, ratedRpm.Value, null,
+                            Hull.BulbDraft, 0.0, 1.0, mcrSpeed.Value, null,
                             weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
-                            null, weather.VWABS - ratedRpm.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            null, weather.VWABS - mcrSpeed.Value, weather.BETWT, 9999.0, 0.0, 0.0,
                             out firstResult, out secondResult);
 
-                        OptionalRpmCap = secondResult;
+                        maxRpm = secondResult;
                     }
                     catch (Exception ex)
                     {
                         throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(393374) + ex.Message);
                     }
 
-                    // The threshold is 20% of the value just stored. For example, 8000 gives 1600.
-                    combinatorThreshold = OptionalRpmCap * 0.2;
-                    // The power at a near-zero speed must already lie below the threshold, or no
-                    // crossing exists in [0, ratedRpm] and the value falls back to 0.
-                    if (CalculateRequiredPower(0.001) < combinatorThreshold)
+                    // The minimum rpm is 20% of the maximum rpm just stored. For example, 100 gives 20.
+                    minRpm = maxRpm * 0.2;
+                    // The rpm at a near-zero speed must already lie below the minimum rpm, or no
+                    // crossing exists in [0, mcrSpeed] and the value falls back to 0.
+                    if (CalculateRpmAtSpeed(0.001) < minRpm)
                     {
                         try
                         {
                             SolverBase solver =
-                                new BrentSolverWithValues(new Transform(CalculateRequiredPower),
+                                new BrentSolverWithValues(new Transform(CalculateRpmAtSpeed),
                                     5000, 0.001);
 
-                            ratedThrust = solver.SolveForTarget(
+                            minimumSpeed = solver.SolveForTarget(
                                 0.0,
-                                ratedRpm.Value,
-                                combinatorThreshold.Value, true);
+                                mcrSpeed.Value,
+                                minRpm.Value, true);
                         }
                         catch (Exception ex)
                         {
@@ -348,7 +348,7 @@ namespace Routing
                     }
                     else
                     {
-                        ratedThrust = 0.0d;
+                        minimumSpeed = 0.0d;
                     }
                     #endregion
 
@@ -356,9 +356,9 @@ namespace Routing
                     {
                         double reducedRating;
                         CalculateOperatingPoint(
-                            Hull.BulbDraft, 0.0, 1.0, ratedThrust.Value, null,
+                            Hull.BulbDraft, 0.0, 1.0, minimumSpeed.Value, null,
                             weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
-                            null, weather.VWABS - ratedThrust.Value, weather.BETWT, 9999.0, 0.0, 0.0,
+                            null, weather.VWABS - minimumSpeed.Value, weather.BETWT, 9999.0, 0.0, 0.0,
                             out reducedRating, out firstResult);
                         // This step can only raise minContinuousRatingSum, never lower it.
                         if (reducedRating > minContinuousRatingSum)
@@ -389,9 +389,9 @@ namespace Routing
                         }
                         // The per-train settings and loads are averaged. With no trains, count is
                         // 0 and both averages become NaN.
-                        combinatorThreshold = thresholdSum / count;
-                        OptionalRpmCap = loadSum / count;
-                        ratedThrust = 0.0d;
+                        minRpm = thresholdSum / count;
+                        maxRpm = loadSum / count;
+                        minimumSpeed = 0.0d;
                     }
                     catch (Exception ex)
                     {
@@ -407,39 +407,39 @@ namespace Routing
         }
 
         /// <summary>
-        /// Returns the power at the given speed under service weather, with no wind.
+        /// Returns the rpm at the given speed under service weather, with no wind.
         /// </summary>
-        internal double CalculateRequiredPower(double speed)
+        internal double CalculateRpmAtSpeed(double speed)
         {
-            double power = 0d, windSpeed = 0, windAngle = 0;
+            double rpm = 0d, windSpeed = 0, windAngle = 0;
             var weather = new ServiceWeather();
 
-            // Speeds of zero or below return zero power without calling the propeller model.
+            // Speeds of zero or below return zero rpm without calling the propeller model.
             if (speed > 0d)
             {
-                double thrust;
+                double power;
                 CalculateOperatingPoint(Hull.BulbDraft, 0.0, 1.0, speed, null,
                     weather.TEWA, weather.TEAI, weather.PRAI, weather.H13, weather.WD, null, 0.0, 0.0,
                     null, windSpeed, windAngle, 9999.0, 0.0, 0.0,
-                    out thrust, out power);
+                    out power, out rpm);
             }
 
-            return power;
+            return rpm;
         }
 
         private double EvaluateResidual(double speed)
         {
             double result = 0.0;
 
-            // The two load factors are recomputed from the speed only when both limits are set.
-            // Otherwise the values the caller stored are used as they are.
-            if (OptionalThrustLimit.HasValue)
+            // The relative wind speed and direction are recomputed from the speed only when both
+            // true wind values are set. Otherwise the values the caller stored are used as they are.
+            if (SolverTrueWindSpeed.HasValue)
             {
-                if (OptionalTorqueLimit.HasValue)
+                if (SolverTrueWindDirection.HasValue)
                 {
                     WindModel2.ComputeResultantVector(speed, 0d,
-                        OptionalThrustLimit.Value, OptionalTorqueLimit.Value,
-                        out CachedLoadFactor, out CachedLoadFactorB);
+                        SolverTrueWindSpeed.Value, SolverTrueWindDirection.Value,
+                        out SolverRelativeWindSpeed, out SolverRelativeWindDirection);
                 }
             }
 
@@ -447,11 +447,11 @@ namespace Routing
             if (speed > 0.0)
             {
                 double thrust;
-                CalculateOperatingPoint(ForwardSpeed, Breadth, Draft, speed, OptionalAdvanceLimit,
-                    ShaftPower, ReferenceRpm, ThrustDeduction, WakeFraction, BladeCount,
-                    OptionalRpmLimit, PitchRatio, ShaftCount, OptionalPitchLimit,
-                    CachedLoadFactor, CachedLoadFactorB, SlipRatio,
-                    WaterDensityFactor, Density,
+                CalculateOperatingPoint(SolverDraught, SolverTrim, SolverMetacentricHeight, speed, SolverPitchPercent,
+                    SolverWaterTemperature, SolverAirTemperature, SolverAirPressure, SolverWaveHeight, SolverWaveDirection,
+                    SolverWavePeriod, SolverSwellHeight, SolverSwellDirection, SolverSwellPeriod,
+                    SolverRelativeWindSpeed, SolverRelativeWindDirection, SolverWaterDepth,
+                    SolverPropellerFouling, SolverHullFouling,
                     out thrust, out result);
             }
 
