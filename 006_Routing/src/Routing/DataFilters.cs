@@ -312,10 +312,10 @@ namespace Routing
         double ShaftingEfficiency { get; }
         double TotalMinContinuousRating { get; }
         double TotalMcr { get; }
-        double ReferencePower { get; }
-        double TrainPower { get; }
-        double CombinatorThreshold { get; }
-        double CombinatorLoad { get; }
+        double MinimumSpeed { get; }
+        double McrSpeed { get; }
+        double MinRpm { get; }
+        double MaxRpm { get; }
         double TotalFuelRate { get; }
 
         void SetReferenceCondition(double mcrPercent, double summerDraughtPercent, double maxSeaState, double minWaterDepth);

@@ -206,7 +206,7 @@ namespace Routing
 
                     // MaxFuelFlow is filled from pm.MaximumRPM, so GetPowerOrLimit caps the fuel
                     // flow against that value.
-                    return new OperatingPoint(null, dblVarione.TotalPower, dblVarione.AverageRPM, dblVarione.TotalFuelFlow){ MaxPower = pm.TotalMcr, MaxFuelFlow = pm.CombinatorLoad};
+                    return new OperatingPoint(null, dblVarione.TotalPower, dblVarione.AverageRPM, dblVarione.TotalFuelFlow){ MaxPower = pm.TotalMcr, MaxFuelFlow = pm.MaxRpm};
                 case SeaSeverity.Option2:
                     // Option2 has no power or RPM. Its flow is distance over load from the
                     // changeover data, and NaN when the load is not positive or the schedule is

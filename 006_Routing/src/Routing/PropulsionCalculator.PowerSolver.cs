@@ -71,9 +71,9 @@ namespace Routing
             double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
             double upperBound = initialSpeed.Value + 0.25;
 
-            // The tolerance scales with CombinatorLoad, so reading it here can run UpdateTotals
+            // The tolerance scales with MaxRpm, so reading it here can run UpdateTotals
             // first. A load of 8000 gives a tolerance of 8.
-            SolverBase solver = new BrentSolverWithValues(new Transform(EvaluateResidual), 500, CombinatorLoad * 0.001);
+            SolverBase solver = new BrentSolverWithValues(new Transform(EvaluateResidual), 500, MaxRpm * 0.001);
 
             double speed;
             try
@@ -178,7 +178,7 @@ namespace Routing
                 return mcrSum ?? double.NaN;
             }
         }
-        public double ReferencePower
+        public double MinimumSpeed
         {
             get
             {
@@ -187,7 +187,7 @@ namespace Routing
                 return minimumSpeed ?? double.NaN;
             }
         }
-        public double TrainPower
+        public double McrSpeed
         {
             get
             {
@@ -196,7 +196,7 @@ namespace Routing
                 return mcrSpeed ?? double.NaN;
             }
         }
-        public double CombinatorThreshold
+        public double MinRpm
         {
             get
             {
@@ -205,7 +205,7 @@ namespace Routing
                 return minRpm ?? double.NaN;
             }
         }
-        public double CombinatorLoad
+        public double MaxRpm
         {
             get
             {

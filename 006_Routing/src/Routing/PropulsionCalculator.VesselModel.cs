@@ -14,10 +14,10 @@ namespace Routing
         int IVesselModel.ID { get { return Identifier; } set { Identifier = value; } }
         double IVesselModel.TotalMinContinuousRating => TotalMinContinuousRating;
         double IVesselModel.TotalMcr => TotalMcr;
-        double IVesselModel.ReferencePower => ReferencePower;
-        double IVesselModel.TrainPower => TrainPower;
-        double IVesselModel.CombinatorThreshold => CombinatorThreshold;
-        double IVesselModel.CombinatorLoad => CombinatorLoad;
+        double IVesselModel.MinimumSpeed => MinimumSpeed;
+        double IVesselModel.McrSpeed => McrSpeed;
+        double IVesselModel.MinRpm => MinRpm;
+        double IVesselModel.MaxRpm => MaxRpm;
         double IVesselModel.TotalFuelRate => TotalFuelRate;
         void IVesselModel.SetReferenceCondition(double mcrPercent, double summerDraughtPercent, double maxSeaState, double minWaterDepth) => SetReferenceCondition(mcrPercent, summerDraughtPercent, maxSeaState, minWaterDepth);
         void IVesselModel.CalculatePropellerPerformance(double speed, double draught, double trim, double rpm, double? pitchPercent, double waterTemperature, double hullFouling, double propellerFouling, out double power, out double averageAdvanceRatio) => CalculatePropellerPerformance(speed, draught, trim, rpm, pitchPercent, waterTemperature, hullFouling, propellerFouling, out power, out averageAdvanceRatio);

@@ -287,11 +287,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Select(a => a.Value.CombinatorLoad).Concat(new[] { val }).Max();
+                val = PMCollection.Select(a => a.Value.MaxRpm).Concat(new[] { val }).Max();
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.CombinatorLoad;
+                    val = pm.MaxRpm;
             return val;
         }
 
@@ -307,11 +307,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.0;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.CombinatorThreshold).Concat(new[] { val }).Max() : Double.MaxValue;
+                val = PMCollection.Count > 0 ? PMCollection.Select(a => a.Value.MinRpm).Concat(new[] { val }).Max() : Double.MaxValue;
             else
                 // take current model only
                 if (pm != null)
-                    val = pm.CombinatorThreshold;
+                    val = pm.MinRpm;
             return val;
         }
 
@@ -337,11 +337,11 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double val = 0.1;
             if (!absolute)
                 // take into account all models
-                val = PMCollection.Select(a => a.Value.ReferencePower).Concat(new[] { val }).Max();
+                val = PMCollection.Select(a => a.Value.MinimumSpeed).Concat(new[] { val }).Max();
             else
                 // take current model only
                 if (pm != null)
-                    val = Math.Min(val, pm.ReferencePower);
+                    val = Math.Min(val, pm.MinimumSpeed);
             return val;
         }
 
@@ -356,12 +356,12 @@ namespace LORVETRO.NorreDor.RouteCalculator
             double limit = 5.0;
             if (!absolute)
                 // take into account all models
-                limit = PMCollection.Select(a => a.Value.TrainPower).Concat(new[] { limit }).Max();
+                limit = PMCollection.Select(a => a.Value.McrSpeed).Concat(new[] { limit }).Max();
             else
             {
                 // take current model only
                 if (pm != null)
-                    limit = Math.Max(limit, pm.TrainPower);
+                    limit = Math.Max(limit, pm.McrSpeed);
             }
             return limit;
         }
