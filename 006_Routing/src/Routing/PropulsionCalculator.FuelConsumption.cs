@@ -24,7 +24,7 @@ namespace Routing {
                                                          ,CumulativeTables.HeadingCase.High);
         }
         public double ApplyMarginCorrection(double draught, double speed, double propellerDiameter, bool applyCorrection) {
-            var thrustDeduction = Hull.GetWakeFraction(draught, propellerDiameter);
+            var thrustDeduction = Hull.GetThrustDeduction(draught, propellerDiameter);
             // The correction is applied only when requested and MT has points. Otherwise the hull
             // thrust deduction is returned unchanged.
             if (applyCorrection && MT.Points != null) {

@@ -382,18 +382,18 @@ namespace Routing
             return cachedRoughnessAllowance;
         }
         /// <summary>
-        /// The cache key pairs the draft with the propeller diameter passed as V1.
+        /// The cache key pairs the draft with the propeller diameter passed as propellerDiameter.
         /// </summary>
-        public double GetWakeFraction(double draft, double V1)
+        public double GetThrustDeduction(double draft, double propellerDiameter)
         {
             if (System.Math.Abs(draft - lastWakeDraft) > double.Epsilon ||
-                System.Math.Abs(V1 - lastWakeDiameter) > double.Epsilon)
+                System.Math.Abs(propellerDiameter - lastWakeDiameter) > double.Epsilon)
             {
-                cachedWakeFraction = ComputeThrustDeduction(draft, V1);//Interpolation data
+                cachedThrustDeduction = ComputeThrustDeduction(draft, propellerDiameter);//Interpolation data
                 lastWakeDraft = draft;
-                lastWakeDiameter = V1;
+                lastWakeDiameter = propellerDiameter;
             }
-            return cachedWakeFraction;
+            return cachedThrustDeduction;
         }
 
         /// <summary>
@@ -1082,7 +1082,7 @@ namespace Routing
         
         private double lastWakeDraft;
         private double lastWakeDiameter;
-        private double cachedWakeFraction;
+        private double cachedThrustDeduction;
         #endregion
     }
 }
