@@ -172,24 +172,24 @@ namespace Routing
 	}
 
 	/// <summary>
-	/// T is covariant and restricted to value types. Minimum, Maximum, Mean and Median all share
-	/// the item type T.
+	/// T is covariant and restricted to value types. X, Y, Z and Length all share the item type
+	/// T.
 	/// </summary>
 	public interface IExtremes<out T> : IItemSource<T> where T : struct
 	{
-		T Minimum {
+		T X {
 			get;
 		}
 
-		T Maximum {
+		T Y {
 			get;
 		}
 
-		T Mean {
+		T Z {
 			get;
 		}
 
-		T Median {
+		T Length {
 			get;
 		}
 	}

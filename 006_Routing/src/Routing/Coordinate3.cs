@@ -645,11 +645,11 @@ namespace Routing
 
 		static Coordinate3 FromCartesianPoint<TPoint>( TPoint point ) where TPoint : IExtremes<double>
 		{
-			double r = Math.Sqrt( Math.Pow( point.Minimum, 2 ) + Math.Pow( point.Maximum, 2 ) );
+			double r = Math.Sqrt( Math.Pow( point.X, 2 ) + Math.Pow( point.Y, 2 ) );
 			// Scaling by b/a turns the geocentric angle into the reduced latitude. Results are in
 			// radians, tagged with Severity2.Error, which is how this file marks radians.
-			double lat = Math.Atan2( point.Mean, r * AxisRatio );
-			double lon = Math.Atan2( point.Maximum, point.Minimum );
+			double lat = Math.Atan2( point.Z, r * AxisRatio );
+			double lon = Math.Atan2( point.Y, point.X );
 			return FromAngles( lat, lon, Severity2.Error );
 		}
 

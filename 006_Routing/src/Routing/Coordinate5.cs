@@ -130,14 +130,14 @@ namespace Routing {
 					// Primary returns the unit direction. Alternate returns the stored point as it
 					// is.
 					var normalized = point.Normalized ();
-					x = normalized.Minimum;
-					y = normalized.Maximum;
-					z = normalized.Mean;
+					x = normalized.X;
+					y = normalized.Y;
+					z = normalized.Z;
 					return;
 				} else {
-					x = point.Minimum;
-					y = point.Maximum;
-					z = point.Mean;
+					x = point.X;
+					y = point.Y;
+					z = point.Z;
 					return;
 				}
 			case SortOrder2.Geodetic:
@@ -224,9 +224,9 @@ namespace Routing {
                 v0 = other._point;
                 var x1 = v0.GetValueOrDefault(Vector3D.Undefined);
 
-                var dx = x0.Minimum - x1.Minimum;
-                var dy = x0.Maximum - x1.Maximum;
-                var dz = x0.Mean - x1.Mean;
+                var dx = x0.X - x1.X;
+                var dy = x0.Y - x1.Y;
+                var dz = x0.Z - x1.Z;
 
                 // Euclidean distance between the stored points. For example, points differing by
                 // (3, 4, 0) are 5 apart, and that is compared with tolerance.Value.
@@ -282,23 +282,23 @@ namespace Routing {
 			// Works on the normalized direction, so the stored magnitude does not affect the
 			// angle.
 			var pretrans = Alt.AsVector ();
-			double x0 = pretrans.Minimum;
-			double x1 = pretrans.Maximum;
-			double x2 = pretrans.Mean;
+			double x0 = pretrans.X;
+			double x1 = pretrans.Y;
+			double x2 = pretrans.Z;
 			double radsquared = Math.Sqrt ( x0 * x0 + x1 * x1 );
 			// Near the poles no angle is formed. Primary returns the unit direction and Alternate
 			// returns the stored components.
 			if ( radsquared < 1.0e-7 ) {
 				switch ( reference ) {
 				case SolutionBranch.Primary:
-					x = pretrans.Minimum;
-					y = pretrans.Maximum;
-					z = pretrans.Mean;
+					x = pretrans.X;
+					y = pretrans.Y;
+					z = pretrans.Z;
 					return;
 				case SolutionBranch.Alternate:
-					x = Alt.Minimum;
-					y = Alt.Maximum;
-					z = Alt.Mean;
+					x = Alt.X;
+					y = Alt.Y;
+					z = Alt.Z;
 					return;
 				}
 			}
@@ -337,21 +337,21 @@ namespace Routing {
 			// Same pole handling and branch rules as the geodetic helper; only the Atan2 arguments
 			// differ.
 			var pretrans = Alt.AsVector ();
-			double x0 = pretrans.Minimum;
-			double x1 = pretrans.Maximum;
-			double x2 = pretrans.Mean;
+			double x0 = pretrans.X;
+			double x1 = pretrans.Y;
+			double x2 = pretrans.Z;
 			double radsquared = Math.Sqrt ( x0 * x0 + x1 * x1 );
 			if ( radsquared < 1.0e-7 ) {
 				switch ( reference ) {
 				case SolutionBranch.Primary:
-					x = pretrans.Minimum;
-					y = pretrans.Maximum;
-					z = pretrans.Mean;
+					x = pretrans.X;
+					y = pretrans.Y;
+					z = pretrans.Z;
 					return;
 				case SolutionBranch.Alternate:
-					x = Alt.Minimum;
-					y = Alt.Maximum;
-					z = Alt.Mean;
+					x = Alt.X;
+					y = Alt.Y;
+					z = Alt.Z;
 					return;
 				}
 			}
@@ -392,7 +392,7 @@ namespace Routing {
 			format = (format ?? string.Empty).Trim().ToUpper();
 			if (format == ResourceStrings.GetString (383707)) {
 				return String.Format(provider, ResourceStrings.GetString (383724),
-					Minimum, Maximum, Mean);
+					X, Y, Z);
 			}
 			return ToString();
 		}
@@ -411,13 +411,13 @@ namespace Routing {
 
 		#region Properties
 
-		public double Minimum => _point.GetValueOrDefault(Vector3D.Undefined).Minimum;
+		public double X => _point.GetValueOrDefault(Vector3D.Undefined).X;
 
-		public double Maximum => _point.GetValueOrDefault(Vector3D.Undefined).Maximum;
+		public double Y => _point.GetValueOrDefault(Vector3D.Undefined).Y;
 
-		public double Mean => _point.GetValueOrDefault(Vector3D.Undefined).Mean;
+		public double Z => _point.GetValueOrDefault(Vector3D.Undefined).Z;
 
-		public double Median => _point.GetValueOrDefault(Vector3D.Undefined).Median;
+		public double Length => _point.GetValueOrDefault(Vector3D.Undefined).Length;
 
 		/// <summary>
 		/// Returns the normalized stored point, not the stored point itself.

@@ -3,8 +3,8 @@ using System;
 namespace Routing
 {
     /// <summary>
-    /// Three doubles exposed through the IExtremes names: Minimum holds the first component,
-    /// Maximum the second and Mean the third.
+    /// Three doubles exposed through IExtremes: X holds the first component, Y the second and Z
+    /// the third.
     /// </summary>
     public struct Vector3D : IExtremes<double>, IItemSource<double>, IEquatable<Vector3D>
     {
@@ -13,14 +13,13 @@ namespace Routing
         private readonly Double _z;
 
         /// <summary>
-        /// Copies Minimum, Maximum and Mean into the first, second and third components in that
-        /// order.
+        /// Copies X, Y and Z into the first, second and third components in that order.
         /// </summary>
         public Vector3D(IExtremes<double> extremes)
         {
-            this._x = extremes.Minimum;
-            this._y = extremes.Maximum;
-            this._z = extremes.Mean;
+            this._x = extremes.X;
+            this._y = extremes.Y;
+            this._z = extremes.Z;
         }
 
         public Vector3D(Double x, Double y, Double z)
@@ -36,12 +35,6 @@ namespace Routing
         /// </summary>
         public static Vector3D Undefined = new Vector3D(Double.NaN, Double.NaN, Double.NaN);
 
-        public double Minimum => this._x;
-
-        public double Maximum => this._y;
-
-        public double Mean => this._z;
-
         // The three components under the names GeodesicLine and Coordinate3 read.
         public double X => this._x;
 
@@ -50,9 +43,9 @@ namespace Routing
         public double Z => this._z;
 
         /// <summary>
-        /// Returns the Euclidean length, not a median; for (3, 4, 0) it gives 5.
+        /// Returns the Euclidean length; for (3, 4, 0) it gives 5.
         /// </summary>
-        public Double Median
+        public Double Length
         {
             get
             {
@@ -62,7 +55,7 @@ namespace Routing
 
         public Vector3D Normalized()
         {
-            Double t = Median;
+            Double t = Length;
 
             // Lengths below 1e-7 are returned unchanged, avoiding division by zero. A NaN length
             // fails the comparison, so the result is NaN components.
@@ -78,12 +71,12 @@ namespace Routing
         public bool Equals(Vector3D other)
         {
             // This is exact floating-point comparison, with no tolerance.
-            return this.Minimum == other.Minimum && this.Maximum == other.Maximum && this.Mean == other.Mean;
+            return this.X == other.X && this.Y == other.Y && this.Z == other.Z;
         }
 
         public override string ToString()
         {
-            return String.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0},{1},{2}]", this.Minimum, this.Maximum, this.Mean);
+            return String.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0},{1},{2}]", this.X, this.Y, this.Z);
         }
 
         public override bool Equals(object obj)
