@@ -142,11 +142,11 @@ namespace Routing
 	{
 		bool TryLookup(double latitude, double longitude, DateTime time, out T value);
 
-		bool TryLookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 source, out T value);
+		bool TryLookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source, out T value);
 
 		T Lookup(double latitude, double longitude, DateTime time);
 
-		T LookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 source);
+		T LookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source);
 	}
 
 	public enum ResultStatus

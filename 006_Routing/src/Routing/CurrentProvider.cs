@@ -65,7 +65,7 @@ namespace Routing
 		/// <param name="result">結果</param>
 		public bool TryLookup( double latitude, double longitude, DateTime time, out CurrentData result )
 		{
-			return TryLookupDepth( latitude, longitude, time, GridSeries.DefaultAccessor, out result );
+			return TryLookupFromSource( latitude, longitude, time, GridSeries.DefaultAccessor, out result );
 		}
 
 		/// <summary>
@@ -76,7 +76,7 @@ namespace Routing
 		/// <param name="time">日時</param>
 		/// <param name="source">取得に使用するアクセサ</param>
 		/// <param name="result">結果</param>
-		public bool TryLookupDepth( double latitude, double longitude, DateTime time, IWeatherSource2 source, out CurrentData result )
+		public bool TryLookupFromSource( double latitude, double longitude, DateTime time, IWeatherSource2 source, out CurrentData result )
 		{
 			// Both grids must be present and non-empty; otherwise the lookup fails with a null
 			// result rather than building a combined grid.
@@ -119,7 +119,7 @@ namespace Routing
 		/// <param name="time">日時</param>
 		public CurrentData Lookup( double latitude, double longitude, DateTime time )
 		{
-			return LookupDepth( latitude, longitude, time, GridSeries.DefaultAccessor );
+			return LookupFromSource( latitude, longitude, time, GridSeries.DefaultAccessor );
 		}
 
 		/// <summary>
@@ -129,13 +129,13 @@ namespace Routing
 		/// <param name="longitude">経度</param>
 		/// <param name="time">日時</param>
 		/// <param name="source">取得に使用するアクセサ</param>
-		public CurrentData LookupDepth( double latitude, double longitude, DateTime time, IWeatherSource2 source )
+		public CurrentData LookupFromSource( double latitude, double longitude, DateTime time, IWeatherSource2 source )
 		{
-			// A null accessor falls back to the default one, as in TryLookupDepth.
+			// A null accessor falls back to the default one, as in TryLookupFromSource.
 			if( source == null )
 				source = GridSeries.DefaultAccessor;
 
-			// Unlike TryLookupDepth, this never returns null: with a missing grid or failed
+			// Unlike TryLookupFromSource, this never returns null: with a missing grid or failed
 			// interpolation the caller gets a CurrentData with unset Speed and Direction.
 			CurrentData result = new CurrentData();
 			// Only null is checked here, not emptiness, so an empty grid still reaches the

@@ -78,7 +78,7 @@ namespace Routing
 		/// <param name="result">結果</param>
 		public bool TryLookup( double latitude, double longitude, DateTime time, out WaveParameters result )
 		{
-			return TryLookupDepth( latitude, longitude, time, GridSeries.DefaultAccessor, out result );
+			return TryLookupFromSource( latitude, longitude, time, GridSeries.DefaultAccessor, out result );
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Routing
 		/// <param name="time">日時</param>
 		/// <param name="source">内挿に使用するアクセサ</param>
 		/// <param name="result">結果</param>
-		public bool TryLookupDepth( double latitude, double longitude, DateTime time, IWeatherSource2 source, out WaveParameters result )
+		public bool TryLookupFromSource( double latitude, double longitude, DateTime time, IWeatherSource2 source, out WaveParameters result )
 		{
 			// All three grids are required, even though only height and direction feed the
 			// combined grid.
@@ -143,7 +143,7 @@ namespace Routing
 		/// <param name="time">日時</param>
 		public WaveParameters Lookup( double latitude, double longitude, DateTime time )
 		{
-			return LookupDepth( latitude, longitude, time, GridSeries.DefaultAccessor );
+			return LookupFromSource( latitude, longitude, time, GridSeries.DefaultAccessor );
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace Routing
 		/// <param name="longitude">経度</param>
 		/// <param name="time">日時</param>
 		/// <param name="source">補間方法</param>
-		public WaveParameters LookupDepth( double latitude, double longitude, DateTime time, IWeatherSource2 source )
+		public WaveParameters LookupFromSource( double latitude, double longitude, DateTime time, IWeatherSource2 source )
 		{
 			if( source == null )
 				source = GridSeries.DefaultAccessor;
@@ -161,7 +161,7 @@ namespace Routing
 			// Never null; fields stay unset when grids are missing or interpolation fails.
 			WaveParameters result = new WaveParameters();
 
-			// Only null is checked here, not emptiness, unlike TryLookupDepth.
+			// Only null is checked here, not emptiness, unlike TryLookupFromSource.
 			if( PeriodGrid != null )
 			if( HeightGrid != null )
 			if( DirectionGrid != null ) {

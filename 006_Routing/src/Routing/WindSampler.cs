@@ -80,7 +80,7 @@ namespace Routing
         /// <returns>The wind speed and direction.</returns>
         public bool TryLookup(double latitude, double longitude, DateTime time, out WindData data)
         {
-            return this.TryLookupDepth(latitude, longitude, time, GridSeries.DefaultAccessor, out data);
+            return this.TryLookupFromSource(latitude, longitude, time, GridSeries.DefaultAccessor, out data);
         }
 
         /// <summary>
@@ -89,10 +89,10 @@ namespace Routing
         /// <param name="latitude">The latitude.</param>
         /// <param name="longitude">The longitude.</param>
         /// <param name="time">The time.</param>
-        /// <param name="callback">The callback instance to retrieve the data..</param>
+        /// <param name="source">The source to retrieve the data from.</param>
         /// <param name="data">The variable data.</param>
         /// <returns>The wind speed and direction.</returns>
-        public bool TryLookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 callback, out WindData data)
+        public bool TryLookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source, out WindData data)
         {
             // Variables.
             data = null;
@@ -105,9 +105,9 @@ namespace Routing
             }
 
             // Check the kind of fail over to use.
-            if (callback == null)
+            if (source == null)
             {
-                callback = GridSeries.DefaultAccessor;
+                source = GridSeries.DefaultAccessor;
             }
 
             // Create the resolver.
@@ -120,7 +120,7 @@ namespace Routing
 
             // Compute the wind.
             double wspeed, wdir;
-            if (!CombinedGrid.TryGetDirection(callback.GetWeatherData(this.resolver, latitude, longitude, time), out wspeed, out wdir))
+            if (!CombinedGrid.TryGetDirection(source.GetWeatherData(this.resolver, latitude, longitude, time), out wspeed, out wdir))
             {
                 return false;
             }
@@ -145,7 +145,7 @@ namespace Routing
         /// <returns>The wind speed and direction.</returns>
         public WindData Lookup(double latitude, double longitude, DateTime time)
         {
-            return this.LookupDepth(latitude, longitude, time, GridSeries.DefaultAccessor);
+            return this.LookupFromSource(latitude, longitude, time, GridSeries.DefaultAccessor);
         }
 
         /// <summary>
@@ -154,18 +154,18 @@ namespace Routing
         /// <param name="latitude">The latitude.</param>
         /// <param name="longitude">The longitude.</param>
         /// <param name="time">The time.</param>
-        /// <param name="callback">The callback instance to retrieve the data.</param>
+        /// <param name="source">The source to retrieve the data from.</param>
         /// <returns>The wind speed and direction.</returns>
-        public WindData LookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 callback)
+        public WindData LookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source)
         {
-            if (callback == null)
+            if (source == null)
             {
-                callback = GridSeries.DefaultAccessor;
+                source = GridSeries.DefaultAccessor;
             }
 
             // Create the wind object.
             var wind = new WindData();
-            // Unlike TryLookupDepth, this only checks for null. Empty grids still reach the
+            // Unlike TryLookupFromSource, this only checks for null. Empty grids still reach the
             // resolver, and a failed lookup returns a default WindData rather than null.
             if (this.SpeedData == null || this.DirectionData == null)
             {
@@ -180,7 +180,7 @@ namespace Routing
 
             // Compute the wind.
             double wspeed, wdir;
-            if (CombinedGrid.TryGetDirection(callback.GetWeatherData(this.resolver, latitude, longitude, time), out wspeed, out wdir))
+            if (CombinedGrid.TryGetDirection(source.GetWeatherData(this.resolver, latitude, longitude, time), out wspeed, out wdir))
             {
                 wind.MeanSpeed = wspeed;
                 wind.GustSpeed = wspeed;
