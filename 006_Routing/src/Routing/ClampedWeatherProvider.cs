@@ -19,7 +19,7 @@ namespace Routing
 
 		public WeatherDataShort GetWeatherData( IGridDefinition coefficients, double latitude, double longitude, DateTime time )
 		{
-			if( coefficients.IsGlobal )
+			if( coefficients.IsEmpty )
 			{
 				return null;
 			}

@@ -35,9 +35,9 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// <see cref="IGridDefinition.Version"/>の実装
+		/// <see cref="IGridDefinition.ValuesPerPoint"/>の実装
 		/// </summary>
-		public int Version
+		public int ValuesPerPoint
 		{
 			// Each record of this grid holds three values: magnitude, sine and cosine of the
 			// direction.
@@ -109,11 +109,11 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// <see cref="IGridDefinition.Resolution"/>の実装
+		/// <see cref="IGridDefinition.TimeCount"/>の実装
 		/// </summary>
-		public int Resolution
+		public int TimeCount
 		{
-			get { return magnitudeGrid.Resolution; }
+			get { return magnitudeGrid.TimeCount; }
 		}
 
 		/// <summary>
@@ -133,12 +133,12 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// <see cref="IGridDefinition.IsGlobal"/>の実装
+		/// <see cref="IGridDefinition.IsEmpty"/>の実装
 		/// </summary>
-		public bool IsGlobal
+		public bool IsEmpty
 		{
 			// Follows the magnitude grid, which supplies all geometry.
-			get { return magnitudeGrid.IsGlobal; }
+			get { return magnitudeGrid.IsEmpty; }
 		}
 		#region private static bool IsValid(double? value)
 		/// <summary>
@@ -205,25 +205,25 @@ namespace Routing
 			return angle;
 		}
 		#endregion
-		#region public bool TryGetRecord( int lonIndex, int latIndex, int timeIndex, out WeatherDataShort record )
+		#region public bool TryGetRecord( int timeIndex, int latitudeIndex, int longitudeIndex, out WeatherDataShort record )
 		/// <summary>
 		/// <see cref="IGridDefinition.TryGetRecord"/>の実装
 		/// 指定された格子点の大きさと方向成分を取得する。
 		/// </summary>
-		/// <param name="lonIndex">経度番号</param>
-		/// <param name="latIndex">緯度番号</param>
 		/// <param name="timeIndex">時間番号</param>
+		/// <param name="latitudeIndex">緯度番号</param>
+		/// <param name="longitudeIndex">経度番号</param>
 		/// <param name="record">取得したデータ</param>
 		/// <returns>成功の場合はtrue</returns>
-		public bool TryGetRecord( int lonIndex, int latIndex, int timeIndex, out WeatherDataShort record )
+		public bool TryGetRecord( int timeIndex, int latitudeIndex, int longitudeIndex, out WeatherDataShort record )
 		{
 			// A new record per call, so callers never share the values array.
-			record = new WeatherDataShort( Version );
+			record = new WeatherDataShort( ValuesPerPoint );
 			double magnitude, direction, sin, cos;
 
 			// 大きさと方向を取得
-			if( magnitudeGrid.TryGetDouble( lonIndex, latIndex, timeIndex, out magnitude )
-			 && directionGrid.TryGetDouble( lonIndex, latIndex, timeIndex, out direction ) ) {
+			if( magnitudeGrid.TryGetDouble( timeIndex, latitudeIndex, longitudeIndex, out magnitude )
+			 && directionGrid.TryGetDouble( timeIndex, latitudeIndex, longitudeIndex, out direction ) ) {
 
 				// 方向を成分に変換
 				ToUnitVector( direction, out sin, out cos );
@@ -243,9 +243,9 @@ namespace Routing
 		/// <summary>
 		/// <see cref="IGridDefinition.TryGetDouble"/>の実装: the magnitude at the grid point.
 		/// </summary>
-		public bool TryGetDouble( int lonIndex, int latIndex, int timeIndex, out double value )
+		public bool TryGetDouble( int timeIndex, int latitudeIndex, int longitudeIndex, out double value )
 		{
-			return magnitudeGrid.TryGetDouble( lonIndex, latIndex, timeIndex, out value );
+			return magnitudeGrid.TryGetDouble( timeIndex, latitudeIndex, longitudeIndex, out value );
 		}
 		#endregion
 

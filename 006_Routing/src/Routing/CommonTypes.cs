@@ -196,7 +196,7 @@ namespace Routing
 
 	public interface IGridDefinition
 	{
-		int Version {
+		int ValuesPerPoint {
 			get;
 		}
 
@@ -232,7 +232,7 @@ namespace Routing
 			get;
 		}
 
-		int Resolution {
+		int TimeCount {
 			get;
 		}
 
@@ -244,7 +244,7 @@ namespace Routing
 			get;
 		}
 
-		bool IsGlobal {
+		bool IsEmpty {
 			get;
 		}
 
@@ -257,12 +257,12 @@ namespace Routing
 		DateTime GetTime(int index);
 
 		/// <summary>
-		/// The row, column and layer indices are bounded by LatitudeCount, LongitudeCount and the
-		/// time layers. The Try form returns false instead of throwing.
+		/// The time, latitude and longitude indices are bounded by TimeCount, LatitudeCount and
+		/// LongitudeCount. The Try form returns false instead of throwing.
 		/// </summary>
-		bool TryGetRecord(int row, int column, int layer, out WeatherDataShort record);
+		bool TryGetRecord(int timeIndex, int latitudeIndex, int longitudeIndex, out WeatherDataShort record);
 
-		bool TryGetDouble(int row, int column, int layer, out double value);
+		bool TryGetDouble(int timeIndex, int latitudeIndex, int longitudeIndex, out double value);
 	}
 
 	internal enum ChartPeriod

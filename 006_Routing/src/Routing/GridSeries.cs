@@ -116,7 +116,7 @@ namespace Routing
             get
             {
                 List<DateTime> times = new List<DateTime>();
-                if (!this.IsGlobal)
+                if (!this.IsEmpty)
                 {
                     times.AddRange(
                         from frame in this.frames
@@ -128,12 +128,12 @@ namespace Routing
         }
 
         /// <summary>
-        /// Gets the version of the element.
+        /// Gets the number of values at each grid point.
         /// </summary>
         /// <value>
-        /// The version of the element.
+        /// The number of values at each grid point.
         /// </value>
-        public int Version
+        public int ValuesPerPoint
         {
             get
             {
@@ -308,12 +308,12 @@ namespace Routing
         }
 
         /// <summary>
-        /// Gets the variable block count.
+        /// Gets the variable block count, one block for each time.
         /// </summary>
         /// <value>
         /// The variable block count.
         /// </value>
-        public int Resolution
+        public int TimeCount
         {
             get
             {
@@ -350,12 +350,12 @@ namespace Routing
         }
 
         /// <summary>
-        /// Gets a value indicating whether content of the data is valid.
+        /// Gets a value indicating whether the instance contains no data.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance contains no data; otherwise, <c>false</c>.
         /// </value>
-        public bool IsGlobal
+        public bool IsEmpty
         {
             get
             {
@@ -412,7 +412,7 @@ namespace Routing
         public IGridDefinition FillGaps()
         {
             // Do nothing for an empty data.
-            if (this.IsGlobal)
+            if (this.IsEmpty)
             {
                 return this;
             }
@@ -421,7 +421,7 @@ namespace Routing
             var result = this;
 
             // Iterates through all the blocks.
-            for (int block = 0; block < this.Resolution; block++)
+            for (int block = 0; block < this.TimeCount; block++)
             {
                 // Compute the mask.
                 var mask = new bool[this.LatitudeCount, this.LongitudeCount];
@@ -546,7 +546,7 @@ namespace Routing
         /// <param name="variableIndex">Index to write.</param>
         public void Export(TextWriter stream, int variableIndex)
         {
-            if (this.IsGlobal)
+            if (this.IsEmpty)
             {
                 return;
             }
@@ -704,7 +704,7 @@ namespace Routing
         /// <returns>The stored value; <see cref="Double.NaN"/> when this instance is empty.</returns>
         public double GetCell(int timeIndex, int indexX, int indexY)
         {
-            return this.IsGlobal ? float.NaN : this.ReadCell(indexX, indexY, timeIndex);
+            return this.IsEmpty ? float.NaN : this.ReadCell(indexX, indexY, timeIndex);
         }
 
         /// <summary>
@@ -838,7 +838,7 @@ namespace Routing
         public double Sample(double latitude, double longitude, DateTime time, IWeatherSource2 callback)
         {
             // Do not accept null value.
-            if (this.IsGlobal)
+            if (this.IsEmpty)
             {
                 return double.NaN;
             }
@@ -895,7 +895,7 @@ namespace Routing
         public bool TryGetDouble(int timeIndex, int indexX, int indexY, out double value)
         {
             // Verify the indices.
-            if (!this.IsGlobal && timeIndex >= 0 && timeIndex < this.Resolution && indexX >= 0 && indexX < this.LatitudeCount && indexY >= 0 && indexY < this.LongitudeCount)
+            if (!this.IsEmpty && timeIndex >= 0 && timeIndex < this.TimeCount && indexX >= 0 && indexX < this.LatitudeCount && indexY >= 0 && indexY < this.LongitudeCount)
             {
                 // Compute the value.
                 var t = this.frames[timeIndex].Data[indexY, indexX];
@@ -989,7 +989,7 @@ namespace Routing
                 return true;
             }
 
-            return integrityAssurance.IsGlobal;
+            return integrityAssurance.IsEmpty;
         }
 
         /// <summary>
@@ -1105,7 +1105,7 @@ namespace Routing
         /// <returns>The time at the index.</returns>
         public GridSeries.GridFrame GetFrame(int timeIndex)
         {
-            if (timeIndex < 0 || timeIndex >= this.Resolution)
+            if (timeIndex < 0 || timeIndex >= this.TimeCount)
             {
                 return null;
             }

@@ -21,7 +21,7 @@ namespace Routing
         {
             // Null means no value available; callers get null for empty grids, points outside the
             // grid or times outside its range.
-            if( coefficients.Resolution < 1 )
+            if( coefficients.TimeCount < 1 )
             {
                 return null;
             }
@@ -116,7 +116,7 @@ namespace Routing
 				dataMax.Add( indMax );
 			}
 
-			var interpolator = new LORVETRO.NorreDor.Data.Interpolator( coefficients.Version, 4, new bool[coefficients.Version] );
+			var interpolator = new LORVETRO.NorreDor.Data.Interpolator( coefficients.ValuesPerPoint, 4, new bool[coefficients.ValuesPerPoint] );
 
 			try
 			{

@@ -1362,12 +1362,12 @@ namespace LORVETRO.NorreDor.RouteCalculator
 		internal int CountEvaluationPoints(double distance)
 		{
 			int tempoRatio = 1;
-			if (this.Facade.WeatherData.SignificantHeights.Resolution > 0)
+			if (this.Facade.WeatherData.SignificantHeights.TimeCount > 0)
 			{
 				// Spacing of the weather grid in whole hours, used to scale the evaluation
 				// distance: a 48 h span with 9 samples gives 48 / 8 = 6. A single sample divides
 				// by zero, and a span under one hour truncates to 0, which is then forced to 1.
-				tempoRatio = (int)((this.Facade.WeatherData.SignificantHeights.EndTime - this.Facade.WeatherData.SignificantHeights.StartTime).TotalHours / (this.Facade.WeatherData.SignificantHeights.Resolution - 1));
+				tempoRatio = (int)((this.Facade.WeatherData.SignificantHeights.EndTime - this.Facade.WeatherData.SignificantHeights.StartTime).TotalHours / (this.Facade.WeatherData.SignificantHeights.TimeCount - 1));
 				tempoRatio = (tempoRatio <= 0) ? 1 : tempoRatio;
 			}
 
