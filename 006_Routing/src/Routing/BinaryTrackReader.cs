@@ -15,11 +15,11 @@ namespace Routing
         /// <summary>
         /// Test to see if the parser knows how to parse a file.
         /// </summary>
-        /// <param name="aFileExtension">name of the file.</param>
+        /// <param name="path">name of the file.</param>
         /// <returns>true == YES, false == no.</returns>
-        public Boolean Exists(String aFileExtension)
+        public Boolean CanRead(String path)
         {
-            return (PathExtensions.GetLowerExtension(aFileExtension) == ResourceStrings.GetString(103851));
+            return (PathExtensions.GetLowerExtension(path) == ResourceStrings.GetString(103851));
         }
 
 

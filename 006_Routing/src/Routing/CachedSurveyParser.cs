@@ -15,7 +15,7 @@ namespace Routing
     {
         private List<WayPoint> _ProfileData;
 
-        public bool Exists(string file)
+        public bool CanRead(string file)
         {
             return PathExtensions.GetLowerExtension(file) == ResourceStrings.GetString(103909);
         }

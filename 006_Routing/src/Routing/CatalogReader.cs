@@ -15,7 +15,7 @@ namespace Routing {
         public CatalogReader() {
         }
 
-        public bool Exists (string path) {
+        public bool CanRead (string path) {
             if (PathExtensions.GetLowerExtension(path) != ".xml") {
                 return false;
             }

@@ -8,7 +8,7 @@ namespace Routing
 {
 	class FeedReader : IDocumentReader
 	{
-		public bool Exists(string path)
+		public bool CanRead(string path)
 		{
 			return PathExtensions.GetLowerExtension(path) == ResourceStrings.GetString(103938);
 		}

@@ -144,7 +144,7 @@ namespace Routing
         /// <summary>
         /// Matches only on the lower-case file extension, without opening the file.
         /// </summary>
-        public bool Exists(string path)
+        public bool CanRead(string path)
         {
             if (PathExtensions.GetLowerExtension(path) != ResourceStrings.GetString(103929))
             {

@@ -7,9 +7,9 @@ namespace Routing
     internal interface IDocumentReader
     {
         /// <summary>
-        /// Exists lets a caller check a path before it opens a stream for ParseRecords.
+        /// CanRead lets a caller check a path before it opens a stream for ParseRecords.
         /// </summary>
-        bool Exists(string path);
+        bool CanRead(string path);
         /// <summary>
         /// Takes a stream that the caller has already opened and returns a new list of records.
         /// </summary>

@@ -9,7 +9,7 @@ namespace Routing
     /// </summary>
     internal class LegacyRecordFileReader : IDocumentReader
     {
-        public bool Exists(string path)
+        public bool CanRead(string path)
         {
             string extension = PathExtensions.GetLowerExtension(path);
 

@@ -15,7 +15,7 @@ namespace Routing
         /// <summary>
         /// Only the lower-cased extension is compared. The file contents are not opened here.
         /// </summary>
-        public bool Exists(string path)
+        public bool CanRead(string path)
         {
             if (PathExtensions.GetLowerExtension(path) != ResourceStrings.GetString(104920))
             {

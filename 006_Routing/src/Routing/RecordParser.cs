@@ -162,7 +162,7 @@ namespace Routing
             yield return null;
         }
 
-        public bool Exists(string path)
+        public bool CanRead(string path)
         {
             string extension = PathExtensions.GetLowerExtension(path);
             return extension == ResourceStrings.GetString(103833) || extension == ResourceStrings.GetString(105048);

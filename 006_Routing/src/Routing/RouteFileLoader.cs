@@ -37,7 +37,7 @@ namespace Routing
 
         public static bool CanLoad(string filePath)
         {
-            return SperryRouteImporters.Any(_ => _.Exists(filePath));
+            return SperryRouteImporters.Any(_ => _.CanRead(filePath));
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Routing
 
             // Only readers that recognise the file are tried, so the error report below names just
             // those formats.
-            var importers = SperryRouteImporters.Where(_ => _.Exists(path)).ToList();
+            var importers = SperryRouteImporters.Where(_ => _.CanRead(path)).ToList();
 
             var errors = new List<Tuple<IDocumentReader, Exception>>();
             foreach (var importer in importers)

@@ -8,7 +8,7 @@ namespace Routing
 {
 	internal class RouteFileReader : IDocumentReader
 	{
-		public bool Exists(string path)
+		public bool CanRead(string path)
 		{
 			if (PathExtensions.GetLowerExtension(path) != ResourceStrings.GetString(39047))
 			{

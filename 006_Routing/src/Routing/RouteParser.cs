@@ -29,9 +29,9 @@ namespace Routing
         }
 
         /// <inheritdoc />
-        public bool Exists(string extension)
+        public bool CanRead(string path)
         {
-            return PathExtensions.GetLowerExtension(extension) == ResourceStrings.GetString(103824);
+            return PathExtensions.GetLowerExtension(path) == ResourceStrings.GetString(103824);
         }
 
         private static IEnumerable<WayPoint2> WayPointsFromStream(Stream stream)

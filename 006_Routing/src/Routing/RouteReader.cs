@@ -9,7 +9,7 @@ namespace Routing
 {
     class RouteReader : IDocumentReader
     {
-        public bool Exists(string fileName)
+        public bool CanRead(string fileName)
         {
             // Only files with the ".seg" extension are accepted by this reader.
             var x = PathExtensions.GetLowerExtension(fileName);

@@ -63,7 +63,7 @@ namespace Routing
 			throw new InvalidDataException("Binary 3.0 file corrupt empty line or station not found");
 		}
 
-		public bool Exists(string path)
+		public bool CanRead(string path)
 		{
 			if (PathExtensions.GetLowerExtension(path) != ".bin")
 			{

@@ -5,7 +5,7 @@ namespace Routing
     internal class SeriesXmlReader : IDocumentReader
     {
         private static global::System.Xml.Linq.XNamespace RouteNamespace = ResourceStrings.GetString(106857);
-        public bool Exists(string fileName)
+        public bool CanRead(string fileName)
         {
             return PathExtensions.GetLowerExtension(fileName) == ResourceStrings.GetString(103947);
         }

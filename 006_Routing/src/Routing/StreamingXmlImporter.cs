@@ -22,7 +22,7 @@ namespace Routing
         /// </summary>
         static readonly XNamespace ns = (XNamespace)ResourceStrings.GetString(104675);
 
-        public bool Exists(string fileName) => PathExtensions.GetLowerExtension(fileName) == ResourceStrings.GetString(103882);
+        public bool CanRead(string fileName) => PathExtensions.GetLowerExtension(fileName) == ResourceStrings.GetString(103882);
 
         private static IEnumerable<WayPoint2> ReadWayPoints(Stream contents)
         {

@@ -13,7 +13,7 @@ namespace Routing
     /// </summary>
     internal class SurveyParser : IDocumentReader
     {
-        public bool Exists(string file)
+        public bool CanRead(string file)
         {
             return PathExtensions.GetLowerExtension(file) == ResourceStrings.GetString(103864);
         }

@@ -15,7 +15,7 @@ namespace Routing
 
     internal class XDocumentImporter : IDocumentReader
     {
-        public bool Exists(string fileName) => Path.GetExtension(fileName).Equals(ResourceStrings.GetString(103983), StringComparison.InvariantCultureIgnoreCase);
+        public bool CanRead(string fileName) => Path.GetExtension(fileName).Equals(ResourceStrings.GetString(103983), StringComparison.InvariantCultureIgnoreCase);
 
         public List<Route5> ParseRecords(Stream contents)
         {

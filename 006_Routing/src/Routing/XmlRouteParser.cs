@@ -9,7 +9,7 @@ namespace Routing
 	class XmlRouteParser : IDocumentReader
 	{
 		#region IDocumentReader
-		public bool Exists(string path)
+		public bool CanRead(string path)
 		{
 			return PathExtensions.GetLowerExtension(path) == ResourceStrings.GetString(103851);
 		}

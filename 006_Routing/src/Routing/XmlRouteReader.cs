@@ -9,7 +9,7 @@ namespace Routing
 {
     internal class XmlRouteReader : IDocumentReader
     {
-        public bool Exists(string filename)
+        public bool CanRead(string filename)
         {
             return PathExtensions.GetLowerExtension(filename) == userStrings.S_FILEFILTER_ROUTEIMPORT_KNT;
         }

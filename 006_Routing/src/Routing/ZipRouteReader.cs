@@ -8,7 +8,7 @@ namespace Routing
 {
     internal class ZipRouteReader : IDocumentReader
     {
-        public bool Exists(string filename)
+        public bool CanRead(string filename)
         {
             return PathExtensions.GetLowerExtension(filename) == userStrings.S_FILEEXT_ROUTEIMPORT_ZIP;
         }
