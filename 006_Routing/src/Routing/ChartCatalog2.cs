@@ -255,7 +255,7 @@ namespace Routing
 
         #region methods
 
-        public void WriteEntry(string key, string value)
+        public void SetProperty(string key, string value)
         {
             _waypoint.SetProperty(key, value);
         }
@@ -271,7 +271,7 @@ namespace Routing
             }
         }
 
-        public int EntryCount
+        public int Id
         {
             get {
                 return _waypoint.Id;
@@ -296,7 +296,7 @@ namespace Routing
 
         #region methods
 
-        public void WriteEntry(string key, string value)
+        public void SetProperty(string key, string value)
         {
             _route.SetProperty(key, value);
         }
@@ -312,7 +312,7 @@ namespace Routing
             }
         }
 
-        public int EntryCount
+        public int Id
         {
             get {
                 return _route.Id;

@@ -57,17 +57,17 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// Queues a message carrying the log sink description and the item's key and value, writes
-		/// the same pair to the sink, then runs the delete callback if one was given.
+		/// Queues a message carrying the log sink's id and the item's key and value, sets the same
+		/// pair on the sink, then runs the delete callback if one was given.
 		/// </summary>
 		internal void SelectItem(ChartListItem item)
 		{
 			_messenger.QueueAndNotify(new XmlMessage(ResourceStrings.GetString(31396))
-				.AddField("Entitlements", _logSink.EntryCount)
+				.AddField("Entitlements", _logSink.Id)
 				.AddField(ResourceStrings.GetString(11696), item.GetKey())
 				.AddField(ResourceStrings.GetString(26830), item.GetValue()));
 
-			_logSink.WriteEntry(item.GetKey(), item.GetValue());
+			_logSink.SetProperty(item.GetKey(), item.GetValue());
 			
 			// Copying to a local first means a concurrent change to the field cannot slip in
 			// between the null check and the call.

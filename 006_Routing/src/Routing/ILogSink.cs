@@ -3,11 +3,11 @@ namespace Routing
 	internal interface ILogSink
 	{
 		/// <summary>
-		/// Each entry is written with a category and a message.
+		/// Sets the named property of the waypoint or route to the given value.
 		/// </summary>
-		void WriteEntry(string category, string message);
+		void SetProperty(string key, string value);
 
-		int EntryCount
+		int Id
 		{
 			get;
 		}
