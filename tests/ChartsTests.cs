@@ -474,10 +474,10 @@ namespace Routing.Tests
             // WPF); the basket runs as with outlines switched off before this order.
             SetField(basket, "showChartOutlines", false);
 
-            basket.SetFlag("GB100001", true);
-            basket.SetFlag("GB100002", true);
-            basket.SetFlag("GB200001", true);
-            basket.SetFlag("GB200001", false);
+            basket.SetIncluded("GB100001", true);
+            basket.SetIncluded("GB100002", true);
+            basket.SetIncluded("GB200001", true);
+            basket.SetIncluded("GB200001", false);
 
             Assert.True(tabShown);
             Assert.Equal(new[] { "P1001", "P2001" }, basket.ChartsForPurchase.Select(c => c.Name));
@@ -513,7 +513,7 @@ namespace Routing.Tests
             LicenseManager manager = Manager(catalog);
             var basket = new ChartPurchaseViewModel(manager, WindowMessenger.Empty, null, null, shown => { });
             SetField(basket, "showChartOutlines", false);
-            basket.SaveChildren(task.Purpose, suggested);
+            basket.MergeIntoOrder(task.Purpose, suggested);
 
             Assert.Equal(new[] { ("P1001", ""), ("P2001", soon.ToString("dd'/'MM'/'yy")) }, basket.ChartsForPurchase.Select(c => (c.Name, c.ExpiryString)).OrderBy(c => c.Name));
             var order = XElement.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(

@@ -84,7 +84,7 @@ namespace OBBEBEX
 
     public void ChangeChartOrder(string name, bool include)
     {
-      chartsPage.ViewModel.OrderVM.SetFlag(name, include);
+      chartsPage.ViewModel.OrderVM.SetIncluded(name, include);
     }
 
     #endregion Public methods

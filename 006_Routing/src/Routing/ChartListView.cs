@@ -72,7 +72,7 @@ public partial class ChartListView : System.Windows.Controls.UserControl
         .Select(item => item as OBBEBEX.Charts.EncCatalogueEntryVM)
         .Where(evm => !evm!.Expiry.HasValue || evm.IsExpiring)
         .Select(evm => evm!.CellName)
-        .Where(chartname => !ChartOrdering!.HasEntry(chartname))
+        .Where(chartname => !ChartOrdering!.IsIncluded(chartname))
         .ToArray();
 
     private void GotoMenuItem_Click(object sender, RadRoutedEventArgs e)
@@ -117,7 +117,7 @@ public partial class ChartListView : System.Windows.Controls.UserControl
             // logged.
             foreach(var chartName in ApplicableInSelected())
             {
-                ChartOrdering!.SetFlag(chartName, true);
+                ChartOrdering!.SetIncluded(chartName, true);
             }
 
         }

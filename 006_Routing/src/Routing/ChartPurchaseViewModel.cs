@@ -112,7 +112,7 @@ namespace Routing
         /// exact Name. A match can only change from excluded to included here, never the other way,
         /// so earlier choices are kept. Names not already present are appended.
         /// </summary>
-        public void SaveChildren(System.Xml.Linq.XElement element, System.Collections.Generic.List<ChartLicenceOption> charts)
+        public void MergeIntoOrder(System.Xml.Linq.XElement element, System.Collections.Generic.List<ChartLicenceOption> charts)
         {
             // A null element adds no order element, but the charts are still merged.
             if (element != null)
@@ -154,10 +154,10 @@ namespace Routing
         }
 
         /// <summary>
-        /// Unlike SaveChildren, this throws away the previous order elements and charts and starts
+        /// Unlike MergeIntoOrder, this throws away the previous order elements and charts and starts
         /// from the given ones.
         /// </summary>
-        public void LoadChildren(System.Xml.Linq.XElement element, System.Collections.Generic.List<ChartLicenceOption> charts)
+        public void ReplaceOrder(System.Xml.Linq.XElement element, System.Collections.Generic.List<ChartLicenceOption> charts)
         {
             orderElements = new System.Collections.Generic.List<System.Xml.Linq.XElement>();
             if (element != null)
@@ -468,7 +468,7 @@ namespace Routing
         /// Resolves the cell to its product and asks whether a chart with that product name is
         /// included. The name match ignores case. First throws if the cell resolves to no group.
         /// </summary>
-        public bool HasEntry(string cellName)
+        public bool IsIncluded(string cellName)
         {
             Catalog catalog = licenseManager.ChartReconciliation.GetPrimaryPublication();
             ResolvedPriceList priceList = new ResolvedPriceList(new[] { new ItemReference(cellName, (int)PricingConfig.LicencePeriod) }, catalog);
@@ -494,7 +494,7 @@ namespace Routing
         /// Adds or updates the chart that matches the cell's product. A missing catalog makes this
         /// do nothing. All other failures are logged and not rethrown.
         /// </summary>
-        public void SetFlag(string cellName, bool included)
+        public void SetIncluded(string cellName, bool included)
         {
             try
             {
@@ -507,7 +507,7 @@ namespace Routing
                 ResolvedPriceList priceList = new ResolvedPriceList(new[] { new ItemReference(cellName, (int)PricingConfig.LicencePeriod) }, catalog);
                 ResolvedItem product = System.Linq.Enumerable.First(priceList.Groups);
                 // The product name is matched ignoring case, unlike the exact match in
-                // SaveChildren.
+                // MergeIntoOrder.
                 ChartLicenceOption existing = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Where(ChartsForPurchase, chart => chart.Name.Equals(product.Code, System.StringComparison.InvariantCultureIgnoreCase)));
                 if (existing != null)
                 {
@@ -520,8 +520,8 @@ namespace Routing
                     var bounds = catalog.FindPage(cellName).Extent.Bounds;
                     var providerId = catalog.Provider.Guid.ToString();
                     var chartToPurch = new ChartLicenceOption(product, providerId, period, expiry, bounds);
-                    // A newly built chart must be subscribed here, because SaveChildren and
-                    // LoadChildren subscribe only the charts present when they run.
+                    // A newly built chart must be subscribed here, because MergeIntoOrder and
+                    // ReplaceOrder subscribe only the charts present when they run.
                     chartToPurch.Changed += new ChartLicenceOption.ChangedHandler(OnChartChanged);
 
                     ChartsForPurchase.Add(chartToPurch);

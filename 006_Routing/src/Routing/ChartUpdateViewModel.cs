@@ -888,7 +888,7 @@ namespace Routing
         /// </summary>
         private void orderButton_Click()
         {
-            ChartOrdering.LoadChildren(ChartTask.Purpose, SuggestedOrder);
+            ChartOrdering.ReplaceOrder(ChartTask.Purpose, SuggestedOrder);
             SuggestedOrder = new List<ChartLicenceOption>();
             BuysSuggested = false;
         }
@@ -912,7 +912,7 @@ namespace Routing
         /// </summary>
         private void mergeIntoOrder_Click()
         {
-            ChartOrdering.SaveChildren(ChartTask.Purpose, SuggestedOrder);
+            ChartOrdering.MergeIntoOrder(ChartTask.Purpose, SuggestedOrder);
             SuggestedOrder = new List<ChartLicenceOption>();
             BuysSuggested = false;
         }

@@ -14,13 +14,13 @@ namespace Routing
         {
             get;
         }
-        bool HasEntry(string name);
-        void SetFlag(string name, bool value);
+        bool IsIncluded(string cellName);
+        void SetIncluded(string cellName, bool included);
         /// <summary>
-        /// Load and Save take the same element and the same option list. Changing the layout in one
-        /// of them means changing the other to match, or saved options will not read back.
+        /// Both take an order element and a chart list: ReplaceOrder starts the order afresh from
+        /// them, MergeIntoOrder adds them to the current order.
         /// </summary>
-        void LoadChildren(XElement element, List<ChartLicenceOption> options);
-        void SaveChildren(XElement element, List<ChartLicenceOption> options);
+        void ReplaceOrder(XElement element, List<ChartLicenceOption> options);
+        void MergeIntoOrder(XElement element, List<ChartLicenceOption> options);
     }
 }

@@ -172,7 +172,7 @@ namespace Routing
             System.Collections.Generic.IEnumerable<string> notOrdered
                 = System.Linq.Enumerable.Where<string>(
                     cellNames,
-                    x => !this.ChartOrdering.HasEntry(x));
+                    x => !this.ChartOrdering.IsIncluded(x));
             return System.Linq.Enumerable.ToArray<string>(notOrdered);
         }
         private void SelectionChanged_ChartList(
@@ -448,7 +448,7 @@ namespace Routing
                 // selection and ordering state at the click, not at menu opening.
                 foreach (string cellName in GetOrderableCellNames())
                 {
-                    this.ChartOrdering.SetFlag(cellName, true);
+                    this.ChartOrdering.SetIncluded(cellName, true);
                 }
             }
             catch (System.Exception ex)
