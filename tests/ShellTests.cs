@@ -343,14 +343,14 @@ namespace Routing.Tests
             string archive = Path.Combine(folder, "backup.zip");
             var progress = new Progress<ProgressState>();
 
-            new ArchiveExporter(manager).ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+            new ArchiveExporter(manager).RunAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
             var importer = new ArchiveImporter(manager);
             Assert.Empty(importer.LoadOverlay(archive).Errors);
             // A restore cancelled after its first file takes that file away again.
             var cancel = new System.Threading.CancellationTokenSource();
-            Assert.ThrowsAny<OperationCanceledException>(() => importer.ImportAsync(archive, new CancelAfterFirstFile(cancel), cancel.Token).GetAwaiter().GetResult());
+            Assert.ThrowsAny<OperationCanceledException>(() => importer.RunAsync(archive, new CancelAfterFirstFile(cancel), cancel.Token).GetAwaiter().GetResult());
             Assert.False(File.Exists(Path.Combine(workspace + "_CentralisedWorkspaceBackup", "Senc", "ENC", "GB100001.000")));
-            importer.ImportAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+            importer.RunAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
 
             string restored = workspace + "_CentralisedWorkspaceBackup";
             Assert.Equal("cell", File.ReadAllText(Path.Combine(restored, "Senc", "ENC", "GB100001.000")));

@@ -52,7 +52,7 @@ namespace Routing
         /// <summary>
         /// Export from known folders
         /// </summary>
-        public override Task ImportAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken)
+        public override Task RunAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken)
         {
             return Task.Run(() => Export(path, progress, cancellationToken));
         }
@@ -62,7 +62,7 @@ namespace Routing
 
         #region Export
         /// <summary>
-        /// Runs on a worker thread from ImportAsync. A cancelled export deletes the partly written
+        /// Runs on a worker thread from RunAsync. A cancelled export deletes the partly written
         /// archive before rethrowing, so no truncated zip is left behind.
         /// </summary>
         private void Export(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken)

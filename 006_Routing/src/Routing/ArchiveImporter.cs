@@ -43,7 +43,7 @@ namespace Routing
         #endregion
 
         #region IFileImporter
-        public override Task ImportAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken)
+        public override Task RunAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken)
         {
             return Task.Run(() => Import(path, progress, cancellationToken));
         }

@@ -73,12 +73,12 @@ namespace Routing
 			this.CancelClickCommand = new RelayCommand2(CancelClickCommand_Executed);
 			this.RestartClickCommand = new RelayCommand2(RestartClickCommand_Executed);
 
-			m_exporter.ImportFinished += OnBackupCancelled;
-			m_exporter.ImportStarted += ShowBackupProgress;
+			m_exporter.Finished += OnBackupCancelled;
+			m_exporter.Started += ShowBackupProgress;
 			m_exporter.MessageReported += OnBackupError;
 
-			m_importer.ImportFinished += OnRestoreSucceeded;
-			m_importer.ImportStarted += OnRestoreCompleted;
+			m_importer.Finished += OnRestoreSucceeded;
+			m_importer.Started += OnRestoreCompleted;
 			m_importer.MessageReported += OnRestoreError;
 
 			// take the saved settings without writing them back
@@ -691,11 +691,11 @@ namespace Routing
 				return;
 			}
 
-			// An unsupported path is reported through Load and the method returns before Busy is
-			// set.
+			// An unsupported path is reported through ReportMessage and the method returns before
+			// Busy is set.
 			if (!importer.CanHandle(path))
 			{
-				importer.Load("Unsupported file");
+				importer.ReportMessage("Unsupported file");
 				return;
 			}
 
@@ -707,9 +707,9 @@ namespace Routing
 			try
 			{
 				// The entry is added before the await and removed in the finally block, so the
-				// buttons become usable again even when ImportAsync throws or is cancelled.
+				// buttons become usable again even when RunAsync throws or is cancelled.
 				m_busy_tracker.UpdateEntry(ComponentKind.Option3, "BackupRestore", this, true);
-				await importer.ImportAsync(path, m_autosave_progress, m_cts_autosave.Token);
+				await importer.RunAsync(path, m_autosave_progress, m_cts_autosave.Token);
 			}
 			finally
 			{

@@ -11,15 +11,15 @@ namespace Routing
 		/// <summary>
 		/// Progress and cancellation are passed in by the caller.
 		/// </summary>
-		Task ImportAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken);
+		Task RunAsync(string path, IProgress<ProgressState> progress, CancellationToken cancellationToken);
 
-		event Action ImportStarted;
+		event Action Started;
 
-		event Action ImportFinished;
+		event Action Finished;
 
 		event Action<string> MessageReported;
 
-		void Load(string path);
+		void ReportMessage(string message);
 
 		/// <summary>
 		/// Returns whether this importer accepts the given path.

@@ -16,12 +16,12 @@ namespace Routing {
         /// <summary>
         /// Occurs when the current operation completes
         /// </summary>
-        public event Action ImportFinished;
+        public event Action Finished;
 
         /// <summary>
         /// Occurs when the current operation starts
         /// </summary>
-        public event Action ImportStarted;
+        public event Action Started;
 
         /// <summary>
         /// The returned status of an operation
@@ -33,9 +33,9 @@ namespace Routing {
 
         #region Methods
         /// <summary>
-        /// Imports the files from the given destination
+        /// Runs the import or export on the given path
         /// </summary>
-        public abstract Task ImportAsync(String destination, IProgress<ProgressState> progress, CancellationToken cancelToken);
+        public abstract Task RunAsync(String destination, IProgress<ProgressState> progress, CancellationToken cancelToken);
 
         /// <summary>
         /// Determines if a particular file should be handled by the process
@@ -50,7 +50,7 @@ namespace Routing {
         public virtual void OnStarted() {
             // The delegate is copied first so a handler removed on another thread between the
             // check and the call does not cause a null invocation.
-            var handle = ImportStarted;
+            var handle = Started;
             if (handle != null) {
                 handle();
             }
@@ -61,7 +61,7 @@ namespace Routing {
         /// </summary>
         public virtual void OnFinished() {
             // Same local copy as OnStarted; nothing happens if no handler is attached.
-            var handle = ImportFinished;
+            var handle = Finished;
             if (handle != null) {
                 handle();
             }
@@ -70,12 +70,11 @@ namespace Routing {
         /// <summary>
         /// Publish a status report
         /// </summary>
-        public virtual void Load(string status) {
-            // Despite its name, this only raises MessageReported with the given text and loads
-            // nothing.
+        public virtual void ReportMessage(string message) {
+            // This only raises MessageReported with the given text.
             var handle = MessageReported;
             if (handle != null) {
-                handle(status);
+                handle(message);
             }
         }
 
