@@ -58,7 +58,7 @@ namespace Routing {
                 return AssociatedVM.Busy;
             }
         }
-        public async System.Threading.Tasks.Task SaveAsync() {
+        public async System.Threading.Tasks.Task CheckOnlineAsync() {
             try {
                 // Without activation the entry is put in its error state and nothing is read or
                 // saved. The finally block still clears Busy.
@@ -110,7 +110,7 @@ namespace Routing {
             }
             return false;
         }
-        public void Attach(string[] files) {
+        public void HandleDroppedFiles(string[] files) {
             // This query is lazy. Any and the foreach each run it again, so MatchesProvider runs
             // more than once per file.
             System.Collections.Generic.IEnumerable<string> matching = System.Linq.Enumerable.Where<string>(files, f => MatchesProvider(f));
@@ -153,7 +153,7 @@ namespace Routing {
                 logger.Flush();
             }
         }
-        public async System.Threading.Tasks.Task RenameAsync(string folder) {
+        public async System.Threading.Tasks.Task CheckFolderAsync(string folder) {
             // Only the top level of the folder is searched; subfolders are ignored.
             System.Collections.Generic.IEnumerable<string> matching = System.Linq.Enumerable.Where<string>(System.IO.Directory.EnumerateFiles(folder, ResourceStrings.GetString(459276), System.IO.SearchOption.TopDirectoryOnly), f => MatchesProvider(f));
             if (!System.Linq.Enumerable.Any<string>(matching)) {

@@ -24,7 +24,7 @@ namespace Routing
 
         public bool Busy => AssociatedVM.Busy;
 
-        public async Task RenameAsync(string folder)
+        public async Task CheckFolderAsync(string folder)
         {
             // Only the top folder is scanned; renamed files no longer match the pattern, so each
             // file loads once.
@@ -35,7 +35,7 @@ namespace Routing
         /// <summary>
         /// Busy is cleared in finally so a failed refresh does not leave the area stuck busy.
         /// </summary>
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             try
             {
@@ -48,7 +48,7 @@ namespace Routing
             }
         }
 
-        public void Attach(string[] files)
+        public void HandleDroppedFiles(string[] files)
         {
             var imageFiles = files.Where(f =>
                 Path.GetFileName(f).StartsWith(ResourceStrings.GetString(459171), StringComparison.InvariantCultureIgnoreCase)

@@ -496,11 +496,11 @@ namespace Routing
 			get;
 		}
 
-		Task SaveAsync();
+		Task CheckOnlineAsync();
 
-		Task RenameAsync(string name);
+		Task CheckFolderAsync(string folder);
 
-		void Attach(string[] files);
+		void HandleDroppedFiles(string[] files);
 	}
 
 	internal enum LogLevel

@@ -52,22 +52,22 @@ namespace Routing
         }
 
         /// <summary>
-        /// Saving this item only refreshes predictions, and it passes no cancellation token, so the
+        /// Checking this item online only refreshes predictions, and it passes no cancellation token, so the
         /// refresh cannot be cancelled from here.
         /// </summary>
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             await AssociatedVM.RefreshPredictionsAsync(CancellationToken.None);
         }
 
         /// <summary>
-        /// Renaming and attaching have no effect for this item.
+        /// Folder checks and dropped files have no effect for this item.
         /// </summary>
-        public async Task RenameAsync(string reason)
+        public async Task CheckFolderAsync(string folder)
         {
         }
 
-        public void Attach(string[] variables)
+        public void HandleDroppedFiles(string[] files)
         {
         }
     }

@@ -49,16 +49,16 @@ namespace Routing
         }
 
         /// <summary>
-        /// Despite its name, this installs a single named package. Nothing is installed when the
+        /// Installs from the given path, a package file or a folder. Nothing is installed when the
         /// checker rejects it.
         /// </summary>
-        public async Task RenameAsync(string packageName)
+        public async Task CheckFolderAsync(string path)
         {
             if (!AssociatedVM.FeatureAvailable)
             {
                 return;
             }
-            InstallationChecker checker = new InstallationChecker(packageName, AssociatedVM.Folders);
+            InstallationChecker checker = new InstallationChecker(path, AssociatedVM.Folders);
             if (!checker.CanInstall)
             {
                 return;
@@ -66,13 +66,13 @@ namespace Routing
             await AssociatedVM.InstallAsync(checker);
         }
 
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             if (!AssociatedVM.FeatureAvailable)
             {
                 return;
             }
-            // Saving re-syncs the held publications instead of writing a file.
+            // The online check re-syncs the held publications.
             await AssociatedVM.SyncAenpHoldingsAsync();
         }
 
@@ -81,13 +81,13 @@ namespace Routing
         /// Any failure is caught here and both shown and logged, or it would escape to the
         /// dispatcher.
         /// </summary>
-        public async void Attach(string[] packageNames)
+        public async void HandleDroppedFiles(string[] files)
         {
             try
             {
                 if (AssociatedVM.FeatureAvailable)
                 {
-                    InstallationChecker checker = new InstallationChecker(packageNames, AssociatedVM.Folders);
+                    InstallationChecker checker = new InstallationChecker(files, AssociatedVM.Folders);
                     if (checker.CanInstall)
                     {
                         await AssociatedVM.InstallAsync(checker);

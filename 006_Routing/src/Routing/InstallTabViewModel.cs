@@ -34,11 +34,11 @@ namespace Routing
 
         #endregion
 
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
         }
 
-        public async Task RenameAsync(string path)
+        public async Task CheckFolderAsync(string path)
         {
             // The package is disposed once the bundle has been awaited, so it must not be kept
             // after this call returns.
@@ -51,7 +51,7 @@ namespace Routing
             }
         }
 
-        public void Attach(string[] files)
+        public void HandleDroppedFiles(string[] files)
         {
             // This package is used only to check for supported files and is disposed before the
             // background import runs.

@@ -49,7 +49,7 @@ namespace Routing
 
         #region Methods
 
-        public async Task RenameAsync(string dir)
+        public async Task CheckFolderAsync(string dir)
         {
             // Only the top directory is searched; subfolders are ignored.
             var keyFiles = Directory.EnumerateFiles(dir, OBBEBEX.Resources.Constants.FileExtensions.KeyFileSearchPattern, SearchOption.TopDirectoryOnly);
@@ -79,7 +79,7 @@ namespace Routing
             }
         }
 
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             await AssociatedVM.CheckLicenceAsync();
         }
@@ -88,7 +88,7 @@ namespace Routing
         /// Dropped files are filtered by exact extension, ignoring case, and are not renamed after
         /// import.
         /// </summary>
-        public void Attach(string[] files)
+        public void HandleDroppedFiles(string[] files)
         {
             var filterWithoutNewFilePatternOperand = files.Where(a => Path.GetExtension(a).Equals(OBBEBEX.Resources.Constants.FileExtensions.KeyFile, StringComparison.InvariantCultureIgnoreCase));
 

@@ -22,7 +22,7 @@ namespace Routing
 
         public bool Busy => false;
 
-        public async Task RenameAsync(string folder)
+        public async Task CheckFolderAsync(string folder)
         {
             // The busy cursor is disposed even if a load or rename throws.
             using (new BusyCursor())
@@ -40,14 +40,14 @@ namespace Routing
         }
 
         /// <summary>
-        /// Templates are loaded straight into the manager, so saving has nothing to do.
+        /// Templates are loaded straight into the manager, so the online check has nothing to do.
         /// </summary>
-        public Task SaveAsync()
+        public Task CheckOnlineAsync()
         {
             return Task.CompletedTask;
         }
 
-        public void Attach(string[] files)
+        public void HandleDroppedFiles(string[] files)
         {
             var imageFiles = files.Where(f => Path.GetExtension(f).Equals(ResourceStrings.GetString(40172), StringComparison.InvariantCultureIgnoreCase));
 

@@ -79,7 +79,7 @@ namespace Routing
             associatedVM = summary;
         }
 
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             await UpdateAsync().ConfigureAwait(false);
         }
@@ -128,13 +128,13 @@ namespace Routing
         }
 
         /// <summary>
-        /// This command installs no files, so attaching and renaming do nothing.
+        /// This command installs no files, so dropped files and folder checks do nothing.
         /// </summary>
-        public void Attach(string[] packageNames)
+        public void HandleDroppedFiles(string[] files)
         {
         }
 
-        public async Task RenameAsync(string packageName)
+        public async Task CheckFolderAsync(string folder)
         {
         }
     }

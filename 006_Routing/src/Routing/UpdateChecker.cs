@@ -129,8 +129,8 @@ namespace Routing
     {
       try
       {
-        // Clears the flag before the loop, so a licence change raised by any SaveAsync below is
-        // what stops the loop early and shortens the next check.
+        // Clears the flag before the loop, so a licence change raised by any CheckOnlineAsync below
+        // is what stops the loop early and shortens the next check.
         if (LicenceChanged)
           LicenceChanged = false;
         // The timer stays stopped while checks are awaited, so a long check cannot overlap the
@@ -151,7 +151,7 @@ namespace Routing
             // setting, so an explicit check still runs when internet checking is turned off.
             if (AllowInternetChecking | isLicenceImport | force)
             {
-              await updater.SaveAsync();
+              await updater.CheckOnlineAsync();
               // A licence change stops the pass; the sources not yet reached are retried after 30
               // seconds instead of the regular interval.
               if (LicenceChanged)
@@ -230,7 +230,7 @@ namespace Routing
             continue;
           try
           {
-            await updater.RenameAsync(UpdatesFolder);
+            await updater.CheckFolderAsync(UpdatesFolder);
           }
           catch (Exception ex)
           {
@@ -300,7 +300,7 @@ namespace Routing
         {
           // Every idle source gets the whole file list; one source failing does not stop the
           // others.
-          updater.Attach(files);
+          updater.HandleDroppedFiles(files);
         }
         catch (Exception ex)
         {

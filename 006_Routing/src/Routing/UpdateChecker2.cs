@@ -121,7 +121,7 @@ namespace Routing
                 if (xElement != null)
                 {
                     // The service-reported error text becomes the exception message, which
-                    // SaveAsync then shows through Error.
+                    // CheckOnlineAsync then shows through Error.
                     throw new Exception(xElement.Value);
                 }
 
@@ -376,7 +376,7 @@ namespace Routing
         /// Runs one check and refreshes state; failures land in Error instead of propagating, and
         /// Busy stays true only while the request is in flight.
         /// </summary>
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
             UpdateCheckStore store = new UpdateCheckStore();
             CheckBusy = true;
@@ -409,11 +409,11 @@ namespace Routing
             }
         }
 
-        public async Task RenameAsync(string newName)
+        public async Task CheckFolderAsync(string folder)
         {
         }
 
-        public void Attach(string[] files)
+        public void HandleDroppedFiles(string[] files)
         {
         }
 

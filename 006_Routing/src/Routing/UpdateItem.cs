@@ -49,9 +49,9 @@ namespace Routing
             }
         }
 
-        public async Task SaveAsync()
+        public async Task CheckOnlineAsync()
         {
-            // When auto updates are on, saving installs the updates. Otherwise it only checks for
+            // When auto updates are on, the online check installs the updates. Otherwise it only checks for
             // new ones.
             if (AssociatedVM.AutoUpdatesOn)
                 await AssociatedVM.PerformUpdateAsync();
@@ -60,13 +60,13 @@ namespace Routing
         }
 
         /// <summary>
-        /// Renaming and attaching have no effect for this item.
+        /// Folder checks and dropped files have no effect for this item.
         /// </summary>
-        public async Task RenameAsync(string reason)
+        public async Task CheckFolderAsync(string folder)
         {
         }
 
-        public void Attach(string[] variables)
+        public void HandleDroppedFiles(string[] files)
         {
         }
     }
