@@ -142,11 +142,11 @@ namespace Routing
 	{
 		bool TryLookup(double latitude, double longitude, DateTime time, out T value);
 
-		bool TryLookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 source, out T value);
+		bool TryLookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source, out T value);
 
 		T Lookup(double latitude, double longitude, DateTime time);
 
-		T LookupDepth(double latitude, double longitude, DateTime time, IWeatherSource2 source);
+		T LookupFromSource(double latitude, double longitude, DateTime time, IWeatherSource2 source);
 	}
 
 	public enum ResultStatus
@@ -172,31 +172,31 @@ namespace Routing
 	}
 
 	/// <summary>
-	/// T is covariant and restricted to value types. Minimum, Maximum, Mean and Median all share
-	/// the item type T.
+	/// T is covariant and restricted to value types. X, Y, Z and Length all share the item type
+	/// T.
 	/// </summary>
 	public interface IExtremes<out T> : IItemSource<T> where T : struct
 	{
-		T Minimum {
+		T X {
 			get;
 		}
 
-		T Maximum {
+		T Y {
 			get;
 		}
 
-		T Mean {
+		T Z {
 			get;
 		}
 
-		T Median {
+		T Length {
 			get;
 		}
 	}
 
 	public interface IGridDefinition
 	{
-		int Version {
+		int ValuesPerPoint {
 			get;
 		}
 
@@ -232,7 +232,7 @@ namespace Routing
 			get;
 		}
 
-		int Resolution {
+		int TimeCount {
 			get;
 		}
 
@@ -244,7 +244,7 @@ namespace Routing
 			get;
 		}
 
-		bool IsGlobal {
+		bool IsEmpty {
 			get;
 		}
 
@@ -257,12 +257,12 @@ namespace Routing
 		DateTime GetTime(int index);
 
 		/// <summary>
-		/// The row, column and layer indices are bounded by LatitudeCount, LongitudeCount and the
-		/// time layers. The Try form returns false instead of throwing.
+		/// The time, latitude and longitude indices are bounded by TimeCount, LatitudeCount and
+		/// LongitudeCount. The Try form returns false instead of throwing.
 		/// </summary>
-		bool TryGetRecord(int row, int column, int layer, out WeatherDataShort record);
+		bool TryGetRecord(int timeIndex, int latitudeIndex, int longitudeIndex, out WeatherDataShort record);
 
-		bool TryGetDouble(int row, int column, int layer, out double value);
+		bool TryGetDouble(int timeIndex, int latitudeIndex, int longitudeIndex, out double value);
 	}
 
 	internal enum ChartPeriod
@@ -496,11 +496,11 @@ namespace Routing
 			get;
 		}
 
-		Task SaveAsync();
+		Task CheckOnlineAsync();
 
-		Task RenameAsync(string name);
+		Task CheckFolderAsync(string folder);
 
-		void Attach(string[] files);
+		void HandleDroppedFiles(string[] files);
 	}
 
 	internal enum LogLevel
