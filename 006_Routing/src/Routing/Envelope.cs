@@ -10,15 +10,15 @@ namespace Routing
     internal readonly struct Envelope<D>
         where D : struct
     {
-        private readonly D _x;
-        private readonly D _y;
+        private readonly D _start;
+        private readonly D _end;
 
         #region Constructors
 
-        public Envelope(D x, D y)
+        public Envelope(D start, D end)
         {
-            _x = x;
-            _y = y;
+            _start = start;
+            _end = end;
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Routing
         /// </summary>
         public Envelope(ReadOnlySpan<D> xy)
         {
-            AsVector.Split(out _x, out _y, xy);
+            AsVector.Split(out _start, out _end, xy);
         }
 
         #endregion Constructors
@@ -41,9 +41,9 @@ namespace Routing
 
         #endregion Static Extenders
 
-        public D X => _x;
+        public D Start => _start;
 
-        public D Y => _y;
+        public D End => _end;
 
         /// <summary>
         /// The end corner's x minus the start corner's x, e.g. start (2, 3) and end (7, 9) give 5.
@@ -53,8 +53,8 @@ namespace Routing
         {
             get
             {
-                var (end, _) = getPointLocation(in _y);
-                var (start, _) = getPointLocation(in _x);
+                var (end, _) = getPointLocation(in _end);
+                var (start, _) = getPointLocation(in _start);
                 return end - start;
             }
         }
@@ -66,8 +66,8 @@ namespace Routing
         {
             get
             {
-                var (_, end) = getPointLocation(in _y);
-                var (_, start) = getPointLocation(in _x);
+                var (_, end) = getPointLocation(in _end);
+                var (_, start) = getPointLocation(in _start);
                 return end - start;
             }
         }
@@ -82,13 +82,13 @@ namespace Routing
             return (affineX, affineY);
         }
 
-        public Envelope<D> Union(Envelope<D> unmanaged)
+        public Envelope<D> Union(Envelope<D> other)
         {
-            AsVector.Decompose(in _x, out var start_x, out var start_y);
-            AsVector.Decompose(in _y, out var end_x, out var end_y);
+            AsVector.Decompose(in _start, out var start_x, out var start_y);
+            AsVector.Decompose(in _end, out var end_x, out var end_y);
 
-            AsVector.Decompose(in unmanaged._x, out var v2_x, out var v2_y);
-            AsVector.Decompose(in unmanaged._y, out var v2_end_x, out var v2_end_y);
+            AsVector.Decompose(in other._start, out var v2_x, out var v2_y);
+            AsVector.Decompose(in other._end, out var v2_end_x, out var v2_end_y);
 
             //compare the two `start` points
             var min_x = Math.Min(start_x, v2_x);
@@ -106,37 +106,37 @@ namespace Routing
         /// </summary>
         public Envelope<D> Expand(D p)
         {
-            return AsVector.Expand(in _x, in _y, in p);
+            return AsVector.Expand(in _start, in _end, in p);
         }
 
         public void Clamp(D[] ps)
         {
-            AsVector.ClampToBox(in _x, in _y, ps);
+            AsVector.ClampToBox(in _start, in _end, ps);
         }
 
         public void Clamp(ref D p)
         {
-            AsVector.ClampToBox(in _x, in _y, ref p);
+            AsVector.ClampToBox(in _start, in _end, ref p);
         }
 
         public bool Contains(in D p)
         {
-            return AsVector.IsInside(in _x, in _y, in p);
+            return AsVector.IsInside(in _start, in _end, in p);
         }
 
         public bool Intersects(in Envelope<D> other)
         {
-            return AsVector.Overlaps(in _x, in _y, in other._x, in other._y);
+            return AsVector.Overlaps(in _start, in _end, in other._start, in other._end);
         }
 
         /// <summary>
         /// The centre is whatever AsVector.Center gives for the two corners.
         /// </summary>
-        public D Center => AsVector.Center(in _x, in _y);
+        public D Center => AsVector.Center(in _start, in _end);
 
         public override string ToString()
         {
-            return string.Format(StringPool.ReadInternedString(1), X, Y);
+            return string.Format(StringPool.ReadInternedString(1), Start, End);
         }
     }
 

@@ -9,7 +9,7 @@ namespace Routing
         /// This is a binary search over the level table for the lowest level whose coverage
         /// overlaps the area. Afterwards the leg is left set to that level.
         /// </summary>
-        public static void FindEarliestIndex(this IVoyageLeg leg, LatLngRect area)
+        public static void FindLowestZoomLevel(this IVoyageLeg leg, LatLngRect area)
         {
             int[] table = SearchTables.GetTable((SearchTables.Direction2)Constants.GetInt(7916));
             int low = Constants.GetInt(7920);
@@ -21,7 +21,7 @@ namespace Routing
             {
                 int middle = (low + high) / Constants.GetInt(7924);
                 int value = table[middle];
-                if (TestIndex(leg, area, value))
+                if (TestZoomLevel(leg, area, value))
                 {
                     best = Math.Min(best, value);
                     // A passing level moves the search towards later entries, which assumes
@@ -34,16 +34,16 @@ namespace Routing
                 }
             }
             while (low < high);
-            // TestIndex changes the leg's state, so the centre and the best level are applied
+            // TestZoomLevel changes the leg's state, so the centre and the best level are applied
             // again after the search.
             leg.SetCenter(area.Center.ToGeoPoint(), GridPoint.Zero);
             leg.SetZoomLevel(best, GridPoint.Zero);
         }
 
-        private static bool TestIndex(IVoyageLeg leg, LatLngRect area, int index)
+        private static bool TestZoomLevel(IVoyageLeg leg, LatLngRect area, int zoomLevel)
         {
             leg.SetCenter(area.Center.ToGeoPoint(), GridPoint.Zero);
-            leg.SetZoomLevel(index, GridPoint.Zero);
+            leg.SetZoomLevel(zoomLevel, GridPoint.Zero);
             return leg.VisibleArea.Overlaps(ref area);
         }
 
@@ -52,7 +52,7 @@ namespace Routing
             HexCoordinate lower;
             FloatPoint corner = new FloatPoint(point.X - margin, point.Y - margin);
             // Both corners must convert back to coordinates, otherwise the result falls back to
-            // the leg's full bounds.
+            // the leg's visible area.
             bool hasLower = ((ILegacyReader)leg).TryReadReverse(out lower, ref corner);
             corner = new FloatPoint(point.X + margin, point.Y + margin);
             HexCoordinate upper;
