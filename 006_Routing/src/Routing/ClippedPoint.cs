@@ -11,9 +11,9 @@ namespace Routing
         {
             Envelope = coordinate;
             Cell = new GeoPoint(coordinate);
-            // bInExtent holds the result of TryReadStation; Position is only filled as that call
+            // bInExtent holds the result of TryProject; Position is only filled as that call
             // leaves it when the result is false.
-            bInExtent = source.TryReadStation(out position, Cell);
+            bInExtent = source.TryProject(out position, Cell);
         }
 
         public GeoPoint Cell { get; private set; }

@@ -35,90 +35,90 @@ namespace Routing
 
 	internal interface IWeatherSource
 	{
-		bool TryReadStation(out Vector2 result, Coordinate3 coordinate);
+		bool TryProject(out Vector2 result, Coordinate3 coordinate);
 
-		bool TryReadStation(out Vector2 result, GeoPoint point);
+		bool TryProject(out Vector2 result, GeoPoint point);
 
-		bool TryReadReverse(out GeoPoint result, Vector2 vector);
+		bool TryUnproject(out GeoPoint result, Vector2 point);
 
-		Vector2 Read(GeoPoint point);
+		Vector2 Project(GeoPoint point);
 
-		int Length
+		int Scale
 		{
 			get;
 		}
 
-		void Report(int count, CellIndex cell);
+		void SetScale(int scale, CellIndex anchor);
 
-		Coordinate3 Location
+		Coordinate3 Center
 		{
 			get;
 		}
 
-		GeoBox PrimaryChart
+		GeoBox OuterSearchArea
 		{
 			get;
 		}
 
-		GeoBox SecondaryChart
+		GeoBox InnerSearchArea
 		{
 			get;
 		}
 
-		void Notify(Coordinate3 coordinate, CellIndex cell);
+		void SetCenter(Coordinate3 center, CellIndex anchor);
 
-		void Publish(GeoBox box);
+		void ZoomToArea(GeoBox area);
 
-		Angle CurrentForecast
+		Angle Heading
 		{
 			get;
 		}
 
-		void Emit(Angle angle, CellIndex cell);
+		void SetHeading(Angle heading, CellIndex anchor);
 
-		GeoBox FallbackChart
+		GeoBox VisibleArea
 		{
 			get;
 		}
 
-		bool TryFind(out Polyline result, SphericalEdge edge);
+		bool TryClipEdge(out Polyline result, SphericalEdge edge);
 
-		bool TryFindAll(out Polyline result, IEnumerable<SphericalEdge> edges);
+		bool TryClipEdges(out Polyline result, IEnumerable<SphericalEdge> edges);
 
-		bool TrySelect(out RingSet result, SphericalPolygon polygon);
+		bool TryClipPolygon(out RingSet result, SphericalPolygon polygon);
 
-		RingSet Summarize(List<GeoPoint> points);
+		RingSet ClipRing(List<GeoPoint> points);
 
-		Length2 ActiveBuoy
+		Length2 SegmentTolerance
 		{
 			get;
 		}
 
-		bool IsValid(GeoBox box);
+		bool FitTo(GeoBox area);
 
-		bool Seek(PixelOffset offset, bool flag);
+		bool Pan(PixelOffset offset, bool force);
 
-		Length2 Selected
-		{
-			get;
-			set;
-		}
-
-		int Index
+		Length2 BaseResolution
 		{
 			get;
 			set;
 		}
 
-		PixelOffset ActiveCursor
+		int SearchMargin
 		{
 			get;
 			set;
 		}
 
-		GeoBox Compose(IntRect2 first, IntRect2 second);
+		PixelOffset ViewSize
+		{
+			get;
+			set;
+		}
 
-		IntRect2 Area
+		GeoBox UnprojectArea(IntRect2 area, IntRect2 margin);
+
+		IntRect2 ViewBounds
 		{
 			get;
 		}

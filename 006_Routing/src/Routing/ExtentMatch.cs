@@ -10,10 +10,10 @@ namespace Routing
         {
             Region = coordinate;
             Owner = point;
-            // Station is written only by the source's out parameter; when TryReadStation returns
+            // Station is written only by the source's out parameter; when TryProject returns
             // false its value is whatever the source left there, so check bInExtent before reading
             // Station.
-            bInExtent = source.TryReadStation(out station, coordinate);
+            bInExtent = source.TryProject(out station, coordinate);
         }
         public ScaledPoint2 Owner
         {

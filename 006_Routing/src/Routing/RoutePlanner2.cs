@@ -67,7 +67,7 @@ namespace Routing
 			this.Recalculate();
 		}
 
-		public Length2 Selected
+		public Length2 BaseResolution
 		{
 			get
 			{
@@ -80,7 +80,7 @@ namespace Routing
 			}
 		}
 
-		public int Index
+		public int SearchMargin
 		{
 			get
 			{
@@ -93,7 +93,7 @@ namespace Routing
 			}
 		}
 
-		public PixelOffset ActiveCursor
+		public PixelOffset ViewSize
 		{
 			get
 			{
@@ -108,15 +108,15 @@ namespace Routing
 			}
 		}
 
-		public void Publish(GeoBox bounds)
+		public void ZoomToArea(GeoBox bounds)
 		{
 			var latitudeSpan = System.Math.Abs(this.projection.ProjectLatitude(bounds.NorthDegrees) - this.projection.ProjectLatitude(bounds.SouthDegrees));
 			var projectedCenter = (this.projection.ProjectLatitude(bounds.NorthDegrees) + this.projection.ProjectLatitude(bounds.SouthDegrees)) / 2.0;
 			var centerLatitude = this.projection.UnprojectLatitude(projectedCenter);
 			// One degree of latitude is 60 nautical miles of 1852 m each.
 			var latitudeSpanMeters = latitudeSpan * 60.0 * 1852.0;
-			var verticalScale = latitudeSpanMeters / (this.Area.Height * this.Selected.Meters);
-			var horizontalScale = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0 / (this.Area.Width * this.Selected.Meters);
+			var verticalScale = latitudeSpanMeters / (this.ViewBounds.Height * this.BaseResolution.Meters);
+			var horizontalScale = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0 / (this.ViewBounds.Width * this.BaseResolution.Meters);
 			// The larger of the two scales makes the whole box fit. It is rounded up to a scale
 			// step, and if that step is within 1% of the raw value it is rounded up once more to
 			// leave a margin.
@@ -126,8 +126,8 @@ namespace Routing
 			{
 				roundedScale = MapScale.RoundToStep(roundedScale, MapScale.Rounding.Ceiling);
 			}
-			this.Report(roundedScale, CellIndex.Invalid);
-			this.Notify(Coordinate3.FromAngles(centerLatitude, bounds.Center.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
+			this.SetScale(roundedScale, CellIndex.Invalid);
+			this.SetCenter(Coordinate3.FromAngles(centerLatitude, bounds.Center.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
 			this.currentRegion.IsBefore(bounds);
 		}
 
@@ -151,12 +151,12 @@ namespace Routing
 			return new Vector2((float)(this.scaleX * longitudeOffset + this.skewX * latitudeOffset + this.viewCenter.X), (float)(this.skewY * longitudeOffset + this.scaleY * latitudeOffset + this.viewCenter.Y));
 		}
 
-		public bool TryReadStation(out Vector2 point, Coordinate3 coordinate)
+		public bool TryProject(out Vector2 point, Coordinate3 coordinate)
 		{
-			return this.TryReadStation(out point, new GeoPoint(coordinate));
+			return this.TryProject(out point, new GeoPoint(coordinate));
 		}
 
-		public bool TryReadStation(out Vector2 point, GeoPoint position)
+		public bool TryProject(out Vector2 point, GeoPoint position)
 		{
 			this.ProjectPoint(out point, position);
 			// Returns true only if the position lies in the visible region, its pixel lies in
@@ -176,13 +176,13 @@ namespace Routing
 			return false;
 		}
 
-		public Vector2 Read(GeoPoint position)
+		public Vector2 Project(GeoPoint position)
 		{
 			this.ProjectPoint(out var point, position);
 			return point;
 		}
 
-		public bool TryReadReverse(out GeoPoint position, Vector2 point)
+		public bool TryUnproject(out GeoPoint position, Vector2 point)
 		{
 			long latitude = 0;
 			long longitude = 0;
@@ -226,7 +226,7 @@ namespace Routing
 			return false;
 		}
 
-		public bool TryFindAll(out Polyline polyline, IEnumerable<SphericalEdge> edges)
+		public bool TryClipEdges(out Polyline polyline, IEnumerable<SphericalEdge> edges)
 		{
 			polyline = default(Polyline);
 			foreach(var edge in edges)
@@ -239,7 +239,7 @@ namespace Routing
 			return !polyline.IsEmpty;
 		}
 
-		public bool TryFind(out Polyline polyline, SphericalEdge edge)
+		public bool TryClipEdge(out Polyline polyline, SphericalEdge edge)
 		{
 			polyline = default(Polyline);
 			this.AddEdge(ref polyline, edge);
@@ -273,7 +273,7 @@ namespace Routing
 			}
 		}
 
-		public Length2 ActiveBuoy
+		public Length2 SegmentTolerance
 		{
 			get
 			{
@@ -281,7 +281,7 @@ namespace Routing
 			}
 		}
 
-		public bool TryGetSegment(out Polyline polyline, IRecordReader2<GeoPoint> reader)
+		public bool TryClipRecords(out Polyline polyline, IRecordReader2<GeoPoint> reader)
 		{
 			polyline = default(Polyline);
 			var records = reader.ReadRecords(this.baseFrame.Region);
@@ -313,10 +313,10 @@ namespace Routing
 			return !polyline.IsEmpty;
 		}
 
-		public bool TryGetOption(out RingSet rings, IRouteFinder<GeoPoint> finder)
+		public bool TryClipRoute(out RingSet rings, IRouteFinder<GeoPoint> finder)
 		{
 			rings = default(RingSet);
-			var route = finder.FindRoute(this.FallbackChart, this.outerFrame.Region, this.innerFrame.Region);
+			var route = finder.FindRoute(this.VisibleArea, this.outerFrame.Region, this.innerFrame.Region);
 			if(route == null)
 			{
 				return false;
@@ -355,7 +355,7 @@ namespace Routing
 			return !rings.IsEmpty;
 		}
 
-		public bool TrySelect(out RingSet rings, SphericalPolygon polygon)
+		public bool TryClipPolygon(out RingSet rings, SphericalPolygon polygon)
 		{
 			rings = default(RingSet);
 			// The polygon is split against the inner region into zero, one or two parts. Any other
@@ -366,13 +366,13 @@ namespace Routing
 				case 0:
 					return false;
 				case 1:
-					var single = first.SampleEdges(this.ActiveBuoy);
+					var single = first.SampleEdges(this.SegmentTolerance);
 					this.AddRing(ref rings, single);
 					break;
 				case 2:
-					var firstPoints = first.SampleEdges(this.ActiveBuoy);
+					var firstPoints = first.SampleEdges(this.SegmentTolerance);
 					this.AddRing(ref rings, firstPoints);
-					var secondPoints = second.SampleEdges(this.ActiveBuoy);
+					var secondPoints = second.SampleEdges(this.SegmentTolerance);
 					this.AddRing(ref rings, secondPoints);
 					break;
 				default:
@@ -381,7 +381,7 @@ namespace Routing
 			return !rings.IsEmpty;
 		}
 
-		public RingSet Summarize(List<GeoPoint> points)
+		public RingSet ClipRing(List<GeoPoint> points)
 		{
 			var rings = default(RingSet);
 			this.AddRing(ref rings, points);
@@ -1080,7 +1080,7 @@ namespace Routing
 
 		#region Grab bag / public API for items from external projects
 
-		public GeoBox FallbackChart
+		public GeoBox VisibleArea
 		{
 			get
 			{
@@ -1091,7 +1091,7 @@ namespace Routing
 		/// <summary>
 		/// Get lat/lon region boundary
 		/// </summary>
-		public GeoBox SecondaryChart
+		public GeoBox InnerSearchArea
 		{
 			get
 			{
@@ -1099,7 +1099,7 @@ namespace Routing
 			}
 		}
 
-		public GeoBox PrimaryChart
+		public GeoBox OuterSearchArea
 		{
 			get
 			{
@@ -1107,7 +1107,7 @@ namespace Routing
 			}
 		}
 
-		public GeoBox Compose(IntRect2 bounds, IntRect2 margin)
+		public GeoBox UnprojectArea(IntRect2 bounds, IntRect2 margin)
 		{
 			// The margin is subtracted from both the requested rectangle and the view, and their
 			// intersection is unprojected. The result is never larger than the visible view.
@@ -1214,9 +1214,9 @@ namespace Routing
 			this.axisB = -unitsY * sin * CoordinateEncoding.UnitsPerDegree;
 			this.axisC = -unitsX * sin * CoordinateEncoding.UnitsPerDegree;
 			this.axisD = -unitsX * cos * CoordinateEncoding.UnitsPerDegree;
-			// currentRegion must be computed after axisA..axisD are set, because Compose calls
+			// currentRegion must be computed after axisA..axisD are set, because UnprojectArea calls
 			// Unproject, which reads them.
-			this.currentRegion = this.Compose(this.viewBounds, new IntRect2(0, 0, 0, 0));
+			this.currentRegion = this.UnprojectArea(this.viewBounds, new IntRect2(0, 0, 0, 0));
 			var inverseX = 1.0 / unitsX;
 			var inverseY = 1.0 / unitsY;
 			// These four coefficients are the inverse of the axisA..axisD matrix. They map
@@ -1249,7 +1249,7 @@ namespace Routing
 			this.fixedPointY = MathExtensions2.RoundToInt(this.skewX * multiplier);
 			this.fixedPointZ = MathExtensions2.RoundToInt(this.skewY * multiplier);
 			this.fixedPointW = MathExtensions2.RoundToInt(this.scaleY * multiplier);
-			// The frames come last because SearchFrame calls Compose and TryReadStation, which
+			// The frames come last because SearchFrame calls UnprojectArea and TryProject, which
 			// need every coefficient and currentRegion already updated. innerFrame shares
 			// baseFrame, which uses bufferSize pixels of margin; outerFrame has no extra margin.
 			this.baseFrame = new RoutePlanner2.SearchFrame(this, this.viewBounds, this.bufferSize, this.currentPosition.Longitude);
@@ -1263,7 +1263,7 @@ namespace Routing
 		/// latitude span per pixel and uses an axis-aligned matrix with no rotation. It returns
 		/// false only for an empty box.
 		/// </summary>
-		public bool IsValid(GeoBox bounds)
+		public bool FitTo(GeoBox bounds)
 		{
 			if(bounds.IsEmpty)
 			{
@@ -1339,7 +1339,7 @@ namespace Routing
 			return true;
 		}
 
-		public IntRect2 Area
+		public IntRect2 ViewBounds
 		{
 			get
 			{
@@ -1347,7 +1347,7 @@ namespace Routing
 			}
 		}
 
-		public int Length
+		public int Scale
 		{
 			get
 			{
@@ -1360,7 +1360,7 @@ namespace Routing
 		/// centre. Otherwise the position under the anchor pixel is read first and kept under that
 		/// pixel after the change.
 		/// </summary>
-		public void Report(int scale, CellIndex anchor)
+		public void SetScale(int scale, CellIndex anchor)
 		{
 			if(this.resolution != scale)
 			{
@@ -1371,7 +1371,7 @@ namespace Routing
 					this.Recalculate();
 					return;
 				}
-				this.TryReadReverse(out var anchorPosition, new Vector2(anchor));
+				this.TryUnproject(out var anchorPosition, new Vector2(anchor));
 				this.resolution = scale;
 				this.CenterOn(anchorPosition, anchor);
 			}
@@ -1380,11 +1380,11 @@ namespace Routing
 		/// <summary>
 		/// Does a quick position shift of the map
 		/// </summary>
-		public bool Seek(PixelOffset shift, bool immediate)
+		public bool Pan(PixelOffset shift, bool immediate)
 		{
 			if(shift.X != 0 || shift.Y != 0)
 			{
-				this.TryReadReverse(out var position, new Vector2((float)(this.viewCenter.X + shift.X), (float)(this.viewCenter.Y + shift.Y)));
+				this.TryUnproject(out var position, new Vector2((float)(this.viewCenter.X + shift.X), (float)(this.viewCenter.Y + shift.Y)));
 				this.currentPosition = position;
 				this.Recalculate();
 				return true;
@@ -1402,7 +1402,7 @@ namespace Routing
 			var previousError = 1E+20;
 			for(int n = 0; n < 20; n++)
 			{
-				this.TryReadStation(out Vector2 point, position);
+				this.TryProject(out Vector2 point, position);
 				var shift = new PixelOffset(anchor, new CellIndex(point));
 				if(shift.X == 0 && shift.Y == 0)
 				{
@@ -1423,7 +1423,7 @@ namespace Routing
 				}
 				else
 				{
-					this.TryReadReverse(out var anchorPosition, new Vector2(anchor));
+					this.TryUnproject(out var anchorPosition, new Vector2(anchor));
 					// The steps are damped when the 1/cos latitude stretch differs between the
 					// anchor and the target, because the scale then changes across the move. For
 					// example, a difference above 1 moves only 1/8 of the offset per pass.
@@ -1458,12 +1458,12 @@ namespace Routing
 					{
 						break;
 					}
-					this.Seek(move, true);
+					this.Pan(move, true);
 				}
 			}
 			// Final correction: the remaining longitude error is converted to ground distance at
 			// the target latitude and rescaled at the centre's latitude.
-			this.TryReadReverse(out var finalPosition, new Vector2(anchor));
+			this.TryUnproject(out var finalPosition, new Vector2(anchor));
 			long latitudeError = (long)finalPosition.Latitude - (long)position.Latitude;
 			var longitudeError = (double)finalPosition.Longitude - (double)position.Longitude;
 			var groundError = longitudeError * System.Math.Cos(position.GetResult().Latitude.Radians);
@@ -1489,7 +1489,7 @@ namespace Routing
 		/// <summary>
 		/// Quadrilateral position
 		/// </summary>
-		public Coordinate3 Location
+		public Coordinate3 Center
 		{
 			get
 			{
@@ -1497,7 +1497,7 @@ namespace Routing
 			}
 		}
 
-		public Angle CurrentForecast
+		public Angle Heading
 		{
 			get
 			{
@@ -1505,7 +1505,7 @@ namespace Routing
 			}
 		}
 
-		public void Emit(Angle newHeading, CellIndex anchor)
+		public void SetHeading(Angle newHeading, CellIndex anchor)
 		{
 			if(Angle.AreNotEqual(this.heading, newHeading))
 			{
@@ -1515,13 +1515,13 @@ namespace Routing
 					this.Recalculate();
 					return;
 				}
-				this.TryReadReverse(out var anchorPosition, new Vector2((float)anchor.X, (float)anchor.Y));
+				this.TryUnproject(out var anchorPosition, new Vector2((float)anchor.X, (float)anchor.Y));
 				this.heading = newHeading;
 				this.CenterOn(anchorPosition, anchor);
 			}
 		}
 
-		public void Notify(Coordinate3 coordinate, CellIndex anchor)
+		public void SetCenter(Coordinate3 coordinate, CellIndex anchor)
 		{
 			if(!coordinate.IsValid)
 			{
@@ -1542,7 +1542,7 @@ namespace Routing
 			}
 			else
 			{
-				this.TryReadReverse(out var anchorPosition, new Vector2((float)anchor.X, (float)anchor.Y));
+				this.TryUnproject(out var anchorPosition, new Vector2((float)anchor.X, (float)anchor.Y));
 				if(anchorPosition.IsFarFrom(target, Length2.Multiply(extent, 0.5)))
 				{
 					this.CenterOn(target, anchor);
@@ -1617,15 +1617,15 @@ namespace Routing
 			/// </summary>
 			internal SearchFrame(RoutePlanner2 planner, IntRect2 bounds, int margin, int centerLongitude)
 			{
-				this.Region = planner.Compose(bounds, new IntRect2(margin + 1, margin + 1, margin + 1, margin + 1));
+				this.Region = planner.UnprojectArea(bounds, new IntRect2(margin + 1, margin + 1, margin + 1, margin + 1));
 				this.maxLongitude = RoutePlanner2.UnwrapLongitude(this.Region.East, centerLongitude);
 				this.minLongitude = RoutePlanner2.UnwrapLongitude(this.Region.West, centerLongitude);
 				this.centerY = this.Region.Center.Latitude;
 				this.centerX = RoutePlanner2.UnwrapLongitude(this.Region.Center.Longitude, centerLongitude);
-				planner.TryReadStation(out Vector2 topLeft, this.Region.NorthWest);
-				planner.TryReadStation(out Vector2 topRight, this.Region.NorthEast);
-				planner.TryReadStation(out Vector2 bottomRight, this.Region.SouthEast);
-				planner.TryReadStation(out Vector2 bottomLeft, this.Region.SouthWest);
+				planner.TryProject(out Vector2 topLeft, this.Region.NorthWest);
+				planner.TryProject(out Vector2 topRight, this.Region.NorthEast);
+				planner.TryProject(out Vector2 bottomRight, this.Region.SouthEast);
+				planner.TryProject(out Vector2 bottomLeft, this.Region.SouthWest);
 				var minX = (long)System.Math.Ceiling((double)MathExtensions2.Minimum(new float[]
 				{
 					topLeft.X,

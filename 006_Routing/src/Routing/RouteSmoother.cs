@@ -7,7 +7,7 @@ namespace Routing
     /// <summary>
     /// Keeps a rotatable viewport in step with a geographic centre, a scale and a heading, and
     /// converts between positions and screen pixels. Every setter that changes the view must end in
-    /// UpdateTransform (or IsValid), because the projection coefficients, the visible region and
+    /// UpdateTransform (or FitTo), because the projection coefficients, the visible region and
     /// the clip frames are all cached from those inputs.
     /// </summary>
     internal class RouteSmoother : IRouteSearch<GeoPoint>, IWeatherSource, IRouteSearch<TileIndex3>
@@ -64,7 +64,7 @@ namespace Routing
             this.stepX = 1.0;
             this.stepY = 1.0;
             // The pixel centre (500, 500) matches the 1000×1000 default extent, using the same
-            // (extent + 1) / 2 rule as the ActiveCursor setter.
+            // (extent + 1) / 2 rule as the ViewSize setter.
             this.viewCenter = new CellIndex(500, 500);
             this.viewExtent = new PixelOffset(1000, 1000);
             this.bufferSize = 20;
@@ -79,7 +79,7 @@ namespace Routing
         /// box is visible in both directions. The view centre is the midpoint in projected
         /// latitude, not in degrees, so the box sits vertically centred on a Mercator-like chart.
         /// </summary>
-        public void Publish(GeoBox bounds)
+        public void ZoomToArea(GeoBox bounds)
         {
             double latitudeSpan = Math.Abs(this.projection.ProjectLatitude(bounds.NorthDegrees) - this.projection.ProjectLatitude(bounds.SouthDegrees));
             double middleProjected = (this.projection.ProjectLatitude(bounds.NorthDegrees) + this.projection.ProjectLatitude(bounds.SouthDegrees)) / 2.0;
@@ -87,11 +87,11 @@ namespace Routing
             // One degree of arc is 60 nautical miles and one nautical mile is 1852 m, so a 2° span
             // gives 2 × 60 × 1852 = 222240 m.
             double heightMeters = latitudeSpan * 60.0 * 1852.0;
-            // The span derived from latitude is divided by the Height of Area, and the longitude
+            // The span derived from latitude is divided by the Height of ViewBounds, and the longitude
             // span by its Width.
-            double heightScale = heightMeters / (this.Area.Height * this.Selected.Meters);
+            double heightScale = heightMeters / (this.ViewBounds.Height * this.BaseResolution.Meters);
             double widthMeters = bounds.LongitudeSpan.Degrees * 60.0 * 1852.0;
-            double widthScale = widthMeters / (this.Area.Width * this.Selected.Meters);
+            double widthScale = widthMeters / (this.ViewBounds.Width * this.BaseResolution.Meters);
             // The cast truncates toward zero before rounding up to the next scale step.
             int scale = (int)Math.Max(heightScale, widthScale);
             int roundedScale = MapScale.RoundToStep(scale, MapScale.Rounding.Ceiling);
@@ -101,13 +101,13 @@ namespace Routing
             {
                 roundedScale = MapScale.RoundToStep(roundedScale, MapScale.Rounding.Ceiling);
             }
-            // CellIndex.Invalid (-1) means there is no anchor. Report then rescales around the
-            // current centre, and Notify re-centres outright instead of pinning a pixel.
-            this.Report(roundedScale, CellIndex.Invalid);
-            this.Notify(Coordinate3.FromAngles(middleLatitude, bounds.Center.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
+            // CellIndex.Invalid (-1) means there is no anchor. SetScale then rescales around the
+            // current centre, and SetCenter re-centres outright instead of pinning a pixel.
+            this.SetScale(roundedScale, CellIndex.Invalid);
+            this.SetCenter(Coordinate3.FromAngles(middleLatitude, bounds.Center.LongitudeDegrees, Severity2.None), CellIndex.Invalid);
         }
 
-        public Length2 Selected
+        public Length2 BaseResolution
         {
             get
             {
@@ -123,7 +123,7 @@ namespace Routing
             }
         }
 
-        public int Index
+        public int SearchMargin
         {
             get
             {
@@ -139,7 +139,7 @@ namespace Routing
             }
         }
 
-        public PixelOffset ActiveCursor
+        public PixelOffset ViewSize
         {
             get
             {
@@ -198,7 +198,7 @@ namespace Routing
         /// falls inside viewBounds and outside clipBounds. The screen point is written out even
         /// when the method returns false, so callers can still place off-screen items.
         /// </summary>
-        public bool TryReadStation(out Vector2 screenPoint, GeoPoint point)
+        public bool TryProject(out Vector2 screenPoint, GeoPoint point)
         {
             this.Project(out screenPoint, point);
             if (this.currentRegion.Intersects(point))
@@ -214,7 +214,7 @@ namespace Routing
             return false;
         }
 
-        public Vector2 Read(GeoPoint point)
+        public Vector2 Project(GeoPoint point)
         {
             Vector2 result;
             this.Project(out result, point);
@@ -226,7 +226,7 @@ namespace Routing
         /// a valid point, but the method still returns false so callers know the pixel lies outside
         /// the globe.
         /// </summary>
-        public bool TryReadReverse(out GeoPoint point, Vector2 screenPoint)
+        public bool TryUnproject(out GeoPoint point, Vector2 screenPoint)
         {
             this.Unproject(out long latitude, out long longitude, screenPoint);
             // A single wrap step handles results just past ±180°. The loops further down handle
@@ -268,7 +268,7 @@ namespace Routing
         /// Clips and samples each edge in turn into a single polyline. RemoveLastRun is called only
         /// once, after the last edge, so runs from adjacent edges can join.
         /// </summary>
-        public bool TryFindAll(out Polyline polyline, IEnumerable<SphericalEdge> edges)
+        public bool TryClipEdges(out Polyline polyline, IEnumerable<SphericalEdge> edges)
         {
             polyline = default(Polyline);
             using (IEnumerator<SphericalEdge> enumerator = edges.GetEnumerator())
@@ -284,7 +284,7 @@ namespace Routing
             return !polyline.IsEmpty;
         }
 
-        public bool TryFind(out Polyline polyline, SphericalEdge edge)
+        public bool TryClipEdge(out Polyline polyline, SphericalEdge edge)
         {
             polyline = default(Polyline);
             this.AddEdge(ref polyline, edge);
@@ -326,7 +326,7 @@ namespace Routing
         /// Sampling step for polygon edges, equal to 0.0001 times resolution. For example, a
         /// resolution of 10000 gives 1 unit, so finer scales sample more densely.
         /// </summary>
-        public Length2 ActiveBuoy
+        public Length2 SegmentTolerance
         {
             get
             {
@@ -381,7 +381,7 @@ namespace Routing
         where TFinder : IRouteFinder<TItem>
         {
             rings = default(RingSet);
-            GeoBox extent = this.FallbackChart;
+            GeoBox extent = this.VisibleArea;
             IPagedSequence<TItem> sequence = finder.FindRoute(extent, this.outerFrame.view, this.innerFrame.view);
             bool isFirst = true;
             ClipVertex first = default(ClipVertex);
@@ -439,7 +439,7 @@ namespace Routing
         /// example, on each side of the date line). Each part is sampled and clipped as its own
         /// ring.
         /// </summary>
-        public bool TrySelect(out RingSet rings, SphericalPolygon polygon)
+        public bool TryClipPolygon(out RingSet rings, SphericalPolygon polygon)
         {
             rings = default(RingSet);
             SphericalPolygon firstPart;
@@ -449,11 +449,11 @@ namespace Routing
                 case 0:
                     return false;
                 case 1:
-                    this.AddRing(ref rings, firstPart.SampleEdges(this.ActiveBuoy));
+                    this.AddRing(ref rings, firstPart.SampleEdges(this.SegmentTolerance));
                     break;
                 case 2:
-                    this.AddRing(ref rings, firstPart.SampleEdges(this.ActiveBuoy));
-                    this.AddRing(ref rings, secondPart.SampleEdges(this.ActiveBuoy));
+                    this.AddRing(ref rings, firstPart.SampleEdges(this.SegmentTolerance));
+                    this.AddRing(ref rings, secondPart.SampleEdges(this.SegmentTolerance));
                     break;
                 default:
                     // Any other split count is treated as an arithmetic failure and thrown.
@@ -462,7 +462,7 @@ namespace Routing
             return !rings.IsEmpty;
         }
 
-        public RingSet Summarize(List<GeoPoint> points)
+        public RingSet ClipRing(List<GeoPoint> points)
         {
             RingSet result = default(RingSet);
             this.AddRing(ref result, points);
@@ -1228,7 +1228,7 @@ namespace Routing
             latitude = ((clampedLatitude >= 0.0) ? ((long)(clampedLatitude + 0.5)) : (-(long)(-clampedLatitude + 0.5)));
         }
 
-        public GeoBox FallbackChart
+        public GeoBox VisibleArea
         {
             get
             {
@@ -1236,7 +1236,7 @@ namespace Routing
             }
         }
 
-        public GeoBox SecondaryChart
+        public GeoBox InnerSearchArea
         {
             get
             {
@@ -1244,7 +1244,7 @@ namespace Routing
             }
         }
 
-        public GeoBox PrimaryChart
+        public GeoBox OuterSearchArea
         {
             get
             {
@@ -1258,7 +1258,7 @@ namespace Routing
         /// extreme. For example, a heading of 0 gives index 0, so the top-left corner gives north
         /// and the top-right gives east.
         /// </summary>
-        public GeoBox Compose(IntRect2 rect, IntRect2 margin)
+        public GeoBox UnprojectArea(IntRect2 rect, IntRect2 margin)
         {
             IntRect2 expandedRect = IntRect2.Subtract(rect, margin);
             IntRect2 expandedView = IntRect2.Subtract(this.viewBounds, margin);
@@ -1324,7 +1324,7 @@ namespace Routing
         /// <summary>
         /// Rebuilds every cached value from the centre, scale, heading and extent. Order matters:
         /// the centre is clamped and originY set before the rotation coefficients, and the frames
-        /// are built last because ClipContext calls Compose and TryReadStation, which read those
+        /// are built last because ClipContext calls UnprojectArea and TryProject, which read those
         /// coefficients and currentRegion.
         /// </summary>
         private void UpdateTransform()
@@ -1365,9 +1365,9 @@ namespace Routing
             this.axisB = -(yScale * sin) * (double)CoordinateEncoding.UnitsPerDegree;
             this.axisC = -(xScale * sin) * (double)CoordinateEncoding.UnitsPerDegree;
             this.axisD = -(xScale * cos) * (double)CoordinateEncoding.UnitsPerDegree;
-            // currentRegion must be set before the frames below, because TryReadStation tests
+            // currentRegion must be set before the frames below, because TryProject tests
             // against it.
-            this.currentRegion = this.Compose(this.viewBounds, new IntRect2(0, 0, 0, 0));
+            this.currentRegion = this.UnprojectArea(this.viewBounds, new IntRect2(0, 0, 0, 0));
             double inverseX = 1.0 / xScale;
             double inverseY = 1.0 / yScale;
             this.scaleX = cos * inverseY / (double)CoordinateEncoding.UnitsPerDegree;
@@ -1387,7 +1387,7 @@ namespace Routing
         /// directly instead of through resolution. Resolution is derived back from the fit. It
         /// returns false only for empty bounds.
         /// </summary>
-        public bool IsValid(GeoBox bounds)
+        public bool FitTo(GeoBox bounds)
         {
             if (bounds.IsEmpty)
             {
@@ -1442,7 +1442,7 @@ namespace Routing
             return true;
         }
 
-        public IntRect2 Area
+        public IntRect2 ViewBounds
         {
             get
             {
@@ -1450,7 +1450,7 @@ namespace Routing
             }
         }
 
-        public int Length
+        public int Scale
         {
             get
             {
@@ -1462,7 +1462,7 @@ namespace Routing
         /// Changes resolution. With an anchor pixel, the position under that pixel is read first,
         /// so that CenterOn can put it back under the same pixel at the new scale.
         /// </summary>
-        public void Report(int newResolution, CellIndex anchor)
+        public void SetScale(int newResolution, CellIndex anchor)
         {
             if (this.resolution != newResolution)
             {
@@ -1473,7 +1473,7 @@ namespace Routing
                     return;
                 }
                 GeoPoint anchorPoint;
-                this.TryReadReverse(out anchorPoint, new Vector2(anchor));
+                this.TryUnproject(out anchorPoint, new Vector2(anchor));
                 this.resolution = newResolution;
                 this.CenterOn(anchorPoint, anchor);
             }
@@ -1483,12 +1483,12 @@ namespace Routing
         /// Pans so that the pixel at offset from the centre becomes the new centre. A zero offset
         /// returns false and nothing is rebuilt. force is not read.
         /// </summary>
-        public bool Seek(PixelOffset offset, bool force)
+        public bool Pan(PixelOffset offset, bool force)
         {
             if (offset.X != 0 || offset.Y != 0)
             {
                 GeoPoint target;
-                this.TryReadReverse(out target, new Vector2((float)(this.viewCenter.X + offset.X), (float)(this.viewCenter.Y + offset.Y)));
+                this.TryUnproject(out target, new Vector2((float)(this.viewCenter.X + offset.X), (float)(this.viewCenter.Y + offset.Y)));
                 this.currentPosition = target;
                 this.UpdateTransform();
                 return true;
@@ -1508,7 +1508,7 @@ namespace Routing
             for (int i = 0; i < 20; i++)
             {
                 Vector2 screenPoint;
-                this.TryReadStation(out screenPoint, target);
+                this.TryProject(out screenPoint, target);
                 PixelOffset offset = new PixelOffset(anchor, new CellIndex(screenPoint));
                 if (offset.X == 0 && offset.Y == 0)
                 {
@@ -1530,7 +1530,7 @@ namespace Routing
                 else
                 {
                     GeoPoint anchorPoint;
-                    this.TryReadReverse(out anchorPoint, new Vector2(anchor));
+                    this.TryUnproject(out anchorPoint, new Vector2(anchor));
                     double alpha = 1.0;
                     Coordinate3 coordinate = anchorPoint.GetResult();
                     Angle4 latitude = coordinate.Latitude;
@@ -1565,14 +1565,14 @@ namespace Routing
                     {
                         break;
                     }
-                    this.Seek(move, true);
+                    this.Pan(move, true);
                 }
             }
             // Final correction in geographic units. The latitude shift is applied directly, and
             // the longitude shift is rescaled by the ratio of cosines between the target and
             // current latitudes.
             GeoPoint anchorPosition;
-            this.TryReadReverse(out anchorPosition, new Vector2(anchor));
+            this.TryUnproject(out anchorPosition, new Vector2(anchor));
             long latitudeShift = (long)anchorPosition.Latitude - (long)target.Latitude;
             double longitudeShift = (double)anchorPosition.Longitude - (double)target.Longitude;
             Coordinate3 targetCoordinate = target.GetResult();
@@ -1596,7 +1596,7 @@ namespace Routing
             this.UpdateTransform();
         }
 
-        public Coordinate3 Location
+        public Coordinate3 Center
         {
             get
             {
@@ -1608,7 +1608,7 @@ namespace Routing
         /// Re-centres only when the new position is more than half the view extent away from the
         /// centre, or from the anchor point, so small position updates do not move the view.
         /// </summary>
-        public void Notify(Coordinate3 coordinate, CellIndex anchor)
+        public void SetCenter(Coordinate3 coordinate, CellIndex anchor)
         {
             if (!coordinate.IsValid)
             {
@@ -1628,7 +1628,7 @@ namespace Routing
             else
             {
                 GeoPoint anchorPoint;
-                this.TryReadReverse(out anchorPoint, new Vector2((float)anchor.X, (float)anchor.Y));
+                this.TryUnproject(out anchorPoint, new Vector2((float)anchor.X, (float)anchor.Y));
                 if (anchorPoint.IsFarFrom(item, Length2.Multiply(extent, 0.5)))
                 {
                     this.CenterOn(item, anchor);
@@ -1636,7 +1636,7 @@ namespace Routing
             }
         }
 
-        public Angle CurrentForecast
+        public Angle Heading
         {
             get
             {
@@ -1648,7 +1648,7 @@ namespace Routing
         /// A heading change with an anchor keeps the geographic point under that pixel fixed while
         /// rotating.
         /// </summary>
-        public void Emit(Angle newHeading, CellIndex anchor)
+        public void SetHeading(Angle newHeading, CellIndex anchor)
         {
             if (!Angle.AreNotEqual(this.heading, newHeading))
             {
@@ -1661,55 +1661,55 @@ namespace Routing
                 return;
             }
             GeoPoint anchorPoint;
-            this.TryReadReverse(out anchorPoint, new Vector2((float)anchor.X, (float)anchor.Y));
+            this.TryUnproject(out anchorPoint, new Vector2((float)anchor.X, (float)anchor.Y));
             this.heading = newHeading;
             this.CenterOn(anchorPoint, anchor);
         }
 
-        public bool TryReadStation(out Vector2 screenPoint, TileIndex3 tile)
+        public bool TryProject(out Vector2 screenPoint, TileIndex3 tile)
         {
-            return this.TryReadStation(out screenPoint, tile.ToEnvelope());
+            return this.TryProject(out screenPoint, tile.ToEnvelope());
         }
 
-        public bool TryReadReverse(out TileIndex3 tile, Vector2 screenPoint)
+        public bool TryUnproject(out TileIndex3 tile, Vector2 screenPoint)
         {
             GeoPoint point;
-            bool result = this.TryReadReverse(out point, screenPoint);
+            bool result = this.TryUnproject(out point, screenPoint);
             tile = new TileIndex3(point.GetResult());
             return result;
         }
 
-        public Vector2 Read(TileIndex3 tile)
+        public Vector2 Project(TileIndex3 tile)
         {
-            return this.Read(tile.ToEnvelope());
+            return this.Project(tile.ToEnvelope());
         }
 
-        public RingSet Summarize(List<TileIndex3> tiles)
+        public RingSet ClipRing(List<TileIndex3> tiles)
         {
-            return this.Summarize(tiles.Select(tile => tile.ToEnvelope()).ToList<GeoPoint>());
+            return this.ClipRing(tiles.Select(tile => tile.ToEnvelope()).ToList<GeoPoint>());
         }
 
-        public bool TryReadStation(out Vector2 screenPoint, Coordinate3 coordinate)
+        public bool TryProject(out Vector2 screenPoint, Coordinate3 coordinate)
         {
-            return this.TryReadStation(out screenPoint, new GeoPoint(coordinate));
+            return this.TryProject(out screenPoint, new GeoPoint(coordinate));
         }
 
-        bool IRouteSearch<GeoPoint>.TryGetSegment(out Polyline polyline, IRecordReader2<GeoPoint> reader)
+        bool IRouteSearch<GeoPoint>.TryClipRecords(out Polyline polyline, IRecordReader2<GeoPoint> reader)
         {
             return this.TryClipRecords<GeoPoint, IRecordReader2<GeoPoint>>(out polyline, reader, this.projectPoint);
         }
 
-        bool IRouteSearch<GeoPoint>.TryGetOption(out RingSet rings, IRouteFinder<GeoPoint> finder)
+        bool IRouteSearch<GeoPoint>.TryClipRoute(out RingSet rings, IRouteFinder<GeoPoint> finder)
         {
             return this.TryClipRoute<GeoPoint, IRouteFinder<GeoPoint>>(out rings, finder, this.projectPoint);
         }
 
-        bool IRouteSearch<TileIndex3>.TryGetSegment(out Polyline polyline, IRecordReader2<TileIndex3> reader)
+        bool IRouteSearch<TileIndex3>.TryClipRecords(out Polyline polyline, IRecordReader2<TileIndex3> reader)
         {
             return this.TryClipRecords<TileIndex3, IRecordReader2<TileIndex3>>(out polyline, reader, this.projectTile);
         }
 
-        bool IRouteSearch<TileIndex3>.TryGetOption(out RingSet rings, IRouteFinder<TileIndex3> finder)
+        bool IRouteSearch<TileIndex3>.TryClipRoute(out RingSet rings, IRouteFinder<TileIndex3> finder)
         {
             return this.TryClipRoute<TileIndex3, IRouteFinder<TileIndex3>>(out rings, finder, this.projectTile);
         }
@@ -1777,9 +1777,9 @@ namespace Routing
         {
             internal ClipContext(RouteSmoother owner, IntRect2 viewRect, int margin, int centerLongitude)
             {
-                // The margin passed to Compose is margin + 1 on each side, one pixel more than the
+                // The margin passed to UnprojectArea is margin + 1 on each side, one pixel more than the
                 // screen limits below.
-                this.view = owner.Compose(viewRect, new IntRect2(margin + 1, margin + 1, margin + 1, margin + 1));
+                this.view = owner.UnprojectArea(viewRect, new IntRect2(margin + 1, margin + 1, margin + 1, margin + 1));
                 this.maxX = RouteSmoother.UnwrapLongitude(this.view.East, centerLongitude);
                 this.maxY = RouteSmoother.UnwrapLongitude(this.view.West, centerLongitude);
                 ScaledPoint2 center = owner.projection.ToProjected(this.view.Center);
@@ -1787,13 +1787,13 @@ namespace Routing
                 this.edgeTop = RouteSmoother.UnwrapLongitude(this.view.Center.Longitude, centerLongitude);
                 this.clipBounds = owner.projection.ToProjectedBounds(this.view);
                 Vector2 firstCorner;
-                owner.TryReadStation(out firstCorner, this.view.NorthWest);
+                owner.TryProject(out firstCorner, this.view.NorthWest);
                 Vector2 secondCorner;
-                owner.TryReadStation(out secondCorner, this.view.NorthEast);
+                owner.TryProject(out secondCorner, this.view.NorthEast);
                 Vector2 thirdCorner;
-                owner.TryReadStation(out thirdCorner, this.view.SouthEast);
+                owner.TryProject(out thirdCorner, this.view.SouthEast);
                 Vector2 fourthCorner;
-                owner.TryReadStation(out fourthCorner, this.view.SouthWest);
+                owner.TryProject(out fourthCorner, this.view.SouthWest);
                 long minX = (long)Math.Ceiling((double)MathExtensions2.Minimum(new float[]
                 {
                     firstCorner.X,

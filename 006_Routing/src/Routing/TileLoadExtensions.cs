@@ -32,35 +32,35 @@ namespace Routing {
             } while (low < high);
             // FitsAt leaves the source at the last probed step, so the centre and best step are
             // applied again here.
-            source.Notify(box.Center.GetResult(), CellIndex.Invalid);
-            source.Report(best, CellIndex.Invalid);
+            source.SetCenter(box.Center.GetResult(), CellIndex.Invalid);
+            source.SetScale(best, CellIndex.Invalid);
         }
 
         /// <summary>
         /// Changes the source's centre and scale as a side effect of testing.
         /// </summary>
         static bool FitsAt(IWeatherSource source, GeoBox box, int step) {
-            source.Notify(box.Center.GetResult(), CellIndex.Invalid);
-            source.Report(step, CellIndex.Invalid);
-            return source.FallbackChart.IsBefore(box);
+            source.SetCenter(box.Center.GetResult(), CellIndex.Invalid);
+            source.SetScale(step, CellIndex.Invalid);
+            return source.VisibleArea.IsBefore(box);
         }
 
         /// <summary>
         /// Box spanning radius cells on each side of the cell. If either corner cannot be mapped
-        /// back, the whole source extent is returned.
+        /// back, the source's visible area is returned.
         /// </summary>
         public static GeoBox GetNeighborhood(this IWeatherSource source, Vector2 cell, int radius) {
             GeoPoint lower;
-            bool hasLower = source.TryReadReverse(out lower, new Vector2(cell.X - radius, cell.Y - radius));
+            bool hasLower = source.TryUnproject(out lower, new Vector2(cell.X - radius, cell.Y - radius));
             GeoPoint upper;
-            bool hasUpper = source.TryReadReverse(out upper, new Vector2(cell.X + radius, cell.Y + radius));
+            bool hasUpper = source.TryUnproject(out upper, new Vector2(cell.X + radius, cell.Y + radius));
             GeoBox box, result;
             if (hasLower & hasUpper) {
                 box = GeoBox.Invalid();
                 box = box.Union(lower);
                 result = box.Union(upper);
             } else {
-                result = source.FallbackChart;
+                result = source.VisibleArea;
             }
             return result;
         }

@@ -9,20 +9,20 @@ namespace Routing {
         /// </summary>
         public static Vector2 QueryEnvelope(this Coordinate3 coordinate, IWeatherSource source) {
             Vector2 station;
-            source.TryReadStation(out station, coordinate);
+            source.TryProject(out station, coordinate);
             return station;
         }
 
         public static Polyline
         QueryTileBounds(this SphericalEdge edge, IWeatherSource source) {
             Polyline polyline;
-            source.TryFind(out polyline, edge);
+            source.TryClipEdge(out polyline, edge);
             return polyline;
         }
 
         public static RingSet QueryGeometry(this SphericalPolygon polygon, IWeatherSource source) {
             RingSet rings;
-            source.TrySelect(out rings, polygon);
+            source.TryClipPolygon(out rings, polygon);
             return rings;
         }
     }
