@@ -7,10 +7,10 @@ using System.Windows;
 
 namespace Routing {
 /// <summary>
-/// HasMore tells whether items exist beyond those the enumeration yields.
+/// IsClosed tells whether the points form a closed ring rather than an open path.
 /// </summary>
 internal interface IPagedSequence<T> : System.Collections.Generic.IEnumerable<T>, System.Collections.IEnumerable {
-bool HasMore {
+bool IsClosed {
 get;
 }
 

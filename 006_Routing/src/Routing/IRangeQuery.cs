@@ -11,6 +11,6 @@ namespace Routing
         /// The result is an ordered sequence, so callers may depend on the order in which items
         /// come back.
         /// </summary>
-        IOrderedSequence<T> Query(LatLngRect first, LatLngRect second, LatLngRect third);
+        IOrderedSequence<T> Query(LatLngRect visibleArea, LatLngRect outerSearchArea, LatLngRect innerSearchArea);
     }
 }

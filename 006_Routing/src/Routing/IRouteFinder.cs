@@ -5,6 +5,6 @@ namespace Routing
     /// </summary>
     interface IRouteFinder<T>
     {
-        IPagedSequence<T> FindRoute(GeoBox first, GeoBox second, GeoBox third);
+        IPagedSequence<T> FindRoute(GeoBox visibleArea, GeoBox outerSearchArea, GeoBox innerSearchArea);
     }
 }

@@ -330,7 +330,7 @@ namespace Routing
 			var clipper = new PolylineClipper(this.outerFrame.Bounds, this.offset);
 			clipper.AddPoint(this.ProjectPoint(first));
 			var previous = first;
-			if(route.HasMore)
+			if(route.IsClosed)
 			{
 				while(points.MoveNext())
 				{

@@ -387,7 +387,7 @@ namespace Routing
             ClipVertex first = default(ClipVertex);
             ClipVertex previous = default(ClipVertex);
             PolylineClipper clipper = new PolylineClipper(this.outerFrame.bounds, this.offsetScale);
-            bool isClosed = sequence.HasMore;
+            bool isClosed = sequence.IsClosed;
             using (IEnumerator<TItem> enumerator = sequence.GetEnumerator())
             {
                 while (enumerator.MoveNext())
