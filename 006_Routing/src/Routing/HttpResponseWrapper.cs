@@ -79,7 +79,7 @@ namespace Routing
             }
         }
 
-        public YearWeek Outcome
+        public YearWeek Version
         {
             get
             {

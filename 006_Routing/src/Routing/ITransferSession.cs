@@ -21,7 +21,7 @@ get;
 /// Progress may be null only if the implementation allows it; the token stops the fetch part-way.
 /// </summary>
 System.Threading.Tasks.Task FetchAsync(System.Threading.CancellationToken cancellationToken, System.IProgress<TransferProgress> progress);
-System.Threading.Tasks.Task UploadAsync(System.IO.Stream source, System.Threading.CancellationToken cancellationToken, System.IProgress<TransferProgress> progress);
+System.Threading.Tasks.Task UploadAsync(System.IO.Stream destination, System.Threading.CancellationToken cancellationToken, System.IProgress<TransferProgress> progress);
 /// <summary>
 /// Null when the size is not known, for example when no length was reported.
 /// </summary>
@@ -32,9 +32,9 @@ System.Nullable<System.DateTime> LastModified {
 get;
 }
 /// <summary>
-/// The result is a YearWeek, not a status code; check StatusCode for the HTTP outcome.
+/// The remote version as a YearWeek, read from a response header; check StatusCode for the HTTP outcome.
 /// </summary>
-YearWeek Outcome {
+YearWeek Version {
 get;
 }
 string Url {
@@ -57,7 +57,7 @@ string ContentMd5 {
 get;
 }
 /// <summary>
-/// Stops a running FetchAsync or UploadAsync without a token; the session still has to be disposed.
+/// Stops nothing: throws unless IsResumable (a status below 400); the session still has to be disposed.
 /// </summary>
 void Cancel();
 }

@@ -13,20 +13,20 @@ namespace Routing
 			set;
 		}
 
-		void SetTimestamp(long timestamp);
+		void SetShipType(long shipType);
 
 		/// <summary>
 		/// LoadSamples takes its inputs as a list of WindCoefficientModel values.
 		/// </summary>
-		void LoadSamples(double first, double second, List<WindCoefficientModel> models);
+		void LoadSamples(double height, double areaFactor, List<WindCoefficientModel> points);
 
-		double ComputeResistance(double value1, double value2, double value3, double value4, double value5, double value6);
+		double ComputeResistance(double draft, double shipSpeed, double temperature, double pressure, double windSpeed, double windDirection);
 
-		double InterpolateCoefficient(double value, int index);
+		double InterpolateCoefficient(double direction, int index);
 
-		void SetElapsed(long elapsed);
+		void BuildShipTypeCurves(long shipType);
 
-		void SetSpeed(int index, double speed);
+		void AddBuiltInCurve(int index, double height);
 
 		double ComputePower(double value1, double value2, double value3, double value4, double value5, double value6, double value7);
 

@@ -33,7 +33,7 @@ get;
 set;
 }
 /// <summary>
-/// Controls whether written output is indented.
+/// Whether the row is shown indented, as the rows of waypoints that are not significant are.
 /// </summary>
 bool IsIndented {
 get;

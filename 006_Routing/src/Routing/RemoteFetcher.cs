@@ -41,7 +41,7 @@ namespace Routing
                 }
                 // Kept from the first response so the page written below is labelled with the
                 // version it was checked against.
-                remoteVersion = infoSession.Outcome;
+                remoteVersion = infoSession.Version;
             }
 
             using (ITransferSession pageSession = await _storageClient.Loader.LoadAsync(BlobRequests.GetPageRequest(store.Provider, key, storedVersion), CancellationToken.None).ConfigureAwait(false))

@@ -57,7 +57,7 @@ namespace Routing
             }
             if (vesselModel.IsherwoodShipType != null)
             {
-                rootObject.Wind.SetTimestamp(vesselModel.IsherwoodShipType.ID);
+                rootObject.Wind.SetShipType(vesselModel.IsherwoodShipType.ID);
             }
 
             foreach (var data in vesselModel.WindModels)

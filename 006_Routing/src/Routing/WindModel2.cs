@@ -91,8 +91,8 @@ namespace Routing {
         /// Builds the built-in curves for this index. The flag makes the next LoadSamples call
         /// discard them rather than append to them.
         /// </summary>
-        public void SetTimestamp(long index) {
-            SetElapsed(index);
+        public void SetShipType(long index) {
+            BuildShipTypeCurves(index);
             mCleared = true;
         }
 
@@ -304,7 +304,7 @@ namespace Routing {
         /// index+1 at BulbDraft and curve index at MidshipDraft. Values not listed add no curve and
         /// leave the list empty.
         /// </summary>
-        public void SetElapsed(long wind_config_index) {
+        public void BuildShipTypeCurves(long wind_config_index) {
             if (mWindCoeff == null) {
                 mWindCoeff = new List<WindCoefficient>();
             } else {
@@ -313,29 +313,29 @@ namespace Routing {
 
             switch (wind_config_index) {
                 case 1:
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 2:
-                    SetSpeed((int) wind_config_index + 1, mConfiguration.BulbDraft);
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index + 1, mConfiguration.BulbDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 4:
-                    SetSpeed((int) wind_config_index + 1, mConfiguration.BulbDraft);
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index + 1, mConfiguration.BulbDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 6:
-                    SetSpeed((int) wind_config_index + 1, mConfiguration.BulbDraft);
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index + 1, mConfiguration.BulbDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 8:
-                    SetSpeed((int) wind_config_index + 1, mConfiguration.BulbDraft);
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index + 1, mConfiguration.BulbDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 10:
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
                 case 11:
-                    SetSpeed((int) wind_config_index, mConfiguration.MidshipDraft);
+                    AddBuiltInCurve((int) wind_config_index, mConfiguration.MidshipDraft);
                     break;
             }
 
@@ -346,7 +346,7 @@ namespace Routing {
         /// Appends one built-in curve at the given height, with points at 0, 10 ... 180°. The index
         /// must be 1..11, because row 0 has a single value and any later column read would throw.
         /// </summary>
-        public void SetSpeed(int index, double height) {
+        public void AddBuiltInCurve(int index, double height) {
             double[][] table = new[]
             {
                 new double[]
