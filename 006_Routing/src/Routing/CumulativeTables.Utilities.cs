@@ -66,35 +66,35 @@ namespace Routing {
         #endregion
         /// <summary>
         /// The inputs are stored in fields because the solver's Transform delegate passes only the
-        /// trial value. EvaluateThrust reads the fields back on every iteration.
+        /// trial value. EvaluateAddedResistance reads the fields back on every iteration.
         /// </summary>
         public double ComputeEnvelope(
-            double shipLength,
-            double shipBeam,
-            double shipDraught,
-            double blockCoefficient,
-            double pitchRatio,
-            double expandedAreaRatio,
-            double bladeCount,
-            double diameter,
+            double length,
+            double waterlineLength,
+            double breadth,
+            double draught,
+            double trim,
+            double verticalCentre,
+            double coefficient,
+            double speed,
             double target,
-            double wakeFraction,
-            double? thrustLimit
+            double heading,
+            double? period
             ) {
 
-            this.ShipLength = shipLength;
-            this.ShipBeam= shipBeam;
-            this.ShipDraught= shipDraught;
-            this.BlockCoefficient= blockCoefficient;
-            this.PitchRatio= pitchRatio;
-            this.ExpandedAreaRatio= expandedAreaRatio;
-            this.BladeCount= bladeCount;
-            this.Diameter= diameter;
-            this.WakeFraction= wakeFraction;
-            this.ThrustLimit = thrustLimit;
+            this.ShipLength = length;
+            this.WaterlineLength= waterlineLength;
+            this.ShipBreadth= breadth;
+            this.ShipDraught= draught;
+            this.ShipTrim= trim;
+            this.VerticalCentre= verticalCentre;
+            this.BlockCoefficient= coefficient;
+            this.ShipSpeed= speed;
+            this.WaveHeading= heading;
+            this.WavePeriod = period;
 
             // The solver is built with 100 and 0.01, and the search range is 0 to 10.
-            BrentDekkerSolver _se = new BrentDekkerSolver(new Transform(EvaluateThrust), 100, 0.01);
+            BrentDekkerSolver _se = new BrentDekkerSolver(new Transform(EvaluateAddedResistance), 100, 0.01);
 
             try {
                 return _se.SolveForTarget(0, 10, target, true);
@@ -104,19 +104,19 @@ namespace Routing {
             }
         }
 
-        private double EvaluateThrust(double value) { 
+        private double EvaluateAddedResistance(double waveHeight) { 
             return ComputeTerm(
                 this.ShipLength, 
-                this.ShipBeam, 
+                this.WaterlineLength, 
+                this.ShipBreadth, 
                 this.ShipDraught, 
+                this.ShipTrim, 
+                this.VerticalCentre, 
                 this.BlockCoefficient, 
-                this.PitchRatio, 
-                this.ExpandedAreaRatio, 
-                this.BladeCount, 
-                this.Diameter, 
-                value, 
-                this.WakeFraction,
-                this.ThrustLimit,
+                this.ShipSpeed, 
+                waveHeight, 
+                this.WaveHeading,
+                this.WavePeriod,
                 0,
                 0,
                 0

@@ -4,7 +4,7 @@ namespace Routing
 {
 	/// <summary>
 	/// The wave part of a vessel model: response data points, the added resistance in waves, the
-	/// ship motions and the speed for a given added resistance. CumulativeTables implements it.
+	/// ship motions and the wave height for a given added resistance. CumulativeTables implements it.
 	/// </summary>
 	internal interface IWaveResponseModel
 	{
@@ -20,6 +20,6 @@ namespace Routing
 
 		CumulativeTables.MotionStatistics[] ComputeMotions(double length, double draught, double trim, double kmt, double speed, double primaryWaveHeight, double primaryWaveDirection, double primaryWavePeriod, double secondaryWaveHeight, double secondaryWaveDirection, double secondaryWavePeriod, double statisticsParameter1, double statisticsParameter2, CumulativeTables.MotionOffset[] offsets, CumulativeTables.HeadingCase headingCase);
 
-		double ComputeEnvelope(double shipLength, double shipBeam, double shipDraught, double blockCoefficient, double pitchRatio, double expandedAreaRatio, double bladeCount, double diameter, double target, double wakeFraction, double? thrustLimit);
+		double ComputeEnvelope(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double target, double heading, double? period);
 	}
 }
