@@ -98,9 +98,9 @@ namespace Routing.Tests
 
         private sealed class Cell : IPageSource, System.IEquatable<Cell>
         {
-            public Cell(int id, GeoBox pages) { Id = id; Pages = pages; }
+            public Cell(int id, GeoBox bounds) { Id = id; Bounds = bounds; }
             public int Id { get; }
-            public GeoBox Pages { get; }
+            public GeoBox Bounds { get; }
             public bool Equals(Cell other) => other != null && other.Id == Id;
             public override bool Equals(object obj) => Equals(obj as Cell);
             public override int GetHashCode() => Id;
@@ -130,7 +130,7 @@ namespace Routing.Tests
             foreach (var area in new[] { new GeoBox(10, -10, 10, -10, Severity2.None), new GeoBox(50, 30, -100, -140, Severity2.None), new GeoBox(0.5, 0.2, 0.5, 0.2, Severity2.None) })
             {
                 var found = index.Query(area).Select(c => c.Id).ToList();
-                var expected = cells.Where(c => c.Pages.Intersects(area)).Select(c => c.Id).OrderBy(i => i).ToList();
+                var expected = cells.Where(c => c.Bounds.Intersects(area)).Select(c => c.Id).OrderBy(i => i).ToList();
                 Assert.NotEmpty(expected);
                 Assert.Equal(expected, found.OrderBy(i => i).ToList());
             }

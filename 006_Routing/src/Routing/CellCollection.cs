@@ -28,12 +28,12 @@ namespace Routing
         }
 
         /// <summary>
-        /// The index returns candidate cells; the Pages check on each candidate then removes those
+        /// The index returns candidate cells; the Bounds check on each candidate then removes those
         /// that do not actually overlap the area.
         /// </summary>
         public IEnumerable<IDataSeries> CellsIntersecting(GeoBox area)
         {
-            return index.Query(area).Where(handle => handle.Pages.Intersects(area))
+            return index.Query(area).Where(handle => handle.Bounds.Intersects(area))
                .Select(handle => handle.Cell);
         }
 
@@ -68,7 +68,7 @@ namespace Routing
             /// This is the box under which the tile index stores the cell and the box it tests
             /// against the query area.
             /// </summary>
-            public GeoBox Pages
+            public GeoBox Bounds
             {
                 get
                 {

@@ -546,7 +546,7 @@ namespace Routing
 
 	internal interface IPageSource
 	{
-		GeoBox Pages
+		GeoBox Bounds
 		{
 			get;
 		}

@@ -399,15 +399,15 @@ namespace Routing
             readonly IForceModel spectrum;
             readonly DirectionalSpreading spreading;
 
-            public DriftCalculator(IForceModel coef1, DirectionalSpreading coef2)
+            public DriftCalculator(IForceModel forceModel, DirectionalSpreading spreadingModel)
             {
                 spectrumCache = new Dictionary<int, double>();
                 spreadingCache = new Dictionary<DirectionalResponse, double>();
                 driftIntegralCache = new Dictionary<DirectionalResponse, double>();
                 driftTermCache = new Dictionary<DirectionalResponse, Dictionary<ushort, DriftTerm>>();
 
-                spectrum = coef1;
-                spreading = coef2;
+                spectrum = forceModel;
+                spreading = spreadingModel;
             }
 
             public double ComputeSeaStateDrift(VesselLoadCase headingSpeedPair)

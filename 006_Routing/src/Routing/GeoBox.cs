@@ -763,7 +763,7 @@ namespace Routing
         }
 
         /// <summary>Gets this rectangle.</summary>
-        public GeoBox Pages => this;
+        public GeoBox Bounds => this;
 
         /// <summary>Indicates whether this instance and a specified object are equal.</summary>
         public override bool Equals(object o)

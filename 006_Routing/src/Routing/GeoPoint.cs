@@ -171,7 +171,7 @@ namespace Routing
             return latitudeSquare + MathExtensions2.Square(cosine) * longitudeSquare > limitSquare;
         }
 
-        public GeoBox Pages
+        public GeoBox Bounds
         {
             get { return new GeoBox(this); }
         }

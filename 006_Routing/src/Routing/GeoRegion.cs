@@ -156,7 +156,7 @@ namespace Routing
                         Length2 radius = _radius;
                         for (int i = 0; i < 4; i++)
                         {
-                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, i)).Pages);
+                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, i)).Bounds);
                         }
                     }
                 }
@@ -170,7 +170,7 @@ namespace Routing
                         // boundary.
                         for (int q = startQuadrant; q != endQuadrant; q = (q + 1) & 3)
                         {
-                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, q)).Pages);
+                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, q)).Bounds);
                         }
                     }
                     else
@@ -179,7 +179,7 @@ namespace Routing
                         {
                             // Stepping counter-clockwise crosses the boundary at the start of
                             // quadrant q, which is the extreme belonging to quadrant (q + 3) & 3.
-                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, (q + 3) & 3)).Pages);
+                            box = box.Union(new GeoPoint(GetQuadrantPoint(_p1, radius, (q + 3) & 3)).Bounds);
                         }
                     }
                 }

@@ -311,7 +311,7 @@ namespace Routing
                 // The index extent is the union of every edge box. Because of this, the TileIndex
                 // can only be created after all edges exist, and the edges are inserted afterwards
                 // in the constructor.
-                rect = rect.Union(edges.Last().Pages);
+                rect = rect.Union(edges.Last().Bounds);
             }
             edgeIndex = new TileIndex<BoundedEdge>(rect);
         }
@@ -435,20 +435,20 @@ namespace Routing
 
             private Coordinate3 end;
 
-            private readonly GeoBox pages;
+            private readonly GeoBox bounds;
 
             public BoundedEdge(GeoRegion region, Coordinate3 end)
             {
                 this.region = region;
                 this.end = end;
-                pages = region.BuildPath(end);
+                bounds = region.BuildPath(end);
             }
 
-            public GeoBox Pages
+            public GeoBox Bounds
             {
                 get
                 {
-                    return pages;
+                    return bounds;
                 }
             }
 

@@ -346,16 +346,16 @@ namespace Routing
                         else
                         {
                             edges.Add(new GeoRegion(start, middle));
-                            bounds = bounds.Union(new GeoPoint(middle).Pages);
+                            bounds = bounds.Union(new GeoPoint(middle).Bounds);
                             edges.Add(new GeoRegion(middle, end));
-                            bounds = bounds.Union(new GeoPoint(end).Pages);
+                            bounds = bounds.Union(new GeoPoint(end).Bounds);
                         }
                     }
                     else
                     {
                         Coordinate3 end = vertices[j];
                         edges.Add(new GeoRegion(vertices[i], end));
-                        bounds = bounds.Union(new GeoPoint(end).Pages);
+                        bounds = bounds.Union(new GeoPoint(end).Bounds);
                     }
                 }
             }

@@ -31,7 +31,7 @@ namespace Routing
 		private int MaxTreeSize => (int)System.Math.Pow(2, Depth);
 		public void Insert(TItem item)
 		{
-			GeoBox bounds = item.Pages;
+			GeoBox bounds = item.Bounds;
 			if (bounds.IsEmpty)
 			{
 				return;
@@ -72,7 +72,7 @@ namespace Routing
 		{
 			// The search starts at the node that covers the item's box and walks up through its
 			// ancestors, because Insert may have stopped higher up.
-			for (int node = FindNodeIndex(item.Pages); node > 0; node /= 2)
+			for (int node = FindNodeIndex(item.Bounds); node > 0; node /= 2)
 			{
 				if (nodes[node].Exists && nodes[node].Remove(item))
 				{
@@ -88,14 +88,14 @@ namespace Routing
 			int i = FindNodeIndex(bounds);
 			foreach (TItem item in GetDescendantItems(i))
 			{
-				if (item.Pages.Intersects(bounds))
+				if (item.Bounds.Intersects(bounds))
 				{
 					yield return item;
 				}
 			}
 			foreach (TItem item2 in GetAncestorItems(i))
 			{
-				if (item2.Pages.Intersects(bounds))
+				if (item2.Bounds.Intersects(bounds))
 				{
 					yield return item2;
 				}
@@ -155,7 +155,7 @@ namespace Routing
 			System.Collections.Generic.List<TItem> list = new System.Collections.Generic.List<TItem>();
 			foreach (TItem item in nodeItems)
 			{
-				GeoBox itemBounds = item.Pages;
+				GeoBox itemBounds = item.Bounds;
 				bool inLeft = leftBounds.Intersects(itemBounds);
 				bool inRight = rightBounds.Intersects(itemBounds);
 				// Items touching both children stay in the parent. All other items are copied to a

@@ -99,7 +99,7 @@ namespace Routing {
             }
         }
 
-        public GeoBox Pages {
+        public GeoBox Bounds {
             get {
                 return new GeoBox(GetResult());
             }
