@@ -669,7 +669,7 @@ namespace Routing
 			return Coordinate5.FromComponents( a, b, c );
 		}
 
-		Coordinate3 IResultProvider.GetResult()
+		Coordinate3 IResultProvider.ToCoordinate3()
 		{
 			return this;
 		}

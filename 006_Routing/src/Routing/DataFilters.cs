@@ -265,7 +265,7 @@ namespace Routing
 
     internal interface IResultProvider
     {
-        Coordinate3 GetResult();
+        Coordinate3 ToCoordinate3();
     }
 
     /// <summary>

@@ -94,7 +94,7 @@ namespace Routing {
             // Near the poles the northward or southward reach is clamped to 85 degrees instead of
             // being computed geodesically.
             if (!(point.LatitudeDegrees >= 85)) {
-                var InverseNorth = new GeodesicLine(point.GetResult(), Angle.Zero, cutoff).End;
+                var InverseNorth = new GeodesicLine(point.ToCoordinate3(), Angle.Zero, cutoff).End;
                 Max = InverseNorth.Latitude.Degrees;
             }
             else {
@@ -102,7 +102,7 @@ namespace Routing {
             }
 
             if (!(point.LatitudeDegrees <= -85)) {
-                var InverseSouth = new GeodesicLine(point.GetResult(), Angle.FromDegrees(180d), cutoff).End;
+                var InverseSouth = new GeodesicLine(point.ToCoordinate3(), Angle.FromDegrees(180d), cutoff).End;
                 Miy = InverseSouth.Latitude.Degrees;
             }
             else {
@@ -113,8 +113,8 @@ namespace Routing {
 
             // East and west edges come from travelling the same distance at bearings 90 and 270
             // from the point.
-            var Maxx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(90d), cutoff).End.Longitude.Degrees;
-            var Minx = new GeodesicLine(point.GetResult(), Angle.FromDegrees(270d), cutoff).End.Longitude.Degrees;
+            var Maxx = new GeodesicLine(point.ToCoordinate3(), Angle.FromDegrees(90d), cutoff).End.Longitude.Degrees;
+            var Minx = new GeodesicLine(point.ToCoordinate3(), Angle.FromDegrees(270d), cutoff).End.Longitude.Degrees;
 
 
             return new GeoBox(Max,Miny,Maxx, Minx,Severity2.None

@@ -194,7 +194,7 @@ namespace Routing
         public GeoPoint SouthWest => new GeoPoint(south, west);
 
         // The four corners in ring order, as SphericalPolygon.FromBounds reads them.
-        public System.Collections.Generic.IEnumerable<Coordinate3> Vertices => new[] { NorthWest.GetResult(), NorthEast.GetResult(), SouthEast.GetResult(), SouthWest.GetResult() };
+        public System.Collections.Generic.IEnumerable<Coordinate3> Vertices => new[] { NorthWest.ToCoordinate3(), NorthEast.ToCoordinate3(), SouthEast.ToCoordinate3(), SouthWest.ToCoordinate3() };
 
         public System.Collections.Generic.IEnumerable<Coordinate3> Corners
         {
@@ -206,10 +206,10 @@ namespace Routing
                 if (Width < 1700000000L)
                 {
                     var corners = new System.Collections.Generic.List<Coordinate3>();
-                    corners.Add(NorthEast.GetResult());
-                    corners.Add(SouthEast.GetResult());
-                    corners.Add(SouthWest.GetResult());
-                    corners.Add(NorthWest.GetResult());
+                    corners.Add(NorthEast.ToCoordinate3());
+                    corners.Add(SouthEast.ToCoordinate3());
+                    corners.Add(SouthWest.ToCoordinate3());
+                    corners.Add(NorthWest.ToCoordinate3());
                     return corners;
                 }
                 else

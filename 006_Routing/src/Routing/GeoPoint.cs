@@ -46,7 +46,7 @@ namespace Routing
             return new GeoPoint(latitude, longitude, Severity2.None);
         }
 
-        public Coordinate3 GetResult()
+        public Coordinate3 ToCoordinate3()
         {
             // int.MinValue as the latitude marks a point with no position, and it yields a default
             // Coordinate3.

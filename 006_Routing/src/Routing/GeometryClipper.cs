@@ -51,7 +51,7 @@ namespace Routing
                 {
                     return start;
                 }
-                return vertices[vertexCount - 1].GetResult();
+                return vertices[vertexCount - 1].ToCoordinate3();
             }
         }
 
@@ -142,7 +142,7 @@ namespace Routing
                     // joins the last vertex of the ring before it. The edge takes the kind of the
                     // ring that holds its end vertex.
                     Coordinate3 from = previous;
-                    previous = vertex.GetResult();
+                    previous = vertex.ToCoordinate3();
                     yield return CreateEdge(ring.Kind, from, previous);
                 }
             }
@@ -165,7 +165,7 @@ namespace Routing
 
         public void AddVertex<TProvider>(OptionState kind, TProvider source) where TProvider : IResultProvider
         {
-            this.AddVertex(kind, new GeoPoint(source.GetResult()));
+            this.AddVertex(kind, new GeoPoint(source.ToCoordinate3()));
         }
 
         public void AddVertex(OptionState kind, GeoPoint point)
@@ -177,7 +177,7 @@ namespace Routing
             {
                 // The first point only sets the start. No edge exists until a second point is
                 // added.
-                start = point.GetResult();
+                start = point.ToCoordinate3();
                 return;
             }
             int ringCount = rings.Count;

@@ -13,7 +13,7 @@ namespace Routing
     {
         public GridLineBuilder(GeoPoint start, GeoPoint end, Length2 width)
         {
-            var corridor = RouteBuilder3.BuildRoute(new GreatCircleArc(start.GetResult(), end.GetResult()), width, Phase3.Complete);
+            var corridor = RouteBuilder3.BuildRoute(new GreatCircleArc(start.ToCoordinate3(), end.ToCoordinate3()), width, Phase3.Complete);
             var corners = corridor.Vertices.Select(vertex => new GeoPoint(vertex)).ToList();
             Lines = RouteBuilder3.Pairwise(corners).ToList();
             if (corners.Count > 2)

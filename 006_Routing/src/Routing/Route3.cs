@@ -33,7 +33,7 @@ public class Route3
         {
             // Built lazily on first use and then cached. Later changes to the outline list are not
             // reflected.
-            return this.polygon ?? (this.polygon = new SphericalPolygon(Outline.Select(point => point.GetResult()).ToList()));
+            return this.polygon ?? (this.polygon = new SphericalPolygon(Outline.Select(point => point.ToCoordinate3()).ToList()));
         }
     }
     public GeoBox Bounds

@@ -229,15 +229,15 @@ namespace Routing
         public static IEnumerable<GeoPoint> SampleArc(GeoPoint start, GeoPoint end, Length2 step)
         {
             yield return start;
-            var arc = new GreatCircleArc(start.GetResult(), end.GetResult());
+            var arc = new GreatCircleArc(start.ToCoordinate3(), end.ToCoordinate3());
             var bearing = arc.LowerChord;
             // The count is truncated. A 25-unit leg with step 10 gives start, the points at 10 and
             // 20, and then end.
             var count = (int)Length2.Divide(arc.GetLength(), step);
-            var current = start.GetResult();
+            var current = start.ToCoordinate3();
             for (var i = 0; i < count; i++)
             {
-                current = new GreatCircleArc(start.GetResult(), bearing, Length2.Multiply(step, i + 1d)).End;
+                current = new GreatCircleArc(start.ToCoordinate3(), bearing, Length2.Multiply(step, i + 1d)).End;
                 yield return new GeoPoint(current);
             }
 

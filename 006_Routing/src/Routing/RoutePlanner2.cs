@@ -1286,7 +1286,7 @@ namespace Routing
 			var unitsY = (this.ProjectLatitude(this.currentRegion.NorthDegrees) - this.ProjectLatitude(this.currentRegion.SouthDegrees)) / this.viewExtent.Y;
 			var unitsX = (double)this.currentRegion.Width / (double)CoordinateEncoding.UnitsPerDegree / this.viewExtent.X;
 			var pixelSize = new Length2(60.0 * unitsY, Length2.LengthUnit.NauticalMiles);
-			var centerCoordinate = this.currentPosition.GetResult();
+			var centerCoordinate = this.currentPosition.ToCoordinate3();
 			var latitude = centerCoordinate.Latitude;
 			this.ComputeScaleFactors(out var factorX, out var factorY, this.model, latitude, Angle4.Zero, 0);
 			// Pixel size in nautical miles per tolerance unit, times the projection factor, gives
@@ -1427,8 +1427,8 @@ namespace Routing
 					// The steps are damped when the 1/cos latitude stretch differs between the
 					// anchor and the target, because the scale then changes across the move. For
 					// example, a difference above 1 moves only 1/8 of the offset per pass.
-					var anchorStretch = System.Math.Abs(1.0 / System.Math.Cos(anchorPosition.GetResult().Latitude.Radians));
-					var difference = System.Math.Abs(anchorStretch - System.Math.Abs(1.0 / System.Math.Cos(position.GetResult().Latitude.Radians)));
+					var anchorStretch = System.Math.Abs(1.0 / System.Math.Cos(anchorPosition.ToCoordinate3().Latitude.Radians));
+					var difference = System.Math.Abs(anchorStretch - System.Math.Abs(1.0 / System.Math.Cos(position.ToCoordinate3().Latitude.Radians)));
 					var divisor = 1;
 					if(difference > 1.0)
 					{
@@ -1466,8 +1466,8 @@ namespace Routing
 			this.TryUnproject(out var finalPosition, new Vector2(anchor));
 			long latitudeError = (long)finalPosition.Latitude - (long)position.Latitude;
 			var longitudeError = (double)finalPosition.Longitude - (double)position.Longitude;
-			var groundError = longitudeError * System.Math.Cos(position.GetResult().Latitude.Radians);
-			var longitudeCorrection = (long)(groundError / System.Math.Cos(this.currentPosition.GetResult().Latitude.Radians));
+			var groundError = longitudeError * System.Math.Cos(position.ToCoordinate3().Latitude.Radians);
+			var longitudeCorrection = (long)(groundError / System.Math.Cos(this.currentPosition.ToCoordinate3().Latitude.Radians));
 			var latitude = this.currentPosition.Latitude - latitudeError;
 			latitude = MathExtensions2.Clamp(latitude, (long)(-CoordinateEncoding.MaxLatitude), (long)CoordinateEncoding.MaxLatitude);
 			var longitude = this.currentPosition.Longitude - longitudeCorrection;
@@ -1493,7 +1493,7 @@ namespace Routing
 		{
 			get
 			{
-				return this.currentPosition.GetResult();
+				return this.currentPosition.ToCoordinate3();
 			}
 		}
 

@@ -1411,7 +1411,7 @@ namespace Routing
             double pixelHeight = (this.ProjectLatitude(this.currentRegion.NorthDegrees) - this.ProjectLatitude(this.currentRegion.SouthDegrees)) / (double)this.viewExtent.Y;
             double pixelWidth = (double)this.currentRegion.Width / (double)CoordinateEncoding.UnitsPerDegree / (double)this.viewExtent.X;
             Length2 height = new Length2(60.0 * pixelHeight, Length2.LengthUnit.NauticalMiles);
-            Coordinate3 coordinate = this.currentPosition.GetResult();
+            Coordinate3 coordinate = this.currentPosition.ToCoordinate3();
             Angle4 latitude = coordinate.Latitude;
             double factorX;
             double factorY;
@@ -1532,11 +1532,11 @@ namespace Routing
                     GeoPoint anchorPoint;
                     this.TryUnproject(out anchorPoint, new Vector2(anchor));
                     double alpha = 1.0;
-                    Coordinate3 coordinate = anchorPoint.GetResult();
+                    Coordinate3 coordinate = anchorPoint.ToCoordinate3();
                     Angle4 latitude = coordinate.Latitude;
                     double anchorStretch = Math.Abs(alpha / Math.Cos(latitude.Radians));
                     double alpha2 = 1.0;
-                    coordinate = target.GetResult();
+                    coordinate = target.ToCoordinate3();
                     latitude = coordinate.Latitude;
                     // The difference in 1/cos latitude between anchor and target approximates how
                     // much the scale changes along the pan. A larger change takes a smaller
@@ -1575,10 +1575,10 @@ namespace Routing
             this.TryUnproject(out anchorPosition, new Vector2(anchor));
             long latitudeShift = (long)anchorPosition.Latitude - (long)target.Latitude;
             double longitudeShift = (double)anchorPosition.Longitude - (double)target.Longitude;
-            Coordinate3 targetCoordinate = target.GetResult();
+            Coordinate3 targetCoordinate = target.ToCoordinate3();
             Angle4 targetLatitude = targetCoordinate.Latitude;
             double scaledShift = longitudeShift * Math.Cos(targetLatitude.Radians);
-            Coordinate3 currentCoordinate = this.currentPosition.GetResult();
+            Coordinate3 currentCoordinate = this.currentPosition.ToCoordinate3();
             Angle4 currentLatitude = currentCoordinate.Latitude;
             long adjustedShift = (long)(scaledShift / Math.Cos(currentLatitude.Radians));
             long newLatitude = (long)this.currentPosition.Latitude - latitudeShift;
@@ -1600,7 +1600,7 @@ namespace Routing
         {
             get
             {
-                return this.currentPosition.GetResult();
+                return this.currentPosition.ToCoordinate3();
             }
         }
 
@@ -1675,7 +1675,7 @@ namespace Routing
         {
             GeoPoint point;
             bool result = this.TryUnproject(out point, screenPoint);
-            tile = new TileIndex3(point.GetResult());
+            tile = new TileIndex3(point.ToCoordinate3());
             return result;
         }
 

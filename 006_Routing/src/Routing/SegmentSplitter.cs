@@ -13,13 +13,13 @@ namespace Routing
 			)
 		{
 			var line = new GeodesicLine(
-				from.GetResult(),
-				to.GetResult()
+				from.ToCoordinate3(),
+				to.ToCoordinate3()
 			);
 
 			var arc = new GreatCircleArc(
-				from.GetResult(),
-				to.GetResult()
+				from.ToCoordinate3(),
+				to.ToCoordinate3()
 			);
 
 			// The leg is halved until the geodesic and great-circle midpoints lie within the

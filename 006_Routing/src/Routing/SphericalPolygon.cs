@@ -930,7 +930,7 @@ namespace Routing
             box = box.Union(new GeoBox(new GeoPoint(middle), new GeoPoint(end)));
             box = box.Union(new GeoBox(new GeoPoint(end), new GeoPoint(start)));
 
-            Coordinate3 center = box.Center.GetResult();
+            Coordinate3 center = box.Center.ToCoordinate3();
             double referenceLongitude = center.Longitude.Degrees;
             double referenceLatitude = center.Latitude.Degrees;
 
@@ -1056,8 +1056,8 @@ namespace Routing
             window.WrappedEast = NormalizeLongitude(window.East, referenceLongitude);
             window.NorthRaw = (double)box.NorthValue / (double)CoordinateEncoding.Scale;
             window.SouthRaw = (double)box.SouthValue / (double)CoordinateEncoding.Scale;
-            window.North = box.NorthEast.GetResult().ClampedLatitude.Degrees;
-            window.South = box.SouthEast.GetResult().ClampedLatitude.Degrees;
+            window.North = box.NorthEast.ToCoordinate3().ClampedLatitude.Degrees;
+            window.South = box.SouthEast.ToCoordinate3().ClampedLatitude.Degrees;
             window.SplitLongitude = referenceLongitude;
 
             int count = edges.Count;
@@ -1652,8 +1652,8 @@ namespace Routing
         {
             GeoBox box = edge.BuildPath(end);
 
-            double north = box.NorthWest.GetResult().ClampedLatitude.Degrees;
-            double south = box.SouthEast.GetResult().ClampedLatitude.Degrees;
+            double north = box.NorthWest.ToCoordinate3().ClampedLatitude.Degrees;
+            double south = box.SouthEast.ToCoordinate3().ClampedLatitude.Degrees;
             double west = NormalizeLongitude(box.NorthWest.LongitudeDegrees, window.SplitLongitude);
             double east = NormalizeLongitude(box.SouthEast.LongitudeDegrees, window.SplitLongitude);
 

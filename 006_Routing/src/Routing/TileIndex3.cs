@@ -50,10 +50,10 @@ namespace Routing {
         public static TileIndex3
         From<Geometry>(Geometry source)
         where Geometry : IResultProvider {
-            return new TileIndex3(source.GetResult());
+            return new TileIndex3(source.ToCoordinate3());
         }
 
-        public Coordinate3 GetResult() {
+        public Coordinate3 ToCoordinate3() {
             // An int.MinValue latitude marks an empty index and yields the default coordinate
             // instead of a decoded one.
             if (latitudeUnits == int.MinValue)
@@ -101,7 +101,7 @@ namespace Routing {
 
         public GeoBox Bounds {
             get {
-                return new GeoBox(GetResult());
+                return new GeoBox(ToCoordinate3());
             }
         }
 

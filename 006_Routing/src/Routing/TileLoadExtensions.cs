@@ -32,7 +32,7 @@ namespace Routing {
             } while (low < high);
             // FitsAt leaves the source at the last probed step, so the centre and best step are
             // applied again here.
-            source.SetCenter(box.Center.GetResult(), CellIndex.Invalid);
+            source.SetCenter(box.Center.ToCoordinate3(), CellIndex.Invalid);
             source.SetScale(best, CellIndex.Invalid);
         }
 
@@ -40,7 +40,7 @@ namespace Routing {
         /// Changes the source's centre and scale as a side effect of testing.
         /// </summary>
         static bool FitsAt(IWeatherSource source, GeoBox box, int step) {
-            source.SetCenter(box.Center.GetResult(), CellIndex.Invalid);
+            source.SetCenter(box.Center.ToCoordinate3(), CellIndex.Invalid);
             source.SetScale(step, CellIndex.Invalid);
             return source.VisibleArea.IsBefore(box);
         }
