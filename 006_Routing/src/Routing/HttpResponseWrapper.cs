@@ -239,7 +239,7 @@ namespace Routing
         public bool IsSuccess => this.Response.IsSuccessStatusCode;
 
         /// <summary>
-        /// The Content-MD5 header as hex digits (the form FilePackageSource.Description gives), or null when the server sent none.
+        /// The Content-MD5 header as hex digits (the form FilePackageSource.Md5 gives), or null when the server sent none.
         /// </summary>
         public string ContentMd5 => this.Response.Content.Headers.ContentMD5 == null ? null : System.BitConverter.ToString(this.Response.Content.Headers.ContentMD5).Replace("-", "");
 

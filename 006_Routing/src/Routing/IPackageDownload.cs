@@ -15,10 +15,10 @@ namespace Routing
             get;
         }
 
-        string Description {
+        string Md5 {
             get;
         }
 
-        void Apply();
+        void Discard();
     }
 }

@@ -3,8 +3,8 @@ namespace Routing
 	internal interface IRouteResolver
 	{
 		/// <summary>
-		/// Looks up a route by its name and returns it as a GridSeries.
+		/// Looks up a weather grid series by its parameter key.
 		/// </summary>
-		GridSeries FindRoute(string name);
+		GridSeries GetSeries(string key);
 	}
 }

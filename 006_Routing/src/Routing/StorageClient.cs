@@ -228,13 +228,13 @@ namespace Routing
 			}
 		
 			FilePackageSource result = new FilePackageSource (descriptor, filePath);
-			string calculatedHashFile = result.Description;
+			string calculatedHashFile = result.Md5;
 			// With no hash from either header, the file is returned unverified.
 			if (!string.IsNullOrEmpty (hashFile)) {
-				// For a mismatch, Apply runs on the file before the exception is thrown, so the
+				// For a mismatch, Discard runs on the file before the exception is thrown, so the
 				// failing file is not simply returned as a cached copy.
 				if (calculatedHashFile != hashFile) {
-					result.Apply();
+					result.Discard();
 					throw new Exception (string.Format (ResourceStrings.GetString (466857), filePath, hashFile, calculatedHashFile));
 				}
 				GeneralExtensions2.LogMessage (ResourceStrings.GetString (466796), new object[] { descriptor, DateTime.UtcNow });

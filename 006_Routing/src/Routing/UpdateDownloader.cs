@@ -222,9 +222,9 @@ namespace Routing
 
             processProgress.OnCellInstalled(download.Download);
 
-            // The download is applied only after the cell is processed and counted, and is
+            // The download is discarded only after the cell is processed and counted, and is
             // disposed last, so its resources stay alive for the installer and extractor.
-            download.Apply();
+            download.Discard();
 
             //release any resources created on download
             download.Dispose();

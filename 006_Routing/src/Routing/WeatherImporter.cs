@@ -236,7 +236,7 @@ namespace Routing
                         "Reading " + dataParameter.Id + ResourceStrings.GetString(65037), progress);
 
                     GridSeries forecastParameterDataGrid =
-                        _routeResolver.FindRoute(dataParameter.Id);
+                        _routeResolver.GetSeries(dataParameter.Id);
 
                     // Parameters with no matching grid series are skipped, but their ids are still
                     // listed in _parameterTypes.

@@ -49,47 +49,47 @@ namespace Routing
             // Each series is fetched by its resource key after the import has finished, so it sees
             // what the importer stored, and has its gaps filled before use.
             wave.DirectionGrid =
-            cache.FindRoute(ResourceStrings.GetString(77066)).
+            cache.GetSeries(ResourceStrings.GetString(77066)).
             FillGaps();
 
             wave.HeightGrid =
-            cache.FindRoute(ResourceStrings.GetString(77091)).
+            cache.GetSeries(ResourceStrings.GetString(77091)).
             FillGaps();
 
             wave.PeriodGrid =
-            cache.FindRoute(ResourceStrings.GetString(77110)).
+            cache.GetSeries(ResourceStrings.GetString(77110)).
             FillGaps();
             facade.WaveDataStorage = wave;
             WindSampler wind = new WindSampler();
             wind.DirectionData =
-            cache.FindRoute(ResourceStrings.GetString(77129)).
+            cache.GetSeries(ResourceStrings.GetString(77129)).
             FillGaps();
 
             wind.SpeedData =
-            cache.FindRoute(ResourceStrings.GetString(77156)).
+            cache.GetSeries(ResourceStrings.GetString(77156)).
             FillGaps();
             facade.WindDataStorage = wind;
             CurrentProvider current = new CurrentProvider();
             current.DirectionGrid =
-            cache.FindRoute(ResourceStrings.GetString(77175)).
+            cache.GetSeries(ResourceStrings.GetString(77175)).
             FillGaps();
 
             current.SpeedGrid =
-            cache.FindRoute(ResourceStrings.GetString(77208)).
+            cache.GetSeries(ResourceStrings.GetString(77208)).
             FillGaps();
             facade.CurrentDataStorage = current;
             // Swell reuses the wave provider type with its own direction, height and period keys.
             WaveProvider swell = new WaveProvider();
             swell.DirectionGrid =
-            cache.FindRoute(ResourceStrings.GetString(77233)).
+            cache.GetSeries(ResourceStrings.GetString(77233)).
             FillGaps();
 
             swell.HeightGrid =
-            cache.FindRoute(ResourceStrings.GetString(77262)).
+            cache.GetSeries(ResourceStrings.GetString(77262)).
             FillGaps();
 
             swell.PeriodGrid =
-            cache.FindRoute(ResourceStrings.GetString(77285)).
+            cache.GetSeries(ResourceStrings.GetString(77285)).
             FillGaps();
             facade.SwellDataStorage = swell;
             this.weather = facade;
@@ -120,7 +120,7 @@ namespace Routing
         public SeriesCache() : base()
         {
         }
-        public GridSeries FindRoute(string key)
+        public GridSeries GetSeries(string key)
         {
             // Looking up a key that is not yet cached adds an empty series under it, so every
             // lookup returns a series and never null. A key the file never supplied yields an

@@ -373,7 +373,7 @@ namespace Routing
         }
         public PackageItem Download => download;
 
-        public string Description
+        public string Md5
         {
             get
             {
@@ -392,7 +392,7 @@ namespace Routing
             {
                 if (stream == null)
                 {
-                    // Opened lazily on first use and then reused, so Description and callers share
+                    // Opened lazily on first use and then reused, so Md5 and callers share
                     // one handle and its position.
                     stream = File.OpenRead(path);
                 }
@@ -400,7 +400,7 @@ namespace Routing
             }
         }
 
-        public void Apply()
+        public void Discard()
         {
             FileInfo file = new FileInfo(path);
             // The cached stream is closed before deleting, because the file cannot be deleted
@@ -472,7 +472,7 @@ namespace Routing
             }
         }
 
-        public string Description
+        public string Md5
         {
             get
             {
@@ -485,7 +485,7 @@ namespace Routing
             }
         }
 
-        public void Apply()
+        public void Discard()
         {
             // Closing here also ends the stream for any caller that still holds PackageData.
             PackageData?.Close();
