@@ -492,7 +492,7 @@ namespace Routing
 				this.BackupErrorMessage = string.Empty;
 				// A null or blank result means no path was chosen, and the current BackupPath is
 				// kept.
-				string? file_name = m_path_transform.Transform(BackupPath);
+				string? file_name = m_path_transform.PickFolder(BackupPath);
 
 				if (string.IsNullOrWhiteSpace(file_name))
 				{
@@ -517,7 +517,7 @@ namespace Routing
 				this.RestoreErrorMessage = string.Empty;
 
 				// default or last chosen
-				string? file_spec = m_path_transform.InverseTransform(this.RestorePath);
+				string? file_spec = m_path_transform.PickArchive(this.RestorePath);
 
 				if (string.IsNullOrWhiteSpace(file_spec))
 				{

@@ -1,11 +1,12 @@
 namespace Routing
 {
     /// <summary>
-    /// InverseTransform is expected to undo Transform, so that text survives a round trip.
+    /// PickFolder asks for a folder and PickArchive for an archive file, each starting at the
+    /// given path; both return null when the user cancels.
     /// </summary>
     public interface ITextTransform
     {
-        string Transform(string text);
-        string InverseTransform(string text);
+        string PickFolder(string path);
+        string PickArchive(string path);
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace Routing
 {
     /// <summary>
-    /// Dialog wrapper: Transform picks a folder, InverseTransform picks an archive file, and either
+    /// Dialog wrapper: PickFolder picks a folder, PickArchive picks an archive file, and either
     /// returns null when the user cancels.
     /// </summary>
     public class PathPicker : ITextTransform
@@ -18,7 +18,7 @@ namespace Routing
         /// <summary>
         /// Navigate to a file
         /// </summary>
-        public string InverseTransform(string path)
+        public string PickArchive(string path)
         {
             // Configure Open File Dialogue
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog()
@@ -53,7 +53,7 @@ namespace Routing
         /// <summary>
         /// Navigate to a folder/directory
         /// </summary>
-        public string Transform(string path)
+        public string PickFolder(string path)
         {
             // FolderBrowserDialog is disposable, so the using block releases it whether or not a
             // folder is chosen.
