@@ -61,7 +61,7 @@ namespace Routing
       HexCoordinate window = this.Window;
       // The constructor is the only place the readonly extentCenter can be filled as an out
       // argument.
-      this.bInExtent = ((ILegacyReader)leg).TryRead(out this.extentCenter, ref window);
+      this.bInExtent = ((ILegacyReader)leg).TryProject(out this.extentCenter, ref window);
     }
   }
 }

@@ -57,8 +57,8 @@ namespace Routing
       this.Context = context;
       this.Window = window;
       // Context is passed by ref as the parameter copy, so the Context property keeps the caller's
-      // original value whatever TryRead writes back.
-      this.bInExtent = ((ILegacyReader)leg).TryRead(out this.extentCenter, ref context);
+      // original value whatever TryProject writes back.
+      this.bInExtent = ((ILegacyReader)leg).TryProject(out this.extentCenter, ref context);
     }
   }
 }

@@ -521,21 +521,21 @@ namespace Routing
 	[Obsolete("Don't use this in new code")]
 	internal interface ILegacyReader
 	{
-		bool TryRead(out FloatPoint result, [Tag] in GeoCoordinate source);
+		bool TryProject(out FloatPoint result, [Tag] in GeoCoordinate source);
 
-		bool TryRead(out FloatPoint result, [Tag] in HexCoordinate source);
+		bool TryProject(out FloatPoint result, [Tag] in HexCoordinate source);
 
-		bool TryReadReverse(out HexCoordinate result, [Tag] in FloatPoint source);
+		bool TryUnproject(out HexCoordinate result, [Tag] in FloatPoint source);
 
-		FloatPoint Read([Tag] in HexCoordinate source);
+		FloatPoint Project([Tag] in HexCoordinate source);
 
-		bool TryFind(out PolylineSet result, Interval interval);
+		bool TryClipEdge(out PolylineSet result, Interval interval);
 
-		bool TryFindAll(out PolylineSet result, IEnumerable<Interval> intervals);
+		bool TryClipEdges(out PolylineSet result, IEnumerable<Interval> intervals);
 
-		bool TrySelect(out RingSet2 result, Polygon2 polygon);
+		bool TryClipPolygon(out RingSet2 result, Polygon2 polygon);
 
-		RingSet2 Summarize(List<HexCoordinate> points);
+		RingSet2 ClipRing(List<HexCoordinate> points);
 	}
 
 	internal enum Direction2

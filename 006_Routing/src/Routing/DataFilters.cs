@@ -217,11 +217,11 @@ namespace Routing
     /// </summary>
     internal interface IRecordReader<T> : IVoyageLeg, ILegacyReader
     {
-        bool TryRead(out FloatPoint point, in T record);
-        bool TryReadReverse(out T record, in FloatPoint point);
-        FloatPoint Read(in T record);
-        bool TryLoad(out PolylineSet polylines, IRecordSource<T> source);
-        bool TryFind(out RingSet2 rings, IRangeQuery<T> query);
+        bool TryProject(out FloatPoint point, in T record);
+        bool TryUnproject(out T record, in FloatPoint point);
+        FloatPoint Project(in T record);
+        bool TryClipRecords(out PolylineSet polylines, IRecordSource<T> source);
+        bool TryClipRoute(out RingSet2 rings, IRangeQuery<T> query);
     }
 
     /// <summary>

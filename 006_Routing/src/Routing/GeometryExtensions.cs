@@ -6,19 +6,19 @@ namespace Routing {
         /// </summary>
         public static FloatPoint TryFindPosition( this GeoCoordinate position, IVoyageLeg leg) {
             FloatPoint result;
-            bool found = ((ILegacyReader)leg).TryRead( out result, ref position);
+            bool found = ((ILegacyReader)leg).TryProject( out result, ref position);
             return result;
         }
 
         public static PolylineSet TryFindAngle( this Interval interval, IVoyageLeg leg) {
             PolylineSet result;
-            bool found = ((ILegacyReader)leg).TryFind(out result, interval);
+            bool found = ((ILegacyReader)leg).TryClipEdge(out result, interval);
             return result;
         }
 
         public static RingSet2 TryFindBounds(this Polygon2 polygon, IVoyageLeg leg) {
             RingSet2 result;
-            bool found = leg.TrySelect(out result, polygon);
+            bool found = leg.TryClipPolygon(out result, polygon);
             return result;
         }
     }

@@ -126,13 +126,13 @@ namespace Routing
                 // Projects the four corners of the rectangle back to the screen. With a rotated
                 // view these corners do not line up with the pixel rectangle.
                 HexCoordinate corner = gridRect.NorthWest;
-                planner.TryRead(out FloatPoint first, in corner);
+                planner.TryProject(out FloatPoint first, in corner);
                 corner = gridRect.NorthEast;
-                planner.TryRead(out FloatPoint second, in corner);
+                planner.TryProject(out FloatPoint second, in corner);
                 corner = gridRect.SouthEast;
-                planner.TryRead(out FloatPoint third, in corner);
+                planner.TryProject(out FloatPoint third, in corner);
                 corner = gridRect.SouthWest;
-                planner.TryRead(out FloatPoint fourth, in corner);
+                planner.TryProject(out FloatPoint fourth, in corner);
                 float[] minXValues = new float[Constants.GetInt(12448)];
                 minXValues[Constants.GetInt(12452)] = first.X;
                 minXValues[Constants.GetInt(12456)] = second.X;
@@ -398,7 +398,7 @@ namespace Routing
         /// reports whether the coordinate is inside the visible area, inside the view rectangle,
         /// and outside the excluded area.
         /// </summary>
-        public bool TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
+        public bool TryProject(out FloatPoint screenPoint, in HexCoordinate coordinate)
         {
             ToScreen(out screenPoint, in coordinate);
             if (visibleArea.Contains(coordinate))
@@ -418,7 +418,7 @@ namespace Routing
             return Constants.GetInt(9712) != 0;
         }
 
-        public FloatPoint Read(in HexCoordinate coordinate)
+        public FloatPoint Project(in HexCoordinate coordinate)
         {
             ToScreen(out FloatPoint screenPoint, in coordinate);
             return screenPoint;
@@ -429,7 +429,7 @@ namespace Routing
         /// wrapped back into a valid coordinate, so the out value is always usable even when the
         /// result reports failure.
         /// </summary>
-        public bool TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
+        public bool TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
         {
             FromScreen(out long latitude, out long longitude, screenPoint);
             // A single fold covers the usual overshoot of at most one circle. The while loops
@@ -486,7 +486,7 @@ namespace Routing
         /// Clips and subdivides every interval into one PolylineSet. TrimLast runs once at the end,
         /// after all intervals have been added. An empty set of intervals leaves the set empty.
         /// </summary>
-        public bool TryFindAll(out PolylineSet lines, IEnumerable<Interval> intervals)
+        public bool TryClipEdges(out PolylineSet lines, IEnumerable<Interval> intervals)
         {
             lines = default(PolylineSet);
             using (var enumerator = intervals.GetEnumerator())
@@ -502,7 +502,7 @@ namespace Routing
             return (lines.IsEmpty ? 1 : 0) == Constants.GetInt(9732);
         }
 
-        public bool TryFind(out PolylineSet lines, Interval interval)
+        public bool TryClipEdge(out PolylineSet lines, Interval interval)
         {
             lines = default(PolylineSet);
             AddInterval(ref lines, interval);
@@ -558,7 +558,7 @@ namespace Routing
         /// ends early, and each part that remains is turned into segments and clipped as its own
         /// ring. Any other part count is treated as an arithmetic error.
         /// </summary>
-        public bool TrySelect(out RingSet2 rings, Polygon2 polygon)
+        public bool TryClipPolygon(out RingSet2 rings, Polygon2 polygon)
         {
             rings = default(RingSet2);
             switch (polygon.Split(out var first, out var second, activeBounds.gridRect))
@@ -582,7 +582,7 @@ namespace Routing
             return (rings.IsEmpty ? 1 : 0) == Constants.GetInt(9816);
         }
 
-        public RingSet2 Summarize(List<HexCoordinate> points)
+        public RingSet2 ClipRing(List<HexCoordinate> points)
         {
             var rings = default(RingSet2);
             AddRing(ref rings, points);
@@ -1645,7 +1645,7 @@ namespace Routing
             toScreen12 = -sine * inverseX / CoordinateConverter.Scale;
             toScreen21 = -sine * inverseY / CoordinateConverter.Scale;
             toScreen22 = -cosine * inverseX / CoordinateConverter.Scale;
-            // SearchBounds reads the toScreen fields through TryRead, so it has to be built after
+            // SearchBounds reads the toScreen fields through TryProject, so it has to be built after
             // they are assigned.
             innerBounds = new SearchBounds(this, viewBounds, margin, center.RawLongitude);
             outerBounds = new SearchBounds(this, viewBounds, Constants.GetInt(10672), center.RawLongitude);
@@ -1752,7 +1752,7 @@ namespace Routing
                 }
 
                 var anchorPoint = new FloatPoint(anchor);
-                TryReadReverse(out HexCoordinate anchorCoordinate, in anchorPoint);
+                TryUnproject(out HexCoordinate anchorCoordinate, in anchorPoint);
                 zoom = level;
                 Recenter(anchorCoordinate, anchor);
             }
@@ -1767,7 +1767,7 @@ namespace Routing
             if (offset.X != 0 || offset.Y != 0)
             {
                 var shiftedCenter = new FloatPoint((float)(viewCenter.X + offset.X), (float)(viewCenter.Y + offset.Y));
-                TryReadReverse(out HexCoordinate newCenter, in shiftedCenter);
+                TryUnproject(out HexCoordinate newCenter, in shiftedCenter);
                 center = newCenter;
                 Refresh();
                 return Constants.GetInt(10816) != 0;
@@ -1790,7 +1790,7 @@ namespace Routing
             // two positions.
             for (int attempt = Constants.GetInt(10832); attempt < Constants.GetInt(10940); attempt += Constants.GetInt(10936))
             {
-                TryRead(out FloatPoint screenPoint, in target);
+                TryProject(out FloatPoint screenPoint, in target);
                 var offset = new IntVector(anchor, new GridPoint(screenPoint));
                 if (offset.X == 0 && offset.Y == 0)
                 {
@@ -1814,7 +1814,7 @@ namespace Routing
                 else
                 {
                     var anchorPoint = new FloatPoint(anchor);
-                    TryReadReverse(out HexCoordinate anchorCoordinate, in anchorPoint);
+                    TryUnproject(out HexCoordinate anchorCoordinate, in anchorPoint);
                     double baseline = Constants.GetDouble(10868);
                     // The step size grows with the difference in latitude stretch between the
                     // anchor and the target. Where the scale changes quickly, smaller pans per
@@ -1852,7 +1852,7 @@ namespace Routing
             }
 
             var finalAnchor = new FloatPoint(anchor);
-            TryReadReverse(out HexCoordinate current, in finalAnchor);
+            TryUnproject(out HexCoordinate current, in finalAnchor);
             // The last error is corrected geographically. The longitude error is converted to
             // ground distance at the target's latitude and back to longitude at the center's
             // latitude, then subtracted from the center.
@@ -1909,7 +1909,7 @@ namespace Routing
             else
             {
                 var anchorPoint = new FloatPoint((float)anchor.X, (float)anchor.Y);
-                TryReadReverse(out HexCoordinate anchorCoordinate, in anchorPoint);
+                TryUnproject(out HexCoordinate anchorCoordinate, in anchorPoint);
                 if (anchorCoordinate.IsWithinReach(target, scale * Constants.GetDouble(10960)))
                 {
                     Recenter(target, anchor);
@@ -1940,7 +1940,7 @@ namespace Routing
                 }
 
                 var anchorPoint = new FloatPoint((float)anchor.X, (float)anchor.Y);
-                TryReadReverse(out HexCoordinate anchorCoordinate, in anchorPoint);
+                TryUnproject(out HexCoordinate anchorCoordinate, in anchorPoint);
                 rotation = angle;
                 Recenter(anchorCoordinate, anchor);
             }
@@ -1950,7 +1950,7 @@ namespace Routing
         /// Clips the polylines that the source holds within the inner bounds. Each element is
         /// projected with toScaled, and every run that stays inside becomes its own polyline.
         /// </summary>
-        private bool TryLoadRecords<T, TSource>(out PolylineSet lines, TSource source, Func<T, ScaledPoint> toScaled)
+        private bool TryClipRecordsCore<T, TSource>(out PolylineSet lines, TSource source, Func<T, ScaledPoint> toScaled)
             where TSource : IRecordSource<T>
         {
             lines = default(PolylineSet);
@@ -1984,7 +1984,7 @@ namespace Routing
         /// sequence is a closed ring and keeps the winding counts; any other is an open outline.
         /// Both get a closing edge back to the first point.
         /// </summary>
-        private bool TryFindRecords<T, TQuery>(out RingSet2 rings, TQuery query, Func<T, ScaledPoint> toScaled)
+        private bool TryClipRouteCore<T, TQuery>(out RingSet2 rings, TQuery query, Func<T, ScaledPoint> toScaled)
             where TQuery : IRangeQuery<T>
         {
             rings = default(RingSet2);
@@ -2031,109 +2031,109 @@ namespace Routing
             return !rings.IsEmpty;
         }
 
-        public bool TryRead(out FloatPoint screenPoint, in TileIndex2 tile)
+        public bool TryProject(out FloatPoint screenPoint, in TileIndex2 tile)
         {
             TileIndex2 copy = tile;
             HexCoordinate raw = copy.ToRawCoordinate();
-            return TryRead(out screenPoint, in raw);
+            return TryProject(out screenPoint, in raw);
         }
 
-        public bool TryReadReverse(out TileIndex2 tile, in FloatPoint screenPoint)
+        public bool TryUnproject(out TileIndex2 tile, in FloatPoint screenPoint)
         {
-            bool result = TryReadReverse(out HexCoordinate raw, in screenPoint);
+            bool result = TryUnproject(out HexCoordinate raw, in screenPoint);
             // The tile is rebuilt from the normalized coordinate even when the result reports
             // failure.
             tile = new TileIndex2(raw.ToGeoPoint());
             return result;
         }
 
-        public FloatPoint Read(in TileIndex2 tile)
+        public FloatPoint Project(in TileIndex2 tile)
         {
             TileIndex2 copy = tile;
             HexCoordinate raw = copy.ToRawCoordinate();
-            return Read(in raw);
+            return Project(in raw);
         }
 
         public RingSet2 BuildPathFromEdges(List<TileIndex2> edges)
         {
             // Tile edges are converted to raw coordinates and clipped as one closed ring.
-            return Summarize(edges.Select(tile => tile.ToRawCoordinate()).ToList());
+            return ClipRing(edges.Select(tile => tile.ToRawCoordinate()).ToList());
         }
 
-        public bool TryRead(out FloatPoint screenPoint, in GeoCoordinate position)
+        public bool TryProject(out FloatPoint screenPoint, in GeoCoordinate position)
         {
             HexCoordinate coordinate = new HexCoordinate(position);
-            return TryRead(out screenPoint, in coordinate);
+            return TryProject(out screenPoint, in coordinate);
         }
 
-        bool IRecordReader<HexCoordinate>.TryLoad(out PolylineSet lines, IRecordSource<HexCoordinate> source)
+        bool IRecordReader<HexCoordinate>.TryClipRecords(out PolylineSet lines, IRecordSource<HexCoordinate> source)
         {
-            return TryLoadRecords<HexCoordinate, IRecordSource<HexCoordinate>>(out lines, source, hexToScaled);
+            return TryClipRecordsCore<HexCoordinate, IRecordSource<HexCoordinate>>(out lines, source, hexToScaled);
         }
 
-        bool IRecordReader<HexCoordinate>.TryFind(out RingSet2 rings, IRangeQuery<HexCoordinate> query)
+        bool IRecordReader<HexCoordinate>.TryClipRoute(out RingSet2 rings, IRangeQuery<HexCoordinate> query)
         {
-            return TryFindRecords<HexCoordinate, IRangeQuery<HexCoordinate>>(out rings, query, hexToScaled);
+            return TryClipRouteCore<HexCoordinate, IRangeQuery<HexCoordinate>>(out rings, query, hexToScaled);
         }
 
-        bool IRecordReader<TileIndex2>.TryLoad(out PolylineSet lines, IRecordSource<TileIndex2> source)
+        bool IRecordReader<TileIndex2>.TryClipRecords(out PolylineSet lines, IRecordSource<TileIndex2> source)
         {
-            return TryLoadRecords<TileIndex2, IRecordSource<TileIndex2>>(out lines, source, tileToScaled);
+            return TryClipRecordsCore<TileIndex2, IRecordSource<TileIndex2>>(out lines, source, tileToScaled);
         }
 
-        bool IRecordReader<TileIndex2>.TryFind(out RingSet2 rings, IRangeQuery<TileIndex2> query)
+        bool IRecordReader<TileIndex2>.TryClipRoute(out RingSet2 rings, IRangeQuery<TileIndex2> query)
         {
-            return TryFindRecords<TileIndex2, IRangeQuery<TileIndex2>>(out rings, query, tileToScaled);
+            return TryClipRouteCore<TileIndex2, IRangeQuery<TileIndex2>>(out rings, query, tileToScaled);
         }
 
-        bool IRecordReader<HexCoordinate>.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
+        bool IRecordReader<HexCoordinate>.TryProject(out FloatPoint screenPoint, in HexCoordinate coordinate)
         {
-            return TryRead(out screenPoint, in coordinate);
+            return TryProject(out screenPoint, in coordinate);
         }
 
-        bool IRecordReader<HexCoordinate>.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
+        bool IRecordReader<HexCoordinate>.TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
         {
-            return TryReadReverse(out coordinate, in screenPoint);
+            return TryUnproject(out coordinate, in screenPoint);
         }
 
-        FloatPoint IRecordReader<HexCoordinate>.Read(in HexCoordinate coordinate)
+        FloatPoint IRecordReader<HexCoordinate>.Project(in HexCoordinate coordinate)
         {
-            return Read(in coordinate);
+            return Project(in coordinate);
         }
 
-        bool IRecordReader<TileIndex2>.TryRead(out FloatPoint screenPoint, in TileIndex2 tile)
+        bool IRecordReader<TileIndex2>.TryProject(out FloatPoint screenPoint, in TileIndex2 tile)
         {
-            return TryRead(out screenPoint, in tile);
+            return TryProject(out screenPoint, in tile);
         }
 
-        bool IRecordReader<TileIndex2>.TryReadReverse(out TileIndex2 tile, in FloatPoint screenPoint)
+        bool IRecordReader<TileIndex2>.TryUnproject(out TileIndex2 tile, in FloatPoint screenPoint)
         {
-            return TryReadReverse(out tile, in screenPoint);
+            return TryUnproject(out tile, in screenPoint);
         }
 
-        FloatPoint IRecordReader<TileIndex2>.Read(in TileIndex2 tile)
+        FloatPoint IRecordReader<TileIndex2>.Project(in TileIndex2 tile)
         {
-            return Read(in tile);
+            return Project(in tile);
         }
 
-        bool ILegacyReader.TryRead(out FloatPoint screenPoint, in GeoCoordinate position)
+        bool ILegacyReader.TryProject(out FloatPoint screenPoint, in GeoCoordinate position)
         {
-            return TryRead(out screenPoint, in position);
+            return TryProject(out screenPoint, in position);
         }
 
-        bool ILegacyReader.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
+        bool ILegacyReader.TryProject(out FloatPoint screenPoint, in HexCoordinate coordinate)
         {
-            return TryRead(out screenPoint, in coordinate);
+            return TryProject(out screenPoint, in coordinate);
         }
 
-        bool ILegacyReader.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
+        bool ILegacyReader.TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
         {
-            return TryReadReverse(out coordinate, in screenPoint);
+            return TryUnproject(out coordinate, in screenPoint);
         }
 
-        FloatPoint ILegacyReader.Read(in HexCoordinate coordinate)
+        FloatPoint ILegacyReader.Project(in HexCoordinate coordinate)
         {
-            return Read(in coordinate);
+            return Project(in coordinate);
         }
     }
 }

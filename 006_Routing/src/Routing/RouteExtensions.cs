@@ -144,7 +144,7 @@ namespace Routing
             projection.FitTo(new LatLngRect(EmbeddedData2.ReadDouble(3372), EmbeddedData2.ReadDouble(3380), EmbeddedData2.ReadDouble(3388), EmbeddedData2.ReadDouble(3396), (Phase2)EmbeddedData2.ReadInt32(3404)));
 
             PolylineSet x;
-            ((ILegacyReader)projection).TryFindAll(out x, transformedPts);
+            ((ILegacyReader)projection).TryClipEdges(out x, transformedPts);
 
             foreach (var ptList in x.Lines)
             {
@@ -155,7 +155,7 @@ namespace Routing
                     var pt = f;
                     HexCoordinate p1;
                     // Projected points that cannot be mapped back are dropped from the polyline.
-                    if (((ILegacyReader)projection).TryReadReverse(out p1, ref pt))
+                    if (((ILegacyReader)projection).TryUnproject(out p1, ref pt))
                         result.Add(p1);
                 }
 

@@ -262,7 +262,7 @@ namespace Routing
     /// Clips every interval into one polyline set. Invalid intervals add nothing; the result
     /// reports whether any segment was produced.
     /// </summary>
-    public bool TryFindAll(out PolylineSet lines, IEnumerable<Interval> intervals)
+    public bool TryClipEdges(out PolylineSet lines, IEnumerable<Interval> intervals)
     {
       lines = default;
       foreach (var interval in intervals)
@@ -273,7 +273,7 @@ namespace Routing
       return (lines.IsEmpty ? 1 : 0) == Constants.GetInt(8040);
     }
 
-    public bool TryFind(out PolylineSet lines, Interval interval)
+    public bool TryClipEdge(out PolylineSet lines, Interval interval)
     {
       lines = default;
       ClipInterval(ref lines, interval);
@@ -315,7 +315,7 @@ namespace Routing
       }
     }
 
-    public bool TryLoad(out PolylineSet lines, IRecordSource<HexCoordinate> source)
+    public bool TryClipRecords(out PolylineSet lines, IRecordSource<HexCoordinate> source)
     {
       lines = default;
 
@@ -353,7 +353,7 @@ namespace Routing
       return Constants.GetInt(8100) != 0;
     }
 
-    public bool TryFind(out RingSet2 rings, IRangeQuery<HexCoordinate> query)
+    public bool TryClipRoute(out RingSet2 rings, IRangeQuery<HexCoordinate> query)
     {
       rings = default;
       // Area queries use the end window bounds together with the start window bounds, while
@@ -398,7 +398,7 @@ namespace Routing
       return (rings.IsEmpty ? 1 : 0) == Constants.GetInt(8120);
     }
 
-    public bool TrySelect(out RingSet2 rings, Polygon2 polygon)
+    public bool TryClipPolygon(out RingSet2 rings, Polygon2 polygon)
     {
       rings = default;
 
@@ -428,7 +428,7 @@ namespace Routing
       return (rings.IsEmpty ? 1 : 0) == Constants.GetInt(8128);
     }
 
-    public RingSet2 Summarize(List<HexCoordinate> points)
+    public RingSet2 ClipRing(List<HexCoordinate> points)
     {
       RingSet2 rings = default;
       BuildRing(ref rings, points);
@@ -1525,36 +1525,36 @@ namespace Routing
         Reanchor(target, anchorPixel);
       }
     }
-    bool IRecordReader<HexCoordinate>.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
+    bool IRecordReader<HexCoordinate>.TryProject(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
       return TryProjectWaypoint(out screenPoint, in coordinate);
     }
-    bool IRecordReader<HexCoordinate>.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
+    bool IRecordReader<HexCoordinate>.TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
     {
       return TryUnproject(out coordinate, in screenPoint);
     }
 
-    FloatPoint IRecordReader<HexCoordinate>.Read(in HexCoordinate coordinate)
+    FloatPoint IRecordReader<HexCoordinate>.Project(in HexCoordinate coordinate)
     {
       return ProjectToPoint(in coordinate);
     }
 
-    bool ILegacyReader.TryRead(out FloatPoint screenPoint, in GeoCoordinate position)
+    bool ILegacyReader.TryProject(out FloatPoint screenPoint, in GeoCoordinate position)
     {
       return TryProjectGeo(out screenPoint, in position);
     }
 
-    bool ILegacyReader.TryRead(out FloatPoint screenPoint, in HexCoordinate coordinate)
+    bool ILegacyReader.TryProject(out FloatPoint screenPoint, in HexCoordinate coordinate)
     {
       return TryProjectWaypoint(out screenPoint, in coordinate);
     }
 
-    bool ILegacyReader.TryReadReverse(out HexCoordinate coordinate, in FloatPoint screenPoint)
+    bool ILegacyReader.TryUnproject(out HexCoordinate coordinate, in FloatPoint screenPoint)
     {
       return TryUnproject(out coordinate, in screenPoint);
     }
 
-    FloatPoint ILegacyReader.Read(in HexCoordinate coordinate)
+    FloatPoint ILegacyReader.Project(in HexCoordinate coordinate)
     {
       return ProjectToPoint(in coordinate);
     }

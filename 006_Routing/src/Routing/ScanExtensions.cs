@@ -53,10 +53,10 @@ namespace Routing
             FloatPoint corner = new FloatPoint(point.X - margin, point.Y - margin);
             // Both corners must convert back to coordinates, otherwise the result falls back to
             // the leg's visible area.
-            bool hasLower = ((ILegacyReader)leg).TryReadReverse(out lower, ref corner);
+            bool hasLower = ((ILegacyReader)leg).TryUnproject(out lower, ref corner);
             corner = new FloatPoint(point.X + margin, point.Y + margin);
             HexCoordinate upper;
-            bool hasUpper = ((ILegacyReader)leg).TryReadReverse(out upper, ref corner);
+            bool hasUpper = ((ILegacyReader)leg).TryUnproject(out upper, ref corner);
             LatLngRect bounds;
             LatLngRect result;
             // The non-short-circuit & is harmless here because both reads have already run.
