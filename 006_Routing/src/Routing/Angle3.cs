@@ -346,27 +346,27 @@ double? result;
         }
     }
     /// <summary>
-    /// Two doubles exposed as a range (Minimum, Maximum) and also treated as the x and y of a
+    /// Two doubles exposed through IRange as X and Y, the first and second component of a
     /// vector for Length and Normalized.
     /// </summary>
     internal struct Vector2D : IRange<double>, IItemSource<double>, IEquatable<Vector2D> {
-        private readonly double minimum;
-        private readonly double maximum;
+        private readonly double x;
+        private readonly double y;
         public Vector2D(IRange<double> range) {
-            minimum = range.Minimum;
-            maximum = range.Maximum;
+            x = range.X;
+            y = range.Y;
         }
-        public Vector2D(double minimum, double maximum) {
-            this.minimum = minimum;
-            this.maximum = maximum;
+        public Vector2D(double x, double y) {
+            this.x = x;
+            this.y = y;
         }
         public static Vector2D NotANumber = new Vector2D(double.NaN, double.NaN);
-        public double Minimum => minimum;
-        public double Maximum => maximum;
+        public double X => x;
+        public double Y => y;
         /// <summary>
         /// Euclidean length. For example, (3, 4) gives 5.
         /// </summary>
-        public double Length => Math.Sqrt(minimum * minimum + maximum * maximum);
+        public double Length => Math.Sqrt(x * x + y * y);
         public Vector2D Normalized() {
             double length = Length;
             // Near-zero vectors are returned unchanged instead of being divided by a tiny length.
@@ -374,18 +374,18 @@ double? result;
             if(length < 0.0000001)
                 return this;
             // With (3, 4), the result is (0.6, 0.8).
-            double x = minimum / length;
-            double y = maximum / length;
+            double x = this.x / length;
+            double y = this.y / length;
             return new Vector2D(x, y);
         }
         public bool Equals(Vector2D other) {
             // Exact comparison, so a vector holding NaN is never equal to itself, even NotANumber.
-            if(Minimum == other.Minimum)
-                return Maximum == other.Maximum;
+            if(X == other.X)
+                return Y == other.Y;
             return false;
         }
         public override string ToString() {
-            return string.Format(CultureInfo.InvariantCulture, ResourceStrings.GetString(383825), Minimum, Maximum);
+            return string.Format(CultureInfo.InvariantCulture, ResourceStrings.GetString(383825), X, Y);
         }
         public override bool Equals(object obj) {
             if(!(obj is Vector2D))
@@ -395,14 +395,14 @@ double? result;
         public override int GetHashCode() {
             // The fields are weighted differently so that swapping x and y usually changes the
             // hash.
-            return minimum.GetHashCode() * 397 + maximum.GetHashCode() * 37;
+            return x.GetHashCode() * 397 + y.GetHashCode() * 37;
         }
         /// <summary>
         /// Each read allocates a new array, so changing it does not affect the vector.
         /// </summary>
         public double[] Items => new double[] {
-            minimum,
-            maximum
+            x,
+            y
         };
     }
 }

@@ -1,17 +1,17 @@
 namespace Routing
 {
     /// <summary>
-    /// A pair of end values, Minimum and Maximum; Vector2D takes its two components from one.
+    /// A pair of values, X and Y; Vector2D takes its two components from one.
     /// </summary>
     internal interface IRange<out T>
     where T : struct
 
     {
-        T Minimum
+        T X
         {
             get;
         }
-        T Maximum
+        T Y
         {
             get;
         }
