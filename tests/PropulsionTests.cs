@@ -112,9 +112,9 @@ namespace Routing.Tests
             // period and a grid heading it matches the direct sum.
             var deep = new CumulativeTables(true);
             deep.AddWavePoints(10, 0, 5, 8, 8, 10, 40, 40, 5, new[] { Heading(90), Heading(0) });
-            var direct = tables.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20);
+            var direct = tables.ComputeAddedResistance(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20);
             Assert.NotEqual(0.0, direct);
-            Assert.Equal(direct, deep.ComputeTerm(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20), 9);
+            Assert.Equal(direct, deep.ComputeAddedResistance(180, 180, 30, 10, 0, 3, 0.8, 5, 2, 180, 6, 0, 0, 20), 9);
 
             // A ship at rest in following seas: the table's encounter frequencies are the wave
             // frequencies, and the added resistance is a number.

@@ -68,7 +68,7 @@ namespace Routing {
         /// The inputs are stored in fields because the solver's Transform delegate passes only the
         /// trial value. EvaluateAddedResistance reads the fields back on every iteration.
         /// </summary>
-        public double ComputeEnvelope(
+        public double SolveWaveHeight(
             double length,
             double waterlineLength,
             double breadth,
@@ -105,7 +105,7 @@ namespace Routing {
         }
 
         private double EvaluateAddedResistance(double waveHeight) { 
-            return ComputeTerm(
+            return ComputeAddedResistance(
                 this.ShipLength, 
                 this.WaterlineLength, 
                 this.ShipBreadth, 

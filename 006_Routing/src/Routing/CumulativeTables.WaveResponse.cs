@@ -343,7 +343,7 @@ namespace Routing
 			return cav;
 		}
 
-		public double ComputeTerm(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double waveHeight, double heading, double? period, double waveHeight2, double heading2, double? period2)
+		public double ComputeAddedResistance(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double waveHeight, double heading, double? period, double waveHeight2, double heading2, double? period2)
 		{
 			// Headings are folded into 0 to 180 degrees on the assumption that response is
 			// symmetric port and starboard; 180 − heading then turns the convention around for the

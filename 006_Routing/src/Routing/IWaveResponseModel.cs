@@ -16,10 +16,10 @@ namespace Routing
 
 		void AddWavePoints(double Drt, double Trim, double Kg, double Kmt, double Kml, double Kxx, double Kyy, double Kzz, double Speed, IEnumerable<DirectionalResponse> Direction);
 
-		double ComputeTerm(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double waveHeight, double heading, double? period, double waveHeight2, double heading2, double? period2);
+		double ComputeAddedResistance(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double waveHeight, double heading, double? period, double waveHeight2, double heading2, double? period2);
 
 		CumulativeTables.MotionStatistics[] ComputeMotions(double length, double draught, double trim, double kmt, double speed, double primaryWaveHeight, double primaryWaveDirection, double primaryWavePeriod, double secondaryWaveHeight, double secondaryWaveDirection, double secondaryWavePeriod, double statisticsParameter1, double statisticsParameter2, CumulativeTables.MotionOffset[] offsets, CumulativeTables.HeadingCase headingCase);
 
-		double ComputeEnvelope(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double target, double heading, double? period);
+		double SolveWaveHeight(double length, double waterlineLength, double breadth, double draught, double trim, double verticalCentre, double coefficient, double speed, double target, double heading, double? period);
 	}
 }

@@ -289,7 +289,7 @@ namespace Routing
         public double CalculateTotalResistance(double draught,double trim,double metacentricHeight,double speed,double waterTemperature,double airTemperature,double airPressure,double waveHeight,double waveDirection,double?wavePeriod,double swellHeight,double swellDirection,double?swellPeriod,double windSpeed,double windDirection,double waterDepth,double resistanceCorrection)
         {
             double calmResistance=ComputeResistance(draught,trim,speed,waterTemperature,resistanceCorrection,true,true);
-            double waveResistance=Wave.ComputeTerm(Hull.LengthBetweenPerpendiculars,Hull.GetWaterlineLength(draught),Hull.Beam,draught,trim,metacentricHeight,Hull.GetBlockCoefficient(draught),speed,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod);
+            double waveResistance=Wave.ComputeAddedResistance(Hull.LengthBetweenPerpendiculars,Hull.GetWaterlineLength(draught),Hull.Beam,draught,trim,metacentricHeight,Hull.GetBlockCoefficient(draught),speed,waveHeight,waveDirection,wavePeriod,swellHeight,swellDirection,swellPeriod);
             double windResistance=Wind.ComputeResistance(draught,speed,airTemperature,airPressure,windSpeed,windDirection);
             double squatResistance=ComputeSquatEffect(draught,trim,metacentricHeight,speed,waterTemperature,waterDepth);
             double total=calmResistance+waveResistance+windResistance+squatResistance;

@@ -1178,7 +1178,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
                 int waveRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.Speed / degTorad, pwo.Weather.WaveData.Direction));
                 int swellRelativeDirection = (int)Math.Round(GeoMath.NormalizeBearingDelta(pwo.Speed / degTorad, pwo.Weather.SwellData.Direction));
-                double wavesResistance = ActivePerformanceModel.Wave.ComputeTerm(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(pwo.Draft), ActivePerformanceModel.Hull.Beam, pwo.Draft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(pwo.Draft), pwo.PowerOut, pwo.Weather.WaveData.Height, waveRelativeDirection, null, pwo.Weather.SwellData.Height, swellRelativeDirection, null);
+                double wavesResistance = ActivePerformanceModel.Wave.ComputeAddedResistance(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(pwo.Draft), ActivePerformanceModel.Hull.Beam, pwo.Draft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(pwo.Draft), pwo.PowerOut, pwo.Weather.WaveData.Height, waveRelativeDirection, null, pwo.Weather.SwellData.Height, swellRelativeDirection, null);
                 pwo.WaveResistance = wavesResistance;
             }
 
@@ -1226,7 +1226,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             if (Math.Abs(waveCoef) < double.Epsilon)
                 waveEstimated = 0;
             else
-                waveEstimated = ActivePerformanceModel.Wave.ComputeEnvelope(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(estimatedDraft), ActivePerformanceModel.Hull.Beam, estimatedDraft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(estimatedDraft), sumTWL, waveCoef, 0, null);
+                waveEstimated = ActivePerformanceModel.Wave.SolveWaveHeight(ActivePerformanceModel.Hull.LengthBetweenPerpendiculars, ActivePerformanceModel.Hull.GetWaterlineLength(estimatedDraft), ActivePerformanceModel.Hull.Beam, estimatedDraft, Trim, 1, ActivePerformanceModel.Hull.GetBlockCoefficient(estimatedDraft), sumTWL, waveCoef, 0, null);
         }
 
         #region Misc
