@@ -300,8 +300,8 @@ namespace Routing
         public double EvaluateThrust(double draught,double trim,double speed,double rpm,double pitchPercent,double waterTemperature,double torqueCorrection,double resistanceCorrection,bool useCavitation,bool useSkew)
         {
             var context=new PowerCurveContext{
-                Owner=this,LowerLimit=draught,torqueCoefficient=trim,UpperLimit=speed,thrustDeduction=waterTemperature,rotationalSpeed=resistanceCorrection,
-                useCavitation=useCavitation,useSkew=useSkew,ShipSpeed=rpm,scaleFactor=pitchPercent,Revolutions=torqueCorrection};
+                Owner=this,Draught=draught,Trim=trim,Speed=speed,WaterTemperature=waterTemperature,ResistanceCorrection=resistanceCorrection,
+                useCavitation=useCavitation,useSkew=useSkew,Rpm=rpm,PitchPercent=pitchPercent,TorqueCorrection=torqueCorrection};
             var curves=PP.PropulsionTrains.SelectMany(DelegateCache.Instance.SelectPropellersForPitch)
             .Select(context.CreateThrustCase).Select(context.CreateWakeStep).Select(context.CreateEfficiencyStep).Select(context.BuildPropellerCurve).Select(context.BuildThrustCurve).Select(context.BuildPowerCurve);
             // Each propeller's power curve is reduced to an effective thrust, and the vessel's

@@ -52,31 +52,31 @@ namespace Routing
         private sealed partial class PowerCurveContext
         {
             public PropulsionCalculator Owner;
-            public double LowerLimit;
-            public double torqueCoefficient;
-            public double UpperLimit;
-            public double thrustDeduction;
-            public double rotationalSpeed;
+            public double Draught;
+            public double Trim;
+            public double Speed;
+            public double WaterTemperature;
+            public double ResistanceCorrection;
             public bool useCavitation;
             public bool useSkew;
-            public double ShipSpeed;
-            public double scaleFactor;
-            public double Revolutions;
+            public double Rpm;
+            public double PitchPercent;
+            public double TorqueCorrection;
 
             internal FirstSecondPair<PropellerModel, double> CreateThrustCase(PropellerModel propeller)
             {
-                return new FirstSecondPair<PropellerModel, double>(propeller, Owner.ComputeWakeFraction(LowerLimit, torqueCoefficient, UpperLimit, thrustDeduction, propeller.Diameter, rotationalSpeed, useCavitation, useSkew));
+                return new FirstSecondPair<PropellerModel, double>(propeller, Owner.ComputeWakeFraction(Draught, Trim, Speed, WaterTemperature, propeller.Diameter, ResistanceCorrection, useCavitation, useSkew));
             }
 
             internal TupleTwo<FirstSecondPair<PropellerModel, double>, double> CreateWakeStep(FirstSecondPair<PropellerModel, double> thrustCase)
             {
-                return new TupleTwo<FirstSecondPair<PropellerModel, double>, double>(thrustCase, thrustCase.propeller.ComputeRpmFromSpeed(UpperLimit, ShipSpeed, thrustCase.Second));
+                return new TupleTwo<FirstSecondPair<PropellerModel, double>, double>(thrustCase, thrustCase.propeller.ComputeRpmFromSpeed(Speed, Rpm, thrustCase.Second));
             }
 
             internal TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> CreateEfficiencyStep(TupleTwo<FirstSecondPair<PropellerModel, double>, double> wakeStep)
             {
                 PropellerModel propeller = wakeStep.GetFirst().propeller;
-                return new TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>(wakeStep, propeller.Pitch / propeller.Diameter * scaleFactor / 100);
+                return new TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>(wakeStep, propeller.Pitch / propeller.Diameter * PitchPercent / 100);
             }
         }
     }

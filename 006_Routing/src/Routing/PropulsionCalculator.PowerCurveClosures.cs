@@ -12,25 +12,25 @@ namespace Routing
         {
             /// <summary>
             /// Pairs each entry with the thrust coefficient from its propeller, taking Second as
-            /// the first argument, the inner Second as the second and Revolutions as the third.
+            /// the first argument, the inner Second as the second and TorqueCorrection as the third.
             /// </summary>
             internal TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> BuildPropellerCurve(TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double> entry)
-            { return new TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>(entry, entry.GetFirst().GetFirst().propeller.GetThrustCoefficient(entry.Second, entry.GetFirst().Second, Revolutions)); }
+            { return new TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>(entry, entry.GetFirst().GetFirst().propeller.GetThrustCoefficient(entry.Second, entry.GetFirst().Second, TorqueCorrection)); }
 
             /// <summary>
-            /// Appends the margin correction for the LowerLimit..UpperLimit band, scaled by the
+            /// Appends the margin correction at Draught and Speed, scaled by the
             /// propeller diameter; the input tuple is carried forward unchanged.
             /// </summary>
             internal TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> BuildThrustCurve(TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double> entry)
-            { return new TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>(entry, Owner.ApplyMarginCorrection(LowerLimit, UpperLimit, entry.GetFirst().GetFirst().GetFirst().propeller.Diameter, true)); }
+            { return new TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>(entry, Owner.ApplyMarginCorrection(Draught, Speed, entry.GetFirst().GetFirst().GetFirst().propeller.Diameter, true)); }
 
             /// <summary>
-            /// Power term is coefficient × density × n² × D⁴, with ShipSpeed divided by 60 as a
+            /// Power term is coefficient × density × n² × D⁴, with Rpm divided by 60 as a
             /// per-minute to per-second conversion. For example, 120 gives n = 2, so n² = 4, and a
             /// 5 m diameter gives D⁴ = 625.
             /// </summary>
             internal Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double> BuildPowerCurve(TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double> entry)
-            { return new Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double>(entry, entry.GetFirst().Second * SeawaterDensity * PowerFunctions.Square(ShipSpeed / 60d) * PowerFunctions.Fourth(entry.GetFirst().GetFirst().GetFirst().GetFirst().propeller.Diameter)); }
+            { return new Pair2<TupleFive<TupleFour<TupleThree<TupleTwo<FirstSecondPair<PropellerModel, double>, double>, double>, double>, double>, double>(entry, entry.GetFirst().Second * SeawaterDensity * PowerFunctions.Square(Rpm / 60d) * PowerFunctions.Fourth(entry.GetFirst().GetFirst().GetFirst().GetFirst().propeller.Diameter)); }
         }
 
         private sealed class ResistanceContext
