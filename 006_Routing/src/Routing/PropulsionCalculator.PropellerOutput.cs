@@ -24,11 +24,11 @@ namespace Routing {
 			double lastLever = this.PP.PropulsionTrains[0].CombinatorCurve.Entries.Last<PropulsionTable.Entry>().LeverControl;
 			double lever;
 			// If even the lowest lever meets the target, the solver is skipped.
-			if (this.ComputeTotalTorque(firstLever) >= target) {
+			if (this.ComputeTotalThrustAtTrainRpm(firstLever) >= target) {
 				lever = firstLever;
 			}
 			else {
-				SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeTotalTorque), 5000, lastLever * 0.0001);
+				SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeTotalThrustAtTrainRpm), 5000, lastLever * 0.0001);
 				try {
 					// The upper search bound is ten times the last lever, so the curve lookup must
 					// accept levers beyond the table.
@@ -118,7 +118,7 @@ namespace Routing {
 
 		/// <summary>
 		/// Every train is driven at the rpm of the first train's curve for this lever, and pitch is
-		/// looked up by rpm on each train. Unlike ComputeTotalTorque, the rpm of the first train is
+		/// looked up by rpm on each train. Unlike ComputeTotalThrustAtTrainRpm, the rpm of the first train is
 		/// used for every propeller.
 		/// </summary>
 		private double ComputeTotalThrust(double lever) {
@@ -152,7 +152,7 @@ namespace Routing {
 		/// Total net thrust with each train at its own rpm and pitch for the lever. It reads its
 		/// inputs from the instance fields, so CalculatePropulsion applies them before solving.
 		/// </summary>
-		private double ComputeTotalTorque(double lever) {
+		private double ComputeTotalThrustAtTrainRpm(double lever) {
 			double total = 0.0;
 			double thrust = 0.0;
 			double previousRpm = double.NaN;
