@@ -495,7 +495,7 @@ namespace Routing
         {
             private double draught;
             private double trim;
-            private double trueWindAngle;
+            private double waterTemperature;
             private double frictionFouling;
             private bool mtCorrection;
             private bool flowStateCorrection;
@@ -509,7 +509,7 @@ namespace Routing
 
             public double Draught { get { return draught; } set { draught = value; } }
             public double TRIM { get { return trim; } set { trim = value; } }
-            public double TEWA { get { return trueWindAngle; } set { trueWindAngle = value; } }
+            public double TEWA { get { return waterTemperature; } set { waterTemperature = value; } }
             public double CF_Fouling { get { return frictionFouling; } set { frictionFouling = value; } }
             public bool MTCorr { get { return mtCorrection; } set { mtCorrection = value; } }
             public bool FSCorr { get { return flowStateCorrection; } set { flowStateCorrection = value; } }
