@@ -210,12 +210,12 @@ namespace Routing
         /// <summary>
         /// Returns the relative rotative efficiency.
         /// </summary>
-        public double ComputeEfficiency(double T, double Trim, double U, double pdr, double DP, bool MTCorr)
+        public double ComputeEfficiency(double T, double Trim, double U, double pdr, double bladeAreaRatio, bool MTCorr)
         {
             if (cachingSuspended)
-                return InterpolateEfficiency(T, Trim, U, pdr, DP, MTCorr);
+                return InterpolateEfficiency(T, Trim, U, pdr, bladeAreaRatio, MTCorr);
 
-            double etar = Hull.GetRelativeRotativeEfficiency(T, pdr, DP);
+            double etar = Hull.GetRelativeRotativeEfficiency(T, pdr, bladeAreaRatio);
             if (MTCorr && MT.Points != null)
             {
                 var closure = new EtarOrDefault { EtarDefault = etar };
@@ -224,18 +224,18 @@ namespace Routing
             return etar;
         }
 
-        private double InterpolateEfficiency(double T, double Trim, double U, double pdr, double DP, bool MTCorr)
+        private double InterpolateEfficiency(double T, double Trim, double U, double pdr, double bladeAreaRatio, bool MTCorr)
         {
-            // One table is kept per propeller diameter. Only draught and MTCorr are compared, so a
+            // One table is kept per blade-area ratio. Only draught and MTCorr are compared, so a
             // table built at another trim is reused.
-            if (!diameterCache.ContainsKey(DP)
-                || Math.Abs(T - diameterCache[DP].Draught) > 0.001
-                || MTCorr != diameterCache[DP].MTCorr)
+            if (!bladeAreaRatioCache.ContainsKey(bladeAreaRatio)
+                || Math.Abs(T - bladeAreaRatioCache[bladeAreaRatio].Draught) > 0.001
+                || MTCorr != bladeAreaRatioCache[bladeAreaRatio].MTCorr)
             {
-                InitializeCacheConsumptionRatio(T, Trim, DP, MTCorr);
+                InitializeCacheConsumptionRatio(T, Trim, bladeAreaRatio, MTCorr);
             }
 
-            var cache = diameterCache[DP];
+            var cache = bladeAreaRatioCache[bladeAreaRatio];
             int s0 = (int)Math.Floor(U / cache.SpeedStep);
             if (s0 < 0) s0 = 0;
             if (s0 > cache.NSpeeds - 2) s0 = cache.NSpeeds - 2;
@@ -260,18 +260,18 @@ namespace Routing
             return Interpolation.Interpolate(cache.SpeedStep * s0, cache.SpeedStep * s1, U, low, high);
         }
 
-        private void InitializeCacheConsumptionRatio(double T, double Trim, double DP, bool MTCorr)
+        private void InitializeCacheConsumptionRatio(double T, double Trim, double bladeAreaRatio, bool MTCorr)
         {
             var builder = new EfficiencyBuilder();
-            if (!diameterCache.ContainsKey(DP))
+            if (!bladeAreaRatioCache.ContainsKey(bladeAreaRatio))
             {
-                diameterCache.Add(DP, new CachedResult());
+                bladeAreaRatioCache.Add(bladeAreaRatio, new CachedResult());
             }
 
             bool oldActive = cachingSuspended;
             cachingSuspended = false;
 
-            var cache = diameterCache[DP];
+            var cache = bladeAreaRatioCache[bladeAreaRatio];
             cache.Draught = T;
             cache.MTCorr = MTCorr;
 
@@ -325,7 +325,7 @@ namespace Routing
             {
                 for (var p = 0; p < cache.PdrCount; p++)
                 {
-                    var val = ComputeEfficiency(T, Trim, cache.SpeedStep * s, cache.PdrStep * p + cache.MinPdr, DP, MTCorr);
+                    var val = ComputeEfficiency(T, Trim, cache.SpeedStep * s, cache.PdrStep * p + cache.MinPdr, bladeAreaRatio, MTCorr);
                     cache.ETAR[s, p] = val;
                 }
             }

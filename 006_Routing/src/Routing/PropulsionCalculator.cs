@@ -106,7 +106,7 @@ namespace Routing
 
         private readonly CoefficientSet coefficientSet = new PropulsionCalculator.CoefficientSet();
 
-        private readonly Dictionary<double, CachedResult> diameterCache = new Dictionary<double, PropulsionCalculator.CachedResult>();
+        private readonly Dictionary<double, CachedResult> bladeAreaRatioCache = new Dictionary<double, PropulsionCalculator.CachedResult>();
 
         private readonly CorrectionInput wakeCache = new PropulsionCalculator.CorrectionInput();
 
