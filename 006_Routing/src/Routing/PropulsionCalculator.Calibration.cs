@@ -278,13 +278,13 @@ namespace Routing
             var performance=this.Performance;
             return performance==null?0:performance.EngineModel.GetFactorAt(date);
         }
-        public static double GetPowerFactor(int index)
+        public static double GetWaveHeightFromBeaufort(int beaufortNumber)
         {
-            return CumulativeTables.ScaleIndexToPower(index);
+            return CumulativeTables.ScaleIndexToPower(beaufortNumber);
         }
-        public static int RoundToBand(double value)
+        public static int GetBeaufortFromWaveHeight(double waveHeight)
         {
-            return CumulativeTables.ScalePowerToIndexClamped(value);
+            return CumulativeTables.ScalePowerToIndexClamped(waveHeight);
         }
         public double CalculateTotalResistance(double draught,double trim,double metacentricHeight,double speed,double waterTemperature,double airTemperature,double airPressure,double waveHeight,double waveDirection,double?wavePeriod,double swellHeight,double swellDirection,double?swellPeriod,double windSpeed,double windDirection,double waterDepth,double resistanceCorrection)
         {

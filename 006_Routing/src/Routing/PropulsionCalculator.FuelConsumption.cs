@@ -103,11 +103,11 @@ namespace Routing {
                                                      out double? speedPercent,out double? speedPercentFirstCorrection,out double? speedPercentBothCorrections
                                                      ,out double? fuelPercent,out double? fuelPercentFirstCorrection,out double? fuelPercentBothCorrections) { 
             ValidateInputs();
-            // In this overload the integer power level is mapped through GetPowerFactor. Every
+            // In this overload the integer power level is mapped through GetWaveHeightFromBeaufort. Every
             // other input goes through the same defaulting as the overload below.
             CalculateCoreValues(RequireNonZero(draught),ValueOrZero(trim),ValueOrOne(densityRatio),RequireFiniteNonZero(power) 
                                              ,ResolveSpeed(speed,groundSpeed,0,0),RequireNonZeroChecked(heading),propellerSetting,ValueOrFifteen(airTemperature),ValueOrFifteenFallback(seaTemperature) 
-                                             ,ValueOrOneIfZero(foulingFactor),GetPowerFactor(IntValueOrZero(powerLevel)),IntValueOrZeroAlt(mode),ValueOrGivenFallback(windSpeed,0) 
+                                             ,ValueOrOneIfZero(foulingFactor),GetWaveHeightFromBeaufort(IntValueOrZero(powerLevel)),IntValueOrZeroAlt(mode),ValueOrGivenFallback(windSpeed,0) 
                                              ,ValueOrZeroDouble(waveHeight),ValueOrThousand(waterDepth),out speedPercent,out speedPercentFirstCorrection,out speedPercentBothCorrections,out fuelPercent,out fuelPercentFirstCorrection,out fuelPercentBothCorrections);
         } 
         public void CalculateAnalysisWithCount(double? draught,double? trim, double? densityRatio,double? power

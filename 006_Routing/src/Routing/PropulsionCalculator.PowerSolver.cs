@@ -467,7 +467,7 @@ namespace Routing
             SolvePropulsion(RequireNonZero(draught), ValueOrZero(trim),
                 ValueOrOne(scale), RequireFiniteNonZero(speed), ResolveSpeed(windSpeed, windDirection, 0d, 0d), RequireNonZeroChecked(power),
                 fouling, ValueOrFifteen(seaTemperature), ValueOrFifteenFallback(airTemperature),
-                ValueOrOneIfZero(factor), GetPowerFactor(IntValueOrZero(powerLevel)), IntValueOrZeroAlt(mode),
+                ValueOrOneIfZero(factor), GetWaveHeightFromBeaufort(IntValueOrZero(powerLevel)), IntValueOrZeroAlt(mode),
                 ValueOrGivenFallback(offset, 0d), ValueOrZeroDouble(margin), ValueOrThousand(depth),
                 out primaryResult, out secondaryResult);
         }
