@@ -387,28 +387,28 @@ namespace Routing
         /// The first positive argument wins, in parameter order. Zero, negative and null values are
         /// skipped.
         /// </summary>
-        internal double ResolveSpeed(double? fcMult, double? speed, double? pShaftKW, double? rpm)
+        internal double ResolvePower(double? power, double? fuelConsumption, double? rpm, double? index)
         {
-            if (fcMult != null && fcMult > 0.0)
+            if (power != null && power > 0.0)
             {
-                return fcMult.Value;
+                return power.Value;
             }
 
-            if (speed != null && speed > 0.0)
+            if (fuelConsumption != null && fuelConsumption > 0.0)
             {
-                // speed is divided by 3600 before it is passed on, a per-hour to per-second
+                // fuelConsumption is divided by 3600 before it is passed on, a per-hour to per-second
                 // conversion.
-                return SolveSpeedForPower(speed.Value / 3600.0);
-            }
-
-            if (pShaftKW != null && pShaftKW > 0.0)
-            {
-                return CalculateDieselPower(pShaftKW.Value);
+                return SolveSpeedForPower(fuelConsumption.Value / 3600.0);
             }
 
             if (rpm != null && rpm > 0.0)
             {
-                return CalculateFuelRate(rpm.Value);
+                return CalculateDieselPower(rpm.Value);
+            }
+
+            if (index != null && index > 0.0)
+            {
+                return CalculateFuelRate(index.Value);
             }
 
             // This is reached only when none of the four arguments is positive.

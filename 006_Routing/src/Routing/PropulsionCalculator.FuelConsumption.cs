@@ -106,7 +106,7 @@ namespace Routing {
             // In this overload the integer power level is mapped through GetWaveHeightFromBeaufort. Every
             // other input goes through the same defaulting as the overload below.
             CalculateCoreValues(RequireNonZero(draught),ValueOrZero(trim),ValueOrOne(densityRatio),RequireFiniteNonZero(power) 
-                                             ,ResolveSpeed(speed,groundSpeed,0,0),RequireNonZeroChecked(heading),propellerSetting,ValueOrFifteen(airTemperature),ValueOrFifteenFallback(seaTemperature) 
+                                             ,ResolvePower(speed,groundSpeed,0,0),RequireNonZeroChecked(heading),propellerSetting,ValueOrFifteen(airTemperature),ValueOrFifteenFallback(seaTemperature) 
                                              ,ValueOrOneIfZero(foulingFactor),GetWaveHeightFromBeaufort(IntValueOrZero(powerLevel)),IntValueOrZeroAlt(mode),ValueOrGivenFallback(windSpeed,0) 
                                              ,ValueOrZeroDouble(waveHeight),ValueOrThousand(waterDepth),out speedPercent,out speedPercentFirstCorrection,out speedPercentBothCorrections,out fuelPercent,out fuelPercentFirstCorrection,out fuelPercentBothCorrections);
         } 
@@ -119,7 +119,7 @@ namespace Routing {
             ValidateInputs();
             CalculateCoreValues(RequireNonZero(draught)
                                              ,ValueOrZero(trim),ValueOrOne(densityRatio),RequireFiniteNonZero(power) 
-                                             ,ResolveSpeed(speed,groundSpeed,0,0),RequireNonZeroChecked(heading),propellerSetting,ValueOrFifteen(airTemperature),ValueOrFifteenFallback(seaTemperature) 
+                                             ,ResolvePower(speed,groundSpeed,0,0),RequireNonZeroChecked(heading),propellerSetting,ValueOrFifteen(airTemperature),ValueOrFifteenFallback(seaTemperature) 
                                              ,ValueOrOneIfZero(foulingFactor),powerFactor??0,(int)Math.Round(mode??0),ValueOrGivenFallback(windSpeed,0) 
                                              ,ValueOrZeroDouble(waveHeight),ValueOrThousand(waterDepth),out speedPercent,out speedPercentFirstCorrection,out speedPercentBothCorrections,out fuelPercent,out fuelPercentFirstCorrection,out fuelPercentBothCorrections);
         }

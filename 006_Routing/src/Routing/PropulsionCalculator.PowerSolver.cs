@@ -465,7 +465,7 @@ namespace Routing
             ValidateInputs();
 
             SolvePropulsion(RequireNonZero(draught), ValueOrZero(trim),
-                ValueOrOne(scale), RequireFiniteNonZero(speed), ResolveSpeed(windSpeed, windDirection, 0d, 0d), RequireNonZeroChecked(power),
+                ValueOrOne(scale), RequireFiniteNonZero(speed), ResolvePower(windSpeed, windDirection, 0d, 0d), RequireNonZeroChecked(power),
                 fouling, ValueOrFifteen(seaTemperature), ValueOrFifteenFallback(airTemperature),
                 ValueOrOneIfZero(factor), GetWaveHeightFromBeaufort(IntValueOrZero(powerLevel)), IntValueOrZeroAlt(mode),
                 ValueOrGivenFallback(offset, 0d), ValueOrZeroDouble(margin), ValueOrThousand(depth),
