@@ -278,13 +278,13 @@ namespace Routing
             var performance=this.Performance;
             return performance==null?0:performance.EngineModel.GetFactorAt(date);
         }
-        public static double GetPowerFactor(int index)
+        public static double GetWaveHeightFromBeaufort(int beaufortNumber)
         {
-            return CumulativeTables.ScaleIndexToPower(index);
+            return CumulativeTables.ScaleIndexToPower(beaufortNumber);
         }
-        public static int RoundToBand(double value)
+        public static int GetBeaufortFromWaveHeight(double waveHeight)
         {
-            return CumulativeTables.ScalePowerToIndexClamped(value);
+            return CumulativeTables.ScalePowerToIndexClamped(waveHeight);
         }
         public double CalculateTotalResistance(double draught,double trim,double metacentricHeight,double speed,double waterTemperature,double airTemperature,double airPressure,double waveHeight,double waveDirection,double?wavePeriod,double swellHeight,double swellDirection,double?swellPeriod,double windSpeed,double windDirection,double waterDepth,double resistanceCorrection)
         {
@@ -300,8 +300,8 @@ namespace Routing
         public double EvaluateThrust(double draught,double trim,double speed,double rpm,double pitchPercent,double waterTemperature,double torqueCorrection,double resistanceCorrection,bool useCavitation,bool useSkew)
         {
             var context=new PowerCurveContext{
-                Owner=this,LowerLimit=draught,torqueCoefficient=trim,UpperLimit=speed,thrustDeduction=waterTemperature,rotationalSpeed=resistanceCorrection,
-                useCavitation=useCavitation,useSkew=useSkew,ShipSpeed=rpm,scaleFactor=pitchPercent,Revolutions=torqueCorrection};
+                Owner=this,Draught=draught,Trim=trim,Speed=speed,WaterTemperature=waterTemperature,ResistanceCorrection=resistanceCorrection,
+                useCavitation=useCavitation,useSkew=useSkew,Rpm=rpm,PitchPercent=pitchPercent,TorqueCorrection=torqueCorrection};
             var curves=PP.PropulsionTrains.SelectMany(DelegateCache.Instance.SelectPropellersForPitch)
             .Select(context.CreateThrustCase).Select(context.CreateWakeStep).Select(context.CreateEfficiencyStep).Select(context.BuildPropellerCurve).Select(context.BuildThrustCurve).Select(context.BuildPowerCurve);
             // Each propeller's power curve is reduced to an effective thrust, and the vessel's
