@@ -18,7 +18,7 @@ namespace Routing.Tests
             var half = new GreatCircleArc(Coordinate3.FromAngles(0, 0, Severity2.None), Coordinate3.FromAngles(0, 45, Severity2.None)).GetLength().Value;
             Assert.True(quarter > 0);
             Assert.Equal(quarter / 2, half, 3);
-            Assert.Equal(90.0, arc.LowerChord.Degrees, 3);
+            Assert.Equal(90.0, arc.StartBearing.Degrees, 3);
         }
             private static Polygon Square(double south, double west, double size)
         {

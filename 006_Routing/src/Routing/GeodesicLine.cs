@@ -56,8 +56,8 @@ namespace Routing
             double damping = 0.99;
             while (true)
             {
-                Angle edgeBearing = geometry.ChordBetween(current, far);
-                Angle bearingToStart = ChordBetween(current, this.startPoint);
+                Angle edgeBearing = geometry.BearingBetween(current, far);
+                Angle bearingToStart = BearingBetween(current, this.startPoint);
                 Angle bearingDifference = Angle.Subtract(edgeBearing, bearingToStart);
                 double cosine = bearingDifference.GetCosine();
                 Length2 distanceToStart = new GreatCircleArc(current, this.startPoint).GetLength();
@@ -142,27 +142,27 @@ namespace Routing
                 step = Length2.Multiply(step, damping);
                 // Keeps far on the origin side of current, 1% of the step short of it and another
                 // 10 short when the step is under 1 km. Current and far then never coincide, so
-                // ChordBetween(current, far) always has a direction.
+                // BearingBetween(current, far) always has a direction.
                 Length2 farStep = Length2.Multiply(0.99, step);
                 if (Length2.IsLessThan(step.Abs(), new Length2(1.0, Length2.LengthUnit.Kilometers)))
                 {
                     farStep = Length2.Add(farStep, Length2.FromNullable(Length2.IsGreaterThan(farStep, Length2.Zero) ? (-10.0) : 10.0));
                 }
                 Coordinate3 origin = current;
-                current = geometry.PointAtChord(origin, edgeBearing, step);
-                // Halves the step until PointAtChord returns a valid point. farStep is halved with
+                current = geometry.Destination(origin, edgeBearing, step);
+                // Halves the step until Destination returns a valid point. farStep is halved with
                 // it so the two keep their ratio.
                 while (!current.IsValid)
                 {
                     step = Length2.Multiply(step, 0.5);
                     farStep = Length2.Multiply(farStep, 0.5);
-                    current = geometry.PointAtChord(origin, edgeBearing, step);
+                    current = geometry.Destination(origin, edgeBearing, step);
                 }
-                far = geometry.PointAtChord(origin, edgeBearing, farStep);
+                far = geometry.Destination(origin, edgeBearing, farStep);
                 while (!far.IsValid)
                 {
                     farStep = Length2.Multiply(farStep, 0.5);
-                    far = geometry.PointAtChord(origin, edgeBearing, farStep);
+                    far = geometry.Destination(origin, edgeBearing, farStep);
                 }
             }
         }
@@ -382,16 +382,16 @@ namespace Routing
             }
         }
 
-        public override Angle LowerChord => ChordBetween(this.startPoint, this.endPoint);
+        public override Angle StartBearing => BearingBetween(this.startPoint, this.endPoint);
 
-        public override Angle UpperChord => ChordBetween(this.endPoint, this.startPoint).Opposite();
+        public override Angle EndBearing => BearingBetween(this.endPoint, this.startPoint).Opposite();
 
-        public sealed override Angle ChordBetween(Coordinate3 first, Coordinate3 second)
+        public sealed override Angle BearingBetween(Coordinate3 first, Coordinate3 second)
         {
             return InitialBearing(first, second);
         }
 
-        public sealed override Coordinate3 PointAtChord(Coordinate3 origin, Angle startBearing, Length2 distance)
+        public sealed override Coordinate3 Destination(Coordinate3 origin, Angle startBearing, Length2 distance)
         {
             return ComputeDestination(origin, startBearing, distance);
         }
@@ -413,7 +413,7 @@ namespace Routing
             // length along the initial bearing.
             if (Square(x1 - x2) + Square(y1 - y2) + Square(z1 - z2) > 0.000346577)
             {
-                Coordinate3 destination = ComputeDestination(first, this.ChordBetween(first, second), Length2.Multiply(0.5, new GeodesicLine(first, second).GetLength()));
+                Coordinate3 destination = ComputeDestination(first, this.BearingBetween(first, second), Length2.Multiply(0.5, new GeodesicLine(first, second).GetLength()));
                 if (first == this.Start && second == this.End)
                 {
                     this.cachedMidpoint = destination;
@@ -787,7 +787,7 @@ namespace Routing
         /// <summary>
         /// Returns the point on this leg that the projecting constructor finds for point.
         /// </summary>
-        protected override Coordinate3 Antipode(Coordinate3 point)
+        protected override Coordinate3 Project(Coordinate3 point)
         {
             return new GeodesicLine(point, this).End;
         }
@@ -799,7 +799,7 @@ namespace Routing
 
         /// <summary>
         /// Returns an end within LongitudeTolerance of the target. Otherwise it bisects the
-        /// distance along LowerChord, starting at half the length with a quarter-length step that
+        /// distance along StartBearing, starting at half the length with a quarter-length step that
         /// halves each pass.
         /// </summary>
         protected override Coordinate3 PointAtLongitude(Angle4 longitude)
@@ -815,16 +815,16 @@ namespace Routing
                 return this.End;
             }
             int iterations = 0;
-            // The side of 180° that LowerChord lies on decides which sign of the difference moves
+            // The side of 180° that StartBearing lies on decides which sign of the difference moves
             // the search forward.
-            bool forward = Angle.LessThan(this.LowerChord, Angle.FromDegrees(180.0));
+            bool forward = Angle.LessThan(this.StartBearing, Angle.FromDegrees(180.0));
             Length2 distance = Length2.Multiply(0.5, GetLength());
             Length2 step = Length2.Multiply(0.25, GetLength());
             Coordinate3 point;
             Angle4 difference;
             do
             {
-                point = PointAtChord(this.Start, this.LowerChord, distance);
+                point = Destination(this.Start, this.StartBearing, distance);
                 bool below = Angle4.LessThan(SphericalEdge.AddAngles(point.Longitude, longitude), Angle4.Zero);
                 distance = Length2.Add(distance, Length2.Multiply(below == forward ? 1.0 : (-1.0), step));
                 step = Length2.Divide(step, 2.0);

@@ -62,8 +62,8 @@ namespace Routing
             double factor = 0.99;
             while (true)
             {
-                Angle edgeChord = edge.ChordBetween(lower, upper);
-                Angle pointChord = ChordBetween(lower, p12);
+                Angle edgeChord = edge.BearingBetween(lower, upper);
+                Angle pointChord = BearingBetween(lower, p12);
                 // This is the angle between the edge course and the course to the point. Its
                 // cosine turns the distance to the point into the signed along-track step still
                 // needed: positive means ahead of lower, negative means behind it.
@@ -150,21 +150,21 @@ namespace Routing
                 }
 
                 Coordinate3 previous = lower;
-                lower = edge.PointAtChord(previous, edgeChord, step);
-                // PointAtChord returns an invalid point when the move cannot be made, so the step
+                lower = edge.Destination(previous, edgeChord, step);
+                // Destination returns an invalid point when the move cannot be made, so the step
                 // is halved until it lands. upperStep is halved too, to stay short of it.
                 while (!lower.IsValid)
                 {
                     step = Length2.Multiply(step, 0.5);
                     upperStep = Length2.Multiply(upperStep, 0.5);
-                    lower = edge.PointAtChord(previous, edgeChord, step);
+                    lower = edge.Destination(previous, edgeChord, step);
                 }
 
-                upper = edge.PointAtChord(previous, edgeChord, upperStep);
+                upper = edge.Destination(previous, edgeChord, upperStep);
                 while (!upper.IsValid)
                 {
                     upperStep = Length2.Multiply(upperStep, 0.5);
-                    upper = edge.PointAtChord(previous, edgeChord, upperStep);
+                    upper = edge.Destination(previous, edgeChord, upperStep);
                 }
             }
         }
@@ -201,14 +201,14 @@ namespace Routing
             get { return p21; }
         }
 
-        public override Angle LowerChord
+        public override Angle StartBearing
         {
-            get { return ChordBetween(p12, p21); }
+            get { return BearingBetween(p12, p21); }
         }
 
-        public override Angle UpperChord
+        public override Angle EndBearing
         {
-            get { return ChordBetween(p21, p12).Opposite(); }
+            get { return BearingBetween(p21, p12).Opposite(); }
         }
 
         internal override int Depth
@@ -289,12 +289,12 @@ namespace Routing
             return cachedLength;
         }
 
-        public sealed override Angle ChordBetween(Coordinate3 startPoint, Coordinate3 endPoint)
+        public sealed override Angle BearingBetween(Coordinate3 startPoint, Coordinate3 endPoint)
         {
             return ComputeBearing(startPoint, endPoint);
         }
 
-        public sealed override Coordinate3 PointAtChord(Coordinate3 startPoint, Angle bearing, Length2 distance)
+        public sealed override Coordinate3 Destination(Coordinate3 startPoint, Angle bearing, Length2 distance)
         {
             return MoveForward(startPoint, bearing, distance, false);
         }
@@ -378,7 +378,7 @@ namespace Routing
             return result;
         }
 
-        protected override Coordinate3 Antipode(Coordinate3 point)
+        protected override Coordinate3 Project(Coordinate3 point)
         {
             return new GreatCircleArc(point, this).End;
         }

@@ -36,7 +36,7 @@ namespace Routing {
             Length2 distance = Length2.Multiply(arc.GetLength(), fraction);
             // Travels from the start along its initial azimuth rather than sliding between
             // endpoints, keeping the point on the great circle.
-            var g = new GreatCircleArc(arc.Start, arc.LowerChord, distance).End;
+            var g = new GreatCircleArc(arc.Start, arc.StartBearing, distance).End;
             return InterpolatedPoint.CreateInterpolated(g.Latitude.Degrees, g.Longitude.Degrees, t);
         }
 
@@ -53,12 +53,12 @@ namespace Routing {
             // Trailing.
             if (gap <= tDel) {
                 var pl = GetDistance(speed, gap);
-                var g = new GreatCircleArc(arc.End, arc.UpperChord, pl).End;
+                var g = new GreatCircleArc(arc.End, arc.EndBearing, pl).End;
                 return InterpolatedPoint.CreateLeading(g.Latitude.Degrees, g.Longitude.Degrees, t);
             } else {
                 DateTime t1 = last.Time + tDel;
                 var pl = GetDistance(speed, tDel);
-                var g = new GreatCircleArc(arc.End, arc.UpperChord, pl).End;
+                var g = new GreatCircleArc(arc.End, arc.EndBearing, pl).End;
                 return InterpolatedPoint.CreateTrailing(g.Latitude.Degrees, g.Longitude.Degrees, t1);
             }
         }

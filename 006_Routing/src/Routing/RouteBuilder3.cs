@@ -16,7 +16,7 @@ namespace Routing
             if (mode == Phase3.Active)
             {
                 var start = arc.Start;
-                var bearing = arc.LowerChord;
+                var bearing = arc.StartBearing;
                 // In Active mode both ends are pushed out by half the width, backwards from the
                 // start and onwards past the end, so the corridor covers the endpoints.
                 var extendedStart = new GreatCircleArc(start, bearing.Opposite(), offset).End;
@@ -71,7 +71,7 @@ namespace Routing
         {
             var radial = new GreatCircleArc(center, start);
             var radius = radial.GetLength();
-            var bearing = radial.LowerChord;
+            var bearing = radial.StartBearing;
             var step = new Angle(180d / Subdivisions, Severity2.None);
             for (var i = 1; i < Subdivisions; i++)
             {
@@ -92,7 +92,7 @@ namespace Routing
             {
                 while (!arc.End.IsFartherThan(pole, offset) &&
                        Length2.IsGreaterThan(arc.GetLength(), Length2.Add(offset, Length2.FromNullable(1d))))
-                    arc = new GreatCircleArc(arc.Start, arc.LowerChord, Length2.Subtract(arc.GetLength(), offset));
+                    arc = new GreatCircleArc(arc.Start, arc.StartBearing, Length2.Subtract(arc.GetLength(), offset));
             }
 
             if (!arc.End.IsFartherThan(pole, offset))
@@ -181,7 +181,7 @@ namespace Routing
                 var sideHalf = new GreatCircleArc(sideChord.Start, sideChord.Midpoint());
                 var toMiddle = new GreatCircleArc(middle.Entry, sideHalf.End);
                 var length = toMiddle.GetLength();
-                var angle = Angle.Subtract(toMiddle.LowerChord, half.FinalBearing);
+                var angle = Angle.Subtract(toMiddle.StartBearing, half.FinalBearing);
                 var offsetAcross = Length2.Multiply(length, angle.GetSine());
                 deviation = offsetAcross.Abs();
             }
@@ -230,7 +230,7 @@ namespace Routing
         {
             yield return start;
             var arc = new GreatCircleArc(start.ToCoordinate3(), end.ToCoordinate3());
-            var bearing = arc.LowerChord;
+            var bearing = arc.StartBearing;
             // The count is truncated. A 25-unit leg with step 10 gives start, the points at 10 and
             // 20, and then end.
             var count = (int)Length2.Divide(arc.GetLength(), step);

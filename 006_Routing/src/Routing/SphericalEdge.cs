@@ -71,19 +71,19 @@ namespace Routing
             return (false);
         }
 
-        public abstract Angle LowerChord { get; }
-        public abstract Angle UpperChord { get; }
+        public abstract Angle StartBearing { get; }
+        public abstract Angle EndBearing { get; }
         // The initial bearing under the names the route writers and RouteLeg2 read.
-        public Angle Course => LowerChord;
-        public Angle Bearing => LowerChord;
-        public Angle FinalBearing => UpperChord;
-        public abstract Angle ChordBetween(Coordinate3 start, Coordinate3 end);
-        public abstract Coordinate3 PointAtChord(Coordinate3 origin, Angle bearing, Length2 distance);
+        public Angle Course => StartBearing;
+        public Angle Bearing => StartBearing;
+        public Angle FinalBearing => EndBearing;
+        public abstract Angle BearingBetween(Coordinate3 start, Coordinate3 end);
+        public abstract Coordinate3 Destination(Coordinate3 origin, Angle bearing, Length2 distance);
         internal abstract Coordinate3 MidpointOf(Coordinate3 first, Coordinate3 second);
         public abstract SphericalEdge ConnectTo(Coordinate3 start, Coordinate3 end);
         internal abstract int Depth { get; }
         public abstract OptionState Hemisphere { get; }
-        protected abstract Coordinate3 Antipode(Coordinate3 point);
+        protected abstract Coordinate3 Project(Coordinate3 point);
         protected abstract bool IsAntipodal();
         protected abstract Coordinate3 PointAtLongitude(Angle4 longitude);
         protected abstract bool IsCrossingPole { get; }
@@ -159,7 +159,7 @@ namespace Routing
             bool fudged = false;
             if (this.PassesNear(other.Start, edgeTolerance))
             {
-                Coordinate3 startCandidate = ClampToEdge(Antipode(other.Start));
+                Coordinate3 startCandidate = ClampToEdge(Project(other.Start));
                 if (fudgeIPs.All(p => p.IsFartherThan(startCandidate, pointTolerance)))
                 {
                     fudgeIPs.Add(startCandidate);
@@ -169,7 +169,7 @@ namespace Routing
 
             if (this.PassesNear(other.End, edgeTolerance))
             {
-                Coordinate3 endCandidate = ClampToEdge(Antipode(other.End));
+                Coordinate3 endCandidate = ClampToEdge(Project(other.End));
                 if (fudgeIPs.All(p => p.IsFartherThan(endCandidate, pointTolerance)))
                 {
                     fudgeIPs.Add(endCandidate);
@@ -300,7 +300,7 @@ namespace Routing
             bool startNearOther = !this.Start.IsFartherThan(other.Start, CoarseTolerance)
                 || !this.Start.IsFartherThan(other.End, CoarseTolerance);
             if (!startNearOther
-                && !Length2.IsLessThan(new GreatCircleArc(this.Start, other.Antipode(this.Start)).GetLength(), CoarseTolerance))
+                && !Length2.IsLessThan(new GreatCircleArc(this.Start, other.Project(this.Start)).GetLength(), CoarseTolerance))
             {
                 return (false);
             }
@@ -311,7 +311,7 @@ namespace Routing
                 return (true);
             }
 
-            return Length2.IsLessThan(new GreatCircleArc(this.End, other.Antipode(this.End)).GetLength(), CoarseTolerance);
+            return Length2.IsLessThan(new GreatCircleArc(this.End, other.Project(this.End)).GetLength(), CoarseTolerance);
         }
 
         private void PrepareForContainment(SphericalEdge other, out SphericalEdge thisPiece, out SphericalEdge otherPiece)
@@ -697,14 +697,14 @@ namespace Routing
                         split = other.MidpointOf(other.Start, split);
                         step = 0;
                     } while ((firstFound.Count + secondFound.Count) % 2 == 0);
-                    // These points were found with other's halves as the caller, so each is passed
-                    // through this edge's Antipode before the points are sorted.
-                    List<Coordinate3> found = firstFound.Concat(secondFound).Select(p => Antipode(p)).ToList();
+                    // These points were found with other's halves as the caller, so each is projected
+                    // onto this edge before the points are sorted.
+                    List<Coordinate3> found = firstFound.Concat(secondFound).Select(p => Project(p)).ToList();
                     return (swapped ? other : this).SortPoints(found).ToList();
                 }
 
                 // This is the same hemisphere split, applied to this edge when other could not be
-                // split. Here this edge stays the caller, so no Antipode mapping is needed.
+                // split. Here this edge stays the caller, so no projection is needed.
                 if (depth < this.Depth
                     && (this.Start.Latitude.Degrees > 0d) != (this.End.Latitude.Degrees > 0d))
                 {
@@ -730,8 +730,8 @@ namespace Routing
             // The two parts leave a gap of 1% of other's length around its middle. For a length of 100
             // the lower part is 0 to 49.5 and the upper part is 50.5 to 100. If both parts are
             // within this edge, the edges meet twice, once on each side.
-            SphericalEdge lowerPart = other.ConnectTo(other.Start, other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.495, other.GetLength())));
-            SphericalEdge upperPart = other.ConnectTo(other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.505, other.GetLength())), other.End);
+            SphericalEdge lowerPart = other.ConnectTo(other.Start, other.Destination(other.Start, other.StartBearing, Length2.Multiply(0.495, other.GetLength())));
+            SphericalEdge upperPart = other.ConnectTo(other.Destination(other.Start, other.StartBearing, Length2.Multiply(0.505, other.GetLength())), other.End);
             bool lowerInside = lowerPart.IsWithin(this, otherDepth, depth);
             bool upperInside = upperPart.IsWithin(this, otherDepth, depth);
             if (lowerInside && upperInside)
@@ -751,8 +751,8 @@ namespace Routing
 
             // The middle piece runs from 49% to 51% of the length, so it overlaps both the lower
             // and upper parts by 0.5% each. A meeting near the exact middle is caught here.
-            Coordinate3 nearMiddle = other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.49, other.GetLength()));
-            Coordinate3 farMiddle = other.PointAtChord(other.Start, other.LowerChord, Length2.Multiply(0.51, other.GetLength()));
+            Coordinate3 nearMiddle = other.Destination(other.Start, other.StartBearing, Length2.Multiply(0.49, other.GetLength()));
+            Coordinate3 farMiddle = other.Destination(other.Start, other.StartBearing, Length2.Multiply(0.51, other.GetLength()));
             SphericalEdge middlePart = other.ConnectTo(nearMiddle, farMiddle);
             if (middlePart.IsWithin(this, otherDepth, depth))
             {
@@ -783,23 +783,23 @@ namespace Routing
             List<Coordinate3> nearPoints = new List<Coordinate3>();
             if (other.PassesNear(this.Start, CoarseTolerance))
             {
-                nearPoints.Add(swapped ? other.Antipode(this.Start) : this.Start);
+                nearPoints.Add(swapped ? other.Project(this.Start) : this.Start);
             }
             if (other.PassesNear(this.End, CoarseTolerance))
             {
-                nearPoints.Add(swapped ? other.Antipode(this.End) : this.End);
+                nearPoints.Add(swapped ? other.Project(this.End) : this.End);
             }
             if (PassesNear(other.Start, CoarseTolerance))
             {
-                nearPoints.Add(swapped ? other.Start : Antipode(other.Start));
+                nearPoints.Add(swapped ? other.Start : Project(other.Start));
             }
             if (PassesNear(other.Midpoint(), CoarseTolerance))
             {
-                nearPoints.Add(swapped ? other.Midpoint() : Antipode(other.Midpoint()));
+                nearPoints.Add(swapped ? other.Midpoint() : Project(other.Midpoint()));
             }
             if (PassesNear(other.End, CoarseTolerance))
             {
-                nearPoints.Add(swapped ? other.End : Antipode(other.End));
+                nearPoints.Add(swapped ? other.End : Project(other.End));
             }
             // Drops each point that lies closer than tolerance to the point kept before it. The i-- makes
             // the loop re-check the same index after a removal, so runs of three or more near
@@ -872,11 +872,11 @@ namespace Routing
                 return secondHalf.FindClosestApproach(this, tolerance, otherDepth + 1, depth, !swapped);
             }
 
-            Coordinate3 nearThisStart = other.Antipode(this.Start);
-            Coordinate3 nearThisEnd = other.Antipode(this.End);
-            Coordinate3 nearOtherStart = Antipode(other.Start);
-            Coordinate3 nearOtherMiddle = Antipode(other.Midpoint());
-            Coordinate3 nearOtherEnd = Antipode(other.End);
+            Coordinate3 nearThisStart = other.Project(this.Start);
+            Coordinate3 nearThisEnd = other.Project(this.End);
+            Coordinate3 nearOtherStart = Project(other.Start);
+            Coordinate3 nearOtherMiddle = Project(other.Midpoint());
+            Coordinate3 nearOtherEnd = Project(other.End);
             List<Length2> gaps = new List<Length2> { new GreatCircleArc(this.Start, nearThisStart).GetLength() };
             gaps.Add(new GreatCircleArc(this.End, nearThisEnd).GetLength());
             gaps.Add(new GreatCircleArc(other.Start, nearOtherStart).GetLength());
@@ -921,7 +921,7 @@ namespace Routing
                 return false;
             }
 
-            Coordinate3 projected = Antipode(point);
+            Coordinate3 projected = Project(point);
             if (point.IsFartherThan(projected, tolerance))
             {
                 return false;
@@ -988,10 +988,10 @@ namespace Routing
                 return (true);
             }
 
-            Angle heading1To = ChordBetween(this.Start, point);
-            Angle heading2To = ChordBetween(this.End, point);
-            Angle headingCornerMeTo1 = Angle.Subtract(heading1To, this.LowerChord).GetAcuteAngle();
-            Angle headingCornerMeTo2 = Angle.Subtract(heading2To, this.UpperChord.Opposite()).GetAcuteAngle();
+            Angle heading1To = BearingBetween(this.Start, point);
+            Angle heading2To = BearingBetween(this.End, point);
+            Angle headingCornerMeTo1 = Angle.Subtract(heading1To, this.StartBearing).GetAcuteAngle();
+            Angle headingCornerMeTo2 = Angle.Subtract(heading2To, this.EndBearing.Opposite()).GetAcuteAngle();
             return Angle.LessThan(headingCornerMeTo1, Heading90) && Angle.LessThan(headingCornerMeTo2, Heading90);
         }
 
@@ -1117,7 +1117,7 @@ namespace Routing
                 {
                     return Side.Undefined;
                 }
-                offset = Angle.Subtract(ChordBetween(this.End, point), this.UpperChord.Opposite());
+                offset = Angle.Subtract(BearingBetween(this.End, point), this.EndBearing.Opposite());
             }
             else
             {
@@ -1125,7 +1125,7 @@ namespace Routing
                 {
                     return Side.Undefined;
                 }
-                offset = Angle.Subtract(ChordBetween(this.Start, point), this.LowerChord);
+                offset = Angle.Subtract(BearingBetween(this.Start, point), this.StartBearing);
             }
             return SideFromHeading(offset);
         }
@@ -1183,13 +1183,13 @@ namespace Routing
         /// </summary>
         private Length2 DistanceAlong(Coordinate3 point)
         {
-            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, point)).GetCosine(), ConnectTo(this.Start, point).GetLength());
+            return Length2.Multiply(Angle.Subtract(this.StartBearing, BearingBetween(this.Start, point)).GetCosine(), ConnectTo(this.Start, point).GetLength());
         }
 
         private Length2 ItemDistanceAlong<T>(T item)
             where T : IHasPoint
         {
-            return Length2.Multiply(Angle.Subtract(this.LowerChord, ChordBetween(this.Start, item.Point)).GetCosine(), ConnectTo(this.Start, item.Point).GetLength());
+            return Length2.Multiply(Angle.Subtract(this.StartBearing, BearingBetween(this.Start, item.Point)).GetCosine(), ConnectTo(this.Start, item.Point).GetLength());
         }
 
         private Length2 DistanceFromStart(Coordinate3 point)
