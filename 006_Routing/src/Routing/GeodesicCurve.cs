@@ -51,8 +51,8 @@ namespace Routing
             double proximity = Constants.GetDouble(6206);
             while (true)
             {
-                Angle2 invBearing = curve.Delta(clast, cbest);
-                Angle2 startBearing = Delta(clast, _start);
+                Angle2 invBearing = curve.BearingBetween(clast, cbest);
+                Angle2 startBearing = BearingBetween(clast, _start);
                 Angle2 deltaBearing = Angle2.Subtract(
                     invBearing, startBearing);
 
@@ -314,7 +314,7 @@ namespace Routing
         /// <summary>
         /// Builds the latitude/longitude rectangle that encloses this curve.
         /// </summary>
-        protected override LatLngRect BuildSegment()
+        protected override LatLngRect BuildBounds()
         {
             GeoCoordinate f = Start;
             Angle5 o = f.Latitude;
@@ -445,20 +445,20 @@ namespace Routing
         /// <summary>
         /// Gets the forward azimuth from the start location to the end location
         /// </summary>
-        public override Angle2 Minimum
+        public override Angle2 StartBearing
         {
-            get { return Delta(_start, _end); }
+            get { return BearingBetween(_start, _end); }
         }
 
         /// <summary>
         /// Gets the reverse azimuth from end to start location.
         /// </summary>
-        public override Angle2 Maximum
+        public override Angle2 EndBearing
         {
             get
             {
                 // The reverse azimuth is the bearing from end to start, passed through Increment.
-                return Delta(_end, _start).Increment();
+                return BearingBetween(_end, _start).Increment();
             }
         }
         #region Override
@@ -466,7 +466,7 @@ namespace Routing
         /// <summary>
         /// Determines the starting azimuth for a geodesic line given its end points.
         /// </summary>
-        public sealed override Angle2 Delta(GeoCoordinate from, GeoCoordinate to)
+        public sealed override Angle2 BearingBetween(GeoCoordinate from, GeoCoordinate to)
         {
             return ComputeStartBearing(from, to);
         }
@@ -672,9 +672,9 @@ namespace Routing
             }
         }
 
-        protected override GeoCoordinate Mirror(GeoCoordinate point)
+        protected override GeoCoordinate Project(GeoCoordinate point)
         {
-            // The mirror point is the closest point of this curve to point, found with the search
+            // The projected point is the closest point of this curve to point, found with the search
             // constructor.
             return new GeodesicCurve(point, this).End;
         }
@@ -689,7 +689,7 @@ namespace Routing
         /// are returned directly. Otherwise it bisects along the curve: r is the trial distance
         /// from Start and p is the correction, which is divided on every pass.
         /// </summary>
-        protected override GeoCoordinate ToPoint(Angle5 longitude)
+        protected override GeoCoordinate PointAtLongitude(Angle5 longitude)
         {
             GeoCoordinate f = Start;
 
@@ -703,7 +703,7 @@ namespace Routing
 
             // believeIt records the heading side of the curve, so the side test on each trial
             // point says whether to step forward or back.
-            bool believeIt = Angle2.IsOrderedLess(Minimum, Angle2.FromRadians(Constants.GetDouble(5310)));
+            bool believeIt = Angle2.IsOrderedLess(StartBearing, Angle2.FromRadians(Constants.GetDouble(5310)));
 
             Length3 r = Constants.GetDouble(5318) * Separation();
             Length3 p = Constants.GetDouble(5326) * Separation();
@@ -711,7 +711,7 @@ namespace Routing
             bool believeItAgain;
             do
             {
-                cC = Advance(Start, Minimum, r);
+                cC = Advance(Start, StartBearing, r);
                 bool bLat = Angle5.GreaterThan(Interval.Average(cC.Longitude, longitude), Angle5.Zero);
                 r = r + (double)((bLat == believeIt) ? Constants.GetInt(5338) : Constants.GetInt(5334)) * p;
                 p = p / Constants.GetDouble(5342);

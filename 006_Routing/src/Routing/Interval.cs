@@ -23,21 +23,21 @@ namespace Routing
             get;
         }
 
-        protected abstract LatLngRect BuildSegment();
+        protected abstract LatLngRect BuildBounds();
 
         protected abstract Length3 Measure(GeoCoordinate from, GeoCoordinate to);
 
-        public abstract Angle2 Minimum
+        public abstract Angle2 StartBearing
         {
             get;
         }
 
-        public abstract Angle2 Maximum
+        public abstract Angle2 EndBearing
         {
             get;
         }
 
-        public abstract Angle2 Delta(GeoCoordinate from, GeoCoordinate to);
+        public abstract Angle2 BearingBetween(GeoCoordinate from, GeoCoordinate to);
 
         public abstract GeoCoordinate Advance(GeoCoordinate origin, Angle2 bearing, Length3 distance);
 
@@ -55,11 +55,11 @@ namespace Routing
             get;
         }
 
-        protected abstract GeoCoordinate Mirror(GeoCoordinate point);
+        protected abstract GeoCoordinate Project(GeoCoordinate point);
 
         protected abstract bool IsSingular();
 
-        protected abstract GeoCoordinate ToPoint(Angle5 longitude);
+        protected abstract GeoCoordinate PointAtLongitude(Angle5 longitude);
 
         protected abstract bool IsPoint
         {
@@ -109,7 +109,7 @@ namespace Routing
             {
                 if (boundsCache.IsEmpty)
                 {
-                    return boundsCache = BuildSegment();
+                    return boundsCache = BuildBounds();
                 }
 
                 return boundsCache;
@@ -122,13 +122,13 @@ namespace Routing
 
         protected LatLngRect Bounds => BoundingRect;
 
-        public Angle2 InitialBearing => Minimum;
+        public Angle2 InitialBearing => StartBearing;
 
-        public Angle2 Bearing => Minimum;
+        public Angle2 Bearing => StartBearing;
 
-        public Angle2 Course => Minimum;
+        public Angle2 Course => StartBearing;
 
-        public Angle2 FinalBearing => Maximum;
+        public Angle2 FinalBearing => EndBearing;
 
         public GeoCoordinate EndPoint => End;
 
@@ -271,7 +271,7 @@ namespace Routing
             bool resort = Constants.GetInt(3698) != 0;
             if (PassesNear(other.Start, padding))
             {
-                GeoCoordinate candidate = SnapToEnd(Mirror(other.Start));
+                GeoCoordinate candidate = SnapToEnd(Project(other.Start));
                 if (points.All(point => point.IsWithinDistance(candidate, spacing)))
                 {
                     points.Add(candidate);
@@ -281,7 +281,7 @@ namespace Routing
 
             if (PassesNear(other.End, padding))
             {
-                GeoCoordinate candidate = SnapToEnd(Mirror(other.End));
+                GeoCoordinate candidate = SnapToEnd(Project(other.End));
                 if (points.All(point => point.IsWithinDistance(candidate, spacing)))
                 {
                     points.Add(candidate);
@@ -408,9 +408,9 @@ namespace Routing
             }
             else
             {
-                // Mirror gives the image of Start on the other leg. The legs are treated as apart
+                // Project gives the image of Start on the other leg. The legs are treated as apart
                 // when Start lies more than Tolerance from that image.
-                GeoCoordinate image = other.Mirror(Start);
+                GeoCoordinate image = other.Project(Start);
                 apart = new RhumbLine(Start, image).Separation() > Tolerance;
             }
 
@@ -424,7 +424,7 @@ namespace Routing
                 return Constants.GetInt(3750) != 0;
             }
 
-            GeoCoordinate endImage = other.Mirror(End);
+            GeoCoordinate endImage = other.Project(End);
             return new RhumbLine(End, endImage).Separation() > Tolerance;
         }
 
@@ -658,8 +658,8 @@ namespace Routing
         /// </summary>
         private Interval ClipToRect(in LatLngRect rect)
         {
-            GeoCoordinate west = ToPoint(Angle5.FromRadians(rect.West));
-            GeoCoordinate east = ToPoint(Angle5.FromRadians(rect.East));
+            GeoCoordinate west = PointAtLongitude(Angle5.FromRadians(rect.West));
+            GeoCoordinate east = PointAtLongitude(Angle5.FromRadians(rect.East));
             bool westFarther = Span(Start, west).Separation() > Span(Start, east).Separation();
             return Span(westFarther ? east : west, westFarther ? west : east);
         }
@@ -671,7 +671,7 @@ namespace Routing
         /// </summary>
         private Interval ClipWest(in LatLngRect rect)
         {
-            GeoCoordinate point = ToPoint(Angle5.FromRadians(rect.West));
+            GeoCoordinate point = PointAtLongitude(Angle5.FromRadians(rect.West));
             Angle5 startOffset = Quotient(Start.Longitude, Angle5.FromRadians(rect.East));
             bool closerToStart = Angle5.LessThan(startOffset, Quotient(End.Longitude, Angle5.FromRadians(rect.East)));
             return Span(closerToStart ? point : Start, closerToStart ? End : point);
@@ -679,7 +679,7 @@ namespace Routing
 
         private Interval ClipEast(in LatLngRect rect)
         {
-            GeoCoordinate point = ToPoint(Angle5.FromRadians(rect.East));
+            GeoCoordinate point = PointAtLongitude(Angle5.FromRadians(rect.East));
             Angle5 startOffset = Quotient(Start.Longitude, Angle5.FromRadians(rect.West));
             bool closerToStart = Angle5.LessThan(startOffset, Quotient(End.Longitude, Angle5.FromRadians(rect.West)));
             return Span(closerToStart ? point : Start, closerToStart ? End : point);
@@ -857,7 +857,7 @@ namespace Routing
                         }
                         while ((before.Count + after.Count) % Constants.GetInt(3934) == 0);
 
-                        List<GeoCoordinate> result = before.Concat(after).Select(new Func<GeoCoordinate, GeoCoordinate>(Mirror)).ToList();
+                        List<GeoCoordinate> result = before.Concat(after).Select(new Func<GeoCoordinate, GeoCoordinate>(Project)).ToList();
                         result = (swapped ? other : this).OrderPoints(result).ToList();
                         return result;
                     }
@@ -895,11 +895,11 @@ namespace Routing
                 };
             }
 
-            // The head and tail parts of the other leg are built by advancing along its Minimum
+            // The head and tail parts of the other leg are built by advancing along its StartBearing
             // bearing by fractions of its length, taken from lookups. Where both parts meet this
             // leg, one point is taken from each part.
-            Interval headPart = other.Span(other.Start, other.Advance(other.Start, other.Minimum, Constants.GetDouble(3966) * other.Separation()));
-            Interval tailPart = other.Span(other.Advance(other.Start, other.Minimum, Constants.GetDouble(3974) * other.Separation()), other.End);
+            Interval headPart = other.Span(other.Start, other.Advance(other.Start, other.StartBearing, Constants.GetDouble(3966) * other.Separation()));
+            Interval tailPart = other.Span(other.Advance(other.Start, other.StartBearing, Constants.GetDouble(3974) * other.Separation()), other.End);
             bool headEncloses = headPart.Encloses(this, otherDepth, depth);
             bool tailEncloses = tailPart.Encloses(this, otherDepth, depth);
 
@@ -918,8 +918,8 @@ namespace Routing
 
             // This middle part is tried next. When the head or the tail also meets this leg, the
             // middle part is merged with that end so a crossing near the joint is not lost.
-            GeoCoordinate middleStart = other.Advance(other.Start, other.Minimum, Constants.GetDouble(3990) * other.Separation());
-            GeoCoordinate middleEnd = other.Advance(other.Start, other.Minimum, Constants.GetDouble(3998) * other.Separation());
+            GeoCoordinate middleStart = other.Advance(other.Start, other.StartBearing, Constants.GetDouble(3990) * other.Separation());
+            GeoCoordinate middleEnd = other.Advance(other.Start, other.StartBearing, Constants.GetDouble(3998) * other.Separation());
             Interval middle = other.Span(middleStart, middleEnd);
             if (middle.Encloses(this, otherDepth, depth))
             {
@@ -952,27 +952,27 @@ namespace Routing
             List<GeoCoordinate> nearby = new List<GeoCoordinate>();
             if (other.PassesNear(Start, Tolerance))
             {
-                nearby.Add(swapped ? other.Mirror(Start) : Start);
+                nearby.Add(swapped ? other.Project(Start) : Start);
             }
 
             if (other.PassesNear(End, Tolerance))
             {
-                nearby.Add(swapped ? other.Mirror(End) : End);
+                nearby.Add(swapped ? other.Project(End) : End);
             }
 
             if (PassesNear(other.Start, Tolerance))
             {
-                nearby.Add(swapped ? other.Start : Mirror(other.Start));
+                nearby.Add(swapped ? other.Start : Project(other.Start));
             }
 
             if (PassesNear(other.Mid(), Tolerance))
             {
-                nearby.Add(swapped ? other.Mid() : Mirror(other.Mid()));
+                nearby.Add(swapped ? other.Mid() : Project(other.Mid()));
             }
 
             if (PassesNear(other.End, Tolerance))
             {
-                nearby.Add(swapped ? other.End : Mirror(other.End));
+                nearby.Add(swapped ? other.End : Project(other.End));
             }
 
             int index = Constants.GetInt(4026);
@@ -1055,14 +1055,14 @@ namespace Routing
             }
 
             // At the leaf level the candidate closest point is chosen from five pairs. The first
-            // two are this leg's ends against their mirror images on the other leg. The last three
+            // two are this leg's ends against their projections on the other leg. The last three
             // are the other leg's start, Mid and end against their images on this leg. Ties go to
             // the earlier entry in the list.
-            GeoCoordinate startImage = other.Mirror(Start);
-            GeoCoordinate endImage = other.Mirror(End);
-            GeoCoordinate otherStartImage = Mirror(other.Start);
-            GeoCoordinate otherMidImage = Mirror(other.Mid());
-            GeoCoordinate otherEndImage = Mirror(other.End);
+            GeoCoordinate startImage = other.Project(Start);
+            GeoCoordinate endImage = other.Project(End);
+            GeoCoordinate otherStartImage = Project(other.Start);
+            GeoCoordinate otherMidImage = Project(other.Mid());
+            GeoCoordinate otherEndImage = Project(other.End);
             List<Length3> distances = new List<Length3>()
             {
                 new RhumbLine(Start, startImage).Separation(), new RhumbLine(End, endImage).Separation(), new RhumbLine(other.Start, otherStartImage).Separation(), new RhumbLine(other.Mid(), otherMidImage).Separation(), new RhumbLine(other.End, otherEndImage).Separation()
@@ -1147,7 +1147,7 @@ namespace Routing
                 return Constants.GetInt(4142) != 0;
             }
 
-            GeoCoordinate foot = Mirror(point);
+            GeoCoordinate foot = Project(point);
             if (point.IsWithinDistance(foot, padding))
             {
                 return Constants.GetInt(4146) != 0;
@@ -1218,13 +1218,13 @@ namespace Routing
                 return Constants.GetInt(4178) != 0;
             }
 
-            // A point counts as interior when its bearing from Start differs from Minimum by less
+            // A point counts as interior when its bearing from Start differs from StartBearing by less
             // than AngleTolerance, and its bearing from End differs by less than AngleTolerance
-            // from the value Maximum.Increment() gives.
-            Angle2 fromStart = Delta(Start, point);
-            Angle2 fromEnd = Delta(End, point);
-            Angle2 startOffset = Angle2.Subtract(fromStart, Minimum).Normalized();
-            Angle2 endOffset = Angle2.Subtract(fromEnd, Maximum.Increment()).Normalized();
+            // from the value EndBearing.Increment() gives.
+            Angle2 fromStart = BearingBetween(Start, point);
+            Angle2 fromEnd = BearingBetween(End, point);
+            Angle2 startOffset = Angle2.Subtract(fromStart, StartBearing).Normalized();
+            Angle2 endOffset = Angle2.Subtract(fromEnd, EndBearing.Increment()).Normalized();
             if (Angle2.IsOrderedLess(startOffset, AngleTolerance))
             {
                 return Angle2.IsOrderedLess(endOffset, AngleTolerance);
@@ -1346,8 +1346,8 @@ namespace Routing
                     return (Sign2)Constants.GetInt(4326);
                 }
 
-                Angle2 bearing = Delta(End, point);
-                offset = Angle2.Subtract(bearing, Maximum.Increment());
+                Angle2 bearing = BearingBetween(End, point);
+                offset = Angle2.Subtract(bearing, EndBearing.Increment());
             }
             else
             {
@@ -1356,7 +1356,7 @@ namespace Routing
                     return (Sign2)Constants.GetInt(4330);
                 }
 
-                offset = Angle2.Subtract(Delta(Start, point), Minimum);
+                offset = Angle2.Subtract(BearingBetween(Start, point), StartBearing);
             }
 
             return SignOf(offset);
@@ -1419,13 +1419,13 @@ namespace Routing
         }
 
         /// <summary>
-        /// This is the point's distance from Start projected onto the leg's Minimum bearing, found
+        /// This is the point's distance from Start projected onto the leg's StartBearing, found
         /// as the cosine of the bearing difference times the distance. A point behind Start gets a
         /// negative value.
         /// </summary>
         private Length3 ProjectedDistance(GeoCoordinate point)
         {
-            return Angle2.Subtract(Minimum, Delta(Start, point)).Cosine() * Measure(Start, point);
+            return Angle2.Subtract(StartBearing, BearingBetween(Start, point)).Cosine() * Measure(Start, point);
         }
 
         /// <summary>

@@ -53,9 +53,9 @@ namespace Routing
                 // r is the bearing of b from the current probe inv toward q. p is this leg's
                 // bearing from inv back to this.start. Their difference decides how far along b to
                 // move.
-                Angle2 r = b.Delta(inv, q);
+                Angle2 r = b.BearingBetween(inv, q);
                 Angle2 p =
-                    this.Delta(inv, this.start);
+                    this.BearingBetween(inv, this.start);
                 Angle2 rprime =
                     Angle2.Subtract(r, p);
 
@@ -232,7 +232,7 @@ namespace Routing
             return ComputeOffset(a, b);
         }
 
-        protected override LatLngRect BuildSegment()
+        protected override LatLngRect BuildBounds()
         {
             return new LatLngRect(
                 new HexCoordinate(this.Start),
@@ -245,19 +245,19 @@ namespace Routing
         public override GeoCoordinate End => this.end;
 
         /// <summary>
-        /// Bearing from start to end. Maximum is the reverse bearing, end to start, passed through
+        /// Bearing from start to end. EndBearing is the reverse bearing, end to start, passed through
         /// Increment.
         /// </summary>
-        public override Angle2 Minimum => 
-            this.Delta(
+        public override Angle2 StartBearing => 
+            this.BearingBetween(
                 this.start,
                 this.end
             );
 
-        public override Angle2 Maximum =>
-            this.Delta(this.end, this.start).Increment();
+        public override Angle2 EndBearing =>
+            this.BearingBetween(this.end, this.start).Increment();
 
-        public sealed override Angle2 Delta(
+        public sealed override Angle2 BearingBetween(
             GeoCoordinate a,
             GeoCoordinate b
         ) {
@@ -359,7 +359,7 @@ namespace Routing
                 ), 
                 Interval.ScalarOne);
 
-        protected override GeoCoordinate Mirror(
+        protected override GeoCoordinate Project(
             GeoCoordinate a) {
             // Reuses the iterative constructor to find where a position meets this leg. Only the
             // resulting end is kept.
@@ -374,7 +374,7 @@ namespace Routing
         /// example, a fraction daa of 0.25 gives 0.75 of the start's isometric latitude plus 0.25
         /// of the end's. A leg with no longitude change makes the divisor d2 zero.
         /// </summary>
-        protected override GeoCoordinate ToPoint(
+        protected override GeoCoordinate PointAtLongitude(
             Angle5 a)
         {
             GeoCoordinate pss = this.Start;
