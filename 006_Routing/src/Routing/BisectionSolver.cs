@@ -83,7 +83,7 @@ namespace Routing {
             }
         }
 
-        protected override double GetInitialGuess()
+        protected override double DoSolveWithGuess()
         {
             return (XGuess);
         }

@@ -141,7 +141,7 @@ namespace Routing {
             throw (new RootSolverException(LogLevel.Information, ResourceStrings.GetString(404832), MaxNumberIterations, new Interval2(a, b), Math.Abs(rm)));
         }
 
-        protected override double GetInitialGuess()
+        protected override double DoSolveWithGuess()
         {
             return (XGuess);
         }

@@ -298,7 +298,7 @@ namespace Routing {
             }
         }
 
-        protected override double GetInitialGuess()
+        protected override double DoSolveWithGuess()
         {
             return (XGuess);
         }

@@ -314,7 +314,7 @@ namespace Routing {
         /// Same search as DoSolve, but seeded from XGuess instead of the midpoint. It writes XValue
         /// and YValue and returns the root it finds.
         /// </summary>
-        protected override double GetInitialGuess()
+        protected override double DoSolveWithGuess()
         {
             double a = XMin;
             double b = XMax;

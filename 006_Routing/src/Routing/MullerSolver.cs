@@ -41,7 +41,7 @@ namespace Routing
 			throw new RootSolverException(LogLevel.Warning, ResourceStrings.GetString(404976), 0, new Interval2(XMin, XMax), Accuracy);
 		}
 
-		protected override double GetInitialGuess()
+		protected override double DoSolveWithGuess()
 		{
 			return XGuess;
 		}

@@ -68,7 +68,7 @@ namespace Routing
 			return double.NaN;
 		}
 
-		protected override double GetInitialGuess()
+		protected override double DoSolveWithGuess()
 		{
 			return XGuess;
 		}

@@ -121,7 +121,7 @@ namespace Routing
 			return double.NaN;
 		}
 
-		protected override double GetInitialGuess()
+		protected override double DoSolveWithGuess()
 		{
 			return XGuess; // give the initial guess x as the root
 		}

@@ -25,7 +25,7 @@ namespace Routing
 		private double _accuracy;
 		private bool _allowExceptionThrown;
 		protected abstract double DoSolve();
-		protected abstract double GetInitialGuess();
+		protected abstract double DoSolveWithGuess();
 		/// <summary>
 		/// Each expansion moves an end outward by this fraction of the current width, e.g. [0, 1]
 		/// with 0.6 becomes [-0.6, 1].
@@ -200,9 +200,9 @@ namespace Routing
 			XGuess = xGuess;
 			XMin = xMin;
 			XMax = xMax;
-			// GetInitialGuess is the subclass's search seeded from XGuess (BrentSolverWithValues,
+			// DoSolveWithGuess is the subclass's search seeded from XGuess (BrentSolverWithValues,
 			// which every caller uses); solvers without such a search return the guess itself.
-			XValue = GetInitialGuess();
+			XValue = DoSolveWithGuess();
 			return XValue;
 		}
 
