@@ -13,7 +13,7 @@ namespace Routing {
     /// Returns the datum's bytes, or an empty array when the datum is absent; each call consumes
     /// exactly the bits of one datum from the reader.
     /// </summary>
-    abstract internal byte[] Generate(BitReader reader);
+    abstract internal byte[] Decode(BitReader reader);
 
     #region Factory
     /// <summary>
@@ -140,7 +140,7 @@ namespace Routing {
   /// </summary>
   internal class RawRemainderNode : ValueNode
   {
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       // Used whenever a coded value falls outside its rule, so the cleartext runs to a terminator
       // rather than to a fixed width.
@@ -156,7 +156,7 @@ namespace Routing {
     private RangeNode wholePart = new RangeNode(0, 360);
     private RangeNode fractionPart = new RangeNode(0, 9);
 
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       // A leading zero bit means the coordinate is absent; no further bits are read.
       if (!reader.ReadBit())
@@ -164,13 +164,13 @@ namespace Routing {
         return new byte[0];
       }
       List<byte> bytes = new List<byte>();
-      bytes.AddRange(wholePart.Generate(reader));
+      bytes.AddRange(wholePart.Decode(reader));
       // The fraction is optional and has a single digit range, so at most one digit follows the
       // point.
       if (reader.ReadBit())
       {
         bytes.Add((byte)'.');
-        bytes.AddRange(fractionPart.Generate(reader));
+        bytes.AddRange(fractionPart.Decode(reader));
       }
       return bytes.ToArray();
     }
@@ -199,7 +199,7 @@ namespace Routing {
       bitCount = (int) Math.Ceiling(Math.Log(limit - minimum + 1, 2));
     }
 
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       if (!reader.ReadBit())
       {
@@ -211,7 +211,7 @@ namespace Routing {
 
       if (value == rawMarker)
       {
-        return new RawRemainderNode().Generate(reader);
+        return new RawRemainderNode().Decode(reader);
       }
       return Encoding.UTF8.GetBytes(value.ToString());
     }
@@ -223,7 +223,7 @@ namespace Routing {
     private static int[] weights = { 100, 100, 8, 7, 7, 7, 7, 7, 7, 7, 7, 3, 1, 20, 1 };
     private static HuffmanTree<char> decoder = new HuffmanTree<char>(symbols, weights);
 
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       StringBuilder sb = new StringBuilder();
       char c;
@@ -242,7 +242,7 @@ namespace Routing {
         return Encoding.UTF8.GetBytes(sb.ToString());
       }
       // Characters decoded before the switch are dropped; only the cleartext is returned.
-      return new RawRemainderNode().Generate(reader);
+      return new RawRemainderNode().Decode(reader);
     }
   }
 
@@ -253,7 +253,7 @@ namespace Routing {
     /// </summary>
     private static HuffmanTree<char> decoder = new HuffmanTree<char>(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', ',', '/', (char)0, (char)1 }, new int[] { 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 3, 1, 3, 1 });
 
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       var sb = new StringBuilder();
       char c;
@@ -297,12 +297,12 @@ namespace Routing {
       decoder = new HuffmanTree<string>(symbols, codes);
     }
 
-    internal override byte[] Generate(BitReader reader)
+    internal override byte[] Decode(BitReader reader)
     {
       var sym = decoder.Decode(reader);
       if (sym == ResourceStrings.GetString(368664))
       {
-        return new RawRemainderNode().Generate(reader);
+        return new RawRemainderNode().Decode(reader);
       }
       else
       {
