@@ -10,8 +10,8 @@ namespace Routing {
 
         public abstract double Inverse ( double y );
 
-        public abstract void Evaluate ( out double lat, out double lon, DisplayMode mode, Angle5 first,
-                                        Angle5 second, int zone );
+        public abstract void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+                                        Angle5 second, int level );
 
         public abstract bool IsDefined { get; }
 
@@ -90,10 +90,10 @@ namespace Routing {
                 return GeoProjection.IsometricLatitude ( lat );
             }
 
-            public override void Evaluate ( out double lat, out double lon, DisplayMode mode, Angle5 first,
-                                            Angle5 second, int zone ) {
-                lon = Interpolate ( mode, first, second, zone );
-                lat = lon;
+            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+                                            Angle5 second, int level ) {
+                verticalFactor = Interpolate ( mode, first, second, level );
+                horizontalFactor = verticalFactor;
             }
 
             /// <summary>
@@ -131,11 +131,11 @@ namespace Routing {
                 return MathExtensions.ScaleUp ( negative ? -y : y );
             }
 
-            public override void Evaluate ( out double lat, out double lon, DisplayMode mode, Angle5 first,
-                                            Angle5 second, int zone ) {
+            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+                                            Angle5 second, int level ) {
                 // Both outputs receive the same interpolated value.
-                lon = Interpolate ( mode, first, second, zone );
-                lat = lon;
+                verticalFactor = Interpolate ( mode, first, second, level );
+                horizontalFactor = verticalFactor;
             }
         }
 
@@ -150,11 +150,11 @@ namespace Routing {
                 return lat;
             }
 
-            public override void Evaluate ( out double lat, out double lon, DisplayMode mode, Angle5 first,
-                                            Angle5 second, int zone ) {
-                // The identity projection fixes lat to a constant and interpolates only lon.
-                lat = Constants.GetDouble ( 12328 );
-                lon = Interpolate ( mode, first, second, zone );
+            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+                                            Angle5 second, int level ) {
+                // The identity projection fixes horizontalFactor to a constant and interpolates only verticalFactor.
+                horizontalFactor = Constants.GetDouble ( 12328 );
+                verticalFactor = Interpolate ( mode, first, second, level );
             }
         }
 
