@@ -251,7 +251,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
 		{
 		}
 
-		public virtual void ApplyMovement(ControlPointMovementScheme controlPointMovementMode, double compressionRatio, double movementRatio)
+		public virtual void ApplyMovement(ControlPointMovementScheme movementScheme, double perturbationScaling, double temperature)
 		{
 		}
 

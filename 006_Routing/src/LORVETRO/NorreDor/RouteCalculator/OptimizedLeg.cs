@@ -263,7 +263,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
         /// <summary>
         /// Adjusts the position of the control points; applies to optimizer perturbation.
         /// </summary>
-        public override void ApplyMovement(ControlPointMovementScheme movementScheme, double perturbationScaling, double gearPrevalent) {
+        public override void ApplyMovement(ControlPointMovementScheme movementScheme, double perturbationScaling, double temperature) {
             // bWorstCase is never set, so the retry loop is driven by bBestCase alone.
             bool bBestCase = false;
             bool bWorstCase = false;
@@ -302,7 +302,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                             case ControlPointMovementScheme.MoveAlongOnly:
                                 // Along-leg shift lies in half the range of the across shift: the
                                 // factor spans -0.5 to 0.5.
-                                dNewU = dNewU + perturbationScaling*gearPrevalent*(0.5 - 1*_rnd.NextDouble());
+                                dNewU = dNewU + perturbationScaling*temperature*(0.5 - 1*_rnd.NextDouble());
                                 // Fractions stay within 0.01 and 0.99 so no control point lands on
                                 // a waypoint.
                                 dNewU = Math.Max(dNewU, 0.01);
@@ -327,7 +327,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                             case ControlPointMovementScheme.MoveAcrossOnly:
                                 // Offset factor spans -1 to 1, clamped to the corridor edges -1
                                 // and 1.
-                                dNewV = dNewV + perturbationScaling*gearPrevalent*(1 - 2*_rnd.NextDouble());
+                                dNewV = dNewV + perturbationScaling*temperature*(1 - 2*_rnd.NextDouble());
                                 dNewV = Math.Max(dNewV, -1);
                                 dNewV = Math.Min(dNewV, 1);
 
@@ -335,8 +335,8 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                                 break;
 
                             case ControlPointMovementScheme.MoveAlongAndAcross:
-                                dNewU = dNewU + perturbationScaling*gearPrevalent*(0.5 - 1*_rnd.NextDouble());
-                                dNewV = dNewV + perturbationScaling*gearPrevalent*(1 - 2*_rnd.NextDouble());
+                                dNewU = dNewU + perturbationScaling*temperature*(0.5 - 1*_rnd.NextDouble());
+                                dNewV = dNewV + perturbationScaling*temperature*(1 - 2*_rnd.NextDouble());
 
                                 dNewU = Math.Max(dNewU, 0.01);
                                 dNewU = Math.Min(dNewU, 0.99);
