@@ -278,10 +278,10 @@ namespace Routing
             GeoCoordinate a,
             GeoCoordinate b
         ) {
-            return ComputeIntersection(a, b);
+            return ComputeMidpoint(a, b);
         }
 
-        public static GeoCoordinate ComputeIntersection(
+        public static GeoCoordinate ComputeMidpoint(
             GeoCoordinate a,
             GeoCoordinate b
         ) {
