@@ -632,7 +632,7 @@ namespace Routing
             return GeoCoordinate.FromVector(xm, ym, zm);
         }
 
-        internal override GeoCoordinate Step(GeoCoordinate from, GeoCoordinate to)
+        internal override GeoCoordinate MidpointOf(GeoCoordinate from, GeoCoordinate to)
         {
             return Midpoint(from, to);
         }

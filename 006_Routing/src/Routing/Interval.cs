@@ -41,7 +41,7 @@ namespace Routing
 
         public abstract GeoCoordinate Advance(GeoCoordinate origin, Angle2 bearing, Length3 distance);
 
-        internal abstract GeoCoordinate Step(GeoCoordinate from, GeoCoordinate to);
+        internal abstract GeoCoordinate MidpointOf(GeoCoordinate from, GeoCoordinate to);
 
         public abstract Interval Span(GeoCoordinate from, GeoCoordinate to);
 
@@ -153,14 +153,14 @@ namespace Routing
         }
 
         /// <summary>
-        /// Mid is computed with Step between Start and End and cached. The left and right children
+        /// Mid is computed with MidpointOf between Start and End and cached. The left and right children
         /// split the leg at this point.
         /// </summary>
         public GeoCoordinate Mid()
         {
             if (!midCache.IsValid)
             {
-                return midCache = Step(Start, End);
+                return midCache = MidpointOf(Start, End);
             }
 
             return midCache;
@@ -849,10 +849,10 @@ namespace Routing
                             Interval tail = other.Span(split, other.End);
                             before = head.Encloses(this, otherDepth + offset, depth) ? head.FindIntersections(this, tolerance, otherDepth + offset, depth, (swapped ? 1 : 0) == Constants.GetInt(3922)) : new List<GeoCoordinate>();
                             after = tail.Encloses(this, otherDepth + offset, depth) ? tail.FindIntersections(this, tolerance, otherDepth + offset, depth, (swapped ? 1 : 0) == Constants.GetInt(3926)) : new List<GeoCoordinate>();
-                            // After the first pass the split moves to the point Step gives between
+                            // After the first pass the split moves to the point MidpointOf gives between
                             // Start and the current split, and offset changes for the later
                             // passes. This loop has no separate guard against running without end.
-                            split = other.Step(other.Start, split);
+                            split = other.MidpointOf(other.Start, split);
                             offset = Constants.GetInt(3930);
                         }
                         while ((before.Count + after.Count) % Constants.GetInt(3934) == 0);
@@ -878,7 +878,7 @@ namespace Routing
                             Interval tail = Span(split, End);
                             before = head.Encloses(other, depth + offset, otherDepth) ? head.FindIntersections(other, tolerance, depth + offset, otherDepth, swapped) : new List<GeoCoordinate>();
                             after = tail.Encloses(other, depth + offset, otherDepth) ? tail.FindIntersections(other, tolerance, depth + offset, otherDepth, swapped) : new List<GeoCoordinate>();
-                            split = Step(Start, split);
+                            split = MidpointOf(Start, split);
                             offset = Constants.GetInt(3958);
                         }
                         while ((before.Count + after.Count) % Constants.GetInt(3962) == 0);

@@ -706,7 +706,7 @@ namespace Routing
 
             // The midpoint comes from the interval source along the true path, not from the
             // projected chord. The distance between the two is what measures the curvature.
-            var midpoint = clipper.Range.Step(from.Context, to.Context);
+            var midpoint = clipper.Range.MidpointOf(from.Context, to.Context);
             var middle = new ClipResultFromSource(midpoint, projection.Project(midpoint), this);
             // A seam-crossing piece is split blindly at the midpoint until the halves no longer
             // cross. At low depth, a longitude gap that is nearly zero or nearly a full circle is

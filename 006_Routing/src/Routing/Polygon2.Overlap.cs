@@ -95,7 +95,7 @@ namespace Routing
             {
                 // Both the step and its midpoint are classified, because a step whose end lies on
                 // the boundary can still run inside or outside, and the midpoint settles which.
-                var step = interval.Step(vertices[i - Constants.GetInt(1974)], vertices[i]);
+                var step = interval.MidpointOf(vertices[i - Constants.GetInt(1974)], vertices[i]);
                 var location = Classify(step);
                 if (ValidateLocation(location))
                 {

@@ -274,7 +274,7 @@ namespace Routing
             return ComputeDestination(a, b, c, Constants.GetInt(6578) != 0);
         }
 
-        internal override GeoCoordinate Step(
+        internal override GeoCoordinate MidpointOf(
             GeoCoordinate a,
             GeoCoordinate b
         ) {

@@ -498,7 +498,7 @@ namespace Routing
       }
       // The middle point comes from the path's own interpolation, so it can stray from the chord
       // midpoint when the path is curved on screen.
-      ClipResult middle = new ClipResult(clipper.Range.Step(start.Context, end.Context), this);
+      ClipResult middle = new ClipResult(clipper.Range.MidpointOf(start.Context, end.Context), this);
       if (crosses)
       {
         if (depth < Constants.GetInt(8196))
