@@ -10,7 +10,7 @@ namespace Routing {
 
         public abstract double Inverse ( double y );
 
-        public abstract void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+        public abstract void ComputeScaleFactors ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
                                         Angle5 second, int level );
 
         public abstract bool IsDefined { get; }
@@ -90,7 +90,7 @@ namespace Routing {
                 return GeoProjection.IsometricLatitude ( lat );
             }
 
-            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+            public override void ComputeScaleFactors ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
                                             Angle5 second, int level ) {
                 verticalFactor = Interpolate ( mode, first, second, level );
                 horizontalFactor = verticalFactor;
@@ -131,7 +131,7 @@ namespace Routing {
                 return MathExtensions.ScaleUp ( negative ? -y : y );
             }
 
-            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+            public override void ComputeScaleFactors ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
                                             Angle5 second, int level ) {
                 // Both outputs receive the same interpolated value.
                 verticalFactor = Interpolate ( mode, first, second, level );
@@ -150,7 +150,7 @@ namespace Routing {
                 return lat;
             }
 
-            public override void Evaluate ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
+            public override void ComputeScaleFactors ( out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 first,
                                             Angle5 second, int level ) {
                 // The identity projection fixes horizontalFactor to a constant and interpolates only verticalFactor.
                 horizontalFactor = Constants.GetDouble ( 12328 );

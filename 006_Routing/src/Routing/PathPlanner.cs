@@ -1363,9 +1363,9 @@ namespace Routing
             return (int)longitude;
         }
 
-        private void Evaluate(out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 latitude, Angle5 margin, int level)
+        private void ComputeScaleFactors(out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 latitude, Angle5 margin, int level)
         {
-            projection.Evaluate(out horizontalFactor, out verticalFactor, mode, latitude, margin, level);
+            projection.ComputeScaleFactors(out horizontalFactor, out verticalFactor, mode, latitude, margin, level);
         }
 
         /// <summary>
@@ -1615,14 +1615,14 @@ namespace Routing
             double latitude = center.Latitude;
             // A first evaluation at the unclamped latitude gives the pixel span used for the clamp
             // margins. The scale is then evaluated again at the clamped latitude.
-            Evaluate(out var factorX, out var factorY, displayMode, Angle5.FromRadians(latitude), Angle5.Zero, zoom);
+            ComputeScaleFactors(out var factorX, out var factorY, displayMode, Angle5.FromRadians(latitude), Angle5.Zero, zoom);
             double spanX = unitsX / factorX;
             double spanY = unitsY / factorY;
             var latitudeMargin = Angle5.FromRadians(spanX * halfSize);
             var longitudeMargin = Angle5.FromRadians(spanY * halfSize);
             var clampedLatitude = ClampLatitude(Angle5.FromRadians(latitude), latitudeMargin, chartLimits);
             var clampedLongitude = ClampLongitude(Angle5.FromRadians(center.Longitude), longitudeMargin, chartLimits);
-            Evaluate(out scaleX, out scaleY, displayMode, clampedLatitude, latitudeMargin, zoom);
+            ComputeScaleFactors(out scaleX, out scaleY, displayMode, clampedLatitude, latitudeMargin, zoom);
             // The center is overwritten with the clamped value. Repeated calls therefore settle,
             // and any center that was set goes through this clamp.
             center = new HexCoordinate(clampedLatitude.ValueIn((Phase2)Constants.GetInt(10596)), clampedLongitude.ValueIn((Phase2)Constants.GetInt(10600)), (Phase2)Constants.GetInt(10604));
@@ -1688,7 +1688,7 @@ namespace Routing
             var height = new Length3(Constants.GetDouble(10708) * verticalScale, (Length3.LengthUnit)Constants.GetInt(10716));
             GeoCoordinate geoCenter = center.ToGeoPoint();
             Angle5 latitudeAngle = geoCenter.Latitude;
-            Evaluate(out double factor, out _, displayMode, latitudeAngle, Angle5.Zero, Constants.GetInt(10720));
+            ComputeScaleFactors(out double factor, out _, displayMode, latitudeAngle, Angle5.Zero, Constants.GetInt(10720));
             // The zoom is rounded to the nearest integer, so later Refresh calls can scale the
             // view slightly differently from this exact fit.
             zoom = Convert.ToInt32(height / baseResolution * factor);

@@ -977,9 +977,9 @@ namespace Routing
       return ((Constants.GetDouble(8600) - factor) * d - Constants.GetDouble(8608) + factor * Constants.GetDouble(8616)) / Constants.GetDouble(8624);
     }
 
-    private void Evaluate(out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 latitude, Angle5 margin, int level)
+    private void ComputeScaleFactors(out double horizontalFactor, out double verticalFactor, DisplayMode mode, Angle5 latitude, Angle5 margin, int level)
     {
-      _projection.Evaluate(out horizontalFactor, out verticalFactor, mode, latitude, margin, level);
+      _projection.ComputeScaleFactors(out horizontalFactor, out verticalFactor, mode, latitude, margin, level);
     }
 
     /// <summary>
@@ -1181,12 +1181,12 @@ namespace Routing
       double pixelSize = resolution.GetValueIn((Length3.LengthUnit)Constants.GetInt(9012)) / Constants.GetDouble(9016);
       double centerLatitude = _center.Latitude;
       double horizontalFactor, verticalFactor;
-      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, Angle5.FromRadians(centerLatitude), Angle5.Zero, _zoomLevel);
+      ComputeScaleFactors(out horizontalFactor, out verticalFactor, _displayMode, Angle5.FromRadians(centerLatitude), Angle5.Zero, _zoomLevel);
       var latitudeMargin = Angle5.FromRadians(pixelSize / horizontalFactor * halfExtent);
       var longitudeMargin = Angle5.FromRadians(pixelSize / verticalFactor * halfExtent);
       var latitude = ClampLatitude(Angle5.FromRadians(centerLatitude), latitudeMargin, _limits);
       var longitude = ClampLongitude(Angle5.FromRadians(_center.Longitude), longitudeMargin, _limits);
-      Evaluate(out _scaleX, out _scaleY, _displayMode, latitude, latitudeMargin, _zoomLevel);
+      ComputeScaleFactors(out _scaleX, out _scaleY, _displayMode, latitude, latitudeMargin, _zoomLevel);
       _center = new HexCoordinate(latitude.ValueIn((Phase2)Constants.GetInt(9024)), longitude.ValueIn((Phase2)Constants.GetInt(9028)), (Phase2)Constants.GetInt(9032));
       _centerY = Forward(latitude.ValueIn((Phase2)Constants.GetInt(9036)));
       _direction = new FloatVector((float)cosine * Constants.GetFloat(9040), -(float)sine * Constants.GetFloat(9044));
@@ -1264,7 +1264,7 @@ namespace Routing
       var extent = new Length3(Constants.GetDouble(9184) * verticalScale, (Length3.LengthUnit)Constants.GetInt(9192));
       var latitude = _center.ToGeoPoint().Latitude;
       double horizontalFactor, verticalFactor;
-      Evaluate(out horizontalFactor, out verticalFactor, _displayMode, latitude, Angle5.Zero, Constants.GetInt(9196));
+      ComputeScaleFactors(out horizontalFactor, out verticalFactor, _displayMode, latitude, Angle5.Zero, Constants.GetInt(9196));
       // The zoom level is rounded to the nearest integer, so the fit is only as close as a whole
       // zoom step allows.
       _zoomLevel = Convert.ToInt32(extent / _baseResolution * horizontalFactor);
