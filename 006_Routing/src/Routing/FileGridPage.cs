@@ -22,8 +22,8 @@ namespace Routing
 		public FileGridPage()
 		{
 			Resources = ResourceLoader.GetSharedResources();
-			GeneralExtensions.SetPanningMode(FileGrid, System.Windows.Controls.PanningMode.Both);
 			InitializeComponent();
+			GeneralExtensions.SetPanningMode(FileGrid, System.Windows.Controls.PanningMode.Both);
 		}
 
 		private void RadGridView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
