@@ -28,7 +28,7 @@ namespace Routing
             {
                 config.Report(ResourceStrings.GetString(351530), firstFileName);
             }
-            if (accessData.ExchangePurpose == ProductUpdateNumber)
+            if (accessData.ExchangePurpose != ProductUpdateNumber)
             {
                 throw new Exception(ResourceStrings.GetString(351549) + accessData.ExchangePurpose + ResourceStrings.GetString(14363) + ProductUpdateNumber);
             }
