@@ -316,6 +316,48 @@ namespace Routing.Tests
             Assert.False(builder.cells.Single(c => c.CellName == "GB100002").IsDiscoverable);
         }
 
+        private sealed class CancelAfterFirstEdition : IProgress<ProgressReport>
+        {
+            private readonly CancellationTokenSource cancel;
+            public CancelAfterFirstEdition(CancellationTokenSource cancel) { this.cancel = cancel; }
+            public void Report(ProgressReport report) { if (report.State == ProgressReport.ProgressState.Reading && report.NumberDone == 1) cancel.Cancel(); }
+        }
+
+        // An export cancelled while its cells are copied removes the partial exchange set.
+        [Fact]
+        public async Task CancelledExportRemovesItsPartialOutput()
+        {
+            string folder = NewFolder();
+            NewFile(folder, "GB100001.000");
+            NewFile(folder, "GB100002.000");
+            string output = System.IO.Path.Combine(folder, "out");
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), CatalogueCell("GB100001", "P1001"), CatalogueCell("GB100002", "P1001"));
+            var cancel = new CancellationTokenSource();
+            var builder = new ExchangeSetBuilder(catalog.GetPrimaryPublication(), null, output, ResponseMode.Tabulated, new CancelAfterFirstEdition(cancel), cancel.Token, new LogWriter(NewFolder()));
+            foreach (string name in new[] { "GB100001", "GB100002" })
+                Assert.True(builder.AddEditionFromPath(new CellInfo(folder, name + ".000") { EditionNumber = 1, UpdateNumber = 0, CellFileExtension = ".000" }));
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => builder.BuildAsync());
+            Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(output, "ENC_ROOT")));
+        }
+
+        // The data protection file's first line gives the provider, date, week, base flag and
+        // media numbers of the exchange sets beside it.
+        [Fact]
+        public void DataProtectionFileGivesTheMediaSet()
+        {
+            string folder = NewFolder();
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(folder, "DATAPROTECTION.INFORMATION"), new[] { "BU 20240215 W07 Base C1D2", "" });
+
+            var info = new ExchangeSetInfo2(folder);
+
+            Assert.Equal(ProductGuids.FourthTypeId, info.Provider);
+            Assert.Equal((7, 2024), (info.WeekNumber.Week, info.WeekNumber.Year));
+            Assert.True(info.IsBase);
+            Assert.Equal((1, 2), (info.CurrentMediaSet, info.NumberOfMediaSets));
+            Assert.Empty(info.ExchangeSets);
+        }
+
         // A local chart server on 127.0.0.1: every request is answered with the given package and
         // its MD5 (the one the client checks), whatever path and method the hidden strings name.
         static System.Net.HttpListener ServePackage(byte[] package, byte[] md5, out string address, int[] requests = null)

@@ -60,7 +60,7 @@ namespace Routing {
                     if (!outputDirectoryCreated) {
                         // Tabulated mode clears any previous exchange set first and refuses to go
                         // on if any part of it could not be removed.
-                        if (mode == ResponseMode.Tabulated && !DeleteExistingExchangeSet (destinationDirectory)) {
+                        if (mode == ResponseMode.Tabulated && !DeleteExistingExchangeSet (destinationDirectory , cancellationToken)) {
                             throw new Zalvedor.Ucsx.ExchangeSet.ExchangeSetCreationException ("Cannot have duplicate update cells in PRIVATE distribution. (WEEK NOT SET)");
                         }
                         // This runs after the Tabulated cleanup, so there a cleared folder passes.
@@ -262,7 +262,7 @@ namespace Routing {
                 ReportProgress (ProgressReport.ProgressState.Complete , done , 0);
             } catch (OperationCanceledException) {
                 ReportProgress (ProgressReport.ProgressState.Verifying);
-                var cleaned = DeleteExistingExchangeSet (destinationDirectory);
+                var cleaned = DeleteExistingExchangeSet (destinationDirectory , CancellationToken.None);
                 DisposeInstalledPackages ();
                 throw;
             }
@@ -311,24 +311,24 @@ namespace Routing {
             }
         }
 
-        bool DeleteExistingExchangeSet (string path) {
-            cancellationToken.ThrowIfCancellationRequested ();
+        bool DeleteExistingExchangeSet (string path , CancellationToken token) {
+            token.ThrowIfCancellationRequested ();
             ReportProgress (ProgressReport.ProgressState.Finalizing);
             var success = true;
             // The catalogue goes first. The chain short-circuits, so after the first failure
             // nothing further is deleted and false is returned.
             success = success && DeleteFile (Path.Combine (path , "ENC_ROOT" , "CATALOG.031"));
-            success = success && DeleteDirectory (Path.Combine (path , "DOCUMENTS"));
+            success = success && DeleteDirectory (Path.Combine (path , "DOCUMENTS") , token);
 
             success = success && DeleteFile (Path.Combine (path , "ReadMe.htm"));
             success = success && DeleteFile (Path.Combine (path , "S57ENC.TXT"));
-            success = success && DeleteDirectory (Path.Combine (path , "ENC_ROOT"));
-            success = success && DeleteDirectory (Path.Combine (path , "Supplements"));
+            success = success && DeleteDirectory (Path.Combine (path , "ENC_ROOT") , token);
+            success = success && DeleteDirectory (Path.Combine (path , "Supplements") , token);
 
             return success;
         }
 
-        bool DeleteDirectory (string path) {
+        bool DeleteDirectory (string path , CancellationToken token) {
             if (!Directory.Exists (path)) {
                 return true;
             }
@@ -339,7 +339,7 @@ namespace Routing {
                     var directory = new DirectoryInfo (pending.Pop ());
                     if (directory.Exists) {
                         foreach (FileSystemInfo entry in directory.EnumerateFileSystemInfos ("*" , SearchOption.TopDirectoryOnly)) {
-                            cancellationToken.ThrowIfCancellationRequested ();
+                            token.ThrowIfCancellationRequested ();
                             switch (entry) {
                                 case DirectoryInfo _:
                                     pending.Push (entry.FullName);

@@ -212,13 +212,13 @@ namespace Routing
 
                     Date = DateTime.ParseExact(dateString, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
 
-                    // This matches "W" plus two digits, for example "W07".
+                    // This matches "W" plus two digits, for example "W07", a week of the line's year.
                     var weekNumberString = new Regex("[W][0-9][0-9]").Match(firstLine);
-                    WeekNumber = YearWeek.Parse(weekNumberString.Value);
+                    WeekNumber = new YearWeek(int.Parse(weekNumberString.Value.Substring(1)), Date.Year);
 
                     string mediaSetString = new Regex("[C][1-9][D][1-9]").Match(firstLine).Value;
-                    CurrentMediaSet = int.Parse(mediaSetString.Substring(1, 2));
-                    NumberOfMediaSets = int.Parse(mediaSetString.Substring(4, 2));
+                    CurrentMediaSet = int.Parse(mediaSetString.Substring(1, 1));
+                    NumberOfMediaSets = int.Parse(mediaSetString.Substring(3, 1));
 
                     // The second line is read and not used, so the loop starts at the set entries.
                     string secondLine = r.ReadLine();
