@@ -229,7 +229,7 @@ namespace Routing
                 return;
             }
 
-            if (this.knowledge.ChartReconciliation.HasNoLocalOutline())
+            if (this.knowledge.ChartReconciliation.IsPrimaryMissingOrLocalOutline())
             {
                 initiateUpdateCheckResult();
                 return;

@@ -151,7 +151,7 @@ namespace Routing
         /// Returns true when no primary publication exists, and otherwise returns the primary's
         /// IsLocalOutline value.
         /// </summary>
-        internal bool HasNoLocalOutline()
+        internal bool IsPrimaryMissingOrLocalOutline()
         {
             Catalog primary = GetPrimaryPublication();
             if (primary == null)

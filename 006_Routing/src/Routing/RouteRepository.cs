@@ -15,23 +15,23 @@ namespace Routing
       get { return this.Router.DistanceTables; }
     }
 
-    public async Task<Route5> BuildRequestAsync(string startPoint, string endPoint, IEnumerable<Harbour> managementPoints, bool mustCallAtStart, int millisecondsTimeout)
+    public async Task<Route5> BuildRequestAsync(string startPoint, string endPoint, IEnumerable<Harbour> managementPoints, bool mustCallAtStart, int routeId)
     {
       // Planning blocks, so it runs on a pool thread; errors reach the caller through the awaited
       // task.
       return await Task.Run(() =>
       {
         RoutePlanner planner = this.Router.BuildRoute(startPoint, endPoint, managementPoints, mustCallAtStart);
-        return this.BuildRequest(planner, managementPoints, millisecondsTimeout, mustCallAtStart);
+        return this.BuildRequest(planner, managementPoints, routeId, mustCallAtStart);
       });
     }
 
-    public async Task<Route5> BuildRequestAsync(double fromLatitude, double fromLong, string endPoint, IEnumerable<Harbour> managementPoints, bool mustCallAtStart, int millisecondsTimeout)
+    public async Task<Route5> BuildRequestAsync(double fromLatitude, double fromLong, string endPoint, IEnumerable<Harbour> managementPoints, bool mustCallAtStart, int routeId)
     {
       return await Task.Run(() =>
       {
         RoutePlanner planner = this.Router.BuildRoute(fromLatitude, fromLong, endPoint, managementPoints, mustCallAtStart);
-        Route5 voyagePlan = this.BuildRequest(planner, managementPoints, millisecondsTimeout, mustCallAtStart);
+        Route5 voyagePlan = this.BuildRequest(planner, managementPoints, routeId, mustCallAtStart);
         // The first waypoint is tagged so the start can be told apart from a port start; First
         // throws if the plan has no waypoints.
         voyagePlan.Waypoints.First().SetProperty(ResourceStrings.GetString(456892), ResourceStrings.GetString(43001));
@@ -39,7 +39,7 @@ namespace Routing
       });
     }
 
-    private Route5 BuildRequest(RoutePlanner planner, IEnumerable<Harbour> managementPoints, int millisecondsTimeout, bool mustCallAtStart)
+    private Route5 BuildRequest(RoutePlanner planner, IEnumerable<Harbour> managementPoints, int routeId, bool mustCallAtStart)
     {
       try
       {
@@ -47,8 +47,8 @@ namespace Routing
         var routingPoints = GetAllRoutingPoints(optRoute);
 
         var voyagePlan = GetVoyagePlan(optRoute);
-        // The caller's timeout value becomes the plan Id.
-        voyagePlan.Id = millisecondsTimeout;
+        // The plan keeps the id of the route it recalculates (0 for a new route).
+        voyagePlan.Id = routeId;
         voyagePlan.DistanceTablesDate = optRoute.DataVersionInfo.Date;
         voyagePlan.SetProperty(ResourceStrings.GetString(22279), GetRoutingpoints(routingPoints, managementPoints, mustCallAtStart).ToString());
         voyagePlan.AutoRoute = true;

@@ -224,7 +224,7 @@ namespace Routing {
 				}
 				return;
 			}
-			if(Knowledge.ChartReconciliation.HasNoLocalOutline()) {
+			if(Knowledge.ChartReconciliation.IsPrimaryMissingOrLocalOutline()) {
 				ShowNotAssociated();
 				return;
 			}
