@@ -148,5 +148,40 @@ namespace Routing.Tests
                 listener.Stop();
             }
         }
+
+        // Packed forecast values are scaled by powers of two: a negative shift multiplies.
+        [Fact]
+        public void PackedValueShiftMovesByTheGivenBits()
+        {
+            Assert.Equal(3u, RasterCodec.ShiftBits(12, 2));
+            Assert.Equal(12u, RasterCodec.ShiftBits(3, -2));
+        }
+
+        // A forecast record converted for the older edition moves a global grid from 0° to 180°
+        // west, and leaves a regional grid where it lies.
+        [Fact]
+        public void OnlyAGlobalForecastGridIsMovedToTheDateLine()
+        {
+            var shift = typeof(ImageEncoder).GetMethod("ShiftToDateLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            VolumeImage Grid(int firstLongitude, ushort increment)
+            {
+                var info = new TimeSeriesHeader(false, 11, 1, 1, 6, new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), ErrorKind.Value1);
+                var packing = default(Header);
+                packing.BitsPerValue = 12;
+                packing.Flags = new TileFlags(0);
+                var grid = new ChunkData { ColumnCount = 8, RowCount = 1, FirstLongitude = new MilliSpan(firstLongitude), LongitudeIncrement = new CompactMilliSpan(increment) };
+                var shape = new Chunk(new ChunkHeader { Length = ChunkHeader.Size + ChunkData.Length }, grid);
+                var source = new VolumeImage(info, shape, null, new Payload(packing, new byte[0]));
+                return VolumeImage.Create(source, shape, new double[,] { { 1 }, { 2 }, { 3 }, { 4 }, { 5 }, { 6 }, { 7 }, { 8 } });
+            }
+
+            var global = (VolumeImage)shift.Invoke(null, new object[] { Grid(0, 45000) });
+            Assert.Equal(-180000, global.Shape.LatLonGrid.FirstLongitude.FixedPoint);
+            Assert.Equal(5.0, global.ToGrid()[0, 0], 3);
+
+            var regional = (VolumeImage)shift.Invoke(null, new object[] { Grid(10000, 1000) });
+            Assert.Equal(10000, regional.Shape.LatLonGrid.FirstLongitude.FixedPoint);
+            Assert.Equal(1.0, regional.ToGrid()[0, 0], 3);
+        }
     }
 }

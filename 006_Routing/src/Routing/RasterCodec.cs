@@ -40,7 +40,7 @@ namespace Routing
             }
             if (shift < 0)
             {
-                return value << -(shift - 1);
+                return value << -shift;
             }
             return value;
         }
