@@ -45,7 +45,7 @@ namespace Routing
             var greatCircle = new GeodesicCurve(p0.ToGeoPoint(), p1.ToGeoPoint());
             var rhumbLine = new RhumbLine(p0.ToGeoPoint(), p1.ToGeoPoint());
             var midGap = new GeodesicCurve(greatCircle.Mid(), rhumbLine.Mid());
-            if (midGap.Separation() < tolerance)
+            if (midGap.Separation() > tolerance)
             {
                 var intermediateLoc = new HexCoordinate(greatCircle.Mid());
                 // The first half is processed before the second so points are appended in path

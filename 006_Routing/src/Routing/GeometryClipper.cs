@@ -96,6 +96,7 @@ namespace Routing
                     foreach (GeoPoint point in ClipGeometryVertices(part, window))
                         yield return point;
                 }
+                yield break;
             }
             // An edge no longer than the window gives only its start point. Its end comes from the
             // next edge or from the final yield in ClipVertices. For example, a 250 m edge with a

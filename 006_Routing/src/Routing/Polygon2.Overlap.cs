@@ -217,7 +217,7 @@ namespace Routing
                     {
                         // With the rotation found, edges are compared pairwise, with the modulo
                         // wrapping the other ring round.
-                        if (ownEdges[k].IsSameAs(otherEdges[(i + k) % count], tolerance))
+                        if (!ownEdges[k].IsSameAs(otherEdges[(i + k) % count], tolerance))
                         {
                             return Constants.GetInt(2102) != 0;
                         }

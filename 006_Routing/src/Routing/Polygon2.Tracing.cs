@@ -39,7 +39,7 @@ namespace Routing
 			// coordinate after the loop is returned.
 			for (int i = Constants.GetInt(2294); i < Constants.GetInt(2358); i += Constants.GetInt(2354))
 			{
-				if (!TryIntersectEdges(out result, leftTurn, pointA, pointB, pointC, referenceLongitude, referenceLatitude))
+				if (!TryIntersectEdges(out result, ref leftTurn, pointA, pointB, pointC, referenceLongitude, referenceLatitude))
 				{
 					return Constants.GetInt(2298) != 0;
 				}
@@ -73,7 +73,7 @@ namespace Routing
 			return Constants.GetInt(2382) != 0;
 		}
 
-		private static bool TryIntersectEdges(out GeoCoordinate result, bool leftTurn, GeoCoordinate first, GeoCoordinate second, GeoCoordinate third, double referenceLongitude, double referenceLatitude)
+		private static bool TryIntersectEdges(out GeoCoordinate result, ref bool leftTurn, GeoCoordinate first, GeoCoordinate second, GeoCoordinate third, double referenceLongitude, double referenceLatitude)
 		{
 			// Result is preset so that every early return still assigns the out parameter.
 			result = GeoCoordinate.Create2(Constants.GetDouble(2386), Constants.GetDouble(2394), (Phase2)Constants.GetInt(2402));
