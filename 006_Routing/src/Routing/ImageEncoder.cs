@@ -38,7 +38,7 @@ namespace Routing
             // 180000 thousandths of a degree is 180°, so a grid already starting at ±180° is
             // returned unchanged, and so is a regional grid, whose columns do not span 360°.
             if (Math.Abs(firstLongitude.FixedPoint) == 180000
-                || grid.ColumnCount * grid.LongitudeIncrement.FixedPoint != 360000)
+                || grid.ColumnCount * grid.LongitudeIncrement.FixedPoint < 360000)
             {
                 return image;
             }
