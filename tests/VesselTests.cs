@@ -74,6 +74,15 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void ALoggedCalculatedDistanceKeepsItsOwnStatisticApartFromMassFlow()
+        {
+            var logged = new LoggedDistance { ParameterUniqueIdentifierString = nameof(StatId.GGA_CALCULATED_DistanceOverGround) };
+            Assert.Equal(nameof(StatId.GGA_CALCULATED_DistanceOverGround), logged.ParameterUniqueIdentifierString);
+            logged.ParameterUniqueIdentifierString = nameof(StatId.F_MassFlow_31);
+            Assert.Equal(nameof(StatId.F_MassFlow_31), logged.ParameterUniqueIdentifierString);
+        }
+
+        [Fact]
         public void VesselModelFileIsCheckedAndReported()
         {
             var dir = Directory.CreateTempSubdirectory("vessel");

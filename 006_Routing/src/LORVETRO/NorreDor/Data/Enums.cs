@@ -262,10 +262,6 @@ namespace LORVETRO.NorreDor.Data
         F_MassFlow_27 = 497,
         F_MassFlow_28 = 498,
         F_MassFlow_29 = 499,
-        /// <summary>
-        /// Values 500 to 509 are also used by the calculated distance members further down.
-        /// Enum.ToString and Enum.GetName return only one name for a shared value.
-        /// </summary>
         F_MassFlow_30 = 500,
         F_MassFlow_31 = 501,
         F_MassFlow_32 = 502,
@@ -460,12 +456,12 @@ namespace LORVETRO.NorreDor.Data
 
         /// <summary>
         /// These distances are derived from position fixes rather than read from a sentence. Their
-        /// numbers fall inside the 500 block shared with mass flow.
+        /// numbers follow the mass-flow block.
         /// </summary>
-        GGA_CALCULATED_DistanceOverGround = 501,
-        GLL_CALCULATED_DistanceOverGround = 502,
-        GNS_CALCULATED_DistanceOverGround = 503,
-        RMC_CALCULATED_DistanceOverGround = 504,
+        GGA_CALCULATED_DistanceOverGround = 511,
+        GLL_CALCULATED_DistanceOverGround = 512,
+        GNS_CALCULATED_DistanceOverGround = 513,
+        RMC_CALCULATED_DistanceOverGround = 514,
 
         /// <summary>
         /// Members 521 and 522 are derived from water-speed readings in the same way.
