@@ -149,6 +149,30 @@ namespace Routing.Tests
             Assert.Contains("OPTIMIZATION", File.ReadAllText(Path.Combine(dumps, "RouteCalculatorPost.txt")));
         }
 
+        [Fact]
+        public void AControlPointWithNoMoveOutOfAnExclusionAreaKeepsItsPlace()
+        {
+            // One area covers the whole route, so every position a control point can take is
+            // rejected, under each movement scheme and under an unknown one that keeps the point.
+            var route = ThreeWaypointRoute(out _);
+            var area = new ExclusionArea("All", Routing.ResultStatus.Failed, new Polygon());
+            foreach (var (lat, lon) in new[] { (40.0, -10.0), (40.0, 30.0), (70.0, 30.0), (70.0, -10.0) })
+                area.AddPoint(Coordinate.FromDegrees(lat, lon));
+            route.Facade.ExclusionAreas = new ExclusionAreaFacade();
+            route.Facade.ExclusionAreas.AddArea(area);
+            var leg = route.Legs.OfType<OptimizedLeg>().First();
+            leg.Reset();
+            var before = leg.ControlPoints.Select(cp => (cp.Position.Latitude, cp.Position.Longitude)).ToList();
+            Assert.NotEmpty(before);
+
+            foreach (var scheme in new[] { ControlPointMovementScheme.MoveAlongOnly, ControlPointMovementScheme.MoveAcrossOnly, ControlPointMovementScheme.MoveAlongAndAcross, (ControlPointMovementScheme)3 })
+            {
+                route.OptimizerSettings.MovementScheme = scheme;
+                Assert.True(Task.Run(() => leg.ApplyMovement(scheme, 1, 1)).Wait(TimeSpan.FromSeconds(30)), scheme.ToString());
+            }
+            Assert.Equal(before, leg.ControlPoints.Select(cp => (cp.Position.Latitude, cp.Position.Longitude)));
+        }
+
         /// <summary>
         /// The folders the optimiser reads under its weather directory: the vessel settings, one
         /// forecast run and its converted weather file (so no conversion runs), whose text is

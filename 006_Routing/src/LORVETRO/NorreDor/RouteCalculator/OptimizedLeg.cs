@@ -8,6 +8,7 @@ namespace LORVETRO.NorreDor.RouteCalculator {
     [Serializable]
     internal abstract class OptimizedLeg : Leg {
         private static readonly Random _rnd = new Random();
+        private const int MaxDraws = 100;
 
         protected OptimizedLeg(GeoCalculator geoCalculator)
             : base(geoCalculator) {
@@ -291,9 +292,10 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                     Coordinate newPosition;
                     double newLatitude;
                     double newLongitude;
+                    int nDraws = 0;
                     // Draws new positions until one is off land and neither adjoining segment
-                    // crosses an exclusion area; a point with no valid move keeps the loop
-                    // running.
+                    // crosses an exclusion area; a point with no valid move in MaxDraws draws
+                    // keeps its position.
                     do {
                         // The scheme comes from the optimizer settings, not from the
                         // movementScheme argument.
@@ -449,7 +451,10 @@ namespace LORVETRO.NorreDor.RouteCalculator {
                             bBestCase = bNOTPTCrossesLand || bCrossesLand;
 
                         }
-                    } while (bBestCase || bWorstCase);
+                    } while ((bBestCase || bWorstCase) && ++nDraws < MaxDraws);
+                    if (bBestCase) {
+                        continue;
+                    }
 
                     // Only an accepted position is written back, so neighbouring checks for later
                     // points use the new position.
