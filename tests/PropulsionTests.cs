@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using LORVETRO.NorreDor.Bathymetry;
 using LORVETRO.NorreDor.Data;
 using LORVETRO.NorreDor.RouteCalculator;
 using LORVETRO.NorreDor.RootSolver;
+using LORVETRO.NorreDor.Weather;
 using Xunit;
 
 namespace Routing.Tests
@@ -80,6 +83,64 @@ namespace Routing.Tests
             Assert.True(facade.ComputeFuelRate(point.Power) > 0);
 
             Assert.Equal(7.0, facade.SolveSpeedForPower(null, 0, point.Power, double.NaN, null, calm), 2);
+        }
+
+        static PropulsionCalculatorFacade CalmFacade()
+        {
+            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
+            model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
+            var facade = new PropulsionCalculatorFacade(model, true, false, false);
+            facade.SelectPlant(ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants).ID);
+            facade.Draught = 11;
+            return facade;
+        }
+
+        [Fact]
+        public void FacadeFindsThePowerWhoseFuelSlopeIsTheTargetAndGivesEachSpeedItsOwnSlope()
+        {
+            var facade = CalmFacade();
+            var calm = new DebuggerSettings { IgnoreWindResistance = true };
+
+            // The slope at half the maximum power is sought back between the model's limits.
+            var power = 0.5 * facade.MaxPowerLimit(true);
+            var slope = facade.ComputeBracketSlope(0, power, 999.9, null, calm);
+            Assert.Equal(power, facade.FindOptimalSpeed(0, slope, 999.9, null, 1e-6, calm), power * 0.01);
+
+            // Below the maximum power the sensitivity is taken around the speed asked for.
+            Assert.NotEqual(facade.ComputeSensitivity(0, 6.0, 999.9, null, calm), facade.ComputeSensitivity(0, 7.0, 999.9, null, calm), 6);
+        }
+
+        [Fact]
+        public void PowerCalculatorCapsTheFuelFlowAtTheFlowAtMaximumPower()
+        {
+            var facade = CalmFacade();
+            var calculator = new PowerCalculator(new Facade { PropulsionCalculator = facade, BathymetryData = new BathymetryDataFacade(false), WeatherData = new WeatherDataFacade(false) })
+            {
+                Settings = new DebuggerSettings { IgnoreShallowWaterResistance = true },
+                Draft = 11
+            };
+            var at = Coordinate.FromDegrees(55, 5);
+            var time = new DateTime(2026, 3, 1, 6, 0, 0, DateTimeKind.Utc);
+
+            Assert.Equal(calculator.CalculatePower(time, at, 6.0, 0).FuelFlow.Value, calculator.GetPowerOrLimit(time, at, 6.0, 0), 9);
+            Assert.Equal(facade.ActivePerformanceModel.TotalFuelRate, calculator.GetPowerOrLimit(time, at, 12.0, 0), 9);
+        }
+
+        [Fact]
+        public void CachedRelativeRotativeEfficiencyFollowsTheTrim()
+        {
+            // Model tests give the efficiency 0.9 on an even keel and 1.1 at a trim of 2 m.
+            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
+            model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
+            var pm = ShipPerformanceBuilder.Build(model, ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants), true, false, false);
+            pm.MT.Points = new List<PropulsionCoefficients>();
+            foreach (var trim in new[] { 0.0, 2.0 })
+                foreach (var speed in new[] { 2.0, 10.0 })
+                    pm.MT.Points.Add(new PropulsionCoefficients { T = 11, TRIM = trim, V = speed, RSW = 1e5 * speed * speed, ETAR = trim == 0 ? 0.9 : 1.1 });
+            pm.MT.BuildIndex(pm.Hull);
+
+            Assert.Equal(0.9, pm.ComputeEfficiency(11, 0, 5, 0.8, 0.6, true), 6);
+            Assert.Equal(1.1, pm.ComputeEfficiency(11, 2, 5, 0.8, 0.6, true), 6);
         }
 
         static DirectionalResponse Heading(double dir) => new DirectionalResponse

@@ -204,9 +204,7 @@ namespace Routing
                         pm.CalculateOperatingPoint(draft, Trim, 1.0, dblLoad, null, 15.0, 15.0, 1.0, 0.0, 0, null, 0.0, 0.0, null, 0.0, 0, dblWD, 0.0, 0.0, out _, out _, out dblVarione);
                     }
 
-                    // MaxFuelFlow is filled from pm.MaximumRPM, so GetPowerOrLimit caps the fuel
-                    // flow against that value.
-                    return new OperatingPoint(null, dblVarione.TotalPower, dblVarione.AverageRPM, dblVarione.TotalFuelFlow){ MaxPower = pm.TotalMcr, MaxFuelFlow = pm.MaxRpm};
+                    return new OperatingPoint(null, dblVarione.TotalPower, dblVarione.AverageRPM, dblVarione.TotalFuelFlow){ MaxPower = pm.TotalMcr, MaxFuelFlow = pm.TotalFuelRate};
                 case SeaSeverity.Option2:
                     // Option2 has no power or RPM. Its flow is distance over load from the
                     // changeover data, and NaN when the load is not positive or the schedule is

@@ -521,6 +521,7 @@ namespace Routing
         internal class CachedResult
         {
             private double draught;
+            private double trim;
             private double advanceCoefficient;
             private bool mtCorrection;
             private double speedStep;
@@ -535,6 +536,7 @@ namespace Routing
             private int pdrCount = 100;
 
             public double Draught { get { return draught; } set { draught = value; } }
+            public double Trim { get { return trim; } set { trim = value; } }
             public double AdvanceCoefficient { get { return advanceCoefficient; } set { advanceCoefficient = value; } }
             public bool MTCorr { get { return mtCorrection; } set { mtCorrection = value; } }
             public double SpeedStep { get { return speedStep; } set { speedStep = value; } }

@@ -226,10 +226,11 @@ namespace Routing
 
         private double InterpolateEfficiency(double T, double Trim, double U, double pdr, double bladeAreaRatio, bool MTCorr)
         {
-            // One table is kept per blade-area ratio. Only draught and MTCorr are compared, so a
-            // table built at another trim is reused.
+            // One table is kept per blade-area ratio and rebuilt when draught, trim or MTCorr
+            // change.
             if (!bladeAreaRatioCache.ContainsKey(bladeAreaRatio)
                 || Math.Abs(T - bladeAreaRatioCache[bladeAreaRatio].Draught) > 0.001
+                || Math.Abs(Trim - bladeAreaRatioCache[bladeAreaRatio].Trim) > 0.001
                 || MTCorr != bladeAreaRatioCache[bladeAreaRatio].MTCorr)
             {
                 InitializeCacheConsumptionRatio(T, Trim, bladeAreaRatio, MTCorr);
@@ -273,6 +274,7 @@ namespace Routing
 
             var cache = bladeAreaRatioCache[bladeAreaRatio];
             cache.Draught = T;
+            cache.Trim = Trim;
             cache.MTCorr = MTCorr;
 
             double maxSpeed = SolveSpeedFromPower(T, Trim, 10, TotalMcr, null, 25, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 10000, 0, 0, null);

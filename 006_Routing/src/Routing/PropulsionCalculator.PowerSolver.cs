@@ -28,6 +28,9 @@ namespace Routing
             double savedWaveHeight = SolverWaveHeight;
             int savedWaveDirection = SolverWaveDirection;
             double? savedWavePeriod = SolverWavePeriod;
+            double savedSwellHeight = SolverSwellHeight;
+            int savedSwellDirection = SolverSwellDirection;
+            double? savedSwellPeriod = SolverSwellPeriod;
             double savedRelativeWindSpeed = SolverRelativeWindSpeed;
             double savedRelativeWindDirection = SolverRelativeWindDirection;
             double? savedTrueWindSpeed = SolverTrueWindSpeed;
@@ -104,6 +107,9 @@ namespace Routing
             SolverWaveHeight = savedWaveHeight;
             SolverWaveDirection = savedWaveDirection;
             SolverWavePeriod = savedWavePeriod;
+            SolverSwellHeight = savedSwellHeight;
+            SolverSwellDirection = savedSwellDirection;
+            SolverSwellPeriod = savedSwellPeriod;
             SolverRelativeWindSpeed = savedRelativeWindSpeed;
             SolverRelativeWindDirection = savedRelativeWindDirection;
             SolverTrueWindSpeed = savedTrueWindSpeed;

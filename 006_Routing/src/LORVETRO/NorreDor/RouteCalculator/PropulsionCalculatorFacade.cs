@@ -738,16 +738,16 @@ namespace LORVETRO.NorreDor.RouteCalculator
 
             double speed1, speed2;
 
-            // Below maximum power, the bracket is the speed at maximum
+            // Below minimum power, the bracket is the speed at minimum
             // power plus 0.1.
-            if (maxPower > 0 && power < maxPower)
+            if (minPower > 0 && power < minPower)
             {
-                speed1 = SolveSpeedForPower(null, heading, maxPower, depth, seaEffectsClone, debuggerSettings);
+                speed1 = SolveSpeedForPower(null, heading, minPower, depth, seaEffectsClone, debuggerSettings);
                 speed2 = speed1 + 0.1;
             }
-            else if (power > minPower)
+            else if (power > maxPower)
             {
-                speed2 = SolveSpeedForPower(null, heading, minPower, depth, seaEffectsClone, debuggerSettings);
+                speed2 = SolveSpeedForPower(null, heading, maxPower, depth, seaEffectsClone, debuggerSettings);
                 speed1 = speed2 - 0.1;
             }
             else
@@ -932,8 +932,8 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <param name="debuggerSettings"></param>
         public double ComputeBracketSlope(double heading, double power, double waterDepth, WeatherSnapshot seaEffects, DebuggerSettings debuggerSettings)
         {
-            double minuc = MaxPowerLimit(true);
-            double mavuc = MinPowerLimit(true);
+            double minuc = MinPowerLimit(true);
+            double mavuc = MaxPowerLimit(true);
 
             // The bracket is 1% of the power range and at least 1% of the target. For example, a
             // range of 1000–10000 with target 2000 gives max(90, 20) = 90.
@@ -1068,10 +1068,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 _debuggerSettings = null;
 
             double value = 0.1;
-            // The lower bound is the larger of the model maximum and the power needed at 0.1 kn.
-            // Its ordering against smin and smax relies on these limit values.
-            double smin = Math.Max(MaxPowerLimit(true), ComputePropulsion(heading, value, _waterDepth, _seaEffects, debuggerSettings).Power);
-            double smax = MinPowerLimit(true);
+            // The lower bound is the larger of the model minimum and the power needed at 0.1 kn.
+            double smin = Math.Max(MinPowerLimit(true), ComputePropulsion(heading, value, _waterDepth, _seaEffects, debuggerSettings).Power);
+            double smax = MaxPowerLimit(true);
 
             var initialpoint = (smin + smax) / 2.0;
             var power = 0.0;
