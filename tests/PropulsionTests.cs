@@ -70,11 +70,7 @@ namespace Routing.Tests
             // A 180 m vessel from the builder, in calm deep water at its summer draught, asked
             // through the facade as the route optimiser builds it. The model's hull type names are
             // hidden strings; the hull is given the first of them.
-            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
-            model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
-            var facade = new PropulsionCalculatorFacade(model, true, false, false);
-            facade.SelectPlant(ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants).ID);
-            facade.Draught = 11;
+            var facade = CalmFacade();
             var calm = new DebuggerSettings { IgnoreWindResistance = true };
 
             var point = facade.ComputePropulsion(0, 7.0, double.NaN, null, calm);
