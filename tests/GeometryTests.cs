@@ -161,6 +161,20 @@ namespace Routing.Tests
             Assert.Equal(SphericalPolygon.PointLocation.Outside, zone.LocatePoint(Coordinate3.FromAngles(0.3, 1.19)));
         }
 
+        // Clipping the vertices of a track with fewer than two points (no edge yet) gives no
+        // point rather than failing; two points give their start and end.
+        [Fact]
+        public void ClipperWithoutAnEdgeGivesNoVertices()
+        {
+            var window = Length2.Multiply(Length2.Meter, 1000000.0);
+            var clipper = new GeometryClipper();
+            Assert.Empty(clipper.ClipVertices(window));
+            clipper.AddVertex(default(OptionState), GeoPoint.FromDegrees(10, 20));
+            Assert.Empty(clipper.ClipVertices(window));
+            clipper.AddVertex(default(OptionState), GeoPoint.FromDegrees(10, 21));
+            Assert.Equal(2, clipper.ClipVertices(window).Count());
+        }
+
             // The weather download for a route asks for the 9-degree tiles (grown by their
         // border) that the boxes around the leg's samples meet, each once, and for the north ice
         // area only when the route reaches it.

@@ -124,8 +124,9 @@ namespace Routing
                     yield return point;
             }
             // Adds the route's end point once, because each edge contributes only its start
-            // points.
-            yield return new GeoPoint(last.End);
+            // points. With fewer than two points there is no edge and so no end point.
+            if (last != null)
+                yield return new GeoPoint(last.End);
         }
 
         private IEnumerable<SphericalEdge> GetRingGeometry()
