@@ -117,7 +117,7 @@ namespace Routing {
 						bool keepsSideStart = side == 2 ? (!(longitude <= wrappedLimit)) == true : (!(longitude >= wrappedLimit)) == true;
 						// Side 2 and 3 arcs use the wrapped limit for comparison and the unwrapped
 						// limit as the longitude of the new points.
-						int sideCrossings = ResolveIntersection(firstCrossing, secondCrossing, edge.Start, nextStart, edge.Center, longitudeLimit, wrappedLimit, bounds.Tolerance, edge.IsClockwise);
+						int sideCrossings = ResolveIntersection(ref firstCrossing, ref secondCrossing, edge.Start, nextStart, edge.Center, longitudeLimit, wrappedLimit, bounds.Tolerance, edge.IsClockwise);
 						if (sideCrossings > 0) {
 							GeoCoordinate sideEntry = GeoCoordinate.FromDegrees(firstCrossing, longitudeLimit, Phase2.SideArcEntry);
 							if (keepsSideStart) {

@@ -42,8 +42,8 @@ namespace Routing
 		}
 
 		private int ResolveIntersection(
-			double firstResult,
-			double secondResult,
+			ref double firstResult,
+			ref double secondResult,
 			GeoCoordinate first,
 			GeoCoordinate second,
 			GeoCoordinate centre,
