@@ -365,8 +365,9 @@ namespace Routing
             {
                 if (SmoothCurve.DoCurvesIntersect(segment.FirstCurve, segment.FirstEnd, segment.SecondCurve, segment.SecondEnd))
                 {
-                    // Curves count as shared only when all four endpoint pairings lie within the
-                    // tolerance, so crossings alone do not count.
+                    // A crossing counts only when all four endpoint pairings lie beyond the
+                    // tolerance (IsWithinDistance is true then), so edges that meet at a shared
+                    // vertex, such as a side both polygons share end to end, do not count.
                     if (segment.FirstCurve.Start.IsWithinDistance(segment.SecondCurve.Start, tolerance) &&
                         segment.FirstEnd.IsWithinDistance(segment.SecondCurve.Start, tolerance) &&
                         segment.FirstCurve.Start.IsWithinDistance(segment.SecondEnd, tolerance) &&

@@ -404,7 +404,8 @@ namespace Routing
             bool otherIsNarrow = Angle4.LessThan(other.Bounds.LongitudeSpan, SmallAngle);
             // The two middle sorted corners belong to the same edge. This means one edge's
             // longitude range lies inside the other's. Only the wider edge is clipped, to the
-            // first piece of its box left after removing the inner edge's box.
+            // first piece where its box meets the inner edge's box (SubtractPieces gives the
+            // overlap).
             if ((corners[1].Item2 == corners[2].Item2))
             {
                 if (corners[1].Item2 == true)
