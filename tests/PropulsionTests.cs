@@ -53,6 +53,15 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void MullerSolverIteratesToTheRootAndKeepsToTheRange()
+        {
+            // x^3 - 2 is no parabola, so a single parabola step stops short of the cube root.
+            Assert.Equal(Math.Cbrt(2.0), Solver("Muller", x => x * x * x - 2.0).Solve(0.0, 2.0, false), 6);
+            // e^x = 10 at x = 2.30, beyond the range, where the first parabola's root also lies.
+            Assert.Throws<RootSolverException>(() => Solver("Muller", x => Math.Exp(x) - 10.0).Solve(0.0, 2.0, false));
+        }
+
+        [Fact]
         public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
         {
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.
