@@ -62,6 +62,13 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void BrentDekkerSolverOutOfIterationsGivesNaNWhenExceptionsAreOff()
+        {
+            var solver = new BrentDekkerSolver(Parabola, 2, 1e-12) { AllowExceptionThrown = false };
+            Assert.True(double.IsNaN(solver.Solve(0.0, 2.0, false)));
+        }
+
+        [Fact]
         public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
         {
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.

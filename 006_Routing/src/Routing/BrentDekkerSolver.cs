@@ -137,8 +137,14 @@ namespace Routing {
                 fb = Function(b);
             }
 
-            // This solver throws on exhaustion even when AllowExceptionThrown is false.
-            throw (new RootSolverException(LogLevel.Information, ResourceStrings.GetString(404832), MaxNumberIterations, new Interval2(a, b), Math.Abs(rm)));
+            if (AllowExceptionThrown)
+            {
+                throw (new RootSolverException(LogLevel.Information, ResourceStrings.GetString(404832), MaxNumberIterations, new Interval2(a, b), Math.Abs(rm)));
+            }
+            else
+            {
+                return (double.NaN);
+            }
         }
 
         protected override double DoSolveWithGuess()
