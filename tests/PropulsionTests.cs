@@ -155,6 +155,19 @@ namespace Routing.Tests
             Assert.Equal(1.1, pm.ComputeEfficiency(11, 2, 5, 0.8, 0.6, true), 6);
         }
 
+        [Fact]
+        public void FailedSpeedSolvesPutTheCallersConditionBack()
+        {
+            // A negative rpm or power has no speed; the fields the solves swap in must be back at
+            // their earlier draught afterwards.
+            var pm = CalmFacade().ActivePerformanceModel;
+            var draught = typeof(PropulsionCalculator).GetField("SolverDraught", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.ThrowsAny<Exception>(() => pm.SolveSpeedForRpm(11, 0, -50, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 999, 0, 0, null));
+            Assert.Equal(0.0, draught.GetValue(pm));
+            pm.SolveSpeedFromPower(11, 0, 1, -1000, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 999, 0, 0, null);
+            Assert.Equal(0.0, draught.GetValue(pm));
+        }
+
         static DirectionalResponse Heading(double dir) => new DirectionalResponse
         {
             Dir = dir,

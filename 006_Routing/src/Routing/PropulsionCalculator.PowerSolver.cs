@@ -59,66 +59,73 @@ namespace Routing
             SolverPropellerFouling = propellerFouling;
             SolverHullFouling = hullFouling;
 
-            if (!initialSpeed.HasValue)
-            {
-                // NaN in LastRootResult means no earlier root is known, so a first guess of
-                // 0.05·√(g·L) is used. For example, L = 100 and g = 9.81 give √981 ≈ 31.3, so the
-                // guess is about 1.57.
-                if (double.IsNaN(LastRootResult))
-                    LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(draught));
-                initialSpeed = LastRootResult;
-            }
-
-            // Subtracting min(0.25, half the guess) keeps a positive guess's lower bound above
-            // zero. A guess of 0.3 gives the bracket 0.15–0.55, and a guess of 2 gives 1.75–2.25.
-            double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
-            double upperBound = initialSpeed.Value + 0.25;
-
-            // The tolerance scales with MaxRpm, so reading it here can run UpdateTotals
-            // first. A load of 8000 gives a tolerance of 8.
-            SolverBase solver = new BrentSolverWithValues(new Transform(EvaluateResidual), 500, MaxRpm * 0.001);
-
-            double speed;
+            // The saved values are written back on every exit, so a failed solve or totals update
+            // does not leave this call's values in the fields.
             try
             {
-                // The solver seeks the speed at which EvaluateResidual equals the targetRpm argument,
-                // searching outward from the guess inside the bracket below.
-                speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetRpm, true);
+                if (!initialSpeed.HasValue)
+                {
+                    // NaN in LastRootResult means no earlier root is known, so a first guess of
+                    // 0.05·√(g·L) is used. For example, L = 100 and g = 9.81 give √981 ≈ 31.3, so the
+                    // guess is about 1.57.
+                    if (double.IsNaN(LastRootResult))
+                        LastRootResult = 0.05 * Math.Sqrt(Gravity * Hull.GetWaterlineLength(draught));
+                    initialSpeed = LastRootResult;
+                }
+
+                // Subtracting min(0.25, half the guess) keeps a positive guess's lower bound above
+                // zero. A guess of 0.3 gives the bracket 0.15–0.55, and a guess of 2 gives 1.75–2.25.
+                double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
+                double upperBound = initialSpeed.Value + 0.25;
+
+                // The tolerance scales with MaxRpm, so reading it here can run UpdateTotals
+                // first. A load of 8000 gives a tolerance of 8.
+                SolverBase solver = new BrentSolverWithValues(new Transform(EvaluateResidual), 500, MaxRpm * 0.001);
+
+                double speed;
+                try
+                {
+                    // The solver seeks the speed at which EvaluateResidual equals the targetRpm argument,
+                    // searching outward from the guess inside the bracket below.
+                    speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetRpm, true);
+                }
+                catch (RootSolverException ex)
+                {
+                    throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392692) + ex.Message);
+                }
+                catch (Exception ex)
+                {
+                    throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392832) + ex.Message);
+                }
+
+                // Negative roots are clamped, so the caller never receives a speed below zero.
+                if (speed < 0d)
+                    speed = 0d;
+
+                return speed;
             }
-            catch (RootSolverException ex)
+            finally
             {
-                throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392692) + ex.Message);
+                SolverDraught = savedDraught;
+                SolverTrim = savedTrim;
+                SolverPitchPercent = savedPitchPercent;
+                SolverWaterTemperature = savedWaterTemperature;
+                SolverAirTemperature = savedAirTemperature;
+                SolverAirPressure = savedAirPressure;
+                SolverWaveHeight = savedWaveHeight;
+                SolverWaveDirection = savedWaveDirection;
+                SolverWavePeriod = savedWavePeriod;
+                SolverSwellHeight = savedSwellHeight;
+                SolverSwellDirection = savedSwellDirection;
+                SolverSwellPeriod = savedSwellPeriod;
+                SolverRelativeWindSpeed = savedRelativeWindSpeed;
+                SolverRelativeWindDirection = savedRelativeWindDirection;
+                SolverTrueWindSpeed = savedTrueWindSpeed;
+                SolverTrueWindDirection = savedTrueWindDirection;
+                SolverWaterDepth = savedWaterDepth;
+                SolverPropellerFouling = savedPropellerFouling;
+                SolverHullFouling = savedHullFouling;
             }
-            catch (Exception ex)
-            {
-                throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(392832) + ex.Message);
-            }
-
-            // Negative roots are clamped, so the caller never receives a speed below zero.
-            if (speed < 0d)
-                speed = 0d;
-
-            SolverDraught = savedDraught;
-            SolverTrim = savedTrim;
-            SolverPitchPercent = savedPitchPercent;
-            SolverWaterTemperature = savedWaterTemperature;
-            SolverAirTemperature = savedAirTemperature;
-            SolverAirPressure = savedAirPressure;
-            SolverWaveHeight = savedWaveHeight;
-            SolverWaveDirection = savedWaveDirection;
-            SolverWavePeriod = savedWavePeriod;
-            SolverSwellHeight = savedSwellHeight;
-            SolverSwellDirection = savedSwellDirection;
-            SolverSwellPeriod = savedSwellPeriod;
-            SolverRelativeWindSpeed = savedRelativeWindSpeed;
-            SolverRelativeWindDirection = savedRelativeWindDirection;
-            SolverTrueWindSpeed = savedTrueWindSpeed;
-            SolverTrueWindDirection = savedTrueWindDirection;
-            SolverWaterDepth = savedWaterDepth;
-            SolverPropellerFouling = savedPropellerFouling;
-            SolverHullFouling = savedHullFouling;
-
-            return speed;
         }
 
         private void RestoreState(double draught, double trim, double metacentricHeight, double speed, double waterTemperature, double hullFouling, double propellerFouling)

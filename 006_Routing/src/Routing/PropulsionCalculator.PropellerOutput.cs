@@ -35,6 +35,7 @@ namespace Routing {
 					lever = solver.SolveWithGuessForTarget((firstLever + lastLever) / 2.0, firstLever, lastLever * 10.0, target, true);
 				}
 				catch (LORVETRO.NorreDor.RootSolver.RootSolverException) {
+					this.RestoreState(savedState);
 					throw new LORVETRO.Propulsion.PropulsionModuleException(ResourceStrings.GetString(391819));
 				}
 			}
@@ -373,79 +374,83 @@ namespace Routing {
 					this.SolverWaterDepth = waterDepth;
 					this.SolverPropellerFouling = propellerFouling;
 					this.SolverHullFouling = hullFouling;
-					// LastRootResult and MinimumRootEstimate start as NaN and are seeded once from
-					// 0.05 * sqrt(g * waterline length). For a 100 m waterline that is about 0.05
-					// * sqrt(981), or roughly 1.57.
-					if (double.IsNaN(this.LastRootResult)) {
-						this.LastRootResult = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
-					}
-					if (double.IsNaN(this.MinimumRootEstimate)) {
-						this.MinimumRootEstimate = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
-					}
-					// A later call with no initial speed starts from the previous solution, but
-					// never below the minimum estimate.
-					if (!initialSpeed.HasValue) {
-						initialSpeed = new double?(this.LastRootResult);
-						if (initialSpeed.Value < this.MinimumRootEstimate) {
-							initialSpeed = new double?(this.MinimumRootEstimate);
+					try {
+						// LastRootResult and MinimumRootEstimate start as NaN and are seeded once from
+						// 0.05 * sqrt(g * waterline length). For a 100 m waterline that is about 0.05
+						// * sqrt(981), or roughly 1.57.
+						if (double.IsNaN(this.LastRootResult)) {
+							this.LastRootResult = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
 						}
-					}
-					// The bracket is narrow around the guess. The lower side shrinks to half the
-					// guess for small speeds, so it stays positive: a guess of 0.3 gives [0.15,
-					// 0.55].
-					double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
-					double upperBound = initialSpeed.Value + 0.25;
-					double tolerance = ConvergenceTolerance * 0.001;
-					bool solved;
-					do {
-						solved = true;
-						SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeThrustResidual), 500, tolerance);
-						try {
-							speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetPower, true);
+						if (double.IsNaN(this.MinimumRootEstimate)) {
+							this.MinimumRootEstimate = 0.05 * Math.Sqrt(Gravity * this.Hull.GetWaterlineLength(draught));
 						}
-						catch (LORVETRO.NorreDor.RootSolver.RootSolverException ex) {
-							// Only informational solver failures are retried, each time with
-							// double the tolerance, until it passes a quarter of Tolerance.
-							// Starting at Tolerance * 0.001, that allows eight retries before the
-							// error is raised.
-							if (ex.Type == LogLevel.Information && tolerance < 0.25 * ConvergenceTolerance) {
-								tolerance *= 2.0;
-								solved = false;
-							}
-							else {
-								throw new LORVETRO.Propulsion.PropulsionModuleException(string.Concat(ResourceStrings.GetString(392567), ex.Message));
+						// A later call with no initial speed starts from the previous solution, but
+						// never below the minimum estimate.
+						if (!initialSpeed.HasValue) {
+							initialSpeed = new double?(this.LastRootResult);
+							if (initialSpeed.Value < this.MinimumRootEstimate) {
+								initialSpeed = new double?(this.MinimumRootEstimate);
 							}
 						}
-					} while (!solved);
-					// The unclamped root is stored as the next starting guess, and only the
-					// returned value is clamped to zero.
-					this.LastRootResult = speed;
-					if (speed < 0.0) {
-						speed = 0.0;
+						// The bracket is narrow around the guess. The lower side shrinks to half the
+						// guess for small speeds, so it stays positive: a guess of 0.3 gives [0.15,
+						// 0.55].
+						double lowerBound = initialSpeed.Value - Math.Min(0.25, initialSpeed.Value * 0.5);
+						double upperBound = initialSpeed.Value + 0.25;
+						double tolerance = ConvergenceTolerance * 0.001;
+						bool solved;
+						do {
+							solved = true;
+							SolverBase solver = new BrentSolverWithValues(new Transform(this.ComputeThrustResidual), 500, tolerance);
+							try {
+								speed = solver.SolveWithGuessForTarget(initialSpeed.Value, lowerBound, upperBound, targetPower, true);
+							}
+							catch (LORVETRO.NorreDor.RootSolver.RootSolverException ex) {
+								// Only informational solver failures are retried, each time with
+								// double the tolerance, until it passes a quarter of Tolerance.
+								// Starting at Tolerance * 0.001, that allows eight retries before the
+								// error is raised.
+								if (ex.Type == LogLevel.Information && tolerance < 0.25 * ConvergenceTolerance) {
+									tolerance *= 2.0;
+									solved = false;
+								}
+								else {
+									throw new LORVETRO.Propulsion.PropulsionModuleException(string.Concat(ResourceStrings.GetString(392567), ex.Message));
+								}
+							}
+						} while (!solved);
+						// The unclamped root is stored as the next starting guess, and only the
+						// returned value is clamped to zero.
+						this.LastRootResult = speed;
+						if (speed < 0.0) {
+							speed = 0.0;
+						}
+						result = speed;
 					}
-					// The instance fields are restored only on the success path. If the solver
-					// throws, they keep the values of this call when SolveDesignSpeed runs.
-					this.SolverDraught = savedDraught;
-					this.SolverTrim = savedTrim;
-					this.SolverMetacentricHeight = savedMetacentricHeight;
-					this.SolverPitchPercent = savedPitchPercent;
-					this.SolverWaterTemperature = savedWaterTemperature;
-					this.SolverAirTemperature = savedAirTemperature;
-					this.SolverAirPressure = savedAirPressure;
-					this.SolverWaveHeight = savedWaveHeight;
-					this.SolverWaveDirection = savedWaveDirection;
-					this.SolverWavePeriod = savedWavePeriod;
-					this.SolverSwellHeight = savedSwellHeight;
-					this.SolverSwellDirection = savedSwellDirection;
-					this.SolverSwellPeriod = savedSwellPeriod;
-					this.SolverRelativeWindSpeed = savedRelativeWindSpeed;
-					this.SolverRelativeWindDirection = savedRelativeWindDirection;
-					this.SolverTrueWindSpeed = savedTrueWindSpeed;
-					this.SolverTrueWindDirection = savedTrueWindDirection;
-					this.SolverWaterDepth = savedWaterDepth;
-					this.SolverPropellerFouling = savedPropellerFouling;
-					this.SolverHullFouling = savedHullFouling;
-					result = speed;
+					finally {
+						// The instance fields are restored on every exit, also when the solver throws and
+						// SolveDesignSpeed, which takes its inputs as arguments, runs instead.
+						this.SolverDraught = savedDraught;
+						this.SolverTrim = savedTrim;
+						this.SolverMetacentricHeight = savedMetacentricHeight;
+						this.SolverPitchPercent = savedPitchPercent;
+						this.SolverWaterTemperature = savedWaterTemperature;
+						this.SolverAirTemperature = savedAirTemperature;
+						this.SolverAirPressure = savedAirPressure;
+						this.SolverWaveHeight = savedWaveHeight;
+						this.SolverWaveDirection = savedWaveDirection;
+						this.SolverWavePeriod = savedWavePeriod;
+						this.SolverSwellHeight = savedSwellHeight;
+						this.SolverSwellDirection = savedSwellDirection;
+						this.SolverSwellPeriod = savedSwellPeriod;
+						this.SolverRelativeWindSpeed = savedRelativeWindSpeed;
+						this.SolverRelativeWindDirection = savedRelativeWindDirection;
+						this.SolverTrueWindSpeed = savedTrueWindSpeed;
+						this.SolverTrueWindDirection = savedTrueWindDirection;
+						this.SolverWaterDepth = savedWaterDepth;
+						this.SolverPropellerFouling = savedPropellerFouling;
+						this.SolverHullFouling = savedHullFouling;
+					}
 				}
 			}
 			catch (Exception)

@@ -566,6 +566,7 @@ namespace Routing
                 }
                 catch (RootSolverException)
                 {
+                    RestoreState(savedState);
                     throw new PropulsionModuleException(ResourceStrings.GetString(391819));
                 }
             }
