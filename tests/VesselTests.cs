@@ -115,5 +115,15 @@ namespace Routing.Tests
                 dir.Delete(true);
             }
         }
+
+        [Fact]
+        public void CalculatorIsBuiltForAVesselModelWithoutHullAndWaveModels()
+        {
+            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
+            model.Hull = null;
+            model.WaveModels.Clear();
+            var pm = ShipPerformanceBuilder.Build(model, ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants), true, false, false);
+            Assert.NotEmpty(pm.PP.PropulsionTrains);
+        }
     }
 }

@@ -68,13 +68,12 @@ namespace Routing
             }
             #endregion
 
-            // Read after the Hull null check above, so a model without a hull fails here with a
-            // null reference rather than being skipped.
-            var LBP = vesselModel.Hull.LengthBetweenPerpendiculars;
-
 
             foreach (WaveModel data in vesselModel.WaveModels)
             {
+                // Read per wave model, so only a model with wave models but without a hull fails
+                // here with a null reference.
+                var LBP = vesselModel.Hull.LengthBetweenPerpendiculars;
                 // Mean draught is the average of fore and aft, trim is aft minus fore (positive
                 // means trimmed by the stern), and Kmt is passed twice. Roll, pitch and yaw RAOs
                 // are divided by LBP, so with LBP 200 a roll RAO of 4 becomes 0.02.
