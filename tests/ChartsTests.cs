@@ -124,6 +124,25 @@ namespace Routing.Tests
             Assert.Throws<System.IO.InvalidDataException>(() => DocumentTree.Transform(source, update));
         }
 
+        // A self-closing step that opens no scope (a bare locator, or a command other than
+        // Remove or Attributes) leaves the next step at its own level.
+        [Fact]
+        public void CatalogueUpdateStepsAfterSelfClosingStepsApplyAtTheirLevel()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog><Cell id='1' ed='1'/><Cell id='2' ed='1'/><Cell id='3' ed='1'/></Catalog>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:u='http://lorvevel.net/adprogs'>"
+                + "<Cell u:Locator=\"xpredicate(@id='3')\"/>"
+                + "<Cell u:Command='Keep' u:Locator=\"xpredicate(@id='2')\"/>"
+                + "<Cell u:Command='Attributes' u:Locator=\"xpredicate(@id='1')\" ed='2'/>"
+                + "</Catalog>");
+
+            XmlDocument merged = DocumentTree.Transform(source, update);
+
+            Assert.Equal("2", merged.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+        }
+
         static string HoldingsFile(int version, params XElement[] charts)
         {
             string path = System.IO.Path.GetTempFileName();

@@ -128,8 +128,9 @@ namespace Routing
 
                             PathNode newNode;
 
-                            // Without a command, the element is only a path step. It becomes the
-                            // current node until its EndElement moves back to the parent.
+                            // Without a command, the element is only a path step. Unless it is
+                            // self-closing, it becomes the current node until its EndElement moves
+                            // back to the parent.
                             if (string.IsNullOrEmpty(command))
                             {
                                 if (string.IsNullOrEmpty(locator))
@@ -141,7 +142,10 @@ namespace Routing
                                     newNode = new SimpleNode(path, locator);
                                 }
                                 currentNode.AddChild(newNode);
-                                currentNode = newNode;
+                                if (!isEmpty)
+                                {
+                                    currentNode = newNode;
+                                }
                                 updateFile.Read();
                             }
                             else
@@ -355,6 +359,7 @@ namespace Routing
                     {
                         // Skip moves the reader past this element and its content.
                         updateFile.Skip();
+                        return Tuple.Create(true, node);
                     }
                 }
 
