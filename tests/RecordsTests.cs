@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Routing.Tests
@@ -87,6 +88,20 @@ namespace Routing.Tests
             Assert.Equal(12, named.Sequence);
             Assert.Equal("2024-07", named.WeekNumber);
             Assert.Equal(-1, UpdateManifest2.ParseFileName("other_1234_x_12_2024_07.zip").Sequence);
+        }
+
+        // The XML copies leave the source untouched and can be written out.
+        [Fact]
+        public void XmlCopiesLeaveTheSourceAndCanBeWritten()
+        {
+            XNamespace x = "urn:x";
+            var source = XElement.Parse("<a xmlns='urn:x' id='1'><b>1</b><c/></a>");
+
+            Assert.NotNull(source.RenameElements(x + "b", "field").Element("field"));
+            Assert.NotNull(source.Element(x + "b"));
+
+            Assert.Equal("<a id=\"1\"><b>1</b></a>", source.CloneNonEmpty().ToString(SaveOptions.DisableFormatting));
+            Assert.Equal("<b>1</b>", XElement.Parse("<b xmlns='urn:x'>1</b>").CloneNonEmpty().ToString());
         }
     }
 }

@@ -106,12 +106,13 @@ namespace Routing
                     if (element.HasElements)
                     {
                         // Attributes are copied with their original names and namespaces, unlike
-                        // CloneElement. Null children returned from the recursion are ignored by
-                        // the constructor, which is how the empty ones get pruned.
+                        // CloneElement, except the default namespace declaration, which would clash
+                        // with the local name. Null children returned from the recursion are ignored
+                        // by the constructor, which is how the empty ones get pruned.
                         XElement cleanedXml =
                             new XElement(
                                 element.Name.LocalName,
-                                element.Attributes(),
+                                element.Attributes().Where(x => x.Name != "xmlns"),
                                 element.Elements().Select(x => x.CloneNonEmpty()));
                         return cleanedXml;
                     }
@@ -122,7 +123,8 @@ namespace Routing
                         foreach (XAttribute attribute in element.Attributes())
                         {
                             XAttribute cloneAttrib = attribute;
-                            cleanedXml.Add(cloneAttrib);
+                            if (cloneAttrib.Name != "xmlns")
+                                cleanedXml.Add(cloneAttrib);
                         }
                         return cleanedXml;
                     }
@@ -152,11 +154,10 @@ namespace Routing
         /// <returns>A new XElement that has been renamed in entirety</returns>
         public static XElement RenameElements(this XElement element, XName targetName, XName replacementName)
         {
-            // Leaves are renamed in place and returned as the same instance, so a leaf passed in
-            // directly will have its source tree modified. Leaves nested deeper are added to the
-            // new parent, where XElement copies any node that already has a parent.
+            // Leaves are copied before the rename, so the caller's source tree is left as it was.
             if (!element.HasElements)
             {
+                element = new XElement(element);
                 if (element.Name == targetName)
                     element.Name = replacementName;
 
