@@ -563,5 +563,21 @@ namespace Routing.Tests
             Assert.Equal(new[] { "P1001", "P2001" }, order.Elements("NunoFile").Select(f => (string)f.Attribute("fileName")).Order());
             Assert.Equal("Dover to Calais", (string)order.Element("NunoMetadata").Element("ChartTask").Attribute("Name"));
         }
+
+        // A selected export into a fresh folder writes its DOC marker before the catalogue (where
+        // the hidden strings stop BuildAsync here), not failing on the missing DOC folder.
+        [Fact]
+        public async Task SelectedExportIntoFreshFolderWritesItsDocMarker()
+        {
+            string folder = NewFolder();
+            NewFile(folder, "GB100001.000");
+            string output = System.IO.Path.Combine(folder, "out");
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), CatalogueCell("GB100001", "P1001"));
+            var builder = new ExchangeSetBuilder(catalog.GetPrimaryPublication(), null, output, ResponseMode.Tabulated, null, CancellationToken.None, new LogWriter(NewFolder())) { Type = SelectionState.Selected };
+            Assert.True(builder.AddEditionFromPath(new CellInfo(folder, "GB100001.000") { EditionNumber = 1, UpdateNumber = 0, CellFileExtension = ".000" }));
+
+            await Assert.ThrowsAsync<Zalvedor.Ucsx.ExchangeSet.ExchangeSetCreationException>(() => builder.BuildAsync());
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(output, "DOC", "_DONTMAKEUSEOFMEPLEASE")));
+        }
     }
 }

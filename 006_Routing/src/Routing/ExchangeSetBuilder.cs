@@ -231,6 +231,7 @@ namespace Routing {
 
                 cancellationToken.ThrowIfCancellationRequested ();
                 if (Type == SelectionState.Selected) {
+                    Directory.CreateDirectory (Path.Combine (destinationDirectory , "DOC"));
                     File.WriteAllText (Path.Combine (destinationDirectory , "DOC" , "_DONTMAKEUSEOFMEPLEASE") , "Why did you end up here?, drink some tea and play Frets on Fire");
                 }
 
@@ -297,6 +298,7 @@ namespace Routing {
 
         void WriteIhoCertificates () {
             var certificatePath = Path.Combine (destinationDirectory , "Supplements" , "IHO_CRT.DER");
+            Directory.CreateDirectory (Path.GetDirectoryName (certificatePath));
             File.WriteAllBytes (certificatePath , ChartResources.IhoCrtData);
             log.AppendMessage (certificatePath);
 
