@@ -197,9 +197,7 @@ namespace Routing
                             var holder = this.typeRecords[id];
                             var previousKind = holder.PointType;
                             var currentKind = GetPointKind(package);
-                            // A record of PointKind.Second is reported even when its kind has not
-                            // changed.
-                            if (currentKind != previousKind || currentKind == PointKind.Second)
+                            if (currentKind != previousKind)
                             {
                                 var earlierUpdate = holder.UpdateNumber;
                                 var errMsg = string.Format(ResourceStrings.GetString(354882), id.ToString(), updateNumber, earlierUpdate);
