@@ -70,8 +70,7 @@ namespace Routing
         public void WriteReport(string filePath, Mode format)
         {
             // Any exception while opening or writing, including one thrown by a section builder,
-            // is caught and discarded. The caller gets no signal, and the file may be left partly
-            // written.
+            // is passed on to the caller; the file may be left partly written.
             try
             {
                 // The append flag is false, so the file is truncated rather than extended. The
@@ -116,6 +115,7 @@ namespace Routing
             }
             catch
             {
+                throw;
             }
         }
 
