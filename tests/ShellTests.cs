@@ -345,12 +345,19 @@ namespace Routing.Tests
 
             new ArchiveExporter(manager).RunAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
             var importer = new ArchiveImporter(manager);
+            // The restore tab's view model, its handlers attached as its constructor attaches them
+            // (the constructor itself needs WPF): a restart is asked for only after a whole restore.
+            var view = (BackupRestoreViewModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(BackupRestoreViewModel));
+            importer.Finished += view.OnRestoreSucceeded;
+            importer.Started += view.OnRestoreCompleted;
             Assert.Empty(importer.LoadOverlay(archive).Errors);
             // A restore cancelled after its first file takes that file away again.
             var cancel = new System.Threading.CancellationTokenSource();
             Assert.ThrowsAny<OperationCanceledException>(() => importer.RunAsync(archive, new CancelAfterFirstFile(cancel), cancel.Token).GetAwaiter().GetResult());
             Assert.False(File.Exists(Path.Combine(workspace + "_CentralisedWorkspaceBackup", "Senc", "ENC", "GB100001.000")));
+            Assert.False(view.RestartRequired);
             importer.RunAsync(archive, progress, System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+            Assert.True(view.RestartRequired);
 
             string restored = workspace + "_CentralisedWorkspaceBackup";
             Assert.Equal("cell", File.ReadAllText(Path.Combine(restored, "Senc", "ENC", "GB100001.000")));

@@ -644,22 +644,22 @@ namespace Routing
 		}
 
 		/// <summary>
-		/// Import operation reports that it is complete
+		/// Import operation reports that it is complete: the importer raises Started once every file
+		/// is written
 		/// </summary>
 		public void OnRestoreCompleted()
 		{
-			this.RestartRequired = false;
+			this.RestartRequired = true;
 			this.ProgressMessage = "Complete.  Please Restart StatWin.";
 		}
 
 		/// <summary>
-		/// Import operation completed without errors
+		/// Import operation ended: the importer raises Finished only for a cancelled restore, whose
+		/// restored folders it has removed, so there is nothing to restart for
 		/// </summary>
 		public void OnRestoreSucceeded()
 		{
-			// RestartRequired is set to true here, and OnRestoreCompleted sets it to false, so the
-			// value shown depends on which of the two runs last.
-			this.RestartRequired = true;
+			this.RestartRequired = false;
 			this.RestoreErrorMessage = string.Empty;
 			this.OperationFinished();
 		}
