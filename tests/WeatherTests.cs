@@ -157,6 +157,17 @@ namespace Routing.Tests
             Assert.Equal(12u, RasterCodec.ShiftBits(3, -2));
         }
 
+        // Three 12-bit values end half way through a byte; the decoder reads them back most
+        // significant bit first, the last one included.
+        [Fact]
+        public void PackedValuesEndingInPartOfAByteDecodeToThemselves()
+        {
+            var payload = RasterCodec.EncodeBlock(new double[,] { { 1 }, { 2050 }, { 4095 } }, out _, 0, 0, 0, 12, new TileFlags(0));
+
+            Assert.Equal(4u, payload.Header.UnusedBits);
+            Assert.Equal(new[] { 1.0, 2050, 4095 }, SampleDecoder.Decode(payload.Bytes, 12, 0, 0, 0));
+        }
+
         // A forecast record converted for the older edition moves a global grid from 0° to 180°
         // west, and leaves a regional grid where it lies.
         [Fact]
