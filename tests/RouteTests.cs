@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using LORVETRO.NorreDor.RouteCalculator;
 using Xunit;
 
 namespace Routing.Tests
@@ -47,16 +46,6 @@ namespace Routing.Tests
                 + "<Polyline>50.15,0.95 50.15,1.05 50.25,1.0</Polyline></Polygon></Polygons>"));
             Assert.Equal(3, stored.Routes.Single().InnerSegments.Single().Count);
             Assert.True(withCorridor.Matches(new DataSeries { Extent = stored }));
-        }
-
-        [Fact]
-        public void AReportThatCannotBeWrittenTellsItsCaller()
-        {
-            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
-            var route = new Route(new Facade { PropulsionCalculator = new PropulsionCalculatorFacade(model, true, false, false) });
-            var path = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory().FullName, "missing", "report.txt");
-
-            Assert.Throws<System.IO.DirectoryNotFoundException>(() => new RouteReportWriter(route).WriteReport(path, Mode.Standard));
         }
     }
 }

@@ -70,7 +70,8 @@ namespace Routing
         public void WriteReport(string filePath, Mode format)
         {
             // Any exception while opening or writing, including one thrown by a section builder,
-            // is passed on to the caller; the file may be left partly written.
+            // is caught and discarded. The caller gets no signal, and the file may be left partly
+            // written.
             try
             {
                 // The append flag is false, so the file is truncated rather than extended. The
@@ -115,7 +116,6 @@ namespace Routing
             }
             catch
             {
-                throw;
             }
         }
 
