@@ -124,6 +124,25 @@ namespace Routing.Tests
             Assert.Throws<System.IO.InvalidDataException>(() => DocumentTree.Transform(source, update));
         }
 
+        // A self-closing step that opens no scope (a bare locator, or a command other than
+        // Remove or Attributes) leaves the next step at its own level.
+        [Fact]
+        public void CatalogueUpdateStepsAfterSelfClosingStepsApplyAtTheirLevel()
+        {
+            var source = new XmlDocument();
+            source.LoadXml("<Catalog><Cell id='1' ed='1'/><Cell id='2' ed='1'/><Cell id='3' ed='1'/></Catalog>");
+            var update = new XmlDocument();
+            update.LoadXml("<Catalog xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:u='http://lorvevel.net/adprogs'>"
+                + "<Cell u:Locator=\"xpredicate(@id='3')\"/>"
+                + "<Cell u:Command='Keep' u:Locator=\"xpredicate(@id='2')\"/>"
+                + "<Cell u:Command='Attributes' u:Locator=\"xpredicate(@id='1')\" ed='2'/>"
+                + "</Catalog>");
+
+            XmlDocument merged = DocumentTree.Transform(source, update);
+
+            Assert.Equal("2", merged.SelectSingleNode("/Catalog/Cell[@id='1']/@ed").Value);
+        }
+
         static string HoldingsFile(int version, params XElement[] charts)
         {
             string path = System.IO.Path.GetTempFileName();
@@ -562,6 +581,22 @@ namespace Routing.Tests
                 LicenseReportService.BuildExtendedReportPayload(Guid.NewGuid(), basket.ChartsForPurchase, new List<XElement> { task.Purpose }, manager, catalog.GetPrimaryPublication()))));
             Assert.Equal(new[] { "P1001", "P2001" }, order.Elements("NunoFile").Select(f => (string)f.Attribute("fileName")).Order());
             Assert.Equal("Dover to Calais", (string)order.Element("NunoMetadata").Element("ChartTask").Attribute("Name"));
+        }
+
+        // A selected export into a fresh folder writes its DOC marker before the catalogue (where
+        // the hidden strings stop BuildAsync here), not failing on the missing DOC folder.
+        [Fact]
+        public async Task SelectedExportIntoFreshFolderWritesItsDocMarker()
+        {
+            string folder = NewFolder();
+            NewFile(folder, "GB100001.000");
+            string output = System.IO.Path.Combine(folder, "out");
+            PublicationCatalog catalog = SaveCatalogue(NewFolder(), CatalogueCell("GB100001", "P1001"));
+            var builder = new ExchangeSetBuilder(catalog.GetPrimaryPublication(), null, output, ResponseMode.Tabulated, null, CancellationToken.None, new LogWriter(NewFolder())) { Type = SelectionState.Selected };
+            Assert.True(builder.AddEditionFromPath(new CellInfo(folder, "GB100001.000") { EditionNumber = 1, UpdateNumber = 0, CellFileExtension = ".000" }));
+
+            await Assert.ThrowsAsync<Zalvedor.Ucsx.ExchangeSet.ExchangeSetCreationException>(() => builder.BuildAsync());
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(output, "DOC", "_DONTMAKEUSEOFMEPLEASE")));
         }
     }
 }

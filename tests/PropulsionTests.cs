@@ -53,6 +53,22 @@ namespace Routing.Tests
         }
 
         [Fact]
+        public void MullerSolverIteratesToTheRootAndKeepsToTheRange()
+        {
+            // x^3 - 2 is no parabola, so a single parabola step stops short of the cube root.
+            Assert.Equal(Math.Cbrt(2.0), Solver("Muller", x => x * x * x - 2.0).Solve(0.0, 2.0, false), 6);
+            // e^x = 10 at x = 2.30, beyond the range, where the first parabola's root also lies.
+            Assert.Throws<RootSolverException>(() => Solver("Muller", x => Math.Exp(x) - 10.0).Solve(0.0, 2.0, false));
+        }
+
+        [Fact]
+        public void BrentDekkerSolverOutOfIterationsGivesNaNWhenExceptionsAreOff()
+        {
+            var solver = new BrentDekkerSolver(Parabola, 2, 1e-12) { AllowExceptionThrown = false };
+            Assert.True(double.IsNaN(solver.Solve(0.0, 2.0, false)));
+        }
+
+        [Fact]
         public void SolveForTargetShiftsTheFunctionAndGrowsTheBracket()
         {
             // x^2 = 9 has its root at 3, outside [0, 1] until the bracket is expanded.
@@ -137,6 +153,19 @@ namespace Routing.Tests
 
             Assert.Equal(0.9, pm.ComputeEfficiency(11, 0, 5, 0.8, 0.6, true), 6);
             Assert.Equal(1.1, pm.ComputeEfficiency(11, 2, 5, 0.8, 0.6, true), 6);
+        }
+
+        [Fact]
+        public void FailedSpeedSolvesPutTheCallersConditionBack()
+        {
+            // A negative rpm or power has no speed; the fields the solves swap in must be back at
+            // their earlier draught afterwards.
+            var pm = CalmFacade().ActivePerformanceModel;
+            var draught = typeof(PropulsionCalculator).GetField("SolverDraught", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.ThrowsAny<Exception>(() => pm.SolveSpeedForRpm(11, 0, -50, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 999, 0, 0, null));
+            Assert.Equal(0.0, draught.GetValue(pm));
+            pm.SolveSpeedFromPower(11, 0, 1, -1000, null, 15, 15, 1, 0, 0, null, 0, 0, null, 0, 0, null, null, 999, 0, 0, null);
+            Assert.Equal(0.0, draught.GetValue(pm));
         }
 
         static DirectionalResponse Heading(double dir) => new DirectionalResponse
