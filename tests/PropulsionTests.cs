@@ -97,10 +97,11 @@ namespace Routing.Tests
             Assert.Equal(7.0, facade.SolveSpeedForPower(null, 0, point.Power, double.NaN, null, calm), 2);
         }
 
-        static PropulsionCalculatorFacade CalmFacade()
+        static PropulsionCalculatorFacade CalmFacade(PerformanceModel performance = null, StageCode type = StageCode.Option2)
         {
-            var model = VesselModelBuilder.BuildVesselModelFromCode(StageCode.Option2, "9123456", "Test Vessel", 180, 30, 11, 45000);
+            var model = VesselModelBuilder.BuildVesselModelFromCode(type, "9123456", "Test Vessel", 180, 30, 11, 45000);
             model.Hull.HullType.Name = ResistanceModel.HullTypeOne;
+            model.PerformanceModel = performance;
             var facade = new PropulsionCalculatorFacade(model, true, false, false);
             facade.SelectPlant(ShipPerformanceBuilder.GetSinglePlant(model.PropulsionPlants).ID);
             facade.Draught = 11;
@@ -120,6 +121,28 @@ namespace Routing.Tests
 
             // Below the maximum power the sensitivity is taken around the speed asked for.
             Assert.NotEqual(facade.ComputeSensitivity(0, 6.0, 999.9, null, calm), facade.ComputeSensitivity(0, 7.0, 999.9, null, calm), 6);
+        }
+
+        [Fact]
+        public void FacadeAndItsCloneTakeTheFoulingOfTheSelectedPlantAtTheModelTime()
+        {
+            // A hull fouled since 2020 needs more power than a clean one, and its clone as much.
+            var fouled = CalmFacade(new PerformanceModel { HullPerformanceEpoch = new DateTime(2020, 1, 1), HullPerformanceOffset = 2e-4, HullPerformanceTrend = 1e-10 });
+            var calm = new DebuggerSettings { IgnoreWindResistance = true };
+            var power = fouled.ComputePropulsion(0, 7.0, double.NaN, null, calm).Power;
+
+            Assert.True(power > CalmFacade().ComputePropulsion(0, 7.0, double.NaN, null, calm).Power);
+            Assert.Equal(power, ((PropulsionCalculatorFacade)fouled.Clone()).ComputePropulsion(0, 7.0, double.NaN, null, calm).Power, 9);
+        }
+
+        [Fact]
+        public void ActiveModelsSpeedFloorIsItsMinimumSpeed()
+        {
+            // This vessel type reaches its minimum rpm only above 0.1 kn.
+            var facade = CalmFacade(type: StageCode.Option4);
+            var minimumSpeed = facade.ActivePerformanceModel.MinimumSpeed;
+            Assert.True(minimumSpeed > 0.1);
+            Assert.Equal(minimumSpeed, facade.MinSpeedFloor(true));
         }
 
         [Fact]

@@ -208,8 +208,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 {
                     throw new KeyNotFoundException("Unknown power train: " + powerTrain.ToString());
                 }
-                // Selecting a plant does not refresh the fouling coefficients. They still come
-                // from the last PerformanceModelTime assignment.
+                // Reloads the fouling coefficients from the selected plant at the current model
+                // time.
+                PerformanceModelTime = performanceModelTime;
                 plantID = powerTrain;
                 return true;
             }
@@ -332,8 +333,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
         /// <returns></returns>
         public double MinSpeedFloor(bool absolute)
         {
-            // Across all models this is at least 0.1. For the active model it is at most 0.1,
-            // because Math.Min is used there.
+            // The result is never below 0.1 in either mode.
             double val = 0.1;
             if (!absolute)
                 // take into account all models
@@ -341,7 +341,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
             else
                 // take current model only
                 if (pm != null)
-                    val = Math.Min(val, pm.MinimumSpeed);
+                    val = Math.Max(val, pm.MinimumSpeed);
             return val;
         }
 
@@ -894,9 +894,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
                         currentAccuracy *= 2;
                         success = false;
                     }
-                    else if (debuggerSettings != null)
+                    else
                     {
-                        if (!debuggerSettings.ExtendedExceptionInfo)
+                        if (debuggerSettings == null || !debuggerSettings.ExtendedExceptionInfo)
                             throw new RouteCalculatorException("Error while calculating unconstrained route draught!" + Environment.NewLine +
                                                            "Root solver exception was caught: " + Environment.NewLine +
                                                            ex.Message);
@@ -1090,8 +1090,7 @@ namespace LORVETRO.NorreDor.RouteCalculator
                 }
                 catch (RootSolverException ex)
                 {
-                    // Same retry scheme as SolveSpeedBoundary. Here every other failure is
-                    // rethrown.
+                    // Same retry scheme as SolveSpeedBoundary. Every other failure is rethrown.
                     if (ex.Type == LogLevel.Information && currentAccuracy < 10 * solverAccuracy)
                     {
                         currentAccuracy *= 2;
@@ -1245,9 +1244,9 @@ namespace LORVETRO.NorreDor.RouteCalculator
         {
             this.VesselModel = toBeCopied.VesselModel;
             this.pm = toBeCopied.pm;
-            // Reloads the fouling coefficients from the copied pm, using this instance's own model
-            // time.
-            this.PerformanceModelTime = performanceModelTime;
+            // Takes the source's model time, which reloads the fouling coefficients from the
+            // copied pm.
+            this.PerformanceModelTime = toBeCopied.performanceModelTime;
             this.plantID = toBeCopied.plantID;
             this.PMCollection = toBeCopied.PMCollection.ToDictionary(n => n.Key, n => n.Value);
             this.Draught = toBeCopied.Draught;
