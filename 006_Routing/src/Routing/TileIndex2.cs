@@ -61,9 +61,9 @@ namespace Routing
         /// </summary>
         public GeoCoordinate ToPosition()
         {
-            // An x of exactly zero is taken as no position, so any point on that meridian converts
-            // to GeoCoordinate.Empty, and its BoundingBox is built from Empty.
-            if (x != 0)
+            // An int.MinValue x marks an empty index and converts to GeoCoordinate.Empty, so its
+            // BoundingBox is built from Empty.
+            if (x != int.MinValue)
             {
                 double longitude = (double)x / CoordinateConverter.UnitsPerDegree;
                 double latitude = (double)y / CoordinateConverter.UnitsPerDegree;
