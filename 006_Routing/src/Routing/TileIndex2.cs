@@ -13,10 +13,10 @@ namespace Routing
         int x, y;
         public TileIndex2(GeoCoordinate position)
         {
-            // Longitude is clamped before scaling, and the cast truncates toward zero, so
-            // converting a position and back may not return the same value.
-            x = (int)(MathExtensions.Clamp(position.Longitude.Value, Constants.GetDouble(7694), Constants.GetDouble(7702)) * CoordinateConverter.UnitsPerDegree);
-            y = (int)(position.Latitude.Value * CoordinateConverter.UnitsPerDegree);
+            // Latitude goes to x, as ToPosition reads it, and is clamped before scaling; the cast
+            // truncates toward zero, so converting a position and back may not return the same value.
+            x = (int)(MathExtensions.Clamp(position.Latitude.Value, Constants.GetDouble(7694), Constants.GetDouble(7702)) * CoordinateConverter.UnitsPerDegree);
+            y = (int)(position.Longitude.Value * CoordinateConverter.UnitsPerDegree);
         }
         public TileIndex2(double longitude, double latitude, Phase2 phase)
         {
