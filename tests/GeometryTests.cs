@@ -193,5 +193,15 @@ namespace Routing.Tests
             Assert.Contains(ResourceStrings.GetString(2941) + "Tile_r2_c16", north);
             Assert.Equal(north.Distinct().Count(), north.Count);
         }
+
+        // Grid steps held as compact spans add up while the total fits 65.535 degrees; a larger
+        // total throws, as Multiply does, instead of wrapping to a small angle.
+        [Fact]
+        public void CompactSpanSumPastItsRangeThrows()
+        {
+            var forty = new CompactMilliSpan((ushort)40000);
+            Assert.Equal(50000, CompactMilliSpan.Add(new CompactMilliSpan((ushort)20000), new CompactMilliSpan((ushort)30000)).FixedPoint);
+            Assert.ThrowsAny<System.ArithmeticException>(() => CompactMilliSpan.Add(forty, forty));
+        }
     }
 }

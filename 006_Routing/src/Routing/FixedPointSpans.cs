@@ -223,8 +223,8 @@ namespace Routing
 
         public static CompactMilliSpan Add(CompactMilliSpan a, CompactMilliSpan b)
         {
-            // The sum is cast to ushort without a check, so totals over 65535 wrap around.
-            return new CompactMilliSpan((ushort)(a.FixedPoint + b.FixedPoint));
+            // A total over 65535 throws instead of wrapping, as in Multiply.
+            return new CompactMilliSpan(checked((ushort)(a.FixedPoint + b.FixedPoint)));
         }
     }
 }
