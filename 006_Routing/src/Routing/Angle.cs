@@ -645,21 +645,22 @@ namespace Routing
                         {
                             if (format == ResourceStrings.GetString(382630))
                             {
-                                // The suffix is chosen from the sign of the stored degrees. The
-                                // value passed in is the angle folded by GetAcuteAngle.
-                                return string.Format(provider, ResourceStrings.GetString(382756), GetAcuteAngle(), degrees < 0 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
+                                // The suffix is chosen from the half the stored degrees lie in,
+                                // above 180 taking the alternate one. The value passed in is the
+                                // angle folded by GetAcuteAngle.
+                                return string.Format(provider, ResourceStrings.GetString(382756), GetAcuteAngle(), degrees > 180 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
                             }
                             else
                             {
                                 if (format == ResourceStrings.GetString(382635))
                                 {
-                                    return string.Format(provider, ResourceStrings.GetString(382775), GetAcuteAngle(), degrees < 0 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
+                                    return string.Format(provider, ResourceStrings.GetString(382775), GetAcuteAngle(), degrees > 180 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
                                 }
                                 else
                                 {
                                     if (format == ResourceStrings.GetString(382640))
                                     {
-                                        return string.Format(provider, ResourceStrings.GetString(382794), GetAcuteAngle(), degrees < 0 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
+                                        return string.Format(provider, ResourceStrings.GetString(382794), GetAcuteAngle(), degrees > 180 ? ResourceStrings.GetString(109621) : ResourceStrings.GetString(2797));
                                     }
                                     else
                                     {
