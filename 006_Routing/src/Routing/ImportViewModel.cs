@@ -773,10 +773,11 @@ namespace Routing
             }
             catch (Exception ex)
             {
-                // Other failures are logged and swallowed, so the loop moves on to the next
-                // transmittal and still reports it as up to date.
+                // Other failures are logged and rethrown, so the caller reports the problem, skips
+                // the remaining transmittals and leaves the stored email update sequence as it was.
                 ReportActivity(null, "Unable to get strikes from 7.3 data - check Log.txt", ex.Message);
                 log.OnError(ex);
+                throw;
             }
             finally
             {
