@@ -13,10 +13,10 @@ namespace Routing
         int x, y;
         public TileIndex2(GeoCoordinate position)
         {
-            // Longitude is clamped before scaling, and the cast truncates toward zero, so
-            // converting a position and back may not return the same value.
-            x = (int)(MathExtensions.Clamp(position.Longitude.Value, Constants.GetDouble(7694), Constants.GetDouble(7702)) * CoordinateConverter.UnitsPerDegree);
-            y = (int)(position.Latitude.Value * CoordinateConverter.UnitsPerDegree);
+            // Latitude goes to x, as ToPosition reads it, and is clamped before scaling; the cast
+            // truncates toward zero, so converting a position and back may not return the same value.
+            x = (int)(MathExtensions.Clamp(position.Latitude.Value, Constants.GetDouble(7694), Constants.GetDouble(7702)) * CoordinateConverter.UnitsPerDegree);
+            y = (int)(position.Longitude.Value * CoordinateConverter.UnitsPerDegree);
         }
         public TileIndex2(double longitude, double latitude, Phase2 phase)
         {
@@ -61,9 +61,9 @@ namespace Routing
         /// </summary>
         public GeoCoordinate ToPosition()
         {
-            // An x of exactly zero is taken as no position, so any point on that meridian converts
-            // to GeoCoordinate.Empty, and its BoundingBox is built from Empty.
-            if (x != 0)
+            // An int.MinValue x marks an empty index and converts to GeoCoordinate.Empty, so its
+            // BoundingBox is built from Empty.
+            if (x != int.MinValue)
             {
                 double longitude = (double)x / CoordinateConverter.UnitsPerDegree;
                 double latitude = (double)y / CoordinateConverter.UnitsPerDegree;
